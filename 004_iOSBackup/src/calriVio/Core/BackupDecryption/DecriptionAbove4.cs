@@ -1,0 +1,466 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Diagnostics;
+using iOSBackup.DES.Uti;
+using iOSBackup.DES;
+using iOSBackup.Manifest;
+using iOSBackup.Manifest.Util;
+using iOSBackup.Manifest.Extension;
+
+namespace calriVio.Core.BackupDecryption
+{
+    /// <summary>
+    /// Decrypts backups in the newer format, where a keybag read from Manifest.plist holds the
+    /// class keys that unwrap the Manifest.db key and each file's key.
+    /// </summary>
+    public class DecriptionAbove4 : AbstractDecription
+    {
+        private Keybag kb;
+
+        /// <summary>
+        /// Throws when Manifest.plist cannot be read as a dictionary, so an instance always has a
+        /// keybag.
+        /// </summary>
+        public DecriptionAbove4(string backupDirPath)
+        {
+            this.backupFileDir = backupDirPath;
+            string path = Path.Combine(backupFileDir, "Manifest.plist");
+            manifestDic = (Dictionary<string, object>)iOSBackup.Manifest.Util.PListReadWrite.readPlist(path);
+            if (manifestDic == null)
+                throw new NullReferenceException("manifestDic");
+            kb = new Keybag(manifestDic);
+            this.CreateCompareKeys();
+        }
+
+        public override bool VerifyPassword(string password)
+        {
+            bool flag = false;
+            if (string.IsNullOrEmpty(password))
+                return false;
+
+            bool cacheFound = false;
+            // The cache is keyed on the MD5 of Manifest.db together with the password, so a
+            // changed database never reuses an older cached key.
+            string hashString = iOSBackup.Manifest.ManifestDB.GetMD5(Path.Combine(this.backupFileDir, "Manifest.db"));
+            byte[] dkey = iOSBackup.Manifest.BackupUnlockKey.Instance.Get(hashString, password);
+            if (dkey != null)
+            {
+                // A cached empty key means this password was already found wrong for this
+                // database, so it is rejected without running the slow unlock.
+                if (dkey.Length == 0)
+                {
+                    return false;
+                }
+                this.dKey = dkey;
+                cacheFound = true;
+            }
+
+            try
+            {
+                flag = this.kb.UnlockBackupKeybagWithPasscode(password, ref this.dKey);
+                // A cached key that fails to unlock is retried once and, if that works, re-cached
+                // because cacheFound is cleared.
+                if (!flag & cacheFound)
+                {
+                    flag = this.kb.UnlockBackupKeybagWithPasscode(password, ref this.dKey);
+                    cacheFound = false;
+                }
+                if (!this.progressBreaked && flag && !cacheFound)
+                {
+                    // The cache gets a copy, so later changes to dKey through the ref parameter
+                    // leave the cached bytes untouched.
+                    byte[] tmpkey = new byte[this.dKey.Length];
+                    System.Array.Copy(this.dKey, tmpkey, tmpkey.Length);
+                    iOSBackup.Manifest.BackupUnlockKey.Instance.Add(hashString, password, tmpkey);
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceWarning("verify backup password ex:" + ex.Message);
+                flag = false;
+            }
+
+            // The password is kept only after a successful unlock; a failure clears it.
+            this.password = flag ? password : "";
+            return flag;
+        }
+
+        public override void DecryptManifestDB(string sourcePath, string targPath)
+        {
+            if (!System.IO.File.Exists(sourcePath))
+            {
+                throw new FileNotFoundException(sourcePath);
+            }
+            // ManifestKey starts with a 4-byte little-endian protection class, followed by the
+            // wrapped key, e.g. 44 bytes give class plus a 40-byte wrapped key.
+            byte[] manifestKey = this.kb.ManifestKey;
+            iOSBackup.Manifest.Extension.FileExtension.FileTryDelete(targPath);
+            using (FileStream fileStream = System.IO.File.OpenRead(sourcePath))
+            {
+                using (FileStream fileStream2 = System.IO.File.Create(targPath))
+                {
+                    AES_CBC aES_CBC = null;
+                    if (manifestKey != null && this.kb != null)
+                    {
+                        int num = manifestKey.Length - 4;
+                        byte[] clskey = new byte[num];
+                        Array.Copy(manifestKey, 4, clskey, 0, num);
+                        byte[] cls = new byte[4];
+                        Array.Copy(manifestKey, 0, cls, 0, cls.Length);
+                        int cls_int = LittleEndianBitConverter.ToInt32(cls, 0);
+                        byte[] dKey = this.kb.UnwrapKeyForClass(cls_int, clskey);
+                        // If the key cannot be unwrapped, the target stays as an empty file and no
+                        // exception is raised.
+                        if (dKey == null || dKey.Length == 0)
+                        {
+                            return;
+                        }
+                        aES_CBC = new AES_CBC(dKey, AES_CBC.ZERO_IV);
+                    }
+                    byte[] array = null;
+                    while (true)
+                    {
+                        // The buffer is sized to the whole file, so the first read takes
+                        // everything and the second read returns 0 and ends the loop.
+                        byte[] array2 = new byte[fileStream.Length];
+                        int num2 = fileStream.Read(array2, 0, array2.Length);
+                        if (num2 <= 0)
+                        {
+                            break;
+                        }
+                        if (aES_CBC != null)
+                        {
+                            array = aES_CBC.DecryptCBC(array2, num2);
+                            array2 = array;
+                        }
+                        if (array2 != null && array2.Length != 0)
+                        {
+                            fileStream2.Write(array2, 0, array2.Length);
+                            fileStream2.Flush();
+                        }
+                    }
+                    // Removes padding: when the last byte n is below 17 and the last n bytes all
+                    // equal n, the file is cut by n, e.g. ending 04 04 04 04 loses 4 bytes.
+                    if (aES_CBC != null && array != null && array.Length != 0)
+                    {
+                        byte b = array[array.Length - 1];
+                        int num3 = (int)b;
+                        if (array.Length >= num3 + 1)
+                        {
+                            byte[] compArray = new byte[num3];
+                            Array.Copy(array, array.Length - num3, compArray, 0, num3);
+                            byte[] targtArray = new byte[num3];
+                            for (int i = 0; i < num3; i++)
+                            {
+                                targtArray[i] = b;
+                            }
+                            // Values from 17 up can't be padding for a 16-byte block, so the file
+                            // is left at full length.
+                            if (num3 < 17 && this.CompareBytes(compArray, targtArray))
+                            {
+                                fileStream2.SetLength((long)(array.Length - num3));
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Mirror of DecryptManifestDB with the same key layout; the output is not trimmed.
+        /// </summary>
+        public override void EncryptManifestDB(string sourcePath, string targPath)
+        {
+            byte[] manifestKey = this.kb.ManifestKey;
+            iOSBackup.Manifest.Extension.FileExtension.FileTryDelete(targPath);
+            using (FileStream fileStream = System.IO.File.OpenRead(sourcePath))
+            {
+                using (FileStream fileStream2 = System.IO.File.Create(targPath))
+                {
+                    AES_CBC aES_CBC = null;
+                    if (manifestKey != null && this.kb != null)
+                    {
+                        int num = manifestKey.Length - 4;
+                        byte[] clskey = new byte[num];
+                        Array.Copy(manifestKey, 4, clskey, 0, num);
+                        byte[] cls = new byte[4];
+                        Array.Copy(manifestKey, 0, cls, 0, cls.Length);
+                        int cls_int = LittleEndianBitConverter.ToInt32(cls, 0);
+                        byte[] dKey = this.kb.UnwrapKeyForClass(cls_int, clskey);
+                        if (dKey == null || dKey.Length == 0)
+                        {
+                            return;
+                        }
+                        aES_CBC = new AES_CBC(dKey, AES_CBC.ZERO_IV);
+                    }
+                    byte[] array = null;
+                    while (true)
+                    {
+                        byte[] array2 = new byte[fileStream.Length];
+                        int num2 = fileStream.Read(array2, 0, array2.Length);
+                        if (num2 <= 0)
+                        {
+                            break;
+                        }
+                        if (aES_CBC != null)
+                        {
+                            array = aES_CBC.EncryptCBC(array2, num2);
+                            array2 = array;
+                        }
+                        if (array2 != null && array2.Length != 0)
+                        {
+                            fileStream2.Write(array2, 0, array2.Length);
+                            fileStream2.Flush();
+                        }
+                    }
+                }
+            }
+        }
+
+        public override void DoDecription()
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// decrypt all file records
+        /// </summary>
+        public override void DoDecription(List<iOSBackup.Manifest.Model.MBFileRecord> FileRecords)
+        {
+            // Walks the records in order, raising a progress event after each one; a cancel stops
+            // before the next record, yet completion still fires.
+            Directory.CreateDirectory(targetDir);
+            currentFile = 0;
+            totalFiles = FileRecords.Count;
+            foreach (var record in FileRecords)
+            {
+                if (progressBreaked)
+                {
+                    System.Diagnostics.Trace.TraceInformation("Stop unlock backup files.");
+                    break;
+                }
+                DecryptSignleRecord(record, targetDir);
+                this.currentFile++;
+                OnProgressDetailEvent(currentFile, totalFiles);
+            }
+            OnProgressCompletedEvent();
+        }
+
+        public void DecryptSignleRecord(iOSBackup.Manifest.Model.MBFileRecord item, string targetDir)
+        {
+            string sourePath;
+            string targetPath;
+            // Newer layouts put each file under a subfolder named after the first two characters
+            // of its key, so the key needs at least two characters.
+            if (this.isOverTenVersion)
+            {
+                sourePath = Path.Combine(backupFileDir, item.key.Substring(0, 2), item.key);
+                targetPath = Path.Combine(targetDir, item.key.Substring(0, 2), item.key);
+                Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
+            }
+            else
+            {
+                sourePath = Path.Combine(backupFileDir, item.key);
+                targetPath = Path.Combine(targetDir, item.key);
+            }
+            // A missing source can be supplied by OnFileNotFound; if no existing path comes back,
+            // the record is skipped.
+            if (!System.IO.File.Exists(sourePath)) //source file not found
+            {
+                sourePath = OnFileNotFound(item.key);
+                if (string.IsNullOrEmpty(sourePath) || !System.IO.File.Exists(sourePath))
+                    return;
+            }
+
+            // An existing target is never overwritten, so running again skips files already
+            // extracted.
+            if (System.IO.File.Exists(targetPath))
+                return;
+
+            this.ExtractSingleFileTotargetFile(item, sourePath, targetPath);
+        }
+
+        public void ExtractSingleFileTotargetFile(iOSBackup.Manifest.Model.MBFileRecord record, string sourcePath, string targetPath)
+        {
+            if (!System.IO.File.Exists(sourcePath))
+                return;
+            bool flag = true;
+            try
+            {
+                using (FileStream input_stream = new FileStream(sourcePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                {
+                    using (FileStream fileStream = System.IO.File.Create(targetPath))
+                    {
+                        AES_CBC aES_CBC = null;
+                        if (record.Encryption_Key != null && this.kb != null)
+                        {
+                            // The first 4 bytes of Encryption_Key are dropped; the class used is
+                            // record.ProtectionClass.
+                            int num = record.Encryption_Key.Length - 4;
+                            byte[] clskey = new byte[num];
+                            Array.Copy(record.Encryption_Key, 4, clskey, 0, num);
+                            byte[] dKey = this.kb.UnwrapKeyForClass((int)record.ProtectionClass, clskey);
+                            if (dKey == null || dKey.Length == 0)
+                            {
+                                // This return leaves flag true, so the empty target is deleted by
+                                // the cleanup below.
+                                return;
+                            }
+                            aES_CBC = new AES_CBC(dKey, AES_CBC.ZERO_IV);
+                        }
+                        byte[] array = null;
+                        while (true)
+                        {
+                            byte[] array2 = new byte[input_stream.Length];
+                            int num2 = 0;
+                            try
+                            {
+                                // A read error counts as end of file, so whatever was written so
+                                // far is kept.
+                                num2 = input_stream.Read(array2, 0, array2.Length);
+                            }
+                            catch
+                            {
+                                num2 = 0;
+                            }
+                            if (num2 <= 0)
+                            {
+                                break;
+                            }
+                            if (aES_CBC != null)
+                            {
+                                array = aES_CBC.DecryptCBC(array2, num2);
+                                array2 = array;
+                            }
+                            if (array2 != null && array2.Length != 0)
+                            {
+                                fileStream.Write(array2, 0, array2.Length);
+                                fileStream.Flush();
+                            }
+                        }
+                        if (aES_CBC != null && array != null && array.Length != 0)
+                        {
+                            byte b = array[array.Length - 1];
+                            int num3 = (int)b;
+                            if (array.Length >= num3 + 1)
+                            {
+                                byte[] compArray = new byte[num3];
+                                System.Array.Copy(array, array.Length - num3, compArray, 0, num3);
+                                byte[] targtArray = new byte[num3];
+                                for (int i = 0; i < num3; i++)
+                                {
+                                    targtArray[i] = b;
+                                }
+                                if (num3 < 17 && this.CompareBytes(compArray, targtArray))
+                                {
+                                    fileStream.SetLength((long)(array.Length - num3));
+                                }
+                            }
+                        }
+                        // Reached only when the copy finishes; any exception leaves flag true and
+                        // the partial target is deleted.
+                        flag = false;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceInformation("Extract source path:" + sourcePath);
+                System.Diagnostics.Trace.TraceInformation("Extract target path:" + targetPath);
+                System.Diagnostics.Trace.TraceInformation("ExtractSingleFileTotargetFile file exception:" + ex.Message);
+            }
+            if (flag)
+                iOSBackup.Manifest.Extension.FileExtension.FileTryDelete(targetPath);
+        }
+
+        private void DecryptSignMediaFile(string sourcePath, string targetPath)
+        {
+            if (!System.IO.File.Exists(sourcePath))
+                return;
+            try
+            {
+                using (FileStream input_stream = new FileStream(sourcePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                {
+                    using (FileStream output_stream = System.IO.File.Create(targetPath))
+                    {
+                        AES_Tool aES_CBC = null;
+                        // Decrypts only with a 32-byte key; otherwise the bytes are copied
+                        // unchanged.
+                        if (keys != null && keys.Length == 32)
+                        {
+                            aES_CBC = new AES_Tool(keys, AES_Tool.ZERO_IV);
+                        }
+                        byte[] array = null;
+                        bool isContinue = false;
+                        while (true)
+                        {
+                            byte[] buffer = new byte[input_stream.Length];
+                            // Chunk size depends on file size: over 500 KB reads 500 KB, over 100
+                            // KB reads 200 KB, and anything else reads 20 KB.
+                            if (input_stream.Length > (long)(1024 * 500))
+                                buffer = new byte[1024 * 500];
+                            else if (input_stream.Length <= (long)(1024 * 500) && input_stream.Length > (long)(1024 * 100))
+                                buffer = new byte[1024 * 200];
+                            else if (input_stream.Length <= (long)(1024 * 100))
+                            {
+                                isContinue = true;
+                                buffer = new byte[1024 * 20];
+                            }
+                            int curLength = 0;
+                            try
+                            {
+                                curLength = input_stream.Read(buffer, 0, buffer.Length);
+                            }
+                            catch
+                            {
+                                curLength = 0;
+                            }
+                            if (curLength <= 0)
+                            {
+                                break;
+                            }
+                            if (aES_CBC != null)
+                            {
+                                array = aES_CBC.DecryptCBC(buffer, curLength);
+                                if (isContinue == true)
+                                {
+                                    buffer = array;
+                                }
+                                else
+                                    buffer = array;
+                            }
+                            if (buffer != null && buffer.Length != 0)
+                            {
+                                output_stream.Write(buffer, 0, buffer.Length);
+                                output_stream.Flush();
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceInformation("Extract source path:" + sourcePath);
+                System.Diagnostics.Trace.TraceInformation("Extract target path:" + targetPath);
+                System.Diagnostics.Trace.TraceInformation("ExtractSingleFileTotargetFile file exception:" + ex.Message);
+            }
+        }
+
+        private void CreateCompareKeys()
+        {
+            this.CompareFileKeys = new List<string>();
+        }
+
+        /// <summary>
+        /// Sets the flag that the record loop and the cache step check, and passes the cancel on to
+        /// the keybag.
+        /// </summary>
+        public void CancelProgress()
+        {
+            this.progressBreaked = true;
+            this.kb?.CancelProgress();
+        }
+
+    }
+}

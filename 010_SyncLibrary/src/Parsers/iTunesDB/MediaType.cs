@@ -1,0 +1,30 @@
+namespace SyncLibrary.Parsers.iTunesDB
+{
+	/// <summary>
+	/// Some values are sums of others. For example 6 = Video (2) + Podcast (4), and 96 = MusicVideo
+	/// (32) + TVShow (64).
+	/// </summary>
+	public enum MediaType
+	{
+		AudioAndVideo = 0,
+		Audio = 1,
+		Video = 2,
+		Podcast = 4,
+		VideoPodcast = 6,
+		Audiobook = 8,
+		MusicVideo = 32,
+		TVShow = 64,
+		TVAndMusic = 96,
+		Ringtone = 16384,
+		Books = 4194304,
+		iTunesUGroup = 2097152,
+		iTunesU = 2097153,
+		iTunesUVideo = 2097154,
+		PDFBooks = 8388608,
+		VoiceMemo = 1048577,
+		Photo = 1048578,
+		PhotoVideo = 1048579,
+		App = 1048580,
+		HomeVideo = 1024,
+	}
+}

@@ -1,0 +1,9 @@
+namespace SqliteDAO.Model
+{
+    /// <summary>
+    /// Holds no members yet.
+    /// </summary>
+    class ManifestFileRecord
+    {
+    }
+}
