@@ -192,7 +192,7 @@ namespace AndroidTransfer.View.WindowView {
 		private string CreateParameters() {
 			string guid = Guid.NewGuid().ToString("N");
 
-			string tempSetupFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Cyvevio Sync", "Setup");
+			string tempSetupFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "calriVio", "Setup");
 
 			CopyFile("UpdateHelper.exe", tempSetupFolder);
 			CopyFile("7z.exe", tempSetupFolder);
