@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -110,6 +111,8 @@ namespace UpdateHelper.Tests
             Assert.Contains("DwonloadProgress:100", lines);
             Assert.Contains("DwonloadComplete:True", lines);
             Assert.Contains("InstallStart:", lines);
+            string log = string.Join("\n", Directory.GetFiles(logs, "log-*.txt").Select(File.ReadAllText));
+            Assert.True(File.Exists(Path.Combine(install, "readme.txt")), log);
             Assert.Equal("new version", File.ReadAllText(Path.Combine(install, "readme.txt")));
             Assert.True(File.Exists(Path.Combine(install, "lang", "en.xml")));
             Assert.Equal("000", File.ReadAllText(Path.Combine(install, "setup.ini")).Trim());
