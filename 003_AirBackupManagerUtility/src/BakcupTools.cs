@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ToolsHelper.Backup;
-using ToolsHelper.Backup.AirBackup;
 
 namespace AirBackupManager.Utility
 {
@@ -418,6 +417,7 @@ namespace AirBackupManager.Utility
                                 name = dir.CreationTime.ToString("_yyyyMMddHHmmss");
                                 destDirName = targetPath + name + "_AirBackup";
                             }
+                            Directory.CreateDirectory(destDirName);
                             CopyFolder(bakDirPath, destDirName);
                             targetBackupPath = destDirName;
                         }

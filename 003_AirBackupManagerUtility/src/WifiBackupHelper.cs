@@ -2,12 +2,11 @@ using System;
 using System.Threading;
 using System.IO;
 using IPhoneConnector;
-using CalrivioPodLib.Parsers.Backup;
+using SyncLibrary.Parsers.Backup;
 using AirBackupManager.Manager;
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
 using ToolsHelper.Backup;
-using ToolsHelper.Backup.AirBackup;
 using System.Runtime;
 using System.Runtime.ExceptionServices;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ToolsHelper.Tool;
-using ToolsHelper.TwinsConverter;
 using ToolsHelper.BackupTools;
 using ToolsHelper.SysLog;
 using System.IO;

@@ -1,4 +1,5 @@
 using Android.Data.Message;
+using AdHttpCommLibrary.Communicate;
 using Android.Support.Utility;
 using Handy;
 using Handy.Extensions;
@@ -504,6 +505,11 @@ namespace Android.Data
             _uploadTask.Values.ToList().ForEach(I => I.PauseThread());
         }
 
+        public override void OnThreadResumed()
+        {
+            _uploadTask.Values.ToList().ForEach(I => I.ResumeThread());
+        }
+
         /// <summary>
         /// Passes the skip to every running upload, not only the one matching the handle.
         /// </summary>
@@ -524,7 +530,7 @@ namespace Android.Data
             {
                 var httpUrl = AdHttpRequestURLManager.getInstance().requestFileCopyURL.ExtFormat(this._requestIP);
                 var requestNetClientExtend = new Handy.Net.HttpReqNetClientExtend();
-                responseContent = requestNetClientExtend.RequestHttpData(httpUrl, 10 * 1000, "POST", Handy.Json.JsonConvert.SerializeObject(new HttpCopyModel() { source = spInDevice, target = tpInDevice }));
+                responseContent = requestNetClientExtend.RequestHttpData(httpUrl, 10 * 1000, "POST", Newtonsoft.Json.JsonConvert.SerializeObject(new HttpCopyModel() { source = spInDevice, target = tpInDevice }));
             }
             catch (Exception ex)
             {

@@ -5,22 +5,21 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Entity;
 using SyncLibrary.Exceptions;
 using SyncLibrary.Model;
 using SyncLibrary.Parsers;
 using SyncLibrary.Parsers.Artwork;
-using SyncLibrary.Parsers.Device;
 using SyncLibrary.Parsers.iTunesDB;
 using SyncLibrary.Parsers.Purchases;
-using SyncLibrary.Properties;
 using SyncLibrary.Transfer.Entity;
 using SyncLibrary.Transfer.Util;
 using SyncLibrary.Util;
-using ToolsBag.SysLog;
-using ToolsBag.Tool;
-using ToolsBag.RegisterInfo;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
+using ToolsHelper.RegisterInfo;
+using ToolsHelper.Plist;
 namespace SyncLibrary
 {
     public class LoadMediaLibrary
@@ -51,7 +50,7 @@ namespace SyncLibrary
 
         private IdGenerator _idGenerator;
 
-        private iPhone _iphone;
+        private IPhone _iphone;
 
         private MusicDatabase _mediadb;
 
@@ -95,7 +94,7 @@ namespace SyncLibrary
             set { this._idGenerator = value; }
         }
 
-        public iPhone Iphone
+        public IPhone Iphone
         {
             get { return this._iphone; }
             set { this._iphone = value; }
@@ -192,7 +191,7 @@ namespace SyncLibrary
         /// This only stores the device. The media database is loaded later, by LoadMediaData or by
         /// the first read of Tracks.
         /// </summary>
-        public void InitiDeviceLibrary(iPhone iphone)
+        public void InitiDeviceLibrary(IPhone iphone)
         {
             this._iphone = iphone;
         }
@@ -330,7 +329,7 @@ namespace SyncLibrary
                 //解析媒体库
                 if (this._iphone.ItemExists("/iTunes_Control/iTunes/iTunesCDB"))
                 {
-                    string currPhoneVerson = this._iphone.DeviceBaseInfo.ProductVersion;
+                    string currPhoneVerson = this._iphone.ProductVersion;
                     // The returned Version is thrown away. Only an exception from a version part
                     // that is not numeric has any effect here, and it is caught below as a damaged
                     // database.
@@ -502,7 +501,7 @@ namespace SyncLibrary
 
         #region Open And Close 
 
-        public bool CreateIOS5Service()
+        public unsafe bool CreateIOS5Service()
         {
             bool result = false;
             try
@@ -916,14 +915,14 @@ namespace SyncLibrary
         // 返回结果:
         //     The directory items
 
-        public List<FileInfoEntity> GetAllFiles(string fileName, iPhone currPhone)
+        public List<FileInfoEntity> GetAllFiles(string fileName, IPhone currPhone)
         {
             List<FileInfoEntity> fileList = null;
-            List<iDeviceFileInfo> iDeviceFiles = currPhone.GetItemsInDirectory(fileName, DirectoryItems.Files);
+            List<IPhoneFileInfo> iDeviceFiles = currPhone.GetItemsInDirectory(fileName, DirectoryItems.Files);
             if (iDeviceFiles != null && iDeviceFiles.Count > 0)
             {
                 fileList = new List<FileInfoEntity>();           
-                foreach (iDeviceFileInfo info in iDeviceFiles)
+                foreach (IPhoneFileInfo info in iDeviceFiles)
                 {
                     fileList.Add(new FileInfoEntity()
                     {
@@ -942,14 +941,14 @@ namespace SyncLibrary
         /// Like GetAllFiles, but only for directories. No size is filled in, and the result is null
         /// when there is none.
         /// </summary>
-        public List<FileInfoEntity> GetAllFolders(string fileName, iPhone currPhone)
+        public List<FileInfoEntity> GetAllFolders(string fileName, IPhone currPhone)
         {
             List<FileInfoEntity> folder = null;
-            List<iDeviceFileInfo> iDeviceFolders = currPhone.GetItemsInDirectory(fileName,DirectoryItems.Directories);
+            List<IPhoneFileInfo> iDeviceFolders = currPhone.GetItemsInDirectory(fileName,DirectoryItems.Folders);
             if (iDeviceFolders != null && iDeviceFolders.Count > 0)
             {
                 folder = new List<FileInfoEntity>(); 
-                foreach (iDeviceFileInfo info in iDeviceFolders)
+                foreach (IPhoneFileInfo info in iDeviceFolders)
                 {
                     folder.Add(new FileInfoEntity()
                     {

@@ -2,16 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DeviceConnector;
+using IPhoneConnector;
 using System.IO;
-using PhotoLibrary;
-using ToolsBag.SysLog;
+using ToolsHelper.SysLog;
 using SyncLibrary.Entity;
 using System.Data.SQLite;
 using System.Data;
 using System.Security.Cryptography;
 using SyncLibrary.Parsers.iTunesDB;
-using ToolsBag.Tool;
+using ToolsHelper.Tool;
 
 namespace SyncLibrary
 {
@@ -44,7 +43,7 @@ namespace SyncLibrary
         /// <summary>
         /// The _ipod
         /// </summary>
-        private iPhone _ipod;
+        private IPhone _ipod;
         private Dictionary<long, long> artworkDict = new Dictionary<long, long>();
         #endregion
 
@@ -53,7 +52,7 @@ namespace SyncLibrary
         /// Initializes a new instance of the <see cref="MediaLibraryDBHelper"/> class.
         /// </summary>
         /// <param name="ipod">The ipod.</param>
-        public MediaLibraryDBHelper(iPhone ipod)
+        public MediaLibraryDBHelper(IPhone ipod)
         {
             this._ipod = ipod;
             this.GetDeviceVersion();
@@ -407,18 +406,18 @@ select item_pid from item_store where sync_id =@sync_id))", this._libraryConnect
             // Returns null rather than an empty list when the folder has no files or cannot be
             // read, so callers must check for null.
             List<FileInfoEntity> FileList = null;
-            List<iDeviceFileInfo> items = this._ipod.GetItemsInDirectory(fileName, DirectoryItems.OnlyFiles);
+            List<IPhoneFileInfo> items = this._ipod.GetItemsInDirectory(fileName, DirectoryItems.Files);
             if (items != null && items.Count > 0)
             {
                 FileList = new List<FileInfoEntity>();
-                foreach (iDeviceFileInfo item in items)
+                foreach (IPhoneFileInfo item in items)
                 {
                     FileInfoEntity itemInfo = new FileInfoEntity()
                     {
                         FileName = item.Name,
                         FilePath = item.Path,
                         ByteLenth = item.Size,
-                        FileSize = item.Size.GetFileSizeString(),
+                        FileSize = Tools.GetFileSizeString(item.Size, 0),
                         LastEditedTime = item.LastEdited.ToString()
                     };
 

@@ -7,18 +7,17 @@ using System.Threading;
 using System.Drawing;
 using System.Drawing.Imaging;
 
-using ToolsBag.MediaInfo;
-using ToolsBag.RegisterInfo;
-using ToolsBag.Tool;
-using ToolsBag.SysLog;
+using ToolsHelper.MediaInfo;
+using ToolsHelper.RegisterInfo;
+using ToolsHelper.Tool;
+using ToolsHelper.SysLog;
 
-using DeviceConnector;
+using IPhoneConnector;
 
 using SyncLibrary.Converter;
 using SyncLibrary.Converter.DeviceConfig;
 using SyncLibrary.Converter.MediaEntity;
 using SyncLibrary.Parsers;
-using SyncLibrary.Parsers.Research;
 using SyncLibrary.Parsers.iTunesDB;
 using SyncLibrary.Parsers.Photo;
 using SyncLibrary.Model;
@@ -38,7 +37,7 @@ namespace SyncLibrary
 
         private MediaTypeDll MI;                                                    //读取媒体信息Dll包
 
-        private iPhone _ipod;                                                       //记录对应的设备信息
+        private IPhone _ipod;                                                       //记录对应的设备信息
 
         private ConfigPlist _configPlist;
 
@@ -177,7 +176,7 @@ namespace SyncLibrary
         /// 初始化准备数据
         /// </summary>
         /// <param name="nodes"></param>
-        public void InitPrepareData(Nodes nodes, iPhone ipod)
+        public void InitPrepareData(Nodes nodes, IPhone ipod)
         {
             this._nodes = nodes;
             this._ipod = ipod;
@@ -200,7 +199,7 @@ namespace SyncLibrary
 
         private void IsSupportHomeVideo()
         {
-            string productVersion = this._ipod.DeviceBaseInfo.ProductVersion;
+            string productVersion = this._ipod.ProductVersion;
             if (string.IsNullOrEmpty(productVersion))
             {
                 this._supportHomeVideo = true;

@@ -13,6 +13,7 @@ using ToolsHelper.Model;
 using ToolsHelper.SysLog;
 using ToolsHelper.Driver;
 using ToolsHelper.BackupTools;
+using Log = ToolsHelper.SysLog.LogMessager;
 
 namespace IPhoneConnector
 {
@@ -277,6 +278,10 @@ namespace IPhoneConnector
                 return _serialNumber;
             }
         }
+
+        private DeviceInfo _deviceInfo;
+
+        public DeviceInfo DeviceInfo { get { return _deviceInfo ?? (_deviceInfo = new DeviceInfo(this)); } }
 
         public Int64 ECID
         {
@@ -2513,6 +2518,7 @@ namespace IPhoneConnector
 
             if (ret == 0)
             {
+                _notificationsHandle = new IntPtr(notificationPort);
                 DeviceHandleEventSink = new DeviceEventSink(DeviceNotification2);
                 if (AppleMobileDeviceAPI.AMDListenForNotifications(notificationPort, DeviceHandleEventSink, IntPtr.Zero) != 0)
                 {

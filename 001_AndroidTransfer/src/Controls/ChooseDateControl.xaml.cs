@@ -1,5 +1,4 @@
-using AndroidTransfer.Common;
-using AndroidTransfer.Model.CalendarItemModel;
+using static AndroidTransfer.Model.CalendarItemModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using System;
 using System.Windows;

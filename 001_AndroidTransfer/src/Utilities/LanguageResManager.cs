@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using ToolsHelper.SysLog;
-using ToolsHelperView;
 
 namespace AndroidTransfer.Utilities
 {

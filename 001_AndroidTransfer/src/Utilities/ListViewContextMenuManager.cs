@@ -8,7 +8,6 @@ using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using ToolsHelper.SysLog;
-using ToolsHelperView;
 namespace AndroidTransfer.Utilities
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using AndroidTransfer.Model.TransferModel;
 using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.View.ViewControl;
 using AndroidTransfer.View.ViewControl.AndroidControl;
@@ -425,7 +424,7 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public void OpenSettingWindow(string tag)
         {
-            var windowView = new SettingViewWindow();
+            var windowView = new View.WindowView.Setting.SettingWindow();
             var windowViewModel = new SettingViewModel();
             windowView.DataContext = windowViewModel;
             ToolsHelperView.OpenTipsWindow(windowView, tag);

@@ -500,7 +500,7 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public DeviceRecoverDLL.RecoveryDevice.RecoveryFormat GetRecoveryFormatEnum(BackupDisplayNode scanDataType)
         {
-            DeviceRecoverDLL.RecoveryDevice.RecoveryFormat outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.Html;
+            DeviceRecoverDLL.RecoveryDevice.RecoveryFormat outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.HTML;
             if (this.ExportFormat == null || this.ExportFormat.Count == 0)
             {
                 this.InitRecoveryConfig();
@@ -513,19 +513,19 @@ namespace AndroidTransfer.Utilities
             switch (generate)
             {
                 case GenerateEnum.Html:
-                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.Html;
+                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.HTML;
                     break;
                 case GenerateEnum.Txt:
-                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.Txt;
+                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.TEXT;
                     break;
                 case GenerateEnum.PDF:
-                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.Pdf;
+                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.PDF;
                     break;
                 case GenerateEnum.Csv:
-                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.Csv;
+                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.CSV;
                     break;
                 case GenerateEnum.Vcf:
-                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.Vcf;
+                    outType = DeviceRecoverDLL.RecoveryDevice.RecoveryFormat.VCF;
                     break;
             }
             // Every call also copies the current export path into RecoveryCaches.

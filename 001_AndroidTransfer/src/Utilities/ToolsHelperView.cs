@@ -6,7 +6,6 @@ namespace AndroidTransfer.Utilities
     using AndroidTransfer.View.WindowView;
     using AndroidTransfer.ViewModel;
     using AndroidTransfer.ViewModel.WindowViewModel;
-    using CommonTools.Log;
     using iTunesAnalyze.Util;
     using CalrivioPodLib;
     using CalrivioPodLib.CommonEnum;
@@ -1063,7 +1062,7 @@ namespace AndroidTransfer.Utilities
         /// Returns "" when no patterns exist for the category. Otherwise the result has the form
         /// "Media Files(*.mp3;...)|*.mp3;...".
         /// </summary>
-        public static string GetMediaFilter(MenuItemCategory itemCategory, bool isSupportVideo)
+        public static string GetMediaFilter(this MenuItemCategory itemCategory, bool isSupportVideo = false)
         {
             CalrivioPodLib.CommonEnum.Nodes node = ConvertNodesEnumByName(itemCategory);
             string str = ToolsHelper.Tool.CommonTools.GetSupportFilterFile(node.ToString(), isSupportVideo);

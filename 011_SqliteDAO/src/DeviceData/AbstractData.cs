@@ -1,4 +1,3 @@
-using Encryptdl;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,7 +14,7 @@ using SqliteDAO.Utility;
 using System.Security.Cryptography;
 using ToolsHelper.BackupTools;
 using iOSBackup.Manifest.Model;
-using ToolsHelper.Crypto;
+using IPhoneConnector;
 using ToolsHelper.Plist;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
@@ -623,7 +622,7 @@ namespace SqliteDAO.DeviceData
             {
                 return casedFile;
             }
-            return MBFileRecordManager.GetInstance().ReadManifestDBNew(manifestPath);
+            return new iOSBackup.Manifest.ManifestDB(manifestPath).QueryRecords();
         }
 
         /// <summary>

@@ -1,8 +1,8 @@
 using System.Linq;
 using System.Data.SQLite;
 using System.IO;
-using ToolsBag.BackupTools;
-using ToolsBag.SysLog;
+using ToolsHelper.BackupTools;
+using ToolsHelper.SysLog;
 using System.Data.Common;
 using SqliteDAO.Utility;
 using SqliteDAO.DataType;

@@ -11,8 +11,8 @@ using SqliteDAO.DataType;
 using SqliteDAO.Interface;
 using SqliteDAO.Model;
 using SqliteDAO.Utility;
-using ToolsBag.BackupTools;
-using ToolsBag.SysLog;
+using ToolsHelper.BackupTools;
+using ToolsHelper.SysLog;
 using SqliteDAO.Model.AppDataModel;
 
 
@@ -752,7 +752,7 @@ namespace SqliteDAO.DeviceData
         /// Kik deleted sql ,sqlite 3.13 have not more judgement .
         /// </summary>
         /// <returns></returns>
-        public override bool QueryCareTableModel()
+        public bool QueryCareTableModel()
         {
             bool isFind = true;
             //ZtimeStamp,time

@@ -10,7 +10,6 @@ using SqliteDAO.Model;
 using System.IO;
 using System.Data;
 using ToolsHelper.Tool;
-using ToolsHelper.CallResult;
 
 namespace SqliteDAO.DeviceData
 {

@@ -8,8 +8,6 @@ using SqliteDAO.Model;
 using ToolsHelper.SysLog;
 using EncryptMgrDLL;
 using iOSBackup.Manifest.Model;
-using iOSBackup.MDB;
-using EncryptMgrDLL.Decryption;
 
 namespace SqliteDAO.DeviceData
 {

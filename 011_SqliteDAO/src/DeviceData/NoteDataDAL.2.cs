@@ -8,8 +8,6 @@ using SqliteDAO.Model;
 using SqliteDAO.Utility;
 using System.IO;
 using System.Collections;
-using ToolsHelper.Interface;
-using CaseExDataProvider.AnalysisComponent;
 using ToolsHelper.SysLog;
 using iOSBackup.Manifest.Model;
 using System.Data.Common;
@@ -19,7 +17,7 @@ namespace SqliteDAO.DeviceData
     /// <summary>
     /// 备忘录数据库
     /// </summary>
-    public class NoteDataDAL : AbstractData, IDataBase
+    public partial class NoteDataDAL : AbstractData, IDataBase
     {
         /// <summary>
         /// Reads notes, skipping trashed ones and ones still awaiting a cloud fetch, links

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
-using SqliteDAO.Entity;
 using SqliteDAO.Interface;
 using ToolsHelper.Tool;
 
 using System.Data.Common;
 
-using calriVioHelper;
-using calriVioHelper.ICloud;
-using calriVioHelper.iOSManager.FileOperation;
 using ToolsHelper.SysLog;
 
 namespace SqliteDAO.DeviceData

@@ -6,7 +6,6 @@ using System.Data;
 using ToolsHelper;
 using ToolsHelper.Tool;
 using SqliteDAO.Interface;
-using ToolsHelper.iOSTool;
 
 namespace SqliteDAO.DeviceData
 {
@@ -224,7 +223,7 @@ namespace SqliteDAO.DeviceData
         /// </summary>
         void Insert4PREVIEWIMAGESRecord(int attachId, int previewKey, SQLiteCommand targetCmd)
         {
-            SysLog.LogMessager.WriteInfo("----Step----:Merge  Z_4PREVIEWIMAGES table");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Merge  Z_4PREVIEWIMAGES table");
             targetCmd.CommandText = "insert into Z_4PREVIEWIMAGES (Z_4ATTACHMENTS, Z_5PREVIEWIMAGES)values(@Z_4ATTACHMENTS, @Z_5PREVIEWIMAGES)";            
             try
             {
@@ -234,7 +233,7 @@ namespace SqliteDAO.DeviceData
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo(ex.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo(ex.ToString());
             }      
         }
         /// <summary>
@@ -350,7 +349,7 @@ namespace SqliteDAO.DeviceData
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo("Insert ZICCLOUDSTATE Failed.Message:"+ex.Message);               
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Insert ZICCLOUDSTATE Failed.Message:"+ex.Message);               
             }
             return state;
         }
@@ -439,7 +438,7 @@ namespace SqliteDAO.DeviceData
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo("Insert ZICCLOUDSTATE Failed.Message:" + ex.Message);
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Insert ZICCLOUDSTATE Failed.Message:" + ex.Message);
             }
             return state;
         }

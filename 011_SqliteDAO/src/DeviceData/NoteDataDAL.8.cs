@@ -3,10 +3,6 @@ using System.Linq;
 using System.Data.SQLite;
 using ToolsHelper;
 using SqliteDAO.Interface;
-using SqliteDAO.share;
-using SqliteDAO.DeviceObject;
-using ToolsHelper.FileDataSeri;
-using SqliteDAO.DeviceBackup;
 using System.Data.Common;
 
 namespace SqliteDAO.DeviceData
@@ -51,7 +47,7 @@ namespace SqliteDAO.DeviceData
 
         private void Transfer12NOTESTable(SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
-            SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_12NOTES table");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_12NOTES table");
 
             // The join table is Z_11NOTES from version 10 on and Z_12NOTES before that. The same
             // split decides the SELECT and the INSERT below, so each side can have a different
@@ -129,7 +125,7 @@ namespace SqliteDAO.DeviceData
     
         private void Transfer4PREVIEWIMAGESTable(SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
-            SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_4PREVIEWIMAGES table");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_4PREVIEWIMAGES table");
 
             //Z_4PREVIEWIMAGES
             ClearTable(targetCmd, "Z_4PREVIEWIMAGES");
@@ -161,13 +157,13 @@ namespace SqliteDAO.DeviceData
             {
                 // Errors are logged and swallowed so that the following tables still copy. The
                 // uncommitted inserts are rolled back when the transaction is disposed.
-                SysLog.LogMessager.WriteInfo(ex.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo(ex.ToString());
             }
         }
 
         private void TransferMETADATATable(SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
-            SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_METADATA table");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_METADATA table");
             // The target table is emptied before the copy, outside the insert transaction.
             ClearTable(targetCmd, "Z_METADATA");
             sourceCmd.CommandText = "SELECT Z_VERSION, Z_UUID,Z_PLIST FROM Z_METADATA";
@@ -193,13 +189,13 @@ namespace SqliteDAO.DeviceData
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo(ex.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo(ex.ToString());
             }
         }
 
         private void TransferMODELCACHETable(SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
-            SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_MODELCACHE table");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone Note Z_MODELCACHE table");
             ClearTable(targetCmd, "Z_MODELCACHE");
             sourceCmd.CommandText = "SELECT Z_CONTENT FROM Z_MODELCACHE";
             targetCmd.CommandText = "insert into Z_MODELCACHE (Z_CONTENT)values(@Z_CONTENT)";
@@ -222,7 +218,7 @@ namespace SqliteDAO.DeviceData
 
         private void TransferZICAUTHORTable(SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
-            SysLog.LogMessager.WriteInfo("----Step----:Clone Note ZICAUTHOR table");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone Note ZICAUTHOR table");
             ClearTable(targetCmd, "ZICAUTHOR");
 
             // get target Z_ENT
@@ -260,13 +256,13 @@ namespace SqliteDAO.DeviceData
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo(ex.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo(ex.ToString());
             }
         }
 
         private void TransferZICCLOUDSTATETable(SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
-            SysLog.LogMessager.WriteInfo("----Step----:Clone Note ZICCLOUDSTATE table");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone Note ZICCLOUDSTATE table");
             ClearTable(targetCmd, "ZICCLOUDSTATE");
 
             // get target Z_ENT
@@ -382,7 +378,7 @@ namespace SqliteDAO.DeviceData
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo(ex.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo(ex.ToString());
             }
         }
     }

@@ -4,12 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Data.SQLite;
 using SqliteDAO.Interface;
-using SqliteDataModel.Entity;
 using System.Data.Common;
-using ToolsHelper.DBOperate;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
-using iPhoneTransfer.BLL;
 
 namespace SqliteDAO.DeviceData
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using SqliteDAO.Model;
-using SqliteDAO.Tool;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using DataDAL.Tool;
 using SqliteDAO.Interface;
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;

@@ -13,7 +13,7 @@ namespace SqliteDAO.MediatorPattern
         /// Handlers receive each contact judged missing or incomplete on the phone after the backup
         /// scan.
         /// </summary>
-        public delegate void CompareProgressHanlder(ContactModel contactItem);
+        public delegate void CompareProgressHanlder(ContactDALModel contactItem);
         public event CompareProgressHanlder CompareProgressEvent;
 
         ContactDataDAL _backupContactDAL = null;
@@ -27,8 +27,8 @@ namespace SqliteDAO.MediatorPattern
         }
 
         //get device all old data  second add new data
-        List<ContactModel> deviceContactList = new List<ContactModel>();
-        List<ContactModel> backupContactList = new List<ContactModel>();
+        List<ContactDALModel> deviceContactList = new List<ContactDALModel>();
+        List<ContactDALModel> backupContactList = new List<ContactDALModel>();
 
         /// <summary>
         /// analysis replace data
@@ -42,7 +42,7 @@ namespace SqliteDAO.MediatorPattern
             {
                 // The failure is only logged; with no phone contacts loaded, every backup contact
                 // is added whole.
-                ToolsBag.SysLog.LogMessager.WriteInfo("Query contact data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Query contact data, query backup data error.");
             }
 
             //add the device contact model to the list
@@ -53,7 +53,7 @@ namespace SqliteDAO.MediatorPattern
 
             if (_deviceContactDAL.AddContactItemList == null)
             {
-                _deviceContactDAL.AddContactItemList = new List<ContactModel>();
+                _deviceContactDAL.AddContactItemList = new List<ContactDALModel>();
             }
 
             // Backup contacts reach the compare one by one through this event while
@@ -62,19 +62,19 @@ namespace SqliteDAO.MediatorPattern
 
             if (!_backupContactDAL.QueryDataBaseData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare contact data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare contact data, query backup data error.");
             }
 
             if (!_backupContactDAL.QueryDataBaseDelData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare contact data, query backup delete data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare contact data, query backup delete data error.");
             }
 
             _backupContactDAL.AnalysisProgressEvent -= new ContactDataDAL.AnalysisProgressHanlder(_backupContactDAL_AnalysisProgressEvent);
 
             if (_deviceContactDAL.AddContactItemList != null && _deviceContactDAL.AddContactItemList.Count > 0)
             {
-                foreach (ContactModel item in _deviceContactDAL.AddContactItemList)
+                foreach (ContactDALModel item in _deviceContactDAL.AddContactItemList)
                 {
                     if (CompareProgressEvent != null)
                     {
@@ -87,7 +87,7 @@ namespace SqliteDAO.MediatorPattern
             return true;
         }
 
-        private void _backupContactDAL_AnalysisProgressEvent(ContactModel model)
+        private void _backupContactDAL_AnalysisProgressEvent(ContactDALModel model)
         {
             AddToDeviceCompareList(model);
         }
@@ -96,7 +96,7 @@ namespace SqliteDAO.MediatorPattern
         /// add device compare list
         /// </summary>
         /// <param name="item"></param>
-        private void AddToDeviceCompareList(ContactModel item)
+        private void AddToDeviceCompareList(ContactDALModel item)
         {
             if (deviceContactList.Count == 0)
             {
@@ -106,7 +106,7 @@ namespace SqliteDAO.MediatorPattern
             }
             else
             {
-                ContactModel contactModel = deviceContactList.Find(delegate(ContactModel d)
+                ContactDALModel contactModel = deviceContactList.Find(delegate(ContactDALModel d)
                 {
                     // Contacts are paired by name first, then their details are compared; the
                     // first phone contact with the name is the one used.
@@ -193,7 +193,7 @@ namespace SqliteDAO.MediatorPattern
 
             if (!_deviceContactDAL.QueryDataBaseData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("BackupAnalysisCompare contact data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("BackupAnalysisCompare contact data, query backup data error.");
             }
 
             if (_deviceContactDAL.ContactItemList!=null && _deviceContactDAL.ContactItemList.Count>0)
@@ -203,7 +203,7 @@ namespace SqliteDAO.MediatorPattern
 
             if (_deviceContactDAL.AddContactItemList==null)
             {
-                _deviceContactDAL.AddContactItemList = new List<ContactModel>();
+                _deviceContactDAL.AddContactItemList = new List<ContactDALModel>();
             }
 
             BackupAnalysisAdd();
@@ -218,7 +218,7 @@ namespace SqliteDAO.MediatorPattern
         {
             if (backupContactList.Count > 0)
             {
-                foreach (ContactModel item in backupContactList)
+                foreach (ContactDALModel item in backupContactList)
                 {
                     AddToDeviceCompareList(item);
                 }

@@ -55,12 +55,12 @@ namespace SqliteDAO.MediatorPattern
 
             if (!_backupNoteDal.QueryDataBaseData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare note data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare note data, query backup data error.");
             }
 
             if (!_backupNoteDal.QueryDataBaseDelData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare note data, query backup delete data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare note data, query backup delete data error.");
             }
 
             _backupNoteDal.AnalysisProgressEvent -= new NoteDataDAL.AnalysisProgressHanlder(backupNoteDal_AnalysisProgressEvent);

@@ -58,12 +58,12 @@ namespace SqliteDAO.MediatorPattern
 
             if (!_backupReminderDal.QueryDataBaseData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare reminder data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare reminder data, query backup data error.");
             }
 
             if (!_backupReminderDal.QueryDataBaseDelData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare reminder data, query backup delete data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare reminder data, query backup delete data error.");
             }
 
             _backupReminderDal.AnalysisProgressEvent -= new ReminderDataDAL.AnalysisProgressHanlder(backupCalendarDal_AnalysisProgressEvent);

@@ -43,7 +43,7 @@ namespace SqliteDAO.MediatorPattern
             {
                 // A failed query is only logged; the compare goes on, and with no phone messages
                 // loaded every backup conversation is treated as new.
-                ToolsBag.SysLog.LogMessager.WriteInfo("Query sms data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Query sms data, query backup data error.");
             }
 
             //add current device's sms list
@@ -69,13 +69,13 @@ namespace SqliteDAO.MediatorPattern
             //query backup sms data
             if (!_backupSMSDal.QueryDataBaseData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare sms data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare sms data, query backup data error.");
             }
 
             //query backup deleted sms data
             if (!_backupSMSDal.QueryDataBaseDelData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare sms data, query backup delete data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare sms data, query backup delete data error.");
             }
 
             // The backup side needs the same name matching, or its ContactName values would never
@@ -199,7 +199,7 @@ namespace SqliteDAO.MediatorPattern
             //query device's sms data
             if (!_deviceSMSDal.QueryDataBaseData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("BackupAnalysisCompare sms data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("BackupAnalysisCompare sms data, query backup data error.");
             }
 
             //add current device's sms list

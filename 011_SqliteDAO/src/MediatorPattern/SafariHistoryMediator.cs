@@ -58,12 +58,12 @@ namespace SqliteDAO.MediatorPattern
 
             if (!_backupSafariHistoryDal.QueryDataBaseData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare bookmark data, query backup data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare bookmark data, query backup data error.");
             }
 
             if (!_backupSafariHistoryDal.QueryDataBaseDelData())
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("Compare bookmark data, query backup delete data error.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Compare bookmark data, query backup delete data error.");
             }
 
             _backupSafariHistoryDal.AnalysisProgressEvent -= new SafariHistoryDataDAL.AnalysisProgressHanlder(backupSafariHistoryDal_AnalysisProgressEvent);

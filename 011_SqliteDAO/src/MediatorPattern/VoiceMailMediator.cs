@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
-using ToolsBag.SysLog;
+using ToolsHelper.SysLog;
 
 namespace SqliteDAO.MediatorPattern
 {

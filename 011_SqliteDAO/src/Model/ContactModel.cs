@@ -1,4 +1,3 @@
-using SqliteDAO.ToolsHelper.Map;
 using System;
 using System.Collections.Generic;
 

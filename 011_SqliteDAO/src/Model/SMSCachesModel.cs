@@ -1,4 +1,3 @@
-using SqliteDAO.ToolsHelper.Map;
 using System;
 
 namespace SqliteDAO.Model

@@ -24,6 +24,31 @@ namespace SqliteDAO.Utility
 
         #region Extract Common Method
         /// <summary>
+        /// Milliseconds since 1970 of a time given in seconds since 1970.
+        /// </summary>
+        public static long GetMiliTimeFromStamp1970(double timestamp)
+        {
+            return (long)(timestamp * 1000);
+        }
+
+        /// <summary>
+        /// Milliseconds since 1970 of a time given in seconds since 2001 (978307200 s apart).
+        /// </summary>
+        public static long GetMiliFromTimeStamp2001To1970(double timestamp)
+        {
+            return (long)((timestamp + 978307200) * 1000);
+        }
+
+        /// <summary>
+        /// The column as a double, 0 when it is NULL or not a number.
+        /// </summary>
+        public static double GetDoubleValue(this SQLiteDataReader reader, string column)
+        {
+            double value;
+            return double.TryParse(Convert.ToString(reader[column], CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
+        /// <summary>
         /// 得到13位TimeStamp时间
         /// </summary>
         /// <param name="timestamp">The timestamp.</param>

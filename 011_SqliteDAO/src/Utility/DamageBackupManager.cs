@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ToolsBag.SysLog;
-using ToolsBag.Tool;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
 
 namespace SqliteDAO.Utility
 {
@@ -193,8 +193,8 @@ namespace SqliteDAO.Utility
                         // skipped.
                         if (m.OpenMediaFile(finfo)) {
                             //video
-                            vInfo = m.GetImageProperty(ToolsBag.MediaInfo.StreamKind.Visual, "Format");
-                            fInfo = m.GetImageProperty(ToolsBag.MediaInfo.StreamKind.General, "Format");
+                            vInfo = m.GetImageProperty(ToolsHelper.MediaInfo.StreamKind.Visual, "Format");
+                            fInfo = m.GetImageProperty(ToolsHelper.MediaInfo.StreamKind.General, "Format");
                         }
                         // General Format is required; a file with no container format is never
                         // classified.

@@ -1,7 +1,6 @@
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.BrowserTool;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using CloudModernUI.Effects;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
 using AndroidTransfer.Utilities;
-using CloudModernUI.Effects;
 using System;
 using System.Linq;
 using System.Windows;

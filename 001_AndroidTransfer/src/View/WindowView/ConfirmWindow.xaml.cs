@@ -1,6 +1,5 @@
 using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using CloudModernUI.Effects;
 using System;
 using System.Linq;
 using System.Windows;

@@ -13,7 +13,6 @@ using CalrivioPodLib;
 using CalrivioPodLib.CPod;
 
 using CalrivioSoftUpdateCSharp;
-using ToolsHelper = AndroidTransfer.Utilities.ToolsHelper;
 using static AndroidTransfer.Utilities.AgentHelper;
 using AndroidTransfer.View.ViewControl.AndroidControl;
 using AndroidTransfer.View.ViewControl.AndroidMover;

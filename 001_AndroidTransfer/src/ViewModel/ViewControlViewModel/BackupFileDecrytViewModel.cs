@@ -8,7 +8,7 @@ using AndroidTransfer.Model.BackupModel;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.ViewControl.AndroidControl.BackupListControl;
 using CommonModelLibrary.AbstractModel;
-using IBackupLibrary.Decription;
+using calriVio.Core.BackupDecryption;
 using IBackupLibrary.Tools;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;

@@ -1,4 +1,4 @@
-using iOSBackup.DES;
+using ToolsHelper.AESManager;
 using iOSBackup.Manifest.Extension;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,6 @@
 using iOSBackup.DES;
 using iOSBackup.Manifest.Extension;
-using PList;
+using ToolsHelper.Plist;
 
 namespace iOSBackup.Manifest
 {

@@ -14,7 +14,7 @@ namespace iOSBackup.Manifest
 	using iOSBackup.Manifest.Extension;
 	using iOSBackup.Manifest.FileByteBuilder;
 	using iOSBackup.Manifest.Model;
-	using Util;
+	using ToolsHelper.Plist;
 
 	public class ManifestDB
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DeviceConnector;
-using ToolsBag;
+using IPhoneConnector;
+using ToolsHelper;
 using System.IO;
-using ToolsBag.Plist;
-using ToolsBag.SysLog;
+using ToolsHelper.Plist;
+using ToolsHelper.SysLog;
 using SyncLibrary.Converter.MediaEntity;
 
 namespace SyncLibrary.Converter.DeviceConfig
@@ -16,7 +16,7 @@ namespace SyncLibrary.Converter.DeviceConfig
 	/// </summary>
 	public class ConfigPlist
 	{
-		private iPhone ipod;
+		private IPhone ipod;
 
 		/// <summary>
 		/// ParseConfigFile looks up the same outer key that CreateConfigFile writes, so the two
@@ -74,7 +74,7 @@ namespace SyncLibrary.Converter.DeviceConfig
 		private bool _audioNoConvert = false;
 		private QualityTypeEnum _quality = QualityTypeEnum.HighQuality;
 
-		public ConfigPlist(iPhone pod)
+		public ConfigPlist(IPhone pod)
 		{
 			ipod = pod;
 			if (ipod != null)
@@ -91,7 +91,7 @@ namespace SyncLibrary.Converter.DeviceConfig
 
 				// The local temp file is the staging copy both for reading the device file and for
 				// writing it.
-				configLocalPath = Path.Combine(Tool.Tools.GetTempPath(), DeviceConfigPath);
+				configLocalPath = Path.Combine(ToolsHelper.Tool.Tools.GetTempPath(), DeviceConfigPath);
 				if (!Directory.Exists(configLocalPath))
 				{
 					Directory.CreateDirectory(configLocalPath);

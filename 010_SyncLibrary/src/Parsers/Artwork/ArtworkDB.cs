@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Entity;
 using SyncLibrary.Exceptions;
 using SyncLibrary.Parsers.iTunesDB;
 using SyncLibrary.Util;
-using ToolsBag.Tool;
-using SysLog = ToolsBag.SysLog;
+using ToolsHelper.Tool;
+using SysLog = ToolsHelper.SysLog;
 
 namespace SyncLibrary.Parsers.Artwork
 {
@@ -17,13 +17,13 @@ namespace SyncLibrary.Parsers.Artwork
     public class ArtworkDB
     {
         private bool _isDirty;
-        private iPhone _iPod;
+        private IPhone _iPod;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ArtworkDB"/> class.
         /// </summary>
         /// <param name="iPod">The i pod.</param>
-        public ArtworkDB(iPhone iPod)
+        public ArtworkDB(IPhone iPod)
         {
             _iPod = iPod;           
         }
@@ -226,7 +226,7 @@ namespace SyncLibrary.Parsers.Artwork
             _header = parent;
         }
 
-        internal override void Read(iPhone iPod, BinaryReader reader)
+        internal override void Read(IPhone iPod, BinaryReader reader)
         {
             base.Read(iPod, reader);
 

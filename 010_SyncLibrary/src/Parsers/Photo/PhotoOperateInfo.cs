@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 using System.Linq;
-using ToolsBag.SysLog;
+using ToolsHelper.SysLog;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 
 namespace SyncLibrary.Parsers.Photo

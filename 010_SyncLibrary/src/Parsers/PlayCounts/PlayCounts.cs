@@ -1,10 +1,11 @@
-using ToolsBag.IOHelper;
-using ToolsBag.SysLog;
+using ToolsHelper.SysLog;
 using SyncLibrary.Parsers.PlayCounts.Sqlite;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Exceptions;
-using ToolsBag.Tool;
+using ToolsHelper.Tool;
 using SyncLibrary.Parsers.ITunesDBLib;
+using SyncLibrary.Parsers.iTunesDB;
+using SyncLibrary.DataTypes;
 namespace SyncLibrary.Parsers.PlayCounts
 {
     /// <summary>
@@ -24,6 +25,20 @@ namespace SyncLibrary.Parsers.PlayCounts
         MusicDatabase _iTunesDB;
         public PlayCounts(MusicDatabase iTunesDB)
         {            
+            _iTunesDB = iTunesDB;
+            string localPath = iTunesDB.CopyFromDevice(DevicePath);
+            if (localPath != null)
+            {
+                _header = Header.Read(localPath);
+            }
+        }
+
+        internal const string DevicePath = "/iTunes_Control/iTunes/Play Counts";
+
+        internal PlayCounts(MusicDatabase iTunesDB, Header header)
+        {
+            _iTunesDB = iTunesDB;
+            _header = header;
         }
 
         /// <summary>
@@ -34,6 +49,22 @@ namespace SyncLibrary.Parsers.PlayCounts
             // at once and leaves the device database unchanged.
             if (_header == null)
                 return;
+            // Record i belongs to the i-th track of the database. Plays add up, the later play
+            // date wins, and a rating of -1 (none in the file) keeps the track's own.
+            for (int i = 0; i < _header.Entries.Count && i < _iTunesDB.TracksList.Count; i++)
+            {
+                Entry entry = _header.Entries[i];
+                iTunesDB.Track track = _iTunesDB.TracksList.BindingList[i];
+                track.PlayCount += entry.PlayCount;
+                if (entry.DateLastPlayed > track.DateLastPlayed.DateTime)
+                {
+                    track.DateLastPlayed = new IPodDateTime(entry.DateLastPlayed);
+                }
+                if (entry.Rating >= 0)
+                {
+                    track.Rating = new IPodRating(entry.Rating);
+                }
+            }
         }
     }
 }

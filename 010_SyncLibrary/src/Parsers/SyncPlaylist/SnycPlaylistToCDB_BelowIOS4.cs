@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Parsers.iTunesDB;
-using ToolsBag.Plist;
-using ToolsBag.SysLog;
-using ToolsBag.Tool;
+using ToolsHelper.Plist;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
 
 namespace SyncLibrary.Parsers.SyncPlaylist
 {
@@ -15,10 +15,10 @@ namespace SyncLibrary.Parsers.SyncPlaylist
     /// </summary>
     class SnycPlaylistToCDB_BelowIOS4: ISyncPlaylistToCDB
     {
-        protected iPhone _iPod;
+        protected IPhone _iPod;
         protected List<string> filePaths = new List<string>();
 
-        public SnycPlaylistToCDB_BelowIOS4(iPhone iPod)
+        public SnycPlaylistToCDB_BelowIOS4(IPhone iPod)
         {
             _iPod = iPod;
         }
@@ -28,10 +28,10 @@ namespace SyncLibrary.Parsers.SyncPlaylist
         {
             if (null != _iPod)
             {
-                List<iDeviceFileInfo> iDevicePlaylist = _iPod.GetItemsInDirectory("/iTunes_Control/iTunes/", DirectoryItems.InFiles);
+                List<IPhoneFileInfo> iDevicePlaylist = _iPod.GetItemsInDirectory("/iTunes_Control/iTunes/", DirectoryItems.Files);
                 if (null != iDevicePlaylist)
                 {
-                    foreach (iDeviceFileInfo file in iDevicePlaylist)
+                    foreach (IPhoneFileInfo file in iDevicePlaylist)
                     {
                         if (file.Name.StartsWith("OnTheGoPlaylist_") && file.Name.LastIndexOf("cig") < 0)
                         {

@@ -1,5 +1,5 @@
 using System;
-using DeviceConnector;
+using IPhoneConnector;
 
 namespace SyncLibrary.Parsers.SyncPlaylist
 {
@@ -9,7 +9,7 @@ namespace SyncLibrary.Parsers.SyncPlaylist
         /// AirSync is checked before the iOS version, so an AirSync device always gets the
         /// AboveIOS5 syncer. A null device or a non-iOS device yields null.
         /// </summary>
-        public static ISyncPlaylistToCDB GetSyncInstance(iPhone _iPod)
+        public static ISyncPlaylistToCDB GetSyncInstance(IPhone _iPod)
         {
             if (null != _iPod) {
                 if (_iPod.DeviceInfo.IsAirSync)

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Parsers.iTunesDB;
-using ToolsBag.Plist;
-using ToolsBag.SysLog;
-using ToolsBag.Tool;
+using ToolsHelper.Plist;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
 
 namespace SyncLibrary.Parsers.SyncPlaylist
 {
@@ -15,10 +15,10 @@ namespace SyncLibrary.Parsers.SyncPlaylist
     /// </summary>
     class SyncPlaylistToCDB_AboveIOS5: ISyncPlaylistToCDB
     {
-        protected iPhone _iPod;
+        protected IPhone _iPod;
         protected List<string> filePaths = new List<string>();
 
-        public SyncPlaylistToCDB_AboveIOS5(iPhone iPod)
+        public SyncPlaylistToCDB_AboveIOS5(IPhone iPod)
         {
             _iPod = iPod;
         }
@@ -37,10 +37,10 @@ namespace SyncLibrary.Parsers.SyncPlaylist
                 LogMessager.WriteInfo("Sync File is exist，get information from iTunes");
                 // Names holding "cig" anywhere are skipped. That leaves out the companion ".cig"
                 // files, which CleanUp removes separately.
-                List<iDeviceFileInfo> iDevicePlaylist = _iPod.GetItemsInDirectory("iTunes_Control/iTunes/", DirectoryItems.InFiles);
+                List<IPhoneFileInfo> iDevicePlaylist = _iPod.GetItemsInDirectory("iTunes_Control/iTunes/", DirectoryItems.Files);
                 if (null != iDevicePlaylist)
                 {
-                    foreach (iDeviceFileInfo file in iDevicePlaylist)
+                    foreach (IPhoneFileInfo file in iDevicePlaylist)
                     {
                         if (file.Name.StartsWith("Playlist_") && file.Name.LastIndexOf("cig") < 0)
                         {

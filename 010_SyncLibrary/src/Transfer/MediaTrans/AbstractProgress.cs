@@ -6,7 +6,7 @@ using System.Timers;
 using System.Threading;
 using SyncLibrary.Parsers.iTunesDB;
 using System.IO;
-using DeviceConnector;
+using IPhoneConnector;
 
 namespace SyncLibrary.Transfer.MediaTrans
 {
@@ -30,7 +30,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         /// <summary>
         /// Current operate pod instance
         /// </summary>
-        public iPhone currPod = null;
+        public IPhone currPod = null;
 
         /// <summary>
         /// Mark current devide and Source Identify
@@ -124,7 +124,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         public delegate void SyncCigErrorMsgHandler(int errorCode);
 
         // Input pass code message handler
-        public delegate void InputPassCodeMessageHandler(iPhone ipod);
+        public delegate void InputPassCodeMessageHandler(IPhone ipod);
 
         /// <summary>
         /// Total progress message handler
@@ -527,7 +527,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         }
 
         // On pass code event
-        protected virtual void OnInputPassCodeMessageEvent(iPhone ipod)
+        protected virtual void OnInputPassCodeMessageEvent(IPhone ipod)
         {
             if (InputPassCodeMessageEvent != null) InputPassCodeMessageEvent(ipod);
         }
@@ -737,22 +737,22 @@ namespace SyncLibrary.Transfer.MediaTrans
                     // EndSync can run twice on this path. EndSync must therefore tolerate repeated
                     // calls.
                     this.EndSync();
-                    ToolsBag.SysLog.LogMessager.WriteDebug("Prepare Data is Error. " +
+                    ToolsHelper.SysLog.LogMessager.WriteDebug("Prepare Data is Error. " +
                         "StackTrace: AbstractProgress.");
                 }
             }
-            catch (SyncLibrary.Exceptions.BaseCalrivioTransLibException ex)
+            catch (Exceptions.BaseCalrivioTransLibException ex)
             {
                 // Library exceptions and all other exceptions are handled the same way, by logging
                 // at info level and ending the sync.
-                ToolsBag.SysLog.LogMessager.WriteInfo(string.Format(
+                ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format(
                            "StackTrace:{0}---Message:{1}",
                            ex.StackTrace, ex.Message));
                 this.EndSync();
             }
             catch (Exception ex)
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo(string.Format(
+                ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format(
                     "StackTrace:{0}---Message:{1}",
                     ex.StackTrace, ex.Message));
                 this.EndSync();

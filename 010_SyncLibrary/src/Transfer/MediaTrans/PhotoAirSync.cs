@@ -7,12 +7,12 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 using SyncLibrary.Transfer.Entity;
 using SyncLibrary.Transfer.Util.Photo;
-using ToolsBag.SysLog;
-using ToolsBag.Tool;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
 
 namespace SyncLibrary.Transfer.MediaTrans
 {
@@ -59,7 +59,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         private bool _isTransfer = false;
         private SyncPhotoPlistBuilder _plistBuilder;
         private SyncDataEntity syncDataItem = null;
-        private iPhone currPod;
+        private IPhone currPod;
         private List<PhotoModel> _syncPhotos = new List<PhotoModel>();
         private SyncCtrType CtrType;
 
@@ -77,7 +77,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         /// 数据处理方法
         /// </summary>
         /// <param name="ipod"></param>
-        public PhotoAirSync(iPhone ipod, SyncCtrType ctrType)
+        public PhotoAirSync(IPhone ipod, SyncCtrType ctrType)
         {
             currPod = ipod;
             CtrType = ctrType;

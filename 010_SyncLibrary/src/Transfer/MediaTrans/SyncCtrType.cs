@@ -12,5 +12,11 @@ namespace SyncLibrary.Transfer.MediaTrans
 		DelFile = 1,
 		Other = 2,
 		Refresh = 3,
+		Add = 5,
+		Modify = 6,
+		Delete = 7,
+		PhotoStreamReady = 8,
+		PhotoStreamList = 9,
+		Manual = 10,
 	}
 }

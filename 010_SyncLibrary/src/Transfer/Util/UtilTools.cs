@@ -4,9 +4,10 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using SyncLibrary.Transfer.Entity;
-using ToolsBag;
+using ToolsHelper;
 using SyncLibrary.Parsers;
-using ToolsBag.MediaInfo;
+using iTunesDB = SyncLibrary.Parsers.iTunesDB;
+using ToolsHelper.MediaInfo;
 
 namespace SyncLibrary.Transfer.Util
 {
@@ -594,20 +595,20 @@ namespace SyncLibrary.Transfer.Util
         public static string GetServiceAddress(int addressCount)
         {
             string url = "";
-            if (RegisterInfo.SoftwareInfo.CalrivioConfigList != null && RegisterInfo.SoftwareInfo.CalrivioConfigList.Count>0)
+            if (ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigList != null && ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigList.Count>0)
             {
-                if (addressCount == RegisterInfo.SoftwareInfo.CalrivioConfigList.Count)
+                if (addressCount == ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigList.Count)
                 {
                     url = "";
                 }
                 else
                 {
-                    url = RegisterInfo.SoftwareInfo.CalrivioConfigList[addressCount];
+                    url = ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigList[addressCount];
                 }
             }
             else
             {
-                SysLog.LogMessager.WriteInfo("Calrivio Config Path List Is Null.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Calrivio Config Path List Is Null.");
             }
 
             if (!string.IsNullOrEmpty(url))
@@ -623,7 +624,7 @@ namespace SyncLibrary.Transfer.Util
             {
                 // An empty list, an index equal to the count, or an empty entry all lead to the
                 // default path.
-                url = RegisterInfo.SoftwareInfo.DefCigPath;
+                url = ToolsHelper.RegisterInfo.SoftwareInfo.DefCigPath;
             }
 
             return url;

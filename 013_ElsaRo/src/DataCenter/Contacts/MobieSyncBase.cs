@@ -1,9 +1,9 @@
-using DeviceConnector;
+using IPhoneConnector;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ToolsBag.Plist;
-using ToolsBag.SysLog;
+using ToolsHelper.Plist;
+using ToolsHelper.SysLog;
 using System.Text;
 using System.Threading;
 
@@ -19,7 +19,7 @@ namespace ElsaRo.DataCenter.Contacts
         /// <summary>
         /// iOS设备类
         /// </summary>
-        private iPhone iphone;
+        private IPhone iphone;
         public MobileSyncService mobieSync;
 
         private object lockMsg = new object();
@@ -30,7 +30,7 @@ namespace ElsaRo.DataCenter.Contacts
         /// 构造函数
         /// </summary>
         /// <param name="iPhone"></param>
-        public MobieSyncBase(iPhone iPhone)
+        public MobieSyncBase(IPhone iPhone)
         {
             this.iphone = iPhone;
         }

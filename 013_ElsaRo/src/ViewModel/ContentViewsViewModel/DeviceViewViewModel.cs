@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IBackupLibrary;
-using DeviceConnector;
+using IPhoneConnector;
 using ElsaRo.Utilities;
 using System.Windows;
 using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using ToolsBag;
+using ToolsHelper;
 using System.IO;
 using ElsaRo.View.ContentViews;
 using System.Windows.Media.Imaging;
@@ -26,7 +26,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
     {
         #region
         public RecoverFromTypeEnum recoverFormType = RecoverFromTypeEnum.None;
-        private iPhone iphone = null;
+        private IPhone iphone = null;
         private BitmapImage _deviceImage;
         private string _connectText;
         private Visibility _deviceViewContentVisibility = Visibility.Collapsed;
@@ -198,7 +198,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
 
         #region 构造函数
 
-        public DeviceViewViewModel(iPhone _iphone)
+        public DeviceViewViewModel(IPhone _iphone)
         {
             MainWindowManager windowManager = MainWindowManager.getInstence();
             windowManager.DeviceViewViewModel = this;
@@ -221,7 +221,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
         /// </summary>
         /// <param name="_iphone"></param>
         /// <param name="IsCompare"></param>
-        public DeviceViewViewModel(iPhone _iphone, bool IsCompare)
+        public DeviceViewViewModel(IPhone _iphone, bool IsCompare)
         {
             MainWindowManager windowManager = MainWindowManager.getInstence();
             windowManager.DeviceViewViewModel = this;
@@ -642,7 +642,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
             {
                 case DeviceConnectEnum.Normal:
                     {
-                        iPhone phone = _iphone as iPhone;
+                        IPhone phone = _iphone as IPhone;
                         // The phone is matched by serial number so that unplugging another device
                         // does not clear the current one. phone is cast without a null check and
                         // is assumed to be an iPhone.
@@ -711,7 +711,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
                         //如果设备连接之前就已经存在则不执行此方法
                         if (obj != null)
                         {
-                            iphone = obj as iPhone;
+                            iphone = obj as IPhone;
                         }
 
                         SwitchDeviceImage();

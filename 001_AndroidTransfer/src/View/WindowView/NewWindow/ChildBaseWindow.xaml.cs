@@ -45,6 +45,15 @@ namespace AndroidTransfer.View.WindowView.NewWindow
         {
             this.Close();
         }
+        /// <summary>
+        /// The control the window shows under its close bar.
+        /// </summary>
+        public FrameworkElement ControlContent
+        {
+            get { return P_ControlContent.Content as FrameworkElement; }
+            set { P_ControlContent.Content = value; }
+        }
+
         public void SetCloseBtnIsVisible(Visibility visible)
         {
             Close_Btn.Visibility = visible;

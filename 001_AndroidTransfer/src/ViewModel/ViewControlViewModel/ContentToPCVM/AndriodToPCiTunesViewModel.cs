@@ -13,7 +13,6 @@ using AndroidTransfer.View.ViewControl.AndroidControl.TransferToiOSControl;
 using AndroidTransfer.View.ViewControl.AllToiTunesPC;
 using AndroidTransfer.View.ViewControl.MergeClone;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using CommonTools.GoogleAnalysis;
 using calriVioTools.Core.Utility;
 using CalrivioPodLib;
 

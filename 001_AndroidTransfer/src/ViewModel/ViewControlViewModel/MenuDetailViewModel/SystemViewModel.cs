@@ -599,7 +599,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
                    }
                    else
                    {
-                       if (FileInfo.Type != IPhoneConnector.FileType.Directory)
+                       if (FileInfo.Type != IPhoneConnector.FileType.Folder)
                        {
                            // Entries that are neither files nor directories are skipped. This
                            // return leaves only the lambda, and the loop continues.

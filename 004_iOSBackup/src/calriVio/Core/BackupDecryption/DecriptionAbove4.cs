@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics;
-using iOSBackup.DES.Uti;
+using ToolsHelper.BackupTools;
 using iOSBackup.DES;
 using iOSBackup.Manifest;
 using iOSBackup.Manifest.Util;
@@ -26,7 +26,7 @@ namespace calriVio.Core.BackupDecryption
         {
             this.backupFileDir = backupDirPath;
             string path = Path.Combine(backupFileDir, "Manifest.plist");
-            manifestDic = (Dictionary<string, object>)iOSBackup.Manifest.Util.PListReadWrite.readPlist(path);
+            manifestDic = (Dictionary<string, object>)ToolsHelper.Plist.PListReadWrite.readPlist(path);
             if (manifestDic == null)
                 throw new NullReferenceException("manifestDic");
             kb = new Keybag(manifestDic);
@@ -279,6 +279,17 @@ namespace calriVio.Core.BackupDecryption
                 return;
 
             this.ExtractSingleFileTotargetFile(item, sourePath, targetPath);
+        }
+
+        /// <summary>
+        /// Decrypts one file of the backup to targetPath; an existing target is replaced only with
+        /// isCover.
+        /// </summary>
+        public void DecryptSingleFile(iOSBackup.Manifest.Model.MBFileRecord record, string sourcePath, string targetPath, bool isCover)
+        {
+            if (!isCover && System.IO.File.Exists(targetPath))
+                return;
+            this.ExtractSingleFileTotargetFile(record, sourcePath, targetPath);
         }
 
         public void ExtractSingleFileTotargetFile(iOSBackup.Manifest.Model.MBFileRecord record, string sourcePath, string targetPath)

@@ -6,9 +6,9 @@ using System.Security.Cryptography;
 
 using iOSBackup.Manifest.Extension;
 using iOSBackup.Manifest.Model;
-using iOSBackup.Manifest.Util;
+using ToolsHelper.Plist;
 using iOSBackup.DES;
-using iOSBackup.DES.Uti;
+using ToolsHelper.BackupTools;
 
 namespace calriVio.Core.BackupDecryption
 {

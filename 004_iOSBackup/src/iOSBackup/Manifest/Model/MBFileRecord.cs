@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Text;
-using iOSBackup.Manifest.Util;
+using ToolsHelper.Plist;
 
 namespace iOSBackup.Manifest.Model
 {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
-using DeviceConnector;
-using ToolsBag.Tool;
-using ToolsBag.SysLog;
+using IPhoneConnector;
+using ToolsHelper.Tool;
+using ToolsHelper.SysLog;
 
 namespace SyncLibrary.Parsers.Artwork.MediaLibrary5
 {
@@ -43,7 +43,7 @@ namespace SyncLibrary.Parsers.Artwork.MediaLibrary5
     /// </summary>
     public class SqliteMediaLibrary
     {
-        protected iPhone _iPod;
+        protected IPhone _iPod;
         protected SQLiteConnection _libraryConnection;
         protected string _localLibraryFile;
         protected string _localLibrarySHMFile;
@@ -55,7 +55,7 @@ namespace SyncLibrary.Parsers.Artwork.MediaLibrary5
         /// Initializes a new instance of the <see cref="SqliteMediaLibrary"/> class.
         /// </summary>
         /// <param name="iPod">The iPod object to read from.</param>
-        public SqliteMediaLibrary(iPhone iPod)
+        public SqliteMediaLibrary(IPhone iPod)
         {
             LogMessager.WriteInfo(string.Format("ArtWork_5 CopyFile----------------{0}:{1}----------------", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"), DateTime.Now.Millisecond));
             // This field is unassigned when an instance is constructed, so the copy and open below

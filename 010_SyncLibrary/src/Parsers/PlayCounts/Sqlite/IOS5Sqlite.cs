@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DeviceConnector;
-using ToolsBag.SysLog;
-using ToolsBag.Tool;
+using IPhoneConnector;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
 using System.IO;
 using SyncLibrary.Exceptions;
 using System.Data.SQLite;
@@ -24,7 +24,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
         /// folder, then opens the copy. Throws OutOfDiskSpaceException when the temp drive lacks
         /// room.
         /// </summary>
-        public IOS5Sqlite(iPhone pod)
+        public IOS5Sqlite(IPhone pod)
             : base(pod)
         {
             //check space
@@ -38,11 +38,11 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
             // A file missing on the device counts as zero bytes. It adds nothing to the space
             // check, and its local copy is then expected to be empty.
             if (_iPod.ItemExists(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb"))
-                mediaLibraryFileLength = _iPod.GetFileLength(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb");
+                mediaLibraryFileLength = _iPod.GetFileSize(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb");
             if (_iPod.ItemExists(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb-shm"))
-                mediaLibrarySHMFileLength = _iPod.GetFileLength(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb-shm");
+                mediaLibrarySHMFileLength = _iPod.GetFileSize(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb-shm");
             if (_iPod.ItemExists(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb-wal"))
-                mediaLibraryWALFileLength = _iPod.GetFileLength(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb-wal");
+                mediaLibraryWALFileLength = _iPod.GetFileSize(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb-wal");
             totalLength = mediaLibraryFileLength + mediaLibrarySHMFileLength + mediaLibraryWALFileLength;
             // Free space must strictly exceed the combined size, so exactly equal space is
             // refused.

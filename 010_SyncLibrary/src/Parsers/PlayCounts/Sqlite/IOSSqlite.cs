@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DeviceConnector;
-using ToolsBag.Tool;
+using IPhoneConnector;
+using ToolsHelper.Tool;
 using System.IO;
 using SyncLibrary.Exceptions;
 using System.Data.SQLite;
@@ -19,7 +19,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
         /// Copies Dynamic.itdb from the device into the temp folder and opens the copy. Throws
         /// OutOfDiskSpaceException when free space does not exceed the file's size.
         /// </summary>
-        public IOSSqlite(iPhone pod)
+        public IOSSqlite(IPhone pod)
             : base(pod)
         {
             //check space
@@ -31,7 +31,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
             // If the file is missing on the device, its length stays zero, which passes any space
             // check.
             if (_iPod.ItemExists(@"\ipod_control\iTunes\iTunes Library.itlp\Dynamic.itdb"))
-                dynamicFileLength = _iPod.GetFileLength(@"\ipod_control\iTunes\iTunes Library.itlp\Dynamic.itdb");
+                dynamicFileLength = _iPod.GetFileSize(@"\ipod_control\iTunes\iTunes Library.itlp\Dynamic.itdb");
             totalLength = dynamicFileLength;
             if (diskFreeSpace > totalLength)
             {
@@ -54,7 +54,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
                             }
                             catch (Exception _e)
                             {
-                                ToolsBag.SysLog.LogMessager.Write(_e.Message, ToolsBag.SysLog.LogMessager.LogMessageType.Exception);
+                                ToolsHelper.SysLog.LogMessager.Write(_e.Message, ToolsHelper.SysLog.LogMessager.LogMessageType.Exception);
                             }
                         }
                         _iPod.CopyFileFromDevice(@"\ipod_control\iTunes\iTunes Library.itlp\Dynamic.itdb", _localDynamicFile);
@@ -70,7 +70,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
                 }
                 catch (Exception _e)
                 {
-                    ToolsBag.SysLog.LogMessager.Write(_e.Message, ToolsBag.SysLog.LogMessager.LogMessageType.Exception);
+                    ToolsHelper.SysLog.LogMessager.Write(_e.Message, ToolsHelper.SysLog.LogMessager.LogMessageType.Exception);
                 }
                 _dynamicConnection = new SQLiteConnection("Data Source=" + _localDynamicFile + ";Version=3;");
                 _dynamicConnection.Open();
@@ -115,7 +115,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
                         }
                         catch (Exception _e)
                         {
-                            ToolsBag.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", _e.StackTrace, _e.Message), ToolsBag.SysLog.LogMessager.LogMessageType.Exception);
+                            ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", _e.StackTrace, _e.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Exception);
                         }
                     }
                 }

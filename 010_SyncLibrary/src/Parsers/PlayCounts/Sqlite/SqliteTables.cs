@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DeviceConnector;
+using IPhoneConnector;
 using System.Data.SQLite;
 
 namespace SyncLibrary.Parsers.PlayCounts.Sqlite
@@ -13,7 +13,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
         /// <summary>
         /// source for ipod
         /// </summary>
-        protected iPhone _iPod;
+        protected IPhone _iPod;
         
         /// <summary>
         /// connection for dynamic file
@@ -32,7 +32,7 @@ namespace SyncLibrary.Parsers.PlayCounts.Sqlite
         /// construct with iPod 
         /// </summary>
         /// <param name="iPod"></param>
-        public SqliteTables(iPhone iPod)
+        public SqliteTables(IPhone iPod)
         {
             _iPod = iPod;
         }

@@ -2,15 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using ToolsBag.Plist;
-using ToolsBag.SysLog;
-using ToolsBag.Tool;
-using DeviceConnector;
+using ToolsHelper.Plist;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
+using IPhoneConnector;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using SyncLibrary.Parsers.Photo;
 using System.Data.Common;
-using SyncLibrary.Parsers.MdBDatabase;
 
 namespace SyncLibrary.Parsers.iTunesCDB.Sync
 {
@@ -36,7 +35,7 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
             set { _maxPhotoUUID = value; }
         }
 
-        DeviceConnector.iPhone _ipod;
+        IPhone _ipod;
        
         protected SQLiteConnection _photoDataBaseConnection;
 
@@ -102,7 +101,7 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
         /// </summary>
         /// <param name="ipod"></param>
         /// <param name="isAdd"></param>
-        public SyncPhotoPlistBuilder(DeviceConnector.iPhone ipod, bool isAdd)
+        public SyncPhotoPlistBuilder(IPhone ipod, bool isAdd)
         {
             _ipod = ipod;
             IsAdd = isAdd;
@@ -137,7 +136,7 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
         {
             try
             {
-                if (ToolsBag.Tool.CommonTools.ConverStringToVersion(_ipod.DeviceInfo.Version).Major >= 7)
+                if (ToolsHelper.Tool.CommonTools.ConverStringToVersion(_ipod.DeviceInfo.Version).Major >= 7)
                 {
                     _isHighiOS = true;
                 }
@@ -169,7 +168,7 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
                 }
                 catch
                 {
-                    filePath = Path.Combine(ToolsBag.Tool.Tools.GetTempPath(), DateTime.Now.ToString("yyyyMMddHHmmss"));
+                    filePath = Path.Combine(ToolsHelper.Tool.Tools.GetTempPath(), DateTime.Now.ToString("yyyyMMddHHmmss"));
                     if (!Directory.Exists(filePath))
                     {
                         Directory.CreateDirectory(filePath);

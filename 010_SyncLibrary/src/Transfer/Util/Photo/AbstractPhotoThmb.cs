@@ -6,8 +6,9 @@ using System.IO;
 using System.Drawing.Imaging;
 using System.Text;
 
-using ToolsBag.SysLog;
-using DeviceConnector;
+using ToolsHelper.SysLog;
+using IPhoneConnector;
+using SyncLibrary.IPodDevice.FileSystems;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 
 namespace SyncLibrary.Transfer.Util.Photo
@@ -25,11 +26,11 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// <summary>
         /// 源设备
         /// </summary>
-        public DeviceConnector.iPhone _ipod;
+        public IPhone _ipod;
         /// <summary>
         /// 目标设备
         /// </summary>
-        public DeviceConnector.iPhone _targetIPod;
+        public IPhone _targetIPod;
         /// <summary>
         /// 是否输出
         /// </summary>
@@ -59,7 +60,7 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// The constructor order matters: IsOutPut is still false when it is tested here, so the
         /// folder is only created if a subclass or field initializer sets it earlier.
         /// </summary>
-        public AbstractPhotoThmb(DeviceConnector.iPhone ipod)
+        public AbstractPhotoThmb(IPhone ipod)
         {
             _ipod = ipod;
             // Fills thumbDict from the source device's iOS version before anything reads it.
@@ -74,7 +75,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
         }
 
-        public AbstractPhotoThmb(DeviceConnector.iPhone ipod, DeviceConnector.iPhone targetIpod)
+        public AbstractPhotoThmb(IPhone ipod, IPhone targetIpod)
         {
             this._ipod = ipod;
             this._targetIPod = targetIpod;
@@ -86,7 +87,7 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// 创建设备缩略图
         /// </summary>
         /// <param name="ipod"></param>
-        private void CreateDeviceThumType(DeviceConnector.iPhone ipod)
+        private void CreateDeviceThumType(IPhone ipod)
         {
             // With a null device thumbDict stays empty, and any later thumbDict lookup throws
             // KeyNotFoundException.
@@ -94,7 +95,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             {
                 return;
             }
-            string model = ipod.DeviceBaseInfo.ProductVersion;
+            string model = ipod.ProductVersion;
             try
             {
                 if (!string.IsNullOrEmpty(model))
@@ -301,7 +302,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             // bytes are taken, for example 4036 with length 4 gives 00 00 0F C4. Length must be 4,
             // because Array.Copy starts at offset length.
             byte[] bytes = BitConverter.GetBytes(Convert.ToUInt64(Values));
-            byte[] reverse = bytes.Reverse().ToArray();
+            byte[] reverse = Enumerable.Reverse(bytes).ToArray();
             byte[] newBytes = new byte[length];
             Array.Copy(reverse, length, newBytes, 0, length);
             return newBytes;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Drawing;
 
-using ToolsBag.SysLog;
+using ToolsHelper.SysLog;
 
 namespace SyncLibrary.Transfer.Util.Photo
 {

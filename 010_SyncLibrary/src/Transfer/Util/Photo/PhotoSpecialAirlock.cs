@@ -7,8 +7,8 @@ using System.Drawing.Imaging;
 using System.Windows.Media.Imaging;
 using System.Diagnostics;
 
-using ToolsBag.SysLog;
-using DeviceConnector;
+using ToolsHelper.SysLog;
+using IPhoneConnector;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 using SyncLibrary.Transfer.MediaTrans;
 
@@ -28,20 +28,20 @@ namespace SyncLibrary.Transfer.Util.Photo
         private PhotoAirSync _photoAirSync;
 
         private PhotoModel _photoItem;
-        public PhotoSpecialAirlock(iPhone ipod, AirSync airSync)
+        public PhotoSpecialAirlock(IPhone ipod, AirSync airSync)
             : base(ipod)
         {
             this._photoSync = airSync;
             // False means the source is read from the local disk and the file is written to _ipod.
             this._isToDevice = false;
         }
-        public PhotoSpecialAirlock(iPhone ipod, PhotoAirSync airSync)
+        public PhotoSpecialAirlock(IPhone ipod, PhotoAirSync airSync)
             : base(ipod)
         {
             this._photoAirSync = airSync;
             this._isToDevice = false;
         }
-        public PhotoSpecialAirlock(iPhone ipod, iPhone targetiPod, AirSync airSync)
+        public PhotoSpecialAirlock(IPhone ipod, IPhone targetiPod, AirSync airSync)
             : base(ipod, targetiPod)
         {
             this._photoSync = airSync;
@@ -149,7 +149,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     return false;
                 }
             }
-            // Deleting first makes OpenMode.Create start from an empty file.
+            // Deleting first makes OpenMode.WriteNew start from an empty file.
             if (_isToDevice)
             {
                 if (_targetIPod.ItemExists(targetPath))
@@ -165,14 +165,14 @@ namespace SyncLibrary.Transfer.Util.Photo
                 }
             }
             targetPath = FilterImagePath(targetPath);
-            iDeviceFile airlock = null;
+            IPhoneFile airlock = null;
             if (_isToDevice)
             {
-                airlock = new iDeviceFile(_targetIPod, targetPath, OpenMode.Create);
+                airlock = new IPhoneFile(_targetIPod, targetPath, OpenMode.WriteNew);
             }
             else
             {
-                airlock = new iDeviceFile(_ipod, targetPath, OpenMode.Create);
+                airlock = new IPhoneFile(_ipod, targetPath, OpenMode.WriteNew);
             }
             if (airlock._openState != 0)
             {
@@ -320,7 +320,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                         return null;
                     }
                     this._sourceImgPath = FilterImagePath(_sourceImgPath);
-                    iDeviceFile sourcefile = new iDeviceFile(_ipod, this._sourceImgPath, OpenMode.Read);
+                    IPhoneFile sourcefile = new IPhoneFile(_ipod, this._sourceImgPath, OpenMode.Read);
                     //创建存储图片的字节流
                     imgByte = new byte[sourcefile.Length];
                     sourcefile.Read(imgByte, 0, imgByte.Length);

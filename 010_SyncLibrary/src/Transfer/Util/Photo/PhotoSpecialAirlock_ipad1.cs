@@ -1,11 +1,11 @@
 using System;
 using System.Text;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 using System.Drawing;
 using System.IO;
 using SyncLibrary.Transfer.MediaTrans;
-using ToolsBag.SysLog;
+using ToolsHelper.SysLog;
 
 namespace SyncLibrary.Transfer.Util.Photo
 {
@@ -21,14 +21,14 @@ namespace SyncLibrary.Transfer.Util.Photo
         private PhotoModel _photoItem;
 
 
-        public PhotoSpecialAirlock_ipad1(iPhone ipod, AirSync airSync)
+        public PhotoSpecialAirlock_ipad1(IPhone ipod, AirSync airSync)
             : base(ipod)
         {
             IsPadDevices = true;
             _photoSync = airSync;
         }
 
-        public PhotoSpecialAirlock_ipad1(iPhone ipod, PhotoAirSync airSync)
+        public PhotoSpecialAirlock_ipad1(IPhone ipod, PhotoAirSync airSync)
             : base(ipod)
         {
             IsPadDevices = true;
@@ -39,7 +39,7 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// With two devices, the source picture is read from ipod and the result is written to
         /// targetiPod.
         /// </summary>
-        public PhotoSpecialAirlock_ipad1(iPhone ipod, iPhone targetiPod, AirSync airSync)
+        public PhotoSpecialAirlock_ipad1(IPhone ipod, IPhone targetiPod, AirSync airSync)
             : base(ipod, targetiPod)
         {
             _photoSync = airSync;
@@ -215,11 +215,11 @@ namespace SyncLibrary.Transfer.Util.Photo
             // use the path as the caller gave it.
             targetPath = FilterImagePath(targetPath);
 
-            iDeviceFile fileStream = null;
+            IPhoneFile fileStream = null;
             if (_isToDevice)
-                fileStream = new iDeviceFile(_targetIPod, targetPath, OpenMode.Create);
+                fileStream = new IPhoneFile(_targetIPod, targetPath, OpenMode.WriteNew);
             else
-                fileStream = new iDeviceFile(_ipod, targetPath, OpenMode.Create);
+                fileStream = new IPhoneFile(_ipod, targetPath, OpenMode.WriteNew);
 
             // Any non-zero open state means the file could not be created. The method then fails
             // before any bytes are written.
@@ -450,7 +450,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     // CreateSyncImage.
                     _sourceImgPath = FilterImagePath(_sourceImgPath);
 
-                    iDeviceFile stream2 = new iDeviceFile(_ipod, _sourceImgPath, OpenMode.Open);
+                    IPhoneFile stream2 = new IPhoneFile(_ipod, _sourceImgPath, OpenMode.Read);
                     imgByte = new byte[stream2.Length];
                     stream2.Read(imgByte, 0, imgByte.Length);
                     stream2.Close();

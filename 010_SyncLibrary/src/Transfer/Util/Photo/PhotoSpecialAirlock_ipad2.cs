@@ -3,8 +3,8 @@ using System.Text;
 using System.Drawing.Imaging;
 using System.Drawing;
 using System.IO;
-using DeviceConnector;
-using ToolsBag.SysLog;
+using IPhoneConnector;
+using ToolsHelper.SysLog;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 using SyncLibrary.Transfer.MediaTrans;
 
@@ -25,13 +25,13 @@ namespace SyncLibrary.Transfer.Util.Photo
         private AirSync _photoSync = null;
         private PhotoAirSync _photoAirSync = null;
 
-        public PhotoSpecialAirlock_ipad2(iPhone ipod, AirSync airSync):base(ipod)
+        public PhotoSpecialAirlock_ipad2(IPhone ipod, AirSync airSync):base(ipod)
         {
             this.IsPadDevices = true;
             this._photoSync = airSync;
         }
 
-        public PhotoSpecialAirlock_ipad2(iPhone ipod, PhotoAirSync airSync)
+        public PhotoSpecialAirlock_ipad2(IPhone ipod, PhotoAirSync airSync)
             : base(ipod)
         {
             this.IsPadDevices = true;
@@ -44,7 +44,7 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// <param name="ipod"></param>
         /// <param name="targetiPod"></param>
         /// <param name="airSync"></param>
-        public PhotoSpecialAirlock_ipad2(iPhone ipod, iPhone targetiPod, AirSync airSync)
+        public PhotoSpecialAirlock_ipad2(IPhone ipod, IPhone targetiPod, AirSync airSync)
             : base(ipod, targetiPod)
         {
             this._photoSync = airSync;
@@ -228,18 +228,18 @@ namespace SyncLibrary.Transfer.Util.Photo
             // The path is filtered after the existence check, so the check and delete use the
             // unfiltered path.
             targetPath = FilterImagePath(targetPath);
-            iDeviceFile file = null;
+            IPhoneFile file = null;
             if (_isToDevice)
             {
-                file = new iDeviceFile(this._targetIPod, targetPath, OpenMode.Write);
+                file = new IPhoneFile(this._targetIPod, targetPath, OpenMode.WriteNew);
             }
             else
             {
-                file = new iDeviceFile(this._ipod, targetPath, OpenMode.Write);
+                file = new IPhoneFile(this._ipod, targetPath, OpenMode.WriteNew);
             }
             // If the file did not open, nothing has been written yet and the old file is already
             // gone.
-            if (file._openState != OpenState.Open)
+            if (file._openState != 0)
             { return false; }
 
             //**write img data to remote file first**
@@ -444,7 +444,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     // The existence check uses the unfiltered path, and the read uses the filtered
                     // one.
                     _sourceImgPath = FilterImagePath(_sourceImgPath);
-                    iDeviceFile SourceImg = new iDeviceFile(_ipod, _sourceImgPath, OpenMode.Read);
+                    IPhoneFile SourceImg = new IPhoneFile(_ipod, _sourceImgPath, OpenMode.Read);
                     imgByte = new byte[SourceImg.Length];
                     SourceImg.Read(imgByte, 0, imgByte.Length);
                     SourceImg.Close();

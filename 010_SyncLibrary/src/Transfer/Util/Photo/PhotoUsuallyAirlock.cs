@@ -4,23 +4,17 @@ using System.Linq;
 using System.Text;
 using System.Drawing;
 using SyncLibrary.Transfer.MediaTrans;
-using DeviceConnector;
+using IPhoneConnector;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 using System.Windows.Media.Imaging;
-using ToolsBag.Utilities;
 using System.Windows.Media;
-using ToolsBag.SysLog;
+using ToolsHelper.SysLog;
 using System.Drawing.Imaging;
 using Ionic.Zlib;
-using SyncLibrary.Transfer.Device;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack;
 using SyncLibrary.Transfer.Util;
-using SyncLibrary.Common;
 using SyncLibrary.Parsers.iTunesCDB;
-using SyncLibrary.Transfer.iTunes;
 using System.Security.Cryptography;
-using SysLog = ToolsBag.SysLog;
+using SysLog = ToolsHelper.SysLog;
 
 namespace SyncLibrary.Transfer.Util.Photo
 {
@@ -44,12 +38,12 @@ namespace SyncLibrary.Transfer.Util.Photo
 
 
         #region 构造器
-        public PhotoUsuallyAirlock(iPhone ipod, AirSync airSync)
+        public PhotoUsuallyAirlock(IPhone ipod, AirSync airSync)
             : base(ipod)
         {
             this._photoSync = airSync;
         }
-        public PhotoUsuallyAirlock(iPhone ipod, PhotoAirSync airSync)
+        public PhotoUsuallyAirlock(IPhone ipod, PhotoAirSync airSync)
             : base(ipod)
         {
             this._photoAirSync = airSync;
@@ -57,7 +51,7 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// <summary>
         /// Copies between two devices: the source is read from ipod and written to targetiPod.
         /// </summary>
-        public PhotoUsuallyAirlock(iPhone ipod, iPhone targetiPod, AirSync airSync)
+        public PhotoUsuallyAirlock(IPhone ipod, IPhone targetiPod, AirSync airSync)
             : base(ipod, targetiPod)
         {
             this._photoSync = airSync;
@@ -227,16 +221,16 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             #endregion
 
-            iDeviceFile DeviceFileInfo = null;
+            IPhoneFile DeviceFileInfo = null;
             if (this._isToDevice)
             {
-                DeviceFileInfo = new iDeviceFile(this._targetIPod, targetPath, OpenMode.ReadWrite);
+                DeviceFileInfo = new IPhoneFile(this._targetIPod, targetPath, OpenMode.ReadWrite);
             }
             else {
-                DeviceFileInfo = new iDeviceFile(this._ipod, targetPath, OpenMode.ReadWrite);
+                DeviceFileInfo = new IPhoneFile(this._ipod, targetPath, OpenMode.ReadWrite);
             }
             //打开失败
-            if (DeviceFileInfo._openState != OpenResult.Success)
+            if (DeviceFileInfo._openState != 0)
             {
                 return false;
             }
@@ -474,9 +468,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                     }
                     // The handler is detached right after the call, so progress is forwarded only
                     // for this one copy.
-                    this._targetIPod.FileCopyProgress += new iPhone.FileCopyProgressHandler(FileCopyProgress);
+                    this._targetIPod.FileCopyProgress += new IPhone.FileCopyProgressHandler(FileCopyProgress);
                     this._targetIPod.CopyFileDeviceBetween(this._sourceImgPath, targetPath, "/", "/", this._ipod);
-                    this._targetIPod.FileCopyProgress -= new iPhone.FileCopyProgressHandler(FileCopyProgress);
+                    this._targetIPod.FileCopyProgress -= new IPhone.FileCopyProgressHandler(FileCopyProgress);
                 }
                 else
                 {
@@ -485,9 +479,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                         SysLog.LogMessager.WriteInfo("Error:CreatePhotoAirlock[WriterImage] - SourceImgPath No Exists.failed 1!");
                         return;
                     }
-                    this._ipod.FileCopyProgress += new iPhone.FileCopyProgressHandler(FileCopyProgress);
+                    this._ipod.FileCopyProgress += new IPhone.FileCopyProgressHandler(FileCopyProgress);
                     this._ipod.AsyncCopyFileToDevice(this._sourceImgPath, targetPath);
-                    this._ipod.FileCopyProgress -= new iPhone.FileCopyProgressHandler(FileCopyProgress);
+                    this._ipod.FileCopyProgress -= new IPhone.FileCopyProgressHandler(FileCopyProgress);
                 }
                 
             }

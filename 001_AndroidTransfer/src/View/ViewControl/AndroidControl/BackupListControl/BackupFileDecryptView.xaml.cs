@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media.Animation;
 using AndroidTransfer.ViewModel.ViewControlViewModel;
-using CloudModernUI.Controls;
 using CloudModernUI.Windows.Controls;
 using AndroidTransfer.Model;
 

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace AndroidTransfer.Controls
+{
+    /// <summary>
+    /// Button whose look comes from the style set on it.
+    /// </summary>
+    public class FontBtnControl : Button
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace AndroidTransfer.Utilities
+{
+    public enum MenuItemType
+    {
+        folder,
+        item
+    }
+}

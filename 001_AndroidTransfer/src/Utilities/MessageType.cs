@@ -1,0 +1,11 @@
+namespace AndroidTransfer.Utilities
+{
+    public enum MessageType
+    {
+        Drafts,
+        InBox,
+        OutBox,
+        SendFailed,
+        WaitForSend
+    }
+}

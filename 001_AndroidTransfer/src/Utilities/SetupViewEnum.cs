@@ -1,0 +1,9 @@
+namespace AndroidTransfer.Utilities
+{
+    public enum SetupViewEnum
+    {
+        HarassmentView,
+        SelectMenuView,
+        TransferView
+    }
+}

@@ -1,0 +1,7 @@
+namespace AndroidTransfer.Utilities
+{
+    public enum TimingEnum
+    {
+        PrepareT
+    }
+}

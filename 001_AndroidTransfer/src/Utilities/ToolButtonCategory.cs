@@ -1,0 +1,11 @@
+namespace AndroidTransfer.Utilities
+{
+    public enum ToolButtonCategory
+    {
+        AudioVideo,
+        FileSystem,
+        Information,
+        Photo,
+        Safari
+    }
+}

@@ -1,0 +1,13 @@
+namespace AndroidTransfer.Utilities
+{
+    public enum UpdateStatueEnum
+    {
+        BadRequest,
+        Failed,
+        NetworkNotAllowAccess,
+        NoNetwork,
+        ServerRespondError,
+        Succeeded,
+        Success
+    }
+}

@@ -1,0 +1,10 @@
+namespace AndroidTransfer.View.CustomControl
+{
+    public enum OperateTypeEnum
+    {
+        Adding,
+        Non,
+        Topc,
+        Tophone
+    }
+}

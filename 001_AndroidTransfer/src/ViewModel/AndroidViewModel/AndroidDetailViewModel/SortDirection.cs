@@ -1,0 +1,8 @@
+namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
+{
+    public enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}

@@ -1,0 +1,18 @@
+namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
+{
+    public enum AllExportTypeEnum
+    {
+        AddContent,
+        Clone,
+        ContentToDevice,
+        ExportToMac,
+        ExportToPC,
+        iCloudToDevice,
+        IOSToDevice,
+        iTunes,
+        iTunesToDevice,
+        PC,
+        ToPC,
+        Unknown
+    }
+}

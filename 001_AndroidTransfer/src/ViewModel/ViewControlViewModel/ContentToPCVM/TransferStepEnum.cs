@@ -1,0 +1,11 @@
+namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
+{
+    public enum TransferStepEnum
+    {
+        complete,
+        harassment,
+        selectDevice,
+        selectFiles,
+        transfering
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using Microsoft.Win32;
+
+namespace ToolsHelper.RegisterInfo
+{
+    public enum RegDomain
+    {
+        ClassesRoot,
+        CurrentUser,
+        LocalMachine,
+        Users,
+        CurrentConfig
+    }
+
+    /// <summary>
+    /// One registry key of a root (domain): whether it exists and its values.
+    /// </summary>
+    public class Register
+    {
+        private string _subKey;
+        private RegDomain _domain;
+
+        public Register(string subKey, RegDomain domain)
+        {
+            _subKey = subKey;
+            _domain = domain;
+        }
+
+        private RegistryKey Root()
+        {
+            switch (_domain)
+            {
+                case RegDomain.ClassesRoot: return Registry.ClassesRoot;
+                case RegDomain.LocalMachine: return Registry.LocalMachine;
+                case RegDomain.Users: return Registry.Users;
+                case RegDomain.CurrentConfig: return Registry.CurrentConfig;
+                default: return Registry.CurrentUser;
+            }
+        }
+
+        public bool IsSubKeyExist()
+        {
+            try
+            {
+                using (RegistryKey key = Root().OpenSubKey(_subKey))
+                {
+                    return key != null;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The value of that name under the key; null when the key or value is not there.
+        /// </summary>
+        public object ReadRegeditKey(string name)
+        {
+            try
+            {
+                using (RegistryKey key = Root().OpenSubKey(_subKey))
+                {
+                    return key?.GetValue(name);
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using Microsoft.Win32;
+using ToolsHelper.Tool;
+
+namespace ToolsHelper.RegisterInfo
+{
+    /// <summary>
+    /// What the program knows about itself: registration state, its settings plist, the service
+    /// addresses and the Apple software it needs.
+    /// </summary>
+    public class SoftwareInfo
+    {
+        private static SoftwareInfo _instence;
+
+        public static SoftwareInfo getInstence()
+        {
+            if (_instence == null)
+                _instence = new SoftwareInfo();
+            return _instence;
+        }
+
+        /// <summary>
+        /// Set only by the licence check after the registration code is verified; unregistered
+        /// until then.
+        /// </summary>
+        public static bool IsRegister = false;
+        public static bool isOutDate = false;
+        public static string RegCodeText = "";
+        public static string CurrentLang = "";
+        public static string ProductDetailName = "";
+        public static string VersionNumber = "";
+        public static string ProgramAppName = AppDomain.CurrentDomain.FriendlyName;
+
+        /// <summary>
+        /// Service addresses sent by the update feed, tried in turn before DefCigPath.
+        /// </summary>
+        public static List<string> CalrivioConfigList = new List<string>();
+
+        /// <summary>
+        /// The default service address, from the program's settings (appSettings "DefCigPath").
+        /// </summary>
+        public static string DefCigPath = ConfigurationManager.AppSettings["DefCigPath"] ?? "";
+
+        /// <summary>
+        /// The program's settings plist in the application data folder.
+        /// </summary>
+        public static string CalrivioConfigPath
+        {
+            get { return Path.Combine(Tools.GetAPPDATAPath(), "Config.plist"); }
+        }
+
+        /// <summary>
+        /// This build is the paid edition; no free-edition setting exists.
+        /// </summary>
+        public static bool IsFreeProgram()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Whether the media converter (ffmpeg.exe beside the program) is there.
+        /// </summary>
+        public bool IsSupportConverter
+        {
+            get { return File.Exists(Path.Combine(Tools.GetStartupPath(), "ffmpeg.exe")); }
+        }
+
+        public static bool IsInstallITunes
+        {
+            get
+            {
+                return ReadLocalMachine(@"SOFTWARE\Apple Computer, Inc.\iTunes", "InstallDir") != null
+                    || ReadLocalMachine(@"SOFTWARE\WOW6432Node\Apple Computer, Inc.\iTunes", "InstallDir") != null;
+            }
+        }
+
+        /// <summary>
+        /// The install folder of Apple Application Support (AirTrafficHost and its helpers).
+        /// </summary>
+        public static string GetATHSetupPath()
+        {
+            return ReadLocalMachine(@"SOFTWARE\Apple Inc.\Apple Application Support", "InstallDir")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Apple", "Apple Application Support");
+        }
+
+        private static string ReadLocalMachine(string keyPath, string name)
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath))
+                {
+                    return key?.GetValue(name) as string;
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using SyncLibrary.DataTypes;
+using SyncLibrary.Entity;
+
+namespace SyncLibrary.Parsers.iTunesDB
+{
+    /// <summary>
+    /// One track (mhit section) of the device media database. The header is kept as read and the
+    /// known fields are written back in place; string children (mhod) that are not known are kept
+    /// byte for byte.
+    /// </summary>
+    public class Track
+    {
+        private byte[] _header;
+        private List<byte[]> _otherChildren = new List<byte[]>();
+        private Dictionary<int, string> _strings = new Dictionary<int, string>();
+        private List<ArtworkEntity> _artworkList = new List<ArtworkEntity>();
+
+        /// <summary>
+        /// The string children this class reads and writes; any other child is kept as it is.
+        /// </summary>
+        private static readonly int[] StringTypes = { 1, 2, 3, 4, 5, 8, 12, 22 };
+
+        internal Track()
+        {
+            _header = new byte[0x184];
+        }
+
+        public uint Id { get; set; }
+        public long DBId { get; set; }
+        public MediaType MediaType { get; set; }
+        public IPodRating Rating { get; set; }
+        public uint FileSize { get; set; }
+        public IPodTrackLength Length { get; set; }
+        public uint TrackNumber { get; set; }
+        public uint AlbumTrackCount { get; set; }
+        public uint Year { get; set; }
+        public uint Bitrate { get; set; }
+        public uint SampleRate { get; set; }
+        public int PlayCount { get; set; }
+        public uint DiscNumber { get; set; }
+        public uint TotalDiscCount { get; set; }
+        public IPodDateTime DateLastPlayed { get; set; }
+        public IPodDateTime DateAdded { get; set; }
+        public uint Artworkcacheid { get; set; }
+
+        public string Title { get { return GetString(1); } set { _strings[1] = value; } }
+        public string FilePath { get { return GetString(2); } set { _strings[2] = value; } }
+        public string Album { get { return GetString(3); } set { _strings[3] = value; } }
+        public string Artist { get { return GetString(4); } set { _strings[4] = value; } }
+        public string Genre { get { return GetString(5); } set { _strings[5] = value; } }
+        public string Comment { get { return GetString(8); } set { _strings[8] = value; } }
+        public string Composer { get { return GetString(12); } set { _strings[12] = value; } }
+        public string AlbumArtist { get { return GetString(22); } set { _strings[22] = value; } }
+
+        public bool IsVideo
+        {
+            get
+            {
+                MediaType type = MediaType;
+                return type == MediaType.Video || type == MediaType.VideoPodcast || type == MediaType.MusicVideo
+                    || type == MediaType.TVShow || type == MediaType.HomeVideo || type == MediaType.iTunesUVideo;
+            }
+        }
+
+        public List<ArtworkEntity> ArtworkList
+        {
+            get { return _artworkList; }
+        }
+
+        private string GetString(int type)
+        {
+            string value;
+            return _strings.TryGetValue(type, out value) ? value : "";
+        }
+
+        internal void Read(BinaryReader reader)
+        {
+            long start = reader.BaseStream.Position;
+            reader.ReadBytes(4);
+            int headerSize = reader.ReadInt32();
+            int sectionSize = reader.ReadInt32();
+            int childCount = reader.ReadInt32();
+            reader.BaseStream.Position = start;
+            _header = reader.ReadBytes(headerSize);
+            Id = Get32(0x10);
+            Rating = new IPodRating(_header[0x1F]);
+            FileSize = Get32(0x24);
+            Length = new IPodTrackLength(Get32(0x28));
+            TrackNumber = Get32(0x2C);
+            AlbumTrackCount = Get32(0x30);
+            Year = Get32(0x34);
+            Bitrate = Get32(0x38);
+            SampleRate = Get32(0x3C) >> 16;
+            PlayCount = (int)Get32(0x50);
+            DateLastPlayed = new IPodDateTime(Get32(0x58));
+            DateAdded = new IPodDateTime(Get32(0x68));
+            DiscNumber = Get32(0x5C);
+            TotalDiscCount = Get32(0x60);
+            DBId = BitConverter.ToInt64(_header, 0x70);
+            MediaType = headerSize >= 0xD4 ? (MediaType)Get32(0xD0) : MediaType.Audio;
+            Artworkcacheid = headerSize >= 0x164 ? Get32(0x160) : 0;
+            for (int i = 0; i < childCount; i++)
+            {
+                long childStart = reader.BaseStream.Position;
+                reader.ReadBytes(4);
+                int childHeader = reader.ReadInt32();
+                int childSize = reader.ReadInt32();
+                int type = reader.ReadInt32();
+                reader.BaseStream.Position = childStart;
+                byte[] child = reader.ReadBytes(childSize);
+                if (Array.IndexOf(StringTypes, type) >= 0 && childSize >= 0x28)
+                {
+                    int length = BitConverter.ToInt32(child, 0x1C);
+                    Encoding encoding = BitConverter.ToInt32(child, 0x18) == 2 ? Encoding.UTF8 : Encoding.Unicode;
+                    _strings[type] = encoding.GetString(child, 0x28, Math.Min(length, childSize - 0x28));
+                }
+                else
+                {
+                    _otherChildren.Add(child);
+                }
+            }
+            reader.BaseStream.Position = start + sectionSize;
+        }
+
+        internal void Write(BinaryWriter writer)
+        {
+            List<byte[]> children = new List<byte[]>();
+            foreach (KeyValuePair<int, string> item in _strings)
+            {
+                if (!string.IsNullOrEmpty(item.Value))
+                {
+                    children.Add(Helpers.CreateStringSection(item.Key, item.Value));
+                }
+            }
+            children.AddRange(_otherChildren);
+            int sectionSize = _header.Length;
+            foreach (byte[] child in children)
+            {
+                sectionSize += child.Length;
+            }
+            Encoding.ASCII.GetBytes("mhit").CopyTo(_header, 0);
+            Set32(0x04, (uint)_header.Length);
+            Set32(0x08, (uint)sectionSize);
+            Set32(0x0C, (uint)children.Count);
+            Set32(0x10, Id);
+            _header[0x1F] = (byte)(Rating == null ? 0 : Rating.Ratingnum);
+            Set32(0x24, FileSize);
+            Set32(0x28, Length == null ? 0 : Length.MilliSeconds);
+            Set32(0x2C, TrackNumber);
+            Set32(0x30, AlbumTrackCount);
+            Set32(0x34, Year);
+            Set32(0x38, Bitrate);
+            Set32(0x3C, SampleRate << 16);
+            Set32(0x50, (uint)PlayCount);
+            Set32(0x58, DateLastPlayed == null ? 0 : DateLastPlayed.TimeStamp);
+            Set32(0x68, DateAdded == null ? 0 : DateAdded.TimeStamp);
+            Set32(0x5C, DiscNumber);
+            Set32(0x60, TotalDiscCount);
+            BitConverter.GetBytes(DBId).CopyTo(_header, 0x70);
+            if (_header.Length >= 0xD4)
+            {
+                Set32(0xD0, (uint)MediaType);
+            }
+            writer.Write(_header);
+            foreach (byte[] child in children)
+            {
+                writer.Write(child);
+            }
+        }
+
+        private uint Get32(int offset)
+        {
+            return offset + 4 <= _header.Length ? BitConverter.ToUInt32(_header, offset) : 0;
+        }
+
+        private void Set32(int offset, uint value)
+        {
+            if (offset + 4 <= _header.Length)
+            {
+                BitConverter.GetBytes(value).CopyTo(_header, offset);
+            }
+        }
+    }
+}

@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using iOSBackup.Manifest.Model;
+using SqliteDAO.Interface;
+using SqliteDAO.Model;
+using ToolsHelper.SysLog;
+
+namespace SqliteDAO.DeviceData
+{
+    /// <summary>
+    /// Contacts of a backup (HomeDomain Library/AddressBook/AddressBook.sqlitedb): ABPerson rows
+    /// with their ABMultiValue details (phones, emails, addresses, dates, IM, URLs, related names).
+    /// </summary>
+    public class ContactDataDAL : BackupDataDAL
+    {
+        public delegate void AnalysisProgressHanlder(ContactDALModel contactItem);
+        public event AnalysisProgressHanlder AnalysisProgressEvent;
+
+        public List<ContactDALModel> ContactItemList { get; set; }
+
+        public List<ContactDALModel> ContactDelItemList { get; set; }
+
+        public List<ContactDALModel> AddContactItemList { get; set; }
+
+        public ContactDataDAL(Version iOSVersion) : base(iOSVersion)
+        {
+        }
+
+        public ContactDataDAL(string backupPath, Version iOSVersion, bool isEncrypt = false, Func<MBFileRecord, string, string, object, bool> EventDecrypt = null)
+            : base(backupPath, iOSVersion, isEncrypt, EventDecrypt)
+        {
+        }
+
+        protected override DBTypeEnum DBType { get { return DBTypeEnum.Contact; } }
+
+        protected override string GetDBKeyName(Version version, string backupPath)
+        {
+            return "31bb7ba8914766d4ba40d6dfb6113c8b614be442";
+        }
+
+        protected override Dictionary<string, string> TransferTables
+        {
+            get { return new Dictionary<string, string>() { { "ABPerson", "guid" } }; }
+        }
+
+        /// <summary>
+        /// 查询联系人
+        /// </summary>
+        public bool QueryDataBaseData()
+        {
+            LogMessager.WriteInfo("---------Query Contact Datas----------");
+            if (ContactItemList == null)
+            {
+                ContactItemList = new List<ContactDALModel>();
+            }
+            Dictionary<long, ContactDALModel> contacts = new Dictionary<long, ContactDALModel>();
+            bool result = QueryRows("ABPerson", "SELECT ROWID,First,Last,Middle,Nickname,Organization,Department,JobTitle,Note,Birthday,ModificationDate,guid FROM ABPerson", reader =>
+            {
+                ContactDALModel contact = new ContactDALModel();
+                contact.RowID = (int)GetLong(reader, "ROWID");
+                contact.FirstName = GetString(reader, "First");
+                contact.LastName = GetString(reader, "Last");
+                contact.MiddleName = GetString(reader, "Middle");
+                contact.NickName = GetString(reader, "Nickname");
+                contact.Organization = GetString(reader, "Organization");
+                contact.Company = contact.Organization;
+                contact.Department = GetString(reader, "Department");
+                contact.JobTitle = GetString(reader, "JobTitle");
+                contact.Note = GetString(reader, "Note");
+                double birthday;
+                double.TryParse(GetString(reader, "Birthday"), out birthday);
+                contact.BirthDay = birthday;
+                contact.ModificationDate = (int)GetDouble(reader, "ModificationDate");
+                contact.DataGuid = GetString(reader, "guid");
+                contact.ContactName = string.Join(" ", new[] { contact.FirstName, contact.MiddleName, contact.LastName }.Where(n => !string.IsNullOrEmpty(n)));
+                if (string.IsNullOrEmpty(contact.ContactName))
+                {
+                    contact.ContactName = contact.Organization;
+                }
+                contact.DisplayName = contact.ContactName;
+                contact.ContactDetailList = new List<ContactDetailModel>();
+                contacts[contact.RowID] = contact;
+            });
+            if (!result)
+            {
+                return false;
+            }
+            QueryRows("ABMultiValue", "SELECT v.UID,v.record_id,v.property,v.identifier,v.value,l.value AS label FROM ABMultiValue v LEFT JOIN ABMultiValueLabel l ON l.ROWID=v.label", reader =>
+            {
+                ContactDALModel contact;
+                if (!contacts.TryGetValue(GetLong(reader, "record_id"), out contact))
+                {
+                    return;
+                }
+                ContactDetailModel detail = new ContactDetailModel();
+                detail.UID = GetString(reader, "UID");
+                detail.RecordId = contact.RowID;
+                detail.Property = (int)GetLong(reader, "property");
+                detail.ContentType = (ContactContentType)detail.Property;
+                detail.Identifier = (int)GetLong(reader, "identifier");
+                detail.Label = GetString(reader, "label").Replace("_$!<", "").Replace(">!$_", "");
+                detail.Value = GetString(reader, "value");
+                contact.ContactDetailList.Add(detail);
+            });
+            // Addresses and IM accounts keep their parts in ABMultiValueEntry.
+            QueryRows("ABMultiValueEntry", "SELECT e.parent_id,k.value AS key,e.value FROM ABMultiValueEntry e JOIN ABMultiValueEntryKey k ON k.ROWID=e.key", reader =>
+            {
+                string uid = GetString(reader, "parent_id");
+                ContactDetailModel detail = contacts.Values.SelectMany(c => c.ContactDetailList).FirstOrDefault(d => d.UID == uid);
+                if (detail == null)
+                {
+                    return;
+                }
+                string value = GetString(reader, "value");
+                switch (GetString(reader, "key"))
+                {
+                    case "Street": detail.Street = value; break;
+                    case "City": detail.City = value; break;
+                    case "State": detail.State = value; break;
+                    case "ZIP": detail.PotalCode = value; break;
+                    case "Country": detail.Country = value; break;
+                    case "CountryCode": detail.CountryCode = value; break;
+                    case "service": detail.Service = value; break;
+                    case "username": detail.Value = value; break;
+                }
+            });
+            foreach (ContactDALModel contact in contacts.Values)
+            {
+                contact.SearchPhone = string.Join(",", contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.PhoneNumber).Select(d => d.Value));
+                contact.SearchEmail = string.Join(",", contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.Email).Select(d => d.Value));
+                ContactItemList.Add(contact);
+                if (AnalysisProgressEvent != null)
+                {
+                    AnalysisProgressEvent(contact);
+                }
+            }
+            LogMessager.WriteInfo("Get contact count:" + ContactItemList.Count);
+            return true;
+        }
+
+        /// <summary>
+        /// 查询已删除联系人: details whose person row is gone.
+        /// </summary>
+        public bool QueryDataBaseDelData()
+        {
+            if (ContactDelItemList == null)
+            {
+                ContactDelItemList = new List<ContactDALModel>();
+            }
+            Dictionary<long, ContactDALModel> contacts = new Dictionary<long, ContactDALModel>();
+            return QueryRows("ABMultiValue", "SELECT record_id,property,value FROM ABMultiValue WHERE record_id NOT IN (SELECT ROWID FROM ABPerson)", reader =>
+            {
+                long recordId = GetLong(reader, "record_id");
+                ContactDALModel contact;
+                if (!contacts.TryGetValue(recordId, out contact))
+                {
+                    contact = new ContactDALModel();
+                    contact.IsDeleteData = true;
+                    contact.RowID = (int)recordId;
+                    contact.ContactDetailList = new List<ContactDetailModel>();
+                    contacts[recordId] = contact;
+                    ContactDelItemList.Add(contact);
+                }
+                ContactDetailModel detail = new ContactDetailModel();
+                detail.Property = (int)GetLong(reader, "property");
+                detail.ContentType = (ContactContentType)detail.Property;
+                detail.Value = GetString(reader, "value");
+                contact.ContactDetailList.Add(detail);
+                if (string.IsNullOrEmpty(contact.ContactName))
+                {
+                    contact.ContactName = detail.Value;
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,49 @@
+// Stands in for the Android phone's companion app: device information (from device.json in the
+// stand-in's folder, made on first use) and the app's permission state (state.json).
+using System.IO;
+using AdHttpCommLibrary.Communicate;
+using CommonModelLibrary.Model;
+using Newtonsoft.Json;
+
+namespace AndroidDevice.Handlers
+{
+    public class DeviceHandlers : IPhoneHandlers
+    {
+        public class PermissionState
+        {
+            public bool granted = true;
+            public bool smsApp;
+        }
+
+        public void Register(PhoneServer server)
+        {
+            server.Handle(AdHttpRequestURLManager.Device, AdHttpRequestURLManager.Info, r =>
+            {
+                string file = Path.Combine(r.Storage.Root, "device.json");
+                if (!File.Exists(file))
+                {
+                    File.WriteAllText(file, JsonConvert.SerializeObject(new DeviceBaseInfo { deviceName = "AndroidDevice", deviceModel = "AndroidDevice", deviceBrand = "Android", androidVersion = "9" }, Formatting.Indented));
+                }
+                r.ReplyBytes(File.ReadAllBytes(file));
+            });
+
+            string category = AdHttpRequestURLManager.Permission;
+            server.Handle(category, AdHttpRequestURLManager.Check, r => r.Reply(Load(r).granted ? BaseHttpCommunicate.Success : "0003"));
+            server.Handle(category, AdHttpRequestURLManager.SmsImport, r => r.Reply(Load(r).smsApp ? BaseHttpCommunicate.Success : "0004"));
+            server.Handle(category, AdHttpRequestURLManager.SetSmsApp, r =>
+            {
+                PermissionState state = Load(r);
+                state.smsApp = true;
+                File.WriteAllText(Path.Combine(r.Storage.Root, "state.json"), JsonConvert.SerializeObject(state));
+                r.Reply(BaseHttpCommunicate.Success);
+            });
+            server.Handle(category, AdHttpRequestURLManager.Setting, r => r.Reply(BaseHttpCommunicate.Success));
+        }
+
+        private static PermissionState Load(PhoneRequest r)
+        {
+            string file = Path.Combine(r.Storage.Root, "state.json");
+            return File.Exists(file) ? JsonConvert.DeserializeObject<PermissionState>(File.ReadAllText(file)) : new PermissionState();
+        }
+    }
+}

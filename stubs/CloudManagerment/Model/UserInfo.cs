@@ -1,0 +1,48 @@
+// Stands in for CloudManagerment.Model of the absent CloudManagerment library: the account data
+// the account service returns (lower-case JSON fields) and what the client keeps of it.
+using System.Collections.Generic;
+
+namespace CloudManagerment.Model
+{
+    public class OauthInfo
+    {
+        public string service { get; set; }
+        public string nickname { get; set; }
+    }
+
+    public class LoginInfo
+    {
+        public string token { get; set; }
+        public string email { get; set; }
+        public string nickname { get; set; }
+        public string avatar { get; set; }
+        public bool is_active { get; set; }
+        public bool is_default_password { get; set; }
+        public List<OauthInfo> oauths { get; set; }
+    }
+
+    public class UserInfo
+    {
+        public LoginInfo LoginInfo { get; set; }
+        /// <summary>The avatar image bytes, fetched from LoginInfo.avatar.</summary>
+        public byte[] image { get; set; }
+        /// <summary>The remembered password, as the caller stored it (encrypted).</summary>
+        public string Password { get; set; }
+    }
+
+    /// <summary>A third-party (google, facebook, twitter) sign-in that has no account yet.</summary>
+    public class ThirdAccountInfo
+    {
+        public string service { get; set; }
+        public string oauth_token { get; set; }
+        public string nickname { get; set; }
+        public string email { get; set; }
+    }
+
+    public class CouponInfo
+    {
+        public string code { get; set; }
+        public string name { get; set; }
+        public string expire { get; set; }
+    }
+}

@@ -1,0 +1,127 @@
+// Stands in for calriVioTrans.Service.Entity of the absent calriVioTrans library: decides whether a
+// media file must be converted before it goes to an Android phone, builds the ffmpeg options, and
+// converts with ffmpeg ("ffmpeg.static.exe" beside the program, a host program that is started,
+// not rebuilt), reporting progress from ffmpeg's "Duration:" and "time=" output.
+using SyncLibrary;
+using SyncLibrary.Converter.MediaEntity;
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace calriVioTrans.Service.Entity
+{
+    public class iTunesCheckNeedConvert
+    {
+        private static readonly string[] AndroidAudio = { ".mp3", ".m4a", ".aac", ".wav", ".ogg", ".flac", ".amr", ".mid", ".midi", ".opus" };
+        private static readonly string[] AndroidVideo = { ".mp4", ".3gp", ".mkv", ".webm" };
+        private readonly Nodes node;
+        private readonly bool checkVideo;
+        private readonly bool checkAudio;
+
+        public iTunesCheckNeedConvert(Nodes node, bool checkVideo, bool checkAudio)
+        {
+            this.node = node;
+            this.checkVideo = checkVideo;
+            this.checkAudio = checkAudio;
+        }
+
+        /// <summary>True when the file is of a kind checked here that Android does not play as it is.</summary>
+        public bool NeedConvert(string filePath)
+        {
+            string extension = (Path.GetExtension(filePath) ?? "").ToLowerInvariant();
+            bool isAudio = AndroidAudio.Contains(extension);
+            bool isVideo = AndroidVideo.Contains(extension);
+            if (checkAudio && checkVideo)
+                return !isAudio && !isVideo;
+            if (checkAudio)
+                return !isAudio;
+            if (checkVideo)
+                return !isVideo;
+            return false;
+        }
+    }
+
+    public class iTunesCreateConverParameter
+    {
+        /// <summary>ffmpeg options between the input and the output file; a ringtone keeps its first 40 seconds.</summary>
+        public string CreateConvertParms(string sourcePath, bool isRingtone, MediaTypeEnum mediaType)
+        {
+            if (mediaType == MediaTypeEnum.Video)
+                return "-pix_fmt yuv420p -b:a 192k";
+            return "-vn -b:a 192k" + (isRingtone ? " -t 40" : "");
+        }
+    }
+
+    public class iTunesConverter
+    {
+        public delegate void iTunesConvertCompleteHandler(bool isConvertSuccess, string targetPath);
+        public delegate void iTunesConvertProcessEventHandler(short process);
+
+        public event iTunesConvertCompleteHandler iTunesConvertCompleteEvent;
+        public event iTunesConvertProcessEventHandler iTunesCvProcessEvent;
+
+        public static string FFmpegPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.static.exe");
+
+        private static iTunesConverter instence;
+        private static readonly Regex DurationRegex = new Regex(@"Duration:\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
+        private static readonly Regex TimeRegex = new Regex(@"time=\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
+
+        public static iTunesConverter getInstence()
+        {
+            return instence ?? (instence = new iTunesConverter());
+        }
+
+        /// <summary>Starts the conversion on a worker thread; the result comes by iTunesConvertCompleteEvent.</summary>
+        public void Convert(string sourcePath, string targetPath, string parameters)
+        {
+            new Thread(() => Run(sourcePath, targetPath, parameters)) { IsBackground = true, Name = "iTunesConvert" }.Start();
+        }
+
+        private void Run(string sourcePath, string targetPath, string parameters)
+        {
+            bool success = false;
+            try
+            {
+                ProcessStartInfo info = new ProcessStartInfo(FFmpegPath, string.Format("-y -i \"{0}\" {1} \"{2}\"", sourcePath, parameters, targetPath))
+                {
+                    UseShellExecute = false,
+                    CreateNoWindow = true,
+                    RedirectStandardError = true
+                };
+                using (Process process = Process.Start(info))
+                {
+                    double duration = 0;
+                    string line;
+                    while ((line = process.StandardError.ReadLine()) != null)
+                    {
+                        Match match = DurationRegex.Match(line);
+                        if (match.Success && duration == 0)
+                            duration = Seconds(match);
+                        match = TimeRegex.Match(line);
+                        if (match.Success && duration > 0)
+                            iTunesCvProcessEvent?.Invoke((short)Math.Min(100, Seconds(match) * 100 / duration));
+                    }
+                    process.WaitForExit();
+                    success = process.ExitCode == 0 && File.Exists(targetPath);
+                }
+            }
+            catch (Exception)
+            {
+                success = false;
+            }
+            if (success)
+                iTunesCvProcessEvent?.Invoke(100);
+            iTunesConvertCompleteEvent?.Invoke(success, targetPath);
+        }
+
+        private static double Seconds(Match match)
+        {
+            return int.Parse(match.Groups[1].Value) * 3600 + int.Parse(match.Groups[2].Value) * 60
+                + double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
+        }
+    }
+}

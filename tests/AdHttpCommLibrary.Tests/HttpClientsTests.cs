@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AdHttpCommLibrary.Communicate;
+using AdHttpCommLibrary.Communicate.Apk;
+using AdHttpCommLibrary.Communicate.Contact;
+using AdHttpCommLibrary.Communicate.Document;
+using AdHttpCommLibrary.Communicate.Photo;
+using AdHttpCommLibrary.Model;
+using AdHttpCommLibrary.MonitorDevice;
+using CommonModelLibrary.Model;
+using Xunit;
+
+namespace AdHttpCommLibrary.Tests
+{
+    public class HttpClientsTests : IDisposable
+    {
+        private readonly StandInPhone phone = new StandInPhone();
+        private readonly string pcFolder = Path.Combine(Path.GetTempPath(), "pc-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            phone.Dispose();
+            try { Directory.Delete(pcFolder, true); } catch (IOException) { }
+        }
+
+        private static HttpContactModel Contact(string name, string number)
+        {
+            return new HttpContactModel
+            {
+                displayname = new HttpStringValues { value = name },
+                phoneData = new List<HttpLableValues> { new HttpLableValues { labletype = "2", value = number } }
+            };
+        }
+
+        [Fact]
+        public void Contacts_ImportWithHeadImage_ListEditDelete()
+        {
+            HttpContact contact = new HttpContact(phone.Address);
+            HttpContactModel ann = Contact("Ann", "123");
+            string headId;
+            Assert.Equal("0000", contact.UploadContatHeadImg(new byte[] { 1, 2, 3 }, out headId));
+            ann.headImage = new HttpStringValues { value = headId };
+            int succeeded = 0;
+            contact.SingleTransferSuccessEvent += (ok, count, total) => succeeded += ok ? count : 0;
+
+            Assert.Equal("0000", contact.Import(new List<HttpContactModel> { ann, Contact("Bob", "456") }));
+            // Distinct skips a contact the phone already has.
+            contact.Distinct();
+            contact.Import(new List<HttpContactModel> { Contact("Ann", "123") });
+
+            List<HttpContactModel> listed = contact.Query<List<HttpContactModel>>();
+            Assert.Equal(new[] { "Ann", "Bob" }, listed.Select(p => p.displayname.value));
+            Assert.Equal(headId, listed[0].headImage.value);
+            Assert.Equal("123", listed[0].phoneData[0].value);
+            Assert.Equal(3, succeeded);
+
+            listed[1].note = new HttpStringValues { value = "friend" };
+            Assert.Equal("0000", contact.Edit(new List<HttpContactModel> { listed[1] }));
+            List<string> deletedIds = new List<string>();
+            contact.SingleDeleteADTrackEvent += id => deletedIds.Add(id);
+            contact.Delete(new List<HttpContactModel> { listed[0] });
+
+            listed = contact.Query<List<HttpContactModel>>();
+            Assert.Equal("Bob", Assert.Single(listed).displayname.value);
+            Assert.Equal("friend", listed[0].note.value);
+            Assert.Equal(new[] { "1" }, deletedIds);
+        }
+
+        [Fact]
+        public void Photos_QueryPagesAndExportKeepsDate()
+        {
+            string a = phone.PhoneFile("/DCIM/Camera/a.jpg", "photo-a");
+            phone.PhoneFile("/DCIM/Camera/b.jpg", "photo-b");
+            phone.PhoneFile("/DCIM/Trip/c.jpg", "photo-c");
+            DateTime taken = new DateTime(2020, 5, 6, 7, 8, 9);
+            File.SetLastWriteTime(a, taken);
+            HttpPhoto photo = new HttpPhoto(phone.Address);
+
+            List<HttpPhotoAlbumModel> albums = photo.Query<List<HttpPhotoAlbumModel>>();
+            Assert.Equal(new[] { "Camera:2", "Trip:1" }, albums.Select(p => p.name + ":" + p.count));
+            HttpPhotoRoot first = photo.QueryList<HttpPhotoRoot>("Camera", 0, 1);
+            HttpPhotoRoot last = photo.QueryList<HttpPhotoRoot>("Camera", first.start, 1);
+            Assert.Equal(new[] { "a.jpg", "b.jpg" }, first.list.Concat(last.list).Select(p => p.name));
+            Assert.Equal(-1, last.start);
+
+            photo.IsKeepCreateDate = true;
+            photo.isGetPath = true;
+            List<string> items = new List<string>();
+            photo.SingleTransferItemEvent += name => items.Add(name);
+            Assert.Equal("0000", photo.Export(pcFolder, first.list.Concat(last.list).ToList()));
+
+            Assert.Equal(new[] { "a.jpg", "b.jpg" }, items);
+            Assert.Equal("photo-a", File.ReadAllText(Path.Combine(pcFolder, "a.jpg")));
+            Assert.Equal(taken, File.GetLastWriteTime(Path.Combine(pcFolder, "a.jpg")));
+            Assert.Equal(Path.Combine(pcFolder, "b.jpg"), photo.exportPath);
+            // A second export of the same photo does not overwrite the first.
+            photo.Export(pcFolder, first.list[0]);
+            Assert.True(File.Exists(Path.Combine(pcFolder, "a(1).jpg")));
+        }
+
+        [Fact]
+        public void Photos_ImportToAlbum_HideShowAndDelete()
+        {
+            Directory.CreateDirectory(pcFolder);
+            string local = Path.Combine(pcFolder, "new.jpg");
+            File.WriteAllText(local, "new");
+            HttpPhoto photo = new HttpPhoto(phone.Address);
+
+            Assert.Equal("0000", photo.ImportDocument(new List<string> { local }, "Holiday", true));
+            HttpPhotoModel imported = Assert.Single(photo.QueryList<HttpPhotoRoot>("Holiday", 0, 10).list);
+
+            photo.Hide(new List<HttpPhotoModel> { imported });
+            Assert.Empty(photo.Query<List<HttpPhotoAlbumModel>>());
+            photo.Show(new List<HttpPhotoModel> { new HttpPhotoModel { id = "/.hidden/Holiday/new.jpg" } });
+            Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>());
+
+            List<string> deleted = new List<string>();
+            photo.SingleDeleteADTrackEvent += id => deleted.Add(id);
+            photo.Delete(new List<HttpPhotoModel> { imported });
+            Assert.Equal(new[] { "/DCIM/Holiday/new.jpg" }, deleted);
+            Assert.False(File.Exists(phone.Server.Storage.Resolve("/DCIM/Holiday/new.jpg")));
+        }
+
+        [Fact]
+        public void Apps_InstallListExportUninstall()
+        {
+            Directory.CreateDirectory(pcFolder);
+            string apk = Path.Combine(pcFolder, "com.example.notes.apk");
+            File.WriteAllText(apk, "apk-bytes");
+            HttpApp app = new HttpApp(phone.Address);
+
+            Assert.Equal("0000", app.InstallApk(apk));
+            HttpAppModel installed = Assert.Single(app.Query<List<HttpAppModel>>());
+            Assert.Equal("com.example.notes", installed.pname);
+
+            string backup = Path.Combine(pcFolder, "backup");
+            Assert.Equal("0000", app.Export(backup, new List<HttpAppModel> { installed }));
+            Assert.Equal("apk-bytes", File.ReadAllText(Path.Combine(backup, "com.example.notes.apk")));
+
+            app.Delete(installed.pname);
+            Assert.Empty(app.Query<List<HttpAppModel>>());
+        }
+
+        [Fact]
+        public void Documents_QueryRaisesEachFile_FolderOperations()
+        {
+            phone.PhoneFile("/Download/a.zip", "zip");
+            phone.PhoneFile("/Books/b.epub", "book");
+            HttpDocument document = new HttpDocument(phone.Address);
+            List<HttpDocumentModel> seen = new List<HttpDocumentModel>();
+            document.DocumentChangedEvent += seen.Add;
+
+            document.Query<HttpDocumentModel>();
+            Assert.Equal(new[] { "/Books/b.epub:BOOK", "/Download/a.zip:COMPRESSED" }, seen.Select(p => p.filePath + ":" + p.parentName));
+            Assert.Equal("/Download/a.zip", Assert.Single(document.SearchFile<HttpDocumentRoot>("zip", 0, 10).list).filePath);
+
+            Assert.Equal("0000", document.CreateFolder("/Download", "Old"));
+            Assert.Equal("0000", document.MoveFileOrFolder(seen[1], "/Download/Old"));
+            Assert.Equal("0000", document.RenameFileOrFolder("/Download/Old", "/Download/Archive"));
+            HttpDocumentRoot root = document.QueryList<HttpDocumentRoot>("/Download/Archive", 0, 10);
+            Assert.Equal("/Download/Archive/a.zip", Assert.Single(root.list).filePath);
+        }
+
+        [Fact]
+        public void Export_MissingFileOrNoDevice_IsReported()
+        {
+            HttpPhoto photo = new HttpPhoto(phone.Address);
+            List<string> errors = new List<string>();
+            photo.SingleTransferItemErrorEvent += (message, code) => errors.Add(code);
+            HttpPhotoModel gone = new HttpPhotoModel { id = "/DCIM/x/gone.jpg", url = "/DCIM/x/gone.jpg", name = "gone.jpg" };
+
+            Assert.Equal("0001", photo.Export(pcFolder, new List<HttpPhotoModel> { gone }));
+            Assert.Equal(new[] { "0001" }, errors);
+            Assert.False(File.Exists(Path.Combine(pcFolder, "gone.jpg")));
+            Assert.Equal("0002", new HttpPhoto(null).Export(pcFolder, new List<HttpPhotoModel> { gone }));
+        }
+
+        [Fact]
+        public void WifiMonitor_ConnectsThePhoneOfTheSetting()
+        {
+            Environment.SetEnvironmentVariable(ARMonitorHttpWifiDevice.AddressSetting, phone.Address);
+            using (System.Threading.ManualResetEvent connected = new System.Threading.ManualResetEvent(false))
+            {
+                ARDeviceInfo device = null;
+                ARMonitorHttpWifiDevice.ARConnectedWifiHandler handler = info => { device = info; connected.Set(); };
+                ARMonitorHttpWifiDevice monitor = ARMonitorHttpWifiDevice.getInstence();
+                monitor.ARConnectedWifiEvent += handler;
+                try
+                {
+                    Assert.True(connected.WaitOne(15000));
+                    Assert.Equal(phone.Address, device.IPAddressPort);
+                    Assert.Equal(DeviceConnectEnum.WiFi, device.ConnectType);
+                    Assert.Equal("AndroidDevice", device.DeviceName);
+                    Assert.Equal(0, new AdHttpCommLibrary.Communicate.Permission.HttpGrantedPermission(device.IPAddressPort).CheckDevicePermisson());
+                }
+                finally
+                {
+                    monitor.ARConnectedWifiEvent -= handler;
+                    Environment.SetEnvironmentVariable(ARMonitorHttpWifiDevice.AddressSetting, null);
+                }
+            }
+        }
+    }
+}

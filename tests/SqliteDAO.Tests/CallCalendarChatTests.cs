@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using SqliteDAO.Model.AppDataModel;
+using Xunit;
+
+namespace SqliteDAO.Tests
+{
+    public class CallCalendarChatTests
+    {
+        const string CallKey = "5a4935c78a5255723f707230a451d79c540d2741";
+        const string CalendarKey = "2041457d5fe04d39d0ab481178355df6781e6858";
+        const string CallSchema =
+            "CREATE TABLE Z_PRIMARYKEY(Z_ENT INTEGER PRIMARY KEY, Z_NAME TEXT, Z_SUPER INTEGER, Z_MAX INTEGER);INSERT INTO Z_PRIMARYKEY VALUES(2,'CallRecord',0,0);" +
+            "CREATE TABLE ZCALLRECORD(Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZADDRESS BLOB, ZANSWERED INTEGER, ZCALLTYPE INTEGER, ZDATE REAL, ZDURATION REAL, ZORIGINATED INTEGER, ZREAD INTEGER, ZLOCATION TEXT, ZISO_COUNTRY_CODE TEXT, ZUNIQUE_ID TEXT, ZNAME TEXT, ZNUMBER_AVAILABILITY INTEGER);";
+        const string CalendarSchema =
+            "CREATE TABLE Calendar(ROWID INTEGER PRIMARY KEY, title TEXT);CREATE TABLE Location(ROWID INTEGER PRIMARY KEY, title TEXT);" +
+            "CREATE TABLE CalendarItem(ROWID INTEGER PRIMARY KEY, summary TEXT, location_id INTEGER, description TEXT, start_date REAL, end_date REAL, all_day INTEGER, calendar_id INTEGER, url TEXT, last_modified REAL, creation_date REAL, UUID TEXT, entity_type INTEGER, completion_date REAL);" +
+            "INSERT INTO Calendar VALUES(1,'Home');INSERT INTO Location VALUES(1,'Office');";
+
+        [Fact]
+        public void CallHistory_IsReadFromTheStore_WithTheCallDirection()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                backup.AddDatabase(CallKey, CallSchema +
+                    "INSERT INTO ZCALLRECORD VALUES(1,2,1,'+15550001',1,1,600000000,65,1,1,NULL,'us','U1','Bob',0);" +
+                    "INSERT INTO ZCALLRECORD VALUES(2,2,1,'+15550002',0,1,600000500,0,0,0,NULL,'us','U2',NULL,0);");
+                CallHistoryDataDAL dal = new CallHistoryDataDAL(new Version(14, 0));
+                Assert.True(dal.InitNormalDataBase(backup.Path));
+                Assert.True(dal.QueryDataBaseData());
+
+                CallHistoryModel missed = dal.CallHistoryList[0];
+                CallHistoryModel outgoing = dal.CallHistoryList[1];
+                Assert.Equal("+15550002", missed.Address);
+                Assert.Equal(CallingFlags.Missed, missed.CallingType);
+                Assert.Equal(CallingFlags.OutGoing, outgoing.CallingType);
+                Assert.Equal(65, outgoing.Duration);
+            }
+        }
+
+        [Fact]
+        public void CallHistory_MergeAddsTheSourceCallsTheTargetLacks()
+        {
+            using (BackupBuilder source = new BackupBuilder())
+            using (BackupBuilder target = new BackupBuilder())
+            {
+                source.AddDatabase(CallKey, CallSchema +
+                    "INSERT INTO ZCALLRECORD VALUES(1,2,1,'+15550001',1,1,600000000,65,1,1,NULL,'us','U1','Bob',0);" +
+                    "INSERT INTO ZCALLRECORD VALUES(2,2,1,'+15550002',1,1,600000100,5,0,1,NULL,'us','U2',NULL,0);");
+                target.AddDatabase(CallKey, CallSchema +
+                    "INSERT INTO ZCALLRECORD VALUES(1,2,1,'+15550001',1,1,600000000,65,1,1,NULL,'us','U1','Bob',0);");
+                CallHistoryDataDAL dal = new CallHistoryDataDAL(new Version(14, 0));
+                Assert.True(dal.InitNormalDataBase(target.Path));
+                Assert.True(dal.GetSourceBackupInfo(new Version(14, 0), source.Path));
+
+                dal.MergeDadaBaseTables();
+
+                Assert.True(dal.QueryDataBaseData());
+                Assert.Equal(new[] { "+15550001", "+15550002" }, dal.CallHistoryList.Select(c => c.Address).OrderBy(a => a));
+            }
+        }
+
+        [Fact]
+        public void OldCallHistory_KeepsItsSecondsSince1970()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                string file = System.IO.Path.Combine(backup.Path, "2b2b0084a1bc3a5ac8c27afdf14afb42c61a19ca");
+                BackupBuilder.Execute(file, "CREATE TABLE call(ROWID INTEGER PRIMARY KEY, address TEXT, date INTEGER, duration INTEGER, flags INTEGER, id INTEGER, name TEXT, country_code TEXT);" +
+                    "INSERT INTO call VALUES(1,'+15550003',1300000000,0,4,-1,NULL,'us');");
+                CallHistoryDataDAL dal = new CallHistoryDataDAL(new Version(7, 1));
+                Assert.True(dal.InitNormalDataBase(backup.Path));
+                Assert.True(dal.QueryDataBaseData());
+
+                CallHistoryModel call = dal.CallHistoryList.Single();
+                Assert.Equal(1300000000, call.Date);
+                Assert.Equal(CallingFlags.Missed, call.CallingType);
+            }
+        }
+
+        [Fact]
+        public void Calendar_ReadsEvents_AndInsertsNewOnes()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                backup.AddDatabase(CalendarKey, CalendarSchema +
+                    "INSERT INTO CalendarItem VALUES(1,'Meeting',1,'weekly',600000000,600003600,0,1,NULL,0,599999000,'E1',2,NULL);" +
+                    "INSERT INTO CalendarItem VALUES(2,'Buy milk',NULL,NULL,NULL,NULL,0,1,NULL,0,0,'R1',3,NULL);");
+                CalendarDataDAL dal = new CalendarDataDAL(new Version(14, 0));
+                Assert.True(dal.InitNormalDataBase(backup.Path));
+                Assert.True(dal.QueryDataBaseData());
+                CalendarModel meeting = dal.CalendarItemList.Single();
+                Assert.Equal("Meeting", meeting.Summary);
+                Assert.Equal("Office", meeting.Location);
+                Assert.Equal("Home", meeting.ParentTitle);
+
+                dal.InsertRecovertDeletedData(new List<CalendarModel> { new CalendarModel { Summary = "Dentist", StartTime = 600100000, EndTime = 600101800 } });
+
+                // the insert goes into the working copy, which a restore then writes into the backup
+                CalendarDataDAL reread = new CalendarDataDAL(new Version(14, 0)) { dbPath = dal.dbPath };
+                Assert.True(reread.QueryDataBaseData());
+                Assert.Equal(new[] { "Meeting", "Dentist" }, reread.CalendarItemList.Select(c => c.Summary));
+
+                ReminderDataDAL reminders = new ReminderDataDAL(new Version(14, 0)) { dbPath = dal.dbPath };
+                Assert.True(reminders.QueryDataBaseData());
+                Assert.Equal("Buy milk", reminders.ReminderItemList.Single().Summary);
+            }
+        }
+
+        [Fact]
+        public void WhatsApp_ChatsAreReadWithMessagesAndMedia()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                backup.AddDatabase("7c7fba66680ef796b916b067077cc246adacf01d",
+                    "CREATE TABLE ZWACHATSESSION(Z_PK INTEGER PRIMARY KEY, ZCONTACTJID TEXT, ZPARTNERNAME TEXT, ZLASTMESSAGEDATE REAL, ZLASTMESSAGETEXT TEXT, ZSESSIONTYPE INTEGER, ZUNREADCOUNT INTEGER);" +
+                    "CREATE TABLE ZWAMESSAGE(Z_PK INTEGER PRIMARY KEY, ZCHATSESSION INTEGER, ZISFROMME INTEGER, ZMESSAGETYPE INTEGER, ZMESSAGESTATUS INTEGER, ZMESSAGEDATE REAL, ZSENTDATE REAL, ZFROMJID TEXT, ZTOJID TEXT, ZPUSHNAME TEXT, ZSTANZAID TEXT, ZTEXT TEXT);" +
+                    "CREATE TABLE ZWAMEDIAITEM(Z_PK INTEGER PRIMARY KEY, ZMESSAGE INTEGER, ZMEDIALOCALPATH TEXT, ZTHUMBNAILLOCALPATH TEXT, ZMEDIAURL TEXT, ZTITLE TEXT, ZFILESIZE INTEGER, ZMOVIEDURATION INTEGER, ZVCARDNAME TEXT, ZVCARDSTRING TEXT);" +
+                    "INSERT INTO ZWACHATSESSION VALUES(1,'4915550001@s.whatsapp.net','Carla',600000100,'see photo',0,0);" +
+                    "INSERT INTO ZWACHATSESSION VALUES(2,'4915550002@s.whatsapp.net','Empty',0,NULL,0,0);" +
+                    "INSERT INTO ZWAMESSAGE VALUES(1,1,0,0,0,600000000,600000000,'4915550001@s.whatsapp.net',NULL,'Carla','S1','hi');" +
+                    "INSERT INTO ZWAMESSAGE VALUES(2,1,1,1,0,600000100,600000100,NULL,'4915550001@s.whatsapp.net',NULL,'S2',NULL);" +
+                    "INSERT INTO ZWAMEDIAITEM VALUES(1,2,'Media/4915550001@s.whatsapp.net/a/b/ab.jpg',NULL,NULL,NULL,2048,0,NULL,NULL);");
+                WhatsAppDataDAL dal = new WhatsAppDataDAL(new Version(14, 0), backup.Path, false);
+                List<ChatSessionModel> raised = new List<ChatSessionModel>();
+                dal.AnalysisProgressEvent += raised.Add;
+                Assert.True(dal.InitNormalDataBase(backup.Path));
+                Assert.True(dal.QueryDataBaseData());
+
+                ChatSessionModel chat = raised.Single();
+                Assert.Equal("Carla", chat.ChatName);
+                Assert.Equal("hi", chat.MsgModelList[0].MsgText);
+                WAmessageAttachModel photo = chat.MsgModelList[1].MsgAttachList.Single();
+                Assert.Equal("Message/Media/4915550001@s.whatsapp.net/a/b/ab.jpg", photo.AttachDevicePath);
+                Assert.Equal(2048, photo.AttachFileSize);
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using SyncLibrary.Parsers.iTunesCDB.Sync;
+using SyncLibrary.Parsers.Photo;
+using ToolsHelper.Plist;
+using Xunit;
+
+namespace SyncLibrary.Tests
+{
+    public class PhotoLibraryPlistTests
+    {
+        [Fact]
+        public void TwoQueuedPhotosBecomeAssetsOfANewAlbumInPhotoLibraryPlist()
+        {
+            string folder = MediaDatabaseFiles.NewFolder();
+            string photosDb = Path.Combine(folder, "Photos.sqlite");
+            DeviceStandIn.Execute(photosDb, @"
+                CREATE TABLE Z_METADATA (Z_VERSION INTEGER, Z_UUID TEXT);
+                INSERT INTO Z_METADATA VALUES (1, 'LIBRARY-UUID-1');
+                CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER, Z_NAME TEXT);
+                CREATE TABLE ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, ZKIND INTEGER, ZTITLE TEXT, ZUUID TEXT);
+                CREATE TABLE ZADDITIONALASSETATTRIBUTES (Z_PK INTEGER PRIMARY KEY, ZORIGINALFILENAME TEXT);
+                CREATE TABLE ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZUUID TEXT, ZDATECREATED REAL, ZMODIFICATIONDATE REAL,
+                    ZFILENAME TEXT, ZDIRECTORY TEXT, ZSAVEDASSETTYPE INTEGER, ZADDITIONALATTRIBUTES INTEGER);");
+            DateTime taken = new DateTime(2021, 3, 4, 10, 0, 0);
+            PhotoOperateInfo queue = PhotoOperateInfo.getInstence();
+            queue.ReleaseData();
+            queue.AddSyncPhotos(-1000, "Holiday", new PhotoModel { PhotoPath = Path.Combine(folder, "beach.jpg"), CreateDateTime = taken });
+            queue.AddSyncPhotos(-1000, "Holiday", new PhotoModel { PhotoPath = Path.Combine(folder, "hill.jpg"), CreateDateTime = taken });
+
+            SyncPhotoPlistBuilder builder = new SyncPhotoPlistBuilder(DeviceStandIn.Disconnected("9.3", new Dictionary<string, string> { { "TimeZoneOffsetFromUTC", "3600" } }), true);
+            builder.PhotoDBPath = photosDb;
+            string plistPath = Path.Combine(folder, "PhotoLibrary.plist");
+            Assert.True(builder.CreatePlistHeadAndContent(plistPath));
+
+            Dictionary<string, object> root = (Dictionary<string, object>)PListReadWrite.readPlist(plistPath);
+            Assert.Equal("Folder", root["libraryKind"]);
+            Assert.Equal("LIBRARY-UUID-1", root["libraryUUID"]);
+            List<Dictionary<string, object>> updates = ((List<object>)root["updates"]).Cast<Dictionary<string, object>>().ToList();
+            List<Dictionary<string, object>> assets = updates.Where(u => (string)u["itemType"] == "Asset").ToList();
+            Assert.Equal(new[] { "hill.jpg", "beach.jpg" }, assets.Select(a => (string)a["originalFileName"]));
+            Dictionary<string, object> album = updates.Single(u => (string)u["itemType"] == "Album");
+            Assert.Equal("Holiday", album["albumName"]);
+            Assert.False(album.ContainsKey("albumKey"));
+            List<object> albumAssets = (List<object>)album["assetUUIDs"];
+            Assert.Equal(assets.Select(a => a["uuid"]).Reverse(), albumAssets);
+            // Each queued photo learns the asset id the device will ask for.
+            Assert.Equal(albumAssets, queue.SyncPhotoList.Single().PhotoLists.Select(p => (object)p.AssetId));
+            queue.ReleaseData();
+        }
+    }
+}
