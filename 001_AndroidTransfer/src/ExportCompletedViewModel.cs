@@ -6,25 +6,14 @@ using AndroidTransfer.Utilities;
 using CalrivioPodLib;
 using DeviceTypeEnum = CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum;
 using System.Threading;
-using CommonModelLibrary.AnyFix.Utilitie;
-using calriVioHelper.AnyFix;
-using calriVioHelper.AnyFix.Utilitise;
 
 using System.Windows.Media.Imaging;
-using AndroidTransfer.Factory;
 using AndroidTransfer.Utilities.iTunesUtiliti;
-using AndroidTransfer.ViewModel.MainViewModel;
 using CommonModelLibrary;
-using CommonModelLibrary.Entity;
-using CommonModelLibrary.Entity.AnyFix;
-using calriVioAnalyze;
-using calriVioAnalyze.EventMessage;
 using ToolsHelper.RegisterInfo;
 using AndroidTransfer.Transfer;
-using AndroidTransfer.Utilities.Configure;
 using AndroidTransfer.Utilities.TransferReStart;
 using ToolsHelper;
-using AndroidTransfer.Controls.Base;
 using AndroidTransfer.AnyDroid.Share;
 using System.Windows.Input;
 using AndroidTransfer.Controls;
@@ -33,7 +22,6 @@ using ToolsHelper.TaskInfo;
 
 using ToolsHelper.Helper;
 using System.Diagnostics;
-using calriVioHelper.AnyFix.Models;
 using AndroidTransfer.ViewModel.ControlViewModel;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.

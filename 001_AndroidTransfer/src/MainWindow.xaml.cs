@@ -1,10 +1,5 @@
 using AndroidTransfer.AnyDroid.Share;
 using AndroidTransfer.Controls;
-using AndroidTransfer.Enums;
-using AndroidTransfer.Models;
-using AndroidTransfer.Model.LibUSBDotNet;
-using AndroidTransfer.Strategy;
-using AndroidTransfer.Tools.Helper;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.Android;
 using AndroidTransfer.Utilities.ViewCaches;
@@ -13,10 +8,8 @@ using AndroidTransfer.View.ViewControl;
 using AndroidTransfer.View.ViewControl.AndroidControl;
 using AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate;
 using AndroidTransfer.View.ViewControl.BuyOptimize.First;
-using AndroidTransfer.View.ViewControl.BuyOptimize.Second;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.View.WindowView.Setting;
-using AndroidTransfer.ViewModel.DeviceViewModel.ANDROID;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CloudModernUI.Windows.Controls;
 using CommonLibrary.Model;
@@ -48,24 +41,18 @@ using AndroidTransfer.Utilities.BrowserTool;
 using ToolsHelper.SysLog;
 using calriVioUpdateLibrary;
 using System.Windows.Shapes;
-using AndroidTransfer.Utilities.TimestampAnalysis;
 using System.Management.Instrumentation;
 using ToolsHelper.AESManager;
 using AndroidTransfer.Utilities.SwitchControlAnimation;
 using AndroidTransfer.ViewModel;
 using ToolsHelper.Plist;
-using AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate.ANDROIDShareDialog;
 using CommonModelLibrary.Utility.Helper;
 using ToolsHelper;
 using System.Text;
 using AndroidTransfer.Utilities.Tools;
 using AndroidTransfer.ViewModel.calriVioUMSViewModel;
 using AndroidTransfer.Model;
-using AndroidTransfer.Views.ViewModel.CalriVioUMSViewModel;
-using AndroidTransfer.Views.ViewModel;
-using AndroidTransfer.Views.ViewModel.DeviceViewModel.IOS;
 using System.Windows.Markup;
-using AndroidTransfer.Models.CalriVioUMS;
 
 namespace AndroidTransfer
 {

@@ -1,5 +1,6 @@
 using iOSBackup.Manifest.Model;
-using CalrivioPodLib.Parsers.Backup.Decryption;
+using calriVio.Core.BackupDecryption;
+using SqliteDAO.DeviceData;
 using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;
@@ -10,7 +11,6 @@ using ToolsHelper;
 using ToolsHelper.BackupTools;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
-using WhatsAppLib;
 
 namespace DeviceRecoverDLL.RecoveryDevice
 {
@@ -203,8 +203,8 @@ namespace DeviceRecoverDLL.RecoveryDevice
                 sizeLength = length;
                 try
                 {
-                    System.Security.Cryptography.SHA1CryptoServiceProvider SHA = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-                    System.IO.FileStream inFile = new System.IO.FileStream(manifestDBPath, FileMode.Open, FileAccess.ReadWrite);
+                    global::System.Security.Cryptography.SHA1CryptoServiceProvider SHA = new global::System.Security.Cryptography.SHA1CryptoServiceProvider();
+                    global::System.IO.FileStream inFile = new global::System.IO.FileStream(manifestDBPath, FileMode.Open, FileAccess.ReadWrite);
                     // The whole file is read into memory before hashing. The read length is cast
                     // to int.
                     byte[] buffer = new byte[length];
@@ -236,7 +236,7 @@ namespace DeviceRecoverDLL.RecoveryDevice
                 sizeLength = length;
                 try
                 {
-                    System.Security.Cryptography.SHA1CryptoServiceProvider SHA = new System.Security.Cryptography.SHA1CryptoServiceProvider();
+                    global::System.Security.Cryptography.SHA1CryptoServiceProvider SHA = new global::System.Security.Cryptography.SHA1CryptoServiceProvider();
                     var tempHashStr = SHA.ComputeHash(fileData);
                     hashStr = tempHashStr;
                 }
@@ -271,6 +271,76 @@ namespace DeviceRecoverDLL.RecoveryDevice
         }
 
         /// <summary>
+        /// Merges (or, with isClone, clones) the source backup's database into the DAL's working
+        /// copy, then puts that copy into the target backup. Errors are only logged.
+        /// </summary>
+        protected bool TransferDataBase(BackupDataDAL recoverDataDal, bool isClone)
+        {
+            if (recoverDataDal == null)
+            {
+                LogMessager.WriteInfo("DataDAL is null.");
+                return false;
+            }
+            InfoHelpSingle infoHelp = InfoHelpSingle.CreateInstence();
+            if (string.IsNullOrEmpty(infoHelp.SourceBackupPath) || string.IsNullOrEmpty(infoHelp.TargetBackupPath))
+            {
+                LogMessager.WriteInfo("Source backup path is null.");
+                return false;
+            }
+            if (!infoHelp.IsiCloud9Backup)
+                recoverDataDal.GetSourceBackupInfo(infoHelp.SourceiOSVersion, (infoHelp.IsSourceBackupEncrypted && !isClone ? infoHelp.SourceBackupEncrypted : infoHelp.SourceBackupPath));
+            else
+                recoverDataDal._sourceVersion = infoHelp.SourceiOSVersion;
+            try
+            {
+                if (isClone)
+                    recoverDataDal.CloneDataBaseTables();
+                else
+                    recoverDataDal.MergeDadaBaseTables();
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Transfer data base failed. Message:" + ex.ToString());
+            }
+            UpdateDataBaseManifest(recoverDataDal);
+            return true;
+        }
+
+        /// <summary>
+        /// Copies the DAL's working database over its file in the target backup and records the
+        /// new size and hash in the target's Manifest.db (iOS 10+) or Manifest.mbdb.
+        /// </summary>
+        protected void UpdateDataBaseManifest(BackupDataDAL recoverDataDal)
+        {
+            string targetBackupPath = InfoHelpSingle.CreateInstence().TargetBackupPath;
+            try
+            {
+                if (string.IsNullOrEmpty(targetBackupPath) || string.IsNullOrEmpty(recoverDataDal.dbKeyName))
+                    return;
+                string folder = recoverDataDal.isOverTenVersion ? Path.Combine(targetBackupPath, recoverDataDal.dbKeyName.Substring(0, 2)) : targetBackupPath;
+                string targetPath = Path.Combine(folder, recoverDataDal.dbKeyName);
+                if (File.Exists(recoverDataDal.dbPath) && !string.Equals(Path.GetFullPath(recoverDataDal.dbPath), Path.GetFullPath(targetPath)))
+                {
+                    Directory.CreateDirectory(folder);
+                    File.Copy(recoverDataDal.dbPath, targetPath, true);
+                }
+                if (recoverDataDal.isOverTenVersion)
+                {
+                    long blockOffset;
+                    byte[] compressedBlockResult;
+                    UpdateManifestDBFile(folder, recoverDataDal.dbKeyName, out blockOffset, out compressedBlockResult);
+                    recoverDataDal.UpdateManifestDB(targetBackupPath, recoverDataDal.dbKeyName, blockOffset, compressedBlockResult);
+                }
+                else
+                    UpdateTargetBackupItemMBDBFile(folder, recoverDataDal.dbKeyName);
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Update manifest failed. Message:" + ex.ToString());
+            }
+        }
+
+        /// <summary>
         /// Only checks that SQLite can open the file. Failures are logged, not thrown, so callers
         /// get no result.
         /// </summary>
@@ -283,7 +353,7 @@ namespace DeviceRecoverDLL.RecoveryDevice
                     using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + dbPath + ";Version=3;"))
                     {
                         connection.Open();
-                        if (System.Data.ConnectionState.Open == connection.State)
+                        if (global::System.Data.ConnectionState.Open == connection.State)
                         {
                             connection.Close();
                         }
@@ -296,7 +366,7 @@ namespace DeviceRecoverDLL.RecoveryDevice
             }
             // Forces a collection so released connection objects are finalized and do not keep
             // holding the database file.
-            System.GC.Collect();
+            global::System.GC.Collect();
         }
 
         /// <summary>

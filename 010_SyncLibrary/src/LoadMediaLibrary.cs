@@ -112,6 +112,12 @@ namespace SyncLibrary
             set { this._mediadb = value; }
         }
 
+        /// <summary>The device's bought items, read by LoadMediaData.</summary>
+        public PurchasesInfo Purchases
+        {
+            get { return this._purchases; }
+        }
+
         public bool IsDataBaseDamage
         {
             get { return this.isDataBaseDamage; }

@@ -24,16 +24,16 @@ namespace IPhoneConnector
         }
 
         /// <summary>
-        /// The user apps keyed by CFBundleIdentifier, each with its attribute dictionary. The
+        /// The user apps (or those of applicationType, e.g. "System") keyed by CFBundleIdentifier, each with its attribute dictionary. The
         /// device answers in several messages (Status "BrowsingApplications" with a CurrentList)
         /// and ends with Status "Complete"; the service is closed afterwards.
         /// </summary>
-        public Dictionary<string, object> GetAppDetailInfo()
+        public Dictionary<string, object> GetAppDetailInfo(string applicationType = "User")
         {
             Dictionary<string, object> apps = new Dictionary<string, object>();
             Dictionary<string, object> command = new Dictionary<string, object>();
             command.Add("Command", "Browse");
-            command.Add("ClientOptions", new Dictionary<string, object>() { { "ApplicationType", "User" } });
+            command.Add("ClientOptions", new Dictionary<string, object>() { { "ApplicationType", applicationType } });
             try
             {
                 if (!UtilityTool.SendMessage(_service, command))

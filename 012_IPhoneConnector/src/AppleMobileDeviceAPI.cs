@@ -368,6 +368,15 @@ namespace IPhoneConnector
 
         #endregion
 
+        #region Recovery mode
+
+        [DllImport(MobileDeviceDll, CallingConvention = CallingConvention.Cdecl)]
+        public static extern int AMRecoveryModeDeviceSetAutoBoot(IntPtr device, byte autoBoot);
+        [DllImport(MobileDeviceDll, CallingConvention = CallingConvention.Cdecl)]
+        public static extern int AMRecoveryModeDeviceReboot(IntPtr device);
+
+        #endregion
+
         #region AMDServiceConnection and notifications
 
         [DllImport(MobileDeviceDll, CallingConvention = CallingConvention.Cdecl)]

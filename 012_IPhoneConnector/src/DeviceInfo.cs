@@ -21,7 +21,10 @@ namespace IPhoneConnector
 
         public string SerialNumber { get { return _iphone.SerialNumber; } }
 
-        public string SerialNumberForHashing { get { return _iphone.CalculateUdid(); } }
+        /// <summary>
+        /// The UDID, which also names the device's backup folder.
+        /// </summary>
+        public string SerialNumberForHashing { get { return _iphone.DeviceId; } }
 
         /// <summary>
         /// The model identifier, for example "iPhone10,3" or "iPad2,1".

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ServiceProcess;
 using System.Threading;
 using IPhoneConnector.Exceptions;
+using ToolsHelper.SysLog;
 
 namespace IPhoneConnector
 {
@@ -48,6 +49,19 @@ namespace IPhoneConnector
         private readonly AppleMobileDeviceAPI.DeviceNotificationCallback _callback;
         private IntPtr _notification = IntPtr.Zero;
         private readonly Dictionary<IntPtr, IPhone> _devices = new Dictionary<IntPtr, IPhone>();
+
+        /// <summary>
+        /// Lets a device in recovery mode start normally again: auto-boot on, then a reboot.
+        /// </summary>
+        public static int ExitRecovery(IntPtr recoveryDevice)
+        {
+            int ret = AppleMobileDeviceAPI.AMRecoveryModeDeviceSetAutoBoot(recoveryDevice, 1);
+            if (ret == 0)
+            {
+                ret = AppleMobileDeviceAPI.AMRecoveryModeDeviceReboot(recoveryDevice);
+            }
+            return ret;
+        }
 
         public IPhoneConnectionListener(FileSystemAccess access, bool supportWifi)
         {
@@ -141,9 +155,12 @@ namespace IPhoneConnector
                         return;
                     isRetry = true;
                 }
-                catch (Exception ex) when (ex is DownloadNewtestiTunesException || ex is MobileDriverVersionTooLowException)
+                catch (Exception ex)
                 {
+                    // The known failures carry a resource key; for any other the program shows
+                    // its generic failure text.
                     phone.IsConnecting = false;
+                    LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                     if (FailToConnect != null)
                         FailToConnect(ex.Message);
                     return;

@@ -229,7 +229,7 @@ namespace IPhoneConnector
             Dictionary<string, string> values = AppleMobileDeviceAPI.ReadDictionary(infoHandle);
             IPhoneFileInfo info = new IPhoneFileInfo();
             info.Path = path;
-            info.Name = Path.GetFileName(path);
+            info.Name = path.Substring(path.LastIndexOf('/') + 1);
             string value;
             if (values.TryGetValue("st_size", out value))
                 info.Size = Int64.Parse(value);

@@ -21,7 +21,7 @@ namespace IPhoneConnector
             return ReceiveMessage(service);
         }
 
-        internal static bool SendMessage(long service, object message)
+        public static bool SendMessage(long service, object message)
         {
             byte[] data = BuildMessage(message);
             return AppleMobileDeviceAPI.AMDServiceConnectionSend(service, data, data.Length) == data.Length;
@@ -39,7 +39,7 @@ namespace IPhoneConnector
             return data;
         }
 
-        internal static byte[] ReceiveMessage(long service)
+        public static byte[] ReceiveMessage(long service)
         {
             byte[] header = Receive(service, 4);
             if (header == null)

@@ -97,6 +97,20 @@ namespace AirBackupManager.Tests
         }
 
         [Fact]
+        public void BackupInfoIsRecordedInInfoPlist()
+        {
+            string dir = MakeBackup("record", "12.4", 0);
+
+            BakcupTools.RecordBackupInfo("Product Version", "12.5", dir);
+            BakcupTools.RecordBackupInfo("Backup Kind", "Wifi", dir);
+
+            var info = (Dictionary<string, object>)PListReadWrite.readPlist(Path.Combine(dir, "info.plist"));
+            Assert.Equal("12.5", info["Product Version"]);
+            Assert.Equal("Wifi", info["Backup Kind"]);
+            Assert.True(info.ContainsKey("Last Backup Date"));
+        }
+
+        [Fact]
         public void FinishedBackupIsCopiedToAFolderNamedByItsLastBackupDate()
         {
             string temp = MakeBackup("backupTemp", "12.4", 0);

@@ -79,11 +79,47 @@ namespace IPhoneConnector.Tests
         }
 
         [Fact]
-        public void DevicePath_ReachesAppleMobileDeviceLibrary()
+        public void CalculateUdid_KeepsNewStyleIdAndHashesOldStyleOne()
         {
-            // The session calls go straight to iTunesMobileDevice.dll, which is not on this machine.
-            DllNotFoundException ex = Assert.Throws<DllNotFoundException>(() => NewPhone().AMDeviceConnectOrCheck());
-            Assert.Contains("iTunesMobileDevice", ex.Message);
+            IPhone phone = NewPhone();
+            Action<string, object> set = (name, value) => typeof(IPhone).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(phone, value);
+            set("_uuid", "0123456789abcdef0123456789abcdef01234567");
+            Assert.Equal("0123456789abcdef0123456789abcdef01234567", phone.CalculateUdid());
+
+            // Newer devices report an id with a dash; the hashing id is then SHA-1 of serial,
+            // ECID, Wi-Fi and Bluetooth addresses.
+            set("_uuid", "00008030-001A2B3C4D5E6F70");
+            set("_serialNumber", "C39ABC");
+            set("_ecid", 1234L);
+            phone.IPhoneProperty["WiFiAddress"] = "aa:bb:cc:dd:ee:ff";
+            phone.IPhoneProperty["BluetoothAddress"] = "aa:bb:cc:dd:ee:00";
+            Assert.Equal("78ff800973feb572f0b50affc73b6e14a5afbca9", phone.CalculateUdid());
+        }
+
+        [Fact]
+        public void Connect_WithoutDeviceLibrary_ReportsFailureAndStopsConnecting()
+        {
+            // The session calls go straight to iTunesMobileDevice.dll, which is not on this
+            // machine: the listener hands the failure on instead of losing its thread.
+            IPhoneConnectionListener listener = new IPhoneConnectionListener(FileSystemAccess.Standard, false);
+            IPhone phone = NewPhone();
+            List<string> failures = new List<string>();
+            bool connected = false;
+            IPhoneConnectionListener.FailToConnectHandler onFail = msg => failures.Add(msg);
+            listener.IPhoneConnected += p => connected = true;
+            IPhoneConnectionListener.FailToConnect += onFail;
+            try
+            {
+                listener.Connect(phone);
+            }
+            finally
+            {
+                IPhoneConnectionListener.FailToConnect -= onFail;
+            }
+            Assert.Single(failures);
+            Assert.Contains("iTunesMobileDevice", failures[0]);
+            Assert.False(phone.IsConnecting);
+            Assert.False(connected);
         }
     }
 }

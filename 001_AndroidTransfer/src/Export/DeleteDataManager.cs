@@ -5,21 +5,21 @@ using System.Windows;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.WindowView.Dialog;
 using CalrivioLib.Parsers.Photo;
-using CalrivioPodLib;
-using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.Parsers.Applications;
-using CalrivioPodLib.Parsers.iTunesDB;
-using CalrivioPodLib.Parsers.Recordings;
-using CalrivioPodLib.Transfer.MediaOperate;
+using SyncLibrary;
+using SyncLibrary.CommonEnum;
+using SyncLibrary.Parsers.Applications;
+using SyncLibrary.Parsers.iTunesDB;
+using SyncLibrary.Parsers.Recordings;
+using SyncLibrary.Transfer.MediaOperate;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
-using DeleteTrack = CalrivioPodLib.Transfer.MediaOperate.DeleteTrack;
+using DeleteTrack = SyncLibrary.Transfer.MediaOperate.DeleteTrack;
 
 namespace AndroidTransfer.Export
 {
     using System.Windows.Media.Animation;
     using AndroidTransfer.Model;
-    using CalrivioPodLib.Parsers.SysFiles;
+    using SyncLibrary.Parsers.SysFiles;
     using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 
     /// <summary>

@@ -1,21 +1,20 @@
 namespace AndroidTransfer.Export
 {
     using AndroidTransfer.Controls;
-    using AndroidTransfer.Converts;
     using AndroidTransfer.Model;
     using AndroidTransfer.Transfer;
     using AndroidTransfer.Utilities;
     using AndroidTransfer.View.WindowView.Dialog;
     using AndroidTransfer.ViewModel;
-    using CalrivioPodLib.Applications;
-    using CalrivioPodLib.AppUtilities;
-    using CalrivioPodLib.Common.FileDispatchers;
-    using CalrivioPodLib.Converter.MediaEntity;
-    using CalrivioPodLib.CPod;
-    using CalrivioPodLib.DeviceManager;
-    using CalrivioPodLib.IPodDevice.Devices;
-    using CalrivioPodLib.Scheduler.ScheduleActivaties;
-    using CalrivioPodLib.Transfer.MediaTrans;
+    using SyncLibrary.Applications;
+    using SyncLibrary.AppUtilities;
+    using SyncLibrary.Common.FileDispatchers;
+    using SyncLibrary.Converter.MediaEntity;
+    using SyncLibrary.CPod;
+    using SyncLibrary.DeviceManager;
+    using SyncLibrary.IPodDevice.Devices;
+    using SyncLibrary.Scheduler.ScheduleActivaties;
+    using SyncLibrary.Transfer.MediaTrans;
     using IPhoneConnector;
     using System;
     using System.Collections.Generic;
@@ -31,7 +30,7 @@ namespace AndroidTransfer.Export
     using ToolsHelper.ResultData;
     using ToolsHelper.SysLog;
     using ToolsHelper.Tool;
-    using static CalrivioPodLib.CPod.CCommon;
+    using static SyncLibrary.CPod.CCommon;
 
     /// <summary>
     /// Copies device items to the computer. The int results used throughout are: 0 for success, -1
@@ -58,7 +57,7 @@ namespace AndroidTransfer.Export
         /// <summary>
         /// Represents a appManager.
         /// </summary>
-        public CalrivioPodLib.Applications.AppManager appManager;
+        public SyncLibrary.Applications.AppManager appManager;
 
         /// <summary>
         /// Represents a singleT.
@@ -68,7 +67,7 @@ namespace AndroidTransfer.Export
         /// <summary>
         /// Represents a _ipod.
         /// </summary>
-        private CalrivioPodLib.IPod _ipod;
+        private SyncLibrary.IPod _ipod;
 
 
         /// <summary>
@@ -157,7 +156,7 @@ namespace AndroidTransfer.Export
         /// <summary>
         /// Initializes a new instance of the <see cref="ExportToPCManager"/> class.
         /// </summary>
-        public ExportToPCManager(MenuItemModel menuItemModel, CalrivioPodLib.IPod ipod)
+        public ExportToPCManager(MenuItemModel menuItemModel, SyncLibrary.IPod ipod)
         {
             SuccessCount = 0;
             // This constructor takes the device directly instead of looking it up by serial
@@ -1030,9 +1029,9 @@ namespace AndroidTransfer.Export
             OnTransferFileInfoEvent(name);
             // The progress handler is attached only around CompressSingleApp, so AppProgressEvent
             // reports the on-device compression, not the copy.
-            appManager.TransSingleValueEvent += new CalrivioPodLib.Applications.AppManager.TransSingleValueHanlder(ApplicationTransSingleValueEvent);
+            appManager.TransSingleValueEvent += new SyncLibrary.Applications.AppManager.TransSingleValueHanlder(ApplicationTransSingleValueEvent);
             appManager.CompressSingleApp(ApplicationEntity, this.archiveType);
-            appManager.TransSingleValueEvent -= new CalrivioPodLib.Applications.AppManager.TransSingleValueHanlder(ApplicationTransSingleValueEvent);
+            appManager.TransSingleValueEvent -= new SyncLibrary.Applications.AppManager.TransSingleValueHanlder(ApplicationTransSingleValueEvent);
             if (_ipod.FileSystem.FileExists(sourcePath))
             {
                 try
@@ -1121,7 +1120,7 @@ namespace AndroidTransfer.Export
             int result = 0;
             // This uses the currently selected device from ProgramCaches, not the device given to
             // the constructor.
-            CalrivioPodLib.IPod iP = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
+            SyncLibrary.IPod iP = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
             if (iP == null)
             {
                 return -1;
@@ -1144,7 +1143,7 @@ namespace AndroidTransfer.Export
             return result;
         }
 
-        private int ExportSingleFileToPC(CalrivioPodLib.IPod ipod, string sourcePath, string targetPath)
+        private int ExportSingleFileToPC(SyncLibrary.IPod ipod, string sourcePath, string targetPath)
         {
             int result = 0;
             // The file name is split and checked with TryCheckDirNameOrFileName(name, true), and
@@ -1215,7 +1214,7 @@ namespace AndroidTransfer.Export
         /// <param name="sourcePath"></param>
         /// <param name="targetPath"></param>
         /// <param name="result"></param>
-        private void RecursionExportItems(CalrivioPodLib.IPod ipod, string sourcePath, string targetPath, ref int result)
+        private void RecursionExportItems(SyncLibrary.IPod ipod, string sourcePath, string targetPath, ref int result)
         {
             IPhoneConnector.IPhone iphone = ipod.iPhoneObject;
             if (iphone == null)
@@ -1316,13 +1315,13 @@ namespace AndroidTransfer.Export
             // zipPath stays empty unless compression succeeds, so callers can use it to tell
             // whether an archive was written.
             zipPath = "";
-            CalrivioPodLib.IPod ipod = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
+            SyncLibrary.IPod ipod = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
             if (ipod == null)
             {
                 LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");
                 return -1;
             }
-            CalrivioPodLib.Transfer.MediaTrans.DeviceZipClass dzip = new CalrivioPodLib.Transfer.MediaTrans.DeviceZipClass(ipod);
+            SyncLibrary.Transfer.MediaTrans.DeviceZipClass dzip = new SyncLibrary.Transfer.MediaTrans.DeviceZipClass(ipod);
             name = Tools.TryCheckDirNameOrFileName(name, true);
             string fullName = name + extension;
             string targetPath = Path.Combine(ExportFolder, fullName);
@@ -1365,7 +1364,7 @@ namespace AndroidTransfer.Export
             if (ipod.FileSystem.DirectoryExists(sourcePath))
             {
                 int result = 0;
-                dzip.FileProcessValueEvent += new CalrivioPodLib.Transfer.MediaTrans.DeviceZipClass.FileProcessValueHandler(OnFileProcessValueEvent);
+                dzip.FileProcessValueEvent += new SyncLibrary.Transfer.MediaTrans.DeviceZipClass.FileProcessValueHandler(OnFileProcessValueEvent);
                 try
                 {
                     dzip.CompressDeviceFolderFiles(sourcePath, targetPath);
@@ -1399,7 +1398,7 @@ namespace AndroidTransfer.Export
                 }
                 // Neither catch rethrows, so the progress handler is always detached before
                 // returning.
-                dzip.FileProcessValueEvent -= new CalrivioPodLib.Transfer.MediaTrans.DeviceZipClass.FileProcessValueHandler(OnFileProcessValueEvent);
+                dzip.FileProcessValueEvent -= new SyncLibrary.Transfer.MediaTrans.DeviceZipClass.FileProcessValueHandler(OnFileProcessValueEvent);
 
                 return result;
             }
@@ -1608,7 +1607,7 @@ namespace AndroidTransfer.Export
             if (isDeleting)
             {
                 isSkip = true;
-                CalrivioPodLib.IPod ipod = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
+                SyncLibrary.IPod ipod = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
                 IPhoneConnector.IPhone iph = ipod == null ? null : ipod.iPhoneObject;
                 if (iph != null)
                 {
@@ -1640,7 +1639,7 @@ namespace AndroidTransfer.Export
             new Thread(() =>
             {
 
-                CalrivioPodLib.IPod ipod = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
+                SyncLibrary.IPod ipod = AndroidTransfer.Utilities.ProgramCaches.getInstence().GetCurrSelDeviceIPod();
                 if (ipod == null)
                 {
                     LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");
@@ -1652,7 +1651,7 @@ namespace AndroidTransfer.Export
                     // The handler is attached only for the duration of this bulk export and
                     // detached after the loop, so single exports elsewhere do not move this
                     // window's progress bar.
-                    ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
+                    ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
                 }
                 SetDeleteTip(string.Format(LanguageResManager.GetResourceValue("ToPCiTunes_Transfer_Title"), "PC"), false);
 
@@ -1693,7 +1692,7 @@ namespace AndroidTransfer.Export
                 }
                 if (ipod != null)
                 {
-                    ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
+                    ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
                 }
                 SetDeleteTip("", true);
 

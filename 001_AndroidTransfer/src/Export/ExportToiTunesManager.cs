@@ -1,10 +1,9 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.iTunes;
-using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.Media;
-using CalrivioPodLib;
-using CalrivioPodLib.Applications;
-using CalrivioPodLib.FileSystemObjects;
-using CalrivioPodLib.Transfer.MediaTrans;
+using SyncLibrary;
+using SyncLibrary.Applications;
+using SyncLibrary.FileSystemObjects;
+using SyncLibrary.Transfer.MediaTrans;
 using iTunesAnalyze.iTunesLibCom;
 using iTunesAnalyze.iTunesLibCom.Model;
 using System;

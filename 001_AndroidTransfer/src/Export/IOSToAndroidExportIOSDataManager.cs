@@ -1,9 +1,8 @@
-using AndroidTransfer.Model.Samples;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib;
-using CalrivioPodLib.Parsers.Sqlite.DBObject;
-using CalrivioPodLib.Transfer.MediaTrans;
-using CalrivioPodLib.Transfer.MediaOperate;
+using SyncLibrary;
+using SyncLibrary.Parsers.Sqlite.DBObject;
+using SyncLibrary.Transfer.MediaTrans;
+using SyncLibrary.Transfer.MediaOperate;
 using System;
 using System.IO;
 using System.Windows;

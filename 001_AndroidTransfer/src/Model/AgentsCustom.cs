@@ -3,12 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using AndroidTransfer.Transfer;
 using ToolsHelper.SysLog;
-using CommonModelLibrary.Helper.AppHelper;
-using CommonModelLibrary.Helper.PathHelper;
 using AndroidTransfer.Utilities;
 using System.Xml.Serialization;
-using AndroidTransfer.Utilities.Language.control;
-using HttpLib.Utilities.Http;
 using AndroidTransfer.Utilities.ActivityTool;
 using AndroidTransfer.View.WindowView;
 

@@ -1,16 +1,14 @@
 using System;
-using CalrivioPodLib.Parsers.Information.Model;
+using SyncLibrary.Parsers.Information.Model;
 using AndroidTransfer.ViewModel;
 using SqliteDAO.Model;
 using System.Collections.ObjectModel;
 using System.Windows.Media.Imaging;
-using CalrivioPodLib.Parsers;
+using SyncLibrary.Parsers;
 using System.Windows;
 using ToolsHelper.SysLog;
 using AndroidTransfer.Utilities;
 using System.Windows.Input;
-using CommonModelLibrary.Common.Service;
-using AndroidTransfer.Language;
 using System.Windows.Controls;
 
 

@@ -21,7 +21,7 @@ namespace AndroidTransfer.Model
     {
         public CalendarModel _calendarItem;
         public iCloudCalendarEventModel _icloudCalendarItem;
-        public CalrivioPodLib.Parsers.Information.Model.CalendarEvent serviceCalendarEvent;
+        public SyncLibrary.Parsers.Information.Model.CalendarEvent serviceCalendarEvent;
         public int AddOrEdit;
         #region Calendar Modify&Add 
 
@@ -487,7 +487,7 @@ namespace AndroidTransfer.Model
             }
         }
 
-        public CalendarItemModel(CalrivioPodLib.Parsers.Information.Model.CalendarEvent calendarEvent)
+        public CalendarItemModel(SyncLibrary.Parsers.Information.Model.CalendarEvent calendarEvent)
         {
             _checkBoxStyle = "AllCBStyle";
             Summary = "";
@@ -764,7 +764,7 @@ namespace AndroidTransfer.Model
         /// <summary>
         /// Reload方法更新Key
         /// </summary>
-        public void UpdateCalendarItemModel(CalrivioPodLib.Parsers.Information.Model.CalendarEvent calendarEvent)
+        public void UpdateCalendarItemModel(SyncLibrary.Parsers.Information.Model.CalendarEvent calendarEvent)
         {
             // A null event leaves the item unchanged.
             if (calendarEvent != null)
@@ -904,7 +904,7 @@ namespace AndroidTransfer.Model
            // Built from serviceCalendarEvent, not from the edited properties. It needs an item
            // constructed from a CalendarEvent and carries that event's original title and times.
            HttpCalendarEventModel httpCalendarEventModel = new HttpCalendarEventModel();
-            CalrivioPodLib.Parsers.Information.Model.CalendarEvent calendarEvent = this.serviceCalendarEvent;
+            SyncLibrary.Parsers.Information.Model.CalendarEvent calendarEvent = this.serviceCalendarEvent;
             httpCalendarEventModel.title = calendarEvent.Summary;
             httpCalendarEventModel.location = calendarEvent.Location;
             httpCalendarEventModel.description = calendarEvent.Description;

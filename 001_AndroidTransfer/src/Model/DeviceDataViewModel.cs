@@ -10,7 +10,7 @@ using Microsoft.Expression.Drawing;
 using AndroidTransfer;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel;
-using CalrivioPodLib;
+using SyncLibrary;
 using ToolsHelper;
 using System.Drawing;
 
@@ -180,8 +180,8 @@ namespace AndroidTransfer.Model
                     else if (MenuTypeEnum == MenuTabEnum.IOSDevice)
                     {
                         // A null _ipod is treated as an iPhone for the type choice.
-                        CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum iosDeviceType = (this._ipod != null ? this._ipod.DeviceInfo.DeviceType : CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.iPhone);
-                        if (iosDeviceType == CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
+                        SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum iosDeviceType = (this._ipod != null ? this._ipod.DeviceInfo.DeviceType : SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPhone);
+                        if (iosDeviceType == SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
                         {
                             // These families use the DeviceIphonexImg key; every other iPhone uses
                             // DeviceIphoneImg.
@@ -207,7 +207,7 @@ namespace AndroidTransfer.Model
                             }
                             DeviceCheckedThicknessValue = new Thickness(0, 10, 6, 0);
                         }
-                        else if (iosDeviceType == CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.iPad)
+                        else if (iosDeviceType == SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPad)
                         {
                             deviceImgPathKey = "DeviceIpadImg";
                             deviceSelImgPathKey = "DeviceIpadImg";
@@ -237,7 +237,7 @@ namespace AndroidTransfer.Model
             }));
         }
 
-        public CalrivioPodLib.IPod _ipod;
+        public SyncLibrary.IPod _ipod;
         public ARDeviceInfo _arDevice;
 
         /// <summary>
@@ -824,12 +824,12 @@ namespace AndroidTransfer.Model
                 nameStr = DeviceName;
             }
             string fullNameStr = "";
-            CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum type = this._ipod.DeviceInfo.DeviceType;
-            if (type == CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
+            SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum type = this._ipod.DeviceInfo.DeviceType;
+            if (type == SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
             {
                 fullNameStr = nameStr + "’s iPhone";
             }
-            else if (type == CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.iPad)
+            else if (type == SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPad)
             {
                 fullNameStr = nameStr + "’s iPad";
             }

@@ -1,4 +1,3 @@
-using AndroidTransfer.Core.Common;
 using AndroidTransfer.View.WindowView.NewWindow;
 using System;
 using System.Collections.Generic;

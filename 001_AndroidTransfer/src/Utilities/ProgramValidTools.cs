@@ -1,9 +1,6 @@
 using AndroidTransfer.Model;
-using AndroidTransfer.Model.Android;
 using AndroidTransfer.Properties;
-using AndroidTransfer.View.AndroidViews;
 using AndroidTransfer.ViewModel;
-using AndroidTransfer.ViewModel.CommonViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using DeviceRecoverDLL;
 using DeviceRecoverDLL.Classes;

@@ -39,9 +39,16 @@ namespace UpdateHelper.Tool
             Process[] Proc = Process.GetProcesses();
             foreach (Process p in Proc)
             {
-                if (p.ProcessName.ToString().ToLower() == processname.ToLower())
+                try
                 {
-                    p.Kill();
+                    // A process that ended after the snapshot has no name any more; skip it.
+                    if (p.ProcessName.ToString().ToLower() == processname.ToLower())
+                    {
+                        p.Kill();
+                    }
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
         }

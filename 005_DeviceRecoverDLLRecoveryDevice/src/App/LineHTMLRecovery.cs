@@ -7,10 +7,7 @@ using SqliteDAO.Utility;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 
-using DeviceRecoverDLL.Config;
-using DeviceRecoverDLL.Factory;
 using DeviceRecoverDLL.Utility;
-using DeviceRecoverDLL.WhatsAppLocalFile;
 using ToolsHelper.RegisterInfo;
 
 namespace DeviceRecoverDLL.RecoveryDevice.App

@@ -1,12 +1,10 @@
 using DeviceRecoverDLL.Interface;
-using DeviceRecoverDLL.RecoveryDevice.Call;
 using DeviceRecoverDLL.RecoveryDevice.Viber;
 using DeviceRecoverDLL.Utility;
 using Newtonsoft.Json;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using SqliteDAO.Model.AppDataModel;
-using SqliteDAO.Model.CallDataModel;
 using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;
@@ -14,7 +12,6 @@ using System.IO;
 using System.Linq;
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
-using SqliteDAO.SQLiteHepler;
 using System.Windows;
 using ToolsHelper.RegisterInfo;
 

@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SqliteDAO.Model.CallDataModel;
 using SqliteDAO.Model;
 using SqliteDAO.Utility;
 using System.IO;
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
-using SqliteDAO.Model.Message;
 using DeviceRecoverDLL.Interface;
-using DeviceRecoverDLL.Format;
 using DeviceRecoverDLL.RecoveryDevice.Message;
 using DeviceRecoverDLL.Utility;
-using ImageConvertor;
 using SqliteDAO.Model.AppDataModel;
-using SqliteDAO.SQLiteHepler;
 using Newtonsoft.Json;
 using ToolsHelper.RegisterInfo;
 

@@ -153,7 +153,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
         /// Treats the value as seconds since 2001 and keeps only the date and the hour. A zero
         /// value or a conversion failure gives an empty string.
         /// </summary>
-        private string FormatDate(long date)
+        private string FormatDate(decimal date)
         {
             string ret = "";
             try

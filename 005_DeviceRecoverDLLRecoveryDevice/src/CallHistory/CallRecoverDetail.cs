@@ -8,10 +8,10 @@ using System.IO;
 using ToolsHelper.SysLog;
 using DeviceRecoverDLL.Utility;
 using ToolsHelper.Tool;
-using iMobileDevice.Backup;
 
 namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
 {
+    using System = global::System;
     /// <summary>
     /// Writes call history into the target backup, either by merging or cloning the database
     /// tables, and then points the backup manifest at the rewritten files.

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using FormatHelpers.Contact;
-using CalrivioPodLib.Parsers.Information;
+using SyncLibrary.Parsers.Information;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Utility;
 
@@ -310,7 +310,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Contact
             }
             else
             {
-                List<CalrivioPodLib.Parsers.Information.ContactEntity> iosContactList = ConvertToIosModelList(contactList);
+                List<SyncLibrary.Parsers.Information.ContactEntity> iosContactList = ConvertToIosModelList(contactList);
                 if (iosContactList != null)
                 {
                     CSVHelper contactCsvHelper = new CSVHelper(csvType, iosContactList);

@@ -1,10 +1,11 @@
 namespace DeviceRecoverDLL.RecoveryDevice.Message
 {
-    using System;
-    using System.Collections.Generic;
-    using System.IO;
-    using System.Linq;
-    using System.Net;
+    using System = global::System;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.IO;
+    using global::System.Linq;
+    using global::System.Net;
     using DeviceRecoverDLL.Interface;
     using DeviceRecoverDLL.Utility;
     using SqliteDAO.Model;

@@ -1,16 +1,15 @@
 namespace DeviceRecoverDLL.RecoveryDevice.Message
 {
+    using System = global::System;
 #region 引用
 using DeviceRecoverDLL.Html;
-using DeviceRecoverDLL.RecoveryDevice.Note;
 using DeviceRecoverDLL.Utility;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using ToolsHelper.CacheFilesMgr;
+using global::System;
+using global::System.Collections.Generic;
+using global::System.IO;
+using global::System.Linq;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
@@ -545,6 +544,10 @@ using ToolsHelper.Tool;
         }
 
         #endregion
+
+        public override void CleanCachesData()
+        {
+        }
 
         #endregion
     }

@@ -5,12 +5,8 @@ using System.Data;
 
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
-using DeviceRecoverDLL.Model;
 using SqliteDAO.Model;
-using DeviceRecoverDLL.Business;
-using SqliteDAO.BusinessLogic;
 using DeviceRecoverDLL.Interface;
-using BackP.Model;
 
 namespace DeviceRecoverDLL.RecoveryDevice.Message
 {

@@ -1,4 +1,3 @@
-using CalrivioPodLib.Converter.Serializer;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,6 @@ using SqliteDAO.Model;
 using ToolsHelper.SysLog;
 using SqliteDAO.DeviceData;
 using DeviceRecoverDLL.Utility;
-using ToolsHelper.User;
 using ToolsHelper.ResultData;
 
 namespace DeviceRecoverDLL.RecoveryDevice.Notes

@@ -9,6 +9,7 @@ using System.Text;
 
 namespace DeviceRecoverDLL.RecoveryDevice.Notes
 {
+    using System = global::System;
     public class NoteRecoverDetail : RecoveryDeviceBase, IRecoverDetail
     {
         #region Private Variable

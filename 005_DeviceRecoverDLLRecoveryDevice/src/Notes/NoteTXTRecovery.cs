@@ -1,7 +1,7 @@
 namespace DeviceRecoverDLL.RecoveryDevice.Notes
 {
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
     using SqliteDAO.Model;
     using DeviceRecoverDLL.Interface;
     using ToolsHelper.Tool;

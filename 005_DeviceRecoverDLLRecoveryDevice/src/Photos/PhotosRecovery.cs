@@ -1,5 +1,5 @@
 using ImageConvertor;
-using CalrivioPodLib.Converter.MediaEntity;
+using SyncLibrary.Converter.MediaEntity;
 using iTextSharp.text.pdf;
 using iTextSharp.text;
 using System;
@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using ToolsHelper.DeviceConnect;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 using DeviceRecoverDLL.Utility;
@@ -20,6 +19,7 @@ using ToolsHelper.BackupTools;
 
 namespace DeviceRecoverDLL.RecoveryDevice.Photos
 {
+    using System = global::System;
     /// <summary>
     /// 照片恢复
     /// </summary>
@@ -682,7 +682,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
             try
             {
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
-                iTextSharp.text.Image pdfImg = iTextSharp.text.Image.GetInstance(img, System.Drawing.Imaging.ImageFormat.Jpeg);
+                iTextSharp.text.Image pdfImg = iTextSharp.text.Image.GetInstance(File.ReadAllBytes(path));
                 if (pdfImg.Height > pdfImg.Width)
                 {
                     // Portrait images are scaled to 765 points high, landscape ones to 575 points

@@ -4,14 +4,8 @@ using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
-using ToolsUtility.Tool;
-using ToolsUtility;
-using ToolsUtility.Convert;
-using ToolsUtility.FileHelper;
 using DeviceRecoverDLL.Utility;
-using DeviceRecoverDLL.RecoveryDevice.SaveDataItemResult;
 using DeviceRecoverDLL.RecoveryDevice;
-using DeviceRecoverDLL.Model;
 
 namespace DeviceRecoverDLL.RecoveryDevice.Reminder
 {

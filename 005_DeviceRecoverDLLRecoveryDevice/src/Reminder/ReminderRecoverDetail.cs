@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SqliteDAO.Model;
 using SqliteDAO.DeviceData;
-using ToolsUtility.Convert;
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
 using System.IO;

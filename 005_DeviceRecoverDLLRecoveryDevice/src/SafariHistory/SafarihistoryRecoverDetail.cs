@@ -1,4 +1,3 @@
-using ADExtendHelper.ADExtendHelper;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,7 +5,6 @@ using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
-using ToolsUtility.Convert;
 
 namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
 {

@@ -1,4 +1,3 @@
-using DeviceRecoverDLL.RealtimeService;
 using DeviceRecoverDLL.Utility;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
@@ -7,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ToolsHelper.ConstDefine;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;

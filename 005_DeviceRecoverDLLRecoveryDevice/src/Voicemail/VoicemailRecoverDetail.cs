@@ -10,8 +10,8 @@ using ToolsHelper.Tool;
 using SqliteDAO.DeviceData;
 using ToolsHelper;
 using ToolsHelper.SysLog;
-using SqliteDAO.Update;
 using ToolsHelper.BackupTools;
+using BackupTools = ToolsHelper.BackupTools;
 using System.Data.SQLite;
 
 namespace DeviceRecoverDLL.RecoveryDevice.Voicemail

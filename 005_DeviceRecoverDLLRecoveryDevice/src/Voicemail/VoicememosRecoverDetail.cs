@@ -4,16 +4,17 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Diagnostics;
-using DeviceRecoverDLL.Model;
 using iOSBackup.Manifest.Model;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using SqliteDAO.Utility;
 using ToolsHelper;
+using SysLog = ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 
 namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
 {
+    using System = global::System;
     public class VoicememosRecoverDetail : RecoveryDeviceBase, IRecoverDetail
     {
         #region ivar

@@ -1,4 +1,3 @@
-using ImageHelper.Helper;
 using iOSBackup.Manifest.Model;
 using System;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ namespace ToolsHelper.Tool
     /// <summary>
     /// Version, path, hash and settings helpers; settings files are plists of string values.
     /// </summary>
-    public class CommonTools
+    public static class CommonTools
     {
         /// <summary>
         /// "8.3" or "10.2.1 (14D27)" to a Version; null when no number can be read.
@@ -84,7 +84,7 @@ namespace ToolsHelper.Tool
         /// <summary>
         /// The path itself when free, else "name(1).ext", "name(2).ext" ... beside it.
         /// </summary>
-        public static string GetAvailablePath(string path)
+        public static string GetAvailablePath(this string path)
         {
             return Tools.GetAvailableFilePath(Path.GetDirectoryName(path), Path.GetFileName(path));
         }

@@ -41,7 +41,7 @@ namespace ToolsHelper.Tool
             return result;
         }
 
-        public static bool TryDeleteFile(string path)
+        public static bool TryDeleteFile(this string path)
         {
             try
             {
@@ -58,7 +58,7 @@ namespace ToolsHelper.Tool
             }
         }
 
-        public static bool TryDeleteFolder(string path)
+        public static bool TryDeleteFolder(this string path)
         {
             try
             {
@@ -76,7 +76,7 @@ namespace ToolsHelper.Tool
         /// Copies with overwrite, creating the target folder. 0 on success, -39 when the disk is
         /// full, -1 on any other failure.
         /// </summary>
-        public static int TryCopyFile(string sourcePath, string targetPath)
+        public static int TryCopyFile(this string sourcePath, string targetPath)
         {
             try
             {
@@ -97,7 +97,7 @@ namespace ToolsHelper.Tool
             TryCopyFile(filePath, Path.Combine(GetErrorLogPath(), TryGetFileName(filePath)));
         }
 
-        public static string TryGetExtension(string path)
+        public static string TryGetExtension(this string path)
         {
             try
             {
@@ -126,7 +126,7 @@ namespace ToolsHelper.Tool
         /// The name without its extension; with isReturnSource the whole input when no name can be
         /// taken.
         /// </summary>
-        public static string TryGetFileNameWithoutExtension(string path, bool isReturnSource = false)
+        public static string TryGetFileNameWithoutExtension(this string path, bool isReturnSource = false)
         {
             string name = TryGetFileName(path) ?? "";
             int index = name.LastIndexOf('.');
@@ -135,7 +135,7 @@ namespace ToolsHelper.Tool
             return string.IsNullOrEmpty(name) && isReturnSource ? path : name;
         }
 
-        public static string TryGetFolderName(string path)
+        public static string TryGetFolderName(this string path)
         {
             return TryGetFileName(path == null ? null : path.TrimEnd('\\', '/'));
         }

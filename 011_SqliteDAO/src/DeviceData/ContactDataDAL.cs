@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data.SQLite;
 using iOSBackup.Manifest.Model;
 using SqliteDAO.Interface;
 using SqliteDAO.Model;
@@ -172,6 +173,81 @@ namespace SqliteDAO.DeviceData
                     contact.ContactName = detail.Value;
                 }
             });
+        }
+
+        /// <summary>
+        /// 插入联系人: each contact becomes an ABPerson row, its values ABMultiValue rows with
+        /// their labels.
+        /// </summary>
+        public void InsertRecovertDeletedData(List<ContactDALModel> dataList)
+        {
+            if (dataList == null || dataList.Count == 0 || !OpenDBCon(dbPath, true))
+            {
+                return;
+            }
+            try
+            {
+                using (SQLiteCommand targetCmd = new SQLiteCommand(dbConnection))
+                using (SQLiteTransaction transaction = targetCmd.Connection.BeginTransaction())
+                {
+                    this.ClearTrigger(targetCmd);
+                    foreach (ContactDALModel item in dataList)
+                    {
+                        targetCmd.Parameters.Clear();
+                        targetCmd.CommandText = "INSERT INTO ABPerson(First,Last,Middle,Nickname,Organization,Department,JobTitle,Note,Birthday,guid) " +
+                            "VALUES(@First,@Last,@Middle,@Nickname,@Organization,@Department,@JobTitle,@Note,@Birthday,@guid)";
+                        targetCmd.Parameters.AddWithValue("@First", item.FirstName);
+                        targetCmd.Parameters.AddWithValue("@Last", item.LastName);
+                        targetCmd.Parameters.AddWithValue("@Middle", item.MiddleName);
+                        targetCmd.Parameters.AddWithValue("@Nickname", item.NickName);
+                        targetCmd.Parameters.AddWithValue("@Organization", item.Organization ?? item.Company);
+                        targetCmd.Parameters.AddWithValue("@Department", item.Department);
+                        targetCmd.Parameters.AddWithValue("@JobTitle", item.JobTitle);
+                        targetCmd.Parameters.AddWithValue("@Note", item.Note);
+                        targetCmd.Parameters.AddWithValue("@Birthday", item.BirthDay == 0 ? (object)DBNull.Value : item.BirthDay.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        targetCmd.Parameters.AddWithValue("@guid", string.IsNullOrEmpty(item.DataGuid) ? Guid.NewGuid().ToString().ToUpper() : item.DataGuid);
+                        targetCmd.ExecuteNonQuery();
+                        long recordId = dbConnection.LastInsertRowId;
+                        foreach (ContactDetailModel detail in item.ContactDetailList ?? new List<ContactDetailModel>())
+                        {
+                            object labelId = DBNull.Value;
+                            if (!string.IsNullOrEmpty(detail.Label))
+                            {
+                                string label = detail.Label.StartsWith("_$!<") ? detail.Label : "_$!<" + detail.Label + ">!$_";
+                                targetCmd.Parameters.Clear();
+                                targetCmd.CommandText = "SELECT ROWID FROM ABMultiValueLabel WHERE value=@value";
+                                targetCmd.Parameters.AddWithValue("@value", label);
+                                labelId = targetCmd.ExecuteScalar();
+                                if (labelId == null)
+                                {
+                                    targetCmd.CommandText = "INSERT INTO ABMultiValueLabel(value) VALUES(@value)";
+                                    targetCmd.ExecuteNonQuery();
+                                    labelId = dbConnection.LastInsertRowId;
+                                }
+                            }
+                            targetCmd.Parameters.Clear();
+                            targetCmd.CommandText = "INSERT INTO ABMultiValue(record_id,property,identifier,label,value) VALUES(@record_id,@property,@identifier,@label,@value)";
+                            targetCmd.Parameters.AddWithValue("@record_id", recordId);
+                            targetCmd.Parameters.AddWithValue("@property", (int)detail.ContentType);
+                            targetCmd.Parameters.AddWithValue("@identifier", detail.Identifier);
+                            targetCmd.Parameters.AddWithValue("@label", labelId);
+                            targetCmd.Parameters.AddWithValue("@value", detail.Value);
+                            targetCmd.ExecuteNonQuery();
+                        }
+                        SuccessCount++;
+                    }
+                    this.CreateTrigger(targetCmd);
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Insert contacts failed.Message:" + ex.ToString());
+            }
+            finally
+            {
+                CloseDBCon(true);
+            }
         }
     }
 }

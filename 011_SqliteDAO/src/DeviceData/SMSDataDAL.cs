@@ -278,5 +278,86 @@ namespace SqliteDAO.DeviceData
                 }
             }
         }
+
+        /// <summary>
+        /// 插入短信: each chat gets its handle and chat rows (found by address, or added), then
+        /// its messages. Dates are written in the iOS 11+ nanosecond form.
+        /// </summary>
+        public void InsertRecovertDeletedData(List<SMSChatModel> dataList)
+        {
+            if (dataList == null || dataList.Count == 0 || !OpenDBCon(dbPath, true))
+            {
+                return;
+            }
+            try
+            {
+                using (SQLiteCommand targetCmd = new SQLiteCommand(dbConnection))
+                using (SQLiteTransaction transaction = targetCmd.Connection.BeginTransaction())
+                {
+                    this.ClearTrigger(targetCmd);
+                    foreach (SMSChatModel chat in dataList)
+                    {
+                        string address = chat.AddressList.Count > 0 ? chat.AddressList[0] : chat.ChatIdentifier;
+                        string service = string.IsNullOrEmpty(chat.HandleService) ? "SMS" : chat.HandleService;
+                        long handleId = GetOrInsertRow(targetCmd, "SELECT ROWID FROM handle WHERE id=@id", "INSERT INTO handle(id,service,uncanonicalized_id) VALUES(@id,@service,@id)", address, service);
+                        long chatId = GetOrInsertRow(targetCmd, "SELECT ROWID FROM chat WHERE chat_identifier=@id", "INSERT INTO chat(guid,style,chat_identifier,service_name) VALUES(@service || ';-;' || @id,45,@id,@service)", address, service);
+                        targetCmd.Parameters.Clear();
+                        targetCmd.CommandText = "INSERT OR IGNORE INTO chat_handle_join(chat_id,handle_id) VALUES(@chat_id,@handle_id)";
+                        targetCmd.Parameters.AddWithValue("@chat_id", chatId);
+                        targetCmd.Parameters.AddWithValue("@handle_id", handleId);
+                        targetCmd.ExecuteNonQuery();
+                        foreach (MessageModel message in chat.MsgModelList)
+                        {
+                            targetCmd.Parameters.Clear();
+                            targetCmd.CommandText = "INSERT INTO message(guid,text,handle_id,service,date,date_read,is_from_me,is_read,is_sent,is_delivered,is_finished) " +
+                                "VALUES(@guid,@text,@handle_id,@service,@date,@date_read,@is_from_me,@is_read,@is_sent,1,1)";
+                            targetCmd.Parameters.AddWithValue("@guid", Guid.NewGuid().ToString().ToUpper());
+                            targetCmd.Parameters.AddWithValue("@text", message.MsgText);
+                            targetCmd.Parameters.AddWithValue("@handle_id", handleId);
+                            targetCmd.Parameters.AddWithValue("@service", service);
+                            targetCmd.Parameters.AddWithValue("@date", message.MsgDate * 1000000000L);
+                            targetCmd.Parameters.AddWithValue("@date_read", message.MsgReadDate * 1000000000L);
+                            targetCmd.Parameters.AddWithValue("@is_from_me", message.IsFromMe);
+                            targetCmd.Parameters.AddWithValue("@is_read", message.IsRead);
+                            targetCmd.Parameters.AddWithValue("@is_sent", message.IsSent);
+                            targetCmd.ExecuteNonQuery();
+                            long messageId = dbConnection.LastInsertRowId;
+                            targetCmd.Parameters.Clear();
+                            targetCmd.CommandText = "INSERT INTO chat_message_join(chat_id,message_id) VALUES(@chat_id,@message_id)";
+                            targetCmd.Parameters.AddWithValue("@chat_id", chatId);
+                            targetCmd.Parameters.AddWithValue("@message_id", messageId);
+                            targetCmd.ExecuteNonQuery();
+                            SuccessCount++;
+                        }
+                    }
+                    this.CreateTrigger(targetCmd);
+                    transaction.Commit();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("Insert sms failed.Message:" + ex.ToString());
+            }
+            finally
+            {
+                CloseDBCon(true);
+            }
+        }
+
+        private long GetOrInsertRow(SQLiteCommand cmd, string selectSql, string insertSql, string id, string service)
+        {
+            cmd.Parameters.Clear();
+            cmd.CommandText = selectSql;
+            cmd.Parameters.AddWithValue("@id", id);
+            cmd.Parameters.AddWithValue("@service", service);
+            object rowId = cmd.ExecuteScalar();
+            if (rowId != null)
+            {
+                return Convert.ToInt64(rowId);
+            }
+            cmd.CommandText = insertSql;
+            cmd.ExecuteNonQuery();
+            return dbConnection.LastInsertRowId;
+        }
     }
 }

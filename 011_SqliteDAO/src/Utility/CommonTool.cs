@@ -80,7 +80,7 @@ namespace SqliteDAO.Utility
         /// </summary>
         /// <param name="timestamp">The timestamp.</param>
         /// <returns>DateTime.</returns>
-        public static DateTime GetDateTimeFromTimeStamp2001(double timestamp)
+        public static DateTime GetDateTimeFromTimeStamp2001(this double timestamp)
         {
             DateTime dateTimestamp = DateTime.Now;
             try

@@ -1,7 +1,7 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.Transfer.MediaTrans.BookmarksData;
+using SyncLibrary.Transfer.MediaTrans.BookmarksData;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AndroidTransfer.Model;
-using AndroidTransfer.Resources;
 using AndroidTransfer.Utilities;
 using ToolsHelper;
 using ToolsHelper.SysLog;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using AndroidTransfer.Model;
 using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
-using calriVio.PhoneProduct.Android;
-using calriVio.SharedLibrary.EnumType;
 using System.Linq;
 using System.Text;
 using ToolsHelper;

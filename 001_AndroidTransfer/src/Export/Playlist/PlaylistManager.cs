@@ -1,8 +1,8 @@
 using AndroidTransfer.Utilities;
-using CalrivioPodLib;
-using CalrivioPodLib.Parsers.iTunesDB;
-using CalrivioPodLib.Transfer.MediaOperate;
-using CalrivioPodLib.Transfer.MediaTrans;
+using SyncLibrary;
+using SyncLibrary.Parsers.iTunesDB;
+using SyncLibrary.Transfer.MediaOperate;
+using SyncLibrary.Transfer.MediaTrans;
 using System;
 using System.Collections.Generic;
 using ToolsHelper.SysLog;

@@ -1440,11 +1440,11 @@ namespace AndroidTransfer.Model.AndroidModel
         /// Reads only ContactData, so ContactData and its displayname, nickname, companyName and
         /// note objects must all be non-null before calling.
         /// </summary>
-        public CalrivioPodLib.Parsers.Information.ContactEntity CreateContactEntity()
+        public SyncLibrary.Parsers.Information.ContactEntity CreateContactEntity()
         {
 
             var contact = ContactData;
-            CalrivioPodLib.Parsers.Information.ContactEntity contactEntity = new CalrivioPodLib.Parsers.Information.ContactEntity();
+            SyncLibrary.Parsers.Information.ContactEntity contactEntity = new SyncLibrary.Parsers.Information.ContactEntity();
             // The key is always Int32.MaxValue as text, so every entity made here has the same
             // key.
             contactEntity.Key = Int32.MaxValue.ToString();

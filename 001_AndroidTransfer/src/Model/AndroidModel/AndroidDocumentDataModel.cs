@@ -1,7 +1,6 @@
 using AndroidTransfer.ViewModel;
 using System.Windows;
 using AndroidTransfer.Utilities;
-using AndroidTransfer.Command;
 using System.Windows.Media.Imaging;
 
 namespace AndroidTransfer.Model.AndroidModel

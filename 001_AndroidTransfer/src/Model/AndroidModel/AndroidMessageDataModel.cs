@@ -1,6 +1,4 @@
 using AdHttpCommLibrary.Model;
-using AndroidTransfer.MessageDialog;
-using Google.ProtocolBuffers;
 using AndroidTransfer.Utilities;
 using Microsoft.Win32;
 using SqliteDAO.Utility;

@@ -1,6 +1,7 @@
 using AdHttpCommLibrary.Model;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.Parsers.Information.Model;
+using AndroidTransfer.ViewModel;
+using SyncLibrary.Parsers.Information.Model;
 using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;

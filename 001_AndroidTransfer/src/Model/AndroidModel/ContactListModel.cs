@@ -2,7 +2,6 @@ using AndroidTransfer.ViewModel;
 using System.Windows;
 using AndroidTransfer.Utilities;
 using System.Collections.ObjectModel;
-using AndroidTransfer.Model.Phone;
 
 namespace AndroidTransfer.Model.AndroidModel
 {

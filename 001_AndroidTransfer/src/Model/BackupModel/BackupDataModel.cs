@@ -5,7 +5,7 @@ using System.Windows.Media.Animation;
 using AndroidTransfer.iCloud;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel;
-using CalrivioPodLib.IPodDevice.FileSystems;
+using SyncLibrary.IPodDevice.FileSystems;
 using SqliteDAO.Utility;
 using ToolsHelper;
 using ToolsHelper.BackupTools;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AndroidTransfer.Language;
 using ToolsHelper.SysLog;
 
 namespace AndroidTransfer.Utilities.ActivityTool

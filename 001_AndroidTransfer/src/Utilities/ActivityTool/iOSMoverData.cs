@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using AndroidTransfer.Language;
 using ToolsHelper.SysLog;
 
 namespace AndroidTransfer.Utilities.ActivityTool

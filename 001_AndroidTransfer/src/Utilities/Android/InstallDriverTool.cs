@@ -1,9 +1,8 @@
-using AndroidTransfer.View.Model;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using iTunesAnalyze.LibraryAnalyze;
 using iTunesAnalyze.Model;
-using CalrivioPodLib.Parsers.iTunesCDB;
+using SyncLibrary.Parsers.iTunesCDB;
 using System;
 using System.Diagnostics;
 using System.IO;

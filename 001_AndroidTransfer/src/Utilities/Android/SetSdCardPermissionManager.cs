@@ -1,5 +1,4 @@
 using AdHttpCommLibrary.Communicate.Document;
-using AndroidTransfer.Language;
 using AndroidTransfer.View.WindowView;
 
 namespace AndroidTransfer.Utilities.Android

@@ -1,6 +1,5 @@
 using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Model;
-using AndroidTransfer.Model.MenuItem;
 using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.ViewModel;

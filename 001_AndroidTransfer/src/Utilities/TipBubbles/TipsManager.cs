@@ -1,6 +1,5 @@
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.CustomControl;
-using AndroidTransfer.View.HomeView;
 using CommonModelLibrary.Utility;
 using System;
 using System.Security.Policy;

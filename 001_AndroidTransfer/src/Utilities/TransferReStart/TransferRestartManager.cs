@@ -1,6 +1,4 @@
 using AndroidTransfer.Model;
-using AndroidTransfer.Model.AppPurchase;
-using AndroidTransfer.Utilities.iTunesBackup;
 using AndroidTransfer.View;
 using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.View.ViewControl.AndroidMover;
@@ -8,7 +6,6 @@ using AndroidTransfer.ViewModel.AndroidViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CommonModelLibrary.Utility;
 using CommonModelLibrary.WindowModel;
-using ModernUI.Win;
 using System;
 using System.Collections.Generic;
 using static AndroidTransfer.Model.iTunesBackupModel;

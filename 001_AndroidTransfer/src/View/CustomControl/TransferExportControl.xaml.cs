@@ -1,5 +1,4 @@
 using AndroidTransfer.Controls;
-using AndroidTransfer.Interface;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.BrowserTool;

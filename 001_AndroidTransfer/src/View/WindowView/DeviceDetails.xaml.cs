@@ -2,7 +2,6 @@ namespace AndroidTransfer.View.WindowView
 {
     using AndroidTransfer.Controls;
     using AndroidTransfer.Model;
-    using AndroidTransfer.Resources;
     using AndroidTransfer.Utilities;
     using AndroidTransfer.ViewModel.WindowViewModel;
     using System;

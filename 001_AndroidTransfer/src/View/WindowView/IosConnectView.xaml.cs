@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using AndroidTransfer.Model.WindowModel;
 using AndroidTransfer.Utilities;
 using System.Management;
 using ToolsHelper.GoogleTracing;

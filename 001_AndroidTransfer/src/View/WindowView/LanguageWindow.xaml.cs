@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using AndroidTransfer.Model.WindowModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using AndroidTransfer.Utilities;
 using System.Windows.Controls.Primitives;

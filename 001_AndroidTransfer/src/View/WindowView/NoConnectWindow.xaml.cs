@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using AndroidTransfer.Model.WindowModel;
 using AndroidTransfer.Utilities;
 using System.Windows.Threading;
 using ToolsHelper.GoogleTracing;

@@ -1,7 +1,6 @@
 namespace AndroidTransfer.View.WindowView
 {
     using AndroidTransfer.Controls;
-    using AndroidTransfer.View.PageView;
     using AndroidTransfer.Utilities;
     using CloudModernUI.Windows.Controls;
     using System;

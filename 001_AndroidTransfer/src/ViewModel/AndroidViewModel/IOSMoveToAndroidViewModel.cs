@@ -4,20 +4,16 @@ using System.Linq;
 using System.Windows.Input;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
-using iMobileDevice.Plist;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using AdCommon.AdRecovery.Ios;
 using AndroidTransfer.View.ViewControl;
 using System.Windows.Threading;
-using CalrivioPodLib;
-using CalrivioPodLib.CPod;
+using SyncLibrary;
+using SyncLibrary.CPod;
 
-using CalrivioSoftUpdateCSharp;
 using static AndroidTransfer.Utilities.AgentHelper;
 using AndroidTransfer.View.ViewControl.AndroidControl;
 using AndroidTransfer.View.ViewControl.AndroidMover;
 using System.Windows.Controls;
-using WiFiControl;
 using System.Windows.Media.Animation;
 using System.Windows;
 

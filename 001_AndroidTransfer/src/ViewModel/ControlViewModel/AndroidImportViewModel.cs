@@ -18,7 +18,7 @@ using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CommonModelLibrary.Model;
-using CalrivioPodLib.Converter.ConvertTools;
+using SyncLibrary.Converter.ConvertTools;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -996,7 +996,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                         TransferComplete();
 
                         // Clear temp file
-                        CalrivioPodLib.Converter.ConvertTools.iTunesConvertToAndroid.GetInstance(false).DeleteTempFile();
+                        SyncLibrary.Converter.ConvertTools.iTunesConvertToAndroid.GetInstance(false).DeleteTempFile();
                     }
                 }
             }
@@ -1214,7 +1214,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             TransferComplete();
 
             // Clear temp file
-            CalrivioPodLib.Converter.ConvertTools.iTunesConvertToAndroid.GetInstance(false).DeleteTempFile();
+            SyncLibrary.Converter.ConvertTools.iTunesConvertToAndroid.GetInstance(false).DeleteTempFile();
         }
 
         private void ArCommunicate_SingleTransferSuccessEvent(bool isSucess, int count, int totalCount)

@@ -4,18 +4,14 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using AndroidTransfer.Model;
-using System.Global;
-using CalrivioPodLib;
+using SyncLibrary;
 using AndroidTransfer.Utilities;
 using System.Windows.Controls;
 using AndroidTransfer.View.ViewControl.MergeClone;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using System.Windows.Input;
-using AndroidTransfer.View.ViewControl.Detail.CalendarDetails;
-using AndroidTransfer.View.ViewControl.Detail.ContactDetail;
 using System.Windows.Media.Imaging;
 using System.Windows.Documents;
-using AndroidTransfer.View.ViewControl.Detail.ToDeviceDetails;
 using AndroidTransfer.ViewModel.AndroidViewModel;
 using CommonModelLibrary.Model;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel;
@@ -143,7 +139,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             {
                 if (_ipod != null)
                 {
-                    if (_ipod.DeviceInfo.DeviceType == CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.Phone)
+                    if (_ipod.DeviceInfo.DeviceType == SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.Phone)
                     {
                         int productId = (int)_ipod.DeviceInfo.Family;
                         // Family values 2021 to 2027 select the IPHonexImg resource. Every other
@@ -165,7 +161,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 {
                     switch (_ipod.DeviceInfo.DeviceType)
                     {
-                        case CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.Phone:
+                        case SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.Phone:
                             {
                                 int productId = (int)_ipod.DeviceInfo.Family;
                                 if (productId == 2021 || productId == 2023 || productId == 2024 || productId == 2022 || productId == 2025 || productId == 2026 || productId == 2027)
@@ -178,7 +174,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                                 }
                             }
                             break;
-                        case CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum.Pad:
+                        case SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.Pad:
                             {
                                 TargetImgPath = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("IPadImg")));
                             }

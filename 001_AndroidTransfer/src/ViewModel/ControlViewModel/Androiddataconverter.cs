@@ -1,17 +1,13 @@
 using System;
 using System.Linq;
 using System.Text;
-using AndroidTransfer.Interface.IImportViewModel;
 using System.IO;
-using calriVioTrans.Logger;
-using calriVioTrans.Common;
-using calriVioTrans.Common.Enum;
 using calriVioTrans.Service.Entity;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.Converter.ConvertTools;
-using CalrivioPodLib.Converter.Command.Windows;
-using CalrivioPodLib.Converter.MediaEntity;
-using CalrivioPodLib.CommonEnum;
+using SyncLibrary.Converter.ConvertTools;
+using SyncLibrary.Converter.Command.Windows;
+using SyncLibrary.Converter.MediaEntity;
+using SyncLibrary.CommonEnum;
 using AndroidTransfer.ViewModel.ControlViewModel;
 
 namespace AndroidTransfer.ViewModel.ControlViewModel

@@ -1,7 +1,7 @@
 using AndroidTransfer.Controls;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.CustomControl;
-using CalrivioPodLib;
+using SyncLibrary;
 using System;
 using System.IO;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
     {
         public BackupControl BackupControlView;
 
-        public CalrivioPodLib.IPod _ipod;
+        public SyncLibrary.IPod _ipod;
         private bool _isLoadSMS = false;
         public  bool _isCancel = false;
         private bool _isBackupError = false;
@@ -79,7 +79,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 base.OnPropertyChanged("ViewFileTextBlock");
             }
         }
-        public BackupContentViewModel(CalrivioPodLib.IPod ipod, bool isLoadSMS)
+        public BackupContentViewModel(SyncLibrary.IPod ipod, bool isLoadSMS)
         {
             // The language handler is registered before the device check, so it is attached even
             // when no device is given.
@@ -140,7 +140,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         string currBackupPath = "";
         private DeviceBackUp deviceBackupTool;
         bool isBackupSuccess = true;
-        private void BackupDeviceData(CalrivioPodLib.IPod iPod)
+        private void BackupDeviceData(SyncLibrary.IPod iPod)
         {
             RecoverySingle recoverySingle = RecoverySingle.CreateInstence();
             currBackupPath = recoverySingle.BackupPath;

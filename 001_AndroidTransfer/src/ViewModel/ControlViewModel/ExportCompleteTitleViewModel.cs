@@ -7,7 +7,7 @@ using AndroidTransfer.AnyDroid.Share;
 using AndroidTransfer.Controls;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.TransferReStart;
-using CalrivioPodLib;
+using SyncLibrary;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.ResultData;
 using static AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM.ExportCompletedViewModel;

@@ -4,7 +4,6 @@ using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.iTunesUtiliti;
 using AndroidTransfer.Utilities.TransferReStart;
 using AndroidTransfer.View.CustomControl;
-using AndroidTransfer.ViewModel.ControlViewModel.CommonControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using System;
 using System.Collections.Generic;

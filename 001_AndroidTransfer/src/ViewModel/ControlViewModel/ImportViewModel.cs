@@ -9,23 +9,22 @@ using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.CustomControl;
 using ToolsHelper.RegisterInfo;
-using CalrivioPodLib;
-using CalrivioPodLib.Applications;
-using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.Converter.ConvertTools;
-using CalrivioPodLib.Converter.MediaEntity;
-using CalrivioPodLib.Parsers.iTunesDB;
+using SyncLibrary;
+using SyncLibrary.Applications;
+using SyncLibrary.CommonEnum;
+using SyncLibrary.Converter.ConvertTools;
+using SyncLibrary.Converter.MediaEntity;
+using SyncLibrary.Parsers.iTunesDB;
 using System.Threading;
 using ToolsHelper.SysLog;
-using CalrivioPodLib.Transfer.MediaTrans;
-using CalrivioPodLib.Parsers.Application;
+using SyncLibrary.Transfer.MediaTrans;
+using SyncLibrary.Parsers.Application;
 using IPhoneConnector;
 using System.Linq;
 using ToolsHelper.ResultData;
 using System.IO;
-using CalrivioPodLib.Parsers.Photo;
+using SyncLibrary.Parsers.Photo;
 using ToolsHelper.Tool;
-using AndroidTransfer.ViewModel.Common;
 
 namespace AndroidTransfer.ViewModel.ControlViewModel
 {
@@ -59,7 +58,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         /// </summary>
         public ImportWay importWay = ImportWay.FromPC;
         #region 属性
-        private CalrivioPodLib.CommonEnum.Nodes _nodes = CalrivioPodLib.CommonEnum.Nodes.MEDIA_LIBRARY;
+        private SyncLibrary.CommonEnum.Nodes _nodes = SyncLibrary.CommonEnum.Nodes.MEDIA_LIBRARY;
         /// <summary>
         /// Width in pixels of the progress bar; all progress values in this class are scaled to it.
         /// </summary>
@@ -524,7 +523,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 }
 
                 // The last argument is true only for songs and false for every other media type.
-                if (track.DBMediaType == CalrivioPodLib.CommonEnum.TrackMediaType.Song)
+                if (track.DBMediaType == SyncLibrary.CommonEnum.TrackMediaType.Song)
                 {
                     //用于mp3 转换
                     converter.CreateConvertInfo(track.FilePath, prepareImport.SupportVideoConvert,/*表示支持视频转换*/
@@ -928,7 +927,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             }
         }
 
-        private void OnEncodePopupEvent(string messID, CalrivioPodLib.CommonEnum.ErrorLevelEnum errLevel, params object[] parms)
+        private void OnEncodePopupEvent(string messID, SyncLibrary.CommonEnum.ErrorLevelEnum errLevel, params object[] parms)
         {
             if (Application.Current == null)
             {
@@ -1762,7 +1761,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             }
             _convertCount--;
         }
-        private void OnDownLoadEncodePopupEvent(string messID, CalrivioPodLib.CommonEnum.ErrorLevelEnum errLevel, params object[] parms)
+        private void OnDownLoadEncodePopupEvent(string messID, SyncLibrary.CommonEnum.ErrorLevelEnum errLevel, params object[] parms)
         {
             if (this.ImportDownLoadErrorEvent != null)
             {

@@ -6,7 +6,7 @@ using AndroidTransfer.View.WindowView;
 using AndroidTransfer.ViewModel.AndroidViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CommonModelLibrary.Model;
-using CalrivioPodLib;
+using SyncLibrary;
 using IPhoneConnector;
 using System;
 using System.Collections.Generic;
@@ -490,7 +490,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         /// 获取当前选中设备ipod
         /// </summary>
         /// <returns></returns>
-        public CalrivioPodLib.IPod GetCurrDeviceIPod()
+        public SyncLibrary.IPod GetCurrDeviceIPod()
         {
             if (DeviceCollection != null && DeviceCollection.Count > 0)
             {

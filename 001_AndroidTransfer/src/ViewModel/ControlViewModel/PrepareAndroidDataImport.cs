@@ -1,6 +1,6 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.CommonEnum;
+using SyncLibrary.CommonEnum;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
 {
     public class PrepareAndroidDataImport
     {
-        private CalrivioPodLib.CommonEnum.Nodes _nodes = Nodes.Android;
+        private SyncLibrary.CommonEnum.Nodes _nodes = Nodes.Android;
 
         /// <summary>
         /// Type of Support File Extension
@@ -140,7 +140,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         /// Must be called before preparing. Without it _supportExt stays null and no file is
         /// grouped.
         /// </summary>
-        public void InitPrepareData(CalrivioPodLib.CommonEnum.Nodes nodes)
+        public void InitPrepareData(SyncLibrary.CommonEnum.Nodes nodes)
         {
             _nodes = nodes;
             InitSupportData();
@@ -378,9 +378,9 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             // A miss under AndroidMarketing switches _nodes to AndroidDataExchange for good,
             // reloads that list and tries once more. The retry cannot recurse again, and later
             // files are checked only against the new list until InitPrepareData is called.
-            if (_nodes == CalrivioPodLib.CommonEnum.Nodes.AndroidMarketing)
+            if (_nodes == SyncLibrary.CommonEnum.Nodes.AndroidMarketing)
             {
-                _nodes = CalrivioPodLib.CommonEnum.Nodes.AndroidDataExchange;
+                _nodes = SyncLibrary.CommonEnum.Nodes.AndroidDataExchange;
                 InitSupportData();
                 return CheckIsSupportImportFile(extension);
             }

@@ -7,9 +7,7 @@ using AndroidTransfer.Model;
 using AndroidTransfer.Model.BackupModel;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.ViewControl.AndroidControl.BackupListControl;
-using CommonModelLibrary.AbstractModel;
 using calriVio.Core.BackupDecryption;
-using IBackupLibrary.Tools;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 

@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CalrivioPodLib;
-using CalrivioPodLib.IPodDevice.FileSystems;
+using SyncLibrary;
+using SyncLibrary.IPodDevice.FileSystems;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel
 {

@@ -3,7 +3,7 @@ using AndroidTransfer.Utilities;
 using AndroidTransfer.View.ViewControl.MenuDetailControl;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
-using CalrivioPodLib;
+using SyncLibrary;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

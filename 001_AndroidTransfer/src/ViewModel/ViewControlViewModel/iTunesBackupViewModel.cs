@@ -3,7 +3,7 @@ using AndroidTransfer.Model.BackupModel;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.ViewControl.AndroidControl.BackupListControl;
 using AndroidTransfer.ViewModel.AndroidViewModel;
-using CalrivioPodLib.IPodDevice.FileSystems;
+using SyncLibrary.IPodDevice.FileSystems;
 using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System;
-using AndroidTransfer.DownLoadFiles;
 using System.Windows.Input;
 using AndroidTransfer.Controls;
 using AndroidTransfer.Utilities;

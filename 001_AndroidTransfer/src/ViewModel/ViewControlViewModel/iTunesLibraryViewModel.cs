@@ -15,17 +15,16 @@ using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.iTunesUtiliti;
 using AndroidTransfer.View.CustomControl;
-using AndroidTransfer.View.CustomControl.iTunesNoData;
 using AndroidTransfer.View.ViewControl;
 using AndroidTransfer.View.ViewControl.MergeClone;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.ContentToDevice;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CommonModelLibrary.Model;
-using CalrivioPodLib;
-using CalrivioPodLib.Converter.iTunesConverByVideo;
-using CalrivioPodLib.Converter.MediaInfo;
-using CalrivioPodLib.IPodDevice.FileSystems;
+using SyncLibrary;
+using SyncLibrary.Converter.iTunesConverByVideo;
+using SyncLibrary.Converter.MediaInfo;
+using SyncLibrary.IPodDevice.FileSystems;
 using iTunesAnalyze;
 using iTunesAnalyze.Entity;
 using iTunesAnalyze.LibraryAnalyze;
@@ -2085,7 +2084,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
 
 
         #region 导出itunes到Ios
-        public void ImportFilesToDevice(CalrivioPodLib.IPod toiPod)
+        public void ImportFilesToDevice(SyncLibrary.IPod toiPod)
         {
             if (toiPod != null)
             {
@@ -2311,19 +2310,19 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
         }
 
 
-        private List<ImportAppleFileModel> GetSelectedTrackFiles(CalrivioPodLib.IPod toiPod)
+        private List<ImportAppleFileModel> GetSelectedTrackFiles(SyncLibrary.IPod toiPod)
         {
             List<ImportAppleFileModel> exportFileList = new List<ImportAppleFileModel>();
             var selectTrackItems = this.ItunesTrackItems.Where(t => t.IsSelected);
             if (selectTrackItems != null && selectTrackItems.Count() > 0)
             {
-                List<CalrivioPodLib.Parsers.iTunesDB.Track> allTracks = null;
+                List<SyncLibrary.Parsers.iTunesDB.Track> allTracks = null;
                 if (toiPod != null && toiPod.Tracks != null)
                 {
                     // When the device has no track list, allTracks stays null and no duplicate
                     // check is made. A duplicate means a device track with the same Title and
                     // Album.
-                    allTracks = toiPod.Tracks.BindingList != null ? toiPod.Tracks.BindingList.ToList() : new List<CalrivioPodLib.Parsers.iTunesDB.Track>();
+                    allTracks = toiPod.Tracks.BindingList != null ? toiPod.Tracks.BindingList.ToList() : new List<SyncLibrary.Parsers.iTunesDB.Track>();
                 }
                 foreach (var item in selectTrackItems)
                 {

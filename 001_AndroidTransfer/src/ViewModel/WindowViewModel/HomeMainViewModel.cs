@@ -1,4 +1,3 @@
-using AndroidTransfer.Command;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.ViewCaches;
@@ -9,9 +8,7 @@ using AndroidTransfer.View.ViewControl.AndroidControl.DetailControl;
 using AndroidTransfer.View.ViewControl.DownLoadFunc;
 using AndroidTransfer.View.ViewControl.MenuDetailControl;
 using AndroidTransfer.View.ViewControl.MergeClone;
-using AndroidTransfer.View.ViewControl.SkinManage;
 using AndroidTransfer.View.ViewControl.ViewTips;
-using AndroidTransfer.View.ViewControl.WebView;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.ViewModel.AndroidViewModel;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MobileDevice;
-using AndroidTransfer.ResUtilities;
 using ToolsHelper.Tool;
 using MobileDevice.Transfer;
 using System.Windows.Forms;

@@ -1,9 +1,6 @@
 using AndroidTransfer.AttachBehavior.ValidationHelper;
 using AndroidTransfer.Controls;
-using AndroidTransfer.Model.LanguageModels;
-using AndroidTransfer.Service;
 using AndroidTransfer.Utilities;
-using AndroidTransfer.View.UIControls;
 using AndroidTransfer.View.ViewControl.UMSControls;
 using AndroidTransfer.View.ViewControl.UMSControls.PopUpWindow;
 using AndroidTransfer.ViewModel.WindowViewModel;

@@ -1,15 +1,10 @@
-using AndroidTransfer.Entity;
 using AndroidTransfer.iCloud;
 using AndroidTransfer.Model;
 using AndroidTransfer.Model.BackupModel;
 using AndroidTransfer.Utilities;
-using AndroidTransfer.Utilities.ProgressMessManager;
 using AndroidTransfer.ViewModel.AndroidViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using CommonModelLibrary.Common.Extends;
-using CommonModelLibrary.Common.Utilty;
 using DeviceRecoverDLL.Utility;
-using DeviceRecoverDLL.Utility.TransferTask;
 using ralviTo.ViewModel.iCloudViewModel;
 using iOS9iCloud;
 using SqliteDAO;

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using DeviceRecoverDLL.Utility;
 
 using ToolsHelper.Tool;
-using ToolHelper.Extensions;
+using Handy.Extensions;
 using SqliteDAO.Model;
 using System.IO;
 using SqliteDAO.Model.AppDataModel;
@@ -592,7 +592,7 @@ namespace DeviceRecoverDLL.Html
                 foreach (var chat in messageList)
                 {
                     hasRevoverData = true;
-                    if (chat.MessageType == SqliteDAO.Model.AppDataModel.MessageTypeEnum.MassegeTypeExtendTextMessage && string.IsNullOrEmpty(chat.MsgText))
+                    if (chat.MessageType == SqliteDAO.ModelPropertyMapping.MessageTypeEnum.MassegeTypeExtendTextMessage && string.IsNullOrEmpty(chat.MsgText))
                         continue;
 
                     if (chat.IsRevoverChecked)

@@ -2,7 +2,6 @@ using DeviceRecoverDLL.RecoveryDevice;
 using System;
 using System.IO;
 using ToolsHelper.Tool;
-using CalrivioPodLib.Converter;
 
 
 

@@ -1,9 +1,10 @@
 using DeviceRecoverDLL.RecoveryDevice;
-using CalrivioPodLib.Converter.FFMPEGEncoderAsync;
+using SyncLibrary.Converter.FFMPEGEncoderAsync;
 
 using System;
-using CalrivioPodLib.Converter.MediaEntity;
-using CalrivioPodLib.Converter.MediaInfo;
+using SyncLibrary.Converter.MediaEntity;
+using SyncLibrary.Converter.MediaInfo;
+using ToolsHelper.MediaInfo;
 using System.IO;
 using ToolsHelper.ResultData;
 using ToolsHelper.Tool;

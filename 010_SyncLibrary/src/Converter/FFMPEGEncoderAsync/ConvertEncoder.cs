@@ -9,7 +9,7 @@ using System.IO;
 
 namespace SyncLibrary.Converter.FFMPEGEncoderAsync
 {
-    public class ConvertEncoder
+    public partial class ConvertEncoder
     {
         public string FFmpegPath { get; set; } = "ffmpeg.static.exe";
 

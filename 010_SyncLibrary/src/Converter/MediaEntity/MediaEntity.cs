@@ -13,7 +13,9 @@ namespace SyncLibrary.Converter.MediaEntity
         MP,
         AAC,
         noMediaConvert,
-        noAudiaConvert
+        noAudiaConvert,
+        Gif,
+        Mp4
     }
 
     public enum MediaTypeEnum
@@ -30,6 +32,8 @@ namespace SyncLibrary.Converter.MediaEntity
     public enum QualityTypeEnum
     {
         LowQuality,
-        HighQuality
+        HighQuality,
+        Normal,
+        High
     }
 }

@@ -157,6 +157,11 @@ namespace SyncLibrary.Converter.MediaEntity
 			set { _totalFrames = value; }
 		}
 
+		/// <summary>
+		/// How far a GIF made from this file is scaled down.
+		/// </summary>
+		public Int32 GifQualityType { get; set; }
+
 		public String RawInfo
 		{
 			get { return _rawInfo; }

@@ -1,4 +1,5 @@
 using IPhoneConnector;
+using SyncLibrary.Parsers.Information;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +21,7 @@ namespace ElsaRo.DataCenter.Contacts
         /// iOS设备类
         /// </summary>
         private IPhone iphone;
-        public MobileSyncService mobieSync;
+        public MobileSyncClient mobieSync;
 
         private object lockMsg = new object();
         #endregion
@@ -48,7 +49,7 @@ namespace ElsaRo.DataCenter.Contacts
             {
                 try
                 {
-                    mobieSync = iphone.CreateMobileSync();
+                    mobieSync = MobileSyncClient.Open(iphone);
                 }
                 catch
                 {
@@ -82,7 +83,7 @@ namespace ElsaRo.DataCenter.Contacts
             // nothing.
             if (mobieSync != null)
             {
-                mobieSync.StopMobileSyncService();
+                mobieSync.Disconnect();
                 mobieSync = null;
             }
         }
@@ -112,7 +113,7 @@ namespace ElsaRo.DataCenter.Contacts
             {
                 return;
             }
-            mobieSync.EndSessionWidthDomain(domain);
+            mobieSync.FinishSession(domain);
         }
         /// <summary>
         /// 插入会话

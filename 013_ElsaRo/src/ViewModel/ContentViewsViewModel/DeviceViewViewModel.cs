@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IBackupLibrary;
 using IPhoneConnector;
 using ElsaRo.Utilities;
 using System.Windows;
@@ -9,6 +8,11 @@ using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using ToolsHelper;
+using ToolsHelper.Model;
+using ToolsHelper.SysLog;
+using ToolsHelper.Tool;
+using ElsaRo.Common;
+using SyncLibrary.Parsers.Backup;
 using System.IO;
 using ElsaRo.View.ContentViews;
 using System.Windows.Media.Imaging;
@@ -35,7 +39,9 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
         private string backupUUID;
         private BackupViewModel _backupVM = null;
         private string _backupPath;
-        private CreateInfoPlist _createInfoPlist;
+        private MobileBackupService _createInfoPlist;
+        private int _fromType;
+        private Dictionary<ViewTypeEnum, UserControl> _cacheView = new Dictionary<ViewTypeEnum, UserControl>();
         private Visibility _recoveryButtonVisibility = Visibility.Collapsed;
         private ICommand _recoveryExitCommand;
         private BitmapImage _recoveryImage;
@@ -389,7 +395,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
             _backupVM = new BackupViewModel(iphone);
             // The UUID is read from the device before the backup starts, so iphone must not be
             // null here.
-            backupUUID = iphone.DeviceBaseInfo.DeviceUuid;
+            backupUUID = iphone.DeviceId;
             _backupVM.ProgressErrorMessageEvent += new BackupViewModel.ProgressErrorMessageHandler(backupVM_ProgressErrorMessageEvent);
             _backupVM.BackUpCompleteEvent += new BackupViewModel.BackUpCompeleteHandler(backupVM_BackUpCompleteEvent);
             backView.DataContext = _backupVM;
@@ -410,19 +416,19 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
                 // earlier subscription, so the completion handler runs at most once per backup.
                 _backupVM.BackUpCompleteEvent -= new BackupViewModel.BackUpCompeleteHandler(backupVM_BackUpCompleteEvent);
                 // 备份成功之后表示当前选中的设备备份过了  
-                string UUID = iphone.DeviceBaseInfo.DeviceUuid;
+                string UUID = iphone.DeviceId;
 
                 LogMessager.WriteInfo(string.Format("Backup {0} Completed.", UUID));
                 //获取Info.plist
-                RecoverySingle recoverySingle = RecoverySingle.CreateInstence();
+                SettingTools recoverySingle = SettingTools.GetInstance();
                 // The backup folder is the configured backup root plus the device UUID, for
                 // example root\<uuid>. Info.plist is written into it before analysis starts.
                 string savePath = Path.Combine(recoverySingle.BackupPath, UUID);
-                _createInfoPlist = new CreateInfoPlist(iphone, UUID, savePath);
+                _createInfoPlist = new MobileBackupService(iphone);
                 // The stored path is used by Recovery unless a caller passes a non-empty
                 // selectPath.
                 _backupPath = savePath;
-                _createInfoPlist.CreateInfoPlistToBackUpFolder();
+                _createInfoPlist.CreateInfoPlist(Path.Combine(savePath, "Info.plist"), BackupTypeEnum.Full, true);
                 // Without an Application there is no dispatcher. The method then returns before
                 // the analysis view is built and the main button is re-enabled.
                 if (App.Current == null) return;
@@ -622,7 +628,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
             // the listener when it is boxed as an IntPtr.
             if (mainViewModel != null && mainViewModel.DeviceSender != null && mainViewModel.DeviceSender is IntPtr)
             {
-                DeviceListener.ExitRecovery((IntPtr)mainViewModel.DeviceSender);
+                IPhoneConnectionListener.ExitRecovery((IntPtr)mainViewModel.DeviceSender);
             }
         }
 

@@ -12,7 +12,6 @@ using ToolsHelper;
 using ToolsHelper.SysLog;
 using AndroidTransfer.Utilities;
 using DeviceBackup;
-using AndroidTransfer.Utilities.TransferDataFile;
 using System.Windows.Threading;
 
 namespace AndroidTransfer.View.CustomControl.Animation

@@ -2,7 +2,6 @@ using AndroidTransfer.Controls;
 using AndroidTransfer.Model;
 using System.Windows.Controls;
 using AndroidTransfer.Utilities;
-using AndroidTransfer.Utilities.ListViewSort;
 using AndroidTransfer.ViewModel.ViewControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.ContentToDevice;
 using AndroidTransfer.ViewModel.WindowViewModel;

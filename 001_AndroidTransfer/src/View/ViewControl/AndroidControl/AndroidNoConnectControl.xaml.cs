@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using AndroidTransfer.ViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using AndroidTransfer.Model;
-using AndroidTransfer.Model.AndroidModel.AndroidMover;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.Android;
 using AndroidTransfer.View.WindowView;

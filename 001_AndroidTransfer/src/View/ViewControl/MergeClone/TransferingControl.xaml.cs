@@ -1,8 +1,6 @@
 using AndroidTransfer.Model;
-using AndroidTransfer.Resource.Text;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.BrowserTool;
-using AndroidTransfer.Utilities.DataBaseManager;
 using AndroidTransfer.Utilities.TransferReStart;
 using AndroidTransfer.View.CustomControl.Animation;
 using AndroidTransfer.View.CustomControl.ProgressControl;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using AndroidTransfer.ModalData;
 using AndroidTransfer.Utilities;
 
 namespace AndroidTransfer.View.WindowView.Dialog

@@ -14,7 +14,6 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
     using AndroidTransfer.ViewModel.ControlViewModel;
     using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
     using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
-    using HttpLib.HttpFilter;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

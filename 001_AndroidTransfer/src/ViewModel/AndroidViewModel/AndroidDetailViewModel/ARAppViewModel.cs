@@ -11,7 +11,6 @@ using AdHttpCommLibrary.Communicate.Apk;
 using AdHttpCommLibrary.Model;
 using AndroidTransfer.Model;
 using AndroidTransfer.Model.AndroidModel;
-using AndroidTransfer.Model.IOSModel;
 using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.Android;

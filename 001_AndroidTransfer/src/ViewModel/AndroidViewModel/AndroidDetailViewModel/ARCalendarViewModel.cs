@@ -8,7 +8,7 @@ using AndroidTransfer.Utilities;
 using AndroidTransfer.View.ViewControl.AndroidControl.DetailControl;
 using AndroidTransfer.View.WindowView.Dialog;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
-using CalrivioPodLib.Parsers.Information.Interface;
+using SyncLibrary.Parsers.Information.Interface;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using System;
 using System.Collections.Generic;
@@ -1008,9 +1008,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         /// 获取转入设备中服务器的数据模型
         /// </summary>
         /// <returns></returns>
-        public List<CalrivioPodLib.Parsers.Information.Model.CalendarEvent> GetDataToServiceCalendar(bool isAllItem)
+        public List<SyncLibrary.Parsers.Information.Model.CalendarEvent> GetDataToServiceCalendar(bool isAllItem)
         {
-            List<CalrivioPodLib.Parsers.Information.Model.CalendarEvent> calendars = new List<CalrivioPodLib.Parsers.Information.Model.CalendarEvent>();
+            List<SyncLibrary.Parsers.Information.Model.CalendarEvent> calendars = new List<SyncLibrary.Parsers.Information.Model.CalendarEvent>();
 
             List<CalendarEventViewModel> getCalendars = GetOperationItems(isAllItem);
             if (getCalendars != null && getCalendars.Count > 0)

@@ -13,9 +13,9 @@ using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.View.ViewControl.AndroidControl.DetailControl;
 using AndroidTransfer.View.WindowView.Dialog;
 using DeviceRecoverDLL.RecoveryDevice.Contact;
-using CalrivioPodLib.Parsers.Information;
-using CalrivioPodLib.Parsers.Information.Factory;
-using CalrivioPodLib.Parsers.Information.Interface;
+using SyncLibrary.Parsers.Information;
+using SyncLibrary.Parsers.Information.Factory;
+using SyncLibrary.Parsers.Information.Interface;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Utility;
 using System;
@@ -23,7 +23,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AndroidTransfer.View.WindowView;
 using System.IO;
-using CalrivioPodLib.Parsers.Information.Service;
+using SyncLibrary.Parsers.Information.Service;
 using SqliteDAO.Model;
 
 namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel

@@ -1,8 +1,5 @@
 using AdHttpCommLibrary.Communicate.Document;
 using AdHttpCommLibrary.Model;
-using AdSqliteHelperLibrary.ToolHelper;
-using AndroidTransfer.ViewModel.MenuDetailViewModel;
-using iMobileDevice;
 using System;
 using System.Collections.Generic;
 

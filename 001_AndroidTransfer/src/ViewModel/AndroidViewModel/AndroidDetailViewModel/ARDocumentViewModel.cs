@@ -1,14 +1,8 @@
-using AdbCommand;
-using AdCommLibrary.Contracts;
 using AdHttpCommLibrary.Communicate.Document;
 using AdHttpCommLibrary.Model;
-using AdSqliteDataLibrary.SqliteDataService;
-using AdSqliteHelperLibrary.ToolHelper;
-using AndroidTransfer.Models;
 using AndroidTransfer.Model;
 using AndroidTransfer.Model.AndroidModel;
 using AndroidTransfer.Utilities;
-using AndroidTransfer.ViewModel.AndroidViewModel.AndroidETCViewmodel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using SqliteDAO.Utility;
 using System;

@@ -11,7 +11,6 @@ using AndroidTransfer.View.WindowView.Dialog;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.iTunes;
 using AndroidTransfer.ViewModel.AndroidViewModel.iTunes;
 using AndroidTransfer.ViewModel.ControlViewModel;
-using AndroidTransfer.ViewModel.UpgradeViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;

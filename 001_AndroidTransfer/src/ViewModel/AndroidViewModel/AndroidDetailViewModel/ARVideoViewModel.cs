@@ -1,3 +1,4 @@
+using SqliteDAO.Utility;
 using AdHttpCommLibrary.Communicate.Video;
 using AdHttpCommLibrary.Model;
 using AndroidTransfer.Model.AndroidModel;
@@ -11,8 +12,8 @@ using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.iTunes;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
-using CalrivioPodLib.Converter.ConvertTools;
-using CalrivioPodLib.Converter.MediaInfo;
+using SyncLibrary.Converter.ConvertTools;
+using SyncLibrary.Converter.MediaInfo;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -22,7 +23,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
-using ToolHelper.Serializa;
 using ToolsHelper.GoogleTracing;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.ResultData;
@@ -1247,7 +1247,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 string message = "";
                 if (!String.IsNullOrEmpty(result))
                 {
-                    string[] videoIDs = SerializerHelper.DeserializeObject<String[]>(result);
+                    string[] videoIDs = JsonSerializer.Parse<String[]>(result);
                     if (videoIDs != null && videoIDs.Length != 0)
                     {
                         foreach (string id in videoIDs)

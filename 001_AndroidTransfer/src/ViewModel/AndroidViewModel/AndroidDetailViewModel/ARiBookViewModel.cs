@@ -1,4 +1,3 @@
-using AdCommLibrary.ManagerLibrary.ARLibrary;
 using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.iBook;
 using AdHttpCommLibrary.Model;
@@ -14,7 +13,6 @@ using AndroidTransfer.ViewModel.AndroidViewModel.iTunes;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
-using SqliteDAO.DataModel;
 using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;

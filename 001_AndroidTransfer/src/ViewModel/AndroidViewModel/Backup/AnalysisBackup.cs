@@ -3,7 +3,6 @@ using AndroidTransfer.Model;
 using AndroidTransfer.Model.BackupModel;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.NewiCloud;
-using iOS9iCloud.util.Plist;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using System;

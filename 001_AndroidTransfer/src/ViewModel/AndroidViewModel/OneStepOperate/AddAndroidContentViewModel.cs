@@ -16,7 +16,7 @@ using System.Windows.Controls;
 using AndroidTransfer.View.ViewControl;
 using AndroidTransfer.View.ViewControl.AllToiTunesPC;
 using AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate;
-using CalrivioPodLib.Converter.MediaInfo;
+using SyncLibrary.Converter.MediaInfo;
 using AndroidTransfer.View.CustomControl;
 using ToolsHelper;
 

@@ -1,4 +1,4 @@
-using AdCommLibrary.Communicate.BaseUtil;
+using SqliteDAO.Utility;
 using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.Document;
 using AdHttpCommLibrary.Model;
@@ -10,7 +10,6 @@ using AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate;
 using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.View.WindowView.Dialog;
-using AndroidTransfer.ViewModel.AndroidViewModel.SubControlViewModel.SubDetail;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
@@ -31,7 +30,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using ToolHelper.Serializa;
 using ToolsHelper.GoogleTracing;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
@@ -1887,7 +1885,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
                     {
                         // An empty or null reply, or a reply with no paths, leaves every view
                         // unchanged.
-                        List<string> deletedList = SerializerHelper.DeserializeObject<List<string>>(result);
+                        List<string> deletedList = JsonSerializer.Parse<List<string>>(result);
 
                         if (deletedList != null && deletedList.Count > 0)
                         {

@@ -3,17 +3,15 @@
 using System;
 using AndroidTransfer.Utilities;
 using System.Windows.Media;
-using CalrivioPodLib;
+using SyncLibrary;
 using System.Windows;
 using AndroidTransfer.View.CustomControl;
-using AndroidTransfer.View.ViewControl.AllToPC;
 using System.Windows.Controls;
 
 using ToolsHelper.MediaInfo;
 using ToolsHelper.Tool;
 using AndroidTransfer.View.ViewControl.AllToiTunesPC;
 using AndroidTransfer.ViewModel.ControlViewModel;
-using AndroidTransfer.View.ViewControl.Control;
 #endregion
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToDevice

@@ -6,10 +6,9 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using AndroidTransfer.Utilities;
 using System.Windows.Input;
-using CalrivioPodLib;
+using SyncLibrary;
 using System.Windows;
 using AndroidTransfer.View.CustomControl;
-using AndroidTransfer.View.ViewControl.AllToPC;
 using System.Threading;
 using System.Windows.Controls;
 
@@ -18,7 +17,6 @@ using ToolsHelper.Tool;
 using System.IO;
 using AndroidTransfer.View.ViewControl.AllToiTunesPC;
 using AndroidTransfer.ViewModel.ControlViewModel;
-using AndroidTransfer.View.ViewControl.Control;
 using AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM;
 #endregion
 
@@ -452,7 +450,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToDevice
 
             ProcessForeGround = LanguageResManager.GetResourceValue("RoutineStrFontColor");
             //设置图片的数添加到 "图片库"
-            CalrivioPodLib.Parsers.Photo.PhotoOperateInfo.getInstence().IsAddToDefAlbum = true;
+            SyncLibrary.Parsers.Photo.PhotoOperateInfo.getInstence().IsAddToDefAlbum = true;
 
             // Only unregistered copies are checked. For example, with FreeItems 10 and 12 ticked
             // files, IsExceedLimit is set on the shared ProgramValidTools instance.

@@ -7,14 +7,11 @@ using System.Windows.Controls;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
-using calriVioSync.CommonMethod;
-using AndroidTransfer.Resource.SysResource;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using AndroidTransfer.Transfer;
-using AndroidTransfer.Utilities.StringManager;
 using AndroidTransfer.View.ViewControl.AllToiTunesPC;
 using AndroidTransfer.View.ViewControl.MergeClone;
-using CalrivioPodLib;
+using SyncLibrary;
 using AndroidTransfer.Utilities.iTunesUtiliti;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
@@ -116,7 +113,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
             }
         }
 
-        public CalrivioPodLib.IPod deviceIPod;
+        public SyncLibrary.IPod deviceIPod;
         public SetupViewEnum setupViewEnum;
 
         public AllToPCiTunesViewModel(List<MenuItemModel> allMenuItems, AllExportTypeEnum allExportEnum)
@@ -130,7 +127,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
         /// 初始默认筛选和勾选相应的导出项目，检查是否有项目可以导出。
         /// </summary>
         /// <returns>是否可以继续进入导出流程</returns>
-        public TransferToDeviceStopEnum InitSelectMenus(CalrivioPodLib.IPod ipod)
+        public TransferToDeviceStopEnum InitSelectMenus(SyncLibrary.IPod ipod)
         {
             this.deviceIPod = ipod;
             ProgramCaches programCaches = ProgramCaches.getInstence();

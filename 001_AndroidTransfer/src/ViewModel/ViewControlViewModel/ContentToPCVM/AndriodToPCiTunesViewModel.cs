@@ -9,12 +9,10 @@ using System.Windows.Input;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.ViewControl.AndroidControl.TransferCompleteControl;
-using AndroidTransfer.View.ViewControl.AndroidControl.TransferToiOSControl;
 using AndroidTransfer.View.ViewControl.AllToiTunesPC;
 using AndroidTransfer.View.ViewControl.MergeClone;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using calriVioTools.Core.Utility;
-using CalrivioPodLib;
+using SyncLibrary;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
 {

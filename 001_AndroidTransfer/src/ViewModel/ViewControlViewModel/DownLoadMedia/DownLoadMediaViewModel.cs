@@ -1,12 +1,9 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using CommonModelLibrary.Model;
-using HttpLib.HttpMode;
-using HttpLib.HttpUtils;
-using CalrivioPodLib;
-using CalrivioPodLib.Model;
-using CalrivioPodLib.SqliteDAO.PodModaDAOBase;
-using PhoneStorage.RelevantToDevice.Process;
+using SyncLibrary;
+using SyncLibrary.Model;
+using SyncLibrary.SqliteDAO.PodModaDAOBase;
 using System;
 using System.Collections.ObjectModel;
 using System.Data.SQLite;
@@ -21,9 +18,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using VideoDownload.Model;
-using VideoDownload.ProcessModel;
-using AndroidTransfer.ViewModel.ViewWindow;
-using AndroidTransfer.ViewModel.ViewFrame;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
 {

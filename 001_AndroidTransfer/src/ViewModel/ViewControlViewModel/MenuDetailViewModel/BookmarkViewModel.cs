@@ -9,11 +9,11 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.Parsers.Information.Interface;
-using CalrivioPodLib.Parsers.Information.Factory;
-using CalrivioPodLib.Parsers.Information.Model;
-using CalrivioPodLib.Parsers.Information.Service;
+using SyncLibrary.CPod;
+using SyncLibrary.Parsers.Information.Interface;
+using SyncLibrary.Parsers.Information.Factory;
+using SyncLibrary.Parsers.Information.Model;
+using SyncLibrary.Parsers.Information.Service;
 using AndroidTransfer.ViewModel.WindowViewModel.DialogViewModel;
 using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
@@ -59,8 +59,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// sits at the root. GetDatas replaces the whole list on each load, and the query result
         /// may be null.
         /// </summary>
-        public List<CalrivioPodLib.Parsers.Information.Model.Bookmark> AllBookmarks = new List<CalrivioPodLib.Parsers.Information.Model.Bookmark>();
-        private CalrivioPodLib.Parsers.Information.Interface.IServiceBookmark service;
+        public List<SyncLibrary.Parsers.Information.Model.Bookmark> AllBookmarks = new List<SyncLibrary.Parsers.Information.Model.Bookmark>();
+        private SyncLibrary.Parsers.Information.Interface.IServiceBookmark service;
         private IEnumerable<BookmarkItemModel> _selectTrackList;
         public BookmarkItemModel operateItemModel;
         /// <summary>

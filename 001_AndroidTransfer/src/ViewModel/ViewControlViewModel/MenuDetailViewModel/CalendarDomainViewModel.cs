@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Media;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.Parsers.Information.Model;
+using SyncLibrary.Parsers.Information.Model;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 {

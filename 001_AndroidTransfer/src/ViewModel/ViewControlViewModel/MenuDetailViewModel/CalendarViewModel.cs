@@ -3,31 +3,22 @@ using AndroidTransfer.Model;
 using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View;
-using AndroidTransfer.View.MenuDetailView;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.View.WindowView.Dialog;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
-using AdCommLibrary.Models;
 using AdHttpCommLibrary.Model;
-using CommonModelLibrary.Parsers.Calendar;
-using CommonModelLibrary.Service;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.Parsers.Information.Factory;
-using CalrivioPodLib.Parsers.Information.Interface;
-using CalrivioPodLib.Parsers.Information.Model;
-using CalrivioPodLib.Parsers.Information.Service;
+using SyncLibrary.CPod;
+using SyncLibrary.Parsers.Information.Factory;
+using SyncLibrary.Parsers.Information.Interface;
+using SyncLibrary.Parsers.Information.Model;
+using SyncLibrary.Parsers.Information.Service;
 using ToolsHelper;
 using ToolsHelper.AccountInfo;
 using ToolsHelper.AppLicationRecord;
 using ToolsHelper.BackupIcloud.CloudViewControl;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
-using BackupCalendar.CalendarEntity;
-using Google.ProtocolBuffers;
-using CalrivioPodLib.Parsers.Information.CalrivioPod;
-using Managers.Utilis;
-using Managers.VerifyRegisterManager;
-using ProgramSettingsManager;
+using SyncLibrary.Parsers.Information.CalrivioPod;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -36,7 +27,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Collections.ObjectModel;
-using CommonModelLibrary.Downloader.Model;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 {
@@ -173,7 +163,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 // The cast ties the domain lookup to the Service_Calendar implementation. Any
                 // other implementation throws here, the catch logs it, and CalendarDomains stays
                 // empty, so GetDatas shows the no-data state without ever querying events.
-                CalrivioPodLib.Parsers.Information.Service.Service_Calendar serviceCalendar2 = (CalrivioPodLib.Parsers.Information.Service.Service_Calendar)serviceCalendar;
+                SyncLibrary.Parsers.Information.Service.Service_Calendar serviceCalendar2 = (SyncLibrary.Parsers.Information.Service.Service_Calendar)serviceCalendar;
                 List<CalendarDomainEvent> calendarDomain = serviceCalendar2.QueryCalendarTypes();
                 if (calendarDomain != null && calendarDomain.Count > 0)
                 {
@@ -967,7 +957,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         public event AddCalendarHandler AddCalendarEvent;
         public delegate void AddCalendarHandler(string sumery);
 
-        private CalrivioPodLib.Parsers.Information.Service.Service_Calendar calendar;
+        private SyncLibrary.Parsers.Information.Service.Service_Calendar calendar;
         public void toDeviceCalendars(List<CalendarEvent> calendarsEntity)
         {
             if (CalendarDomains != null && CalendarDomains.Count > 0 && serviceCalendar != null)
@@ -975,7 +965,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 serviceCalendar.devicePod = CIPodManager.getInstence().GetCIPodByKey(menuItemModel.SerialNo);
                 if (serviceCalendar.OpenCalendarService())
                 {
-                    if (serviceCalendar.getCalendarObject() is CalrivioPodLib.Parsers.Information.Service.Service_Calendar)
+                    if (serviceCalendar.getCalendarObject() is SyncLibrary.Parsers.Information.Service.Service_Calendar)
                     {
 
                         foreach (CalendarEvent item in calendarsEntity)
@@ -985,13 +975,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                             item.DomainKey = CalendarDomains.First().KeyID;
                         }
                         // Kept in a field so SkipCommand can set isSkip on a running insert.
-                        calendar = serviceCalendar as CalrivioPodLib.Parsers.Information.Service.Service_Calendar;
+                        calendar = serviceCalendar as SyncLibrary.Parsers.Information.Service.Service_Calendar;
                         // The handler is attached only for the duration of this insert, so the
                         // service's progress messages are relayed through AddCalendarEvent and no
                         // subscription is left behind.
-                        calendar.AddCalendarEvent += new CalrivioPodLib.Parsers.Information.Service.Service_Calendar.AddCalendarHandler(serviceCalendar_AddCalendarEvent);
+                        calendar.AddCalendarEvent += new SyncLibrary.Parsers.Information.Service.Service_Calendar.AddCalendarHandler(serviceCalendar_AddCalendarEvent);
                         calendar.InsertCalendars(calendarsEntity);
-                        calendar.AddCalendarEvent -= new CalrivioPodLib.Parsers.Information.Service.Service_Calendar.AddCalendarHandler(serviceCalendar_AddCalendarEvent);
+                        calendar.AddCalendarEvent -= new SyncLibrary.Parsers.Information.Service.Service_Calendar.AddCalendarHandler(serviceCalendar_AddCalendarEvent);
                     }
                     RecoveryInitStatus();
                 }

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CalrivioPodLib.CPod;
+using SyncLibrary.CPod;
 using SqliteDAO.Model;
-using CalrivioPodLib.Utilities.BackupLib;
+using SyncLibrary.Utilities.BackupLib;
 using AndroidTransfer.Utilities;
 using System.IO;
 using System.Windows;

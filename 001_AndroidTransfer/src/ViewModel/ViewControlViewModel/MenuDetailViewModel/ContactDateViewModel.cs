@@ -1,7 +1,6 @@
 using System;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.Parsers.Information;
+using SyncLibrary.Parsers.Information;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 {

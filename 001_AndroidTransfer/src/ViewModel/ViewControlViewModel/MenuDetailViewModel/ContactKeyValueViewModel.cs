@@ -1,6 +1,5 @@
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.Parsers.Information;
+using SyncLibrary.Parsers.Information;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 {

@@ -293,7 +293,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 return;
             }
 
-            CalrivioPodLib.IPod ipod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(serialNo);
+            SyncLibrary.IPod ipod = SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(serialNo);
 
             if (ipod == null)
             {
@@ -363,7 +363,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                      {
                          //在加载InforMationControl之前清空照片缓存，否则InformationLoad的时候会把全部的照片都加载进来，
                          //InformationLoad是加载所有Categories的头像照片
-                         CalrivioPodLib.Parsers.Photo.PhotoManage.getInstence().RemovePhotoDataCaches(serialNo);
+                         SyncLibrary.Parsers.Photo.PhotoManage.getInstence().RemovePhotoDataCaches(serialNo);
 
                          foreach (MenuItemModel itemModel in InformationList)
                          {

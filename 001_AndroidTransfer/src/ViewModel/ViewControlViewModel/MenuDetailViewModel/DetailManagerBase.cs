@@ -7,7 +7,7 @@ using AndroidTransfer.View;
 using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.iTunes;
 using AndroidTransfer.ViewModel.ControlViewModel;
-using CalrivioPodLib;
+using SyncLibrary;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;

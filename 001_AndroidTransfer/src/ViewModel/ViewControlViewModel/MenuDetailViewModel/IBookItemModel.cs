@@ -1,6 +1,5 @@
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.Parsers.Books;
-using AdHttpCommLibrary.SQLDataClass;
+using SyncLibrary.Parsers.Books;
 using System.Windows;
 using System.Windows.Media.Imaging;
 
@@ -21,9 +20,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         private BitmapSource _iBookThumbnail;
         private double _imgHeigth;
         private double _imgWidth;
-        private CalrivioPodLib.Parsers.iTunesDB.Track _bookTrack;
+        private SyncLibrary.Parsers.iTunesDB.Track _bookTrack;
 
-        public CalrivioPodLib.Parsers.iTunesDB.Track BookTrack
+        public SyncLibrary.Parsers.iTunesDB.Track BookTrack
         {
             get { return _bookTrack; }
             set { _bookTrack = value; }
@@ -33,7 +32,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// Every getter and setter below goes through BookTrack, so the track passed here must not
         /// be null.
         /// </summary>
-        public IBookItemModel(CalrivioPodLib.Parsers.iTunesDB.Track track)
+        public IBookItemModel(SyncLibrary.Parsers.iTunesDB.Track track)
         {
             BookTrack = track;
         }
@@ -59,7 +58,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
         }
 
-        public CalrivioPodLib.Parsers.iTunesDB.MediaType BookType
+        public SyncLibrary.Parsers.iTunesDB.MediaType BookType
         {
             get
             {
@@ -155,7 +154,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // other type gives "epub", so it follows BookType rather than the backing field.
             get
             {
-                if (BookTrack.MediaType == CalrivioPodLib.Parsers.iTunesDB.MediaType.Unknow3)
+                if (BookTrack.MediaType == SyncLibrary.Parsers.iTunesDB.MediaType.Unknow3)
                 {
                     return "pdf";
                 }

@@ -3,13 +3,13 @@ using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.ViewModel.ControlViewModel;
-using CalrivioPodLib;
-using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.DataTypes;
-using CalrivioPodLib.Parsers;
-using CalrivioPodLib.Parsers.Books;
-using CalrivioPodLib.Parsers.iTunesDB;
+using SyncLibrary;
+using SyncLibrary.CommonEnum;
+using SyncLibrary.CPod;
+using SyncLibrary.DataTypes;
+using SyncLibrary.Parsers;
+using SyncLibrary.Parsers.Books;
+using SyncLibrary.Parsers.iTunesDB;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -708,7 +708,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 // Device copy progress drives the shared progress bar. It is unsubscribed again
                 // after the loop.
-                _ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
 
             //导出数据到iTunes
@@ -784,7 +784,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
             if (_ipod != null)
             {
-                _ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
 
             // The count reported is the manager's own success count, not the field reset at the
@@ -820,7 +820,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             if (_ipod != null)
             {
-                _ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
 
             SettingModel settingModel = SettingModel.GetInstance();
@@ -905,7 +905,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             if (_ipod != null)
             {
-                _ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
             successCount = exportManager.SuccessCount;
             // successCount is taken from the manager before it is reported.
@@ -1396,7 +1396,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 IOSToAndroidExportIOSDataManager exportIOSData = new IOSToAndroidExportIOSDataManager(_ipod);
                 if (_ipod != null)
                 {
-                    _ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(ExportIOSData_FileCopyProgress);
+                    _ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(ExportIOSData_FileCopyProgress);
                 }
                 exportIOSData.TransferFileInfoEvent += new IOSToAndroidExportIOSDataManager.TransferFileInfoHandler(exportManager_TransferFileInfoEvent);
                 LogMessager.WriteInfo("ibook exportItemList count:" + exportItemList.Count());
@@ -1459,7 +1459,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
                 if (_ipod != null)
                 {
-                    _ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(ExportIOSData_FileCopyProgress);
+                    _ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(ExportIOSData_FileCopyProgress);
                 }
                 exportIOSData.TransferFileInfoEvent -= new IOSToAndroidExportIOSDataManager.TransferFileInfoHandler(exportManager_TransferFileInfoEvent);
                 RecoveryInitStatus();

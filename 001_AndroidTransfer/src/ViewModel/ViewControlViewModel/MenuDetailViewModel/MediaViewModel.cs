@@ -1,8 +1,8 @@
-using CalrivioPodLib;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.Entity;
-using CalrivioPodLib.IPodDevice.FileSystems;
-using CalrivioPodLib.Parsers.iTunesDB;
+using SyncLibrary;
+using SyncLibrary.CPod;
+using SyncLibrary.Entity;
+using SyncLibrary.IPodDevice.FileSystems;
+using SyncLibrary.Parsers.iTunesDB;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
@@ -41,7 +41,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
         private int _rowHeight = 32;
 
-        private CalrivioPodLib.CommonEnum.Nodes _nodeEnum = CalrivioPodLib.CommonEnum.Nodes.iTunes_Control;
+        private SyncLibrary.CommonEnum.Nodes _nodeEnum = SyncLibrary.CommonEnum.Nodes.iTunes_Control;
 
         #region  绑定到界面的属性
         private ObservableCollection<TrackModel> _mediaTrackList = new ObservableCollection<TrackModel>();
@@ -502,7 +502,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// </summary>
         public override void AddData()
         {
-            var ipodObject = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(this.menuItemModel.SerialNo);
+            var ipodObject = SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(this.menuItemModel.SerialNo);
             if (ipodObject == null)
             {
                 LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");
@@ -710,7 +710,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             totalSize = 0;
             successCount = 0;
             currCount = 0;
-            var ipodObject = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(this.menuItemModel.SerialNo);
+            var ipodObject = SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(this.menuItemModel.SerialNo);
             if (ipodObject == null)
             {
                 LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");

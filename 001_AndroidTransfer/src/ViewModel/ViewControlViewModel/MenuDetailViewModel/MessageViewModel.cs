@@ -7,13 +7,11 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
-using AndroidTransfer.ViewModel.ViewControlViewModel.DialogConfirmViewModel;
 using AndroidTransfer.View.WindowView;
-using AndroidTransfer.ViewModel.DeviceViewModel;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using System.Collections.ObjectModel;
-using CalrivioPodLib.CPod;
+using SyncLibrary.CPod;
 using SqliteDAO.Model;
 using SqliteDAO.DeviceData;
 using System.Windows.Media;
@@ -26,16 +24,11 @@ using System.IO;
 using ToolsHelper;
 using ToolsHelper.Utilities;
 using AdHttpCommLibrary.Model;
-using AdHttpCommLibrary.ModelConvert;
 using System.Collections;
 using AndroidTransfer.Transfer;
-using SqliteDAO.Model.Thunderback;
-using AndroidTransfer.View.WindowView.Window_Control;
 using SqliteDAO.Utility;
-using AndroidTransfer.Utilities.Control;
 using ToolsHelper.Tool;
 using System.Diagnostics;
-using AndroidTransfer.Transfer.ModelConvert;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Imaging;
 using AndroidTransfer.Model;
+using SqliteDAO.Model;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 {
@@ -12,7 +13,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
     /// </summary>
     public class NoteItemViewModel : ViewModelBase
     {
-        private CalrivioPodLib.Parsers.Information.Model.Note _noteItem;
+        private SyncLibrary.Parsers.Information.Model.Note _noteItem;
 
         private bool _isEditNote = false;
 
@@ -21,7 +22,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         private iCloud.Model.HighNoteAttachment _noteAttachment;
         public iCloud.Model.NoteRecords NoteRecordModel { get; set; }
 
-        public CalrivioPodLib.Parsers.Information.Model.Note NoteItem
+        public SyncLibrary.Parsers.Information.Model.Note NoteItem
         {
             get { return _noteItem; }
             set { _noteItem = value; }
@@ -63,7 +64,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// <summary>
         /// ios备份文件的实例化方法
         /// </summary>
-        public NoteItemViewModel(CalrivioPodLib.Parsers.Information.Model.Note noteItem)
+        public NoteItemViewModel(SyncLibrary.Parsers.Information.Model.Note noteItem)
         {
             this._noteItem = noteItem;
 

@@ -5,10 +5,10 @@ using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.View.WindowView.Dialog;
-using CalrivioPodLib.Parsers.Information.Factory;
-using CalrivioPodLib.Parsers.Information.Interface;
-using CalrivioPodLib.Parsers.Information.Model;
-using CalrivioPodLib.Parsers.Information.Service;
+using SyncLibrary.Parsers.Information.Factory;
+using SyncLibrary.Parsers.Information.Interface;
+using SyncLibrary.Parsers.Information.Model;
+using SyncLibrary.Parsers.Information.Service;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -137,7 +137,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             //show no data prompt means show control is false
             CreateNoDataControl(ImportCommand);
 
-            this.service.devicePod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(menuItemModel.SerialNo);
+            this.service.devicePod = SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(menuItemModel.SerialNo);
 
             if (this.service.devicePod != null)
             {

@@ -7,9 +7,9 @@ using AndroidTransfer.Utilities;
 using AndroidTransfer.View.WindowView.Dialog;
 using AndroidTransfer.View.Windows;
 using CalrivioLib.Parsers.Photo;
-using CalrivioPodLib;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.Parsers.Photo;
+using SyncLibrary;
+using SyncLibrary.CPod;
+using SyncLibrary.Parsers.Photo;
 using ToolsHelper.SysLog;
 using ToolsHelper.ResultData;
 using ToolsHelper.Tool;
@@ -20,7 +20,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using CalrivioPodLib.Converter.FFMPEGEncoderAsync;
+using SyncLibrary.Converter.FFMPEGEncoderAsync;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO;
@@ -1036,7 +1036,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
             if (ipod != null)
             {
-                ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
 
             var exportManager = new ExportToPCManager(menuItemModel, ipod);
@@ -1175,7 +1175,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             exportManager.TransferFileInfoEvent -= new ExportToPCManager.TransferFileInfoHandler(exportManager_TransferFileInfoEvent);
             if (ipod != null)
             {
-                ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
             // The reported success count comes from the export manager, not from the loop above.
             this.successCount = exportManager.SuccessCount;
@@ -1212,7 +1212,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             OnTransferMessageEvent(string.Format(LanguageResManager.GetResourceValue("Transfer_Item_Title"), menuItemModel.MenuItemName));
             if (ipod != null)
             {
-                ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
 
             ExportToPCManager exportManager = new ExportToPCManager(menuItemModel, ipod);
@@ -1343,7 +1343,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             exportManager.TransferFileInfoEvent -= new ExportToPCManager.TransferFileInfoHandler(exportManager_TransferFileInfoEvent);
             if (ipod != null)
             {
-                ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
             this.successCount = exportManager.SuccessCount;
             LogMessager.WriteInfo(string.Format("Success transfed {0} '{1}' to pc!", successCount, menuItemModel.MenuItemName));
@@ -1794,7 +1794,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     foreach (var track in model.ExportPhotos)
                     {
                         var newTrack = new NewTrack();
-                        newTrack.DBMediaType = CalrivioPodLib.Parsers.iTunesDB.MediaType.Photo;
+                        newTrack.DBMediaType = SyncLibrary.Parsers.iTunesDB.MediaType.Photo;
                         newTrack.FilePath = track.FilePath;
                         newTrack.fileSize = track.FileSize;
                         newTrack.IsToDevice = true;
@@ -1824,7 +1824,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 foreach (var track in photos)
                 {
                     var newTrack = new NewTrack();
-                    newTrack.DBMediaType = CalrivioPodLib.Parsers.iTunesDB.MediaType.Photo;
+                    newTrack.DBMediaType = SyncLibrary.Parsers.iTunesDB.MediaType.Photo;
                     newTrack.FilePath = track.FilePath;
                     newTrack.fileSize = track.FileSize;
                     newTrack.IsToDevice = true;

@@ -7,9 +7,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using CalrivioPodLib;
-using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.Parsers.Photo;
+using SyncLibrary;
+using SyncLibrary.CommonEnum;
+using SyncLibrary.Parsers.Photo;
 using CalrivioLib.Parsers.Photo;
 using ToolsHelper;
 using ToolsHelper.ResultData;
@@ -24,9 +24,9 @@ using AndroidTransfer.ViewModel.ControlViewModel;
 using ToolsHelper.Tool;
 using System.Windows.Controls;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.IPodDevice.FileSystems;
-using CalrivioPodLib.Parsers.iTunesDB;
+using SyncLibrary.CPod;
+using SyncLibrary.IPodDevice.FileSystems;
+using SyncLibrary.Parsers.iTunesDB;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 {

@@ -7,12 +7,12 @@ using AndroidTransfer.View.WindowView;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using CalrivioPodLib;
-using CalrivioPodLib.CommonEnum;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.DataTypes;
-using CalrivioPodLib.IPodDevice.FileSystems;
-using CalrivioPodLib.Parsers.iTunesDB;
+using SyncLibrary;
+using SyncLibrary.CommonEnum;
+using SyncLibrary.CPod;
+using SyncLibrary.DataTypes;
+using SyncLibrary.IPodDevice.FileSystems;
+using SyncLibrary.Parsers.iTunesDB;
 using IPhoneConnector;
 using System;
 using System.Collections.Generic;
@@ -347,7 +347,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             List<Track> mediaTracks = null;
             if (trackRepositroy.SourceTracks != null)
-                mediaTracks = trackRepositroy.SourceTracks.FindAll(p => p.MediaType == CalrivioPodLib.Parsers.iTunesDB.MediaType.Ringtone && p.FileIsExist).ToList();
+                mediaTracks = trackRepositroy.SourceTracks.FindAll(p => p.MediaType == SyncLibrary.Parsers.iTunesDB.MediaType.Ringtone && p.FileIsExist).ToList();
 
             IPhone ios = _ipod.iPhoneObject;
             List<Track> tracks = new List<Track>();
@@ -1120,7 +1120,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             if (_ipod != null)
             {
-                _ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
             ExportToiTunesManager exportiTunesManager = new ExportToiTunesManager(menuItemModel);
             if (exportiTunesManager.CheckDataToiTunes())
@@ -1179,7 +1179,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             if (_ipod != null)
             {
-                _ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
 
             successCount = exportiTunesManager.SuccessCount;
@@ -1224,7 +1224,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             if (_ipod != null)
             {
-                _ipod.FileSystem.FileCopyProgress += new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress += new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
             ExportToPCManager exportpcManager = new ExportToPCManager(menuItemModel, _ipod);
             if (string.IsNullOrEmpty(exportpcManager.ExportFolder))
@@ -1283,7 +1283,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             if (_ipod != null)
             {
-                _ipod.FileSystem.FileCopyProgress -= new CalrivioPodLib.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                _ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
             }
             successCount = exportpcManager.SuccessCount;
             LogMessager.WriteInfo(String.Format("Success transfed {0} '{1}' to pc!", successCount, menuItemModel.MenuItemName));

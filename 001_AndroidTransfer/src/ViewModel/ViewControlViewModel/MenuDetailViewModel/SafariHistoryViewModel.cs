@@ -12,8 +12,6 @@ using SqliteDAO.Model;
 
 using AndroidTransfer.View;
 using AndroidTransfer.Model;
-using AndroidTransfer.Export.ExportDatas;
-using AndroidTransfer.Export.ExportDatas.Implement;
 using AndroidTransfer.Export.GenerateFile;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.Transfer;
@@ -78,7 +76,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         public SafariHistoryViewModel(MenuItemModel menuItem)
             : base(menuItem)
         {
-            _ipod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(this.menuItemModel.SerialNo);
+            _ipod = SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(this.menuItemModel.SerialNo);
 
             this.CreateNoDataControl(this.ImportCommand, null, null, false);
 

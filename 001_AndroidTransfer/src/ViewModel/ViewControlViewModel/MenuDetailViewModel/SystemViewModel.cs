@@ -1,4 +1,3 @@
-using AndroidTransfer.Converts.IconConvert;
 using AndroidTransfer.Export;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
@@ -9,10 +8,10 @@ using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using IPhoneConnector;
-using CalrivioPodLib;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.Entity;
-using CalrivioPodLib.IPodDevice.FileSystems;
+using SyncLibrary;
+using SyncLibrary.CPod;
+using SyncLibrary.Entity;
+using SyncLibrary.IPodDevice.FileSystems;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -28,7 +27,7 @@ using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
 using Application = System.Windows.Application;
 using DialogResult = System.Windows.Forms.DialogResult;
-using FileInfoDomain = CalrivioPodLib.IPodDevice.FileSystems.FileInfo;
+using FileInfoDomain = SyncLibrary.IPodDevice.FileSystems.FileInfo;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;

@@ -1,5 +1,5 @@
-using CalrivioPodLib;
-using CalrivioPodLib.CPod;
+using SyncLibrary;
+using SyncLibrary.CPod;
 using QuickMenuLib.Model;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;

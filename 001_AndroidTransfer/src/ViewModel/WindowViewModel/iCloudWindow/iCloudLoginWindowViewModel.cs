@@ -7,16 +7,12 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Runtime.InteropServices;
-using linuxagentCSharp;
-using calriVioTrans.CommunicationLib;
 using AndroidTransfer.View.WindowView.iCloudWindow;
 using AndroidTransfer.View.WindowView;
-using AndroidTransfer.Utility;
 using AndroidTransfer.Model;
 using AndroidTransfer.iCloud.Model;
 using System.Drawing.Imaging;
 using AndroidTransfer.Utilities;
-using AndroidTransfer.AndroidWindows.iCloud;
 using AndroidTransfer.ViewModel.iCloudViewModel;
 using AndroidTransfer.ViewModel.AndroidViewModel;
 

@@ -1,10 +1,6 @@
 using AndroidTransfer.Controls;
-using AndroidTransfer.Exceptions;
 using AndroidTransfer.iCloud;
 using AndroidTransfer.Model;
-using AndroidTransfer.Logic;
-using AndroidTransfer.Media;
-using AndroidTransfer.Modal.Response;
 using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.View.CustomControl;
@@ -12,7 +8,6 @@ using AndroidTransfer.ViewModel;
 using AndroidTransfer.ViewModel.iCloudViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CommonModelLibrary.Model;
-using CommonModelLibrary.Tools;
 using System;
 using System.Threading;
 using System.Windows;

@@ -1,7 +1,6 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.FilePreview;
-using AndroidTransfer.View.ViewControl.SettingControl;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using System;

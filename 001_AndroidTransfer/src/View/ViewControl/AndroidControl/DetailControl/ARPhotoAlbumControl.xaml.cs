@@ -4,11 +4,9 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
     using AndroidTransfer.Controls;
     using AndroidTransfer.Model;
     using AndroidTransfer.Model.AndroidModel;
-    using AndroidTransfer.Resources.Language;
     using AndroidTransfer.Utilities;
     using AndroidTransfer.Utilities.FilePreview;
     using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel;
-    using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.AndroidProcessor;
     using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
     using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
     using AndroidTransfer.ViewModel.WindowViewModel;

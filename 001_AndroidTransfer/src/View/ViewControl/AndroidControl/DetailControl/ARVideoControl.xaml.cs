@@ -12,7 +12,6 @@ using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.Model.AndroidModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using AndroidTransfer.Model;
-using AndroidTransfer.View.ViewControl.AndroidControl.AndroidPromptControl;
 
 namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 {

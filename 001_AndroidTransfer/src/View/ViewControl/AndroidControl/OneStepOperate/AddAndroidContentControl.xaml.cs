@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using AndroidTransfer.Utilities.SwitchControlAnimation;
 using AndroidTransfer.Utilities;
-using AndroidTransfer.Utilities.WindowsHelper;
 using ToolsHelper.SysLog;
 using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.View.WindowView.DeviceManagerWindow;
@@ -20,7 +19,6 @@ using AndroidTransfer.ViewModel.WindowViewModel;
 using System.Collections.Generic;
 using AndroidTransfer.Controls;
 using System.Windows.Media.Imaging;
-using AndroidTransfer.Controls.NewControl;
 using AndroidTransfer.Utilities.BrowserTool;
 using AndroidTransfer.AnyDroid.Share;
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AndroidTransfer.Utilities;
 using CloudModernUI.Windows.Controls;
-using AndroidTransfer.View.ViewControl.iOSControl;
 using System.Windows.Media.Animation;
 using AndroidTransfer.Controls;
 

@@ -1,4 +1,3 @@
-using AndroidTransfer.View.ViewControl.Base;
 using AndroidTransfer.Utilities;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using AdCommLibrary.AndroidSocket;
 using AdHttpCommLibrary.Communicate;
 using AndroidTransfer.Export;
 using AndroidTransfer.Model;

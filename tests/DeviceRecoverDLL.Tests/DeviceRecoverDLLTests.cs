@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using DeviceRecoverDLL.RecoveryDevice;
+using DeviceRecoverDLL.RecoveryDevice.Calendar;
+using DeviceRecoverDLL.RecoveryDevice.CallHistory;
+using DeviceRecoverDLL.RecoveryDevice.Contact;
+using DeviceRecoverDLL.RecoveryDevice.Message;
+using DeviceRecoverDLL.Utility;
+using FormatHelpers.Calendar;
+using iTextSharp.text.pdf;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using ToolsHelper.Tool;
+using Xunit;
+
+namespace DeviceRecoverDLL.Tests
+{
+    /// <summary>
+    /// RecoveryCaches and InfoHelpSingle are process-wide, so the tests share one class and run
+    /// one after another.
+    /// </summary>
+    public class DeviceRecoverDLLTests : IDisposable
+    {
+        private const string ContactDbKey = "31bb7ba8914766d4ba40d6dfb6113c8b614be442";
+        private readonly string _root;
+        private readonly string _exportDir;
+
+        public DeviceRecoverDLLTests()
+        {
+            _root = Path.Combine(Path.GetTempPath(), "drtests_" + Guid.NewGuid().ToString("N"));
+            _exportDir = Path.Combine(_root, "export");
+            Directory.CreateDirectory(_exportDir);
+            RecoveryCaches cache = RecoveryCaches.CreateInstence();
+            cache.CleanCaches();
+            cache.SaveRecoveryPath = _exportDir;
+            cache.FreeItem = 100;
+        }
+
+        public void Dispose()
+        {
+            RecoveryCaches.CreateInstence().CleanCaches();
+            try { Directory.Delete(_root, true); } catch (Exception) { }
+        }
+
+        private static CallHistoryDataDAL CallHistory()
+        {
+            CallHistoryDataDAL dal = new CallHistoryDataDAL(new Version(12, 0));
+            dal.CallHistoryList = new List<CallHistoryModel>
+            {
+                new CallHistoryModel { Name = "Alice", Address = "+15550001", DateText = "2020-01-02 10:00:00", DurationText = "00:01:05", IsSelected = true },
+                new CallHistoryModel { Name = "Bob", Address = "+15550002", DateText = "2020-01-03 11:00:00", DurationText = "00:00:09", IsSelected = false }
+            };
+            return dal;
+        }
+
+        private static ContactDALModel Contact(string first, string last, string phone)
+        {
+            return new ContactDALModel
+            {
+                FirstName = first,
+                LastName = last,
+                ContactName = first + " " + last,
+                IsSelected = true,
+                ContactDetailList = new List<ContactDetailModel>
+                {
+                    new ContactDetailModel { ContentType = ContactContentType.PhoneNumber, Label = "_$!<Mobile>!$_", Value = phone }
+                }
+            };
+        }
+
+        private static ContactDataDAL Contacts(params ContactDALModel[] contacts)
+        {
+            return new ContactDataDAL(new Version(12, 0)) { ContactItemList = contacts.ToList() };
+        }
+
+        [Fact]
+        public void CallHistoryHtmlExport_WritesOnePagePerSelectedContact()
+        {
+            Assert.True(new CallHistoryRecover(CallHistory(), RecoveryFormat.HTML).StartRecoveryData());
+
+            string html = File.ReadAllText(Path.Combine(_exportDir, "Alice.html"));
+            Assert.Contains("<table>", html);
+            Assert.Contains("<td>+15550001</td>", html);
+            Assert.Contains("00:01:05", html);
+            Assert.False(File.Exists(Path.Combine(_exportDir, "Bob.html")));
+        }
+
+        [Fact]
+        public void CallHistoryTextExport_WritesTheCallRows()
+        {
+            Assert.True(new CallHistoryRecover(CallHistory(), RecoveryFormat.TEXT).StartRecoveryData());
+
+            string text = File.ReadAllText(Path.Combine(_exportDir, "Alice.txt"));
+            Assert.Contains("Number\tType\tCall Time\tDuration", text);
+            Assert.Contains("+15550001\t", text);
+            Assert.Contains("2020-01-02 10:00:00\t00:01:05", text);
+        }
+
+        [Fact]
+        public void ContactVcfExport_WritesOneCardPerContact()
+        {
+            ContactRecover recover = new ContactRecover(Contacts(Contact("Ann", "Lee", "+1555123")), RecoveryFormat.VCF);
+            Assert.True(recover.StartRecoveryData());
+
+            string[] card = File.ReadAllLines(Path.Combine(_exportDir, "Ann Lee.vcf"));
+            Assert.Equal("BEGIN:VCARD", card.First());
+            Assert.Contains("N:Lee;Ann;;;", card);
+            Assert.Contains("TEL;type=Mobile:+1555123", card);
+            Assert.Equal("END:VCARD", card.Last());
+            Assert.Equal(1, recover.SuccessCount);
+        }
+
+        [Fact]
+        public void ContactExport_UnregisteredCopyStopsAtTheFreeItemCount()
+        {
+            RecoveryCaches.CreateInstence().FreeItem = 1;
+            ContactRecover recover = new ContactRecover(Contacts(Contact("Ann", "Lee", "+1555123"), Contact("Bo", "Ma", "+1555999")), RecoveryFormat.VCF);
+            Assert.True(recover.StartRecoveryData());
+
+            Assert.Single(Directory.GetFiles(_exportDir, "*.vcf"));
+            Assert.False(File.Exists(Path.Combine(_exportDir, "Bo Ma.vcf")));
+        }
+
+        [Fact]
+        public void ContactGoogleCsvExport_WritesHeadAndOneRowPerContact()
+        {
+            Assert.True(new ContactRecover(Contacts(Contact("Ann", "Lee", "+1555123")), RecoveryFormat.CSV_Google).StartRecoveryData());
+
+            string[] lines = File.ReadAllLines(Path.Combine(_exportDir, "Contact.csv"));
+            Assert.Equal(2, lines.Length);
+            Assert.StartsWith("Name,Given Name,Additional Name,Family Name", lines[0]);
+            Assert.Contains("Phone 1 - Value", lines[0]);
+            Assert.StartsWith("Ann Lee,Ann,,Lee,", lines[1]);
+            Assert.EndsWith("Mobile,+1555123", lines[1]);
+        }
+
+        [Fact]
+        public void CalendarIcsExport_WritesOneCalendarFilePerParent()
+        {
+            CalendarRecover recover = new CalendarRecover(new CalendarDataDAL(new Version(12, 0)), RecoveryFormat.ICS);
+            recover.icsDatas = new List<IcsDataModel>
+            {
+                new IcsDataModel { ParentKeyID = "1", ParentKeyName = "Work", Summary = "Planning, week 2", StartDate = new DateTime(2021, 3, 1, 9, 0, 0, DateTimeKind.Utc), EndDate = new DateTime(2021, 3, 1, 10, 0, 0, DateTimeKind.Utc) },
+                new IcsDataModel { ParentKeyID = "1", ParentKeyName = "Work", Summary = "Review", StartDate = new DateTime(2021, 3, 2, 9, 0, 0, DateTimeKind.Utc), EndDate = new DateTime(2021, 3, 2, 9, 30, 0, DateTimeKind.Utc) }
+            };
+            Assert.True(recover.StartRecoveryData());
+
+            string[] ics = File.ReadAllLines(Path.Combine(_exportDir, "Work.ics"));
+            Assert.Equal("BEGIN:VCALENDAR", ics.First());
+            Assert.Equal("END:VCALENDAR", ics.Last());
+            Assert.Equal(2, ics.Count(l => l == "BEGIN:VEVENT"));
+            Assert.Contains("SUMMARY:Planning\\, week 2", ics);
+            Assert.Contains("DTSTART:20210301T090000Z", ics);
+            Assert.Equal(2, recover.SuccessCount);
+        }
+
+        private static SMSDataDAL Messages()
+        {
+            SMSChatModel chat = new SMSChatModel { ContactName = "Ann", IsSelected = true };
+            chat.MsgModelList = new List<MessageModel>
+            {
+                new MessageModel { MsgText = "Hello there", IsSent = 1, MsgDate = 600000000, MsgDateText = "2020-01-05 10:00:00", IsSelected = true },
+                new MessageModel { MsgText = "Hi <Ann>", IsSent = 0, MsgDate = 600000100, MsgDateText = "2020-01-05 10:01:40", IsSelected = true }
+            };
+            return new SMSDataDAL(new Version(12, 0)) { SMSItemList = new List<SMSChatModel> { chat } };
+        }
+
+        [Fact]
+        public void MessageHtmlExport_WritesTheConversationPage()
+        {
+            MessageRecover recover = new MessageRecover(Messages(), RecoveryFormat.HTML);
+            List<string> reported = new List<string>();
+            recover.EventFileExportPath += reported.Add;
+            Assert.True(recover.StartRecoveryData());
+
+            string path = Path.Combine(_exportDir, "Ann.html");
+            string html = File.ReadAllText(path);
+            Assert.Contains("<div class=\"msg me\">", html);
+            Assert.Contains("Hello there", html);
+            Assert.Contains("Hi &lt;Ann&gt;", html);
+            Assert.Equal(new[] { path }, reported);
+        }
+
+        [Fact]
+        public void MessagePdfExport_WritesTheConversationText()
+        {
+            Assert.True(new MessageRecover(Messages(), RecoveryFormat.PDF).StartRecoveryData());
+
+            PdfReader reader = new PdfReader(Path.Combine(_exportDir, "Ann.pdf"));
+            string page = System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1));
+            reader.Close();
+            Assert.Contains("(Hello there)", page);
+            Assert.Contains("(Hi <Ann>)", page);
+        }
+
+        [Fact]
+        public void ContactMerge_AddsTheSourceContactsToTheTargetBackup()
+        {
+            string source = Path.Combine(_root, "source");
+            string target = Path.Combine(_root, "target");
+            CreateAddressBook(Path.Combine(source, ContactDbKey), "SRC-1", "Ann");
+            CreateAddressBook(Path.Combine(target, ContactDbKey), "TGT-1", "Tom");
+            InfoHelpSingle info = InfoHelpSingle.CreateInstence();
+            info.SourceBackupPath = source;
+            info.TargetBackupPath = target;
+            info.SourceiOSVersion = new Version(9, 3);
+            info.TargetIOSVersion = new Version(9, 3);
+            ContactDataDAL dal = new ContactDataDAL(info.TargetIOSVersion);
+            Assert.True(dal.InitNormalDataBase(target));
+
+            Assert.True(new ContactRecover(dal, RecoveryFormat.Merge).StartRecoveryData());
+
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(target, ContactDbKey) + ";Version=3;"))
+            using (SQLiteCommand command = new SQLiteCommand("SELECT First FROM ABPerson ORDER BY First", connection))
+            {
+                connection.Open();
+                List<string> names = new List<string>();
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                        names.Add(reader.GetString(0));
+                }
+                Assert.Equal(new[] { "Ann", "Tom" }, names);
+            }
+        }
+
+        [Fact]
+        public void ContactInsert_WritesTheContactAndItsLabelledPhoneIntoTheTargetBackup()
+        {
+            string target = Path.Combine(_root, "target");
+            CreateAddressBook(Path.Combine(target, ContactDbKey), "TGT-1", "Tom");
+            InfoHelpSingle.CreateInstence().TargetBackupPath = target;
+            ContactDataDAL dal = new ContactDataDAL(new Version(9, 3));
+            Assert.True(dal.InitNormalDataBase(target));
+
+            Assert.True(new ContactRecoverDetail(dal).StartInsertData(new List<ContactDALModel> { Contact("Ann", "Lee", "+1555123") }));
+
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(target, ContactDbKey) + ";Version=3;"))
+            using (SQLiteCommand command = new SQLiteCommand("SELECT p.First, p.Last, v.value, l.value FROM ABPerson p JOIN ABMultiValue v ON v.record_id = p.ROWID JOIN ABMultiValueLabel l ON l.ROWID = v.label", connection))
+            {
+                connection.Open();
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(new object[] { "Ann", "Lee", "+1555123", "_$!<Mobile>!$_" }, new object[] { reader[0], reader[1], reader[2], reader[3] });
+                    Assert.False(reader.Read());
+                }
+            }
+        }
+
+        private static void CreateAddressBook(string path, string guid, string first)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + path + ";Version=3;"))
+            {
+                connection.Open();
+                using (SQLiteCommand command = new SQLiteCommand(connection))
+                {
+                    command.CommandText = "CREATE TABLE ABPerson (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, First TEXT, Last TEXT, Middle TEXT, Nickname TEXT, Organization TEXT, Department TEXT, JobTitle TEXT, Note TEXT, Birthday TEXT, ModificationDate REAL, guid TEXT);" +
+                        "CREATE TABLE ABMultiValue (UID INTEGER PRIMARY KEY, record_id INTEGER, property INTEGER, identifier INTEGER, label INTEGER, value TEXT);" +
+                        "CREATE TABLE ABMultiValueLabel (value TEXT);" +
+                        "INSERT INTO ABPerson(First, guid) VALUES(@first, @guid);";
+                    command.Parameters.AddWithValue("@first", first);
+                    command.Parameters.AddWithValue("@guid", guid);
+                    command.ExecuteNonQuery();
+                }
+            }
+            SQLiteConnection.ClearAllPools();
+        }
+    }
+}
