@@ -72,13 +72,13 @@ namespace AndroidTransfer.Export.GenerateFile
                 OnTransferResultEvent(SuccessCount);
             }
         
-            // The file is never written once IsSkip is set. Every contact in contactList is then
-            // reported as skipped, not only those the loop had not reached.
+            // The file is never written once IsSkip is set. Every contact in androidContactList is
+            // then reported as skipped, not only those the loop had not reached.
             if (IsSkip)
             {
-                for (int i = 0; i < contactList.Count(); i++)
+                for (int i = 0; i < androidContactList.Count(); i++)
                 {
-                    ResultDataManager.getInstence().AddSkipToCollection(contactList[i].FullName, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
+                    ResultDataManager.getInstence().AddSkipToCollection(androidContactList[i].ContactName, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
                 }
             }
             else
@@ -94,16 +94,16 @@ namespace AndroidTransfer.Export.GenerateFile
                     // them as failed.
                     if (saveFileResult == -39)
                     {
-                        for (int i = 0; i < contactList.Count(); i++)
+                        for (int i = 0; i < androidContactList.Count(); i++)
                         {
-                            ResultDataManager.getInstence().AddSkipToCollection(contactList[i].FullName, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
+                            ResultDataManager.getInstence().AddSkipToCollection(androidContactList[i].ContactName, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
                         }
                     }
                     else
                     {
-                        for (int i = 0; i < contactList.Count(); i++)
+                        for (int i = 0; i < androidContactList.Count(); i++)
                         {
-                            ResultDataManager.getInstence().AddFailedToCollection(contactList[i].FullName);
+                            ResultDataManager.getInstence().AddFailedToCollection(androidContactList[i].ContactName);
                         }
                     }
                 }

@@ -69,6 +69,17 @@ namespace AndroidTransfer.iCloud.Model
 
         [JsonProperty("dates")]
         public List<ContactDates> Dates { get; set; }
+
+        [JsonProperty("photo")]
+        public ContactPhoto ContactPhotoData { get; set; }
+    }
+
+    /// <summary>
+    /// Where the contact's picture can be downloaded.
+    /// </summary>
+    public class ContactPhoto
+    {
+        public string url { get; set; }
     }
 
     /// <summary>

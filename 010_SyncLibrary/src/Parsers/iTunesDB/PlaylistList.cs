@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using SyncLibrary.Databinding;
 
 namespace SyncLibrary.Parsers.iTunesDB
 {
@@ -7,9 +8,9 @@ namespace SyncLibrary.Parsers.iTunesDB
     /// </summary>
     public class PlaylistList
     {
-        private BindingList<Playlist> _bindingList = new BindingList<Playlist>();
+        private DataBoundList<Playlist> _bindingList = new DataBoundList<Playlist>();
 
-        public BindingList<Playlist> BindingList
+        public DataBoundList<Playlist> BindingList
         {
             get { return _bindingList; }
         }
