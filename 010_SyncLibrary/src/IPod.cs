@@ -2,6 +2,7 @@
 // description, its file systems and app tools, all reached through IPhoneConnector's IPhone.
 using IPhoneConnector;
 using SyncLibrary.Applications;
+using SyncLibrary.ConfigerPlists;
 using SyncLibrary.Parsers.iTunesDB;
 using SyncLibrary.Parsers.Purchases;
 using SyncLibrary.Entity;
@@ -41,7 +42,8 @@ namespace SyncLibrary
         string DriveLetter { get; }
         bool IsConnected { get; }
         bool IsJailbreaked { get; }
-        AppTools AppTools { get; }
+        /// <summary>Reads the apps' icons; the program may set a new one.</summary>
+        AppInfoTools AppTools { get; set; }
         AppManager AppObject { get; }
         /// <summary>The tracks of the device's media database, read on first use.</summary>
         TrackList Tracks { get; }
@@ -60,32 +62,6 @@ namespace SyncLibrary
         void EndSync();
     }
 
-    /// <summary>Reads app icons through the device's SpringBoard service.</summary>
-    public class AppTools
-    {
-        private readonly IPhone iphone;
-
-        public AppTools(IPhone iphone)
-        {
-            this.iphone = iphone;
-        }
-
-        public bool OpenAppSpringBoard()
-        {
-            return iphone.InitAppIconSpringBoard();
-        }
-
-        public byte[] GetAppIconData(string appKey)
-        {
-            return iphone.GetAppIconDatas(appKey);
-        }
-
-        public void CloseAppSpringBoard()
-        {
-            iphone.CloseAppIconconnect();
-        }
-    }
-
     /// <summary>An IPod over a connected IPhone.</summary>
     public class IPhonePod : IPod
     {
@@ -99,14 +75,14 @@ namespace SyncLibrary
             {
                 JailbreakFileSystem = new DeviceFileSystem(iphone.JailbreakIPhone);
             }
-            AppTools = new AppTools(iphone);
+            AppTools = new AppInfoTools(this);
         }
 
         public DeviceInfo DeviceInfo { get; private set; }
         public IPhone iPhoneObject { get; private set; }
         public DeviceFileSystem FileSystem { get; private set; }
         public DeviceFileSystem JailbreakFileSystem { get; private set; }
-        public AppTools AppTools { get; private set; }
+        public AppInfoTools AppTools { get; set; }
         public AppManager AppObject { get { return appObject ?? (appObject = new AppManager(this)); } }
         private AppManager appObject;
         public TrackList Tracks { get { return Library().Tracks; } }

@@ -2,7 +2,7 @@
 // media file must be converted before it goes to an Android phone, builds the ffmpeg options, and
 // converts with ffmpeg ("ffmpeg.static.exe" beside the program, a host program that is started,
 // not rebuilt), reporting progress from ffmpeg's "Duration:" and "time=" output.
-using SyncLibrary;
+using SyncLibrary.CommonEnum;
 using SyncLibrary.Converter.MediaEntity;
 using System;
 using System.Diagnostics;

@@ -70,5 +70,42 @@ namespace ToolsHelper.RegisterInfo
                 return null;
             }
         }
+
+        /// <summary>True when the key holds a value of that name.</summary>
+        public bool IsRegeditKeyExist(string name)
+        {
+            try
+            {
+                using (RegistryKey key = Root().OpenSubKey(_subKey))
+                {
+                    return key != null && Array.IndexOf(key.GetValueNames(), name) >= 0;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>Deletes the value of that name; returns whether it was deleted.</summary>
+        public bool DeleteRegeditKey(string name)
+        {
+            try
+            {
+                using (RegistryKey key = Root().OpenSubKey(_subKey, true))
+                {
+                    if (key == null)
+                    {
+                        return false;
+                    }
+                    key.DeleteValue(name, false);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -86,6 +86,42 @@ namespace ToolsHelper.RegisterInfo
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Apple", "Apple Application Support");
         }
 
+        /// <summary>
+        /// The program's name and version as the registration and update code read them.
+        /// </summary>
+        public ProgramInfo ProgramBaseInfo { get; } = new ProgramInfo();
+
+        /// <summary>
+        /// The build date of the program (yyyyMMdd of its executable).
+        /// </summary>
+        public string ReleaseTime
+        {
+            get
+            {
+                string exe = System.Reflection.Assembly.GetEntryAssembly()?.Location;
+                return string.IsNullOrEmpty(exe) || !File.Exists(exe) ? "" : File.GetLastWriteTime(exe).ToString("yyyyMMdd");
+            }
+        }
+
+        /// <summary>
+        /// Puts the folders of Apple's device library and of Apple Application Support on this
+        /// process's PATH, so the P/Invoke calls into iTunesMobileDevice.dll find it and its
+        /// dependencies.
+        /// </summary>
+        public static void LoadiTunesMobiedll()
+        {
+            string dll = ReadLocalMachine(@"SOFTWARE\Apple Inc.\Apple Mobile Device Support\Shared", "iTunesMobileDeviceDLL")
+                ?? ReadLocalMachine(@"SOFTWARE\WOW6432Node\Apple Inc.\Apple Mobile Device Support\Shared", "iTunesMobileDeviceDLL")
+                ?? ReadLocalMachine(@"SOFTWARE\Apple Inc.\Apple Mobile Device Support\Shared", "MobileDeviceDLL");
+            string path = Environment.GetEnvironmentVariable("PATH") ?? "";
+            foreach (string folder in new[] { string.IsNullOrEmpty(dll) ? null : Path.GetDirectoryName(dll), GetATHSetupPath() })
+            {
+                if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder) && path.IndexOf(folder, StringComparison.OrdinalIgnoreCase) < 0)
+                    path = folder + Path.PathSeparator + path;
+            }
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+
         private static string ReadLocalMachine(string keyPath, string name)
         {
             try
@@ -99,6 +135,19 @@ namespace ToolsHelper.RegisterInfo
             {
                 return null;
             }
+        }
+    }
+
+    public class ProgramInfo
+    {
+        public string AppName
+        {
+            get { return SoftwareInfo.ProgramAppName; }
+        }
+
+        public string AppVersion
+        {
+            get { return SoftwareInfo.VersionNumber; }
         }
     }
 }

@@ -1,16 +1,8 @@
 using System.Collections.Generic;
+using ToolsHelper.Model;
 
 namespace ToolsHelper.ResultData
 {
-    /// <summary>
-    /// One item that a transfer failed on or skipped, with the language key of the reason.
-    /// </summary>
-    public class ResultDataItem
-    {
-        public string Name { get; set; }
-        public string ReasonKey { get; set; }
-    }
-
     /// <summary>
     /// Outcome of one transferred item.
     /// </summary>
@@ -35,8 +27,8 @@ namespace ToolsHelper.ResultData
             return _instence;
         }
 
-        public List<ResultDataItem> FailedCollection { get; } = new List<ResultDataItem>();
-        public List<ResultDataItem> SkipCollection { get; } = new List<ResultDataItem>();
+        public List<ResultModel> FailedCollection { get; } = new List<ResultModel>();
+        public List<ResultModel> SkipCollection { get; } = new List<ResultModel>();
         public int SuccessCount { get; set; }
 
         /// <summary>
@@ -54,16 +46,27 @@ namespace ToolsHelper.ResultData
             get { lock (itemLock) return SkipCollection.Count; }
         }
 
-        public void AddFailedToCollection(string name, string reasonKey = null)
+        /// <summary>
+        /// Every item the transfer handled: succeeded, failed or skipped.
+        /// </summary>
+        public int TotalCount
         {
-            lock (itemLock)
-                FailedCollection.Add(new ResultDataItem { Name = name, ReasonKey = reasonKey });
+            get { return SuccessCount + FailedCount + SkipCount; }
         }
 
-        public void AddSkipToCollection(string name, string reasonKey = null)
+        /// <summary>
+        /// Without a reason key a failure shows as "-1" (failed) and a skip as "-2" (skipped).
+        /// </summary>
+        public void AddFailedToCollection(string name, string reasonKey = "-1")
         {
             lock (itemLock)
-                SkipCollection.Add(new ResultDataItem { Name = name, ReasonKey = reasonKey });
+                FailedCollection.Add(new ResultModel { ResultMessage = name, Reason = reasonKey });
+        }
+
+        public void AddSkipToCollection(string name, string reasonKey = "-2")
+        {
+            lock (itemLock)
+                SkipCollection.Add(new ResultModel { ResultMessage = name, Reason = reasonKey });
         }
 
         /// <summary>

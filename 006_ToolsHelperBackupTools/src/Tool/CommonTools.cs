@@ -153,6 +153,72 @@ namespace ToolsHelper.Tool
         }
     
 
+        /// <summary>
+        /// The settings plists of exports, photos and ringtones in the application data folder;
+        /// an empty one is made when missing.
+        /// </summary>
+        public static string GetExportSettingConfig()
+        {
+            return GetSettingConfig("ExportSetting.plist");
+        }
+
+        public static string GetPhotoSettingConfig()
+        {
+            return GetSettingConfig("PhotoSetting.plist");
+        }
+
+        public static string GetRingtoneSettingConfig()
+        {
+            return GetSettingConfig("RingtoneSetting.plist");
+        }
+
+        private static string GetSettingConfig(string fileName)
+        {
+            string path = Path.Combine(Tools.GetAPPDATAPath(), fileName);
+            if (!File.Exists(path))
+                PListReadWrite.writeBinary(new Dictionary<string, object>(), path);
+            return path;
+        }
+
+        /// <summary>
+        /// The values of a settings plist; empty when the file is missing, null when it cannot be read.
+        /// </summary>
+        public static Dictionary<string, object> ReadExportSettingConfig(string path)
+        {
+            if (!File.Exists(path))
+                return new Dictionary<string, object>();
+            try
+            {
+                return PListReadWrite.readPlist(path) as Dictionary<string, object>;
+            }
+            catch (Exception ex)
+            {
+                SysLog.LogMessager.WriteInfo("ReadExportSettingConfig failed: " + ex.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The folder of the registration files.
+        /// </summary>
+        public static string GetRegisterIniFolderPath()
+        {
+            return Tools.GetAPPDATAPath();
+        }
+
+        /// <summary>
+        /// True when the source backup's iOS version is the same as or higher than the target's,
+        /// so its records are merged down into the target.
+        /// </summary>
+        public static bool CloneMergeHightToLow(string sourceVersion, string targetVersion)
+        {
+            Version source = ConverStringToVersion(sourceVersion);
+            Version target = ConverStringToVersion(targetVersion);
+            if (source == null || target == null)
+                return source != null;
+            return source >= target;
+        }
+
         [System.Runtime.InteropServices.DllImport("kernel32.dll")]
         private static extern bool SetProcessWorkingSetSize(IntPtr process, IntPtr minimumSize, IntPtr maximumSize);
 
@@ -208,6 +274,52 @@ namespace ToolsHelper.Tool
                     supportAudio = true;
                     supportVideo = deviceSupportVideo;
                     return deviceSupportVideo ? SupportAudio + SupportVideo : SupportAudio;
+            }
+        }
+
+        /// <summary>
+        /// The patterns a device plays for a page node (a CommonEnum.Nodes name such as "Music" or
+        /// "Movies"), with or without video.
+        /// </summary>
+        public static string GetSupportFilterFile(string nodeName, bool isSupportVideo)
+        {
+            bool supportVideo, supportAudio;
+            string categoryName;
+            switch (nodeName)
+            {
+                case "Music": case "Song": case "Audio": case "PurchaseMusic": case "CloudMusic": case "Podcasts": case "iTunesU":
+                    categoryName = "Category_Music"; break;
+                case "RingTones": categoryName = "Category_Ringtone"; break;
+                case "AudioBooks": categoryName = "Category_Audiobook"; break;
+                case "VoiceMemos": categoryName = "Category_VoiceMemos"; break;
+                case "Movies": case "MovieRent": categoryName = "Category_Movies"; break;
+                case "MusicVideos": categoryName = "Category_MusicVideo"; break;
+                case "HomeVideo": case "PrivateVedios": categoryName = "Category_HomeVideo"; break;
+                case "TVShow": case "TVShows": categoryName = "Category_TVShow"; break;
+                case "PhotoVideo": categoryName = "Category_PhotoVideo"; break;
+                case "Books": categoryName = "Category_iBooks"; break;
+                case "PhotoLibrary": categoryName = "Category_Photos"; break;
+                default: categoryName = nodeName; break;
+            }
+            return GetSupportFile(categoryName, out supportVideo, out supportAudio, isSupportVideo);
+        }
+
+        /// <summary>
+        /// The patterns an Android phone takes for a node: media for AndroidMarketing, media, apps,
+        /// books and documents for Android and AndroidDataExchange, else the node's media.
+        /// </summary>
+        public static string GetAndroidSupportFile(string nodeName)
+        {
+            string media = SupportAudio + ConvertAudio + SupportVideo + ConvertVideo + "*.3gp;*.png;*.jpg;*.jpeg;*.gif;*.bmp;*.webp;*.heic;";
+            switch (nodeName)
+            {
+                case "AndroidMarketing":
+                    return media;
+                case "Android":
+                case "AndroidDataExchange":
+                    return media + "*.apk;*.epub;*.pdf;*.txt;*.doc;*.docx;*.xls;*.xlsx;*.ppt;*.pptx;*.zip;*.rar;*.7z;";
+                default:
+                    return GetSupportFilterFile(nodeName, true);
             }
         }
 

@@ -278,6 +278,43 @@ namespace ToolsHelper.Tool
     
 
         /// <summary>
+        /// A name for a file written on the computer: characters Windows refuses become "_",
+        /// surrounding spaces and trailing dots are dropped.
+        /// </summary>
+        public static string CorrectFormat(string name)
+        {
+            string result = CorrectFileName(name);
+            return result == null ? null : result.Trim().TrimEnd('.');
+        }
+
+        /// <summary>
+        /// The temp folder that iCloud downloads of one Apple ID go to, created when missing; ""
+        /// when it cannot be made.
+        /// </summary>
+        public static string GetTempOfiCloud(string appleId)
+        {
+            try
+            {
+                string path = Path.Combine(GetTempPath(), "iCloud", CorrectFileName(appleId ?? ""));
+                Directory.CreateDirectory(path);
+                return path;
+            }
+            catch (Exception ex)
+            {
+                SysLog.LogMessager.WriteInfo("GetTempOfiCloud failed: " + ex.Message);
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// The plist that lists the downloaded skins (WinSkinTotalModel: SkinName, CacheSkinPath).
+        /// </summary>
+        public static string GetSkinPlistCacheFilePath()
+        {
+            return Path.Combine(GetAPPDATAPath(), "Skin", "SkinConfig.plist");
+        }
+
+        /// <summary>
         /// Ends the sync helper processes (ATH) that a sync session left running.
         /// </summary>
         public static void KillAirSyncProcess()

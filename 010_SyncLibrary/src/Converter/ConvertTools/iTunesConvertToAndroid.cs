@@ -2,14 +2,12 @@
 // CalrivioPodLib.Converter.ConvertTools.iTunesConvertToAndroid): files the phone does not play as
 // they are (.m4a, .m4v, .mov, .avi ...) are converted with ffmpeg (FFmpegPath, "ffmpeg.static.exe"
 // beside the program, a host program that is started, not rebuilt) to .mp3 or .mp4 in the
-// program's temp folder; progress is read from ffmpeg's "Duration:" and "time=" output.
+// program's temp folder, through MediaConverter.RunFfmpeg.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
+using System.Text;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 
@@ -35,8 +33,6 @@ namespace SyncLibrary.Converter.ConvertTools
         private static readonly string[] PlayedAudio = { ".mp3", ".aac", ".wav", ".ogg", ".flac", ".amr", ".mid", ".midi", ".opus" };
         private static readonly string[] PlayedVideo = { ".mp4", ".3gp", ".webm", ".mkv" };
         private static readonly string[] VideoExtensions = { ".mov", ".m4v", ".avi", ".rmvb", ".wmv", ".flv", ".mpg", ".mpeg" };
-        private static readonly Regex DurationRegex = new Regex(@"Duration:\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
-        private static readonly Regex TimeRegex = new Regex(@"time=\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
 
         private static iTunesConvertToAndroid instance;
         private readonly List<string> tempFiles = new List<string>();
@@ -75,7 +71,8 @@ namespace SyncLibrary.Converter.ConvertTools
                 string target = Path.Combine(CommonTools.GetProgramTempPath("ConvertToAndroid"),
                     Path.GetFileNameWithoutExtension(source) + (isVideo ? ".mp4" : ".mp3"));
                 ConvertFileNameEvent?.Invoke(Path.GetFileName(source));
-                if (Convert(source, target, isVideo ? "-c:v libx264 -pix_fmt yuv420p -c:a aac" : "-vn -b:a 192k"))
+                if (MediaConverter.RunFfmpeg(FFmpegPath, source, target, isVideo ? "-c:v libx264 -pix_fmt yuv420p -c:a aac" : "-vn -b:a 192k",
+                    percent => ConvertProgressEvent?.Invoke(percent), new StringBuilder()))
                 {
                     tempFiles.Add(target);
                     needConvertFileList[i] = target;
@@ -106,46 +103,6 @@ namespace SyncLibrary.Converter.ConvertTools
                 }
             }
             tempFiles.Clear();
-        }
-
-        private bool Convert(string sourcePath, string targetPath, string parameters)
-        {
-            try
-            {
-                ProcessStartInfo info = new ProcessStartInfo(FFmpegPath, string.Format("-y -i \"{0}\" {1} \"{2}\"", sourcePath, parameters, targetPath))
-                {
-                    UseShellExecute = false,
-                    CreateNoWindow = true,
-                    RedirectStandardError = true
-                };
-                using (Process process = Process.Start(info))
-                {
-                    double duration = 0;
-                    string line;
-                    while ((line = process.StandardError.ReadLine()) != null)
-                    {
-                        Match match = DurationRegex.Match(line);
-                        if (match.Success && duration == 0)
-                            duration = Seconds(match);
-                        match = TimeRegex.Match(line);
-                        if (match.Success && duration > 0)
-                            ConvertProgressEvent?.Invoke(Math.Min(100, Math.Round(Seconds(match) * 100 / duration)));
-                    }
-                    process.WaitForExit();
-                    return process.ExitCode == 0 && File.Exists(targetPath);
-                }
-            }
-            catch (Exception ex)
-            {
-                LogMessager.WriteInfo("Start ffmpeg exception:" + ex.Message);
-                return false;
-            }
-        }
-
-        private static double Seconds(Match match)
-        {
-            return int.Parse(match.Groups[1].Value) * 3600 + int.Parse(match.Groups[2].Value) * 60
-                + double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -39,7 +39,6 @@ namespace SyncLibrary.Parsers.Information
             }
             long service = 0;
             int ret = AppleMobileDeviceAPI.AMDeviceSecureStartService(iphone.DeviceHandle, ServiceName, IntPtr.Zero, ref service);
-            iphone.DeviceStopSession();
             if (ret != 0 || service == 0)
             {
                 LogMessager.WriteInfo("Start mobilesync service result:" + ret);
