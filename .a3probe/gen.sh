@@ -15,6 +15,6 @@ for line in src.splitlines():
 excl=[l.strip() for l in open('/work/main/.a3probe/excl.txt') if l.strip()]
 out.insert(-1,'<ItemGroup>'+''.join('<Page Remove="../001_AndroidTransfer/%s" />'%e for e in excl)+'</ItemGroup>')
 out.insert(-1,'<ItemGroup><ProjectReference Include="../stubs/IMBaseLibrary/IMBaseLibrary.csproj" /></ItemGroup>')
-t="\n".join(out).replace('>src/app.config<','>../001_AndroidTransfer/src/app.config<').replace('<Compile Include="../001_AndroidTransfer/src/**/*.cs" />','<Compile Include="../001_AndroidTransfer/src/**/*.cs" /><Page Include="../001_AndroidTransfer/src/**/*.xaml" Link="src/%(RecursiveDir)%(Filename)%(Extension)" />')
+t="\n".join(out).replace('>src/app.config<','>../001_AndroidTransfer/src/app.config<').replace('<Compile Include="../001_AndroidTransfer/src/**/*.cs" />','<Compile Include="../001_AndroidTransfer/src/**/*.cs" />')
 open('/work/main/.a3probe/AndroidTransfer.csproj','w').write(t)
 PY

@@ -4,7 +4,7 @@ using Microsoft.CodeAnalysis.CSharp;
 var rsp = File.ReadAllText(args[0]);
 var argv = CSharpCommandLineParser.SplitCommandLineIntoArguments(rsp, removeHashComments: true).ToArray();
 var cmd = CSharpCommandLineParser.Default.Parse(argv, args[1], null);
-var trees = cmd.SourceFiles.AsParallel().Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f.Path), cmd.ParseOptions, f.Path)).ToList();
+var trees = cmd.SourceFiles.DistinctBy(f => f.Path).AsParallel().Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f.Path), cmd.ParseOptions, f.Path)).ToList();
 var refs = cmd.MetadataReferences.Select(r => (MetadataReference)MetadataReference.CreateFromFile(r.Reference)).ToList();
 var comp = CSharpCompilation.Create("AndroidTransfer", trees, refs, cmd.CompilationOptions);
 var filter = args.Length > 2 ? args[2] : null;
