@@ -1,2 +1,0 @@
-#!/bin/bash
-grep -E "^(App|MainWindow|StartupWindow|SkinManager|UMSReport|CustomControls|DownLoadFiles)|Utilities/(Tools/|URLManager|UpdateInfo|WatcherProcess|ToolsHelperView|ProgramValidTools|AutoUpdate|RegisterManage|ProgramCaches|SkinDownload)|WindowViewModel/(HomeMain|Update|Setting|Downloader)|calriVioUMS|UMSControls|BuyControl|RegisterWindow|BuyOptimize|Harass|WindowView/(Setting|Update|Language|Theme|RegisterWindow|DownloadUpdate)|ViewModel/WindowViewModel/(Language|Theme)" /work/main/.a3probe/diag.txt
