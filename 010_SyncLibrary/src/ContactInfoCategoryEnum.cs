@@ -3,7 +3,7 @@ namespace SyncLibrary
 	/// <summary>
 	/// enumeration : ContactInfoCategoryEnum
 	/// </summary>
-	public enum ContactInfoCategoryEnum
+	internal enum ContactInfoCategoryEnum
 	{
 		/// <summary>
 		///  default

@@ -1,4 +1,4 @@
-namespace SyncLibrary
+namespace SyncLibrary.CommonEnum
 {
 	/// <summary>
 	/// Numbering starts at 1, so default(ErrorLevelEnum), which is 0, is not a named member.

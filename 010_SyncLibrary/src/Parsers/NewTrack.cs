@@ -37,5 +37,7 @@ namespace SyncLibrary.Parsers
         public MediaType DBMediaType { get; set; }
         public byte[] AlbumArtData { get; set; }
         public string ArtworkFile { get; set; }
+        /// <summary>True when the file is read from the device itself, not from the computer.</summary>
+        public bool IsToDevice { get; set; }
     }
 }

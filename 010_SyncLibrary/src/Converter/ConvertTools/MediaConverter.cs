@@ -23,7 +23,7 @@ namespace SyncLibrary.Converter.ConvertTools
         public delegate void EncodeProgressHandler(string FileName, double SingleProgressValue);
         public delegate void EncodeFinishedHandler(bool Success, string EncodedMediaPath, string ThumbnailPath, string EncodingLog, MediaTypeEnum convertMediaType);
         public delegate void EncodeProgressMessageHandler(string fileName);
-        public delegate void EncodePopupHandler(string messID, ErrorLevelEnum errLevel, params object[] parms);
+        public delegate void EncodePopupHandler(string messID, CommonEnum.ErrorLevelEnum errLevel, params object[] parms);
         public delegate void AllEncodeFinishedHandler(string messID, params object[] parms);
 
         public event EncodeProgressHandler EncodeProgressEvent;
@@ -138,7 +138,7 @@ namespace SyncLibrary.Converter.ConvertTools
             if (!success)
             {
                 LogMessager.WriteInfo("Convert media failed:" + file.Path);
-                EncodePopupEvent?.Invoke("MSG_TranResult_UnknownFailed", ErrorLevelEnum.Error, name);
+                EncodePopupEvent?.Invoke("MSG_TranResult_UnknownFailed", CommonEnum.ErrorLevelEnum.Error, name);
             }
             EncodeFinishedEvent?.Invoke(success, success ? target : file.Path, thumbnail, log.ToString(), file.MediaType);
         }

@@ -22,6 +22,8 @@ namespace SyncLibrary.Converter.MediaEntity
     {
         Unknown,
         Audio,
+        /// <summary>The name the program gives Audio.</summary>
+        Music = Audio,
         Video,
         Ringtone
     }

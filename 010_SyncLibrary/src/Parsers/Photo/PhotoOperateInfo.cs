@@ -46,6 +46,13 @@ namespace SyncLibrary.Parsers.Photo
             set { _defAddAlbumKey = value; }
         }
 
+        /// <summary>The device's album that photos go to by default (the one the program named
+        /// MSG_AddPhotoToDefaultAlbum); the import that follows is to that device.</summary>
+        public void SetDefAlbumKey(string serialNumber, int albumKey)
+        {
+            DefAddAlbumKey = albumKey;
+        }
+
         private bool _isDelAlbum = false;
         /// <summary>
         /// 移除相册标识

@@ -9,5 +9,7 @@ namespace SyncLibrary.Parsers.iTunesDB
 		SmallMedium = 1,
 		Medium = 2,
 		Large = 3,
+		/// <summary>The largest artwork file the device stores.</summary>
+		PNG = 4,
 	}
 }

@@ -26,5 +26,14 @@ namespace SyncLibrary.Parsers.iTunesDB
 		PhotoVideo = 1048579,
 		App = 1048580,
 		HomeVideo = 1024,
+		// Names the program's views give some of the values above.
+		Movie = Video,
+		PodcastVideo = VideoPodcast,
+		AudioBook = Audiobook,
+		MusicVideos = MusicVideo,
+		Ringtones = Ringtone,
+		Voice = VoiceMemo,
+		/// <summary>The name the book views give PDFBooks.</summary>
+		Unknow3 = PDFBooks,
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace SyncLibrary.Parsers.iTunesDB
@@ -36,6 +37,49 @@ namespace SyncLibrary.Parsers.iTunesDB
         public List<Track> Tracks
         {
             get { return _tracks; }
+        }
+
+        public IEnumerable<Track> BindingTrackList
+        {
+            get { return _tracks; }
+        }
+
+        /// <summary>Flagged as the podcasts playlist (the header's podcast flag).</summary>
+        public bool IsPodcastPlaylist
+        {
+            get { return _header.Length > 0x2A && _header[0x2A] == 1; }
+        }
+
+        /// <summary>A smart playlist: it holds its rules (string children of type 50 and 51).</summary>
+        public bool IsSmartPlaylist
+        {
+            get { return _otherChildren.Any(c => c.Length >= 0x10 && (BitConverter.ToInt32(c, 0x0C) == 50 || BitConverter.ToInt32(c, 0x0C) == 51)); }
+        }
+
+        public bool IsVoiceMemoPlaylist
+        {
+            get { return HoldsOnly(MediaType.VoiceMemo); }
+        }
+
+        public bool IsAudiobookPlaylist
+        {
+            get { return HoldsOnly(MediaType.Audiobook); }
+        }
+
+        public bool IsiTunesUPlaylist
+        {
+            get { return HoldsOnly(MediaType.iTunesU) || HoldsOnly(MediaType.iTunesUVideo); }
+        }
+
+        /// <summary>Holds only tracks bought on the device.</summary>
+        public bool IsPurchases
+        {
+            get { return _tracks.Count > 0 && _tracks.All(t => t.IsPurchaseFile); }
+        }
+
+        private bool HoldsOnly(MediaType type)
+        {
+            return !IsMaster && _tracks.Count > 0 && _tracks.All(t => t.MediaType == type);
         }
 
         public void AddTrack(Track track)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using IPhoneConnector;
 using SyncLibrary.DataTypes;
 using SyncLibrary.Entity;
 
@@ -24,7 +25,7 @@ namespace SyncLibrary.Parsers.iTunesDB
         /// </summary>
         private static readonly int[] StringTypes = { 1, 2, 3, 4, 5, 8, 12, 22 };
 
-        internal Track()
+        public Track()
         {
             _header = new byte[0x184];
         }
@@ -33,7 +34,8 @@ namespace SyncLibrary.Parsers.iTunesDB
         public long DBId { get; set; }
         public MediaType MediaType { get; set; }
         public IPodRating Rating { get; set; }
-        public uint FileSize { get; set; }
+        public IPodTrackSize _fileSize = new IPodTrackSize(0);
+        public IPodTrackSize FileSize { get { return _fileSize; } set { _fileSize = value; } }
         public IPodTrackLength Length { get; set; }
         public uint TrackNumber { get; set; }
         public uint AlbumTrackCount { get; set; }
@@ -55,6 +57,125 @@ namespace SyncLibrary.Parsers.iTunesDB
         public string Comment { get { return GetString(8); } set { _strings[8] = value; } }
         public string Composer { get { return GetString(12); } set { _strings[12] = value; } }
         public string AlbumArtist { get { return GetString(22); } set { _strings[22] = value; } }
+
+        /// <summary>False once the track's file is found missing on the device.</summary>
+        public bool FileIsExist { get; set; } = true;
+        /// <summary>Bought on the device (listed in its purchases) rather than synced.</summary>
+        public bool IsPurchaseFile { get; set; }
+        /// <summary>The id the device's plists name the item by (books, ringtones).</summary>
+        public string PersistentID { get; set; }
+        public string GUID { get; set; }
+        /// <summary>A book's size: its file, or all the files of its folder (epub).</summary>
+        public long BookSize { get; set; }
+        /// <summary>A book's kind as its plist gives it (e.g. "epub", "pdf").</summary>
+        public string FileType { get; set; }
+        /// <summary>The cover read by GetIosMediaAlbumArtwork or GetIOSMediaPurchaseArtwork.</summary>
+        public byte[] ArtworkByteData { get; set; }
+        /// <summary>The cover read by GetPodMediaAlbumArtwork.</summary>
+        public System.Drawing.Bitmap ArtworkBitmap { get; set; }
+
+        /// <summary>Reads the cover (an ArtworkList file: Small to Large by their order, PNG the largest) into ArtworkByteData.</summary>
+        public void GetIosMediaAlbumArtwork(IPod ipod, ArtworkFormat format)
+        {
+            ArtworkByteData = ReadArtwork(ipod.iPhoneObject, format);
+        }
+
+        /// <summary>Reads the cover of a device whose media library is loaded (LoadMediaLibrary) into ArtworkBitmap.</summary>
+        public void GetPodMediaAlbumArtwork(ArtworkFormat format)
+        {
+            byte[] data = ReadArtwork(LoadMediaLibrary.Instence().Iphone, format);
+            ArtworkBitmap = data == null ? null : new System.Drawing.Bitmap(new MemoryStream(data));
+        }
+
+        /// <summary>Reads the cover a bought file holds (its MP4 "covr" atom) into ArtworkByteData.</summary>
+        public void GetIOSMediaPurchaseArtwork(IPod ipod)
+        {
+            ArtworkByteData = null;
+            byte[] file = ReadDeviceFile(ipod.iPhoneObject, AvailablePath);
+            int covr = file == null ? -1 : IndexOf(file, Encoding.ASCII.GetBytes("covr"));
+            // covr holds a "data" atom: size (4), "data" (4), type (4), locale (4), then the image.
+            if (covr >= 0 && covr + 20 <= file.Length)
+            {
+                int size = (file[covr + 4] << 24) | (file[covr + 5] << 16) | (file[covr + 6] << 8) | file[covr + 7];
+                int length = Math.Min(size - 16, file.Length - covr - 20);
+                if (length > 0)
+                {
+                    ArtworkByteData = new byte[length];
+                    Array.Copy(file, covr + 20, ArtworkByteData, 0, length);
+                }
+            }
+        }
+
+        private byte[] ReadArtwork(IPhone iphone, ArtworkFormat format)
+        {
+            if (iphone == null || _artworkList.Count == 0)
+            {
+                return null;
+            }
+            ArtworkEntity artwork = _artworkList[Math.Min((int)format, _artworkList.Count - 1)];
+            return ReadDeviceFile(iphone, artwork.FilePath.Replace('\\', '/'));
+        }
+
+        private static byte[] ReadDeviceFile(IPhone iphone, string devicePath)
+        {
+            if (string.IsNullOrEmpty(devicePath) || !iphone.ItemExists(devicePath))
+            {
+                return null;
+            }
+            string localPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
+            {
+                iphone.CopyFileFromDevice(devicePath, localPath);
+                return File.ReadAllBytes(localPath);
+            }
+            finally
+            {
+                File.Delete(localPath);
+            }
+        }
+
+        private static int IndexOf(byte[] data, byte[] pattern)
+        {
+            for (int i = 0; i + pattern.Length <= data.Length; i++)
+            {
+                int j = 0;
+                while (j < pattern.Length && data[i + j] == pattern[j])
+                {
+                    j++;
+                }
+                if (j == pattern.Length)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>The path of the track's file on the device (the database writes ":iTunes_Control:Music:F00:X.mp3").</summary>
+        public string AvailablePath
+        {
+            get { return FilePath.Replace(':', '/'); }
+        }
+
+        /// <summary>A file name for the track on a computer, without extension: its title, else its file's name.</summary>
+        public string AvailableName
+        {
+            get
+            {
+                string name = string.IsNullOrEmpty(Title) ? Path.GetFileNameWithoutExtension(AvailablePath) : Title;
+                foreach (char c in Path.GetInvalidFileNameChars())
+                {
+                    name = name.Replace(c, '_');
+                }
+                return name;
+            }
+        }
+
+        /// <summary>The extension of the track's file, with its dot.</summary>
+        public string Extension
+        {
+            get { return Path.GetExtension(AvailablePath); }
+        }
 
         public bool IsVideo
         {
@@ -88,7 +209,7 @@ namespace SyncLibrary.Parsers.iTunesDB
             _header = reader.ReadBytes(headerSize);
             Id = Get32(0x10);
             Rating = new IPodRating(_header[0x1F]);
-            FileSize = Get32(0x24);
+            FileSize = new IPodTrackSize(Get32(0x24));
             Length = new IPodTrackLength(Get32(0x28));
             TrackNumber = Get32(0x2C);
             AlbumTrackCount = Get32(0x30);
@@ -148,7 +269,7 @@ namespace SyncLibrary.Parsers.iTunesDB
             Set32(0x0C, (uint)children.Count);
             Set32(0x10, Id);
             _header[0x1F] = (byte)(Rating == null ? 0 : Rating.Ratingnum);
-            Set32(0x24, FileSize);
+            Set32(0x24, FileSize == null ? 0 : (uint)FileSize.ByteCount);
             Set32(0x28, Length == null ? 0 : Length.MilliSeconds);
             Set32(0x2C, TrackNumber);
             Set32(0x30, AlbumTrackCount);

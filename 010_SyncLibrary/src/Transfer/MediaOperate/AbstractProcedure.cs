@@ -36,14 +36,17 @@ namespace SyncLibrary.Transfer.MediaOperate
         {
             try
             {
-                if (ipod.Tracks == null || ipod.Playlists == null)
+                if (UsesMediaDatabase && (ipod.Tracks == null || ipod.Playlists == null))
                 {
                     ProcedureErrorEvent?.Invoke("MSG_TranResult_UnknownFailed");
                 }
                 else
                 {
                     Run();
-                    LoadMediaLibrary.Instence().SaveChanges();
+                    if (UsesMediaDatabase)
+                    {
+                        LoadMediaLibrary.Instence().SaveChanges();
+                    }
                 }
             }
             catch (Exception ex)
@@ -55,6 +58,12 @@ namespace SyncLibrary.Transfer.MediaOperate
         }
 
         protected internal abstract void Run();
+
+        /// <summary>False for a procedure that leaves the media database alone.</summary>
+        protected virtual bool UsesMediaDatabase
+        {
+            get { return true; }
+        }
 
         protected void OnStep(int step, int count)
         {

@@ -96,7 +96,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                 syncDataItem = new SyncDataEntity();
                 CreateSyncFilePath(syncDataItem);
                 // PC to device
-                _plistBuilder = new SyncPhotoPlistBuilder(currPod, true);
+                _plistBuilder = new SyncPhotoPlistBuilder(currPod, CtrType != SyncCtrType.Delete);
                 _plistBuilder.CachesDBPath = backupCachePath;
                 try
                 {
