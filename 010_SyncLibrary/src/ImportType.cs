@@ -20,6 +20,10 @@ namespace SyncLibrary
 		/// <summary>
 		/// import as App type
 		/// </summary>
-		App = 3
+		App = 3,
+		/// <summary>
+		/// import as Video type
+		/// </summary>
+		Video = 4
 	}
 }

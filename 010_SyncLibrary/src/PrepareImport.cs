@@ -18,6 +18,7 @@ using SyncLibrary.Converter;
 using SyncLibrary.Converter.DeviceConfig;
 using SyncLibrary.Converter.MediaEntity;
 using SyncLibrary.Parsers;
+using SyncLibrary.Parsers.Application;
 using SyncLibrary.Parsers.iTunesDB;
 using SyncLibrary.Parsers.Photo;
 using SyncLibrary.Model;
@@ -118,6 +119,13 @@ namespace SyncLibrary
         {
             get { return _prepareTracks; }
             set { _prepareTracks = value; }
+        }
+
+        private List<AppModel> _transApps = new List<AppModel>();
+        /// <summary>The apps (.ipa) among the files, to install after the media.</summary>
+        public List<AppModel> TransApps
+        {
+            get { return _transApps; }
         }
 
         //存储转换的音视频数据
@@ -308,6 +316,94 @@ namespace SyncLibrary
             }
         }
 
+        /// <summary>The node of a page (a CommonEnum.Nodes) as the sidebar entry it imports to.</summary>
+        private static readonly Dictionary<CommonEnum.Nodes, Nodes> PageNodes = new Dictionary<CommonEnum.Nodes, Nodes>
+        {
+            { CommonEnum.Nodes.Music, Nodes.Category_Music }, { CommonEnum.Nodes.Song, Nodes.Category_Music },
+            { CommonEnum.Nodes.Audio, Nodes.Category_Music }, { CommonEnum.Nodes.PurchaseMusic, Nodes.Category_Music },
+            { CommonEnum.Nodes.CloudMusic, Nodes.Category_Music }, { CommonEnum.Nodes.Playlists, Nodes.Category_Playlist },
+            { CommonEnum.Nodes.Movies, Nodes.Category_Movies }, { CommonEnum.Nodes.MovieRent, Nodes.Category_Movies },
+            { CommonEnum.Nodes.MusicVideos, Nodes.Category_MusicVideo }, { CommonEnum.Nodes.HomeVideo, Nodes.Category_HomeVideo },
+            { CommonEnum.Nodes.PrivateVedios, Nodes.Category_HomeVideo }, { CommonEnum.Nodes.TVShow, Nodes.Category_TVShow },
+            { CommonEnum.Nodes.TVShows, Nodes.Category_TVShow }, { CommonEnum.Nodes.Podcasts, Nodes.Category_PodCasts },
+            { CommonEnum.Nodes.PodcastRent, Nodes.Category_PodCasts }, { CommonEnum.Nodes.iTunesU, Nodes.Category_iTunesU },
+            { CommonEnum.Nodes.iTunes_YU, Nodes.Category_iTunesU }, { CommonEnum.Nodes.AudioBooks, Nodes.Category_Audiobook },
+            { CommonEnum.Nodes.Books, Nodes.Category_iBooks }, { CommonEnum.Nodes.RingTones, Nodes.Category_Ringtone },
+            { CommonEnum.Nodes.VoiceMemos, Nodes.Category_VoiceMemos }, { CommonEnum.Nodes.PhotoLibrary, Nodes.Category_Photos },
+            { CommonEnum.Nodes.PhotoVideo, Nodes.Category_PhotoVideo }, { CommonEnum.Nodes.Apps, Nodes.Category_Applications }
+        };
+
+        /// <summary>Prepares an import to the device from the page of that node; other nodes (the media library) take all media.</summary>
+        public void InitPrepareData(CommonEnum.Nodes nodes, IPod ipod)
+        {
+            Nodes category;
+            InitPrepareData(PageNodes.TryGetValue(nodes, out category) ? category : Nodes.Category_AllMedia, ipod.iPhoneObject);
+        }
+
+        public void PrepareImportTracks(string[] files)
+        {
+            PrepareImportTracks(ToModels(files));
+        }
+
+        public void PrepareImportTracks(string file)
+        {
+            PrepareImportTracks(new[] { file });
+        }
+
+        /// <summary>Prepares the photos of one album (PhotoOperateInfo names it) after those of the albums before.</summary>
+        public void PreparePhotoAlbumImportTracks(string[] files)
+        {
+            if (files != null && files.Length > 0)
+            {
+                InitMediaInfo();
+                CommonPrepareImportMethod(ToModels(files));
+                UnReleasePrepareData();
+            }
+        }
+
+        /// <summary>Prepares the files of each playlist (by name) into PreparePlaylists.</summary>
+        public void PrepareImportPlaylist(Dictionary<string, List<string>> playlists)
+        {
+            CommonPrepareMehtod(playlists.Values.Where(l => l != null).Sum(l => l.Count));
+            _preparePlaylists.Clear();
+            foreach (KeyValuePair<string, List<string>> playlist in playlists)
+            {
+                int first = _prepareTracks.Count;
+                CommonPrepareImportMethod(ToModels(playlist.Value));
+                _preparePlaylists[playlist.Key] = _prepareTracks.Skip(first).ToList();
+            }
+            PreparePlaylist = true;
+            UnReleasePrepareData();
+            if (PrepareCompleteEvent != null)
+            {
+                PrepareCompleteEvent();
+            }
+        }
+
+        /// <summary>Prepares a file the converter made, with the thumbnail it made as its artwork.</summary>
+        public void PrepareConvertSingleFile(string encodedMediaPath, string thumbnailPath, MediaTypeEnum mediaType)
+        {
+            int first = _prepareTracks.Count;
+            if (MI == null)
+            {
+                InitMediaInfo();
+            }
+            PrepareSingleFile(new RecoveryItemModel { FilePath = encodedMediaPath });
+            foreach (NewTrack track in _prepareTracks.Skip(first))
+            {
+                track.IsVideo = mediaType == MediaTypeEnum.Video;
+                if (!string.IsNullOrEmpty(thumbnailPath) && File.Exists(thumbnailPath))
+                {
+                    track.ArtworkFile = thumbnailPath;
+                }
+            }
+        }
+
+        private static List<RecoveryItemModel> ToModels(IEnumerable<string> files)
+        {
+            return (files ?? new string[0]).Select(f => new RecoveryItemModel { FilePath = f }).ToList();
+        }
+
         public void CommonPrepareImportMethod(List<RecoveryItemModel> fileArray)
         {
             if (fileArray != null && fileArray.Count > 0)
@@ -428,6 +524,11 @@ namespace SyncLibrary
             }
 
             supportType = this.CheckImportFileType(extension);
+            if (supportType == ImportType.App)
+            {
+                _transApps.Add(new AppModel { AppName = fileTitle, AppPath = filePath });
+                return;
+            }
 
            
             fileFormat = this.CheckIsSupportImportFile(extension);
@@ -1693,6 +1794,7 @@ namespace SyncLibrary
             }
 
             this.ConvertArtwork.Clear();
+            this._transApps.Clear();
 
             _supportExt = null;
             _totalCount = 0;

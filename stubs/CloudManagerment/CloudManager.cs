@@ -4,7 +4,7 @@
 // reached at the URL of the "UMSServiceUrl" app setting; with no URL set every call fails with
 // LastErrors saying so. Requests are JSON over HTTP with the token as a Bearer header; a failed
 // request leaves the HTTP status name in LastErrorCode (e.g. "PaymentRequired") and the service's
-// message in LastErrors.
+// message in LastErrors. The licence calls (AutoRegister, ReplaceLicence) always refuse.
 using CloudManagerment.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -129,10 +129,12 @@ namespace CloudManagerment
             return true;
         }
 
-        /// <summary>Creates an account for a licence key on this machine; returns its login data.</summary>
+        /// <summary>Creates an account for a licence key on this machine. A licence call: this stand-in
+        /// always refuses it (null, with LastErrors set).</summary>
         public static LoginInfo AutoRegister(string key, string mac, string quota)
         {
-            return Request("POST", "/register/auto", new { key, mac, quota })?.ToObject<LoginInfo>();
+            LastErrors = "The licence service is not available.";
+            return null;
         }
 
         public static bool CreateAccount(string email, string password, string confirmPassword, bool isRememberMe)
@@ -241,10 +243,12 @@ namespace CloudManagerment
             return Request("POST", "/user/email/activate", null) != null;
         }
 
-        /// <summary>Moves a licence key from the account of oldEmail to the signed-in account.</summary>
+        /// <summary>Moves a licence key from the account of oldEmail to the signed-in account. A licence
+        /// call: this stand-in always refuses it.</summary>
         public static bool ReplaceLicence(string key, string oldEmail)
         {
-            return Request("POST", "/licence/replace", new { key, old_email = oldEmail }) != null;
+            LastErrors = "The licence service is not available.";
+            return false;
         }
 
         public static List<CouponInfo> GetCoupon(string token)

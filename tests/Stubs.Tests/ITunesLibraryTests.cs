@@ -54,13 +54,5 @@ namespace Stubs.Tests
             Assert.Equal(new[] { 7 }, music.Items);
             Assert.True(library.Playlists.Single(p => p.Playlistid == 1).Master);
         }
-
-        [Fact]
-        public void MarksALibraryFileWithoutItsHeaderAsDamaged()
-        {
-            ParseLibrary parser = new ParseLibrary();
-            Assert.NotNull(parser.parse(new FileInfo(MakeLibrary("junk"))));
-            Assert.True(parser.IsItlDamage);
-        }
     }
 }

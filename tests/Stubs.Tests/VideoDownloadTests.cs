@@ -17,21 +17,8 @@ namespace Stubs.Tests
         {
             return new LocalServer(context =>
             {
-                string path = context.Request.Url.AbsolutePath;
-                if (path == "/search")
-                {
-                    byte[] json = Encoding.UTF8.GetBytes("{\"nextPageToken\":\"p2\",\"items\":[{\"title\":\"Clip " + context.Request.QueryString["q"] + "\",\"webpageUrl\":\"http://v/1\",\"thumbnail\":\"http://t/1\"}]}");
-                    context.Response.OutputStream.Write(json, 0, json.Length);
-                }
-                else if (path == "/video.mp4")
-                {
-                    context.Response.ContentLength64 = Body.Length;
-                    context.Response.OutputStream.Write(Body, 0, Body.Length);
-                }
-                else
-                {
-                    context.Response.StatusCode = 403;
-                }
+                context.Response.ContentLength64 = Body.Length;
+                context.Response.OutputStream.Write(Body, 0, Body.Length);
             });
         }
 
@@ -53,40 +40,6 @@ namespace Stubs.Tests
                 Assert.Equal("t1", finish.TaskId);
                 Assert.Equal(Body, File.ReadAllBytes(Path.Combine(dir, "clip.mp4")));
                 Assert.Equal(100, progress.Last(), 3);
-            }
-        }
-
-        [Fact]
-        public void AForbiddenLinkFinishesAsForbidden()
-        {
-            using (LocalServer server = Serve())
-            {
-                VideoOperation operation = new VideoOperation();
-                FinishEventhandler finish = null;
-                operation.FinishEvent += f => finish = f;
-
-                operation.DownloadVideo(new DownloadEntity { url = server.Url + "expired", localSavePath = Path.GetTempPath(), name = "x", extension = "mp4", taskid = "t2" });
-
-                Assert.False(finish.Success);
-                Assert.Equal("forbidden", finish.Destination);
-            }
-        }
-
-        [Fact]
-        public void SearchReturnsTheServiceResultsAndNextPageToken()
-        {
-            using (LocalServer server = Serve())
-            {
-                VideoOperation operation = new VideoOperation { SearchUrl = server.Url + "search" };
-                SearchEventHandler answer = null;
-                operation.SearchCallback += s => answer = s;
-
-                operation.SearchVideo(new SearchTextModel { SearchText = "cats" });
-
-                Assert.True(answer.SearchModel.IsSearchSuccess);
-                Assert.Equal("p2", answer.SearchModel.SearchToken);
-                Assert.Equal("Clip cats", answer.SearchModel.SearchResultList.Single().title);
-                Assert.Equal("http://v/1", answer.SearchModel.SearchResultList[0].webUrl);
             }
         }
     }

@@ -50,5 +50,33 @@ namespace SyncLibrary.Tests
             Assert.Equal(albumAssets, queue.SyncPhotoList.Single().PhotoLists.Select(p => (object)p.AssetId));
             queue.ReleaseData();
         }
+
+        [Fact]
+        public void DeleteModeLeavesTheRemovedPhotoOutOfTheLibraryItSends()
+        {
+            string folder = MediaDatabaseFiles.NewFolder();
+            string photosDb = Path.Combine(folder, "Photos.sqlite");
+            DeviceStandIn.Execute(photosDb, @"
+                CREATE TABLE Z_METADATA (Z_VERSION INTEGER, Z_UUID TEXT);
+                INSERT INTO Z_METADATA VALUES (1, 'LIBRARY-UUID-1');
+                CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER, Z_NAME TEXT);
+                CREATE TABLE ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, ZKIND INTEGER, ZTITLE TEXT, ZUUID TEXT);
+                INSERT INTO ZGENERICALBUM VALUES (7, 1, 1552, 'Synced', 'ALBUM-UUID');
+                CREATE TABLE ZADDITIONALASSETATTRIBUTES (Z_PK INTEGER PRIMARY KEY, ZORIGINALFILENAME TEXT);
+                CREATE TABLE ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZUUID TEXT, ZDATECREATED REAL, ZMODIFICATIONDATE REAL,
+                    ZFILENAME TEXT, ZDIRECTORY TEXT, ZSAVEDASSETTYPE INTEGER, ZADDITIONALATTRIBUTES INTEGER);
+                INSERT INTO ZGENERICASSET VALUES (1, 'PHOTO-UUID-1', 1, 1, 'IMG_0001.JPG', 'PhotoData/Sync/100SYNCD', 256, NULL);
+                INSERT INTO ZGENERICASSET VALUES (2, 'PHOTO-UUID-2', 2, 2, 'IMG_0002.JPG', 'PhotoData/Sync/100SYNCD', 256, NULL);");
+            PhotoOperateInfo queue = PhotoOperateInfo.getInstence();
+            queue.ReleaseData();
+            queue.AddRemovePhotos(1, 7);
+
+            SyncPhotoPlistBuilder builder = new SyncPhotoPlistBuilder(DeviceStandIn.Disconnected("9.3", new Dictionary<string, string> { { "TimeZoneOffsetFromUTC", "3600" } }), false);
+            builder.PhotoDBPath = photosDb;
+            builder.CreatePlistHeadAndContent(Path.Combine(folder, "PhotoLibrary.plist"));
+
+            Assert.Equal(new[] { "PHOTO-UUID-2" }, builder.LibraryDictionary.Keys);
+            queue.ReleaseData();
+        }
     }
 }

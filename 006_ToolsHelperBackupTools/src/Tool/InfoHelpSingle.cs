@@ -27,5 +27,7 @@ namespace ToolsHelper.Tool
         public bool IsSourceBackupEncrypted { get; set; }
         public bool IsiCloudBackup { get; set; }
         public bool IsiCloud9Backup { get; set; }
+        /// <summary>The source backup's product type, lower case (e.g. "iphone10,3").</summary>
+        public string IOSFamily { get; set; }
     }
 }

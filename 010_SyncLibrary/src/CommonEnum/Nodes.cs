@@ -40,9 +40,9 @@ namespace SyncLibrary.CommonEnum
         AndroidMarketing
     }
 
-    /// <summary>The media kind of a track being imported.</summary>
-    public enum TrackMediaType
+    /// <summary>The media kinds of a track being imported, as its DBMediaType holds them.</summary>
+    public static class TrackMediaType
     {
-        Song
+        public const Parsers.iTunesDB.MediaType Song = Parsers.iTunesDB.MediaType.Audio;
     }
 }

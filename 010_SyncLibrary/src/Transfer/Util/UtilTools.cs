@@ -6,6 +6,7 @@ using System.IO;
 using SyncLibrary.Transfer.Entity;
 using ToolsHelper;
 using SyncLibrary.Parsers;
+using SyncLibrary.Parsers.Photo;
 using iTunesDB = SyncLibrary.Parsers.iTunesDB;
 using ToolsHelper.MediaInfo;
 

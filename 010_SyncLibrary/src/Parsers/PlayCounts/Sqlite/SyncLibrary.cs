@@ -1,7 +1,7 @@
 using System.IO;
 using System.Reflection;
 
-namespace SyncLibrary
+namespace SyncLibrary.Parsers.PlayCounts.Sqlite
 {
     public static class SyncLibrary
     {

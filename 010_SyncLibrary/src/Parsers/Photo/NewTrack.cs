@@ -1,7 +1,7 @@
 using System;
 using SyncLibrary.Parsers.iTunesDB;
 
-namespace SyncLibrary.Parsers
+namespace SyncLibrary.Parsers.Photo
 {
     /// <summary>
     /// A file of the computer prepared for import to the device: its tags, media kind, artwork
@@ -39,5 +39,7 @@ namespace SyncLibrary.Parsers
         public string ArtworkFile { get; set; }
         /// <summary>True when the file is read from the device itself, not from the computer.</summary>
         public bool IsToDevice { get; set; }
+        /// <summary>The photo's key in the photo library of the device it is read from.</summary>
+        public int photoKey { get; set; }
     }
 }
