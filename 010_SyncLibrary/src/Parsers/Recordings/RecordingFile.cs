@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using IPhoneConnector;
+using SyncLibrary.DataTypes;
+using SyncLibrary.Parsers.iTunesDB;
 using ToolsHelper.SysLog;
 
 namespace SyncLibrary.Parsers.Recordings
@@ -19,6 +21,63 @@ namespace SyncLibrary.Parsers.Recordings
         public RecordingFile(IPod ipod)
         {
             iphone = ipod.iPhoneObject;
+        }
+
+        /// <summary>
+        /// Lists the recordings of Recordings.db as tracks: DBId is the row's Z_PK, FilePath the
+        /// recording's file on the device; rows whose file is gone are left out.
+        /// </summary>
+        public List<Track> GetRecordings()
+        {
+            List<Track> tracks = new List<Track>();
+            if (!iphone.ItemExists(RecordingsDBPath))
+            {
+                return tracks;
+            }
+            string localDB = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                iphone.CopyFileFromDevice(RecordingsDBPath, localDB);
+                using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + localDB + ";Version=3;"))
+                {
+                    connection.Open();
+                    using (SQLiteCommand cmd = new SQLiteCommand("SELECT Z_PK, ZPATH, ZCUSTOMLABEL, ZDATE FROM ZRECORDING", connection))
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            string path = DevicePath(reader["ZPATH"] as string);
+                            if (string.IsNullOrEmpty(path) || !iphone.ItemExists(path))
+                            {
+                                continue;
+                            }
+                            string label = reader["ZCUSTOMLABEL"] as string;
+                            Track track = new Track();
+                            track.DBId = Convert.ToInt64(reader["Z_PK"]);
+                            track.MediaType = MediaType.VoiceMemo;
+                            track.FilePath = path;
+                            track.Title = string.IsNullOrEmpty(label) ? Path.GetFileNameWithoutExtension(path) : label;
+                            track.FileSize = new IPodTrackSize((uint)iphone.GetFileSize(path));
+                            if (reader["ZDATE"] != DBNull.Value)
+                            {
+                                // Core Data keeps dates as seconds since 2001-01-01 (UTC).
+                                track.DateAdded = new IPodDateTime(new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(Convert.ToDouble(reader["ZDATE"])).ToLocalTime());
+                            }
+                            tracks.Add(track);
+                        }
+                    }
+                }
+                SQLiteConnection.ClearAllPools();
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("GetRecordings exception:" + ex.Message);
+            }
+            finally
+            {
+                try { File.Delete(localDB); } catch { }
+            }
+            return tracks;
         }
 
         /// <summary>

@@ -35,5 +35,14 @@ namespace SyncLibrary.Parsers.iTunesDB
 		Voice = VoiceMemo,
 		/// <summary>The name the book views give PDFBooks.</summary>
 		Unknow3 = PDFBooks,
+		// Kinds the program's views count apart; no value for them is known in the database, so
+		// they stand outside its flags and no track read from it carries them.
+		PurchasedMusic = -1,
+		HDVideoRental = -2,
+		Movie2 = -3,
+		PodcastRental = -4,
+		TVShow2 = -5,
+		PurchasedTVShowSeason = -6,
+		ITunesU_LectureInstallment = -7,
 	}
 }

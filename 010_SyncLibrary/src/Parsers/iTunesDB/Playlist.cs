@@ -44,6 +44,11 @@ namespace SyncLibrary.Parsers.iTunesDB
             get { return _tracks; }
         }
 
+        public int TrackCount
+        {
+            get { return _tracks.Count; }
+        }
+
         /// <summary>Flagged as the podcasts playlist (the header's podcast flag).</summary>
         public bool IsPodcastPlaylist
         {

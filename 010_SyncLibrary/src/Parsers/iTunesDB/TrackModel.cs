@@ -21,10 +21,13 @@ namespace SyncLibrary.Parsers.iTunesDB
         public event PropertyChangedEventHandler PropertyChanged;
 
         public Track TrackItem { get; private set; }
-        public string Name { get { return TrackItem.Title; } }
+        private string name;
+        private string fileExtension;
+        /// <summary>The name shown; the track's title until a list sets it.</summary>
+        public string Name { get { return name ?? TrackItem.Title; } set { name = value; } }
         public string Artist { get { return TrackItem.Artist; } }
         public string AlbumName { get { return TrackItem.Album; } }
-        public string FileExtension { get { return TrackItem.Extension; } }
+        public string FileExtension { get { return fileExtension ?? TrackItem.Extension; } set { fileExtension = value; } }
         public long ByteCount { get { return TrackItem.FileSize == null ? 0 : TrackItem.FileSize.ByteCount; } }
 
         public byte[] ArtworkByte { get; set; }
@@ -39,11 +42,8 @@ namespace SyncLibrary.Parsers.iTunesDB
             set { artworkImg = value; OnPropertyChanged("ArtworkImg"); }
         }
 
-        /// <summary>True while the cover shown is not the track's own.</summary>
-        public bool isDefaultImage
-        {
-            get { return artworkImg == null || artworkImg != CacheArtworkImg; }
-        }
+        /// <summary>True while the cover shown is not the track's own; a list clears it once it shows the real cover.</summary>
+        public bool isDefaultImage { get; set; } = true;
 
         public bool IsSelected
         {
