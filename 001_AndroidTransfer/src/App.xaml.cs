@@ -4,7 +4,6 @@ using AndroidTransfer.Utilities.Android;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CloudManagerment;
 using CommonModelLibrary.Utility;
-using CommonModelLibrary.Xml;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -15,8 +14,6 @@ using System.Windows;
 using System.Threading;
 using DeviceRecoverDLL;
 using System.Text;
-using Google.ProtocolBuffers;
-using ralviTo.Utilities.GoogleSubmite;
 using iOS9iCloud;
 using Microsoft.Win32;
 using ToolsHelper.Plist;
@@ -92,7 +89,6 @@ namespace AndroidTransfer
 
             SkinManager.StartupPath = System.Windows.Forms.Application.StartupPath;
             SoftwareInfo.getInstence();
-            SoftwareInfo.IsRegister = true;
             RecoverySingle.CreateInstence().InitRecoveryConfig();
 
             base.OnStartup(e);

@@ -3,8 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib;
-using DeviceTypeEnum = CalrivioPodLib.IPodDevice.FileSystems.DeviceTypeEnum;
+using SyncLibrary;
+using DeviceTypeEnum = SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum;
 using System.Threading;
 
 using System.Windows.Media.Imaging;
@@ -18,9 +18,7 @@ using AndroidTransfer.AnyDroid.Share;
 using System.Windows.Input;
 using AndroidTransfer.Controls;
 using ToolsHelper.ResultData;
-using ToolsHelper.TaskInfo;
 
-using ToolsHelper.Helper;
 using System.Diagnostics;
 using AndroidTransfer.ViewModel.ControlViewModel;
 
@@ -381,7 +379,7 @@ ContentToPCVM
                         TargetImage = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("IPHoneImg")));
                     }
                 }
-                else if (deviceType == DeviceTypeEnum.iPod || deviceType == DeviceTypeEnum.iPod_Touch)
+                else if (deviceType == DeviceTypeEnum.iPod)
                 {
                     // iPod and iPod touch reuse the iPad picture.
                     TargetImage = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("IPadImg")));
@@ -518,9 +516,9 @@ ContentToPCVM
         {
             // The iTunes flag is consumed here: it is reset and the view-file links are skipped
             // for this screen only. The next result screen builds them again.
-            if (iTunesUtiliti.CommoniTunes.getInstence().IsToiTunes == true)
+            if (CommoniTunes.getInstence().IsToiTunes == true)
             {
-                iTunesUtiliti.CommoniTunes.getInstence().IsToiTunes = false;
+                CommoniTunes.getInstence().IsToiTunes = false;
                 return;
             }
             // No view-file links are built unless the folder-creation path set this to true.

@@ -7,7 +7,6 @@ using AndroidTransfer.View.WindowView.Dialog;
 using CalrivioLib.Parsers.Photo;
 using SyncLibrary;
 using SyncLibrary.CommonEnum;
-using SyncLibrary.Parsers.Applications;
 using SyncLibrary.Parsers.iTunesDB;
 using SyncLibrary.Parsers.Recordings;
 using SyncLibrary.Transfer.MediaOperate;
@@ -19,7 +18,6 @@ namespace AndroidTransfer.Export
 {
     using System.Windows.Media.Animation;
     using AndroidTransfer.Model;
-    using SyncLibrary.Parsers.SysFiles;
     using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 
     /// <summary>
@@ -36,7 +34,7 @@ namespace AndroidTransfer.Export
         /// Song is only the default. DeleteMedia overwrites it and passes its name to DeleteTrack
         /// as a string.
         /// </summary>
-        private CommonEnum.Nodes _nodeEnum = CommonEnum.Nodes.Song;
+        private SyncLibrary.CommonEnum.Nodes _nodeEnum = SyncLibrary.CommonEnum.Nodes.Song;
 
         public int SuccessCount
         {
@@ -77,7 +75,7 @@ namespace AndroidTransfer.Export
         /// Resets SuccessCount, which then rises by one for each track reported removed through
         /// procedure_RemoveCollectionEvent.
         /// </summary>
-        public void DeleteMedia(List<Track> trackList, CommonEnum.Nodes deletType)
+        public void DeleteMedia(List<Track> trackList, SyncLibrary.CommonEnum.Nodes deletType)
         {
             SuccessCount = 0;
             deleteTrackList = trackList;
@@ -531,7 +529,7 @@ namespace AndroidTransfer.Export
                                                          else
                                                          {
                                                              ResultDataManager.getInstence().AddFailedToCollection(
-                                                                folderItem.DisplayName, "MSG_COM_Delete_Failed");
+                                                                folderItem.Title, "MSG_COM_Delete_Failed");
                                                          }
 
                                                          // Raised for every item, whether its deletion

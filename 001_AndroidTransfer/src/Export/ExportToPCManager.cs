@@ -7,13 +7,9 @@ namespace AndroidTransfer.Export
     using AndroidTransfer.View.WindowView.Dialog;
     using AndroidTransfer.ViewModel;
     using SyncLibrary.Applications;
-    using SyncLibrary.AppUtilities;
-    using SyncLibrary.Common.FileDispatchers;
     using SyncLibrary.Converter.MediaEntity;
     using SyncLibrary.CPod;
     using SyncLibrary.DeviceManager;
-    using SyncLibrary.IPodDevice.Devices;
-    using SyncLibrary.Scheduler.ScheduleActivaties;
     using SyncLibrary.Transfer.MediaTrans;
     using IPhoneConnector;
     using System;
@@ -24,13 +20,11 @@ namespace AndroidTransfer.Export
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Documents;
-    using ToolsHelper.Page;
     using ToolsHelper.PhotoTool;
     using ToolsHelper.RegisterInfo;
     using ToolsHelper.ResultData;
     using ToolsHelper.SysLog;
     using ToolsHelper.Tool;
-    using static SyncLibrary.CPod.CCommon;
 
     /// <summary>
     /// Copies device items to the computer. The int results used throughout are: 0 for success, -1

@@ -2,7 +2,6 @@ using AndroidTransfer.Model;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.iTunes;
 using SyncLibrary;
 using SyncLibrary.Applications;
-using SyncLibrary.FileSystemObjects;
 using SyncLibrary.Transfer.MediaTrans;
 using iTunesAnalyze.iTunesLibCom;
 using iTunesAnalyze.iTunesLibCom.Model;

@@ -1,6 +1,5 @@
 using AndroidTransfer.Utilities;
 using SyncLibrary;
-using SyncLibrary.Parsers.Sqlite.DBObject;
 using SyncLibrary.Transfer.MediaTrans;
 using SyncLibrary.Transfer.MediaOperate;
 using System;

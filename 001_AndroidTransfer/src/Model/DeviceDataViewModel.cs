@@ -138,7 +138,7 @@ namespace AndroidTransfer.Model
                 {
                     if (MenuTypeEnum == MenuTabEnum.AndroidDevice)
                     {
-                        if (_arDevice.ConnectType == DeviceConnectEnum.Wifi)
+                        if (_arDevice.ConnectType == DeviceConnectEnum.WiFi)
                         {
                             // The key is stored beside the image so the theme handler can resolve
                             // it again. Normal and selected images share one key.
@@ -185,13 +185,13 @@ namespace AndroidTransfer.Model
                         {
                             // These families use the DeviceIphonexImg key; every other iPhone uses
                             // DeviceIphoneImg.
-                            if (this._ipod.DeviceInfo.Family == calriVioHelper.Model.iPodDeviceFamily.iPhoneX ||
-                                this._ipod.DeviceInfo.Family == calriVioHelper.Model.iPodDeviceFamily.iPhoneXR ||
-                                this._ipod.DeviceInfo.Family == calriVioHelper.Model.iPodDeviceFamily.iPhoneXS ||
-                                this._ipod.DeviceInfo.Family == calriVioHelper.Model.iPodDeviceFamily.iPhoneXSMAX ||
-                                this._ipod.DeviceInfo.Family == calriVioHelper.Model.iPodDeviceFamily.iPhone11 ||
-                                this._ipod.DeviceInfo.Family == calriVioHelper.Model.iPodDeviceFamily.iPhone11Pro ||
-                                this._ipod.DeviceInfo.Family == calriVioHelper.Model.iPodDeviceFamily.iPhone11ProMax)
+                            if (this._ipod.DeviceInfo.Family == SyncLibrary.IPodFamily.iPhoneX ||
+                                this._ipod.DeviceInfo.Family == SyncLibrary.IPodFamily.iPhoneXR ||
+                                this._ipod.DeviceInfo.Family == SyncLibrary.IPodFamily.iPhoneXS ||
+                                this._ipod.DeviceInfo.Family == SyncLibrary.IPodFamily.iPhoneXS_Max ||
+                                this._ipod.DeviceInfo.Family == SyncLibrary.IPodFamily.iPhone11 ||
+                                this._ipod.DeviceInfo.Family == SyncLibrary.IPodFamily.iPhone11_Pro ||
+                                this._ipod.DeviceInfo.Family == SyncLibrary.IPodFamily.iPhone11_Pro_Max)
                             {
                                 deviceImgPathKey = "DeviceIphonexImg";
                                 deviceSelImgPathKey = "DeviceIphonexImg";

@@ -126,7 +126,7 @@ namespace AndroidTransfer.Model
 
         public string BackUpFilePath
         {
-            get { return noteAttachement.BackUpFilePath; }
+            get { return noteAttachement.BackupPath; }
             set { _backUpFilePath = value; }
         }
 

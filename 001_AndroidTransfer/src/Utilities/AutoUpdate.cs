@@ -1,4 +1,4 @@
-using CalrivioPodLib;
+using SyncLibrary;
 using System;
 using System.Collections;
 using System.Collections.Generic;

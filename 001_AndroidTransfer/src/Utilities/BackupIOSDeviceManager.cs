@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using CalrivioPodLib;
+using SyncLibrary;
 using ToolsHelper.Backup;
 using ToolsHelper.SysLog;
 

@@ -9,7 +9,7 @@ using AndroidTransfer.ViewModel.ViewControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using AndroidTransfer.ViewModel.iCloudViewModel;
-using CalrivioPodLib;
+using SyncLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;

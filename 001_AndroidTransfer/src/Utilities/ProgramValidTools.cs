@@ -3,15 +3,14 @@ using AndroidTransfer.Properties;
 using AndroidTransfer.ViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using DeviceRecoverDLL;
-using DeviceRecoverDLL.Classes;
-using calriVioConnector;
-using CalrivioPodLib;
+using SyncLibrary;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using ToolsHelper.GoogleTracing;
 using ToolsHelper.INIFile;
+using ToolsHelper.AESManager;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
@@ -288,7 +287,7 @@ namespace AndroidTransfer.Utilities
                 }
 
                 //免费天数的读取方式，有特定的需求
-                if (Android.ProgramLimitHelper.getInstence().LimitUpdateStatus == Android.ProgramLimitHelper.UpdateStatus.Normal)
+                if (Android.ProgramLimitHelper.getInstence().LimitUpdateStatus == UpdateStatueEnum.Success)
                 {
 
                     //如果后台请求到数据了，挂载多媒体在转换次数之后，马上就生效了
@@ -1147,7 +1146,7 @@ namespace AndroidTransfer.Utilities
         {
             if (string.IsNullOrEmpty(ConfigIniPath))
             {
-                ConfigIniPath = ToolsHelper.INIFile.ToolsHelperView.GetSoftwareConfigFile();
+                ConfigIniPath = ToolsHelperView.GetSoftwareConfigFile();
             }
 
             if (string.IsNullOrEmpty(ConfigIniPath))

@@ -1,5 +1,5 @@
 using AndroidTransfer.Model;
-using CalrivioPodLib;
+using SyncLibrary;
 
 namespace AndroidTransfer.Utilities
 {

@@ -133,7 +133,7 @@ namespace AndroidTransfer.Utilities
 
                 // The old file is deleted before the binary plist is written. If the delete fails
                 // nothing is written, and a failed write is only logged.
-                if (Tools.TryDeleteFile(path))
+                if (global::ToolsHelper.Tool.Tools.TryDeleteFile(path))
                 {
                     try
                     {
@@ -270,7 +270,7 @@ namespace AndroidTransfer.Utilities
             // An empty path uses the default backup location as it is and skips the folder check.
             if (string.IsNullOrEmpty(this.BackupPath))
             {
-                this.BackupPath = Tools.GetiTunesBackupPath();
+                this.BackupPath = global::ToolsHelper.Tool.Tools.GetiTunesBackupPath();
                 return;
             }
 
@@ -291,7 +291,7 @@ namespace AndroidTransfer.Utilities
 
                 if (!isSuccess)
                 {
-                    this.BackupPath = Tools.GetiTunesBackupPath();
+                    this.BackupPath = global::ToolsHelper.Tool.Tools.GetiTunesBackupPath();
                 }
 
             }

@@ -21,6 +21,15 @@ namespace AndroidTransfer.Utilities
 
         public static string ResultMessage = "";
 
+        /// <summary>
+        /// Results of WebRegisterProduct other than success (0).
+        /// </summary>
+        public enum Errorcode
+        {
+            Failed = -1,
+            DeviceLimited = -2
+        }
+
         [DllImport("wininet.dll")]
         private static extern bool InternetGetConnectedState(ref   int   dwFlag, int dwReserved);
 
@@ -405,14 +414,14 @@ namespace AndroidTransfer.Utilities
                             }
                             catch
                             {
-                                isRegister = true;
+                                isRegister = false;
                             }
                         }
                     }
                 }
                 catch (System.Exception ex)
                 {
-                    isRegister = true;
+                    isRegister = false;
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                 }
             }
@@ -988,8 +997,8 @@ namespace AndroidTransfer.Utilities
 
             if (string.IsNullOrEmpty(result))
             {
-                ResultMessage = LanguageResManager.GetResourceValue("activate_success");// success
-                return 0;
+                ResultMessage = LanguageResManager.GetResourceValue("activate_error_unknown");
+                return -1;
             }
 
             switch (result)

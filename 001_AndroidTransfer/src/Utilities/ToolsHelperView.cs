@@ -7,10 +7,10 @@ namespace AndroidTransfer.Utilities
     using AndroidTransfer.ViewModel;
     using AndroidTransfer.ViewModel.WindowViewModel;
     using iTunesAnalyze.Util;
-    using CalrivioPodLib;
-    using CalrivioPodLib.CommonEnum;
-    using CalrivioPodLib.CPod;
-    using CalrivioPodLib.Parsers;
+    using SyncLibrary;
+    using SyncLibrary.CommonEnum;
+    using SyncLibrary.CPod;
+    using SyncLibrary.Parsers;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -24,9 +24,10 @@ namespace AndroidTransfer.Utilities
     using System.Windows.Media;
     using System.Windows.Media.Effects;
     using System.Windows.Media.Imaging;
-    using ToolHelper;
-    using ToolHelper.Serializa;
+
+    using SqliteDAO.Utility;
     using ToolsHelper;
+    using ToolsHelper.AESManager;
     using ToolsHelper.Plist;
     using ToolsHelper.RegisterInfo;
     using ToolsHelper.SysLog;
@@ -482,7 +483,7 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static bool CheckMultiDevice()
         {
-            List<IPod> list = CalrivioPodLib.CPod.CIPodManager.getInstence().GetAllCIPod();
+            List<IPod> list = global::SyncLibrary.CPod.CIPodManager.getInstence().GetAllCIPod();
             if ((list != null) && (list.Count > 0))
             {
                 return true;
@@ -495,7 +496,7 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static bool IsDeviceExist(string identityKey)
         {
-            IPod ipod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(identityKey);
+            IPod ipod = global::SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(identityKey);
             bool flag = false;
             try
             {
@@ -552,70 +553,70 @@ namespace AndroidTransfer.Utilities
         /// <summary>
         /// Categories with no entry here map to Audio.
         /// </summary>
-        public static CalrivioPodLib.CommonEnum.Nodes ConvertNodesEnumByName(MenuItemCategory itemCategory)
+        public static global::SyncLibrary.CommonEnum.Nodes ConvertNodesEnumByName(MenuItemCategory itemCategory)
         {
-            CalrivioPodLib.CommonEnum.Nodes defaultNode = CalrivioPodLib.CommonEnum.Nodes.Audio;
+            global::SyncLibrary.CommonEnum.Nodes defaultNode = global::SyncLibrary.CommonEnum.Nodes.Audio;
             switch (itemCategory)
             {
                 case MenuItemCategory.iBooks:
-                    return CalrivioPodLib.CommonEnum.Nodes.Books;
+                    return global::SyncLibrary.CommonEnum.Nodes.Books;
 
                 case MenuItemCategory.Podcasts:
-                    return CalrivioPodLib.CommonEnum.Nodes.Podcasts;
+                    return global::SyncLibrary.CommonEnum.Nodes.Podcasts;
 
                 case MenuItemCategory.iTunesU:
-                    return CalrivioPodLib.CommonEnum.Nodes.iTunesU;
+                    return global::SyncLibrary.CommonEnum.Nodes.iTunesU;
 
                 case MenuItemCategory.Audio:
                 case MenuItemCategory.Music:
-                    return CalrivioPodLib.CommonEnum.Nodes.Music;
+                    return global::SyncLibrary.CommonEnum.Nodes.Music;
 
                 case MenuItemCategory.CloudMusic:
-                    return CalrivioPodLib.CommonEnum.Nodes.CloudMusic;
+                    return global::SyncLibrary.CommonEnum.Nodes.CloudMusic;
 
                 case MenuItemCategory.RingTones:
-                    return CalrivioPodLib.CommonEnum.Nodes.RingTones;
+                    return global::SyncLibrary.CommonEnum.Nodes.RingTones;
 
                 case MenuItemCategory.AudioBooks:
-                    return CalrivioPodLib.CommonEnum.Nodes.AudioBooks;
+                    return global::SyncLibrary.CommonEnum.Nodes.AudioBooks;
 
                 case MenuItemCategory.Playlists:
-                    return CalrivioPodLib.CommonEnum.Nodes.Playlists;
+                    return global::SyncLibrary.CommonEnum.Nodes.Playlists;
 
                 case MenuItemCategory.VoiceMemos:
-                    return CalrivioPodLib.CommonEnum.Nodes.VoiceMemos;
+                    return global::SyncLibrary.CommonEnum.Nodes.VoiceMemos;
 
                 case MenuItemCategory.Videos:
                 case MenuItemCategory.Movies:
-                    return CalrivioPodLib.CommonEnum.Nodes.Movies;
+                    return global::SyncLibrary.CommonEnum.Nodes.Movies;
 
                 case MenuItemCategory.HomeVideo:
-                    return CalrivioPodLib.CommonEnum.Nodes.HomeVideo;
+                    return global::SyncLibrary.CommonEnum.Nodes.HomeVideo;
 
                 case MenuItemCategory.PhotoVideo:
-                    return CalrivioPodLib.CommonEnum.Nodes.PhotoVideo;
+                    return global::SyncLibrary.CommonEnum.Nodes.PhotoVideo;
 
                 case MenuItemCategory.TVShows:
-                    return CalrivioPodLib.CommonEnum.Nodes.TVShows;
+                    return global::SyncLibrary.CommonEnum.Nodes.TVShows;
 
                 case MenuItemCategory.MyAlbums:
                 case MenuItemCategory.PhotoLibrary:
-                    return CalrivioPodLib.CommonEnum.Nodes.PhotoLibrary;
+                    return global::SyncLibrary.CommonEnum.Nodes.PhotoLibrary;
 
                 case MenuItemCategory.MusicVideos:
-                    return CalrivioPodLib.CommonEnum.Nodes.MusicVideos;
+                    return global::SyncLibrary.CommonEnum.Nodes.MusicVideos;
 
                 case MenuItemCategory.Apps:
-                    return CalrivioPodLib.CommonEnum.Nodes.Apps;
+                    return global::SyncLibrary.CommonEnum.Nodes.Apps;
 
                 case MenuItemCategory.Document:
-                    return CalrivioPodLib.CommonEnum.Nodes.Document;
+                    return global::SyncLibrary.CommonEnum.Nodes.Document;
 
                 case MenuItemCategory.Compressed:
-                    return CalrivioPodLib.CommonEnum.Nodes.Compressed;
+                    return global::SyncLibrary.CommonEnum.Nodes.Compressed;
 
                 case MenuItemCategory.Apk:
-                    return CalrivioPodLib.CommonEnum.Nodes.Apk;
+                    return global::SyncLibrary.CommonEnum.Nodes.Apk;
             }
             return defaultNode;
         }
@@ -832,7 +833,7 @@ namespace AndroidTransfer.Utilities
             string str = "";
             try
             {
-                ToolsHelper.Tool.Register register = new ToolsHelper.Tool.Register(RegisterPath, RegDomain.LocalMachine);
+                ToolsHelper.RegisterInfo.Register register = new ToolsHelper.RegisterInfo.Register(RegisterPath, RegDomain.LocalMachine);
                 if (register.IsSubKeyExist() && register.IsRegeditKeyExist(KeyName))
                 {
                     object obj2 = register.ReadRegeditKey(KeyName);
@@ -856,7 +857,7 @@ namespace AndroidTransfer.Utilities
             string str = "";
             try
             {
-                ToolsHelper.Tool.Register register = new ToolsHelper.Tool.Register(RegisterPath, RegDomain.LocalMachine);
+                ToolsHelper.RegisterInfo.Register register = new ToolsHelper.RegisterInfo.Register(RegisterPath, RegDomain.LocalMachine);
                 if (register.IsSubKeyExist() && register.IsRegeditKeyExist(KeyName))
                 {
                     object obj2 = register.DeleteRegeditKey(KeyName);
@@ -876,7 +877,7 @@ namespace AndroidTransfer.Utilities
         /// version does not. The version needs at least two numeric parts for the Version
         /// constructor to accept it.
         /// </summary>
-        public static bool CheckIos5below(CalrivioPodLib.IPod ipod)
+        public static bool CheckIos5below(global::SyncLibrary.IPod ipod)
         {
             if (ipod == null)
             {
@@ -1064,7 +1065,7 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetMediaFilter(this MenuItemCategory itemCategory, bool isSupportVideo = false)
         {
-            CalrivioPodLib.CommonEnum.Nodes node = ConvertNodesEnumByName(itemCategory);
+            global::SyncLibrary.CommonEnum.Nodes node = ConvertNodesEnumByName(itemCategory);
             string str = ToolsHelper.Tool.CommonTools.GetSupportFilterFile(node.ToString(), isSupportVideo);
             string str2 = "Media Files";
             if (!string.IsNullOrEmpty(str))
@@ -1075,7 +1076,7 @@ namespace AndroidTransfer.Utilities
         }
         public static string GetAndroidAddDataFilter(MenuItemCategory itemCategory)
         {
-            CalrivioPodLib.CommonEnum.Nodes nodes = ConvertNodesEnumByName(itemCategory);
+            global::SyncLibrary.CommonEnum.Nodes nodes = ConvertNodesEnumByName(itemCategory);
             return "";
         }
         /// <summary>
@@ -1098,7 +1099,7 @@ namespace AndroidTransfer.Utilities
         /// Dispatcher.Invoke blocks until the delegate finishes, so confirmResult is read only
         /// after the modal window closes. Returns false when there is no WPF application.
         /// </summary>
-        public static bool OpenConfirmWindow(string message, ButtonType buttonType, bool isStop = false, string windowtag = "", ImageType imageType = ImageType.Alert)
+        public static bool OpenConfirmWindow(string message, ButtonType buttonType = ButtonType.Ok, bool isStop = false, string windowtag = "", ImageType imageType = ImageType.Alert)
         {
             bool confirmResult = false;
             if (System.Windows.Application.Current == null)
@@ -1225,7 +1226,7 @@ namespace AndroidTransfer.Utilities
                 ChildFileName = new List<string> { "ErrorLog" }
             };
             model.ContainFolderList.Add(item);
-            return SerializerHelper.SerializerObject(model);
+            return JsonSerializer.Stringify(model);
         }
         /// <summary>
         /// The source must be 32 bits per pixel, because the copy uses the GDI+ bitmap's stride and
@@ -1385,7 +1386,7 @@ namespace AndroidTransfer.Utilities
         /// Integer variant of the 1970 conversion. The exact value 3130000000 and any overflow both
         /// return the fixed 1970-01-01 08:00 value instead of trying milliseconds.
         /// </summary>
-        public static DateTime GetDateTimeFromTimeStamp1970(long times, long timeOffset)
+        public static DateTime GetDateTimeFromTimeStamp1970(long times, long timeOffset = 0)
         {
             if (times != 3130000000L)
             {

@@ -1,7 +1,6 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
-using SyncLibrary.Transfer.MediaTrans.BookmarksData;
 using System;
 using System.Collections.Generic;
 using System.IO;

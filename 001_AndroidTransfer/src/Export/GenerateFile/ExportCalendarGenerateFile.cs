@@ -10,7 +10,6 @@ using AndroidTransfer.ViewModel;
 using ToolsHelper.Tool;
 using AndroidTransfer.Transfer;
 using ToolsHelper.ResultData;
-using ToolsHelper.QueueTask;
 using AndroidTransfer.Model.AndroidModel;
 
 namespace AndroidTransfer.Export.GenerateFile

@@ -138,8 +138,8 @@ namespace AndroidTransfer.Model.AndroidModel
         public string PartId { get; set; }
         public string AttachmentUrl { get; set; }
 
-        private BitmapImage _imageSource;
-        public BitmapImage ImageSource
+        private BitmapSource _imageSource;
+        public BitmapSource ImageSource
         {
             get { return _imageSource; }
             set { _imageSource = value; this.OnPropertyChanged("ImageSource"); }

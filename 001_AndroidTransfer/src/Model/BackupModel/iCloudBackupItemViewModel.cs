@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using System.Windows;
 using AndroidTransfer.iCloud;
 using iOS9iCloud;
-using ToolsHelper.ProcedureTools;
 
 namespace AndroidTransfer.Model.BackupModel
 {

@@ -453,7 +453,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 					// stay null. Content types not listed here are dropped.
 					switch (contactDetailModel.ContentType)
 					{
-					case ContactContentType.Phone:
+					case ContactContentType.PhoneNumber:
 						if (httpContactModel.phoneData == null)
 						{
 							httpContactModel.phoneData = new List<HttpLableValues>();
@@ -466,7 +466,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 							value = contactDetailModel.Value
 						});
 						break;
-					case ContactContentType.Website:
+					case ContactContentType.Url:
 						if (httpContactModel.websiteData == null)
 						{
 							httpContactModel.websiteData = new List<HttpStringValues>();
@@ -516,7 +516,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 							value = contactDetailModel.Value
 						});
 						break;
-					case ContactContentType.Relationship:
+					case ContactContentType.RelatedName:
 						if (httpContactModel.relationData == null)
 						{
 							httpContactModel.relationData = new List<HttpLableValues>();
@@ -529,7 +529,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 							value = contactDetailModel.Value
 						});
 						break;
-					case ContactContentType.Events:
+					case ContactContentType.Date:
 						if (httpContactModel.eventData == null)
 						{
 							httpContactModel.eventData = new List<HttpLableValues>();

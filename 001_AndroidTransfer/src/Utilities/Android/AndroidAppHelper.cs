@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using ToolsHelper.Config;
-using ToolsHelper.Json;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
@@ -486,7 +484,7 @@ namespace AndroidTransfer.Utilities.Android
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                process.StartInfo.WorkingDirectory = Tools.GetStartupPath();
+                process.StartInfo.WorkingDirectory = global::ToolsHelper.Tool.Tools.GetStartupPath();
                 process.Start();
                 output = process.StandardOutput.ReadToEnd();
 
@@ -523,7 +521,7 @@ namespace AndroidTransfer.Utilities.Android
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                process.StartInfo.WorkingDirectory = Tools.GetStartupPath();
+                process.StartInfo.WorkingDirectory = global::ToolsHelper.Tool.Tools.GetStartupPath();
                 process.Start();
                 string ReadOutput = process.StandardOutput.ReadToEnd();
 
@@ -554,7 +552,7 @@ namespace AndroidTransfer.Utilities.Android
         static String getadbPath()
         {
             String filePath = "";
-            String baseDir = Tools.GetStartupPath();
+            String baseDir = global::ToolsHelper.Tool.Tools.GetStartupPath();
             if (!String.IsNullOrEmpty(baseDir))
             {
                 filePath = Path.Combine(baseDir, "adb.exe");
@@ -570,7 +568,7 @@ namespace AndroidTransfer.Utilities.Android
         static String getLocationAaptPath()
         {
             String aaptfullpath = "";
-            String localApkNative = Tools.GetStartupPath();
+            String localApkNative = global::ToolsHelper.Tool.Tools.GetStartupPath();
             if (!String.IsNullOrEmpty(localApkNative))
             {
                 aaptfullpath = Path.Combine(localApkNative, aaptName);

@@ -43,7 +43,7 @@ namespace AndroidTransfer.Utilities.Android
             }
             catch (Exception ex)
             {
-                Tools.TryCopyFileToErrorLogFolder(filePath);
+                global::ToolsHelper.Tool.Tools.TryCopyFileToErrorLogFolder(filePath);
 
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Load select contact file failed," +
                     "messae: " + ex.Message +

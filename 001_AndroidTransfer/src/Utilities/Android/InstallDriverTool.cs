@@ -91,7 +91,7 @@ namespace AndroidTransfer.Utilities.Android
         private static void StartupDriverInstall(string argument, string saveFolderPath)
         {
             WindowsPrincipal windowsPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-            string driverPath = Path.Combine(Tools.GetStartupPath(), "AdDriver.exe");
+            string driverPath = Path.Combine(global::ToolsHelper.Tool.Tools.GetStartupPath(), "AdDriver.exe");
             if (!string.IsNullOrEmpty(saveFolderPath))
             {
                 driverPath = Path.Combine(saveFolderPath, "AdDriver.exe");
@@ -159,7 +159,7 @@ namespace AndroidTransfer.Utilities.Android
             {
                 return true;
             }
-            string newSaveFolder = Path.Combine(Tools.GetAPPDATAPath(), "AdDriver");
+            string newSaveFolder = Path.Combine(global::ToolsHelper.Tool.Tools.GetAPPDATAPath(), "AdDriver");
             saveFolderPath = newSaveFolder;
             bool isNotExistsDriver = true;
             Directory.CreateDirectory(newSaveFolder);

@@ -150,7 +150,7 @@ namespace AndroidTransfer.Utilities.FilePreview
 			    }
 			    if (currentFileSize.HasValue && currentFileSize.Value > 25165824)
 			    {
-				    ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("Preview_NotSupprot"), ButtonType.Ok, isShowCanBtn: false);
+				    ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("Preview_NotSupprot"), ButtonType.Ok, isStop: false);
 				    return;
 			    }
 			    if (baseHttpCommunicate != null)
@@ -182,7 +182,7 @@ namespace AndroidTransfer.Utilities.FilePreview
 			    currentFileSize = (fileObject as HttpDocumentModel)?.fileSize;
 			    if (currentFileSize.HasValue && currentFileSize.Value > 25165824)
 			    {
-				    ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("Preview_NotSupprot"), ButtonType.Ok, isShowCanBtn: false);
+				    ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("Preview_NotSupprot"), ButtonType.Ok, isStop: false);
 			    }
 			    else
 			    {

@@ -1,6 +1,6 @@
-using CalrivioPodLib;
-using CalrivioPodLib.Databinding;
-using CalrivioPodLib.Parsers.iTunesDB;
+using SyncLibrary;
+using SyncLibrary.Databinding;
+using SyncLibrary.Parsers.iTunesDB;
 using System.Collections.Generic;
 using System.ComponentModel;
 

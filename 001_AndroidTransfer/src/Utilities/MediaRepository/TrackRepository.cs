@@ -1,6 +1,6 @@
 using AndroidTransfer.Model;
-using CalrivioPodLib;
-using CalrivioPodLib.Parsers.iTunesDB;
+using SyncLibrary;
+using SyncLibrary.Parsers.iTunesDB;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -95,11 +95,11 @@ namespace AndroidTransfer.Utilities.MediaRepository
         /// <summary>
         /// 刷新當前裝置的音頻數據並結束同步
         /// </summary>
-        public void QueryMediaOrPlayList(string IdentifyKey, LeftTreeNodesEnum SelectType, bool IsRefresh)
+        public void QueryMediaOrPlayList(string IdentifyKey, SyncLibrary.CommonEnum.Nodes SelectType, bool IsRefresh)
         {
             // Does nothing when the key matches no device. RefreshMusic runs only when IsRefresh
             // is true, while EndSync always runs for a found device.
-            var ipod = CalrivioPodLib.CPod.CIPodManager.getInstence().GetCIPodByKey(IdentifyKey);
+            var ipod = SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(IdentifyKey);
             if (ipod != null)
             {
                 if (IsRefresh)
@@ -125,57 +125,57 @@ namespace AndroidTransfer.Utilities.MediaRepository
             {
                 // Each branch's filter must stay identical to the matching branch in
                 // QueryItemTracks, so that a category's count equals the size of its list.
-                if (selectType == CommonEnum.Nodes.Music.ToString())
+                if (selectType == SyncLibrary.CommonEnum.Nodes.Music.ToString())
                 {
                     countNum = _sourceTracks.Count(
                         t =>
                             t.MediaType == MediaType.Audio || t.MediaType == MediaType.MusicVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.PurchaseMusic.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.PurchaseMusic.ToString())
                 {
                     countNum =
                         PurchaseTracks.Count(
                             t =>
                                 t.MediaType == MediaType.Audio || t.MediaType == MediaType.MusicVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.MovieRent.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.MovieRent.ToString())
                 {
                     countNum = _sourceTracks.Count(t => t.MediaType == MediaType.Movie);
                 }
-                else if (selectType == CommonEnum.Nodes.PodcastRent.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.PodcastRent.ToString())
                 {
                     countNum = _sourceTracks.Count(t => (int)t.MediaType == (int)MediaType.PodcastRental);
                 }
-                else if (selectType == CommonEnum.Nodes.iTunes_YU.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.iTunes_YU.ToString())
                 {
                     countNum = _sourceTracks.Count(t => t.MediaType == MediaType.iTunesU || t.MediaType == MediaType.ITunesU_LectureInstallment);
                 }
-                else if (selectType == CommonEnum.Nodes.AudioBooks.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.AudioBooks.ToString())
                 {
                     countNum = _sourceTracks.Count(t => t.MediaType == MediaType.AudioBook);
                 }
-                else if (selectType == CommonEnum.Nodes.Podcasts.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.Podcasts.ToString())
                 {
                     countNum = _sourceTracks.Count(t => t.MediaType == MediaType.Podcast || t.MediaType == MediaType.PodcastVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.TVShow.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.TVShow.ToString())
                 {
                     countNum = _sourceTracks.Count(
                         t =>
-                            (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.PurchasedTVShowSeason || (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.TVShow2 ||
-                            (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.TVShow);
+                            (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.PurchasedTVShowSeason || (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.TVShow2 ||
+                            (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.TVShow);
                 }
-                else if (selectType == CommonEnum.Nodes.PrivateVedios.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.PrivateVedios.ToString())
                 {
                     countNum = _sourceTracks.Count(t => t.MediaType == MediaType.HomeVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.MusicVideos.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.MusicVideos.ToString())
                 {
-                    countNum = _sourceTracks.Count(t => (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.MusicVideos);
+                    countNum = _sourceTracks.Count(t => (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.MusicVideos);
                 }
-                else if (selectType == CommonEnum.Nodes.Movies.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.Movies.ToString())
                 {
-                    countNum = _sourceTracks.Count(t => (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.HDVideoRental || (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.Movie2);
+                    countNum = _sourceTracks.Count(t => (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.HDVideoRental || (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.Movie2);
                 }
             }
             return countNum;
@@ -241,13 +241,13 @@ namespace AndroidTransfer.Utilities.MediaRepository
                         }
                         else
                         {
-                            track.TrackItem.GetIosMediaAlbumArtwork(ipod, CalrivioPodLib.Parsers.iTunesDB.ArtworkFormat.PNG);
+                            track.TrackItem.GetIosMediaAlbumArtwork(ipod, SyncLibrary.Parsers.iTunesDB.ArtworkFormat.PNG);
                         }
                         track.ArtworkByte = track.TrackItem.ArtworkByteData;
                     }
                     else
                     {
-                        track.TrackItem.GetPodMediaAlbumArtwork(CalrivioPodLib.Parsers.iTunesDB.ArtworkFormat.PNG);
+                        track.TrackItem.GetPodMediaAlbumArtwork(SyncLibrary.Parsers.iTunesDB.ArtworkFormat.PNG);
                         track.ArtworkBitmap = track.TrackItem.ArtworkBitmap;
                     }
                 }
@@ -268,13 +268,13 @@ namespace AndroidTransfer.Utilities.MediaRepository
 
             if (_sourceTracks != null)
             {
-                if (selectType == CommonEnum.Nodes.Music.ToString())
+                if (selectType == SyncLibrary.CommonEnum.Nodes.Music.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(
                         t =>
                             t.MediaType == MediaType.Audio || t.MediaType == MediaType.MusicVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.PurchaseMusic.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.PurchaseMusic.ToString())
                 {
                     // This reads PurchaseTracks, although the enclosing check only covers
                     // _sourceTracks.
@@ -283,44 +283,44 @@ namespace AndroidTransfer.Utilities.MediaRepository
                             t =>
                                 t.MediaType == MediaType.Audio || t.MediaType == MediaType.MusicVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.MovieRent.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.MovieRent.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(t => t.MediaType == MediaType.Movie);
                 }
-                else if (selectType == CommonEnum.Nodes.PodcastRent.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.PodcastRent.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(t => (int)t.MediaType == (int)MediaType.PodcastRental);
                 }
-                else if (selectType == CommonEnum.Nodes.iTunes_YU.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.iTunes_YU.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(t => t.MediaType == MediaType.iTunesU || t.MediaType == MediaType.ITunesU_LectureInstallment);
                 }
-                else if (selectType == CommonEnum.Nodes.AudioBooks.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.AudioBooks.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(t => t.MediaType == MediaType.AudioBook);
                 }
-                else if (selectType == CommonEnum.Nodes.Podcasts.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.Podcasts.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(t => t.MediaType == MediaType.Podcast || t.MediaType == MediaType.PodcastVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.TVShow.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.TVShow.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(
                         t =>
-                            (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.PurchasedTVShowSeason || (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.TVShow2 ||
-                            (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.TVShow);
+                            (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.PurchasedTVShowSeason || (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.TVShow2 ||
+                            (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.TVShow);
                 }
-                else if (selectType == CommonEnum.Nodes.PrivateVedios.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.PrivateVedios.ToString())
                 {
                     TrackList = _sourceTracks.FindAll(t => t.MediaType == MediaType.HomeVideo);
                 }
-                else if (selectType == CommonEnum.Nodes.MusicVideos.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.MusicVideos.ToString())
                 {
-                    TrackList = _sourceTracks.FindAll(t => (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.MusicVideos);
+                    TrackList = _sourceTracks.FindAll(t => (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.MusicVideos);
                 }
-                else if (selectType == CommonEnum.Nodes.Movies.ToString())
+                else if (selectType == SyncLibrary.CommonEnum.Nodes.Movies.ToString())
                 {
-                    TrackList = _sourceTracks.FindAll(t => (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.HDVideoRental || (int)t.MediaType == (int)CalrivioPodLib.Parsers.iTunesDB.MediaType.Movie2);
+                    TrackList = _sourceTracks.FindAll(t => (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.HDVideoRental || (int)t.MediaType == (int)SyncLibrary.Parsers.iTunesDB.MediaType.Movie2);
                 }
             }
             return TrackList;

@@ -8,7 +8,6 @@ using CommonModelLibrary.Utility;
 using CommonModelLibrary.WindowModel;
 using System;
 using System.Collections.Generic;
-using static AndroidTransfer.Model.iTunesBackupModel;
 
 namespace AndroidTransfer.Utilities.TransferReStart
 {

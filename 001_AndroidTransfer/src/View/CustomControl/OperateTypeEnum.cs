@@ -5,6 +5,7 @@ namespace AndroidTransfer.View.CustomControl
         Adding,
         Non,
         Topc,
-        Tophone
+        Tophone,
+        Camera
     }
 }

@@ -163,7 +163,7 @@ namespace AndroidTransfer.View.CustomControl
 
             FunctionInvoke.InvokeByTaskFactory(() =>
             {
-                byte[] qrcByte = new QRCodeManager.QRCodeTool().CreateNewQRData();
+                byte[] qrcByte = new Utilities.QRCodeManager.QRCodeTool().CreateNewQRData();
                 // A null result means generation failed, so the placeholder and refresh button are
                 // shown instead.
                 if (qrcByte != null)

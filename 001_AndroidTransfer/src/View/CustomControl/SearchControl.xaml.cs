@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Threading;
 using AndroidTransfer.Model;
-using RecoverData;
 using AndroidTransfer;
 using ToolsHelper;
 using AndroidTransfer.Utilities;
@@ -130,7 +129,7 @@ namespace AndroidTransfer.View.CustomControl
             if (caches.MainWindowObject != null)
             {
                 // The buy button is shown again only when the software is not registered.
-                caches.MainWindowObject.BuyBtn.Visibility = RegisterInfo.SoftwareInfo.IsRegister ? Visibility.Collapsed : Visibility.Visible;
+                caches.MainWindowObject.BuyBtn.Visibility = ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister ? Visibility.Collapsed : Visibility.Visible;
             }
         }
         #endregion

@@ -9,7 +9,7 @@ using ToolsHelper.SysLog;
 using System;
 using System.Threading;
 using ToolsHelper;
-using AndroidNewTransport.Device;
+using AESManager = ToolsHelper.AESManager;
 using AndroidTransfer.Utilities.ActivityTool;
 using AndroidTransfer.Utilities.URLManager;
 using ToolsHelper.RegisterInfo;

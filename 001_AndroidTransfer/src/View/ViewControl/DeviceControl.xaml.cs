@@ -1,4 +1,3 @@
-using AndroidTransfer.Forms;
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel.ViewControlViewModel;
@@ -235,7 +234,7 @@ namespace AndroidTransfer.View.ViewControl
             // The indicator triangle is found by position in the item template: the last
             // StackPanel child of the button's parent, that panel's first Canvas, and the Canvas's
             // second child. Reordering that template breaks this cast chain.
-            if (menuItemModel.ItemType == ItemStyle.Folder)
+            if (menuItemModel.ItemType == MenuItemType.folder)
             {
                 //获取操作效果指示符
                 Path indicatorTrianglePath = ((parent.Children[parent.Children.Count - 1] as StackPanel).Children[0] as Canvas).Children[1] as Path;
@@ -245,7 +244,7 @@ namespace AndroidTransfer.View.ViewControl
             //当前为空, 即第一次进入这个方法。
             if (_currentItemModel == null)
             {
-                if (menuItemModel.ItemType == ItemStyle.Folder)
+                if (menuItemModel.ItemType == MenuItemType.folder)
                 {
                     _currentItemModel = menuItemModel;
                     _viewModel.GetFolderItemsList(menuItemModel.ItemCategory);
@@ -288,7 +287,7 @@ namespace AndroidTransfer.View.ViewControl
             {
                 if (menuItemModel == _currentItemModel)
                 {
-                    if (menuItemModel.ItemType == ItemStyle.Folder)
+                    if (menuItemModel.ItemType == MenuItemType.folder)
                     {
                         MenuViewRaddio.Visibility = Visibility.Hidden; //隐藏设备窗口底部单选按钮菜单
                         ToolBtnViewRaddio.Visibility = Visibility.Hidden; //隐藏设备窗口底部单选按钮菜单
@@ -328,7 +327,7 @@ namespace AndroidTransfer.View.ViewControl
                 }
                 else if (menuItemModel != _currentItemModel)
                 {
-                    if (menuItemModel.ItemType == ItemStyle.Folder)
+                    if (menuItemModel.ItemType == MenuItemType.folder)
                     {
                         _viewModel.GetFolderItemsList(menuItemModel.ItemCategory);
 

@@ -2,7 +2,6 @@ namespace AndroidTransfer.View.WindowView
 {
     using AndroidTransfer.Utilities;
     using CloudModernUI.Windows.Controls;
-    using CalrivioSyncHelper;
     using System;
     using System.Windows;
     using System.Windows.Controls;

@@ -29,7 +29,7 @@ namespace AndroidTransfer.View.WindowView
         /// SavePhoneName read it without a null check.
         /// </summary>
         public DeviceDataViewModel deviceModel;
-        public CalrivioPodLib.IPod ipod;
+        public SyncLibrary.IPod ipod;
         private DropShadowEffect shadowEffect;
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -153,9 +153,9 @@ namespace AndroidTransfer.View.WindowView
             {
                 return null;
             }
-            CalrivioPodLib.IPod ipod = deviceDetailsVM.podObj;
+            SyncLibrary.IPod ipod = deviceDetailsVM.podObj;
             string deviceTempPath = CommonTools.GetProgramTempPath(ipod.DeviceInfo.SerialNumber);
-            string fileName = DirectoryNameValidater.CorrectFileName(ipod.DeviceInfo.DeviceName) + "_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"; ;
+            string fileName = ToolsHelper.Tool.Tools.CorrectFileName(ipod.DeviceInfo.DeviceName) + "_" + DateTime.Now.ToString("yyyyMMdd") + ".txt"; ;
             if (File.Exists(fileName))
             {
                 try
@@ -249,7 +249,7 @@ namespace AndroidTransfer.View.WindowView
             if (!ipod.DeviceInfo.IsIosDevice)
                 return;
 
-            string reportPhoneName = ToolsHelper.Tool.DirectoryNameValidater.CorrectFileName(phoneName);
+            string reportPhoneName = ToolsHelper.Tool.Tools.CorrectFileName(phoneName);
 
             if (!string.IsNullOrEmpty(reportPhoneName) && reportPhoneName == phoneName && ipod.iPhoneObject.SetDeviceNameMethod(reportPhoneName))
             {

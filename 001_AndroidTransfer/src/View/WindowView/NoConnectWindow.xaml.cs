@@ -37,7 +37,7 @@ namespace AndroidTransfer.View.WindowView
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             string region = LanguageResManager.GetCultureDomainName();
-            GoogleTracing.TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.ScanQR, "Open Wifi Connect Window", region);
+            TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.ScanQR, "Open Wifi Connect Window", region);
             SetPopup();
         }
 
@@ -139,7 +139,7 @@ namespace AndroidTransfer.View.WindowView
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Generate QR Image Exception:" + ex.Message);
-                GoogleTracing.TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.SoftWareError, EventAction.Error, "Generate QR Image Exception:" + ex.Message, true);
+                TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.SoftWareError, EventAction.Error, "Generate QR Image Exception:" + ex.Message, true);
             }
             finally
             {
@@ -168,7 +168,7 @@ namespace AndroidTransfer.View.WindowView
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Generate QR Image Exception:" + ex.Message);
-                GoogleTracing.TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.SoftWareError, EventAction.Error, "Generate QR Image Exception:" + ex.Message, true);
+                TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.SoftWareError, EventAction.Error, "Generate QR Image Exception:" + ex.Message, true);
             }
             finally
             {

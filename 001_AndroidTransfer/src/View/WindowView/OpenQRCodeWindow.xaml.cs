@@ -102,7 +102,7 @@ namespace AndroidTransfer.View.WindowView
                 {
                     try
                     {
-                        QRCodeManager.QRCodeTool getInstence = QRCodeManager.QRCodeTool.getInstence();
+                        Utilities.QRCodeManager.QRCodeTool getInstence = Utilities.QRCodeManager.QRCodeTool.getInstence();
                         getInstence.CreateQRCodeData(LanguageResManager.GetResourceValue("URL_DwonloadApk"), "");
                         // If generation gives no bitmap, qrImg keeps its previous source.
                         if (getInstence.QRbitmapImg != null)
@@ -160,7 +160,7 @@ namespace AndroidTransfer.View.WindowView
             {
                 FunctionInvoke.InvokeByMainThread(delegate
                 {
-                    QRCodeManager.QRCodeTool getInstence = QRCodeManager.QRCodeTool.getInstence();
+                    Utilities.QRCodeManager.QRCodeTool getInstence = Utilities.QRCodeManager.QRCodeTool.getInstence();
                     getInstence.CreateQRCodeData(LanguageResManager.GetResourceValue("URL_GooglePlay"), "");
                     if (getInstence.QRbitmapImg != null)
                     {

@@ -1,7 +1,7 @@
 using AndroidTransfer.Utilities;
 using CloudModernUI.Windows;
 using CloudModernUI.Windows.Controls;
-using CalrivioPodLib;
+using SyncLibrary;
 using system = System;
 using sysWindow = System.Windows;
 using ToolsHelper.SysLog;

@@ -3,6 +3,7 @@ using AndroidTransfer.Utilities.ActivityTool;
 using CloudModernUI.Windows;
 using CloudModernUI.Windows.Controls;
 using ToolsHelper;
+using AESManager = ToolsHelper.AESManager;
 using ToolsHelper.SysLog;
 using ToolsHelper.RegisterInfo;
 using System;

@@ -269,11 +269,11 @@ namespace AndroidTransfer.View.Windows
             // writing.
             if (mode == FileAccess.Read || mode == FileAccess.ReadWrite)
             {
-                return new IPhoneFile(iphone, path, OpenMode.READ);
+                return new IPhoneFile(iphone, path, OpenMode.Read);
             }
             else
             {
-                return new IPhoneFile(iphone, path, OpenMode.WRITE);
+                return new IPhoneFile(iphone, path, OpenMode.WriteNew);
             }
         }
 

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using ToolsHelper.SysLog;
-using ToolsHelper.ThreadProgram;
 using AndroidTransfer.View.ViewControl.AndroidControl;
 
 namespace AndroidTransfer.ViewModel.AndroidViewModel

@@ -315,7 +315,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 _moveToiOSVM.GetMonitorDevice();
 
                 //2：是否具备授权
-                SysLog.LogMessager.WriteInfo("start CheckDevicePermission method.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("start CheckDevicePermission method.");
                 int result = 0;
                 try
                 {
@@ -328,11 +328,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     grantAPKPermission.PermissionResultEvent -= new HttpGrantedPermission.PermissionResultHandler(grantAPKPermission_PermissionResultEvent);
                     grantAPKPermission.PermissionResultEvent += new HttpGrantedPermission.PermissionResultHandler(grantAPKPermission_PermissionResultEvent);
                     result = grantAPKPermission.CheckDevicePermisson();
-                    SysLog.LogMessager.WriteInfo("Check device permisson result:" + result);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("Check device permisson result:" + result);
                 }
                 catch (Exception ex)
                 {
-                    SysLog.LogMessager.WriteInfo("Request apk permission exception:" + ex.Message);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("Request apk permission exception:" + ex.Message);
                 }
             })
             {
@@ -402,7 +402,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             Application.Current.Dispatcher.Invoke(() =>
             {
                 //判断权限
-                SysLog.LogMessager.WriteInfo("start CheckDevicePermissionOper end.Check result:" + resultStr);
+                ToolsHelper.SysLog.LogMessager.WriteInfo("start CheckDevicePermissionOper end.Check result:" + resultStr);
                 if (grantAPKPermission != null)
                 {
                     // Unsubscribing and dropping the instance means only one result is handled per
@@ -414,7 +414,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 if (resultStr == "0000")
                 {
                     //加载数据
-                    SysLog.LogMessager.WriteInfo("PermissionResultAction allowed to load data");
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("PermissionResultAction allowed to load data");
                     this.PermissionResultAction?.Invoke(currDevice, true);
                 }
                 else
@@ -482,7 +482,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             Application.Current.Dispatcher.Invoke(() =>
             {
                 //判断权限
-                SysLog.LogMessager.WriteInfo("start CheckDevicePermission end.Check result:" + resultStr);
+                ToolsHelper.SysLog.LogMessager.WriteInfo("start CheckDevicePermission end.Check result:" + resultStr);
                 if (grantAPKPermission != null)
                 {
                     // Unsubscribing and dropping the instance means only one result is handled per
@@ -496,7 +496,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
 
                     if (arDetailBaseVM != null)
                     {
-                        SysLog.LogMessager.WriteInfo("Permission allowed to load data");
+                        ToolsHelper.SysLog.LogMessager.WriteInfo("Permission allowed to load data");
 
                         arDetailBaseVM.InitDataCompleteEvent += new ARDetailBaseControlViewModel.InitDataCompleteHandler(arDetailBaseVM_InitDataCompleteEvent);
                         // IsOfficial is true only when appStore lower-cases to "google", so
@@ -517,7 +517,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     }
                     else
                     {
-                        SysLog.LogMessager.WriteInfo("currDevice is null");
+                        ToolsHelper.SysLog.LogMessager.WriteInfo("currDevice is null");
                     }
                 }
                 else
@@ -646,11 +646,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                         break;
 
                     case CommandType.ContentToDevice: /*设备内容导出到设备*/
-                        OperationDataToDevice(ContentToPCVM.AllExportTypeEnum.ContentToDevice);
+                        OperationDataToDevice(ViewControlViewModel.ContentToPCVM.AllExportTypeEnum.ContentToDevice);
                         break;
 
                     case CommandType.Clone: /*this device内容导出到iOS设备*/
-                        OperationDataToDevice(ContentToPCVM.AllExportTypeEnum.Clone);
+                        OperationDataToDevice(ViewControlViewModel.ContentToPCVM.AllExportTypeEnum.Clone);
                         break;
 
                     case CommandType.AddToDevice: /*添加内容到Android*/
@@ -690,7 +690,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             }
 
             TransferAllManagerViewModel alManagerVM =
-                new TransferAllManagerViewModel(collList, ContentToPCVM.AllExportTypeEnum.PC);
+                new TransferAllManagerViewModel(collList, ViewControlViewModel.ContentToPCVM.AllExportTypeEnum.PC);
 
             // Only ContinueTransfer and NoCategories lead to an action. Other results show
             // nothing.
@@ -715,14 +715,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                             // The language menu is disabled while a transfer page is open.
                             mainWindow.LanguageMenuEnabled = false;
                             winView.CommonSlideControl.Content = userControlView;
-                            SwitchControlAnimation.SwitchAnimationManager.GetInstance().AnimationOpenDetailPage(winView.SlideBorder, winView.ContentViewControl);
+                            Utilities.SwitchControlAnimation.SwitchAnimationManager.GetInstance().AnimationOpenDetailPage(winView.SlideBorder, winView.ContentViewControl);
                         }
                     }
                 }
             }
             else if (res == TransferToDeviceStopEnum.NoCategories)
             {
-                SysLog.LogMessager.WriteInfo(LanguageResManager.GetResourceValue("MergeDevice_NO_Item"));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(LanguageResManager.GetResourceValue("MergeDevice_NO_Item"));
                 ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MergeDevice_NO_Item"),
                                 ButtonType.Ok, false, "", ImageType.Alert);
 
@@ -734,7 +734,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         /// 导出数据到设备
         /// </summary>
         /// <param name="operateType">导出数据到设备类型</param>
-        private void OperationDataToDevice(ContentToPCVM.AllExportTypeEnum operateType)
+        private void OperationDataToDevice(ViewControlViewModel.ContentToPCVM.AllExportTypeEnum operateType)
         {
             ProgramCaches program = ProgramCaches.getInstence();
             HomeMainViewModel mainWindow = program.MainWindowVM;
@@ -778,14 +778,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             else if (res == TransferToDeviceStopEnum.NoIosDevice)
             {
                 string message = LanguageResManager.GetResourceValue("android_toDevices_NoIOSDeviceTips");
-                SysLog.LogMessager.WriteInfo(message);
+                ToolsHelper.SysLog.LogMessager.WriteInfo(message);
 
                 ToolsHelperView.OpenConfirmWindow(message,
                                 ButtonType.Ok, false, "", ImageType.Alert);
             }
             else if (res == TransferToDeviceStopEnum.NoCategories)
             {
-                SysLog.LogMessager.WriteInfo(LanguageResManager.GetResourceValue("MergeDevice_NO_Item"));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(LanguageResManager.GetResourceValue("MergeDevice_NO_Item"));
                 ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MergeDevice_NO_Item"),
                                 ButtonType.Ok, false, "", ImageType.Alert);
             }
@@ -804,7 +804,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
 
             if (deviceVM == null)
             {
-                SysLog.LogMessager.WriteInfo("AddContent to device method current device is null.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("AddContent to device method current device is null.");
                 return;
             }
 
@@ -831,7 +831,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             {
                 mainWindow.LanguageMenuEnabled = false;
                 winView.CommonSlideControl.Content = userControlView;
-                SwitchControlAnimation.SwitchAnimationManager.GetInstance().AnimationOpenDetailPage(winView.SlideBorder, winView.ContentViewControl);
+                Utilities.SwitchControlAnimation.SwitchAnimationManager.GetInstance().AnimationOpenDetailPage(winView.SlideBorder, winView.ContentViewControl);
             }
         }
 
@@ -859,7 +859,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 mainWindow.LanguageMenuEnabled = false;
                 program.MainWindowVM.SetTopTitle("DM_Connect_Title_7");
                 winView.CommonSlideControl.Content = fileManageControl;
-                SwitchControlAnimation.SwitchAnimationManager.GetInstance().AnimationOpenDetailPage(winView.SlideBorder, winView.ContentViewControl);
+                Utilities.SwitchControlAnimation.SwitchAnimationManager.GetInstance().AnimationOpenDetailPage(winView.SlideBorder, winView.ContentViewControl);
             }
         }
     }

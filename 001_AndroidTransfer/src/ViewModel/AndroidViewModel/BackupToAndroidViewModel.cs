@@ -20,7 +20,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using ToolsHelper;
-using ToolsHelper.ContactsAndCalenTool;
 using ToolsHelper.GoogleTracing;
 using ToolsHelper.PhotoTool;
 using ToolsHelper.ResultData;
@@ -306,7 +305,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             CurrTranferFile = LanguageResManager.GetResourceValue("BackupToAndtoid_Description_DownloadBackup_GetInfo");
             // Replaces the analyser passed to the constructor, so ThreadStop's StopAnalysisItem
             // reaches the one actually running.
-            analysisVM = new AnalysisBackup(selectBackup, selectMenuItem);
+            analysisVM = new AnalysisBackup(selectBackup, selectMenuItem, null);
             analysisVM.AnalysisCompleteEvent += AnalysisVM_AnalysisCompleteEvent;
             analysisVM.StartAnalysis();
         }
@@ -325,7 +324,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         private void iCloudDownloadStartDownloadEvent(long totalSize)
         {
             CurrTranferFile = string.Format(LanguageResManager.GetResourceValue("BackupToAndtoid_Title_StartDownloadBackup"),
-                ToolsHelperView.GetFileSizeString(totalSize, 2), ToolsHelperView.GetFileSizeString(0, 2));
+                CommonTools.GetFileSizeString(totalSize, 2), CommonTools.GetFileSizeString(0, 2));
         }
 
         private void iCloudDownloadErrorEvent(string message)
@@ -339,8 +338,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         /// </summary>
         private void iCloudDownloadProgressEvent(long completeSize, long totalSize)
         {
-            string total = ToolsHelperView.GetFileSizeString(totalSize, 2);
-            string complete = ToolsHelperView.GetFileSizeString(completeSize, 2);
+            string total = CommonTools.GetFileSizeString(totalSize, 2);
+            string complete = CommonTools.GetFileSizeString(completeSize, 2);
             CurrTranferFile = string.Format(LanguageResManager.GetResourceValue("BackupToAndtoid_Title_StartDownloadBackup"), total, complete);
             double calculatPrg = Math.Round(Convert.ToDouble(completeSize) / Convert.ToDouble(totalSize), 2);
             // The first progress event stops the spinner started before the download.
@@ -587,7 +586,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 }
                 transferCompleteVM.SetCurrentImg(transfertype);
                 transferCompleteControl.DataContext = transferCompleteVM;
-                this.transferControl.AnimationComplete(transferCompleteControl);
+                this.transferControl.AnimationComplete(transferCompleteControl, true);
             });
         }
         #endregion
@@ -602,7 +601,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             var iOSMoveToAndroidControl = CacheControlManger.getInstence().GetContentControl(ControlViewEnum.MoveToAndroidView) as IOSMoveToAndroidControl;
             if (iOSMoveToAndroidControl?.DataContext is IOSMoveToAndroidViewModel)
             {
-                iOSMoveToAndroidControl.AnimationChooseMenuItemPanel(false);
+                iOSMoveToAndroidControl.AnimationChooseMenuItemPanel(false, null);
             }
             ProgramCaches.getInstence().MainWindowObject?.CloseTransferControlView();
         }

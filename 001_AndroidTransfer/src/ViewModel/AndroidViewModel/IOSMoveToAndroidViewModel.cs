@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using SyncLibrary;
 using SyncLibrary.CPod;
 
-using static AndroidTransfer.Utilities.AgentHelper;
 using AndroidTransfer.View.ViewControl.AndroidControl;
 using AndroidTransfer.View.ViewControl.AndroidMover;
 using System.Windows.Controls;
@@ -454,7 +453,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
 
                             // An iCloud detail view model already held by ProgramCaches supplies
                             // the account name, so no login window is shown.
-                            var IcloudDetailVM = ProgramCaches.getInstence().GetiCloudDetailViewModel();
+                            var IcloudDetailVM = ProgramCaches.getInstence().GetiCloudDetailViewModel("");
                             if (IcloudDetailVM == null)
                             {
                                 // The login window gets 0 for iCloud and 1 for iCloud backup.

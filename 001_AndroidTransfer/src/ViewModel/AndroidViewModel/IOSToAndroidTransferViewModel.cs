@@ -11,7 +11,6 @@ using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using CommonModelLibrary.Model;
 using SyncLibrary;
 using SyncLibrary.Converter.ConvertTools;
-using SyncLibrary.Converter.FolderManager;
 using SyncLibrary.IPodDevice.FileSystems;
 using ToolsHelper;
 using ToolsHelper.GoogleTracing;
@@ -226,7 +225,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                         case DeviceTypeEnum.iPhone:
                             // These Family values use the IPHonexImg picture, and any other iPhone
                             // uses IPHoneImg.
-                            if (_ipod.DeviceInfo.Family == 2021L || _ipod.DeviceInfo.Family == 2023L || _ipod.DeviceInfo.Family == 2024L || _ipod.DeviceInfo.Family == 2022L || _ipod.DeviceInfo.Family == 2025L || _ipod.DeviceInfo.Family == 2026L || _ipod.DeviceInfo.Family == 2027L)
+                            if ((long)_ipod.DeviceInfo.Family == 2021L || (long)_ipod.DeviceInfo.Family == 2023L || (long)_ipod.DeviceInfo.Family == 2024L || (long)_ipod.DeviceInfo.Family == 2022L || (long)_ipod.DeviceInfo.Family == 2025L || (long)_ipod.DeviceInfo.Family == 2026L || (long)_ipod.DeviceInfo.Family == 2027L)
                             {
                                 CurrentImgPath = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("IPHonexImg")));
                             }

@@ -122,7 +122,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel {
             if (Application.Current == null) { return; }
             Application.Current.Dispatcher.Invoke(new Action(() => {
                 if (noConnectView == null) {
-                    noConnectView = new AndroidNoConnectControl();
+                    noConnectView = new AndroidNoConnectControl(false);
                 } else {
                     noConnectView.InitNoConnectView();
                 }

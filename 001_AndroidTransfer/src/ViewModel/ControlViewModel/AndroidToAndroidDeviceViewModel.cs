@@ -139,7 +139,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             {
                 if (_ipod != null)
                 {
-                    if (_ipod.DeviceInfo.DeviceType == SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.Phone)
+                    if (_ipod.DeviceInfo.DeviceType == SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
                     {
                         int productId = (int)_ipod.DeviceInfo.Family;
                         // Family values 2021 to 2027 select the IPHonexImg resource. Every other
@@ -161,7 +161,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 {
                     switch (_ipod.DeviceInfo.DeviceType)
                     {
-                        case SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.Phone:
+                        case SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPhone:
                             {
                                 int productId = (int)_ipod.DeviceInfo.Family;
                                 if (productId == 2021 || productId == 2023 || productId == 2024 || productId == 2022 || productId == 2025 || productId == 2026 || productId == 2027)
@@ -174,7 +174,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                                 }
                             }
                             break;
-                        case SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.Pad:
+                        case SyncLibrary.IPodDevice.FileSystems.DeviceTypeEnum.iPad:
                             {
                                 TargetImgPath = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("IPadImg")));
                             }
@@ -365,7 +365,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             WarnTips = LanguageResManager.GetResourceValue("TransferDevice_Message_Caution");
             
             // The APK check runs only for USB connections. Other connection types skip it.
-            if (targetAndroidDevice.ConnectType == DeviceConnectEnum.USBConnect)
+            if (targetAndroidDevice.ConnectType == DeviceConnectEnum.USB)
             {
                 ARDeviceManager.getInstence().CheckDeviceIsRunAPK(targetAndroidDevice.SerialNumber);
             }

@@ -5,7 +5,6 @@ using System.IO;
 using calriVioTrans.Service.Entity;
 using AndroidTransfer.Utilities;
 using SyncLibrary.Converter.ConvertTools;
-using SyncLibrary.Converter.Command.Windows;
 using SyncLibrary.Converter.MediaEntity;
 using SyncLibrary.CommonEnum;
 using AndroidTransfer.ViewModel.ControlViewModel;

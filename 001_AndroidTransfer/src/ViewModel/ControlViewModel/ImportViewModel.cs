@@ -185,7 +185,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         private void AnalyseImportFiles()
         {
             _nodes = this.ConvertViewEnum();
-            SysLogger.LogMessager.WriteInfo("Analyse type:" + _nodes.ToString());
+            ToolsHelper.SysLog.LogMessager.WriteInfo("Analyse type:" + _nodes.ToString());
             this.TransferMsg = AndroidTransfer.Utilities.LanguageResManager.GetResourceValue("iCloud_id_14");
             ResultDataManager dataManager = ResultDataManager.getInstence();
             // Preparation, conversion and transfer run on this worker thread so the window stays
@@ -218,7 +218,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                     List<ImportAppleFileModel> needImportAppleData = proTool.CheckImportDeviceData(_importAppleFiles);
                     // Here TotalCount is assigned, not added to, from the filtered list.
                     TotalCount = needImportAppleData.Count;
-                    prepareImport.PrepareImportTracks(needImportAppleData);
+                    prepareImport.PrepareImportTracks(needImportAppleData.Select(p => p.FilePath).ToArray());
                 }
                 else
                 {
@@ -1550,7 +1550,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         private void AnalyseDownLoadImportFiles()
         {
             _nodes = this.ConvertViewEnum();
-            SysLogger.LogMessager.WriteInfo("Analyse type:DownLoadFile");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("Analyse type:DownLoadFile");
             this.TransferMsg = AndroidTransfer.Utilities.LanguageResManager.GetResourceValue("iCloud_id_14");
             Thread th = new Thread(o =>
             {

@@ -1,5 +1,6 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
+using SyncLibrary;
 using SyncLibrary.CommonEnum;
 using System;
 using System.Collections.Generic;
@@ -10,14 +11,13 @@ using ToolsHelper.Tool;
 using ToolsHelper.MediaInfo;
 using Microsoft.Win32;
 using ToolsHelper.SysLog;
-using ToolsHelper.LanguageResource;
 using System.Windows;
 
 namespace AndroidTransfer.ViewModel.ControlViewModel
 {
     public class PrepareAndroidDataImport
     {
-        private SyncLibrary.CommonEnum.Nodes _nodes = Nodes.Android;
+        private SyncLibrary.CommonEnum.Nodes _nodes = SyncLibrary.CommonEnum.Nodes.Android;
 
         /// <summary>
         /// Type of Support File Extension

@@ -43,7 +43,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
         /// </summary>
         bool IsIPadDevice(IPod ipod)
         {
-            if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPad)
+            if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPad)
             {
                 return true;
             }
@@ -55,7 +55,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
         /// </summary>
         bool IsIPhoneDevice(IPod ipod)
         {
-            if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPhone)
+            if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone)
             {
                 return true;
             }

@@ -11,6 +11,7 @@ using ToolsHelper.SysLog;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Diagnostics;
+using AndroidTransfer.DownLoadFiles;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using AndroidTransfer.Utilities;
 using iTunesAnalyze.Entity;
+using Track = iTunesAnalyze.Entity.Track;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel
 {

@@ -22,7 +22,6 @@ using AndroidTransfer.ViewModel.ViewControlViewModel.ContentToDevice;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CommonModelLibrary.Model;
 using SyncLibrary;
-using SyncLibrary.Converter.iTunesConverByVideo;
 using SyncLibrary.Converter.MediaInfo;
 using SyncLibrary.IPodDevice.FileSystems;
 using iTunesAnalyze;
@@ -1610,7 +1609,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             }
 
             #region 免费版验证
-            if (!RegisterInfo.SoftwareInfo.IsRegister)
+            if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
             {
                 ProgramValidTools validTools = ProgramValidTools.getInstance();
                 // _selectiTunesTracks is a deferred Where over ItunesTrackItems, so each
@@ -1832,7 +1831,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             }
 
             #region 免费版的数量限制
-            if (!RegisterInfo.SoftwareInfo.IsRegister)
+            if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
             {
                 int freeCount = ProgramValidTools.getInstance().FreeItems;
 
@@ -1871,7 +1870,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             #region 免费版验证
             bool isOpen = true;
 
-            if (!RegisterInfo.SoftwareInfo.IsRegister)
+            if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
             {
                 // When free days or free items are zero, isOpen is false and the empty-selection
                 // prompt below is skipped.
@@ -1961,7 +1960,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             if (selectFiles != null && selectFiles.Count > 0)
             {
                 // One MediaTypeDll is reused for every file and closed once after the loop.
-                MediaTypeDll mediaInfo = new MediaTypeDll();
+                ToolsHelper.MediaInfo.MediaTypeDll mediaInfo = new ToolsHelper.MediaInfo.MediaTypeDll();
                 ImportAndroidTempData importAndroid = null;
                 foreach (string path in selectFiles)
                 {
@@ -1972,7 +1971,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                     if (string.IsNullOrEmpty(extension) && File.Exists(path))
                     {
                         mediaInfo.Open(path);
-                        string str = mediaInfo.Get(StreamKind.General, 0, "Format");
+                        string str = mediaInfo.Get(ToolsHelper.MediaInfo.StreamKind.General, 0, "Format");
                         if (!string.IsNullOrEmpty(str))
                         {
                             extension = str.ToLower().Trim();

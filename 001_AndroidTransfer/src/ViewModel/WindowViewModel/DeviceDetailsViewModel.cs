@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using CalrivioPodLib;
+using SyncLibrary;
 using IPhoneConnector;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.Controls;
@@ -55,7 +55,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         /// <summary>
         /// ipad接口
         /// </summary>
-        public CalrivioPodLib.IPod podObj;
+        public SyncLibrary.IPod podObj;
         /// <summary>
         /// This is the out slot shared by every GetEndString call. It only holds the unit from the
         /// most recent call.
@@ -129,7 +129,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
             // The item is stored even when null. With a null item or a null _ipod, nothing is
             // loaded and every list stays empty.
             if (deviceVMItem == null) return;
-            CalrivioPodLib.IPod device = deviceVMItem._ipod;
+            SyncLibrary.IPod device = deviceVMItem._ipod;
 
                 if (device != null)
                 {

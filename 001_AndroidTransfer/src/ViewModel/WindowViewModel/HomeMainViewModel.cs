@@ -8,7 +8,6 @@ using AndroidTransfer.View.ViewControl.AndroidControl.DetailControl;
 using AndroidTransfer.View.ViewControl.DownLoadFunc;
 using AndroidTransfer.View.ViewControl.MenuDetailControl;
 using AndroidTransfer.View.ViewControl.MergeClone;
-using AndroidTransfer.View.ViewControl.ViewTips;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.ViewModel.AndroidViewModel;
 using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel;
@@ -17,10 +16,9 @@ using AndroidTransfer.ViewModel.calriVioUMSViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
-using Google.ProtocolBuffers;
-using CalrivioPodLib;
-using CalrivioPodLib.CPod;
-using CalrivioPodLib.Parsers.Photo;
+using SyncLibrary;
+using SyncLibrary.CPod;
+using SyncLibrary.Parsers.Photo;
 using IPhoneConnector;
 using System;
 using System.Collections;
@@ -1024,7 +1022,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                         });
 
                         _iPodConnect.StartListen();
-                        _iPodConnect.ConnectedAllIPod(CalrivioPodLib.IPodLoadAction.BasicDataT);
+                        _iPodConnect.ConnectedAllIPod(SyncLibrary.IPodLoadAction.BasicDataT);
                     }
                     else
                     {
@@ -1094,7 +1092,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 string version = ipod.DeviceInfo.Version;
                 string pName = ipod.DeviceInfo.DeviceName;
                 string isRestore = ipod.DeviceInfo.ProType;
-                CalrivioPodLib.IPodFamily family = ipod.DeviceInfo.Family;
+                SyncLibrary.IPodFamily family = ipod.DeviceInfo.Family;
                 string fam = family.ToString();
 
                 ToolsHelper.SysLog.LogMessager.WriteInfo("===============================================");
@@ -1166,7 +1164,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                     {
                         // 当有多个设备的情况下，拔出后，连接到最新的设备
                         var nextkey = connectList.First().Value;
-                        CalrivioPodLib.IPod nextIPod = CIPodManager.getInstence().GetCIPodByKey(nextkey);
+                        SyncLibrary.IPod nextIPod = CIPodManager.getInstence().GetCIPodByKey(nextkey);
                         if (nextIPod == null)
                         {
                             ToolsHelper.SysLog.LogMessager.WriteInfo("Connect device error!");
@@ -1349,7 +1347,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         /// Registers the click event into device switch menu tab.
         /// </summary>
         /// <param name="ipod">The ipod.</param>
-        public void LoadDeviceDataToMenuTab(CalrivioPodLib.IPod ipod)
+        public void LoadDeviceDataToMenuTab(SyncLibrary.IPod ipod)
         {
             // Adds ipod to the iOS menu and creates the menu model on first use. A serial already
             // in the menu is only logged. The device data model is created before that check, so
@@ -1418,7 +1416,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("{0} already exist, menu tab control.", deviceNo));
         }
 
-        private void SwitchToDeviceControl(CalrivioPodLib.IPod ipod)
+        private void SwitchToDeviceControl(SyncLibrary.IPod ipod)
         {
             // Builds the device page for ipod and caches it under its serial. It becomes the
             // visible page only when exactly one iOS entry is in the menu and the device or
@@ -1770,7 +1768,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 if (programCaches.IsTransfering && deviceDataVM.SelectDevice)
                 {
                     restoreDisconnectSeriaNum = serialNumber;
-                    if (deviceDataVM.DeviceTypeVisual == DeviceTypeVisual.IosDevice)
+                    if (deviceDataVM.MenuTypeEnum == MenuTabEnum.IOSDevice && deviceDataVM.DeviceTypeVisual == Visibility.Visible)
                         isFirstIOSDevice = true;
                     return;
                 }
@@ -2085,7 +2083,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                     if (itLibControl.DataContext is iTunesLibraryViewModel)
                     {
                         iTunesLibraryViewModel itLibVM = itLibControl.DataContext as iTunesLibraryViewModel;
-                        if (itLibVM.IsDefualtView == false && itLibVM.DefaultiTunesView != null)
+                        if (itLibVM.IsDefualtView == Visibility.Collapsed && itLibVM.DefaultiTunesView != null)
                         {
                             itLibVM.InitiTunesData();
                         }
@@ -2472,7 +2470,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         /// </summary>
         /// <returns>The device detail manage view model.</returns>
         /// <param name="ipod">Ipod.</param>
-        public DetailControlViewModel GetDeviceDetailManageViewModel(CalrivioPodLib.IPod ipod)
+        public DetailControlViewModel GetDeviceDetailManageViewModel(SyncLibrary.IPod ipod)
         {
             // For non-iOS devices, the drive letter is tried as the cache key when the serial
             // finds no page.

@@ -1,6 +1,5 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
-using ToolsHelper.Kernel.Enums;
 using ToolsHelper.Model;
 
 namespace AndroidTransfer.ViewModel.WindowViewModel

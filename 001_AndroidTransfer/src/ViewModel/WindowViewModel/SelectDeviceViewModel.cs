@@ -1,9 +1,9 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate;
-using CalrivioPodLib;
-using CalrivioPodLib.IPodDevice;
-using CalrivioPodLib.IPodDevice.FileSystems;
+using SyncLibrary;
+using SyncLibrary.IPodDevice;
+using SyncLibrary.IPodDevice.FileSystems;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media.Imaging;
@@ -228,11 +228,11 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 TargetDeviceName = validDevice.DeviceName;
             }
             // Any transfer type other than Clone or ContentToDevice leaves the description "".
-            if (toDeviceBase.transferType == ContentToPCVM.AllExportTypeEnum.Clone)
+            if (toDeviceBase.transferType == ViewControlViewModel.ContentToPCVM.AllExportTypeEnum.Clone)
             {
                 TransferDeviceDescript = LanguageResManager.GetResourceValue("CloneDevice_SelectTargetDevice_Descript");
             }
-            else if (toDeviceBase.transferType == ContentToPCVM.AllExportTypeEnum.ContentToDevice)
+            else if (toDeviceBase.transferType == ViewControlViewModel.ContentToPCVM.AllExportTypeEnum.ContentToDevice)
             {
                 TransferDeviceDescript = LanguageResManager.GetResourceValue("ToDevice_SelectTargetDevice_Descript");
             }
@@ -256,13 +256,13 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 {
                     // These families share the IPHonexImg picture. Any other iPhone family gets
                     // IPHoneImg.
-                    if (_ipod.DeviceInfo.Family == FamilyId.iPhoneX ||
-                        _ipod.DeviceInfo.Family == FamilyId.iPhoneXS ||
-                        _ipod.DeviceInfo.Family == FamilyId.iPhoneXS_Max||
-                        _ipod.DeviceInfo.Family == FamilyId.iPhoneXR||
-                        _ipod.DeviceInfo.Family == FamilyId.iPhone11||
-                        _ipod.DeviceInfo.Family == FamilyId.iPhone11_Pro||
-                        _ipod.DeviceInfo.Family == FamilyId.iPhone11_Pro_Max)
+                    if (_ipod.DeviceInfo.Family == IPodFamily.iPhoneX ||
+                        _ipod.DeviceInfo.Family == IPodFamily.iPhoneXS ||
+                        _ipod.DeviceInfo.Family == IPodFamily.iPhoneXS_Max||
+                        _ipod.DeviceInfo.Family == IPodFamily.iPhoneXR||
+                        _ipod.DeviceInfo.Family == IPodFamily.iPhone11||
+                        _ipod.DeviceInfo.Family == IPodFamily.iPhone11_Pro||
+                        _ipod.DeviceInfo.Family == IPodFamily.iPhone11_Pro_Max)
                     {
                         if (isCurrentDevice)
                         {

@@ -1,6 +1,5 @@
 using AndroidTransfer.Utilities;
 using ToolsHelper.Tool;
-using MobileDevice;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;

@@ -5,10 +5,8 @@ using AndroidTransfer.View.ViewControl.UMSControls;
 using AndroidTransfer.View.ViewControl.UMSControls.PopUpWindow;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using CloudManagerment;
-using CloudManagerment.DTO;
 using CloudManagerment.Model;
-using CloudManagerment.Utility;
-using HttpLib;
+using Handy.Net;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -25,6 +23,8 @@ using ToolsHelper.Plist;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
+using ToolsHelper.AESManager;
+using AESManager = ToolsHelper.AESManager;
 namespace AndroidTransfer.ViewModel.calriVioUMSViewModel
 {
     /// <summary>
@@ -1788,7 +1788,7 @@ namespace AndroidTransfer.ViewModel.calriVioUMSViewModel
         /// </summary>
         /// <param name="keyState"></param>
         /// <param name="token"></param>
-        private void CouponVerify(AESManager.KeyState keyState, string token)
+        private void CouponVerify(ToolsHelper.AESManager.KeyState keyState, string token)
         {
             // Coupons are requested only when the key's Duration exceeds 4. For example, Duration
             // 5 requests one and Duration 4 does not.

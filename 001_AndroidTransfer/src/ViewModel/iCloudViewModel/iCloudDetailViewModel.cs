@@ -554,7 +554,7 @@ namespace AndroidTransfer.ViewModel.iCloudViewModel
                     // On login failure, the title and menu panel are reverted on the UI thread.
                     FunctionInvoke.InvokeByMainThread(() =>
                     {
-                        var tempDevice = ViewCaches.CacheControlManger.getInstence().GetContentControl(ControlViewEnum.MoveToAndroidView) as AndroidTransfer.View.ViewControl.AndroidControl.IOSMoveToAndroidControl;
+                        var tempDevice = Utilities.ViewCaches.CacheControlManger.getInstence().GetContentControl(ControlViewEnum.MoveToAndroidView) as AndroidTransfer.View.ViewControl.AndroidControl.IOSMoveToAndroidControl;
 						var mainVM = ProgramCaches.getInstence().MainWindowVM;
 						if (mainVM != null)
 						{
@@ -562,7 +562,7 @@ namespace AndroidTransfer.ViewModel.iCloudViewModel
 						}
 						if (tempDevice?.DataContext is IOSMoveToAndroidViewModel)
 						{
-							tempDevice.AnimationChooseMenuItemPanel(false);
+							tempDevice.AnimationChooseMenuItemPanel(false, null);
 						}
 
 					});

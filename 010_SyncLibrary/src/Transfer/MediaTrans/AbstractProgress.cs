@@ -713,9 +713,9 @@ namespace SyncLibrary.Transfer.MediaTrans
         #region Public methods
 
         /// <summary>
-        /// Start progress
+        /// Start progress. False when an error ended it before its complete event was raised.
         /// </summary>
-        public virtual void startProgress()
+        public virtual bool startProgress()
         {
             //Init thread handle
             this.threadHandle = Thread.CurrentThread;
@@ -740,6 +740,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                     ToolsHelper.SysLog.LogMessager.WriteDebug("Prepare Data is Error. " +
                         "StackTrace: AbstractProgress.");
                 }
+                return true;
             }
             catch (Exceptions.BaseCalrivioTransLibException ex)
             {
@@ -749,6 +750,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                            "StackTrace:{0}---Message:{1}",
                            ex.StackTrace, ex.Message));
                 this.EndSync();
+                return false;
             }
             catch (Exception ex)
             {
@@ -756,6 +758,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                     "StackTrace:{0}---Message:{1}",
                     ex.StackTrace, ex.Message));
                 this.EndSync();
+                return false;
             }
         }
         #endregion

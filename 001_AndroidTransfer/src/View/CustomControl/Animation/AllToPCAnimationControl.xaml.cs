@@ -1,4 +1,3 @@
-using Semver;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +10,6 @@ using System.Windows.Media.Imaging;
 using ToolsHelper;
 using ToolsHelper.SysLog;
 using AndroidTransfer.Utilities;
-using DeviceBackup;
 using System.Windows.Threading;
 
 namespace AndroidTransfer.View.CustomControl.Animation

@@ -418,7 +418,7 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            BrowserTool.BrowserManager.SubmitUserBehiver("", "Click to close ad annoy AnyTrans for Android", "", "");
+            Utilities.BrowserTool.BrowserManager.SubmitUserBehiver("", "Click to close ad annoy AnyTrans for Android", "", "");
             if (this.DataContext is AddContentViewModel)
             {
                 AddContentViewModel viewModel = this.DataContext as AddContentViewModel;

@@ -5,9 +5,9 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
     using AndroidTransfer.View.CustomControl.ProgressControl;
     using AndroidTransfer.ViewModel.ControlViewModel;
     using AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM;
-    using CalrivioPodLib;
-    using CalrivioPodLib.IPodDevice;
-    using CalrivioPodLib.IPodDevice.FileSystems;
+    using SyncLibrary;
+    using SyncLibrary.IPodDevice;
+    using SyncLibrary.IPodDevice.FileSystems;
     using System.Windows;
     using System.Windows.Controls;
     using ToolsHelper.SysLog;
@@ -103,7 +103,7 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
         {
             var deviceType = 1;
             var programCaches = ProgramCaches.getInstence();
-            CalrivioPodLib.IPod iPod = null;
+            SyncLibrary.IPod iPod = null;
             try
             {
                 iPod = programCaches.GetCurrSelDeviceIPod();
@@ -116,16 +116,8 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
                     }
                     else if (iPod.DeviceInfo.DeviceType == DeviceTypeEnum.iPod)
                     {
-                        // Only these nano and touch families map to 0; every other iPod family
-                        // maps to 1.
-                        if (iPod.DeviceInfo.Family == iPodFamily.NanoSixthGen
-                            || iPod.DeviceInfo.Family == iPodFamily.NanoSeventhGen
-                            || iPod.DeviceInfo.Family == iPodFamily.IPodTouchThird
-                            || iPod.DeviceInfo.Family == iPodFamily.IPodTouchFourth
-                            || iPod.DeviceInfo.Family == iPodFamily.IPodTouchFifth
-                            || iPod.DeviceInfo.Family == iPodFamily.IPodTouchSixth
-                            || iPod.DeviceInfo.Family == iPodFamily.IPodTouchSeventh
-                        ) //ipod nano and ipod touch
+                        // The iPod touch maps to 0; every other iPod maps to 1.
+                        if (iPod.DeviceInfo.Family == global::SyncLibrary.IPodFamily.iPod_Touch) //ipod touch
                         {
                             deviceType = 0;
                         }

@@ -240,7 +240,7 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
         /// <param name="e"></param>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            BrowserTool.BrowserManager.SubmitUserBehiver("", "Click to close ad annoy AnyTrans for Android", "", "");
+            Utilities.BrowserTool.BrowserManager.SubmitUserBehiver("", "Click to close ad annoy AnyTrans for Android", "", "");
 
             if (this.DataContext is AllToPCiTunesViewModel)
             {
@@ -340,9 +340,9 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
         {
             this.BtnRightNext.Visibility = Visibility.Collapsed;
             if (this.DataContext is AllToPCiTunesViewModel && 
-                ((AllToPCiTunesViewModel)this.DataContext).AllExportType == SelectAllToPCExportTypeEnum.Music)
+                ((AllToPCiTunesViewModel)this.DataContext).AllExportType == AllExportTypeEnum.iTunes)
             {
-                // This is set only for music exports, before the register window check runs.
+                // This is set only for exports to iTunes, before the register window check runs.
                 ProgramCaches.getInstence().TransferType = 5;
             }
 
@@ -446,7 +446,7 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
             {
                 if (this.DataContext is AllToPCiTunesViewModel)
                 {
-                    AndroidTransfer.ToolsHelper.SysLog.LogMessager.WriteInfo("AllToPCiTunesViewModel radioNotification_DisconnectDeviceEvent method.");
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("AllToPCiTunesViewModel radioNotification_DisconnectDeviceEvent method.");
                     // Disconnects are ignored while a transfer is running. The view closes only
                     // when the serial number matches this view's device.
                     if (!ProgramCaches.getInstence().IsTransfering)

@@ -332,6 +332,12 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl
         private void SelectDeviceChange_Click(object sender, RoutedEventArgs e)
         {
             this.PopupDeivceList.IsOpen = false;
+            ToAndroidDetailViewModel toAndroidDetailVM = this.DataContext as ToAndroidDetailViewModel;
+            DeviceDataViewModel device = (sender as FrameworkElement)?.DataContext as DeviceDataViewModel;
+            if (toAndroidDetailVM != null && device != null)
+            {
+                toAndroidDetailVM.SelectDevice(device);
+            }
         }
 
         #region Show device list
@@ -581,7 +587,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl
         /// <summary>
         /// Show backup data.
         /// </summary>
-        public void AnimationBackupListControl(bool isOpen, BackupListUC control)
+        public void AnimationBackupListControl(bool isOpen, BackupListUC control = null)
         {
             // Opening an open list or closing a closed one does nothing, so the loading handlers
             // below are attached only once per open.

@@ -6,6 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using URLManager = AndroidTransfer.Utilities.URLManager;
+using BrowserTool = AndroidTransfer.Utilities.BrowserTool;
 
 namespace AndroidTransfer.View.ViewControl.BuyOptimize
 {

@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using CloudModernUI.Windows.Controls;
 using ToolsHelper.SysLog;
 using AndroidTransfer.Utilities;
-using calriVioHelper;
 using CommonModelLibrary.Utility;
 using AndroidTransfer.View.ViewControl.AndroidMover;
 

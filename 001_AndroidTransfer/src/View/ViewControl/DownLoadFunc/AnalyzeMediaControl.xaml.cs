@@ -453,7 +453,7 @@ namespace AndroidTransfer.View.ViewControl.DownLoadFunc
                 return;
             }
             isDownloadCompletePanelOpened = true;
-            SwitchAnimationManager.GetInstance().AnimationHarassmentControl(downloadPanel);
+            SwitchAnimationManager.GetInstance().AnimationHarassmentControl(downloadPanel, true);
         }
 
         /// <summary>
@@ -557,7 +557,7 @@ namespace AndroidTransfer.View.ViewControl.DownLoadFunc
                             var processList = vm.VideoProcessList.Where(video => video.DownloadState == DownLoadMeidaState.DownLoading);
                             if (processList != null && processList.Count() == 9)
                             {
-                                ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("DownLoadVideo_LimitTips"), ButtonType.Ok, false, imgType: ImageType.Alert);
+                                ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("DownLoadVideo_LimitTips"), ButtonType.Ok, false, imageType: ImageType.Alert);
                                 return;
                             }
                             var video = btn.DataContext as VideoEntity;//视频切换
@@ -610,7 +610,7 @@ namespace AndroidTransfer.View.ViewControl.DownLoadFunc
                                         }
                                         else
                                         {
-                                            ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MSG_Loading_devicedata"), ButtonType.Ok, false, imgType: ImageType.Alert);
+                                            ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MSG_Loading_devicedata"), ButtonType.Ok, false, imageType: ImageType.Alert);
                                         }
                                     }
                                     else if (menuTabControl.DeviceCollection.Count > 1)
@@ -671,18 +671,18 @@ namespace AndroidTransfer.View.ViewControl.DownLoadFunc
                                             }
                                             else
                                             {
-                                                ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MSG_Loading_devicedata"), ButtonType.Ok, false, imgType: ImageType.Alert);
+                                                ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MSG_Loading_devicedata"), ButtonType.Ok, false, imageType: ImageType.Alert);
                                             }
                                         }
                                         else
                                         {
-                                            ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MSG_Loading_devicedata"), ButtonType.Ok, false, imgType: ImageType.Alert);
+                                            ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("MSG_Loading_devicedata"), ButtonType.Ok, false, imageType: ImageType.Alert);
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    var result = ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("iTunes_Nothave_toDevices"), ButtonType.ConnectNowCancel, false, imgType: ImageType.Device);
+                                    var result = ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("iTunes_Nothave_toDevices"), ButtonType.ConnectNowCancel, false, imageType: ImageType.Device);
                                     if (result)
                                     {
                                         if (Application.Current == null)

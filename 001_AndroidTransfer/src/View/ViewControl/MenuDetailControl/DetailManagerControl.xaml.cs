@@ -14,7 +14,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
-using static AndroidTransfer.ViewModel.MenuTabControlViewModel;
 
 namespace AndroidTransfer.View.ViewControl.MenuDetailControl
 {
@@ -154,7 +153,7 @@ namespace AndroidTransfer.View.ViewControl.MenuDetailControl
 
                 // Only non-category entries switch the view; a category entry just opens its
                 // sub-entries.
-                if (menuItemTmp.ItemType != MenuItemTypeEnum.MenuItemCategory)
+                if (menuItemTmp.ItemType != MenuItemType.folder)
                 {
                     menuItem.Click += new RoutedEventHandler(OnMenuItemClick);
                 }
@@ -186,7 +185,7 @@ namespace AndroidTransfer.View.ViewControl.MenuDetailControl
                             detailMenuItem.Icon = detailImg;
 
                             detailMenuItem.Header = detailMenuItemTmp.MenuItemName;
-                            if (detailMenuItemTmp.ItemType != MenuItemTypeEnum.MenuItemCategory)
+                            if (detailMenuItemTmp.ItemType != MenuItemType.folder)
                             {
                                 detailMenuItem.Click += new RoutedEventHandler(OnMenuItemClick);
                             }
@@ -223,7 +222,7 @@ namespace AndroidTransfer.View.ViewControl.MenuDetailControl
                                 MenuItem tmpMenuItem1 = (MenuItem)itemTmp;
                                 tmpMenuItem1.IsChecked = false;
                                 var curModel1 = tmpMenuItem1.DataContext as MenuItemModel;
-                                if (curModel1.ItemType == MenuItemTypeEnum.MenuItemCategory)
+                                if (curModel1.ItemType == MenuItemType.folder)
                                 {
                                     foreach (var itemTmp2 in tmpMenuItem1.Items)
                                     {

@@ -47,7 +47,7 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
 			{
 				mainWindow.CloseTransferControlView(false, false);
 			}
-			object moveToAndroidObject = ViewCaches.CacheControlManger.getInstence().GetContentControl(ControlViewEnum.MoveToAndroidView, null);
+			object moveToAndroidObject = Utilities.ViewCaches.CacheControlManger.getInstence().GetContentControl(ControlViewEnum.MoveToAndroidView, null);
 			IOSMoveToAndroidControl iosMoveToAndroidControl = moveToAndroidObject as IOSMoveToAndroidControl;
 			if (iosMoveToAndroidControl != null)
 			{

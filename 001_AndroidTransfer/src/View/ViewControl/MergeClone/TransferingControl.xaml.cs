@@ -7,9 +7,7 @@ using AndroidTransfer.View.CustomControl.ProgressControl;
 using AndroidTransfer.View.CustomControl.WaterMark;
 using AndroidTransfer.ViewModel.AndroidViewModel;
 using AndroidTransfer.ViewModel.ControlViewModel;
-using CalrivioPodLib.IPodDevice.FileSystems;
-using CalrivioPodLib.Model.StructModel;
-using CalrivioPodLib.Utilities;
+using SyncLibrary.IPodDevice.FileSystems;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,8 +38,8 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
         /// 克隆时进度条动画
         /// </summary>
         CloneProcessAnimationControl cloneProcessControl;
-        DeviceTypeEnum _sourceType = DeviceTypeEnum.IPhone;//源设备
-        DeviceTypeEnum _targetType = DeviceTypeEnum.IPhone;//目标设备
+        DeviceTypeEnum _sourceType = DeviceTypeEnum.iPhone;//源设备
+        DeviceTypeEnum _targetType = DeviceTypeEnum.iPhone;//目标设备
 
         /// <summary>
         /// 是否iTunes备份

@@ -133,7 +133,7 @@ namespace AndroidTransfer.View.WindowView.Dialog
                 {
                     return;
                 }
-                else { InputValue = AndroidTransfer.ToolsHelper.Tool.Tools.CorrectFileName(txtContent.Text); }
+                else { InputValue = ToolsHelper.Tool.Tools.CorrectFileName(txtContent.Text); }
                 // Checked again after CorrectFileName, so a name that is blank only after
                 // correction is rejected and the window stays open.
                 if (string.IsNullOrWhiteSpace(this.InputValue) && !isPhotoEmpty)

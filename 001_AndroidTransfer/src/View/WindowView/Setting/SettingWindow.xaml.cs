@@ -116,7 +116,7 @@ namespace AndroidTransfer.View.WindowView.Setting
                 // it has just set.
                 lviewModel.UpdateSoftWareLang();
                 RadioNotification.getInstence().OnUpdateLanguageNotification();
-                RegisterInfo.SoftwareInfo.CurrentLang = LanguageResManager.Culture;
+                ToolsHelper.RegisterInfo.SoftwareInfo.CurrentLang = LanguageResManager.Culture;
             }
             SettingViewModel sviewModel = Export_Panel.DataContext as SettingViewModel;
             if (sviewModel != null)

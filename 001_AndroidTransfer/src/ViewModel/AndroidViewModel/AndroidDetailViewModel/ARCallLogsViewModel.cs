@@ -25,7 +25,6 @@ using ToolsHelper.GoogleTracing;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.ResultData;
 using ToolsHelper.Tool;
-using ToolsHelper.VersionHelper;
 using Utility = SqliteDAO.Utility.CommonTool;
 
 namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
@@ -362,14 +361,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // Nothing to export still reports 100% so the progress display can close.
             if (exportItems == null || exportItems.Count() == 0)
             {
-                SysLog.LogMessager.WriteInfo("ExportItems is empty.");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("ExportItems is empty.");
                 OnTransferProgressEvent(100);
                 return;
             }
             DateTime dtStart = DateTime.Now;
             TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.FileManager, EventAction.Export, DetailOp.isAndroid, menuItemModel.ItemCategory.ToString(),
                 exportItems.Count());
-            SysLog.LogMessager.WriteInfo(string.Format("Transfer {0} to pc start!", menuItemModel.MenuItemName));
+            ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Transfer {0} to pc start!", menuItemModel.MenuItemName));
             OnTransferMessageEvent(string.Format(LanguageResManager.GetResourceValue("Transfer_Item_Title"), menuItemModel.MenuItemName));
             string filePath = SingleTransfer.GetInstance().GetExportPath(menuItemModel.ItemCategory);
             // An empty export path reports (-1, -1) to signal that the folder could not be
@@ -403,8 +402,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             TimeSpan ts2 = new TimeSpan(dtEnd.Ticks);
             // Duration() makes the elapsed time positive, since ts1 minus ts2 is negative.
             TimeSpan ts3 = ts1.Subtract(ts2).Duration();
-            SysLog.LogMessager.WriteInfo("Export Time:" + ts3.TotalSeconds);
-            SysLog.LogMessager.WriteInfo(string.Format("Success transfed {0} '{1}' to pc!", successCount, menuItemModel.MenuItemName));
+            ToolsHelper.SysLog.LogMessager.WriteInfo("Export Time:" + ts3.TotalSeconds);
+            ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Success transfed {0} '{1}' to pc!", successCount, menuItemModel.MenuItemName));
             TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.FileManager, EventAction.ExportSucc, DetailOp.isAndroid, menuItemModel.ItemCategory.ToString(),
                 successCount);
             OnTransferCountEvent(successCount, totalCount);
@@ -648,7 +647,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     totalCount += info.CallmodelList.Count;
                 }
             }
-            SysLog.LogMessager.WriteInfo("CallLog Total Count:" + totalCount);
+            ToolsHelper.SysLog.LogMessager.WriteInfo("CallLog Total Count:" + totalCount);
             return selectedList.ToList();
         }
 
@@ -684,7 +683,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 {
                     _httpCallLog.EraseDevice();
                 }
-                SysLog.LogMessager.WriteInfo(string.Format("AndroidDataToAndroidDevice method,Start Import {0},Count:{1}", menuItemModel.MenuItemName, importData.Count()));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("AndroidDataToAndroidDevice method,Start Import {0},Count:{1}", menuItemModel.MenuItemName, importData.Count()));
                 _httpCallLog.SingleTransferSuccessEvent += new BaseHttpCommunicate.SingleTransferSuccessHandler(ad_SingleTransferSuccessEvent);
                 _httpCallLog.SingleTransferItemEvent += new BaseHttpCommunicate.SingleTransferItemHandler(ad_SingleTransferItemEvent);
                 _httpCallLog.TransferProgressEvent += new BaseHttpCommunicate.TransferProgressHandler(ad_TransferProgressEvent);
@@ -727,7 +726,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // model holds. Calls hidden by a search are included.
             if (isAllItem)
             {
-                SysLog.LogMessager.WriteInfo(string.Format("Get {0} data to device,data count:{1}", menuItemModel.MenuItemName, allAPKDatas.Count));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Get {0} data to device,data count:{1}", menuItemModel.MenuItemName, allAPKDatas.Count));
                 RecoveryInitStatus();
                 _httpCallLog.DisposeAndroidCommunicate();
                 return allAPKDatas;
@@ -755,7 +754,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         }
                     }
                 }
-                SysLog.LogMessager.WriteInfo(string.Format("Get {0} data to device,data count:{1}", menuItemModel.MenuItemName, lstItems.Count));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Get {0} data to device,data count:{1}", menuItemModel.MenuItemName, lstItems.Count));
                 RecoveryInitStatus();
                 _httpCallLog.DisposeAndroidCommunicate();
                 return lstItems;

@@ -1,3 +1,4 @@
+using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Model;
 using AndroidTransfer.Export.GenerateFile;
@@ -735,8 +736,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     if (!string.IsNullOrEmpty(item.value))
                     {
                         detail = new ContactDetailModel();
-                        detail.Property = PropertyConstant.PROP_PHONE;
-                        detail.ContentType = ContactContentType.CONTACTS_CONTENT_PHONE;
+                        detail.Property = (int)ContactContentType.PhoneNumber;
+                        detail.ContentType = ContactContentType.PhoneNumber;
                         detail.Label = item.lable;
                         detail.Value = item.value;
                         var tempPhone = contactModel.ContactDetailList.Find(phone => phone.Value == item.value);
@@ -754,8 +755,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     if (!string.IsNullOrEmpty(item.value))
                     {
                         detail = new ContactDetailModel();
-                        detail.Property = PropertyConstant.PROP_EMAIL;
-                        detail.ContentType = ContactContentType.CONTACTS_CONTENT_EMAIL;
+                        detail.Property = (int)ContactContentType.Email;
+                        detail.ContentType = ContactContentType.Email;
                         detail.Label = item.lable;
                         detail.Value = item.value;
                         var tempPhone = contactModel.ContactDetailList.Find(phone => phone.Value == item.value);
@@ -773,8 +774,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     if (!string.IsNullOrEmpty(item.value))
                     {
                         detail = new ContactDetailModel();
-                        detail.Property = PropertyConstant.PROP_URL;
-                        detail.ContentType = ContactContentType.CONTACTS_CONTENT_URL;
+                        detail.Property = (int)ContactContentType.Url;
+                        detail.ContentType = ContactContentType.Url;
                         detail.Value = item.value;
                         var tempPhone = contactModel.ContactDetailList.Find(phone => phone.Value == item.value);
                         if (tempPhone == null)
@@ -792,7 +793,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     {
                         detail = new ContactDetailModel();
                         detail.Property = 13;
-                        detail.ContentType = ContactContentType.CONTACTS_CONTENT_IM;
+                        detail.ContentType = ContactContentType.IM;
                         detail.Label = item.lable;
                         detail.Value = item.value;
                         var tempPhone = contactModel.ContactDetailList.Find(phone => phone.Value == item.value);
@@ -810,8 +811,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     if (!string.IsNullOrEmpty(item.value))
                     {
                         detail = new ContactDetailModel();
-                        detail.Property = PropertyConstant.PROP_ADDRESS;
-                        detail.ContentType = ContactContentType.CONTACTS_CONTENT_ADDRESS;
+                        detail.Property = (int)ContactContentType.Address;
+                        detail.ContentType = ContactContentType.Address;
                         detail.Label = item.lable;
                         detail.Value = item.value;
                         var tempPhone = contactModel.ContactDetailList.Find(phone => phone.Value == item.value);
@@ -866,8 +867,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         else
                         {
                             detail = new ContactDetailModel();
-                            detail.Property = PropertyConstant.PROP_COMMON_DATE;
-                            detail.ContentType = ContactContentType.CONTACTS_CONTENT_EVENT;
+                            detail.Property = (int)ContactContentType.Date;
+                            detail.ContentType = ContactContentType.Date;
                             detail.Value = CommonTool.Get2001TimeStampFromDate(strDate).ToString();
                             var tempPhone = contactModel.ContactDetailList.Find(phone => phone.Value == item.value);
                             if (tempPhone == null)
@@ -885,8 +886,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     if (!string.IsNullOrEmpty(item.value))
                     {
                         detail = new ContactDetailModel();
-                        detail.Property = PropertyConstant.PROP_RELATION;
-                        detail.ContentType = ContactContentType.CONTACTS_CONTENT_RELATIONSHIP;
+                        detail.Property = (int)ContactContentType.RelatedName;
+                        detail.ContentType = ContactContentType.RelatedName;
                         detail.Value = item.value;
                         detail.Label = item.lable;
                         var tempPhone = contactModel.ContactDetailList.Find(phone => phone.Value == item.value);

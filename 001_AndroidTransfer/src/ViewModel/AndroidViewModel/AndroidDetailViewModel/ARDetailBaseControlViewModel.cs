@@ -1865,7 +1865,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // The ?. operators make a missing DeviceBaseData or appStore count as not google
             // instead of throwing.
             var isGoogle = targetTransferDevice.DeviceBaseData?.appStore?.ToLower() == "google";//google 商店
-            var isPad = Model.ARDeviceManager.getInstence().IsPadDevice(targetTransferDevice.subPlatform);//pad
+            var isPad = ARDeviceManager.getInstence().IsPadDevice(targetTransferDevice.subPlatform);//pad
             if (isGoogle || isPad)
             {
                 if (CurrMenuItem.ItemCategory == MenuItemCategory.Message ||
@@ -2442,7 +2442,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 }
                 else
                 {
-                    if (detailManagerBase.IsHasData == false)
+                    if (detailManagerBase.IsHasData == Visibility.Visible)
                     {
                         ToolsHelperView.OpenConfirmWindow(string.Format(LanguageResManager. GetResourceValue("MSG_COM_transfer"),ToolsHelperView.MatchNoDataItemName(CurrMenuItem.ItemCategory)), ButtonType.Ok, false, "", ImageType.Alert);
                     }

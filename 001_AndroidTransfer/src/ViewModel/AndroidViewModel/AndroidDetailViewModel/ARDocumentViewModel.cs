@@ -473,6 +473,26 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             return false;
         }
 
+        public override void AddData()
+        {
+        }
+
+        public override void AddToiTunes(bool isAllExport)
+        {
+        }
+
+        public override void ExportToPC(bool isAllExport)
+        {
+        }
+
+        public override void ImportToDevice()
+        {
+        }
+
+        public override void PreViewData()
+        {
+        }
+
         public override void MoveToIOSDevice(bool isAll)
         {
 

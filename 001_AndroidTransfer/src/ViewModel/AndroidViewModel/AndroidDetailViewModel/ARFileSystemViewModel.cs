@@ -1,4 +1,5 @@
 using System;
+using AndroidTransfer.Converts.IconConvert;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
@@ -354,7 +355,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             FolderItemViewModel fileItemModel = new FolderItemViewModel();
             fileItemModel.Extension = documentModel.extension;
             fileItemModel.Title = documentModel.displayName;
-            fileItemModel.ModifyDate = documentModel.time.GetDateTimeFromTimeStamp1970().ToString("MM/dd/yyyy hh:mm:ss");
+            fileItemModel.ModifyDate = SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp1970(documentModel.time).ToString("MM/dd/yyyy hh:mm:ss");
             // Example: display name "notes" and extension "txt" give "notes.txt".
             fileItemModel.TitleName = documentModel.displayName + "." + documentModel.extension;
             fileItemModel.FilePath = documentModel.filePath;

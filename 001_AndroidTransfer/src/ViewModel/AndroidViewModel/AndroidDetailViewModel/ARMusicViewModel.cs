@@ -15,7 +15,6 @@ using AdHttpCommLibrary.Model;
 using SyncLibrary.Converter.ConvertTools;
 using SyncLibrary.Converter.MediaInfo;
 using ToolsHelper.GoogleTracing;
-using ToolsHelper.IPodTrans;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.ResultData;
 using System;
@@ -27,6 +26,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using ToolsHelper.Tool;
+using ToolsHelper.MediaInfo;
 using ToolsHelper.SysLog;
 
 namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel

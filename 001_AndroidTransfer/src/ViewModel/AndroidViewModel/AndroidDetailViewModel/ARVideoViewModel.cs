@@ -1,6 +1,8 @@
 using SqliteDAO.Utility;
+using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.Video;
 using AdHttpCommLibrary.Model;
+using AndroidTransfer.Model;
 using AndroidTransfer.Model.AndroidModel;
 using AndroidTransfer.Transfer;
 using AndroidTransfer.Utilities;
@@ -26,6 +28,7 @@ using System.Windows.Resources;
 using ToolsHelper.GoogleTracing;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.ResultData;
+using ToolsHelper.MediaInfo;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 
@@ -1261,7 +1264,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 SetDeleteTip(message, true);
                 //Turn off data operation unit
                 arVideoDeleted = null;
-                ClearSearch();
+                ClearSearch(false);
                 //Update statistical data
                 StatisticalData();
                 if (VideoList != null && VideoList.Count > 0)

@@ -1382,6 +1382,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         /// <summary>
         /// Moving to an iOS device does nothing for this screen.
         /// </summary>
+        /// <summary>导入多媒体到手机端　.</summary>
+        public override void ImportToDevice()
+        {
+        }
+
+        /// <summary>预览多媒体.</summary>
+        public override void PreViewData()
+        {
+        }
+
         public override void MoveToIOSDevice(bool isAll)
         {
         }

@@ -5,6 +5,7 @@ using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.NewiCloud;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
+using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +13,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using ToolsHelper;
+using ToolsHelper.Plist;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 
@@ -463,8 +465,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
                     title = calendar.Summary,
                     description = calendar.Description,
                     location = calendar.Location,
-                    dtstart = calendar.StartTime,
-                    dtend = calendar.EndTime
+                    dtstart = CommonTool.Get1970TimeStampFromDate(calendar.StartDateTime) * 1000,
+                    dtend = CommonTool.Get1970TimeStampFromDate(calendar.EndDateTime) * 1000
                 };
                 items.Add(item);
             }
@@ -557,7 +559,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
             {
                 // Conversion reads SourceiOSVersion when the transfer runs, so it must still hold
                 // this backup's version at that point.
-                HttpCallLogModel model = APKModelConvert.APKModelConvertHelper.ConvertToCallLog(callHistory, InfoHelpSingle.CreateInstence().SourceiOSVersion);
+                HttpCallLogModel model = Utilities.APKModelConvert.APKModelConvertHelper.ConvertToCallLog(callHistory, InfoHelpSingle.CreateInstence().SourceiOSVersion);
                 items.Add(model);
             }
             return items;
@@ -646,7 +648,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
             List<object> items = new List<object>();
             foreach (var contact in this.contacts)
             {
-                HttpContactModel model = APKModelConvert.APKModelConvertHelper.ConvertToContact(contact);
+                HttpContactModel model = Utilities.APKModelConvert.APKModelConvertHelper.ConvertToContact(contact);
                 items.Add(model);
             }
 

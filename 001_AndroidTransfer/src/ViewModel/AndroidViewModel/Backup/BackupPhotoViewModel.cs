@@ -132,7 +132,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
                     //第一个元素为对应的缓存图片
                     var item = photo.AdjustmentsList.FirstOrDefault();
                     ext = item.Key;
-                    fileName = Path.GetExtension(item.Value);
+                    fileName = Path.GetExtension(item.Value.FilePath);
                     //如果缓存图片不存在, 则使用默认路径
                     if (!File.Exists(ext)) { 
                         fileName = "";

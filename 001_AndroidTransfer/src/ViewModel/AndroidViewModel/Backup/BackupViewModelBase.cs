@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using ToolsHelper.Tool;
 using System.Windows;
-using PhoneModel = ToolsHelper.Model.PhoneModel;
 
 namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
 {

@@ -1,4 +1,5 @@
 using System;
+using ToolsHelper.MediaInfo;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

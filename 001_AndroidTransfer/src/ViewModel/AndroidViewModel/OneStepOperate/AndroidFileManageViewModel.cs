@@ -2759,7 +2759,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
                 AndroidExportViewModel ex = new AndroidExportViewModel(this);
                 ex.CloseExportViewEvent += ExportViewModel_CloseExportViewEvent;
                 transferExportControl.DataContext = ex;
-                androidFileManagerControl.CreateNextContentControlToView(transferExportControl);
+                androidFileManagerControl.CreateNextContentControlToView(transferExportControl, true);
             }
             else
             {
@@ -3644,7 +3644,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
         {
             if (GetSelectCount() == 0)
             {
-                CultureInfo culture = LanguageResManager.Culture;
+                string culture = LanguageResManager.Culture;
                 if (DataItems.Count > 1)
                 {
                     ViewFileTextBlock = new TextBlock();

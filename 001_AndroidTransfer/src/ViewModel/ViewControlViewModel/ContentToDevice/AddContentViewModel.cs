@@ -13,6 +13,7 @@ using System.Threading;
 using System.Windows.Controls;
 
 using ToolsHelper.MediaInfo;
+using StreamKind = ToolsHelper.MediaInfo.StreamKind;
 using ToolsHelper.Tool;
 using System.IO;
 using AndroidTransfer.View.ViewControl.AllToiTunesPC;

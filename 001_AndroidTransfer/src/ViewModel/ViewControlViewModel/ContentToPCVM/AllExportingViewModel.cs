@@ -312,7 +312,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
 
                         // Only Wi-Fi connections check that the device-side APK is running before
                         // the transfer.
-                        if (device != null && device.ConnectType == DeviceConnectEnum.Wifi)
+                        if (device != null && device.ConnectType == DeviceConnectEnum.WiFi)
                         {
                             LogMessager.WriteInfo("Check android apk is running for all to itunes.");
                             ARDeviceManager.getInstence().CheckDeviceIsRunAPK(this._selectMenus[0].SerialNo);

@@ -335,11 +335,11 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
                         // exporting view model is built.
                         if (AllExportType == AllExportTypeEnum.iTunes)
                         {
-                            iTunesUtiliti.CommoniTunes.getInstence().IsToiTunes = true;
+                            Utilities.iTunesUtiliti.CommoniTunes.getInstence().IsToiTunes = true;
                         }
                         else
                         {
-                            iTunesUtiliti.CommoniTunes.getInstence().IsToiTunes = false;
+                            Utilities.iTunesUtiliti.CommoniTunes.getInstence().IsToiTunes = false;
                         }
 
                         _allExportingVM = new AllExportingViewModel(selectedMenus, AllExportType);
@@ -391,7 +391,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
                 this.isAllToPCTransfering = false;
                 isAllToPCComplete = true;
                 this.CompleteForeGround = LanguageResManager.GetResourceValue("RoutineStrFontColor");
-                if (!ActivityTool.ActivityHelp.getInstence().IsShowActivity)
+                if (!Utilities.ActivityTool.ActivityHelp.getInstence().IsShowActivity)
                 {
                     ExportCompletedViewModel exportCompletedVM = new ExportCompletedViewModel(exportCount, totalCount, this.AllExportType);
                     ExportCompletedControl completedControl = new ExportCompletedControl();

@@ -39,7 +39,7 @@ using ToolsHelper;
 using ToolsHelper.GoogleTracing;
 using ToolsHelper.Plist;
 using ToolsHelper.RegisterInfo;
-using ToolsHelper.SkinSafe;
+using ToolsHelper.MediaInfo;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 using VideoDownload;
@@ -534,7 +534,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                 foreach (DeviceDataViewModel item in e.OldItems)
                 {
                     DeviceDataViewModel deviceData = item as DeviceDataViewModel;
-                    if (deviceData != null && deviceData.MenuTypeEnum == MenuTypeEnum.deviceType)
+                    if (deviceData != null && deviceData.MenuTypeEnum == MenuTabEnum.IOSDevice)
                     {
                         radioNotification_DisconnectDeviceEvent(deviceData._ipod.DeviceInfo?.SerialNumber);
                     }

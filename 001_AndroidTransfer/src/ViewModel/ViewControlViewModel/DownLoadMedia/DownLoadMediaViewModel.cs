@@ -3,7 +3,6 @@ using AndroidTransfer.Utilities;
 using CommonModelLibrary.Model;
 using SyncLibrary;
 using SyncLibrary.Model;
-using SyncLibrary.SqliteDAO.PodModaDAOBase;
 using System;
 using System.Collections.ObjectModel;
 using System.Data.SQLite;

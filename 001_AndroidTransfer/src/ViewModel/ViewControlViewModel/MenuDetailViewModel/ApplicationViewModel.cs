@@ -13,7 +13,6 @@ using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using AndroidTransfer.ViewModel.WindowViewModel;
-using CalrivioLib.Parsers.Application;
 using SyncLibrary;
 using SyncLibrary.Applications;
 using SyncLibrary.ConfigerPlists;

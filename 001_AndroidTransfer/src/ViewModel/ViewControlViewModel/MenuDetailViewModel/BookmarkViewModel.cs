@@ -19,7 +19,6 @@ using ToolsHelper.Tool;
 using ToolsHelper.SysLog;
 using ToolsHelper.ResultData;
 using ToolsHelper.RegisterInfo;
-using ToolsHelper.GlobalShare;
 using AndroidTransfer.Export.GenerateFile;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 
@@ -112,8 +111,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             : base(menuItem)
         {
             service = InformationFactory.CreateServiceBookmark();
-            // Shows the no-data panel, wired to the import command, with its operate panel hidden.
-            this.CreateNoDataControl(ImportCommand,isOperatePanelVisiable:false);
+            // Shows the no-data panel, wired to the import command.
+            this.CreateNoDataControl(ImportCommand);
             if (service != null)
             {
                 GetDatas();
@@ -947,7 +946,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 {
                     foreach (var item in operationItems)
                     {
-                        ResultDataManager.getInstence().AddFailedToCollection(item.DisplayName, "MSG_COM_Delete_Failed");//Delete Failed.
+                        ResultDataManager.getInstence().AddFailedToCollection(item.Name, "MSG_COM_Delete_Failed");//Delete Failed.
                     }
                 }
 

@@ -13,12 +13,8 @@ using SyncLibrary.Parsers.Information.Interface;
 using SyncLibrary.Parsers.Information.Model;
 using SyncLibrary.Parsers.Information.Service;
 using ToolsHelper;
-using ToolsHelper.AccountInfo;
-using ToolsHelper.AppLicationRecord;
-using ToolsHelper.BackupIcloud.CloudViewControl;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
-using SyncLibrary.Parsers.Information.CalrivioPod;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -401,7 +397,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             int totalDataCount = AllCalendarEvents == null ? 0 : AllCalendarEvents.Count;
 
-            StatisticalDatas(totalDataCount);
+            StatisticalDatas(totalDataCount, 0);
         }
 
 

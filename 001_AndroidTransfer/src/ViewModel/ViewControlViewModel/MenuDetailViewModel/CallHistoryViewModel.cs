@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SyncLibrary.CPod;
 using SqliteDAO.Model;
-using SyncLibrary.Utilities.BackupLib;
 using AndroidTransfer.Utilities;
 using System.IO;
 using System.Windows;

@@ -330,7 +330,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         public string collectionIconKey;
         public string collectionIconHoverKey;
         public string collectionNameKey;
-        int _collectionKey;
+        long _collectionKey;
         CollectionEnum collectionType;
         string _collectionName;
         string _collectionIcon = "";
@@ -369,7 +369,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
         }
 
-        public int CollectionKey
+        public long CollectionKey
         {
             get
             { return _collectionKey; }

@@ -5,6 +5,7 @@ using AndroidTransfer.View.CustomControl;
 using AndroidTransfer.ViewModel.ControlViewModel;
 using SyncLibrary;
 using SyncLibrary.CommonEnum;
+using Nodes = SyncLibrary.CommonEnum.Nodes;
 using SyncLibrary.CPod;
 using SyncLibrary.DataTypes;
 using SyncLibrary.Parsers;

@@ -22,7 +22,6 @@ using System.Data;
 using System.Windows.Controls.Primitives;
 using System.IO;
 using ToolsHelper;
-using ToolsHelper.Utilities;
 using AdHttpCommLibrary.Model;
 using System.Collections;
 using AndroidTransfer.Transfer;
@@ -566,7 +565,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
                 try
                 {
-                    SysLog.LogMessager.WriteInfo("Query sms from backup");
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("Query sms from backup");
                     bool isSuccess = false;
                     // When the path was empty at construction, it is looked up again here and
                     // pushed into the DAL, which was built with the earlier value.
@@ -575,7 +574,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         currentDeviceBackupPath = ToolsHelperView.GetDeviceBackupPath(this._ipod.DeviceInfo.SerialNumberForHashing);
                         SMSDAL.currentBackupPath = currentDeviceBackupPath;
                     }
-                    SysLog.LogMessager.WriteInfo("Current Backup Path:" + currentDeviceBackupPath);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("Current Backup Path:" + currentDeviceBackupPath);
                     if (!string.IsNullOrEmpty(currentDeviceBackupPath))
                     {
                         isSuccess = this.SMSDAL.InitNormalDataBase(currentDeviceBackupPath);
@@ -593,12 +592,12 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     }
                     if (SMSDataList != null)
                     {
-                        SysLog.LogMessager.WriteInfo("Query sms from backup end.count:" + SMSDataList.Count.ToString());
+                        ToolsHelper.SysLog.LogMessager.WriteInfo("Query sms from backup end.count:" + SMSDataList.Count.ToString());
                     }
                 }
                 catch (Exception ex)
                 {
-                    SysLog.LogMessager.WriteInfo("Query Device sms Is Error. Exception:" + ex.Message);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("Query Device sms Is Error. Exception:" + ex.Message);
                 }
                 
                 // CachesSMS, not SMSDataList, chooses between the empty state and the data state,
@@ -615,7 +614,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 {
                     // The backup date is read only when data exists; Radio_UpdateLanguageEvent
                     // reuses backupTime to rebuild the same tip.
-                    backupTime = BackupAndRestoreTool.GetLastBackupDate(currentDeviceBackupPath);
+                    backupTime = AirBackupManager.Utility.BakcupTools.GetLastBackupDate(currentDeviceBackupPath);
                     BackupProgressTips = string.Format(LanguageResManager.GetResourceValue("NoticeBackup_id_1"), backupTime.ToString("yyyy-MM-dd HH:mm:ss"));
                     IsHasData = Visibility.Collapsed;
                     IsShowControl = Visibility.Visible;
@@ -826,7 +825,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo("Convert SMS Date Exception:" + ex.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Convert SMS Date Exception:" + ex.ToString());
             }
             
             smsModel.DateText = ToolsHelperView.ConvertDateTimeToDateText(date);
@@ -1196,7 +1195,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     }
                     catch (Exception ex)
                     {
-                        SysLog.LogMessager.WriteInfo("create sms attach thumbnail photo fail" + ex.ToString());
+                        ToolsHelper.SysLog.LogMessager.WriteInfo("create sms attach thumbnail photo fail" + ex.ToString());
                     }
                 }));
             }
@@ -1340,7 +1339,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 return;
             }
-            SysLog.LogMessager.WriteInfo(string.Format("Transfer {0} to pc start!",menuItemModel.MenuItemName));
+            ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Transfer {0} to pc start!",menuItemModel.MenuItemName));
             OnTransferMessageEvent(string.Format(LanguageResManager.GetResourceValue("Transfer_Item_Title"), menuItemModel.MenuItemName));
 
             // An empty export path is reported as (-1, -1), with isCreateFloderSuccess set to
@@ -1352,7 +1351,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 return;
             }
 
-            SysLog.LogMessager.WriteInfo(string.Format("Success transfed {0} '{1}' to pc!", successCount, menuItemModel.MenuItemName));
+            ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Success transfed {0} '{1}' to pc!", successCount, menuItemModel.MenuItemName));
 
 
             OnTransferCountEvent(successCount, totalCount);
@@ -1399,6 +1398,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         AttachmentViewModel attVm = new AttachmentViewModel();
                         attVm.FileName = attachItem.FileName;
                         attVm.FilePath = attachItem.AttachFilePath;
+                        attVm.AttType = attachItem.AttachmentMenu;
                         // True places the image on the left with a 30-unit left margin; false
                         // places it on the right with a 30-unit right margin.
                         if (isRead)
@@ -1644,7 +1644,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 catch (Exception ex)
                 {
                     visBorderDestiny = false;
-                    SysLog.LogMessager.WriteInfo("VisualBrush Border Exception：" + ex.Message);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("VisualBrush Border Exception：" + ex.Message);
                 }
                 if (visBorderDestiny)
                 {
@@ -1678,7 +1678,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             catch (System.Exception ex)
             {
                 isGot = false;
-                SysLog.LogMessager.WriteInfo("RenderTargetBitmap Encoder Exception：" + ex.Message);
+                ToolsHelper.SysLog.LogMessager.WriteInfo("RenderTargetBitmap Encoder Exception：" + ex.Message);
             }
             if (!isGot)
             {
@@ -1690,7 +1690,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
             catch (Exception ex)
             {
-                SysLog.LogMessager.WriteInfo("FromStream Exception：" + ex.Message);
+                ToolsHelper.SysLog.LogMessager.WriteInfo("FromStream Exception：" + ex.Message);
             }
             ms.Close();
             return imageTemp;
@@ -1960,7 +1960,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// </summary>
         public void Refresh()
         {
-            SysLog.LogMessager.WriteInfo("Refresh message method.");
+            ToolsHelper.SysLog.LogMessager.WriteInfo("Refresh message method.");
         }
 
         /// <summary>
@@ -1982,7 +1982,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 try
                 {
-                    HttpThreadsEntity message = APKModelConvert.APKModelConvertHelper.ConvertToMessage(smsItem.SmsChatItem);
+                    HttpThreadsEntity message = Utilities.APKModelConvert.APKModelConvertHelper.ConvertToMessage(smsItem.SmsChatItem);
                     if (message != null)
                     {
                         messages.Add(message);
@@ -1991,7 +1991,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 catch (Exception ex)
                 {
                     string str = string.Format("Message:{0},Stack:{1}", ex.Message, ex.StackTrace);
-                    SysLog.LogMessager.WriteInfo(str);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo(str);
 
                 }
             }
@@ -2039,7 +2039,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 // 35 available, the first 20 are taken and IsExceedLimit is set. "All" reads
                 // CachesSMS, the full list, so a search filter does not narrow it. A partial
                 // selection reads the checked rows of SMSDataList.
-                if (!RegisterInfo.SoftwareInfo.IsRegister)
+                if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
                 {
 
                     ProgramValidTools programtool = ProgramValidTools.getInstance();
@@ -2059,7 +2059,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 List<SMSContactModel> selectItems = SMSDataList.Where(m => m.IsCheck).ToList();
                 if (selectItems != null)
                 {
-                    if (!RegisterInfo.SoftwareInfo.IsRegister)
+                    if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
                     {
 
                         ProgramValidTools programtool = ProgramValidTools.getInstance();
@@ -2085,7 +2085,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         totalCount += item.SmsChatItem.MsgModelList.Count();
                     }
                 }
-                SysLog.LogMessager.WriteInfo(" Total Count:" + totalCount);
+                ToolsHelper.SysLog.LogMessager.WriteInfo(" Total Count:" + totalCount);
                 return smsItems.ToList();
             }
             // Returns null when nothing qualifies, never an empty list.

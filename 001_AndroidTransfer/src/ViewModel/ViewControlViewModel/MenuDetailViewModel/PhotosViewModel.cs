@@ -9,6 +9,8 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using SyncLibrary;
 using SyncLibrary.CommonEnum;
+using SyncLibrary.Parsers;
+using Nodes = SyncLibrary.CommonEnum.Nodes;
 using SyncLibrary.Parsers.Photo;
 using CalrivioLib.Parsers.Photo;
 using ToolsHelper;
@@ -634,7 +636,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 if (this._ipod.FileSystem.FileExists(item.FilePath))
                 {
-                    photoItemVM.TipsContent = item.FileName + "\n" + LanguageResManager.GetResourceValue("List_Header_id_Size") + ": " + ToolsHelperView.GetFileSizeString(item.FileSize);
+                    photoItemVM.TipsContent = item.FileName + "\n" + LanguageResManager.GetResourceValue("List_Header_id_Size") + ": " + ToolsHelperView.GetFileSizeString(item.FileSize, 2, true);
                 }
                 else
                 {
@@ -1687,7 +1689,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     this.menuItemModel.ItemCategory == MenuItemCategory.SlowMovie)
                 {
                     newTrack.IsVideo = true;
-                    newTrack.DBMediaType = MediaType.Movie_NoHD;
+                    newTrack.DBMediaType = MediaType.Video;
                 }
                 else
                 {

@@ -453,12 +453,12 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // icon, iPad has its own, and every other type uses the pod icon.
             if (playlistItem.IsMaster)//是主列表
             {
-                if (_ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPhone || _ipod.DeviceInfo.DeviceType == DeviceTypeEnum.Android)
+                if (_ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone || _ipod.DeviceInfo.DeviceType == DeviceTypeEnum.Android)
                 {
                     playlistItem.PlaylistIcon = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("PhotoViewPlaylistPhone")));
                     playlistItem.PlaylistIconHover = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("PhotoViewPlaylistPhone2")));
                 }
-                else if (_ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPad)
+                else if (_ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPad)
                 {
                     playlistItem.PlaylistIcon = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("PhotoViewPlaylistPad")));
                     playlistItem.PlaylistIconHover = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("PhotoViewPlaylistPad2")));
@@ -535,8 +535,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     {
                         //不处理下列媒体类型
                         if (trackItem.MediaType == MediaType.Podcast || trackItem.MediaType == MediaType.Audiobook
-                            || trackItem.MediaType == MediaType.PurchasedRingtones || trackItem.MediaType == MediaType.PurchasedMusic
-                            || trackItem.MediaType == MediaType.PurchasedTones || trackItem.MediaType == MediaType.Photo
+                            || trackItem.MediaType == MediaType.Ringtone || trackItem.MediaType == MediaType.PurchasedMusic
+                            || trackItem.MediaType == MediaType.Ringtone || trackItem.MediaType == MediaType.Photo
                             || trackItem.MediaType == MediaType.Voice || trackItem.MediaType == MediaType.Video
                             || trackItem.MediaType == MediaType.Ringtones)
                         {
@@ -640,7 +640,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                             }
                             else
                             {
-                                track.TrackItem.GetIosMediaAlbumArtwork(_ipod);
+                                track.TrackItem.GetIosMediaAlbumArtwork(_ipod, ArtworkFormat.PNG);
                             }
                             track.ArtworkByte = track.TrackItem.ArtworkByteData;
                         }
@@ -649,7 +649,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     {
                         if (track.ArtworkBitmap == null)
                         {
-                            track.TrackItem.GetPodMediaAlbumArtwork();
+                            track.TrackItem.GetPodMediaAlbumArtwork(ArtworkFormat.PNG);
                             track.ArtworkBitmap = track.TrackItem.ArtworkBitmap;
                         }
                     }
@@ -735,8 +735,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     {
                         //不处理下列媒体类型
                         if (trackItem.MediaType == MediaType.Podcast || trackItem.MediaType == MediaType.Audiobook
-                            || trackItem.MediaType == MediaType.PurchasedRingtones || trackItem.MediaType == MediaType.PurchasedMusic
-                            || trackItem.MediaType == MediaType.PurchasedTones || trackItem.MediaType == MediaType.Photo
+                            || trackItem.MediaType == MediaType.Ringtone || trackItem.MediaType == MediaType.PurchasedMusic
+                            || trackItem.MediaType == MediaType.Ringtone || trackItem.MediaType == MediaType.Photo
                             || trackItem.MediaType == MediaType.Voice || trackItem.MediaType == MediaType.Video
                             || trackItem.MediaType == MediaType.Ringtones)
                         {
@@ -1468,9 +1468,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         {
                             if (PlayListCollections[i].PlaylistItem.BindingTrackList != null)
                             {
-                                for (int k = 0; k < PlayListCollections[i].PlaylistItem.BindingTrackList.Count; k++)
+                                for (int k = 0; k < PlayListCollections[i].PlaylistItem.Tracks.Count; k++)
                                 {
-                                    Track trackItem = PlayListCollections[i].PlaylistItem.BindingTrackList[k];
+                                    Track trackItem = PlayListCollections[i].PlaylistItem.Tracks[k];
                                     ResultDataManager.getInstence().AddSkipToCollection(trackItem.AvailableName);
                                 }
                             }

@@ -113,7 +113,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// </summary>
         public ICommand ImportCommand { get { return new RelayCommand((param) => { AddData(); }); } set { _importCommand = value; } }
 
-        private Nodes _nodeEnum = Nodes.Music;
+        private SyncLibrary.CommonEnum.Nodes _nodeEnum = SyncLibrary.CommonEnum.Nodes.Music;
         private ObservableCollection<TrackModel> _mediaTrackList = new ObservableCollection<TrackModel>();
         private bool _isTileEnable = true;
         private Visibility _isTileViewVisiable = Visibility.Collapsed;

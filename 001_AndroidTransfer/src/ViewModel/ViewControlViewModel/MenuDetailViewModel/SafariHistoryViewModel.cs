@@ -5,7 +5,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Input;
 
-using ToolsHelper.Utilities;
 
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
@@ -167,7 +166,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 }
                 else
                 {
-                    backupTime = BackupAndRestoreTool.GetLastBackupDate(this.currentDeviceBackupPath);
+                    backupTime = AirBackupManager.Utility.BakcupTools.GetLastBackupDate(this.currentDeviceBackupPath);
                     BackupProgressTips = string.Format(LanguageResManager.GetResourceValue("NoticeBackup_id_1"), backupTime.ToString("yyyy-MM-dd HH:mm:ss"));
                     this.IsHasData = Visibility.Collapsed;
 

@@ -13,6 +13,7 @@ using SyncLibrary.CPod;
 using SyncLibrary.Entity;
 using SyncLibrary.IPodDevice.FileSystems;
 using System;
+using AndroidTransfer.Converts.IconConvert;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -27,7 +28,6 @@ using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
 using Application = System.Windows.Application;
 using DialogResult = System.Windows.Forms.DialogResult;
-using FileInfoDomain = SyncLibrary.IPodDevice.FileSystems.FileInfo;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 
 namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
@@ -1418,7 +1418,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             return;
         }
         model = _selectItems.First();
-        addTextWindow = new AddTextWindow(model.Title, MenuItemCategory.System, isCreateNew: false);
+        addTextWindow = new AddTextWindow(model.Title, MenuItemCategory.System);
         if (!_isAppDocFileSystem)
         {
             addTextWindow.Owner = ProgramCaches.getInstence().MainWindowObject;

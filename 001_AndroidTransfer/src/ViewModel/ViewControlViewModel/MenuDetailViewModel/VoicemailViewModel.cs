@@ -9,7 +9,6 @@ using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using AndroidTransfer.Export;
 using ToolsHelper.ResultData;
-using ToolsHelper.Utilities;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailInterface;
 using System;
 using System.Collections.Generic;
@@ -198,7 +197,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             try
             {
-                SysLog.LogMessager.WriteInfo("Query voicemail from backup");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("Query voicemail from backup");
                 bool isInitList = false;
                 // An empty path left by the constructor is looked up again on each load.
                 if (string.IsNullOrEmpty(currentDeviceBackupPath))
@@ -222,7 +221,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
                 if (VoiceMailList != null)
                 {
-                    SysLog.LogMessager.WriteInfo("Query voicemail from backup end.count:" + VoiceMailList.Count);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("Query voicemail from backup end.count:" + VoiceMailList.Count);
                 }
 
                 // With no records, the backup time is not read and the no-data tips are shown.
@@ -239,7 +238,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     HasDataBottomTipsVisibility = Visibility.Visible;
                     // The backup time is kept so that a language change can re-format the tip
                     // without reading the backup again.
-                    backupTime = BackupAndRestoreTool.GetLastBackupDate(currentDeviceBackupPath);
+                    backupTime = AirBackupManager.Utility.BakcupTools.GetLastBackupDate(currentDeviceBackupPath);
                     this.BackupProgressTips = string.Format(LanguageResManager.GetResourceValue("NoticeBackup_id_1"), backupTime.ToString("yyyy-MM-dd HH:mm:ss"));
                     IsHasData = Visibility.Collapsed;
                 }
@@ -248,7 +247,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 // Errors are only logged. The steps below still run, so the loading indicator is
                 // hidden and the tool buttons are re-enabled.
-                SysLog.LogMessager.WriteInfo(("Query Device voicemail Is Error. Exception:" + ex.Message));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(("Query Device voicemail Is Error. Exception:" + ex.Message));
             }
             // Counts are taken after the query because they read VoiceMailList.
             StatisticalData();
@@ -393,9 +392,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                                                                     // contact wins and no later contact is checked.
                                                                     if (item.isFind)
                                                                         break;
-                                                                    if (contact.PhoneNumbers != null && contact.PhoneNumbers.Count > 0)
+                                                                    if (contact.ContactItemEntity != null && contact.ContactItemEntity.PhoneNumberList != null && contact.ContactItemEntity.PhoneNumberList.Count > 0)
                                                                     {
-                                                                        foreach (var phoneNumber in contact.PhoneNumbers)
+                                                                        foreach (var phoneNumber in contact.ContactItemEntity.PhoneNumberList)
                                                                         {
                                                                             if (!item.isFind && !string.IsNullOrEmpty(phoneNumber.Value))
                                                                             {
@@ -578,7 +577,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             copySize = 0;
             totalSize = 0;
             successCount = 0;
-            SysLog.LogMessager.WriteInfo(string.Format("Transferring {0} to pc start!", this.menuItemModel.MenuItemName));
+            ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Transferring {0} to pc start!", this.menuItemModel.MenuItemName));
             List<VoiceMailItemModel> selectTracks = GetOperationItems(isAllExport);
             if ((selectTracks == null) || (selectTracks.Count() == 0))
             {
@@ -636,13 +635,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 exportManager.CompressProgressEvent -= new ExportToPCManager.CompressProgressHandler(FileSystem_FileCopyProgress);
                 this.successCount = exportManager.SuccessCount;
 
-                SysLog.LogMessager.WriteInfo(string.Format("Success transfed {0} '{1}' to pc!", this.successCount, this.menuItemModel.MenuItemName));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Success transfed {0} '{1}' to pc!", this.successCount, this.menuItemModel.MenuItemName));
                 this.OnTransferCountEvent(exportManager.SuccessCount, this.totalCount);
                 this.RecoveryInitStatus();
             }
             _selectTrackList = null;
             exportManager = null;
-            SysLog.LogMessager.WriteInfo(string.Format("Transferring {0} to pc end!", this.menuItemModel.MenuItemName));
+            ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Transferring {0} to pc end!", this.menuItemModel.MenuItemName));
         }
 
         void exportManager_TransferFileInfoEvent(string FileName)
@@ -710,7 +709,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             if (isAllItem)
             {
                 //免费版导出数量限制
-                if (!RegisterInfo.SoftwareInfo.IsRegister && !RegisterInfo.SoftwareInfo.IsFreeProgram())
+                if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister && !ToolsHelper.RegisterInfo.SoftwareInfo.IsFreeProgram())
                 {
                     ProgramValidTools vailTool = ProgramValidTools.getInstance();
                     // Unregistered copies export at most FreeItems items, taken from the start of
@@ -739,7 +738,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 if (_selectTrackList != null)
                 {
                     //免费版导出数量限制
-                    if (!RegisterInfo.SoftwareInfo.IsRegister && !RegisterInfo.SoftwareInfo.IsFreeProgram())
+                    if (!ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister && !ToolsHelper.RegisterInfo.SoftwareInfo.IsFreeProgram())
                     {
                         ProgramValidTools vailTool = ProgramValidTools.getInstance();
                         if (_selectTrackList.Count() > vailTool.FreeItems)
@@ -766,7 +765,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 totalCount = operateTracks.Count();
                 totalSize = operateTracks.Sum(t => t.Size);
-                SysLog.LogMessager.WriteInfo(string.Format("Total Size:{0} Total Count:{1}", this.totalSize, this.totalCount));
+                ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Total Size:{0} Total Count:{1}", this.totalSize, this.totalCount));
                 return operateTracks;
             }
             else

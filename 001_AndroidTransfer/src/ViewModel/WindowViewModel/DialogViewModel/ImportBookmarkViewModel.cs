@@ -1,6 +1,6 @@
 using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
-using CalrivioPodLib.Parsers.Information.Model;
+using SyncLibrary.Parsers.Information.Model;
 using itunemobie.commoncommand;
 using System;
 using System.Collections.Generic;
@@ -639,7 +639,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel.DialogViewModel
                 }
             }
 
-            CalrivioPodLib.Parsers.Information.Model.FirefoxBookmarkDbReader dbReader = new CalrivioPodLib.Parsers.Information.Model.FirefoxBookmarkDbReader(_firefoxDBAnyTransTempPath);
+            SyncLibrary.Parsers.Information.Model.FirefoxBookmarkDbReader dbReader = new SyncLibrary.Parsers.Information.Model.FirefoxBookmarkDbReader(_firefoxDBAnyTransTempPath);
             // Root rows from the database hang directly under the Firefox root.
             List<FirefoxDBBookmark> dbBookmarks = dbReader.GetRootBookmarks();
             if (dbBookmarks != null)

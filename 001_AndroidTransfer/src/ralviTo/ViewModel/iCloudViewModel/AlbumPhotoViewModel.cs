@@ -1,4 +1,4 @@
-using AndroidTransfer.iCloud.Model.iCloudPhotoAlbumRecords.BatchRecords;
+using static AndroidTransfer.iCloud.Model.iCloudPhotoAlbumRecords.BatchRecords;
 using AndroidTransfer.ViewModel;
 using AndroidTransfer.Utilities;
 using System;

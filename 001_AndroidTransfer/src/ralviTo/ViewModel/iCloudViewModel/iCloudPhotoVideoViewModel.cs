@@ -13,8 +13,6 @@ using ToolsHelper.SysLog;
 using System.Windows.Media.Imaging;
 using AndroidTransfer.iCloud;
 using System.Threading;
-using MessageBoxButton = ralviTo.ViewModel.iCloudViewModel.iCloudMessageBoxButton;
-using MessageBoxIcon = ralviTo.ViewModel.iCloudViewModel.iCloudMessageBoxIcon;
 using AndroidTransfer.iCloud.Model;
 using System.Windows;
 using ToolsHelper.Tool;
@@ -967,6 +965,22 @@ namespace ralviTo.ViewModel.iCloudViewModel
                 androidImportViewModel.IsSuspend = false;
                 androidImportViewModel.ResetThread();
             }
+        }
+
+        public override void RefreshData()
+        {
+        }
+
+        public override void AddData()
+        {
+        }
+
+        public override void DeleteData()
+        {
+        }
+
+        public override void ModifyData()
+        {
         }
 
         public override void ExportToAndroid(ARDeviceInfo androidDevice)

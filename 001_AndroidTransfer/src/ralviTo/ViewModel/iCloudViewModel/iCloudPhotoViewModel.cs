@@ -18,7 +18,6 @@ using System.Windows;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using ToolsHelper;
-using ToolsHelper.FileHelper;
 using ToolsHelper.PhotoTool;
 using ToolsHelper.ResultData;
 using ToolsHelper.SysLog;
@@ -892,7 +891,7 @@ namespace ralviTo.ViewModel.iCloudViewModel
             {
                 if (!string.IsNullOrEmpty(albumPhoto.AlbumName))
                 {
-                    savePath = Path.Combine(savePath, DirectoryNameValidater.CorrectFileName(albumPhoto.AlbumName));
+                    savePath = Path.Combine(savePath, Tools.CorrectFileName(albumPhoto.AlbumName));
                     Directory.CreateDirectory(savePath);
                 }
                 foreach (var photo in selectItems)

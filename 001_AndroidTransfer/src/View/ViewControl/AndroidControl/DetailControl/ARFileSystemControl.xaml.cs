@@ -165,15 +165,15 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         /// Returns null when DataContext is unset or of another type, so every caller checks before
         /// use.
         /// </summary>
-        private AndroidDetailViewModel.ARFileSystemViewModel
+        private ViewModel.AndroidViewModel.AndroidDetailViewModel.ARFileSystemViewModel
             GetDataContext()
         {
-            AndroidDetailViewModel.ARFileSystemViewModel
+            ViewModel.AndroidViewModel.AndroidDetailViewModel.ARFileSystemViewModel
                 viewModel = null;
 
-            if (DataContext is AndroidDetailViewModel.ARFileSystemViewModel)
+            if (DataContext is ViewModel.AndroidViewModel.AndroidDetailViewModel.ARFileSystemViewModel)
             {
-                viewModel = DataContext as AndroidDetailViewModel.ARFileSystemViewModel;
+                viewModel = DataContext as ViewModel.AndroidViewModel.AndroidDetailViewModel.ARFileSystemViewModel;
             }
 
             return viewModel;

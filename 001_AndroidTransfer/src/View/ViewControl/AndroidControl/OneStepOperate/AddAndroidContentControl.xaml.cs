@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using AndroidTransfer.Utilities.SwitchControlAnimation;
+using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using ToolsHelper.SysLog;
 using AndroidTransfer.View.CustomControl;

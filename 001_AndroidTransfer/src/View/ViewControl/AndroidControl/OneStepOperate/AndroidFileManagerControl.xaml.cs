@@ -24,7 +24,6 @@ using AndroidTransfer.ViewModel.ViewControlViewModel;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using ToolsHelper;
 using ToolsHelper.SysLog;
-using ToolsHelper.UtilityTools;
 
 namespace AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate
 {
@@ -158,7 +157,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate
                 mainWindowVM.IsSkinMenuEnabled = false;
                 mainWindowVM.IsPageBtnEnable = false;
             }
-            if (RegisterInfo.SoftwareInfo.IsRegister)
+            if (ToolsHelper.RegisterInfo.SoftwareInfo.IsRegister)
             {
                 androidFileManagerVM.IsSwitch = false;
 
@@ -296,7 +295,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate
                 {
                     androidFileManagerVM.IsSwitch = true;
                     // Only the Camera operation starts a transfer at this point.
-                    if (androidFileManagerVM.fastDriveOperate == FastDriveOperate.Camera)
+                    if (androidFileManagerVM.fastDriveOperate == OperateTypeEnum.Camera)
                     {
                         androidFileManagerVM.TransferData();
                     }

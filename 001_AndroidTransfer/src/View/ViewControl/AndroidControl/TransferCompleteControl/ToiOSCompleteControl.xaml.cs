@@ -112,14 +112,14 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.TransferCompleteContro
         private void SaveActivityLink(string activityURL)
         {
             // Only an existing config file is updated; none is created here.
-            if (File.Exists(RegisterInfo.SoftwareInfo.CalrivioConfigPath))
+            if (File.Exists(ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigPath))
             {
                 object obj = null;
                 Dictionary<string, object> dict = null;
 
                 try
                 {
-                    obj = PListReadWrite.readPlist(RegisterInfo.SoftwareInfo.CalrivioConfigPath);
+                    obj = PListReadWrite.readPlist(ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigPath);
                     if ((obj != null) && obj is Dictionary<string, object>)
                     {
                         dict = obj as Dictionary<string, object>;
@@ -132,7 +132,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.TransferCompleteContro
 
                     // Read and write errors are swallowed below, so saving the link is best
                     // effort.
-                    PListReadWrite.writeBinary(dict, RegisterInfo.SoftwareInfo.CalrivioConfigPath);
+                    PListReadWrite.writeBinary(dict, ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigPath);
                 }
                 catch (Exception)
                 {

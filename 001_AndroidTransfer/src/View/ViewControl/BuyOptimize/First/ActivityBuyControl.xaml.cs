@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using URLManager = AndroidTransfer.Utilities.URLManager;
 using AndroidTransfer.Utilities.BrowserTool;
 using System.Windows.Media.Effects;
 using System.Threading;

@@ -10,6 +10,7 @@ using ToolsHelper;
 using ToolsHelper.GoogleTracing;
 using System.Windows.Media.Animation;
 using AndroidTransfer.Utilities.URLManager;
+using AndroidViewModel = AndroidTransfer.ViewModel.AndroidViewModel;
 
 namespace AndroidTransfer.View.ViewControl.BuyOptimize.First
 {

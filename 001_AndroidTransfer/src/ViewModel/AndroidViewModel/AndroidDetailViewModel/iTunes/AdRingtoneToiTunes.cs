@@ -162,7 +162,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.iTun
                 var tempPath = Path.Combine(Path.GetDirectoryName(convertPath), Path.GetFileNameWithoutExtension(convertPath) + ".m4r");
                 if (File.Exists(convertPath))
                 {
-                    string name = FileHelper.GetUniqueFileName(Path.GetDirectoryName(convertPath), Path.GetFileNameWithoutExtension(convertPath) + ".m4r");
+                    string name = Path.GetFileName(ToolsHelper.Tool.Tools.GetAvailableFilePath(Path.GetDirectoryName(convertPath), Path.GetFileNameWithoutExtension(convertPath) + ".m4r"));
                     tempPath = Path.Combine(Path.GetDirectoryName(convertPath), name);
 
                 }

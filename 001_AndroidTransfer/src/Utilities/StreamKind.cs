@@ -1,8 +1,0 @@
-namespace AndroidTransfer.Utilities
-{
-    public enum StreamKind
-    {
-        General,
-        Video
-    }
-}

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using AndroidTransfer.Utilities.DownLoadMedia;
+using AndroidTransfer.Utilities.NewiCloud;
+using SqliteDAO.Interface;
+using SqliteDAO.Model;
+using Xunit;
+
+namespace AndroidTransfer.Tests
+{
+    public class BackupToAndroidTests : IDisposable
+    {
+        private readonly string backup = Path.Combine(Path.GetTempPath(), "a2-backup-" + Guid.NewGuid().ToString("N"));
+
+        public BackupToAndroidTests()
+        {
+            Directory.CreateDirectory(backup);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(backup, true); } catch (IOException) { }
+        }
+
+        private static string Key(string domainPath)
+        {
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                return BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(domainPath))).Replace("-", "").ToLower();
+            }
+        }
+
+        /// <summary>Puts a file into the backup under its key, in the iOS 10+ layout.</summary>
+        private string AddFile(string domain, string relativePath, Action<string> write)
+        {
+            string key = Key(domain + "-" + relativePath);
+            string folder = Path.Combine(backup, key.Substring(0, 2));
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, key);
+            write(path);
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + Path.Combine(backup, "Manifest.db")))
+            {
+                conn.Open();
+                Exec(conn, "CREATE TABLE IF NOT EXISTS Files (fileID TEXT, domain TEXT, relativePath TEXT)");
+                Exec(conn, "INSERT INTO Files VALUES ('" + key + "','" + domain + "','" + relativePath + "')");
+            }
+            return path;
+        }
+
+        private static void Exec(SQLiteConnection conn, string sql)
+        {
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, conn))
+            {
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void PhotosOfAnITunesBackupAreFoundWithTheirBackupFiles()
+        {
+            AddFile("CameraRollDomain", "Media/PhotoData/Photos.sqlite", path =>
+            {
+                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + path))
+                {
+                    conn.Open();
+                    Exec(conn, "CREATE TABLE ZGENERICASSET (Z_PK INTEGER, ZDIRECTORY TEXT, ZFILENAME TEXT, ZKIND INTEGER, ZWIDTH INTEGER, ZHEIGHT INTEGER, ZDATECREATED REAL, ZMODIFICATIONDATE REAL, ZDURATION REAL, ZTRASHEDSTATE INTEGER)");
+                    Exec(conn, "INSERT INTO ZGENERICASSET VALUES (1,'DCIM/100APPLE','IMG_0001.JPG',0,4,3,1.0,1.0,0,0)");
+                    Exec(conn, "INSERT INTO ZGENERICASSET VALUES (2,'DCIM/100APPLE','IMG_0002.MOV',1,4,3,2.0,2.0,5,0)");
+                    Exec(conn, "INSERT INTO ZGENERICASSET VALUES (3,'DCIM/100APPLE','IMG_0003.JPG',0,4,3,3.0,3.0,0,1)");
+                }
+            });
+            string photoFile = AddFile("CameraRollDomain", "Media/DCIM/100APPLE/IMG_0001.JPG", path => File.WriteAllBytes(path, new byte[] { 1, 2, 3 }));
+
+            PhotoDataDAL dal = new PhotoDataDAL(new Version(12, 4), backup);
+            List<PhotoModel> reported = new List<PhotoModel>();
+            dal.AnalysisProgressEvent += reported.Add;
+            Assert.True(dal.InitNormalDataBase(backup));
+            Assert.True(dal.QueryDataBaseData());
+
+            // The trashed photo is left out; the video is flagged; only files the backup holds have a path.
+            Assert.Equal(2, reported.Count);
+            Assert.Equal(photoFile, reported[0].BackupPath);
+            Assert.False(reported[0].IsVideo);
+            Assert.True(reported[1].IsVideo);
+            Assert.Equal("", reported[1].BackupPath);
+        }
+
+        [Fact]
+        public void DownloadedICloudBackupGivesTheDatabasesItHolds()
+        {
+            string sms = AddFile("HomeDomain", "Library/SMS/sms.db", path => File.WriteAllText(path, "x"));
+            CachesFileTool tool = CachesFileTool.getInstence();
+            tool.InitDownloadConfig(backup);
+
+            Assert.Equal(sms, tool.GetSMSDBPath()[DBTypeEnum.SMS]);
+            // Not downloaded: no entry, so the category reads nothing.
+            Assert.Empty(tool.GetContactDBPath());
+        }
+
+        [Fact]
+        public void VideoAnalysisWithoutTheDownloaderReportsAnError()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            string error = null;
+            VideoDownloadManager.ErrorEventHandler handler = (g, message) => { if (g == guid) error = message; };
+            VideoDownloadManager.instance.errorEvent += handler;
+            try
+            {
+                VideoDownloadManager.instance.FetchURL("https://example.com/watch?v=1", guid);
+            }
+            finally
+            {
+                VideoDownloadManager.instance.errorEvent -= handler;
+            }
+            Assert.Contains(VideoDownloadManager.HelperProgram, error);
+        }
+    }
+}
