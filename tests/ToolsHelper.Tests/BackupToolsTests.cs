@@ -7,6 +7,7 @@ using iOSBackup.Manifest;
 using iOSBackup.Manifest.Model;
 using ToolsHelper.BackupTools;
 using ToolsHelper.Plist;
+using ToolsHelper.SysLog;
 using Xunit;
 
 namespace ToolsHelper.Tests
@@ -129,6 +130,20 @@ namespace ToolsHelper.Tests
                 Assert.Equal(7, ((Dictionary<string, object>)read["uid"])["CF$UID"]);
             }
             Assert.Null(PListReadWrite.readPlist((byte[])null));
+        }
+
+        [Fact]
+        public void LogMessagerWritesToItsLogFile()
+        {
+            string folder = TestData.NewFolder();
+            LogMessager.Init(folder);
+            LogMessager.WriteError("disk is full");
+            LogMessager.Write("plain message");
+
+            string text = File.ReadAllText(LogMessager.LogFilePath);
+            Assert.Equal(folder, Path.GetDirectoryName(LogMessager.LogFilePath));
+            Assert.Contains("[Error] disk is full", text);
+            Assert.Contains("[Info] plain message", text);
         }
     }
 }
