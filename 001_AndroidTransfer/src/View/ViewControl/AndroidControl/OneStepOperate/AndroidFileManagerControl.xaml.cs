@@ -1625,7 +1625,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate
         /// 选择所有
         /// </summary>
         public static readonly DependencyProperty IsSelectedAllProperty =
-            DependencyProperty.Register("IsSelectedAll", typeof(bool?), typeof(AndroidConnectFailControl), new PropertyMetadata(false));
+            DependencyProperty.Register("IsSelectedAll", typeof(bool?), typeof(AndroidFileManagerControl), new PropertyMetadata(false));
 
         /// <summary>
         /// 全选或全不选
