@@ -1,8 +1,6 @@
 using System;
-using System.Runtime.InteropServices;
-using System.Windows;
-using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using AndroidTransfer.Converts.IconConvert;
 using AndroidTransfer.Model.AndroidModel;
 
 namespace AndroidTransfer.Utilities
@@ -14,30 +12,6 @@ namespace AndroidTransfer.Utilities
     public static class FileImageManager
     {
         private const string FolderType = "folder";
-        private const uint FILE_ATTRIBUTE_DIRECTORY = 0x10;
-        private const uint FILE_ATTRIBUTE_NORMAL = 0x80;
-        private const uint SHGFI_ICON = 0x100;
-        private const uint SHGFI_LARGEICON = 0x0;
-        private const uint SHGFI_SMALLICON = 0x1;
-        private const uint SHGFI_USEFILEATTRIBUTES = 0x10;
-
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct SHFILEINFO
-        {
-            public IntPtr hIcon;
-            public int iIcon;
-            public uint dwAttributes;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-            public string szDisplayName;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
-            public string szTypeName;
-        }
-
-        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-        private static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
-
-        [DllImport("user32.dll")]
-        private static extern bool DestroyIcon(IntPtr hIcon);
 
         /// <summary>
         /// The icon key of a file: "folder", or its extension in lower case (".mp3"); a small icon
@@ -53,32 +27,15 @@ namespace AndroidTransfer.Utilities
         public static BitmapSource GetIcon(string fileType, string filePath = "")
         {
             string type = fileType ?? "";
-            uint flags = SHGFI_ICON | SHGFI_USEFILEATTRIBUTES | SHGFI_LARGEICON;
-            if (type.EndsWith("|small"))
+            bool small = type.EndsWith("|small");
+            if (small)
             {
                 type = type.Substring(0, type.Length - "|small".Length);
-                flags = SHGFI_ICON | SHGFI_USEFILEATTRIBUTES | SHGFI_SMALLICON;
             }
-            bool isFolder = type == FolderType;
-            string name = isFolder ? "folder" : "file" + type;
             try
             {
-                SHFILEINFO info = new SHFILEINFO();
-                SHGetFileInfo(name, isFolder ? FILE_ATTRIBUTE_DIRECTORY : FILE_ATTRIBUTE_NORMAL, ref info, (uint)Marshal.SizeOf(info), flags);
-                if (info.hIcon == IntPtr.Zero)
-                {
-                    return null;
-                }
-                try
-                {
-                    BitmapSource icon = Imaging.CreateBitmapSourceFromHIcon(info.hIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                    icon.Freeze();
-                    return icon;
-                }
-                finally
-                {
-                    DestroyIcon(info.hIcon);
-                }
+                // A name with no extension gets the folder icon.
+                return IconExtractor.GetIcon(type == FolderType ? "folder" : "file" + type, small, false) as BitmapSource;
             }
             catch (Exception ex)
             {
