@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using AndroidTransfer.Utilities;
+using ToolsHelper.Tool;
 using ToolsHelper.RegisterInfo;
 using Xunit;
 
@@ -32,6 +35,39 @@ namespace AndroidTransfer.Tests
             {
                 SoftwareInfo.IsRegister = wasRegistered;
                 tools.FreeItems = freeItems;
+            }
+        }
+
+        [Fact]
+        public void UsedFreeItemsAreStoredEncryptedAndExpireTheTrialAtZero()
+        {
+            // After each unregistered transfer the remaining allowance is written back to the
+            // config and read again; an item-limited trial at zero is expired.
+            ProgramValidTools tools = ProgramValidTools.getInstance();
+            string configPath = tools.ConfigIniPath;
+            int freeItems = tools.FreeItems;
+            bool expired = tools.IsExpired;
+            string config = Path.Combine(Path.GetTempPath(), "a2-config-" + Guid.NewGuid().ToString("N") + ".plist");
+            try
+            {
+                CommonTools.WriteConfigValue(config, "IsTimeLimit", "False");
+                tools.ConfigIniPath = config;
+
+                tools.RecordTransFreeCount(3);
+                Assert.Equal(3, tools.FreeItems);
+                Assert.False(tools.IsExpired);
+                Assert.NotEqual("3", CommonTools.GetConfigValue(config, "FreeItems"));
+
+                tools.RecordTransFreeCount(-2);
+                Assert.Equal(0, tools.FreeItems);
+                Assert.True(tools.IsExpired);
+            }
+            finally
+            {
+                tools.ConfigIniPath = configPath;
+                tools.FreeItems = freeItems;
+                tools.IsExpired = expired;
+                File.Delete(config);
             }
         }
     }

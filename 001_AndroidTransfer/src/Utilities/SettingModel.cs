@@ -8,8 +8,9 @@ namespace AndroidTransfer.Utilities
 {
     /// <summary>
     /// The transfer and transcoding options of the settings window (apps, Live Photos, video and
-    /// audio conversion, image size, ringtone length, source dates). They are kept in the export
-    /// settings plist under their own names and read back when the program starts.
+    /// audio conversion, image size, ringtone length, source dates). They are kept in their own
+    /// plist (the export settings window rewrites the export settings plist whole) and read back
+    /// when the program starts.
     /// </summary>
     public class SettingModel
     {
@@ -23,6 +24,11 @@ namespace AndroidTransfer.Utilities
                 _instance.ReadSettings();
             }
             return _instance;
+        }
+
+        private static string SettingPath
+        {
+            get { return System.IO.Path.Combine(global::ToolsHelper.Tool.Tools.GetAPPDATAPath(), "TransferSetting.plist"); }
         }
 
         public bool IsExportAppOnlyToItunes { get; set; } = true;
@@ -44,7 +50,7 @@ namespace AndroidTransfer.Utilities
             Dictionary<string, object> dic = null;
             try
             {
-                dic = CommonTools.ReadExportSettingConfig(CommonTools.GetExportSettingConfig());
+                dic = CommonTools.ReadExportSettingConfig(SettingPath);
             }
             catch (Exception ex)
             {
@@ -64,12 +70,12 @@ namespace AndroidTransfer.Utilities
             }
         }
 
-        /// <summary>Writes the options into the export settings plist, keeping its other keys.</summary>
+        /// <summary>Writes the options into their plist, keeping its other keys.</summary>
         public void SaveSettings()
         {
             try
             {
-                string path = CommonTools.GetExportSettingConfig();
+                string path = SettingPath;
                 Dictionary<string, object> dic = CommonTools.ReadExportSettingConfig(path) ?? new Dictionary<string, object>();
                 foreach (var property in typeof(SettingModel).GetProperties())
                 {
