@@ -331,7 +331,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 && (SourceType == ToAndroidSourceType.iTunes || SourceType == ToAndroidSourceType.iTunesBackup || SelectedSourceDevice != null);
             if (IsBackupListView)
             {
-                NextBtnIsEnabled = hasDevices && SelectedBackup() != null;
+                NextBtnIsEnabled = hasDevices && (SourceType == ToAndroidSourceType.iTunesBackup
+                    ? itunesBackupVM?.BackupCollection.Any(p => p.IsSelected) : icloudDetailVM?.BackupCollection.Any(p => p.IsSelected)) == true;
             }
             else
             {

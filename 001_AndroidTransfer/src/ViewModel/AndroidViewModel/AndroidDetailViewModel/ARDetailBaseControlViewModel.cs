@@ -401,6 +401,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                             createSystemBtnItem.ToolBtnNameKey = "Common_id_19";
                             createSystemBtnItem.ToolBtnName = LanguageResManager.GetResourceValue("Common_id_19");
                             createSystemBtnItem.ToolButtonCommand = new RelayCommand(a => OperateFileSystemCommand(createSystemBtnItem));
+                            createSystemBtnItem.ToolBtnType = ToolButtonType.Create;
+                            _cacheToolBtnList.Add(createSystemBtnItem);
                         }
                         ToolButtonModel renameSystemBtnItem = FindCacheToolButton(ToolButtonType.Rename);
                         if (renameSystemBtnItem == null)
@@ -411,6 +413,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                             renameSystemBtnItem.ToolBtnNameKey = "Common_id_8";
                             renameSystemBtnItem.ToolBtnName = LanguageResManager.GetResourceValue("Common_id_8");
                             renameSystemBtnItem.ToolButtonCommand = new RelayCommand(a => OperateFileSystemCommand(renameSystemBtnItem));
+                            renameSystemBtnItem.ToolBtnType = ToolButtonType.Rename;
+                            _cacheToolBtnList.Add(renameSystemBtnItem);
                         }
                         break;
                     }
