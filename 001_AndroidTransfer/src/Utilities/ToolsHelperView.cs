@@ -1161,6 +1161,7 @@ namespace AndroidTransfer.Utilities
             }
             System.Windows.Application.Current.Dispatcher.Invoke(delegate{
                 AndroidTransfer.ViewModel.WindowViewModel.ResultViewModel viewModel = new AndroidTransfer.ViewModel.WindowViewModel.ResultViewModel();
+                viewModel.InitResultDataInfo();
                 AndroidTransfer.View.WindowView.OwnerLayeredWindow window = new AndroidTransfer.View.WindowView.OwnerLayeredWindow(new AndroidTransfer.View.WindowView.ResultWindow()
                 {
                     DataContext = viewModel

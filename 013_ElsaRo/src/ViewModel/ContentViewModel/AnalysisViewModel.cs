@@ -101,6 +101,8 @@ namespace ElsaRo.ViewModel.ContentViewModel
 
         private void AnalyseItem(AnalysisItem item)
         {
+            item.FilePath = null;
+            item.Count = 0;
             if (string.IsNullOrEmpty(backupPath))
             {
                 return;

@@ -303,6 +303,7 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
                                 DownloadIPSWControl view = new DownloadIPSWControl(false);
                                 DownloadIPSWViewModel viewModel1 =new DownloadIPSWViewModel(iphone, DeviceViewContentControl.DataContext as DeviceModelSelectViewModel);
                                 viewModel1.InitDFUInfo();
+                                IPSWExtractPath = viewModel1.ExtractIPSWPath;
                                 view.DataContext = viewModel1;
                                 // The model-select view is cached under AnalysisModelSelectView so
                                 // Back can restore it from EnterDFUView. Add throws if the key is
