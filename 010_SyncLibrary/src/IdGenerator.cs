@@ -1,4 +1,5 @@
 using IPhoneConnector;
+using System;
 
 namespace SyncLibrary
 {
@@ -7,11 +8,27 @@ namespace SyncLibrary
     /// </summary>
     public class IdGenerator
     {
+        private static readonly Random random = new Random();
         private IPhone _iPod;
 
         public IdGenerator(IPhone iPod)
         {
             _iPod = iPod;
+        }
+
+        /// <summary>A new non-zero 64-bit id (track DBId, playlist id, sync pid) that isTaken does not refuse.</summary>
+        public static long NewId(Func<long, bool> isTaken)
+        {
+            long id;
+            lock (random)
+            {
+                do
+                {
+                    id = (long)(random.NextDouble() * long.MaxValue);
+                }
+                while (id == 0 || isTaken(id));
+            }
+            return id;
         }
     }
 }

@@ -284,8 +284,6 @@ namespace IPhoneConnector
 
         [DllImport(MobileDeviceDll, CallingConvention = CallingConvention.Cdecl)]
         public static extern int AMDeviceNotificationSubscribe(DeviceNotificationCallback callback, uint unused0, uint unused1, IntPtr context, ref IntPtr notification);
-        [DllImport(MobileDeviceDll, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int AMDeviceNotificationUnsubscribe(IntPtr notification);
 
         public static int AMDeviceStartService(IntPtr device, string serviceName, ref IntPtr handle, IntPtr unknown)
         {

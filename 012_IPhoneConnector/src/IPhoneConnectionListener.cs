@@ -93,15 +93,6 @@ namespace IPhoneConnector
             return ret;
         }
 
-        public void StopListen()
-        {
-            if (_notification != IntPtr.Zero)
-            {
-                AppleMobileDeviceAPI.AMDeviceNotificationUnsubscribe(_notification);
-                _notification = IntPtr.Zero;
-            }
-        }
-
         void DeviceNotification(ref AppleMobileDeviceAPI.AMDeviceNotificationCallbackInfo info, IntPtr context)
         {
             IPhone phone = null;

@@ -1,15 +1,14 @@
 // Stands in for calriVioTrans.Service.Entity of the absent calriVioTrans library: decides whether a
 // media file must be converted before it goes to an Android phone, builds the ffmpeg options, and
 // converts with ffmpeg ("ffmpeg.static.exe" beside the program, a host program that is started,
-// not rebuilt), reporting progress from ffmpeg's "Duration:" and "time=" output.
+// not rebuilt) through SyncLibrary's MediaConverter.RunFfmpeg, which reports the progress.
 using SyncLibrary.CommonEnum;
+using SyncLibrary.Converter.ConvertTools;
 using SyncLibrary.Converter.MediaEntity;
 using System;
-using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
+using System.Text;
 using System.Threading;
 
 namespace calriVioTrans.Service.Entity
@@ -67,8 +66,6 @@ namespace calriVioTrans.Service.Entity
         public static string FFmpegPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.static.exe");
 
         private static iTunesConverter instence;
-        private static readonly Regex DurationRegex = new Regex(@"Duration:\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
-        private static readonly Regex TimeRegex = new Regex(@"time=\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
 
         public static iTunesConverter getInstence()
         {
@@ -83,45 +80,11 @@ namespace calriVioTrans.Service.Entity
 
         private void Run(string sourcePath, string targetPath, string parameters)
         {
-            bool success = false;
-            try
-            {
-                ProcessStartInfo info = new ProcessStartInfo(FFmpegPath, string.Format("-y -i \"{0}\" {1} \"{2}\"", sourcePath, parameters, targetPath))
-                {
-                    UseShellExecute = false,
-                    CreateNoWindow = true,
-                    RedirectStandardError = true
-                };
-                using (Process process = Process.Start(info))
-                {
-                    double duration = 0;
-                    string line;
-                    while ((line = process.StandardError.ReadLine()) != null)
-                    {
-                        Match match = DurationRegex.Match(line);
-                        if (match.Success && duration == 0)
-                            duration = Seconds(match);
-                        match = TimeRegex.Match(line);
-                        if (match.Success && duration > 0)
-                            iTunesCvProcessEvent?.Invoke((short)Math.Min(100, Seconds(match) * 100 / duration));
-                    }
-                    process.WaitForExit();
-                    success = process.ExitCode == 0 && File.Exists(targetPath);
-                }
-            }
-            catch (Exception)
-            {
-                success = false;
-            }
+            bool success = MediaConverter.RunFfmpeg(FFmpegPath, sourcePath, targetPath, parameters,
+                percent => iTunesCvProcessEvent?.Invoke((short)percent), new StringBuilder());
             if (success)
                 iTunesCvProcessEvent?.Invoke(100);
             iTunesConvertCompleteEvent?.Invoke(success, targetPath);
-        }
-
-        private static double Seconds(Match match)
-        {
-            return int.Parse(match.Groups[1].Value) * 3600 + int.Parse(match.Groups[2].Value) * 60
-                + double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -12,20 +12,16 @@ namespace Handy.Threading
     {
         private readonly ManualResetEvent _runSignal = new ManualResetEvent(true);
 
-        public bool IsPaused { get; private set; }
-
         public bool IsSkiped { get; private set; }
 
         public void PauseThread()
         {
-            IsPaused = true;
             _runSignal.Reset();
             OnThreadPaused();
         }
 
         public void ResumeThread()
         {
-            IsPaused = false;
             _runSignal.Set();
             OnThreadResumed();
         }

@@ -3,21 +3,17 @@
 // with ffmpeg (a host program), to .mp4, .m4v or a GIF of the quality GifQualityType asks
 // (0 high, 1 medium, 2 low); the source is replaced by the result.
 using SyncLibrary.Converter.ConvertTools;
+using SyncLibrary.Converter.FFMPEGEncoderAsync;
 using SyncLibrary.Converter.MediaEntity;
 using System;
-using System.Globalization;
 using System.IO;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace SyncLibrary.DeviceManager
 {
     public class VideoConverter
     {
         public string FFmpegPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.static.exe");
-
-        private static readonly Regex SizeRegex = new Regex(@"Video:.*?(\d{2,5})x(\d{2,5})");
-        private static readonly Regex DurationRegex = new Regex(@"Duration:\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
 
         /// <summary>True when the file is there and ffmpeg is beside the program to convert it.</summary>
         public bool ConvertMediaFiles(string filePath)
@@ -29,22 +25,7 @@ namespace SyncLibrary.DeviceManager
         public MediaFile CreateConvertInfo(string filePath)
         {
             MediaFile file = new MediaFile(filePath) { MediaType = MediaTypeEnum.Video, FileLength = new FileInfo(filePath).Length };
-            StringBuilder log = new StringBuilder();
-            MediaConverter.RunFfmpeg(FFmpegPath, filePath, "", null, p => { }, log);
-            string info = log.ToString();
-            Match size = SizeRegex.Match(info);
-            if (size.Success)
-            {
-                file.Width = int.Parse(size.Groups[1].Value);
-                file.Height = int.Parse(size.Groups[2].Value);
-            }
-            Match duration = DurationRegex.Match(info);
-            if (duration.Success)
-            {
-                file.Duration = new TimeSpan(0, int.Parse(duration.Groups[1].Value), int.Parse(duration.Groups[2].Value))
-                    + TimeSpan.FromSeconds(double.Parse(duration.Groups[3].Value, CultureInfo.InvariantCulture));
-            }
-            file.RawInfo = info;
+            new ConvertEncoder { FFmpegPath = FFmpegPath }.GetMediaInfo(file);
             return file;
         }
 

@@ -114,31 +114,5 @@ namespace ElsaRo.ViewModel
                 MainWindowManager.getInstence().DeviceViewViewModel.DeviceViewContentControl = null;
             }
         }
-
-        /// <summary>
-        /// Called by the device listener when a device arrives or leaves.
-        /// </summary>
-        public void OnDeviceConnected(object device, DeviceConnectEnum connectType)
-        {
-            CurrConnectEnum = connectType;
-            if (connectType == DeviceConnectEnum.Normal)
-            {
-                idevice = device as IPhone;
-            }
-            else
-            {
-                DeviceSender = device;
-            }
-            DeviceConnectedEvent?.Invoke(device, connectType);
-        }
-
-        public void OnDeviceDisconnected(object device, DeviceConnectEnum connectType)
-        {
-            if (connectType == DeviceConnectEnum.Normal && device == idevice)
-            {
-                idevice = null;
-            }
-            DeviceDisconnectedEvent?.Invoke(device, connectType);
-        }
     }
 }

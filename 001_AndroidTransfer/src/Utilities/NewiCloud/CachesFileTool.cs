@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
+using iOSBackup.Manifest;
 using SqliteDAO.Interface;
 using ToolsHelper.SysLog;
 
@@ -91,11 +89,7 @@ namespace AndroidTransfer.Utilities.NewiCloud
             {
                 return null;
             }
-            string key;
-            using (SHA1 sha1 = SHA1.Create())
-            {
-                key = BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(domain + "-" + relativePath))).Replace("-", "").ToLower();
-            }
+            string key = ManifestDB.BuildFileKey(domain, relativePath);
             foreach (string path in new[] { Path.Combine(downloadFolder, key.Substring(0, 2), key), Path.Combine(downloadFolder, key) })
             {
                 if (File.Exists(path))

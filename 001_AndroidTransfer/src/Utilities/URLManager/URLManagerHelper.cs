@@ -9,7 +9,7 @@ namespace AndroidTransfer.Utilities.URLManager
     public class URLManagerHelper
     {
         /// <summary>The Android USB driver package (a 7z archive) that InstallDriverTool downloads.</summary>
-        public static string url_AndroidDriver = "https://dl.vendor.example/anytrans/android/driver.7z";
+        public static string url_AndroidDriver = "https://dl.vendor.example/android/driver.7z";
 
         private static URLManagerHelper _instance;
 

@@ -22,9 +22,6 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         public ConfirmViewModel(string message, ButtonType buttonType, ImageType imageType, bool isStop)
         {
             Message = message;
-            ButtonKind = buttonType;
-            ImageKind = imageType;
-            IsStop = isStop;
             switch (buttonType)
             {
                 case ButtonType.Ok:
@@ -44,13 +41,6 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         }
 
         public string Message { get; private set; }
-
-        public ButtonType ButtonKind { get; private set; }
-
-        public ImageType ImageKind { get; private set; }
-
-        /// <summary>The question stops an operation (the caller's isStop).</summary>
-        public bool IsStop { get; private set; }
 
         public string YesBtnText { get; private set; }
 

@@ -147,7 +147,7 @@ namespace SyncLibrary.Converter.ConvertTools
         /// Runs ffmpeg on one file, telling the percent done from its "Duration:" and "time=" output;
         /// true when the target was written. Without a target ffmpeg only describes the file into log.
         /// </summary>
-        internal static bool RunFfmpeg(string ffmpegPath, string source, string target, string parameters, Action<double> progress, StringBuilder log)
+        public static bool RunFfmpeg(string ffmpegPath, string source, string target, string parameters, Action<double> progress, StringBuilder log)
         {
             try
             {

@@ -155,14 +155,7 @@ namespace SyncLibrary.Transfer.MediaOperate
         {
             operation = playlists =>
             {
-                long id;
-                Random random = new Random();
-                do
-                {
-                    id = (long)(random.NextDouble() * long.MaxValue);
-                }
-                while (playlists.GetPlaylistById(id) != null);
-                playlists.Add(id, name);
+                playlists.Add(IdGenerator.NewId(id => playlists.GetPlaylistById(id) != null), name);
                 OnStep(1, 1);
             };
         }

@@ -27,7 +27,6 @@ namespace SyncLibrary.Transfer.MediaTrans
         private readonly CommonEnum.Nodes nodes;
         private readonly Dictionary<string, List<NewTrack>> playlists;
         private readonly long playlistId;
-        private readonly Random random = new Random();
         private AthServiceEntity athEntity;
         private bool syncSucceeded;
 
@@ -59,7 +58,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                 List<object> items = new List<object>();
                 foreach (NewTrack track in (entry.Value ?? new List<NewTrack>()).Where(t => t != null && File.Exists(t.FilePath)))
                 {
-                    long pid = NewPid();
+                    long pid = IdGenerator.NewId(id => false);
                     CheckImportFileType(track.DBMediaType.ToString());
                     CalculateFileSize(track.FilePath);
                     TotalItem++;
@@ -72,7 +71,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                 }
                 if (!string.IsNullOrEmpty(entry.Key))
                 {
-                    SyncOperations.Add(new Dictionary<string, object> { { "operation", "insert_playlist" }, { "pid", NewPid() },
+                    SyncOperations.Add(new Dictionary<string, object> { { "operation", "insert_playlist" }, { "pid", IdGenerator.NewId(id => false) },
                         { "playlist", new Dictionary<string, object> { { "name", entry.Key } } }, { "playlist_items", items } });
                 }
                 else if (playlistId > 0)
@@ -109,17 +108,6 @@ namespace SyncLibrary.Transfer.MediaTrans
                 { "avformat_info", new Dictionary<string, object> { { "bit_rate", (long)track.Bitrate }, { "sample_rate", (long)track.SampleRate } } },
                 { "item_stats", new Dictionary<string, object> { { "play_count_user", (long)track.PlayCount }, { "user_rating", (long)track.Rating }, { "date_added", DateTime.Now } } },
             };
-        }
-
-        private long NewPid()
-        {
-            long pid;
-            do
-            {
-                pid = (long)(random.NextDouble() * long.MaxValue);
-            }
-            while (pid == 0);
-            return pid;
         }
 
         /// <summary>

@@ -86,15 +86,15 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 _image = value;
                 _isHasContactImage = value != null && value.Length > 0;
-                ContactHead = _isHasContactImage ? CreateImage(value) : null;
+                ContactHead = _isHasContactImage ? ImageHelper.GetBitmapSource(value) : null;
             }
         }
 
         /// <summary>Where the picture was saved on the PC, for the copy to Android.</summary>
         public string HeadIMGLocalPath { get; set; }
 
-        private BitmapImage _contactHead;
-        public BitmapImage ContactHead
+        private BitmapSource _contactHead;
+        public BitmapSource ContactHead
         {
             get { return _contactHead; }
             set { _contactHead = value; this.OnPropertyChanged("ContactHead"); }
@@ -186,24 +186,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         private static HttpLableValues Label(string label, string value)
         {
             return new HttpLableValues { lable = label, labletype = label, value = value, isdelete = false, dataid = 0 };
-        }
-
-        private static BitmapImage CreateImage(byte[] data)
-        {
-            try
-            {
-                BitmapImage image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = new MemoryStream(data);
-                image.EndInit();
-                image.Freeze();
-                return image;
-            }
-            catch
-            {
-                return null;
-            }
         }
     }
 }

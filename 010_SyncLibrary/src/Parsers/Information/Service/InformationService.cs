@@ -113,6 +113,32 @@ namespace SyncLibrary.Parsers.Information.Service
             return remap;
         }
 
+        /// <summary>
+        /// Puts the records of each item into one change set and sends it; returns PushChanges' ids.
+        /// An insert passes inserted: isSkip then stops it before the next item, and the items put in are added to inserted.
+        /// </summary>
+        protected Dictionary<string, string> PushRecords<T>(IEnumerable<T> items, Action<Dictionary<string, object>, T> addRecords, List<T> inserted = null)
+        {
+            Dictionary<string, object> changes = new Dictionary<string, object>();
+            if (inserted != null)
+            {
+                isSkip = false;
+            }
+            foreach (T item in items)
+            {
+                if (inserted != null)
+                {
+                    if (isSkip)
+                    {
+                        break;
+                    }
+                    inserted.Add(item);
+                }
+                addRecords(changes, item);
+            }
+            return PushChanges(changes);
+        }
+
         /// <summary>The device's id for a record sent under id, or id itself when it kept it.</summary>
         protected static string Remapped(Dictionary<string, string> remap, string id)
         {

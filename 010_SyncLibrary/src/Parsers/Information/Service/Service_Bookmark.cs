@@ -65,20 +65,12 @@ namespace SyncLibrary.Parsers.Information.Service
         /// <summary>Folders and bookmarks in one session; a parent key that is a new folder's is sent as its new id.</summary>
         public bool InsertBookmarks(List<Bookmark> bookmarks)
         {
-            Dictionary<string, object> changes = new Dictionary<string, object>();
             List<Bookmark> inserted = new List<Bookmark>();
-            isSkip = false;
-            foreach (Bookmark bookmark in bookmarks)
+            Dictionary<string, string> remap = PushRecords(bookmarks, (changes, bookmark) =>
             {
-                if (isSkip)
-                {
-                    break;
-                }
                 AddRecord(changes, bookmark);
-                inserted.Add(bookmark);
                 AddBoomarkCompleteEvent?.Invoke(bookmark.Name);
-            }
-            Dictionary<string, string> remap = PushChanges(changes);
+            }, inserted);
             foreach (Bookmark bookmark in inserted)
             {
                 bookmark.Key = Remapped(remap, bookmark.Key);
@@ -89,12 +81,7 @@ namespace SyncLibrary.Parsers.Information.Service
 
         public bool ModifyBookmarks(List<Bookmark> bookmarks)
         {
-            Dictionary<string, object> changes = new Dictionary<string, object>();
-            foreach (Bookmark bookmark in bookmarks)
-            {
-                AddRecord(changes, bookmark);
-            }
-            return PushChanges(changes) != null;
+            return PushRecords(bookmarks, AddRecord) != null;
         }
 
         public bool DeleteBookmarks(List<Bookmark> bookmarks)

@@ -81,21 +81,13 @@ namespace SyncLibrary.Parsers.Information.Service
 
         public bool InsertCalendars(List<CalendarEvent> events)
         {
-            Dictionary<string, object> changes = new Dictionary<string, object>();
             List<CalendarEvent> inserted = new List<CalendarEvent>();
-            isSkip = false;
-            foreach (CalendarEvent calendarEvent in events)
+            Dictionary<string, string> remap = PushRecords(events, (changes, calendarEvent) =>
             {
-                if (isSkip)
-                {
-                    break;
-                }
                 calendarEvent.Key = null;
                 AddRecord(changes, calendarEvent);
-                inserted.Add(calendarEvent);
                 AddCalendarEvent?.Invoke(calendarEvent.Summary);
-            }
-            Dictionary<string, string> remap = PushChanges(changes);
+            }, inserted);
             foreach (CalendarEvent calendarEvent in inserted)
             {
                 calendarEvent.Key = Remapped(remap, calendarEvent.Key);
@@ -106,12 +98,7 @@ namespace SyncLibrary.Parsers.Information.Service
         /// <summary>Sends the changed events; allEvents is the caller's full list, already holding the changes.</summary>
         public bool ModifyCalendars(List<CalendarEvent> events, List<CalendarEvent> allEvents)
         {
-            Dictionary<string, object> changes = new Dictionary<string, object>();
-            foreach (CalendarEvent calendarEvent in events)
-            {
-                AddRecord(changes, calendarEvent);
-            }
-            return PushChanges(changes) != null;
+            return PushRecords(events, AddRecord) != null;
         }
 
         public bool DeleteCalendars(List<CalendarEvent> events)

@@ -154,24 +154,16 @@ namespace SyncLibrary.Parsers.Information.Service
         public List<ContactEntity> InsertContacts(List<ContactEntity> contacts)
         {
             List<ContactEntity> inserted = new List<ContactEntity>();
-            Dictionary<string, object> changes = new Dictionary<string, object>();
-            isSkip = false;
-            foreach (ContactEntity contact in contacts)
+            Dictionary<string, string> remap = PushRecords(contacts, (changes, contact) =>
             {
-                if (isSkip)
-                {
-                    break;
-                }
                 contact.Key = null;
                 foreach (ContactValueEntity value in Values(contact))
                 {
                     value.Key = null;
                 }
                 AddRecords(changes, contact);
-                inserted.Add(contact);
                 AddContactEvent?.Invoke(string.Format("{0} {1}", contact.FirstName, contact.LastName).Trim());
-            }
-            Dictionary<string, string> remap = PushChanges(changes);
+            }, inserted);
             if (remap == null)
             {
                 return new List<ContactEntity>();
@@ -190,12 +182,7 @@ namespace SyncLibrary.Parsers.Information.Service
 
         public bool ModifyContacts(List<ContactEntity> contacts)
         {
-            Dictionary<string, object> changes = new Dictionary<string, object>();
-            foreach (ContactEntity contact in contacts)
-            {
-                AddRecords(changes, contact);
-            }
-            return PushChanges(changes) != null;
+            return PushRecords(contacts, AddRecords) != null;
         }
 
         public bool DeleteContacts(List<ContactEntity> contacts)

@@ -57,21 +57,13 @@ namespace SyncLibrary.Parsers.Information.Service
 
         public bool InsertNotes(List<Note> notes)
         {
-            Dictionary<string, object> changes = new Dictionary<string, object>();
             List<Note> inserted = new List<Note>();
-            isSkip = false;
-            foreach (Note note in notes)
+            Dictionary<string, string> remap = PushRecords(notes, (changes, note) =>
             {
-                if (isSkip)
-                {
-                    break;
-                }
                 note.NoteKey = null;
                 AddRecord(changes, note);
-                inserted.Add(note);
                 AddNoteCompleteEvent?.Invoke(note.Subject);
-            }
-            Dictionary<string, string> remap = PushChanges(changes);
+            }, inserted);
             foreach (Note note in inserted)
             {
                 note.NoteKey = Remapped(remap, note.NoteKey);
@@ -81,12 +73,7 @@ namespace SyncLibrary.Parsers.Information.Service
 
         public bool ModifyNotes(List<Note> notes)
         {
-            Dictionary<string, object> changes = new Dictionary<string, object>();
-            foreach (Note note in notes)
-            {
-                AddRecord(changes, note);
-            }
-            return PushChanges(changes) != null;
+            return PushRecords(notes, AddRecord) != null;
         }
 
         public bool DeleteNotes(List<Note> notes)
