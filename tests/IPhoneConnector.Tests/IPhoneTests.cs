@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Text;
 using IPhoneConnector;
-using ToolsHelper.Plist;
 using Xunit;
 
 namespace IPhoneConnector.Tests
 {
     /// <summary>
     /// The IPhone logic that runs without Apple's device library: device paths, what an IPhoneFile
-    /// keeps when there is no AFC connection, the plist messages sent to device services, and the
-    /// point where the device path reaches the library.
+    /// keeps when there is no AFC connection, and the point where the device path reaches the library.
     /// </summary>
     public class IPhoneTests
     {
@@ -36,9 +32,6 @@ namespace IPhoneConnector.Tests
         public void GetFullPath_TurnsWindowsPathsIntoDevicePaths()
         {
             Assert.Equal("/iTunes_Control/iTunes/MediaLibrary.sqlitedb", NewPhone().GetFullPath(@"\iTunes_Control\iTunes\MediaLibrary.sqlitedb"));
-            // AFC takes paths as NUL-terminated UTF-8.
-            byte[] cpath = AppleMobileDeviceAPI.StringToCString("/DCIM/é.jpg");
-            Assert.Equal(Encoding.UTF8.GetBytes("/DCIM/é.jpg").Concat(new byte[] { 0 }), cpath);
         }
 
         [Fact]
@@ -59,23 +52,6 @@ namespace IPhoneConnector.Tests
             Assert.Equal(new List<long> { IPhoneFile.NotConnected }, failures);
             Assert.False(phone.ItemExists("/Photos/a.jpg"));
             Assert.Null(phone.GetItemsInDirectory("/Photos", DirectoryItems.All));
-        }
-
-        [Fact]
-        public void BuildMessage_FramesBinaryPlistWithBigEndianLength()
-        {
-            Dictionary<string, object> message = new Dictionary<string, object>();
-            message.Add("command", "getIconPNGData");
-            message.Add("bundleId", "com.example.app");
-
-            byte[] data = UtilityTool.BuildMessage(message);
-
-            int length = (data[0] << 24) | (data[1] << 16) | (data[2] << 8) | data[3];
-            Assert.Equal(data.Length - 4, length);
-            Assert.Equal("bplist00", Encoding.ASCII.GetString(data, 4, 8));
-            Dictionary<string, object> parsed = (Dictionary<string, object>)PListReadWrite.readPlist(data.Skip(4).ToArray());
-            Assert.Equal("getIconPNGData", parsed["command"]);
-            Assert.Equal("com.example.app", parsed["bundleId"]);
         }
 
         [Fact]

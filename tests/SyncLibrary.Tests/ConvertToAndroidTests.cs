@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-namespace Stubs.Tests
+namespace SyncLibrary.Tests
 {
     public class ConvertToAndroidTests
     {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-namespace Stubs.Tests
+namespace SyncLibrary.Tests
 {
     public class FirefoxBookmarkTests
     {

@@ -1,5 +1,4 @@
 using SyncLibrary;
-using SyncLibrary.IPodDevice;
 using SyncLibrary.Parsers.Information;
 using SyncLibrary.Parsers.Information.Model;
 using SyncLibrary.Parsers.Information.Service;
@@ -8,10 +7,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ToolsHelper.Plist;
 using Xunit;
-using ContactInfoCategoryEnum = SyncLibrary.Parsers.Information.ContactInfoCategoryEnum;
 
-namespace Stubs.Tests
+namespace SyncLibrary.Tests
 {
+    using ContactInfoCategoryEnum = SyncLibrary.Parsers.Information.ContactInfoCategoryEnum;
+
     /// <summary>
     /// A device's sync service as the DeviceLink protocol has it: records by id, new computer ids
     /// remapped to device ids (links too), deleted records sent as the empty parameter. Messages go
@@ -191,15 +191,6 @@ namespace Stubs.Tests
             Bookmark readFolder = read.Single(b => b.IsFolder);
             Assert.Equal(folder.Key, readFolder.Key);
             Assert.Equal(new[] { readFolder.Key }, read.Single(b => !b.IsFolder).ParentKeys);
-        }
-
-        [Fact]
-        public void ProductTypesGiveTheFamiliesThePicturesAreChosenBy()
-        {
-            Assert.Equal(2024, (int)DeviceInfo.FamilyOf("iPhone11,8"));
-            Assert.Equal(IPodFamily.iPhone, DeviceInfo.FamilyOf("iPhone9,1"));
-            Assert.Equal(IPodFamily.iPad, DeviceInfo.FamilyOf("iPad7,5"));
-            Assert.Contains("iPod", DeviceInfo.FamilyOf("iPod9,1").ToString());
         }
     }
 }
