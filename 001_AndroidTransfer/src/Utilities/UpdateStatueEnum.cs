@@ -7,7 +7,6 @@ namespace AndroidTransfer.Utilities
         NetworkNotAllowAccess,
         NoNetwork,
         ServerRespondError,
-        Succeeded,
         Success
     }
 }

@@ -410,7 +410,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 result = UpdateStatueEnum.Failed;
             }
 
-            // Overrides the status GetUpdateInfo set. Succeeded therefore guarantees a non-null
+            // Overrides the status GetUpdateInfo set. Success therefore guarantees a non-null
             // result with a non-null AppVersion; an exception, a null result or a missing version
             // all become Failed.
             if (updateResult == null)
@@ -632,7 +632,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         {
             bool isNeedUpdate = false;
             this.UpdateData = QueryServerUpdateInfo();
-            if (result == UpdateStatueEnum.Succeeded)
+            if (result == UpdateStatueEnum.Success)
             {
                 if (UpdateData != null)
                 {
