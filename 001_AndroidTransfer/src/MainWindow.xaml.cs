@@ -277,12 +277,14 @@ namespace AndroidTransfer
         }
         /// <summary>
         /// Runs once, about a second after load. CheckConnectIsFailed adds the menu placement
-        /// callbacks, so running it again would attach them twice.
+        /// callbacks, so running it again would attach them twice. CheckUpdateResult reports the
+        /// last install before the update check starts.
         /// </summary>
         private void OnAnimationTick(object sender, EventArgs e)
         {
             ((DispatcherTimer)sender).Stop();
             ShareHelper.GetInstence().GetShareViewData();
+            CheckUpdateResult();
             CheckConnectIsFailed();
         }
         /// <summary>
