@@ -4,7 +4,8 @@
 // reached at the URL of the "UMSServiceUrl" app setting; with no URL set every call fails with
 // LastErrors saying so. Requests are JSON over HTTP with the token as a Bearer header; a failed
 // request leaves the HTTP status name in LastErrorCode (e.g. "PaymentRequired") and the service's
-// message in LastErrors. The licence calls (AutoRegister, ReplaceLicence) always refuse.
+// message in LastErrors. The licence calls (AutoRegister, ReplaceLicence) always refuse. The
+// remembered password is kept encrypted with ToolsHelper's AESManage, which the caller decrypts.
 using CloudManagerment.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,6 +17,7 @@ using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using ToolsHelper.AESManager;
 
 namespace CloudManagerment
 {
@@ -94,7 +96,7 @@ namespace CloudManagerment
                 return false;
             }
             SetLoginInfo(data.ToObject<LoginInfo>());
-            UserRealInfo.Password = password;
+            UserRealInfo.Password = AESManage.AESEncrypt(password, true);
             UMSConfigMamager.GetInstance().RecordUserInfo(UserRealInfo, isRememberMe);
             return true;
         }

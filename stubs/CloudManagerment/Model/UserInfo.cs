@@ -26,7 +26,7 @@ namespace CloudManagerment.Model
         public LoginInfo LoginInfo { get; set; }
         /// <summary>The avatar image bytes, fetched from LoginInfo.avatar.</summary>
         public byte[] image { get; set; }
-        /// <summary>The remembered password, as the caller stored it (encrypted).</summary>
+        /// <summary>The remembered password, encrypted (AESManage.AESEncrypt, machine scope).</summary>
         public string Password { get; set; }
     }
 
