@@ -221,8 +221,8 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         }
 
         /// <summary>
-        /// Device constructors leave menuItem as None and take the title from the target device's
-        /// name.
+        /// This device constructor leaves menuItem as None; both device constructors take the title
+        /// from the target device's name.
         /// </summary>
         public AndroidImportViewModel(string[] ImportFiles, ARDeviceInfo targetAndroidDevice)
         {
@@ -237,10 +237,10 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         public AndroidImportViewModel(List<ImportAndroidTempData> allImportData, ARDeviceInfo targetAndroidDevice)
         {
             // Each entry is one category. Its ImportDatas count is added to TotalCount during
-            // analysis.
+            // analysis, and TransferAllData imports them all.
             _prepareTracks = allImportData;
             currentDevice = targetAndroidDevice;
-            this.menuItem = MenuItemCategory.None;
+            this.menuItem = MenuItemCategory.AllMedia;
             string attStr = string.Format(LanguageResManager.GetResourceValue("ToTransfer_Title_TODevice"), targetAndroidDevice.DeviceName);
             TransferingTitle = string.Format(LanguageResManager.GetResourceValue("ToPCiTunes_Transfer_Title"), attStr);
             InitImportVal();
