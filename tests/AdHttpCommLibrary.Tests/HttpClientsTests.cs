@@ -10,6 +10,7 @@ using AdHttpCommLibrary.Communicate.Photo;
 using AdHttpCommLibrary.Model;
 using AdHttpCommLibrary.MonitorDevice;
 using CommonModelLibrary.Model;
+using CommonModelLibrary.WindowModel;
 using Xunit;
 
 namespace AdHttpCommLibrary.Tests
@@ -175,6 +176,19 @@ namespace AdHttpCommLibrary.Tests
             Assert.Equal(new[] { "0001" }, errors);
             Assert.False(File.Exists(Path.Combine(pcFolder, "gone.jpg")));
             Assert.Equal("0002", new HttpPhoto(null).Export(pcFolder, new List<HttpPhotoModel> { gone }));
+        }
+
+        [Fact]
+        public void Import_FailedItemIsReportedWithItsCategory()
+        {
+            // The retry list files each failed item under the category it is reported with.
+            HttpPhoto photo = new HttpPhoto(phone.Address);
+            List<string> failed = new List<string>();
+            photo.ImportFailedEvent += (type, data) => failed.Add(type + ":" + data);
+            string missing = Path.Combine(pcFolder, "gone.jpg");
+
+            Assert.Equal("0001", photo.ImportDocument(new List<string> { missing }, "Camera", true));
+            Assert.Equal(new[] { (int)CategoryDataType.Photo + ":" + missing }, failed);
         }
 
         [Fact]

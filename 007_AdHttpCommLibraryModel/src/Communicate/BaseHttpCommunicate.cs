@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using System.Diagnostics;
+using CommonModelLibrary.WindowModel;
 
 namespace AdHttpCommLibrary.Communicate
 {
@@ -56,6 +57,20 @@ namespace AdHttpCommLibrary.Communicate
         protected int timeout = 10 * 60 * 1000;
         /// <summary>上次失败请求的 HTTP 状态码; 无应答为 0</summary>
         protected int lastStatusCode;
+        /// <summary>导入失败时随数据报告的分类 (CategoryDataType), 重试按它归类</summary>
+        private static readonly Dictionary<string, CategoryDataType> importTypes = new Dictionary<string, CategoryDataType>
+        {
+            { AdHttpRequestURLManager.Audio, CategoryDataType.Music },
+            { AdHttpRequestURLManager.Calendar, CategoryDataType.Calendar },
+            { AdHttpRequestURLManager.CallLog, CategoryDataType.CallHistory },
+            { AdHttpRequestURLManager.Contact, CategoryDataType.Contact },
+            { AdHttpRequestURLManager.Document, CategoryDataType.Documents },
+            { AdHttpRequestURLManager.Book, CategoryDataType.iBooks },
+            { AdHttpRequestURLManager.Photo, CategoryDataType.Photo },
+            { AdHttpRequestURLManager.Ringtone, CategoryDataType.Ringtones },
+            { AdHttpRequestURLManager.Sms, CategoryDataType.SMS },
+            { AdHttpRequestURLManager.Video, CategoryDataType.VideoPhoto },
+        };
 
         public BaseHttpCommunicate(string ipAddressPort, string category)
         {
@@ -297,6 +312,8 @@ namespace AdHttpCommLibrary.Communicate
             string result = Success;
             int count = 0;
             int index = 0;
+            CategoryDataType importType;
+            importTypes.TryGetValue(category, out importType);
             foreach (object data in importData)
             {
                 if (!WaitRun())
@@ -320,7 +337,7 @@ namespace AdHttpCommLibrary.Communicate
                 {
                     result = itemResult;
                     SingleTransferItemErrorEvent?.Invoke(name, itemResult);
-                    ImportFailedEvent?.Invoke(0, data);
+                    ImportFailedEvent?.Invoke((int)importType, data);
                     SingleTransferSuccessEvent?.Invoke(false, 0, importData.Count);
                 }
                 TransferProgressEvent?.Invoke(index * 100.0 / importData.Count);
