@@ -6,7 +6,9 @@ using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.Apk;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Communicate.Document;
+using AdHttpCommLibrary.Communicate.Permission;
 using AdHttpCommLibrary.Communicate.Photo;
+using AdHttpCommLibrary.Communicate.SMS;
 using AdHttpCommLibrary.Model;
 using AdHttpCommLibrary.MonitorDevice;
 using CommonModelLibrary.Model;
@@ -67,6 +69,25 @@ namespace AdHttpCommLibrary.Tests
             Assert.Equal("Bob", Assert.Single(listed).displayname.value);
             Assert.Equal("friend", listed[0].note.value);
             Assert.Equal(new[] { "1" }, deletedIds);
+        }
+
+        [Fact]
+        public void Messages_ImportAfterAskingToBeTheDefaultSmsApp()
+        {
+            // A transfer asks the phone to make its app the default SMS app, then sends each
+            // thread after its attachments.
+            Assert.Equal("0000", new HttpGrantedPermission(phone.Address).CheckIsSetSMSImport(true));
+            HttpSMS sms = new HttpSMS(phone.Address);
+            HttpPartModel picture = new HttpPartModel { name = "a.jpg", _data = new byte[] { 1, 2, 3 } };
+            string id;
+            Assert.Equal("0000", sms.UploadSMSAtta(picture, out id));
+            picture.name = id;
+            HttpSMSModel hello = new HttpSMSModel { address = "123", body = "hello", partList = new List<HttpPartModel> { picture } };
+            Assert.Equal("0000", sms.Import(new List<HttpThreadsEntity> { new HttpThreadsEntity { threadsname = "Ann", smsList = new List<HttpSMSModel> { hello } } }));
+
+            HttpSMSModel listed = Assert.Single(Assert.Single(sms.Query<List<HttpThreadsEntity>>()).smsList);
+            Assert.Equal("hello", listed.body);
+            Assert.Equal(new byte[] { 1, 2, 3 }, sms.GetMsgAttachment(listed.partList[0].name));
         }
 
         [Fact]

@@ -29,15 +29,29 @@ namespace AndroidDevice.Handlers
 
             string category = AdHttpRequestURLManager.Permission;
             server.Handle(category, AdHttpRequestURLManager.Check, r => r.Reply(Load(r).granted ? BaseHttpCommunicate.Success : "0003"));
-            server.Handle(category, AdHttpRequestURLManager.SmsImport, r => r.Reply(Load(r).smsApp ? BaseHttpCommunicate.Success : "0004"));
+            // Asked before an import (name "True"), a phone shows its user the request to make the
+            // app the default SMS app; the stand-in's user accepts.
+            server.Handle(category, AdHttpRequestURLManager.SmsImport, r =>
+            {
+                if (r.Args.name == bool.TrueString)
+                {
+                    SetSmsApp(r);
+                }
+                r.Reply(Load(r).smsApp ? BaseHttpCommunicate.Success : "0004");
+            });
             server.Handle(category, AdHttpRequestURLManager.SetSmsApp, r =>
             {
-                PermissionState state = Load(r);
-                state.smsApp = true;
-                File.WriteAllText(Path.Combine(r.Storage.Root, "state.json"), JsonConvert.SerializeObject(state));
+                SetSmsApp(r);
                 r.Reply(BaseHttpCommunicate.Success);
             });
             server.Handle(category, AdHttpRequestURLManager.Setting, r => r.Reply(BaseHttpCommunicate.Success));
+        }
+
+        private static void SetSmsApp(PhoneRequest r)
+        {
+            PermissionState state = Load(r);
+            state.smsApp = true;
+            File.WriteAllText(Path.Combine(r.Storage.Root, "state.json"), JsonConvert.SerializeObject(state));
         }
 
         private static PermissionState Load(PhoneRequest r)
