@@ -690,7 +690,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             }
 
             TransferAllManagerViewModel alManagerVM =
-                new TransferAllManagerViewModel(collList, ViewControlViewModel.ContentToPCVM.AllExportTypeEnum.PC);
+                new TransferAllManagerViewModel(collList, ViewControlViewModel.ContentToPCVM.AllExportTypeEnum.ExportToPC);
 
             // Only ContinueTransfer and NoCategories lead to an action. Other results show
             // nothing.

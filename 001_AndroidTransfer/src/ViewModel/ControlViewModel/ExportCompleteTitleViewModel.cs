@@ -499,7 +499,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         {
             switch (exportEnum)
             {
-                case AllExportTypeEnum.PC:
+                case AllExportTypeEnum.ExportToPC:
                 case AllExportTypeEnum.iTunes:
                     SetIsOpenFolderVisibility(success > 0);
                     break;

@@ -57,7 +57,7 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
                 {
                     exportIndex = 2;
                 }
-                else if (exportType.AllExportEnum == AllExportTypeEnum.PC)
+                else if (exportType.AllExportEnum == AllExportTypeEnum.ExportToPC)
                 {
                     exportIndex = 1;
                 }

@@ -312,7 +312,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
             string key = "";
             switch (transferType)
             {
-                case AllExportTypeEnum.PC:
+                case AllExportTypeEnum.ExportToPC:
                     this.ThirdStepTitle = LanguageResManager.GetResourceValue("DM_Connect_Title_3");
                     key = "DM_Connect_Title_3";
                     break;
@@ -742,7 +742,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
                     }
                 });
             }
-            else if (this.transferType == AllExportTypeEnum.PC )
+            else if (this.transferType == AllExportTypeEnum.ExportToPC )
             {
                 this.LeftBackBtnVisibility = Visibility.Collapsed;
                 this.RightNextBtnVisibility = Visibility.Collapsed;

@@ -11,8 +11,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
         IOSToDevice,
         iTunes,
         iTunesToDevice,
-        PC,
-        ToPC,
         Unknown
     }
 }

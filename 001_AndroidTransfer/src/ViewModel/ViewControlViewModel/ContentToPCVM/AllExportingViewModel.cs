@@ -229,7 +229,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
                 _totalCount = 0;
 
                 string typeName = "";
-                if (_allExportEnum == AllExportTypeEnum.ToPC)
+                if (_allExportEnum == AllExportTypeEnum.ExportToPC)
                 {
                     typeName = LanguageResManager.GetResourceValue("ToTransfer_Title_TOPC");
                     TransferingTitle = string.Format(LanguageResManager.GetResourceValue("ToPCiTunes_Transfer_Title"), typeName);
@@ -239,7 +239,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
                     typeName = LanguageResManager.GetResourceValue("ToTransfer_Title_TOiTunes");
                     TransferingTitle = string.Format(LanguageResManager.GetResourceValue("ToPCiTunes_Transfer_Title"), typeName);
                 }
-                if (_allExportEnum == AllExportTypeEnum.ToPC || _allExportEnum == AllExportTypeEnum.iTunes)
+                if (_allExportEnum == AllExportTypeEnum.ExportToPC || _allExportEnum == AllExportTypeEnum.iTunes)
                 {
                     WarnTips = LanguageResManager.GetResourceValue("TransferDevice_Message_Caution");
                 }
@@ -420,7 +420,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
 
                 item.TransferCountEvent += new DetailManagerBase.TransferCountHandler(OnTransferCountEvent);
 
-                if (_allExportEnum == AllExportTypeEnum.ToPC)
+                if (_allExportEnum == AllExportTypeEnum.ExportToPC)
                 {
                     //传输到电脑
                     item.ExportToPC(true);

@@ -205,8 +205,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
         public void LoadExportSelMenuView(bool isSwitch)
         {
             SelectMenuCategoryControl selectMenuVM = new SelectMenuCategoryControl();
-            // Any export type other than ToPC uses the iTunes command.
-            CommandType cmd = AllExportType == AllExportTypeEnum.ToPC ? CommandType.ToTransfer : CommandType.ToiTunes;
+            // Any export type other than ExportToPC uses the iTunes command.
+            CommandType cmd = AllExportType == AllExportTypeEnum.ExportToPC ? CommandType.ToTransfer : CommandType.ToiTunes;
             _selectMenuVM = new SelectMenuViewModel(this, cmd);
             selectMenuVM.DataContext = _selectMenuVM;
             if (AllToPCiTunesView != null)

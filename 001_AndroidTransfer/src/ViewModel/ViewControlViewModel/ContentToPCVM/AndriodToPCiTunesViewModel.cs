@@ -249,9 +249,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
         {
             SelectMenuCategoryControl selectMenuView = new SelectMenuCategoryControl();
 
-            // Any export type other than PC is treated as iTunes.
+            // Any export type other than ExportToPC is treated as iTunes.
             CommandType cmdType = CommandType.Android2iTunes;
-            if (AllExportType == AllExportTypeEnum.PC)
+            if (AllExportType == AllExportTypeEnum.ExportToPC)
             {
                 cmdType = CommandType.Android2Computer;
             }
