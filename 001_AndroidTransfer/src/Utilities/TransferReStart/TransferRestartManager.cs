@@ -138,7 +138,7 @@ namespace AndroidTransfer.Utilities.TransferReStart
                     itemType = MenuItemCategory.Message;
                     break;
                 case (int)CategoryDataType.VideoPhoto:
-                    itemType = MenuItemCategory.PhotoVideo;
+                    itemType = MenuItemCategory.Movies;
                     break;
                 default:
                     break;
