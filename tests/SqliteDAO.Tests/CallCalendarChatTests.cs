@@ -14,7 +14,7 @@ namespace SqliteDAO.Tests
         const string CalendarKey = "2041457d5fe04d39d0ab481178355df6781e6858";
         const string CallSchema =
             "CREATE TABLE Z_PRIMARYKEY(Z_ENT INTEGER PRIMARY KEY, Z_NAME TEXT, Z_SUPER INTEGER, Z_MAX INTEGER);INSERT INTO Z_PRIMARYKEY VALUES(2,'CallRecord',0,0);" +
-            "CREATE TABLE ZCALLRECORD(Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZADDRESS BLOB, ZANSWERED INTEGER, ZCALLTYPE INTEGER, ZDATE REAL, ZDURATION REAL, ZORIGINATED INTEGER, ZREAD INTEGER, ZLOCATION TEXT, ZISO_COUNTRY_CODE TEXT, ZUNIQUE_ID TEXT, ZNAME TEXT, ZNUMBER_AVAILABILITY INTEGER);";
+            "CREATE TABLE ZCALLRECORD(Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZADDRESS BLOB, ZANSWERED INTEGER, ZCALLTYPE INTEGER, ZDATE TIMESTAMP, ZDURATION FLOAT, ZORIGINATED INTEGER, ZREAD INTEGER, ZLOCATION TEXT, ZISO_COUNTRY_CODE TEXT, ZUNIQUE_ID TEXT, ZNAME TEXT, ZNUMBER_AVAILABILITY INTEGER);";
         const string CalendarSchema =
             "CREATE TABLE Calendar(ROWID INTEGER PRIMARY KEY, title TEXT);CREATE TABLE Location(ROWID INTEGER PRIMARY KEY, title TEXT);" +
             "CREATE TABLE CalendarItem(ROWID INTEGER PRIMARY KEY, summary TEXT, location_id INTEGER, description TEXT, start_date REAL, end_date REAL, all_day INTEGER, calendar_id INTEGER, url TEXT, last_modified REAL, creation_date REAL, UUID TEXT, entity_type INTEGER, completion_date REAL);" +
@@ -116,8 +116,8 @@ namespace SqliteDAO.Tests
             using (BackupBuilder backup = new BackupBuilder())
             {
                 backup.AddDatabase("7c7fba66680ef796b916b067077cc246adacf01d",
-                    "CREATE TABLE ZWACHATSESSION(Z_PK INTEGER PRIMARY KEY, ZCONTACTJID TEXT, ZPARTNERNAME TEXT, ZLASTMESSAGEDATE REAL, ZLASTMESSAGETEXT TEXT, ZSESSIONTYPE INTEGER, ZUNREADCOUNT INTEGER);" +
-                    "CREATE TABLE ZWAMESSAGE(Z_PK INTEGER PRIMARY KEY, ZCHATSESSION INTEGER, ZISFROMME INTEGER, ZMESSAGETYPE INTEGER, ZMESSAGESTATUS INTEGER, ZMESSAGEDATE REAL, ZSENTDATE REAL, ZFROMJID TEXT, ZTOJID TEXT, ZPUSHNAME TEXT, ZSTANZAID TEXT, ZTEXT TEXT);" +
+                    "CREATE TABLE ZWACHATSESSION(Z_PK INTEGER PRIMARY KEY, ZCONTACTJID TEXT, ZPARTNERNAME TEXT, ZLASTMESSAGEDATE TIMESTAMP, ZLASTMESSAGETEXT TEXT, ZSESSIONTYPE INTEGER, ZUNREADCOUNT INTEGER);" +
+                    "CREATE TABLE ZWAMESSAGE(Z_PK INTEGER PRIMARY KEY, ZCHATSESSION INTEGER, ZISFROMME INTEGER, ZMESSAGETYPE INTEGER, ZMESSAGESTATUS INTEGER, ZMESSAGEDATE TIMESTAMP, ZSENTDATE TIMESTAMP, ZFROMJID TEXT, ZTOJID TEXT, ZPUSHNAME TEXT, ZSTANZAID TEXT, ZTEXT TEXT);" +
                     "CREATE TABLE ZWAMEDIAITEM(Z_PK INTEGER PRIMARY KEY, ZMESSAGE INTEGER, ZMEDIALOCALPATH TEXT, ZTHUMBNAILLOCALPATH TEXT, ZMEDIAURL TEXT, ZTITLE TEXT, ZFILESIZE INTEGER, ZMOVIEDURATION INTEGER, ZVCARDNAME TEXT, ZVCARDSTRING TEXT);" +
                     "INSERT INTO ZWACHATSESSION VALUES(1,'4915550001@s.whatsapp.net','Carla',600000100,'see photo',0,0);" +
                     "INSERT INTO ZWACHATSESSION VALUES(2,'4915550002@s.whatsapp.net','Empty',0,NULL,0,0);" +
@@ -136,6 +136,50 @@ namespace SqliteDAO.Tests
                 WAmessageAttachModel photo = chat.MsgModelList[1].MsgAttachList.Single();
                 Assert.Equal("Message/Media/4915550001@s.whatsapp.net/a/b/ab.jpg", photo.AttachDevicePath);
                 Assert.Equal(2048, photo.AttachFileSize);
+            }
+        }
+
+        [Fact]
+        public void Line_ChatsAreReadWithTheirMessages()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                const string key = "0123456789abcdef0123456789abcdef01234567";
+                BackupBuilder.Execute(System.IO.Path.Combine(backup.Path, "Manifest.db"), "CREATE TABLE Files(fileID TEXT, domain TEXT, relativePath TEXT);" +
+                    "INSERT INTO Files VALUES('" + key + "','AppDomainGroup-group.com.linecorp.line','Library/Application Support/PrivateStore/P_u1/Messages/Line.sqlite');");
+                backup.AddDatabase(key,
+                    "CREATE TABLE ZCHAT(Z_PK INTEGER PRIMARY KEY, ZMID VARCHAR, ZTYPE INTEGER, ZUNREAD INTEGER, ZLASTUPDATED TIMESTAMP, ZLASTRECEIVEDMESSAGEID VARCHAR);" +
+                    "CREATE TABLE ZUSER(Z_PK INTEGER PRIMARY KEY, ZMID VARCHAR, ZNAME VARCHAR);" +
+                    "CREATE TABLE ZMESSAGE(Z_PK INTEGER PRIMARY KEY, ZCHAT INTEGER, ZSENDER INTEGER, ZTEXT VARCHAR, ZTIMESTAMP INTEGER, ZID VARCHAR, ZMESSAGETYPE INTEGER, ZCONTENTTYPE INTEGER, ZREADCOUNT INTEGER, ZSENDSTATUS INTEGER, ZCONTENTMETADATA BLOB);" +
+                    "INSERT INTO ZCHAT VALUES(1,'u1',0,0,600000000.5,NULL);INSERT INTO ZUSER VALUES(1,'u1','Dora');" +
+                    "INSERT INTO ZMESSAGE VALUES(1,1,NULL,'hey',1600000000000,'L1',0,0,0,0,NULL);");
+                LineDataDAL dal = new LineDataDAL(new Version(14, 0));
+                Assert.True(dal.InitNormalDataBase(backup.Path));
+                Assert.True(dal.QueryDataBaseData());
+
+                LineChatModel chat = dal.LineChatItemList.Single();
+                Assert.Equal("Dora", chat.ZNAME);
+                Assert.Equal("hey", chat.MsgModelList.Single().MsgText);
+            }
+        }
+
+        [Fact]
+        public void Viber_ChatsAreReadWithTheirMessages()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                backup.AddDatabase("b39bac0d347adfaf172527f97c3a5fa3df726a3a",
+                    "CREATE TABLE ZCONVERSATION(Z_PK INTEGER PRIMARY KEY, ZGROUPID VARCHAR, ZNAME VARCHAR, ZDATE TIMESTAMP);" +
+                    "CREATE TABLE ZVIBERMESSAGE(Z_PK INTEGER PRIMARY KEY, ZCONVERSATION INTEGER, ZTEXT VARCHAR, ZDATE TIMESTAMP, ZSTATE VARCHAR, ZTOKEN VARCHAR);" +
+                    "INSERT INTO ZCONVERSATION VALUES(1,'0','Eve',600000000);" +
+                    "INSERT INTO ZVIBERMESSAGE VALUES(1,1,'ciao',600000000.25,'delivered','T1');");
+                ViberDataDAL dal = new ViberDataDAL(new Version(14, 0));
+                Assert.True(dal.InitNormalDataBase(backup.Path));
+                Assert.True(dal.QueryDataBaseData());
+
+                ViberChatModel chat = dal.ViberChatItemList.Single();
+                Assert.Equal("Eve", chat.ContactName);
+                Assert.Equal(600000000.25, chat.MsgModelList.Single().MsgDate);
             }
         }
     }

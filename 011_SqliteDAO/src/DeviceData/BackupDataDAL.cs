@@ -326,14 +326,29 @@ namespace SqliteDAO.DeviceData
 
         protected static long GetLong(SQLiteDataReader reader, string column)
         {
-            object value = reader[column];
+            object value = GetStoredValue(reader, column);
             return value == DBNull.Value || value == null ? 0 : Convert.ToInt64(value);
         }
 
         protected static double GetDouble(SQLiteDataReader reader, string column)
         {
-            object value = reader[column];
+            object value = GetStoredValue(reader, column);
             return value == DBNull.Value || value == null ? 0 : Convert.ToDouble(value);
+        }
+
+        /// <summary>
+        /// A stored number as it is stored, whatever type the column declares (the reader would
+        /// turn the numbers of a TIMESTAMP column into dates, and fail on them).
+        /// </summary>
+        private static object GetStoredValue(SQLiteDataReader reader, string column)
+        {
+            int i = reader.GetOrdinal(column);
+            switch (reader.GetFieldAffinity(i))
+            {
+                case TypeAffinity.Int64: return reader.GetInt64(i);
+                case TypeAffinity.Double: return reader.GetDouble(i);
+                default: return reader[i];
+            }
         }
     }
 }
