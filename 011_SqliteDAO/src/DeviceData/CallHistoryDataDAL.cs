@@ -101,6 +101,11 @@ namespace SqliteDAO.DeviceData
                     // flags: bit 0 outgoing; an incoming call of no length was missed
                     model.CallingType = (model.Flags & 1) == 1 ? CallingFlags.OutGoing : (model.Duration > 0 ? CallingFlags.Incoming : CallingFlags.Missed);
                 }
+                // a number with no name is filed under the number (the exports make one file per name)
+                if (string.IsNullOrEmpty(model.Name))
+                {
+                    model.Name = model.Address;
+                }
                 model.DateText = isStoreData ? CommonTool.ConvertDecimalDateTimeToString(model.Date) : CommonTool.GetDateTimeFromTimeStamp1970(model.Date).ToString("yyyy-MM-dd HH:mm:ss");
                 model.DurationText = CommonTool.GetTimeDuration(model.Duration);
                 CallHistoryList.Add(model);
