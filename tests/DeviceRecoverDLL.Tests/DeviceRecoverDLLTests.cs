@@ -100,6 +100,25 @@ namespace DeviceRecoverDLL.Tests
         }
 
         [Fact]
+        public void CallHistoryExports_FileACallWithNoNameUnderItsNumber()
+        {
+            string backup = Path.Combine(_root, "backup");
+            CreateDatabase(Path.Combine(backup, "5a", "5a4935c78a5255723f707230a451d79c540d2741"),
+                "CREATE TABLE ZCALLRECORD(Z_PK INTEGER PRIMARY KEY, ZADDRESS VARCHAR, ZANSWERED INTEGER, ZCALLTYPE INTEGER, ZDATE TIMESTAMP, ZDURATION FLOAT, ZORIGINATED INTEGER, ZREAD INTEGER, ZLOCATION VARCHAR, ZISO_COUNTRY_CODE VARCHAR, ZUNIQUE_ID VARCHAR, ZNAME VARCHAR, ZNUMBER_AVAILABILITY INTEGER);" +
+                "INSERT INTO ZCALLRECORD VALUES(1,'+15550002',1,1,600000000,9,0,1,NULL,'us','U1',NULL,0);");
+            CallHistoryDataDAL dal = new CallHistoryDataDAL(new Version(12, 0));
+            Assert.True(dal.InitNormalDataBase(backup));
+            Assert.True(dal.QueryDataBaseData());
+            dal.CallHistoryList.ForEach(c => c.IsSelected = true);
+
+            Assert.True(new CallHistoryRecover(dal, RecoveryFormat.HTML).StartRecoveryData());
+            Assert.True(new CallHistoryRecover(dal, RecoveryFormat.TEXT).StartRecoveryData());
+
+            Assert.Contains("<td>+15550002</td>", File.ReadAllText(Path.Combine(_exportDir, "+15550002.html")));
+            Assert.Contains("+15550002\t", File.ReadAllText(Path.Combine(_exportDir, "+15550002.txt")));
+        }
+
+        [Fact]
         public void ContactVcfExport_WritesOneCardPerContact()
         {
             ContactRecover recover = new ContactRecover(Contacts(Contact("Ann", "Lee", "+1555123")), RecoveryFormat.VCF);
@@ -249,6 +268,18 @@ namespace DeviceRecoverDLL.Tests
                     Assert.False(reader.Read());
                 }
             }
+        }
+
+        private static void CreateDatabase(string path, string sql)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + path + ";Version=3;"))
+            using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+            SQLiteConnection.ClearAllPools();
         }
 
         private static void CreateAddressBook(string path, string guid, string first)
