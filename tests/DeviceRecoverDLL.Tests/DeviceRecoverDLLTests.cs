@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using DeviceRecoverDLL.RecoveryDevice;
+using DeviceRecoverDLL.RecoveryDevice.App;
 using DeviceRecoverDLL.RecoveryDevice.Calendar;
 using DeviceRecoverDLL.RecoveryDevice.CallHistory;
 using DeviceRecoverDLL.RecoveryDevice.Contact;
@@ -213,6 +214,39 @@ namespace DeviceRecoverDLL.Tests
             reader.Close();
             Assert.Contains("(Hello there)", page);
             Assert.Contains("(Hi <Ann>)", page);
+        }
+
+        [Fact]
+        public void WhatsAppHtmlAndPdfExports_WriteEachChatWithItsMessages()
+        {
+            string backup = Path.Combine(_root, "backup");
+            CreateDatabase(Path.Combine(backup, "7c", "7c7fba66680ef796b916b067077cc246adacf01d"),
+                "CREATE TABLE ZWACHATSESSION(Z_PK INTEGER PRIMARY KEY, ZCONTACTJID VARCHAR, ZPARTNERNAME VARCHAR, ZLASTMESSAGEDATE TIMESTAMP, ZLASTMESSAGETEXT VARCHAR, ZSESSIONTYPE INTEGER, ZUNREADCOUNT INTEGER);" +
+                "CREATE TABLE ZWAMESSAGE(Z_PK INTEGER PRIMARY KEY, ZCHATSESSION INTEGER, ZISFROMME INTEGER, ZMESSAGETYPE INTEGER, ZMESSAGESTATUS INTEGER, ZMESSAGEDATE TIMESTAMP, ZSENTDATE TIMESTAMP, ZFROMJID VARCHAR, ZTOJID VARCHAR, ZPUSHNAME VARCHAR, ZSTANZAID VARCHAR, ZTEXT VARCHAR);" +
+                "CREATE TABLE ZWAMEDIAITEM(Z_PK INTEGER PRIMARY KEY, ZMESSAGE INTEGER, ZMEDIALOCALPATH VARCHAR, ZTHUMBNAILLOCALPATH VARCHAR, ZMEDIAURL VARCHAR, ZTITLE VARCHAR, ZFILESIZE INTEGER, ZMOVIEDURATION INTEGER, ZVCARDNAME VARCHAR, ZVCARDSTRING VARCHAR, ZLATITUDE FLOAT, ZLONGITUDE FLOAT);" +
+                "INSERT INTO ZWACHATSESSION VALUES(1,'4915550001@s.whatsapp.net','Carla',600000100,'bye',0,0);" +
+                "INSERT INTO ZWACHATSESSION VALUES(2,'4915550002@s.whatsapp.net','Dino',600000200,'ok',0,0);" +
+                "INSERT INTO ZWAMESSAGE VALUES(1,1,0,0,0,600000000,600000000,'4915550001@s.whatsapp.net',NULL,'Carla','S1','hello Carla');" +
+                "INSERT INTO ZWAMESSAGE VALUES(2,1,1,8,0,600000100,600000100,NULL,'4915550001@s.whatsapp.net',NULL,'S2',NULL);" +
+                "INSERT INTO ZWAMESSAGE VALUES(3,2,0,0,0,600000200,600000200,'4915550002@s.whatsapp.net',NULL,'Dino','S3','ok');" +
+                "INSERT INTO ZWAMEDIAITEM VALUES(1,2,'Media/a.pdf',NULL,NULL,'plan.pdf',2048,0,NULL,NULL,0,0);");
+            WhatsAppDataDAL dal = new WhatsAppDataDAL(new Version(12, 0), backup, false);
+            Assert.True(dal.InitNormalDataBase(backup));
+            Assert.True(dal.QueryDataBaseData());
+            dal.WAChatItemList.ForEach(c => c.MsgModelList.ForEach(m => m.IsRevoverChecked = true));
+
+            Assert.True(new WhatsAppRecovery(dal, RecoveryFormat.HTML).StartRecoveryWData(dal.WAChatItemList));
+            Assert.True(new WhatsAppRecovery(dal, RecoveryFormat.PDF).StartRecoveryWData(dal.WAChatItemList));
+
+            string html = File.ReadAllText(Path.Combine(_exportDir, "Carla.html"));
+            Assert.Contains("hello Carla", html);
+            Assert.Contains("plan.pdf", html);
+            Assert.Contains("ok", File.ReadAllText(Path.Combine(_exportDir, "Dino.html")));
+            PdfReader reader = new PdfReader(Path.Combine(_exportDir, "Carla.pdf"));
+            string page = System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1));
+            reader.Close();
+            Assert.Contains("(hello Carla)", page);
+            Assert.True(File.Exists(Path.Combine(_exportDir, "Dino.pdf")));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using calriVio.DB.WhatsApp.Model;
 using iOSBackup.Manifest.Model;
 using SqliteDAO.Interface;
 using SqliteDAO.Model.AppDataModel;
@@ -11,7 +12,8 @@ namespace SqliteDAO.DeviceData
 {
     /// <summary>
     /// WhatsApp chats of a backup (AppDomainGroup-group.net.whatsapp.WhatsApp.shared ChatStorage.sqlite):
-    /// ZWACHATSESSION with its ZWAMESSAGE rows and their ZWAMEDIAITEM files.
+    /// ZWACHATSESSION with its ZWAMESSAGE rows and their ZWAMEDIAITEM files. Each chat carries them
+    /// also as a WAChat in OriginalData, which the HTML and PDF exports read.
     /// </summary>
     public class WhatsAppDataDAL : BackupDataDAL
     {
@@ -80,6 +82,7 @@ namespace SqliteDAO.DeviceData
                 chat.SessionType = (int)GetLong(reader, "ZSESSIONTYPE");
                 chat.UnReadCount = (int)GetLong(reader, "ZUNREADCOUNT");
                 chat.MsgModelList = new List<WAMessageModel>();
+                chat.OriginalData = new WAChat();
                 chats[chat.ZPK] = chat;
             });
             if (!result)
@@ -87,6 +90,7 @@ namespace SqliteDAO.DeviceData
                 return false;
             }
             Dictionary<long, WAMessageModel> messages = new Dictionary<long, WAMessageModel>();
+            Dictionary<long, WAMessage> originals = new Dictionary<long, WAMessage>();
             QueryRows("ZWAMESSAGE", "SELECT Z_PK,ZCHATSESSION,ZISFROMME,ZMESSAGETYPE,ZMESSAGESTATUS,ZMESSAGEDATE,ZSENTDATE,ZFROMJID,ZTOJID,ZPUSHNAME,ZSTANZAID,ZTEXT FROM ZWAMESSAGE ORDER BY ZMESSAGEDATE", reader =>
             {
                 ChatSessionModel chat;
@@ -110,8 +114,11 @@ namespace SqliteDAO.DeviceData
                 message.MsgAttachList = new List<WAmessageAttachModel>();
                 chat.MsgModelList.Add(message);
                 messages[message.ZPK] = message;
+                WAMessage original = new WAMessage { iOSData = new WAMessageiOSData { Z_PK = message.ZPK }, MessageType = ToMessageType(message.MsgType), Text = message.MsgText };
+                ((WAChat)chat.OriginalData).Messages.Add(original);
+                originals[message.ZPK] = original;
             });
-            QueryRows("ZWAMEDIAITEM", "SELECT Z_PK,ZMESSAGE,ZMEDIALOCALPATH,ZTHUMBNAILLOCALPATH,ZMEDIAURL,ZTITLE,ZFILESIZE,ZMOVIEDURATION,ZVCARDNAME,ZVCARDSTRING FROM ZWAMEDIAITEM", reader =>
+            QueryRows("ZWAMEDIAITEM", "SELECT Z_PK,ZMESSAGE,ZMEDIALOCALPATH,ZTHUMBNAILLOCALPATH,ZMEDIAURL,ZTITLE,ZFILESIZE,ZMOVIEDURATION,ZVCARDNAME,ZVCARDSTRING,ZLATITUDE,ZLONGITUDE FROM ZWAMEDIAITEM", reader =>
             {
                 WAMessageModel message;
                 if (!messages.TryGetValue(GetLong(reader, "ZMESSAGE"), out message))
@@ -142,6 +149,9 @@ namespace SqliteDAO.DeviceData
                     }
                 }
                 message.MsgAttachList.Add(attach);
+                // WhatsApp keeps no MIME type here; an empty one exports as a plain document
+                originals[message.ZPK].Media = new WAMedia { MediaName = attach.AttachTitle, MediaCaption = attach.AttachTitle, MediaUrl = attach.AttachUrl, MimeType = "",
+                    FileSize = attach.AttachFileSize, VCardName = attach.AttachVcardName, VCardString = attach.AttachVcardString, Latitude = GetDouble(reader, "ZLATITUDE"), Longitude = GetDouble(reader, "ZLONGITUDE") };
             });
             foreach (ChatSessionModel chat in chats.Values.Where(c => c.MsgModelList.Count > 0))
             {
@@ -153,6 +163,25 @@ namespace SqliteDAO.DeviceData
             }
             LogMessager.WriteInfo("Get WhatsApp chat count:" + WAChatItemList.Count);
             return true;
+        }
+
+        /// <summary>
+        /// The kind of message a ZMESSAGETYPE code stands for (11 is a GIF, 15 a sticker, 10 a call).
+        /// </summary>
+        private static MessageType ToMessageType(int type)
+        {
+            switch (type)
+            {
+                case 1: case 15: return MessageType.Image;
+                case 2: case 11: return MessageType.Video;
+                case 3: return MessageType.Audio;
+                case 4: return MessageType.Contact;
+                case 5: return MessageType.Location_Live;
+                case 6: case 10: return MessageType.System;
+                case 7: return MessageType.Link;
+                case 8: return MessageType.Document;
+                default: return MessageType.Text;
+            }
         }
     }
 }
