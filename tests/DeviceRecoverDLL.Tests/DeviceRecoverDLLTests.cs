@@ -256,6 +256,8 @@ namespace DeviceRecoverDLL.Tests
             string target = Path.Combine(_root, "target");
             CreateAddressBook(Path.Combine(source, ContactDbKey), "SRC-1", "Ann");
             CreateAddressBook(Path.Combine(target, ContactDbKey), "TGT-1", "Tom");
+            CreateDatabase(Path.Combine(source, ContactDbKey), "INSERT INTO ABMultiValueLabel VALUES('_$!<Mobile>!$_');INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555123');");
+            CreateDatabase(Path.Combine(target, ContactDbKey), "INSERT INTO ABMultiValueLabel VALUES('_$!<Home>!$_');INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555999');");
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
             info.SourceBackupPath = source;
             info.TargetBackupPath = target;
@@ -266,18 +268,10 @@ namespace DeviceRecoverDLL.Tests
 
             Assert.True(new ContactRecover(dal, RecoveryFormat.Merge).StartRecoveryData());
 
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(target, ContactDbKey) + ";Version=3;"))
-            using (SQLiteCommand command = new SQLiteCommand("SELECT First FROM ABPerson ORDER BY First", connection))
-            {
-                connection.Open();
-                List<string> names = new List<string>();
-                using (SQLiteDataReader reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                        names.Add(reader.GetString(0));
-                }
-                Assert.Equal(new[] { "Ann", "Tom" }, names);
-            }
+            ContactDataDAL merged = new ContactDataDAL(info.TargetIOSVersion) { dbPath = Path.Combine(target, ContactDbKey) };
+            Assert.True(merged.QueryDataBaseData());
+            Assert.Equal(new[] { "Ann +1555123 Mobile", "Tom +1555999 Home" },
+                merged.ContactItemList.Select(c => c.FirstName + " " + string.Join(",", c.ContactDetailList.Select(d => d.Value + " " + d.Label))).OrderBy(c => c));
         }
 
         [Fact]

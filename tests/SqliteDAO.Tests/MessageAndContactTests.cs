@@ -83,6 +83,34 @@ namespace SqliteDAO.Tests
         }
 
         [Fact]
+        public void MessageMerge_KeepsTheMergedMessagesInTheirChat()
+        {
+            using (BackupBuilder source = new BackupBuilder())
+            using (BackupBuilder target = new BackupBuilder())
+            {
+                AddSms(target, "INSERT INTO handle VALUES(1,'+15550000001','SMS','us');" +
+                    "INSERT INTO chat VALUES(1,'SMS;-;+15550000001',45,'+15550000001','SMS',NULL);INSERT INTO chat_handle_join VALUES(1,1);" +
+                    "INSERT INTO message VALUES(1,'t1','mine',1,'SMS',1,0,0,1,0,1,0,NULL);INSERT INTO chat_message_join VALUES(1,1);");
+                AddSms(source, "INSERT INTO handle VALUES(1,'+15550102030','SMS','us');" +
+                    "INSERT INTO chat VALUES(1,'SMS;-;+15550102030',45,'+15550102030','SMS',NULL);INSERT INTO chat_handle_join VALUES(1,1);" +
+                    "INSERT INTO message VALUES(1,'m1','merged',1,'SMS',2,0,0,1,0,1,0,NULL);INSERT INTO chat_message_join VALUES(1,1);");
+                SMSDataDAL dal = new SMSDataDAL(IOS14, target.Path);
+                Assert.True(dal.InitNormalDataBase(target.Path));
+                Assert.True(dal.GetSourceBackupInfo(IOS14, source.Path));
+
+                dal.MergeDadaBaseTables();
+
+                Assert.True(dal.QueryDataBaseData());
+                Assert.True(dal.QueryDataBaseDelData());
+                SMSChatModel chat = dal.SMSItemList.Single(c => c.ChatIdentifier == "+15550102030");
+                Assert.Equal("+15550102030", chat.MsgModelList.Single().Address);
+                Assert.Equal("merged", chat.MsgModelList.Single().MsgText);
+                Assert.Equal("mine", dal.SMSItemList.Single(c => c.ChatIdentifier == "+15550000001").MsgModelList.Single().MsgText);
+                Assert.Empty(dal.SMSDelItemList);
+            }
+        }
+
+        [Fact]
         public void SmsMediator_ReportsOnlyTheBackupMessagesTheDeviceLacks()
         {
             using (BackupBuilder backup = new BackupBuilder())

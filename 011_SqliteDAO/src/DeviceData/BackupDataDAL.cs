@@ -75,10 +75,19 @@ namespace SqliteDAO.DeviceData
         protected abstract string GetDBKeyName(Version version, string backupPath);
 
         /// <summary>
-        /// Tables copied by Clone/Merge, each with the column that tells one row from another;
-        /// null for every table of the source.
+        /// Tables copied by Clone/Merge, in the order they are copied, each with the column that
+        /// tells one row from another ("" where none does); null for every table of the source.
         /// </summary>
         protected virtual Dictionary<string, string> TransferTables
+        {
+            get { return new Dictionary<string, string>(); }
+        }
+
+        /// <summary>
+        /// Columns of the copied tables that hold the row id of a row of another copied table
+        /// ("table.column", that table): the copy writes the id the same row has in the target.
+        /// </summary>
+        protected virtual Dictionary<string, string> TransferLinks
         {
             get { return new Dictionary<string, string>(); }
         }
@@ -203,7 +212,7 @@ namespace SqliteDAO.DeviceData
                         foreach (KeyValuePair<string, string> table in tables)
                         {
                             CheckSuspendThread();
-                            SuccessCount += TransferTable(targetCmd, table.Key, table.Value, isClone);
+                            SuccessCount += TransferTable(targetCmd, table.Key, tables, isClone);
                         }
                         this.CreateTrigger(targetCmd);
                         transaction.Commit();
@@ -224,13 +233,16 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// Copies the rows of one table from the attached source; the integer primary key is left
-        /// for the target to number. Returns the rows written.
+        /// for the target to number, and a linked row id becomes the target's id of that row (a
+        /// row whose link finds none is left out). A merge adds the rows whose key the target
+        /// lacks, or, in a table without a key, the rows the target lacks. Returns the rows written.
         /// </summary>
-        private int TransferTable(SQLiteCommand targetCmd, string table, string keyColumn, bool isClone)
+        private int TransferTable(SQLiteCommand targetCmd, string table, Dictionary<string, string> tables, bool isClone)
         {
+            string keyColumn = tables[table];
             List<string> targetColumns = TableColumns(targetCmd, "main", table);
             List<string> sourceColumns = TableColumns(targetCmd, "source", table);
-            List<string> columns = targetColumns.Where(c => sourceColumns.Contains(c) && c != "ROWID" && c != "Z_PK").ToList();
+            List<string> columns = targetColumns.Where(c => sourceColumns.Contains(c) && c != "ROWID" && c != "Z_PK" && c != "UID").ToList();
             if (columns.Count == 0)
             {
                 return 0;
@@ -239,11 +251,34 @@ namespace SqliteDAO.DeviceData
             {
                 ClearTable(targetCmd, table);
             }
+            Dictionary<string, string> links = TransferLinks;
+            List<string> values = new List<string>();
+            List<string> conditions = new List<string>();
+            foreach (string column in columns)
+            {
+                string parent;
+                if (!links.TryGetValue(table + "." + column, out parent))
+                {
+                    values.Add("x." + column);
+                    continue;
+                }
+                string targetId = "(SELECT t.ROWID FROM main." + parent + " t JOIN source." + parent + " s ON s." + tables[parent] + "=t." + tables[parent] + " WHERE s.ROWID=x." + column + ")";
+                values.Add("IFNULL(" + targetId + ",x." + column + ")");
+                conditions.Add("(IFNULL(x." + column + ",0)=0 OR " + targetId + " IS NOT NULL)");
+            }
             string columnList = string.Join(",", columns);
-            string sql = "INSERT INTO main." + table + "(" + columnList + ") SELECT " + columnList + " FROM source." + table;
             if (!isClone && columns.Contains(keyColumn))
             {
-                sql += " WHERE " + keyColumn + " NOT IN (SELECT " + keyColumn + " FROM main." + table + " WHERE " + keyColumn + " IS NOT NULL)";
+                conditions.Add("x." + keyColumn + " NOT IN (SELECT " + keyColumn + " FROM main." + table + " WHERE " + keyColumn + " IS NOT NULL)");
+            }
+            string sql = "INSERT INTO main." + table + "(" + columnList + ") SELECT " + string.Join(",", values) + " FROM source." + table + " x";
+            if (conditions.Count > 0)
+            {
+                sql += " WHERE " + string.Join(" AND ", conditions);
+            }
+            if (!isClone && !columns.Contains(keyColumn))
+            {
+                sql += " EXCEPT SELECT " + columnList + " FROM main." + table;
             }
             targetCmd.CommandText = sql;
             return targetCmd.ExecuteNonQuery();

@@ -42,7 +42,12 @@ namespace SqliteDAO.DeviceData
 
         protected override Dictionary<string, string> TransferTables
         {
-            get { return new Dictionary<string, string>() { { "ABPerson", "guid" } }; }
+            get { return new Dictionary<string, string>() { { "ABPerson", "guid" }, { "ABMultiValueLabel", "value" }, { "ABMultiValue", "" } }; }
+        }
+
+        protected override Dictionary<string, string> TransferLinks
+        {
+            get { return new Dictionary<string, string>() { { "ABMultiValue.record_id", "ABPerson" }, { "ABMultiValue.label", "ABMultiValueLabel" } }; }
         }
 
         /// <summary>

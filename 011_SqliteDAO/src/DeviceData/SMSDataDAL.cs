@@ -59,7 +59,21 @@ namespace SqliteDAO.DeviceData
 
         protected override Dictionary<string, string> TransferTables
         {
-            get { return new Dictionary<string, string>() { { "handle", "id" }, { "chat", "guid" }, { "message", "guid" }, { "attachment", "guid" } }; }
+            get
+            {
+                return new Dictionary<string, string>() { { "handle", "id" }, { "chat", "guid" }, { "message", "guid" }, { "attachment", "guid" },
+                    { "chat_handle_join", "" }, { "chat_message_join", "" }, { "message_attachment_join", "" } };
+            }
+        }
+
+        protected override Dictionary<string, string> TransferLinks
+        {
+            get
+            {
+                return new Dictionary<string, string>() { { "message.handle_id", "handle" }, { "chat_handle_join.chat_id", "chat" }, { "chat_handle_join.handle_id", "handle" },
+                    { "chat_message_join.chat_id", "chat" }, { "chat_message_join.message_id", "message" },
+                    { "message_attachment_join.message_id", "message" }, { "message_attachment_join.attachment_id", "attachment" } };
+            }
         }
 
         /// <summary>
