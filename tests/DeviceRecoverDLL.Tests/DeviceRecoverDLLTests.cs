@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using DeviceRecoverDLL.RecoveryDevice;
+using DeviceRecoverDLL.RecoveryDevice.App;
 using DeviceRecoverDLL.RecoveryDevice.Calendar;
 using DeviceRecoverDLL.RecoveryDevice.CallHistory;
 using DeviceRecoverDLL.RecoveryDevice.Contact;
@@ -97,6 +98,25 @@ namespace DeviceRecoverDLL.Tests
             Assert.Contains("Number\tType\tCall Time\tDuration", text);
             Assert.Contains("+15550001\t", text);
             Assert.Contains("2020-01-02 10:00:00\t00:01:05", text);
+        }
+
+        [Fact]
+        public void CallHistoryExports_FileACallWithNoNameUnderItsNumber()
+        {
+            string backup = Path.Combine(_root, "backup");
+            CreateDatabase(Path.Combine(backup, "5a", "5a4935c78a5255723f707230a451d79c540d2741"),
+                "CREATE TABLE ZCALLRECORD(Z_PK INTEGER PRIMARY KEY, ZADDRESS VARCHAR, ZANSWERED INTEGER, ZCALLTYPE INTEGER, ZDATE TIMESTAMP, ZDURATION FLOAT, ZORIGINATED INTEGER, ZREAD INTEGER, ZLOCATION VARCHAR, ZISO_COUNTRY_CODE VARCHAR, ZUNIQUE_ID VARCHAR, ZNAME VARCHAR, ZNUMBER_AVAILABILITY INTEGER);" +
+                "INSERT INTO ZCALLRECORD VALUES(1,'+15550002',1,1,600000000,9,0,1,NULL,'us','U1',NULL,0);");
+            CallHistoryDataDAL dal = new CallHistoryDataDAL(new Version(12, 0));
+            Assert.True(dal.InitNormalDataBase(backup));
+            Assert.True(dal.QueryDataBaseData());
+            dal.CallHistoryList.ForEach(c => c.IsSelected = true);
+
+            Assert.True(new CallHistoryRecover(dal, RecoveryFormat.HTML).StartRecoveryData());
+            Assert.True(new CallHistoryRecover(dal, RecoveryFormat.TEXT).StartRecoveryData());
+
+            Assert.Contains("<td>+15550002</td>", File.ReadAllText(Path.Combine(_exportDir, "+15550002.html")));
+            Assert.Contains("+15550002\t", File.ReadAllText(Path.Combine(_exportDir, "+15550002.txt")));
         }
 
         [Fact]
@@ -197,12 +217,47 @@ namespace DeviceRecoverDLL.Tests
         }
 
         [Fact]
+        public void WhatsAppHtmlAndPdfExports_WriteEachChatWithItsMessages()
+        {
+            string backup = Path.Combine(_root, "backup");
+            CreateDatabase(Path.Combine(backup, "7c", "7c7fba66680ef796b916b067077cc246adacf01d"),
+                "CREATE TABLE ZWACHATSESSION(Z_PK INTEGER PRIMARY KEY, ZCONTACTJID VARCHAR, ZPARTNERNAME VARCHAR, ZLASTMESSAGEDATE TIMESTAMP, ZLASTMESSAGETEXT VARCHAR, ZSESSIONTYPE INTEGER, ZUNREADCOUNT INTEGER);" +
+                "CREATE TABLE ZWAMESSAGE(Z_PK INTEGER PRIMARY KEY, ZCHATSESSION INTEGER, ZISFROMME INTEGER, ZMESSAGETYPE INTEGER, ZMESSAGESTATUS INTEGER, ZMESSAGEDATE TIMESTAMP, ZSENTDATE TIMESTAMP, ZFROMJID VARCHAR, ZTOJID VARCHAR, ZPUSHNAME VARCHAR, ZSTANZAID VARCHAR, ZTEXT VARCHAR);" +
+                "CREATE TABLE ZWAMEDIAITEM(Z_PK INTEGER PRIMARY KEY, ZMESSAGE INTEGER, ZMEDIALOCALPATH VARCHAR, ZTHUMBNAILLOCALPATH VARCHAR, ZMEDIAURL VARCHAR, ZTITLE VARCHAR, ZFILESIZE INTEGER, ZMOVIEDURATION INTEGER, ZVCARDNAME VARCHAR, ZVCARDSTRING VARCHAR, ZLATITUDE FLOAT, ZLONGITUDE FLOAT);" +
+                "INSERT INTO ZWACHATSESSION VALUES(1,'4915550001@s.whatsapp.net','Carla',600000100,'bye',0,0);" +
+                "INSERT INTO ZWACHATSESSION VALUES(2,'4915550002@s.whatsapp.net','Dino',600000200,'ok',0,0);" +
+                "INSERT INTO ZWAMESSAGE VALUES(1,1,0,0,0,600000000,600000000,'4915550001@s.whatsapp.net',NULL,'Carla','S1','hello Carla');" +
+                "INSERT INTO ZWAMESSAGE VALUES(2,1,1,8,0,600000100,600000100,NULL,'4915550001@s.whatsapp.net',NULL,'S2',NULL);" +
+                "INSERT INTO ZWAMESSAGE VALUES(3,2,0,0,0,600000200,600000200,'4915550002@s.whatsapp.net',NULL,'Dino','S3','ok');" +
+                "INSERT INTO ZWAMEDIAITEM VALUES(1,2,'Media/a.pdf',NULL,NULL,'plan.pdf',2048,0,NULL,NULL,0,0);");
+            WhatsAppDataDAL dal = new WhatsAppDataDAL(new Version(12, 0), backup, false);
+            Assert.True(dal.InitNormalDataBase(backup));
+            Assert.True(dal.QueryDataBaseData());
+            dal.WAChatItemList.ForEach(c => c.MsgModelList.ForEach(m => m.IsRevoverChecked = true));
+
+            Assert.True(new WhatsAppRecovery(dal, RecoveryFormat.HTML).StartRecoveryWData(dal.WAChatItemList));
+            Assert.True(new WhatsAppRecovery(dal, RecoveryFormat.PDF).StartRecoveryWData(dal.WAChatItemList));
+
+            string html = File.ReadAllText(Path.Combine(_exportDir, "Carla.html"));
+            Assert.Contains("hello Carla", html);
+            Assert.Contains("plan.pdf", html);
+            Assert.Contains("ok", File.ReadAllText(Path.Combine(_exportDir, "Dino.html")));
+            PdfReader reader = new PdfReader(Path.Combine(_exportDir, "Carla.pdf"));
+            string page = System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1));
+            reader.Close();
+            Assert.Contains("(hello Carla)", page);
+            Assert.True(File.Exists(Path.Combine(_exportDir, "Dino.pdf")));
+        }
+
+        [Fact]
         public void ContactMerge_AddsTheSourceContactsToTheTargetBackup()
         {
             string source = Path.Combine(_root, "source");
             string target = Path.Combine(_root, "target");
             CreateAddressBook(Path.Combine(source, ContactDbKey), "SRC-1", "Ann");
             CreateAddressBook(Path.Combine(target, ContactDbKey), "TGT-1", "Tom");
+            CreateDatabase(Path.Combine(source, ContactDbKey), "INSERT INTO ABMultiValueLabel VALUES('_$!<Mobile>!$_');INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555123');");
+            CreateDatabase(Path.Combine(target, ContactDbKey), "INSERT INTO ABMultiValueLabel VALUES('_$!<Home>!$_');INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555999');");
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
             info.SourceBackupPath = source;
             info.TargetBackupPath = target;
@@ -213,18 +268,10 @@ namespace DeviceRecoverDLL.Tests
 
             Assert.True(new ContactRecover(dal, RecoveryFormat.Merge).StartRecoveryData());
 
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(target, ContactDbKey) + ";Version=3;"))
-            using (SQLiteCommand command = new SQLiteCommand("SELECT First FROM ABPerson ORDER BY First", connection))
-            {
-                connection.Open();
-                List<string> names = new List<string>();
-                using (SQLiteDataReader reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                        names.Add(reader.GetString(0));
-                }
-                Assert.Equal(new[] { "Ann", "Tom" }, names);
-            }
+            ContactDataDAL merged = new ContactDataDAL(info.TargetIOSVersion) { dbPath = Path.Combine(target, ContactDbKey) };
+            Assert.True(merged.QueryDataBaseData());
+            Assert.Equal(new[] { "Ann +1555123 Mobile", "Tom +1555999 Home" },
+                merged.ContactItemList.Select(c => c.FirstName + " " + string.Join(",", c.ContactDetailList.Select(d => d.Value + " " + d.Label))).OrderBy(c => c));
         }
 
         [Fact]
@@ -249,6 +296,18 @@ namespace DeviceRecoverDLL.Tests
                     Assert.False(reader.Read());
                 }
             }
+        }
+
+        private static void CreateDatabase(string path, string sql)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + path + ";Version=3;"))
+            using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+            {
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+            SQLiteConnection.ClearAllPools();
         }
 
         private static void CreateAddressBook(string path, string guid, string first)
