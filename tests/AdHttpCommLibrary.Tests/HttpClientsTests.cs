@@ -124,6 +124,27 @@ namespace AdHttpCommLibrary.Tests
         }
 
         [Fact]
+        public void Photos_LoadedAlbumIsRenamedThenDeleted()
+        {
+            phone.PhoneFile("/DCIM/Trip/a.jpg", "a");
+            phone.PhoneFile("/DCIM/Trip/b.jpg", "b");
+            HttpPhoto photo = new HttpPhoto(phone.Address);
+            List<bool> reported = new List<bool>();
+            photo.SingleTransferSuccessEvent += (ok, count, total) => reported.Add(ok);
+
+            // As the photo page renames a loaded album: its folder on the internal storage.
+            HttpPhotoModel first = photo.QueryList<HttpPhotoRoot>("Trip", 0, 10).list[0];
+            string folder = "/storage/emulated/0" + first.url.Substring(0, first.url.LastIndexOf('/'));
+            Assert.Equal("0000", photo.RenameAlbumGroup(folder, folder.Replace("Trip", "Beach")));
+            Assert.Equal("Beach", Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>()).name);
+
+            // And deletes the album: the ids of its photos.
+            photo.Delete(photo.QueryList<HttpPhotoRoot>("Beach", 0, 10).list.Select(p => p.id).ToList());
+            Assert.Empty(photo.Query<List<HttpPhotoAlbumModel>>());
+            Assert.Equal(new[] { true, true }, reported);
+        }
+
+        [Fact]
         public void Apps_InstallListExportUninstall()
         {
             Directory.CreateDirectory(pcFolder);

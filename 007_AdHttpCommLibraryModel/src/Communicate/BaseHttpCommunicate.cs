@@ -349,6 +349,12 @@ namespace AdHttpCommLibrary.Communicate
             return DeleteIds(AdHttpRequestURLManager.Delete, ids);
         }
 
+        /// <summary>报告一次操作的成败 (SingleTransferSuccessEvent), 供子类的单项操作使用</summary>
+        protected void OnSingleTransferSuccess(bool isSucess, int count, int totalCount)
+        {
+            SingleTransferSuccessEvent?.Invoke(isSucess, count, totalCount);
+        }
+
         protected string DeleteIds(string action, List<string> ids)
         {
             string[] deleted = Request<string[]>(action, new AdHttpRequestBody { ids = ids });

@@ -20,10 +20,18 @@ namespace AndroidDevice
             Directory.CreateDirectory(Root);
         }
 
-        /// <summary>Phone path ("/DCIM/Camera/a.jpg") to the file on this PC; paths outside the root are refused.</summary>
+        /// <summary>The internal storage as the phone names it; the stand-in's root is that storage.</summary>
+        public const string StoragePath = "/storage/emulated/0";
+
+        /// <summary>Phone path ("/DCIM/Camera/a.jpg", or under StoragePath) to the file on this PC; paths outside the root are refused.</summary>
         public string Resolve(string phonePath)
         {
-            string full = Path.GetFullPath(Path.Combine(Root, (phonePath ?? string.Empty).TrimStart('/', '\\')));
+            phonePath = phonePath ?? string.Empty;
+            if (phonePath == StoragePath || phonePath.StartsWith(StoragePath + "/"))
+            {
+                phonePath = phonePath.Substring(StoragePath.Length);
+            }
+            string full = Path.GetFullPath(Path.Combine(Root, phonePath.TrimStart('/', '\\')));
             if (!full.StartsWith(Root, StringComparison.Ordinal))
             {
                 throw new UnauthorizedAccessException(phonePath);

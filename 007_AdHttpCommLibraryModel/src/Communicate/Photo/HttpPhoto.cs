@@ -48,7 +48,9 @@ namespace AdHttpCommLibrary.Communicate.Photo
 
         public string RenameAlbumGroup(string oldPath, string newPath)
         {
-            return PostResult(AdHttpRequestURLManager.Rename, new AdHttpRequestBody { path = oldPath, target = newPath });
+            string result = PostResult(AdHttpRequestURLManager.Rename, new AdHttpRequestBody { path = oldPath, target = newPath });
+            OnSingleTransferSuccess(result == Success, result == Success ? 1 : 0, 1);
+            return result;
         }
 
         private static List<string> GetIds(List<HttpPhotoModel> photos)

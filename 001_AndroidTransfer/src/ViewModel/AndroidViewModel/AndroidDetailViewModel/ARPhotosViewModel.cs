@@ -652,6 +652,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 panelAlbum.AlbumId = item.Key;
                                 panelAlbum.AlbumKey = -1000;
                                 panelAlbum.AlbumTitle = item.Key;
+                                // The album's folder on the phone, as a new album's (see AddNewFolderNameChangeEvent), from its photos' path.
+                                panelAlbum.PhotoAlbumNode = item.Value[0].url.Substring(0, item.Value[0].url.LastIndexOf('/'));
 
                                 if (AllAlbumDatas != null && AllAlbumDatas.Exists(p => p.albumId == item.Key))
                                 {
@@ -3054,7 +3056,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 if (selectPhotoAlbumItem != null)
                 {
                     this.selectPhotoAlbumItem.AlbumTitle = newName;
-                    this.selectPhotoAlbumItem.PhotoAlbumNode = newPath;
+                    this.selectPhotoAlbumItem.PhotoAlbumNode = newPath.Substring("/storage/emulated/0".Length);
                 }
                 this.newName = string.Empty;
                 this.oldPath = string.Empty;
@@ -3146,6 +3148,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     deleteDic.Add(item.IdPM, item.ImageurlPM);
                 }
                 _httpPhoto.SingleTransferSuccessEvent += new BaseHttpCommunicate.SingleTransferSuccessHandler(DeleteAlbumGroup_Completed);
+                _httpPhoto.Delete(deleteDic.Keys.ToList());
                 _httpPhoto.SingleTransferSuccessEvent -= new BaseHttpCommunicate.SingleTransferSuccessHandler(DeleteAlbumGroup_Completed);
             }
             if (deleteWindow != null)
