@@ -112,9 +112,11 @@ namespace AdHttpCommLibrary.Tests
             HttpPhotoModel imported = Assert.Single(photo.QueryList<HttpPhotoRoot>("Holiday", 0, 10).list);
 
             photo.Hide(new List<HttpPhotoModel> { imported });
-            Assert.Empty(photo.Query<List<HttpPhotoAlbumModel>>());
-            photo.Show(new List<HttpPhotoModel> { new HttpPhotoModel { id = "/.hidden/Holiday/new.jpg" } });
-            Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>());
+            // The hidden photos come back as the album the program knows by its title (photoView_id_7).
+            HttpPhotoAlbumModel hidden = Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>());
+            Assert.Equal("Hidden", hidden.name);
+            photo.Show(photo.QueryList<HttpPhotoRoot>(hidden.albumId, 0, 10).list);
+            Assert.Equal("Holiday", Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>()).name);
 
             List<string> deleted = new List<string>();
             photo.SingleDeleteADTrackEvent += id => deleted.Add(id);

@@ -44,7 +44,7 @@ namespace AndroidDevice
             return "/" + fullPath.Substring(Root.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '/');
         }
 
-        /// <summary>Files under a phone folder, hidden folders (".name") left out</summary>
+        /// <summary>Files under a phone folder, hidden folders (".name") below it left out</summary>
         public IEnumerable<string> Files(string phoneFolder)
         {
             string folder = Resolve(phoneFolder);
@@ -53,7 +53,7 @@ namespace AndroidDevice
                 return Enumerable.Empty<string>();
             }
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
-                .Where(p => !ToPhonePath(p).Split('/').Any(s => s.StartsWith(".")))
+                .Where(p => !p.Substring(folder.Length).Split(Path.DirectorySeparatorChar).Any(s => s.StartsWith(".")))
                 .OrderBy(p => p, StringComparer.Ordinal);
         }
 

@@ -1,6 +1,7 @@
 // Stands in for the Android phone's companion app: photos, videos, music, ringtones, books and the
 // file system, answered from the files under the stand-in's folder (DCIM, Movies, Music,
 // Ringtones, Books); uploads, deletes, renames and moves change those files.
+// Hidden photos lie in ".hidden" and are listed as the album HiddenAlbum.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,8 @@ namespace AndroidDevice.Handlers
     public class FileHandlers : IPhoneHandlers
     {
         public const string HiddenFolder = "/.hidden";
+        /// <summary>Title of the hidden photos' album: the program knows it by its language text (photoView_id_7)</summary>
+        public const string HiddenAlbum = "Hidden";
 
         /// <summary>Folder of each file category on the phone</summary>
         public static readonly Dictionary<string, string> Folders = new Dictionary<string, string>
@@ -49,13 +52,21 @@ namespace AndroidDevice.Handlers
                 });
             }
 
-            // Photos: albums are the folders under DCIM
+            // Photos: albums are the folders under DCIM, and the hidden photos one more (albumId ".hidden")
             server.Handle(AdHttpRequestURLManager.Photo, AdHttpRequestURLManager.Albums, r =>
-                r.Reply(Albums(r, "/DCIM").Select(p => new HttpPhotoAlbumModel { albumId = p.Key, name = p.Key, count = p.Value.Count }).ToList()));
+            {
+                List<HttpPhotoAlbumModel> albums = Albums(r, "/DCIM").Select(p => new HttpPhotoAlbumModel { albumId = p.Key, name = p.Key, count = p.Value.Count }).ToList();
+                int hidden = r.Storage.Files(HiddenFolder).Count();
+                if (hidden > 0)
+                {
+                    albums.Add(new HttpPhotoAlbumModel { albumId = HiddenFolder.TrimStart('/'), name = HiddenAlbum, count = hidden });
+                }
+                r.Reply(albums);
+            });
             server.Handle(AdHttpRequestURLManager.Photo, AdHttpRequestURLManager.List, r =>
             {
                 AdHttpRequestBody args = r.Args;
-                List<string> files = AlbumFiles(r, "/DCIM", args.albumId);
+                List<string> files = args.albumId == HiddenFolder.TrimStart('/') ? r.Storage.Files(HiddenFolder).ToList() : AlbumFiles(r, "/DCIM", args.albumId);
                 List<HttpPhotoModel> page = files.Skip(args.start).Take(args.count).Select(p => ToPhoto(r, p, args.albumId)).ToList();
                 int next = args.start + page.Count;
                 r.Reply(new HttpPhotoRoot { start = next < files.Count ? next : -1, list = page });
