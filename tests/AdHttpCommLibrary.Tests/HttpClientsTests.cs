@@ -164,6 +164,10 @@ namespace AdHttpCommLibrary.Tests
 
             app.Delete(installed.pname);
             Assert.Empty(app.Query<List<HttpAppModel>>());
+
+            // The add-apps and copy-to-phone paths install by importing the apk.
+            Assert.Equal("0000", app.Import(new List<string> { apk }));
+            Assert.Equal("com.example.notes", Assert.Single(app.Query<List<HttpAppModel>>()).pname);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 // Stands in for the Android phone's companion app: installed apps are the .apk files in the
-// stand-in's ".apps" folder, named by package; install copies an uploaded apk there, uninstall
-// removes it.
+// stand-in's ".apps" folder, named by package; install (or an upload, as the app pages' imports
+// send it) copies an uploaded apk there, uninstall removes it.
 using System.IO;
 using System.Linq;
 using AdHttpCommLibrary.Communicate;
@@ -26,13 +26,15 @@ namespace AndroidDevice.Handlers
                     size = new FileInfo(p).Length
                 }).ToArray());
             });
-            server.Handle(category, AdHttpRequestURLManager.Install, r =>
+            System.Action<PhoneRequest> install = r =>
             {
                 string dir = r.Storage.Resolve(AppFolder);
                 Directory.CreateDirectory(dir);
                 File.WriteAllBytes(Path.Combine(dir, Path.GetFileName(r.Query("name"))), r.Body);
                 r.Reply(BaseHttpCommunicate.Success);
-            });
+            };
+            server.Handle(category, AdHttpRequestURLManager.Install, install);
+            server.Handle(category, AdHttpRequestURLManager.Upload, install);
             server.Handle(category, AdHttpRequestURLManager.Delete, r =>
             {
                 var deleted = (r.Args.ids ?? new System.Collections.Generic.List<string>())
