@@ -175,6 +175,10 @@ namespace AdHttpCommLibrary.Tests
         {
             phone.PhoneFile("/Download/a.zip", "zip");
             phone.PhoneFile("/Books/b.epub", "book");
+            // The phone's own settings (device information, permissions) are none of its files.
+            int status;
+            ARMonitorHttpWifiDevice.RequestDeviceBaseInfo(phone.Address, out status);
+            new AdHttpCommLibrary.Communicate.Permission.HttpGrantedPermission(phone.Address).CheckDevicePermisson();
             HttpDocument document = new HttpDocument(phone.Address);
             List<HttpDocumentModel> seen = new List<HttpDocumentModel>();
             document.DocumentChangedEvent += seen.Add;

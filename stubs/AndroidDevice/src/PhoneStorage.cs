@@ -1,5 +1,6 @@
 // Stands in for the Android phone's storage: a folder on this PC is the phone's "/" (the files),
-// with the companion app's records (contacts, messages, ...) as JSON files under ".records".
+// also reached as its internal storage "/storage/emulated/0", with the companion app's records
+// (contacts, messages, ...) and the stand-in's own device.json and state.json under ".records".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,13 @@ namespace AndroidDevice
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
                 .Where(p => !p.Substring(folder.Length).Split(Path.DirectorySeparatorChar).Any(s => s.StartsWith(".")))
                 .OrderBy(p => p, StringComparer.Ordinal);
+        }
+
+        /// <summary>A file of the stand-in's own (device.json, state.json), kept beside the records, out of the phone's files</summary>
+        public string OwnFile(string name)
+        {
+            Directory.CreateDirectory(Path.Combine(Root, RecordFolder));
+            return Path.Combine(Root, RecordFolder, name);
         }
 
         public List<T> LoadRecords<T>(string category)

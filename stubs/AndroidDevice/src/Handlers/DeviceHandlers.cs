@@ -1,5 +1,6 @@
-// Stands in for the Android phone's companion app: device information (from device.json in the
-// stand-in's folder, made on first use) and the app's permission state (state.json).
+// Stands in for the Android phone's companion app: device information (from device.json, made on
+// first use) and the app's permission state (state.json); both files lie beside the records, out
+// of the phone's files.
 using System.IO;
 using AdHttpCommLibrary.Communicate;
 using CommonModelLibrary.Model;
@@ -19,7 +20,7 @@ namespace AndroidDevice.Handlers
         {
             server.Handle(AdHttpRequestURLManager.Device, AdHttpRequestURLManager.Info, r =>
             {
-                string file = Path.Combine(r.Storage.Root, "device.json");
+                string file = r.Storage.OwnFile("device.json");
                 if (!File.Exists(file))
                 {
                     File.WriteAllText(file, JsonConvert.SerializeObject(new DeviceBaseInfo { deviceName = "AndroidDevice", deviceModel = "AndroidDevice", deviceBrand = "Android", androidVersion = "9" }, Formatting.Indented));
@@ -34,7 +35,7 @@ namespace AndroidDevice.Handlers
             {
                 PermissionState state = Load(r);
                 state.smsApp = true;
-                File.WriteAllText(Path.Combine(r.Storage.Root, "state.json"), JsonConvert.SerializeObject(state));
+                File.WriteAllText(r.Storage.OwnFile("state.json"), JsonConvert.SerializeObject(state));
                 r.Reply(BaseHttpCommunicate.Success);
             });
             server.Handle(category, AdHttpRequestURLManager.Setting, r => r.Reply(BaseHttpCommunicate.Success));
@@ -42,7 +43,7 @@ namespace AndroidDevice.Handlers
 
         private static PermissionState Load(PhoneRequest r)
         {
-            string file = Path.Combine(r.Storage.Root, "state.json");
+            string file = r.Storage.OwnFile("state.json");
             return File.Exists(file) ? JsonConvert.DeserializeObject<PermissionState>(File.ReadAllText(file)) : new PermissionState();
         }
     }
