@@ -225,6 +225,11 @@ namespace AdHttpCommLibrary.Tests
                     Assert.Equal(DeviceConnectEnum.WiFi, device.ConnectType);
                     Assert.Equal("AndroidDevice", device.DeviceName);
                     Assert.Equal(0, new AdHttpCommLibrary.Communicate.Permission.HttpGrantedPermission(device.IPAddressPort).CheckDevicePermisson());
+                    // The file manager lists the storages after the first (the whole phone) and opens each at its root.
+                    phone.PhoneFile("/DCIM/Camera/a.jpg", "a");
+                    Assert.Equal(2, device.DeviceStorage.Count);
+                    HttpDocumentRoot root = new HttpDocument(device.IPAddressPort).QueryList<HttpDocumentRoot>(device.DeviceStorage[1].rootPath, 0, 100);
+                    Assert.Equal("/DCIM", Assert.Single(root.list).filePath);
                 }
                 finally
                 {

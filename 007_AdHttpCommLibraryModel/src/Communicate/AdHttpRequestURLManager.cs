@@ -63,6 +63,7 @@ namespace AdHttpCommLibrary.Communicate
         public const string SdCard = "sdcard";        // SD卡写权限
         public const string Setting = "setting";      // 打开App设置界面
         public const string Info = "info";            // 设备信息 (DeviceBaseInfo)
+        public const string Storage = "storage";      // 存储列表 (List<StorageModel>): 第一项为整机, 其后为内部存储与SD卡
 
         /// <summary>
         /// 生成请求地址

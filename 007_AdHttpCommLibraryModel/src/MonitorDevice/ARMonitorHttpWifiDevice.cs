@@ -129,7 +129,8 @@ namespace AdHttpCommLibrary.MonitorDevice
                     IPAddressPort = address,
                     DeviceName = string.IsNullOrEmpty(baseInfo.deviceName) ? baseInfo.deviceModel : baseInfo.deviceName,
                     ConnectType = DeviceConnectEnum.WiFi,
-                    DeviceBaseData = baseInfo
+                    DeviceBaseData = baseInfo,
+                    DeviceStorage = RequestDeviceStorage(address)
                 };
                 ARConnectingWifiEvent?.Invoke(device);
                 lock (lockObj)
@@ -163,6 +164,14 @@ namespace AdHttpCommLibrary.MonitorDevice
             return new DeviceInfoRequest(address).Request(out statusCode);
         }
 
+        /// <summary>
+        /// 请求手机的存储列表 (第一项为整机, 其后为内部存储与SD卡); 失败返回 null
+        /// </summary>
+        public static List<StorageModel> RequestDeviceStorage(string address)
+        {
+            return new DeviceInfoRequest(address).RequestStorage();
+        }
+
         private class DeviceInfoRequest : BaseHttpCommunicate
         {
             public DeviceInfoRequest(string address) : base(address, AdHttpRequestURLManager.Device)
@@ -173,6 +182,11 @@ namespace AdHttpCommLibrary.MonitorDevice
             public DeviceBaseInfo Request(out int statusCode)
             {
                 return RequestStatus<DeviceBaseInfo>(AdHttpRequestURLManager.Info, out statusCode);
+            }
+
+            public List<StorageModel> RequestStorage()
+            {
+                return Request<List<StorageModel>>(AdHttpRequestURLManager.Storage, null);
             }
         }
     }

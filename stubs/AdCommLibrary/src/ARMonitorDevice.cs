@@ -1,6 +1,7 @@
 // Stands in for AdCommLibrary.MonitorDevice.ARMonitorDevice of the absent AdCommLibrary: watches
 // phones on USB with "adb devices", forwards a local port to the companion app on each phone
-// (its port from the setting AndroidAppPort) and reports the phone connected once the app answers.
+// (its port from the setting AndroidAppPort) and reports the phone connected, with its storage, once
+// the app answers.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -189,6 +190,7 @@ namespace AdCommLibrary.MonitorDevice
                 return;
             }
             device.DeviceBaseData = baseInfo;
+            device.DeviceStorage = ARMonitorHttpWifiDevice.RequestDeviceStorage(device.IPAddressPort);
             device.DeviceName = string.IsNullOrEmpty(baseInfo.deviceName) ? baseInfo.deviceModel : baseInfo.deviceName;
             lock (connectedDevices)
             {

@@ -1,7 +1,8 @@
 // Stands in for the Android phone's companion app: device information (from device.json, made on
-// first use) and the app's permission state (state.json); both files lie beside the records, out
-// of the phone's files.
+// first use), its storage (the stand-in's folder) and the app's permission state (state.json);
+// both files lie beside the records, out of the phone's files.
 using System.IO;
+using System.Linq;
 using AdHttpCommLibrary.Communicate;
 using CommonModelLibrary.Model;
 using Newtonsoft.Json;
@@ -26,6 +27,15 @@ namespace AndroidDevice.Handlers
                     File.WriteAllText(file, JsonConvert.SerializeObject(new DeviceBaseInfo { deviceName = "AndroidDevice", deviceModel = "AndroidDevice", deviceBrand = "Android", androidVersion = "9" }, Formatting.Indented));
                 }
                 r.ReplyBytes(File.ReadAllBytes(file));
+            });
+            // The first entry is the whole phone (its size), the next its internal storage, as the file manager lists them.
+            server.Handle(AdHttpRequestURLManager.Device, AdHttpRequestURLManager.Storage, r =>
+            {
+                DriveInfo drive = new DriveInfo(r.Storage.Root);
+                r.Reply(new[] { "ALL", "INTERNAL" }.Select(p => new StorageModel
+                {
+                    rootPath = PhoneStorage.StoragePath, storageKind = p, totalSize = drive.TotalSize, available = drive.AvailableFreeSpace
+                }).ToList());
             });
 
             string category = AdHttpRequestURLManager.Permission;
