@@ -6,6 +6,7 @@ using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.Apk;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Communicate.Document;
+using AdHttpCommLibrary.Communicate.iBook;
 using AdHttpCommLibrary.Communicate.Photo;
 using AdHttpCommLibrary.Model;
 using AdHttpCommLibrary.MonitorDevice;
@@ -192,6 +193,23 @@ namespace AdHttpCommLibrary.Tests
             Assert.Equal("0000", document.RenameFileOrFolder("/Download/Old", "/Download/Archive"));
             HttpDocumentRoot root = document.QueryList<HttpDocumentRoot>("/Download/Archive", 0, 10);
             Assert.Equal("/Download/Archive/a.zip", Assert.Single(root.list).filePath);
+        }
+
+        [Fact]
+        public void Documents_FileManagerGroupsAndDocumentCategoryFindTheirFiles()
+        {
+            string[] files = { "/Download/report.pdf", "/DCIM/Camera/a.jpg", "/Music/b.mp3", "/Movies/c.mp4", "/Download/d.apk", "/Download/e.7z" };
+            foreach (string file in files)
+            {
+                phone.PhoneFile(file, "x");
+            }
+            HttpDocument document = new HttpDocument(phone.Address);
+            Func<string, IEnumerable<string>> search = group => document.SearchFile<HttpDocumentRoot>(group, 0, 100).list.Select(p => p.filePath);
+
+            Assert.Equal(files.OrderBy(p => p, StringComparer.Ordinal), search("all"));
+            Assert.Equal(files, new[] { "document", "image", "audio", "video", "apk", "zip" }.Select(p => Assert.Single(search(p))));
+            // The Document category lists documents wherever they lie.
+            Assert.Equal("/Download/report.pdf", Assert.Single(new HttpiBook(phone.Address).Query<List<HttpDocumentModel>>()).filePath);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace AndroidTransfer.Utilities
 {
     /// <summary>
     /// The icons of the file lists: the system's icon of a file type (by extension) or of a folder,
-    /// and the document kind of a phone file by its MIME type.
+    /// and the document kind of a phone file by its MIME type or extension.
     /// </summary>
     public static class FileImageManager
     {
@@ -44,36 +44,36 @@ namespace AndroidTransfer.Utilities
             }
         }
 
-        /// <summary>The document kind of a MIME type; expandName gets the extension whose icon it shows.</summary>
+        /// <summary>The document kind of a MIME type or of an extension ("PDF", as the Android document page gives it); expandName gets the extension whose icon it shows.</summary>
         public static DocumentTypeEnum GetDocumentType(string mimetype, ref string expandName)
         {
             string mime = (mimetype ?? "").ToLowerInvariant();
-            if (mime == "application/pdf")
+            if (mime == "application/pdf" || mime == "pdf")
             {
                 expandName = ".pdf";
                 return DocumentTypeEnum.PDF;
             }
-            if (mime == "application/msword" || mime.Contains("wordprocessingml"))
+            if (mime == "application/msword" || mime.Contains("wordprocessingml") || mime == "doc" || mime == "docx")
             {
                 expandName = ".docx";
                 return DocumentTypeEnum.Word;
             }
-            if (mime == "application/vnd.ms-excel" || mime.Contains("spreadsheetml"))
+            if (mime == "application/vnd.ms-excel" || mime.Contains("spreadsheetml") || mime == "xls" || mime == "xlsx")
             {
                 expandName = ".xlsx";
                 return DocumentTypeEnum.Excel;
             }
-            if (mime == "application/vnd.ms-powerpoint" || mime.Contains("presentationml"))
+            if (mime == "application/vnd.ms-powerpoint" || mime.Contains("presentationml") || mime == "ppt" || mime == "pptx")
             {
                 expandName = ".pptx";
                 return DocumentTypeEnum.PPT;
             }
-            if (mime.StartsWith("text/"))
+            if (mime.StartsWith("text/") || mime == "txt")
             {
                 expandName = ".txt";
                 return DocumentTypeEnum.Txt;
             }
-            if (mime == "application/epub+zip")
+            if (mime == "application/epub+zip" || mime == "epub")
             {
                 expandName = ".epub";
                 return DocumentTypeEnum.Epub;

@@ -48,7 +48,7 @@ namespace AdHttpCommLibrary.Communicate
         public const string Edit = "edit";            // 修改记录: JSON 数组
         public const string Delete = "delete";        // 删除: ids
         public const string Erase = "erase";          // 清空分类 (克隆手机前)
-        public const string Search = "search";        // 按扩展名查找: name, start, count
+        public const string Search = "search";        // 按文件管理的类别 (all, document, image, audio, video, zip) 或扩展名查找: name, start, count
         public const string CreateFolder = "createfolder"; // path, name
         public const string Rename = "rename";        // path, target
         public const string Move = "move";            // path, target

@@ -1,6 +1,6 @@
 // Stands in for the Android phone's companion app: photos, videos, music, ringtones, books and the
 // file system, answered from the files under the stand-in's folder (DCIM, Movies, Music,
-// Ringtones, Books); uploads, deletes, renames and moves change those files.
+// Ringtones, Books; documents anywhere); uploads, deletes, renames and moves change those files.
 // Hidden photos lie in ".hidden" and are listed as the album HiddenAlbum.
 using System;
 using System.Collections.Generic;
@@ -116,8 +116,8 @@ namespace AndroidDevice.Handlers
                     data = r.Storage.ToPhonePath(p), displayName = Path.GetFileName(p), size = (int)new FileInfo(p).Length
                 }).ToList()));
 
-            // Books and the file system
-            server.Handle(AdHttpRequestURLManager.Book, AdHttpRequestURLManager.Query, r => r.Reply(r.Storage.Files("/Books").Select(p => ToDocument(r, p)).ToList()));
+            // Books (the files tagged BOOK, wherever they lie) and the file system
+            server.Handle(AdHttpRequestURLManager.Book, AdHttpRequestURLManager.Query, r => r.Reply(r.Storage.Files("/").Select(p => ToDocument(r, p)).Where(p => p.parentName == "BOOK").ToList()));
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.Query, r => r.Reply(r.Storage.Files("/").Select(p => ToDocument(r, p)).ToList()));
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.List, r =>
             {
@@ -130,8 +130,7 @@ namespace AndroidDevice.Handlers
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.Search, r =>
             {
                 AdHttpRequestBody args = r.Args;
-                r.Reply(Page(r.Storage.Files("/").Where(p => Path.GetExtension(p).TrimStart('.').Equals(args.name, StringComparison.OrdinalIgnoreCase))
-                    .Select(p => ToDocument(r, p)).ToList(), args));
+                r.Reply(Page(r.Storage.Files("/").Select(p => ToDocument(r, p)).Where(p => InGroup(args.name, p)).ToList(), args));
             });
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.CreateFolder, r =>
             {
@@ -261,6 +260,18 @@ namespace AndroidDevice.Handlers
                 // The kind of file, as the document views sort them (AdCommLibrary.Enum.DocumentMIME)
                 parentName = MimeOf(extension),
             };
+        }
+
+        /// <summary>The file manager's search groups that are a kind of file (MimeOf); "all" is every file, any other name an extension</summary>
+        private static readonly Dictionary<string, string> SearchGroups = new Dictionary<string, string>
+        {
+            { "document", "BOOK" }, { "image", "PICTURE" }, { "audio", "AUDIO" }, { "video", "VIDEO" }, { "zip", "COMPRESSED" },
+        };
+
+        private static bool InGroup(string group, HttpDocumentModel document)
+        {
+            string kind;
+            return group == "all" || (SearchGroups.TryGetValue(group ?? "", out kind) ? document.parentName == kind : document.extension.Equals(group, StringComparison.OrdinalIgnoreCase));
         }
 
         private static string MimeOf(string extension)
