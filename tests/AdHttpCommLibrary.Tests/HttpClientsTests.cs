@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.Apk;
+using AdHttpCommLibrary.Communicate.Audio;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Communicate.Document;
 using AdHttpCommLibrary.Communicate.iBook;
@@ -210,6 +211,38 @@ namespace AdHttpCommLibrary.Tests
             Assert.Equal(files, new[] { "document", "image", "audio", "video", "apk", "zip" }.Select(p => Assert.Single(search(p))));
             // The Document category lists documents wherever they lie.
             Assert.Equal("/Download/report.pdf", Assert.Single(new HttpiBook(phone.Address).Query<List<HttpDocumentModel>>()).filePath);
+        }
+
+        [Fact]
+        public void Media_ArtworkIsThePictureTheFileHolds()
+        {
+            byte[] cover = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            phone.PhoneFile("/Music/b.mp3", "no tag");
+            File.WriteAllBytes(phone.Server.Storage.Resolve("/Music/a.mp3"), Id3WithPicture(cover));
+            HttpAudio audio = new HttpAudio(phone.Address);
+            List<HttpAudioModel> songs = audio.Query<List<HttpAudioModel>>();
+
+            Assert.Equal(cover, audio.QueryAudioArtWork(songs[0]));
+            Assert.Empty(audio.QueryAudioArtWork(songs[1]));
+        }
+
+        /// <summary>An ID3v2.3 tag holding one picture (APIC frame), before an MPEG frame header.</summary>
+        private static byte[] Id3WithPicture(byte[] picture)
+        {
+            List<byte> frame = new List<byte> { 0 };
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes("image/png\0"));
+            frame.AddRange(new byte[] { 3, 0 });
+            frame.AddRange(picture);
+            List<byte> tag = new List<byte>(System.Text.Encoding.ASCII.GetBytes("APIC"));
+            tag.AddRange(new[] { 24, 16, 8, 0 }.Select(shift => (byte)(frame.Count >> shift)));
+            tag.AddRange(new byte[2]);
+            tag.AddRange(frame);
+            List<byte> file = new List<byte>(System.Text.Encoding.ASCII.GetBytes("ID3")) { 3, 0, 0 };
+            file.AddRange(new[] { 21, 14, 7, 0 }.Select(shift => (byte)((tag.Count >> shift) & 0x7F)));
+            file.AddRange(tag);
+            file.AddRange(new byte[] { 0xFF, 0xFB, 0x90, 0x00 });
+            file.AddRange(new byte[413]);
+            return file.ToArray();
         }
 
         [Fact]

@@ -51,6 +51,9 @@ namespace AndroidDevice.Handlers
                     r.Reply(DeleteFiles(r, files.Select(r.Storage.ToPhonePath).ToList()));
                 });
             }
+            // A song's or video's thumbnail is the picture the file holds, or nothing
+            server.Handle(AdHttpRequestURLManager.Audio, AdHttpRequestURLManager.Thumbnail, r => r.ReplyBytes(Artwork(r.Storage.Resolve(r.Args.path))));
+            server.Handle(AdHttpRequestURLManager.Video, AdHttpRequestURLManager.Thumbnail, r => r.ReplyBytes(Artwork(r.Storage.Resolve(r.Args.path))));
 
             // Photos: albums are the folders under DCIM, and the hidden photos one more (albumId ".hidden")
             server.Handle(AdHttpRequestURLManager.Photo, AdHttpRequestURLManager.Albums, r =>
@@ -272,6 +275,26 @@ namespace AndroidDevice.Handlers
         {
             string kind;
             return group == "all" || (SearchGroups.TryGetValue(group ?? "", out kind) ? document.parentName == kind : document.extension.Equals(group, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The first picture a media file holds (its cover), or none</summary>
+        private static byte[] Artwork(string file)
+        {
+            try
+            {
+                using (TagLib.File media = TagLib.File.Create(file, TagLib.ReadStyle.None))
+                {
+                    return media.Tag.Pictures.Select(p => p.Data.Data).FirstOrDefault() ?? new byte[0];
+                }
+            }
+            catch (TagLib.UnsupportedFormatException)
+            {
+                return new byte[0];
+            }
+            catch (TagLib.CorruptFileException)
+            {
+                return new byte[0];
+            }
         }
 
         private static string MimeOf(string extension)
