@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using AdHttpCommLibrary.Communicate;
 using AdHttpCommLibrary.Communicate.Apk;
+using AdHttpCommLibrary.Communicate.Audio;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Communicate.Document;
+using AdHttpCommLibrary.Communicate.iBook;
 using AdHttpCommLibrary.Communicate.Permission;
 using AdHttpCommLibrary.Communicate.Photo;
 using AdHttpCommLibrary.Communicate.SMS;
@@ -134,15 +136,38 @@ namespace AdHttpCommLibrary.Tests
             HttpPhotoModel imported = Assert.Single(photo.QueryList<HttpPhotoRoot>("Holiday", 0, 10).list);
 
             photo.Hide(new List<HttpPhotoModel> { imported });
-            Assert.Empty(photo.Query<List<HttpPhotoAlbumModel>>());
-            photo.Show(new List<HttpPhotoModel> { new HttpPhotoModel { id = "/.hidden/Holiday/new.jpg" } });
-            Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>());
+            // The hidden photos come back as the album the program knows by its title (photoView_id_7).
+            HttpPhotoAlbumModel hidden = Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>());
+            Assert.Equal("Hidden", hidden.name);
+            photo.Show(photo.QueryList<HttpPhotoRoot>(hidden.albumId, 0, 10).list);
+            Assert.Equal("Holiday", Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>()).name);
 
             List<string> deleted = new List<string>();
             photo.SingleDeleteADTrackEvent += id => deleted.Add(id);
             photo.Delete(new List<HttpPhotoModel> { imported });
             Assert.Equal(new[] { "/DCIM/Holiday/new.jpg" }, deleted);
             Assert.False(File.Exists(phone.Server.Storage.Resolve("/DCIM/Holiday/new.jpg")));
+        }
+
+        [Fact]
+        public void Photos_LoadedAlbumIsRenamedThenDeleted()
+        {
+            phone.PhoneFile("/DCIM/Trip/a.jpg", "a");
+            phone.PhoneFile("/DCIM/Trip/b.jpg", "b");
+            HttpPhoto photo = new HttpPhoto(phone.Address);
+            List<bool> reported = new List<bool>();
+            photo.SingleTransferSuccessEvent += (ok, count, total) => reported.Add(ok);
+
+            // As the photo page renames a loaded album: its folder on the internal storage.
+            HttpPhotoModel first = photo.QueryList<HttpPhotoRoot>("Trip", 0, 10).list[0];
+            string folder = "/storage/emulated/0" + first.url.Substring(0, first.url.LastIndexOf('/'));
+            Assert.Equal("0000", photo.RenameAlbumGroup(folder, folder.Replace("Trip", "Beach")));
+            Assert.Equal("Beach", Assert.Single(photo.Query<List<HttpPhotoAlbumModel>>()).name);
+
+            // And deletes the album: the ids of its photos.
+            photo.Delete(photo.QueryList<HttpPhotoRoot>("Beach", 0, 10).list.Select(p => p.id).ToList());
+            Assert.Empty(photo.Query<List<HttpPhotoAlbumModel>>());
+            Assert.Equal(new[] { true, true }, reported);
         }
 
         [Fact]
@@ -163,6 +188,10 @@ namespace AdHttpCommLibrary.Tests
 
             app.Delete(installed.pname);
             Assert.Empty(app.Query<List<HttpAppModel>>());
+
+            // The add-apps and copy-to-phone paths install by importing the apk.
+            Assert.Equal("0000", app.Import(new List<string> { apk }));
+            Assert.Equal("com.example.notes", Assert.Single(app.Query<List<HttpAppModel>>()).pname);
         }
 
         [Fact]
@@ -170,6 +199,10 @@ namespace AdHttpCommLibrary.Tests
         {
             phone.PhoneFile("/Download/a.zip", "zip");
             phone.PhoneFile("/Books/b.epub", "book");
+            // The phone's own settings (device information, permissions) are none of its files.
+            int status;
+            ARMonitorHttpWifiDevice.RequestDeviceBaseInfo(phone.Address, out status);
+            new AdHttpCommLibrary.Communicate.Permission.HttpGrantedPermission(phone.Address).CheckDevicePermisson();
             HttpDocument document = new HttpDocument(phone.Address);
             List<HttpDocumentModel> seen = new List<HttpDocumentModel>();
             document.DocumentChangedEvent += seen.Add;
@@ -183,6 +216,55 @@ namespace AdHttpCommLibrary.Tests
             Assert.Equal("0000", document.RenameFileOrFolder("/Download/Old", "/Download/Archive"));
             HttpDocumentRoot root = document.QueryList<HttpDocumentRoot>("/Download/Archive", 0, 10);
             Assert.Equal("/Download/Archive/a.zip", Assert.Single(root.list).filePath);
+        }
+
+        [Fact]
+        public void Documents_FileManagerGroupsAndDocumentCategoryFindTheirFiles()
+        {
+            string[] files = { "/Download/report.pdf", "/DCIM/Camera/a.jpg", "/Music/b.mp3", "/Movies/c.mp4", "/Download/d.apk", "/Download/e.7z" };
+            foreach (string file in files)
+            {
+                phone.PhoneFile(file, "x");
+            }
+            HttpDocument document = new HttpDocument(phone.Address);
+            Func<string, IEnumerable<string>> search = group => document.SearchFile<HttpDocumentRoot>(group, 0, 100).list.Select(p => p.filePath);
+
+            Assert.Equal(files.OrderBy(p => p, StringComparer.Ordinal), search("all"));
+            Assert.Equal(files, new[] { "document", "image", "audio", "video", "apk", "zip" }.Select(p => Assert.Single(search(p))));
+            // The Document category lists documents wherever they lie.
+            Assert.Equal("/Download/report.pdf", Assert.Single(new HttpiBook(phone.Address).Query<List<HttpDocumentModel>>()).filePath);
+        }
+
+        [Fact]
+        public void Media_ArtworkIsThePictureTheFileHolds()
+        {
+            byte[] cover = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            phone.PhoneFile("/Music/b.mp3", "no tag");
+            File.WriteAllBytes(phone.Server.Storage.Resolve("/Music/a.mp3"), Id3WithPicture(cover));
+            HttpAudio audio = new HttpAudio(phone.Address);
+            List<HttpAudioModel> songs = audio.Query<List<HttpAudioModel>>();
+
+            Assert.Equal(cover, audio.QueryAudioArtWork(songs[0]));
+            Assert.Empty(audio.QueryAudioArtWork(songs[1]));
+        }
+
+        /// <summary>An ID3v2.3 tag holding one picture (APIC frame), before an MPEG frame header.</summary>
+        private static byte[] Id3WithPicture(byte[] picture)
+        {
+            List<byte> frame = new List<byte> { 0 };
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes("image/png\0"));
+            frame.AddRange(new byte[] { 3, 0 });
+            frame.AddRange(picture);
+            List<byte> tag = new List<byte>(System.Text.Encoding.ASCII.GetBytes("APIC"));
+            tag.AddRange(new[] { 24, 16, 8, 0 }.Select(shift => (byte)(frame.Count >> shift)));
+            tag.AddRange(new byte[2]);
+            tag.AddRange(frame);
+            List<byte> file = new List<byte>(System.Text.Encoding.ASCII.GetBytes("ID3")) { 3, 0, 0 };
+            file.AddRange(new[] { 21, 14, 7, 0 }.Select(shift => (byte)((tag.Count >> shift) & 0x7F)));
+            file.AddRange(tag);
+            file.AddRange(new byte[] { 0xFF, 0xFB, 0x90, 0x00 });
+            file.AddRange(new byte[413]);
+            return file.ToArray();
         }
 
         [Fact]
@@ -229,6 +311,11 @@ namespace AdHttpCommLibrary.Tests
                     Assert.Equal(DeviceConnectEnum.WiFi, device.ConnectType);
                     Assert.Equal("AndroidDevice", device.DeviceName);
                     Assert.Equal(0, new AdHttpCommLibrary.Communicate.Permission.HttpGrantedPermission(device.IPAddressPort).CheckDevicePermisson());
+                    // The file manager lists the storages after the first (the whole phone) and opens each at its root.
+                    phone.PhoneFile("/DCIM/Camera/a.jpg", "a");
+                    Assert.Equal(2, device.DeviceStorage.Count);
+                    HttpDocumentRoot root = new HttpDocument(device.IPAddressPort).QueryList<HttpDocumentRoot>(device.DeviceStorage[1].rootPath, 0, 100);
+                    Assert.Equal("/DCIM", Assert.Single(root.list).filePath);
                 }
                 finally
                 {

@@ -1,5 +1,6 @@
 // Stands in for the Android phone's storage: a folder on this PC is the phone's "/" (the files),
-// with the companion app's records (contacts, messages, ...) as JSON files under ".records".
+// also reached as its internal storage "/storage/emulated/0", with the companion app's records
+// (contacts, messages, ...) and the stand-in's own device.json and state.json under ".records".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,10 +21,18 @@ namespace AndroidDevice
             Directory.CreateDirectory(Root);
         }
 
-        /// <summary>Phone path ("/DCIM/Camera/a.jpg") to the file on this PC; paths outside the root are refused.</summary>
+        /// <summary>The internal storage as the phone names it; the stand-in's root is that storage.</summary>
+        public const string StoragePath = "/storage/emulated/0";
+
+        /// <summary>Phone path ("/DCIM/Camera/a.jpg", or under StoragePath) to the file on this PC; paths outside the root are refused.</summary>
         public string Resolve(string phonePath)
         {
-            string full = Path.GetFullPath(Path.Combine(Root, (phonePath ?? string.Empty).TrimStart('/', '\\')));
+            phonePath = phonePath ?? string.Empty;
+            if (phonePath == StoragePath || phonePath.StartsWith(StoragePath + "/"))
+            {
+                phonePath = phonePath.Substring(StoragePath.Length);
+            }
+            string full = Path.GetFullPath(Path.Combine(Root, phonePath.TrimStart('/', '\\')));
             if (!full.StartsWith(Root, StringComparison.Ordinal))
             {
                 throw new UnauthorizedAccessException(phonePath);
@@ -36,7 +45,7 @@ namespace AndroidDevice
             return "/" + fullPath.Substring(Root.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '/');
         }
 
-        /// <summary>Files under a phone folder, hidden folders (".name") left out</summary>
+        /// <summary>Files under a phone folder, hidden folders (".name") below it left out</summary>
         public IEnumerable<string> Files(string phoneFolder)
         {
             string folder = Resolve(phoneFolder);
@@ -45,8 +54,15 @@ namespace AndroidDevice
                 return Enumerable.Empty<string>();
             }
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
-                .Where(p => !ToPhonePath(p).Split('/').Any(s => s.StartsWith(".")))
+                .Where(p => !p.Substring(folder.Length).Split(Path.DirectorySeparatorChar).Any(s => s.StartsWith(".")))
                 .OrderBy(p => p, StringComparer.Ordinal);
+        }
+
+        /// <summary>A file of the stand-in's own (device.json, state.json), kept beside the records, out of the phone's files</summary>
+        public string OwnFile(string name)
+        {
+            Directory.CreateDirectory(Path.Combine(Root, RecordFolder));
+            return Path.Combine(Root, RecordFolder, name);
         }
 
         public List<T> LoadRecords<T>(string category)

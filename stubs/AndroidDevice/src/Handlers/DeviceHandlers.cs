@@ -1,6 +1,8 @@
-// Stands in for the Android phone's companion app: device information (from device.json in the
-// stand-in's folder, made on first use) and the app's permission state (state.json).
+// Stands in for the Android phone's companion app: device information (from device.json, made on
+// first use), its storage (the stand-in's folder) and the app's permission state (state.json);
+// both files lie beside the records, out of the phone's files.
 using System.IO;
+using System.Linq;
 using AdHttpCommLibrary.Communicate;
 using CommonModelLibrary.Model;
 using Newtonsoft.Json;
@@ -19,12 +21,21 @@ namespace AndroidDevice.Handlers
         {
             server.Handle(AdHttpRequestURLManager.Device, AdHttpRequestURLManager.Info, r =>
             {
-                string file = Path.Combine(r.Storage.Root, "device.json");
+                string file = r.Storage.OwnFile("device.json");
                 if (!File.Exists(file))
                 {
                     File.WriteAllText(file, JsonConvert.SerializeObject(new DeviceBaseInfo { deviceName = "AndroidDevice", deviceModel = "AndroidDevice", deviceBrand = "Android", androidVersion = "9" }, Formatting.Indented));
                 }
                 r.ReplyBytes(File.ReadAllBytes(file));
+            });
+            // The first entry is the whole phone (its size), the next its internal storage, as the file manager lists them.
+            server.Handle(AdHttpRequestURLManager.Device, AdHttpRequestURLManager.Storage, r =>
+            {
+                DriveInfo drive = new DriveInfo(r.Storage.Root);
+                r.Reply(new[] { "ALL", "INTERNAL" }.Select(p => new StorageModel
+                {
+                    rootPath = PhoneStorage.StoragePath, storageKind = p, totalSize = drive.TotalSize, available = drive.AvailableFreeSpace
+                }).ToList());
             });
 
             string category = AdHttpRequestURLManager.Permission;
@@ -51,12 +62,12 @@ namespace AndroidDevice.Handlers
         {
             PermissionState state = Load(r);
             state.smsApp = true;
-            File.WriteAllText(Path.Combine(r.Storage.Root, "state.json"), JsonConvert.SerializeObject(state));
+            File.WriteAllText(r.Storage.OwnFile("state.json"), JsonConvert.SerializeObject(state));
         }
 
         private static PermissionState Load(PhoneRequest r)
         {
-            string file = Path.Combine(r.Storage.Root, "state.json");
+            string file = r.Storage.OwnFile("state.json");
             return File.Exists(file) ? JsonConvert.DeserializeObject<PermissionState>(File.ReadAllText(file)) : new PermissionState();
         }
     }

@@ -1,6 +1,7 @@
 // Stands in for the Android phone's companion app: photos, videos, music, ringtones, books and the
 // file system, answered from the files under the stand-in's folder (DCIM, Movies, Music,
-// Ringtones, Books); uploads, deletes, renames and moves change those files.
+// Ringtones, Books; documents anywhere); uploads, deletes, renames and moves change those files.
+// Hidden photos lie in ".hidden" and are listed as the album HiddenAlbum.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,8 @@ namespace AndroidDevice.Handlers
     public class FileHandlers : IPhoneHandlers
     {
         public const string HiddenFolder = "/.hidden";
+        /// <summary>Title of the hidden photos' album: the program knows it by its language text (photoView_id_7)</summary>
+        public const string HiddenAlbum = "Hidden";
 
         /// <summary>Folder of each file category on the phone</summary>
         public static readonly Dictionary<string, string> Folders = new Dictionary<string, string>
@@ -48,14 +51,25 @@ namespace AndroidDevice.Handlers
                     r.Reply(DeleteFiles(r, files.Select(r.Storage.ToPhonePath).ToList()));
                 });
             }
+            // A song's or video's thumbnail is the picture the file holds, or nothing
+            server.Handle(AdHttpRequestURLManager.Audio, AdHttpRequestURLManager.Thumbnail, r => r.ReplyBytes(Artwork(r.Storage.Resolve(r.Args.path))));
+            server.Handle(AdHttpRequestURLManager.Video, AdHttpRequestURLManager.Thumbnail, r => r.ReplyBytes(Artwork(r.Storage.Resolve(r.Args.path))));
 
-            // Photos: albums are the folders under DCIM
+            // Photos: albums are the folders under DCIM, and the hidden photos one more (albumId ".hidden")
             server.Handle(AdHttpRequestURLManager.Photo, AdHttpRequestURLManager.Albums, r =>
-                r.Reply(Albums(r, "/DCIM").Select(p => new HttpPhotoAlbumModel { albumId = p.Key, name = p.Key, count = p.Value.Count }).ToList()));
+            {
+                List<HttpPhotoAlbumModel> albums = Albums(r, "/DCIM").Select(p => new HttpPhotoAlbumModel { albumId = p.Key, name = p.Key, count = p.Value.Count }).ToList();
+                int hidden = r.Storage.Files(HiddenFolder).Count();
+                if (hidden > 0)
+                {
+                    albums.Add(new HttpPhotoAlbumModel { albumId = HiddenFolder.TrimStart('/'), name = HiddenAlbum, count = hidden });
+                }
+                r.Reply(albums);
+            });
             server.Handle(AdHttpRequestURLManager.Photo, AdHttpRequestURLManager.List, r =>
             {
                 AdHttpRequestBody args = r.Args;
-                List<string> files = AlbumFiles(r, "/DCIM", args.albumId);
+                List<string> files = args.albumId == HiddenFolder.TrimStart('/') ? r.Storage.Files(HiddenFolder).ToList() : AlbumFiles(r, "/DCIM", args.albumId);
                 List<HttpPhotoModel> page = files.Skip(args.start).Take(args.count).Select(p => ToPhoto(r, p, args.albumId)).ToList();
                 int next = args.start + page.Count;
                 r.Reply(new HttpPhotoRoot { start = next < files.Count ? next : -1, list = page });
@@ -105,8 +119,8 @@ namespace AndroidDevice.Handlers
                     data = r.Storage.ToPhonePath(p), displayName = Path.GetFileName(p), size = (int)new FileInfo(p).Length
                 }).ToList()));
 
-            // Books and the file system
-            server.Handle(AdHttpRequestURLManager.Book, AdHttpRequestURLManager.Query, r => r.Reply(r.Storage.Files("/Books").Select(p => ToDocument(r, p)).ToList()));
+            // Books (the files tagged BOOK, wherever they lie) and the file system
+            server.Handle(AdHttpRequestURLManager.Book, AdHttpRequestURLManager.Query, r => r.Reply(r.Storage.Files("/").Select(p => ToDocument(r, p)).Where(p => p.parentName == "BOOK").ToList()));
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.Query, r => r.Reply(r.Storage.Files("/").Select(p => ToDocument(r, p)).ToList()));
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.List, r =>
             {
@@ -119,8 +133,7 @@ namespace AndroidDevice.Handlers
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.Search, r =>
             {
                 AdHttpRequestBody args = r.Args;
-                r.Reply(Page(r.Storage.Files("/").Where(p => Path.GetExtension(p).TrimStart('.').Equals(args.name, StringComparison.OrdinalIgnoreCase))
-                    .Select(p => ToDocument(r, p)).ToList(), args));
+                r.Reply(Page(r.Storage.Files("/").Select(p => ToDocument(r, p)).Where(p => InGroup(args.name, p)).ToList(), args));
             });
             server.Handle(AdHttpRequestURLManager.Document, AdHttpRequestURLManager.CreateFolder, r =>
             {
@@ -250,6 +263,38 @@ namespace AndroidDevice.Handlers
                 // The kind of file, as the document views sort them (AdCommLibrary.Enum.DocumentMIME)
                 parentName = MimeOf(extension),
             };
+        }
+
+        /// <summary>The file manager's search groups that are a kind of file (MimeOf); "all" is every file, any other name an extension</summary>
+        private static readonly Dictionary<string, string> SearchGroups = new Dictionary<string, string>
+        {
+            { "document", "BOOK" }, { "image", "PICTURE" }, { "audio", "AUDIO" }, { "video", "VIDEO" }, { "zip", "COMPRESSED" },
+        };
+
+        private static bool InGroup(string group, HttpDocumentModel document)
+        {
+            string kind;
+            return group == "all" || (SearchGroups.TryGetValue(group ?? "", out kind) ? document.parentName == kind : document.extension.Equals(group, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The first picture a media file holds (its cover), or none</summary>
+        private static byte[] Artwork(string file)
+        {
+            try
+            {
+                using (TagLib.File media = TagLib.File.Create(file, TagLib.ReadStyle.None))
+                {
+                    return media.Tag.Pictures.Select(p => p.Data.Data).FirstOrDefault() ?? new byte[0];
+                }
+            }
+            catch (TagLib.UnsupportedFormatException)
+            {
+                return new byte[0];
+            }
+            catch (TagLib.CorruptFileException)
+            {
+                return new byte[0];
+            }
         }
 
         private static string MimeOf(string extension)
