@@ -5,11 +5,8 @@ namespace ToolsHelper.RegisterInfo
 {
     public enum RegDomain
     {
-        ClassesRoot,
         CurrentUser,
-        LocalMachine,
-        Users,
-        CurrentConfig
+        LocalMachine
     }
 
     /// <summary>
@@ -28,14 +25,7 @@ namespace ToolsHelper.RegisterInfo
 
         private RegistryKey Root()
         {
-            switch (_domain)
-            {
-                case RegDomain.ClassesRoot: return Registry.ClassesRoot;
-                case RegDomain.LocalMachine: return Registry.LocalMachine;
-                case RegDomain.Users: return Registry.Users;
-                case RegDomain.CurrentConfig: return Registry.CurrentConfig;
-                default: return Registry.CurrentUser;
-            }
+            return _domain == RegDomain.LocalMachine ? Registry.LocalMachine : Registry.CurrentUser;
         }
 
         public bool IsSubKeyExist()

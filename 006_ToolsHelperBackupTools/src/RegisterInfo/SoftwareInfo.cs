@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
-using Microsoft.Win32;
 using ToolsHelper.Tool;
 
 namespace ToolsHelper.RegisterInfo
@@ -124,17 +123,7 @@ namespace ToolsHelper.RegisterInfo
 
         private static string ReadLocalMachine(string keyPath, string name)
         {
-            try
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath))
-                {
-                    return key?.GetValue(name) as string;
-                }
-            }
-            catch (Exception)
-            {
-                return null;
-            }
+            return new Register(keyPath, RegDomain.LocalMachine).ReadRegeditKey(name) as string;
         }
     }
 

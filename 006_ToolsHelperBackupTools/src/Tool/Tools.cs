@@ -343,17 +343,7 @@ namespace ToolsHelper.Tool
             {
                 foreach (string keyPath in new string[] { @"SOFTWARE\Apple Computer, Inc.\iTunes", @"SOFTWARE\WOW6432Node\Apple Computer, Inc.\iTunes" })
                 {
-                    try
-                    {
-                        using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath))
-                        {
-                            path = key?.GetValue("InstallDir") as string ?? "";
-                        }
-                    }
-                    catch (Exception)
-                    {
-                        path = "";
-                    }
+                    path = new RegisterInfo.Register(keyPath, RegisterInfo.RegDomain.LocalMachine).ReadRegeditKey("InstallDir") as string ?? "";
                     if (!string.IsNullOrEmpty(path))
                         break;
                 }
