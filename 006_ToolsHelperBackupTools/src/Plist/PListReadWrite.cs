@@ -33,11 +33,6 @@ namespace ToolsHelper.Plist
             return ToObject(PropertyListParser.Parse(data));
         }
 
-        public static object readPlist(Stream stream)
-        {
-            return ToObject(PropertyListParser.Parse(stream));
-        }
-
         /// <summary>
         /// With true, the base64 text of &lt;data&gt; in XML output is broken into lines; else one line.
         /// </summary>
