@@ -12,15 +12,8 @@ namespace AndroidTransfer.View.CustomControl.WaterMark
     /// </summary>
     public class CloneProcessAnimationControl : CommonAnimationControl
     {
-        public DeviceTypeEnum SourceType { get; private set; }
-        public DeviceTypeEnum TargetType { get; private set; }
-        public bool IsToDevice { get; private set; }
-
         public CloneProcessAnimationControl(DeviceTypeEnum sourceType, DeviceTypeEnum targetType, bool isToDevice)
         {
-            SourceType = sourceType;
-            TargetType = targetType;
-            IsToDevice = isToDevice;
         }
 
         /// <summary>Reading from the source.</summary>
