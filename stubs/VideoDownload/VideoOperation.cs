@@ -24,9 +24,7 @@ namespace VideoDownload
         public event Action<ProgressEventhandler> Progress;
         public event Action<FinishEventhandler> FinishEvent;
 
-        public static int MaxTasks = 3;
-        /// <summary>The search service; the app setting is read when not set here.</summary>
-        public string SearchUrl { get; set; }
+        private const int MaxTasks = 3;
 
         private static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         private readonly SemaphoreSlim slots = new SemaphoreSlim(MaxTasks, MaxTasks);
@@ -35,7 +33,7 @@ namespace VideoDownload
         /// <summary>Asks the search service for the text (or the next page of the last answer); the answer comes by SearchCallback.</summary>
         public void SearchVideo(SearchTextModel model)
         {
-            string url = SearchUrl ?? ConfigurationManager.AppSettings["VideoSearchUrl"];
+            string url = ConfigurationManager.AppSettings["VideoSearchUrl"];
             try
             {
                 if (string.IsNullOrEmpty(url))

@@ -1,7 +1,6 @@
 // Stands in for VideoDownload.Model of the absent VideoDownload library: a search request with its
 // results, and one download task. (001's Model/YoutobeModel holds copies of these three classes.)
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace VideoDownload.Model
@@ -13,7 +12,6 @@ namespace VideoDownload.Model
         public string publishedAt { get; set; }
         public string webUrl { get; set; }
         public string thumbnailsurl { get; set; }
-        public List<Hashtable> videoInfo { get; set; }
     }
 
     public class SearchTextModel

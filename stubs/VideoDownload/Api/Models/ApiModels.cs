@@ -6,7 +6,6 @@ namespace VideoDownload.Api.Models
 {
     public enum IsFrirstTimeEnum
     {
-        Not_First_Time = 0,
         First_Time = 1
     }
 
