@@ -27,16 +27,13 @@ namespace CloudManagerment
         public static string LastErrors { get; private set; }
         public static string LastErrorCode { get; private set; }
 
-        /// <summary>The account service's base URL; the app setting is read when not set here.</summary>
-        public static string ServiceUrl { get; set; }
-
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
         private static string BaseUrl
         {
             get
             {
-                string url = ServiceUrl ?? ConfigurationManager.AppSettings["UMSServiceUrl"];
+                string url = ConfigurationManager.AppSettings["UMSServiceUrl"];
                 return string.IsNullOrEmpty(url) ? null : url.TrimEnd('/');
             }
         }
@@ -324,7 +321,7 @@ namespace CloudManagerment
                 UMSConfigMamager.GetInstance().RecordUserInfo(UserRealInfo, false);
                 return 0;
             }
-            account = new ThirdAccountInfo { service = query["service"], oauth_token = query["oauth_token"], nickname = query["nickname"], email = query["email"] };
+            account = new ThirdAccountInfo { service = query["service"], oauth_token = query["oauth_token"] };
             return 1;
         }
     }

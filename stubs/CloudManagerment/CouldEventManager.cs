@@ -18,7 +18,7 @@ namespace CloudManagerment
         private static Action activeLoadingAction;
         private static bool isOnce;
 
-        public static int WaitTimeOut { get; set; } = 300000;
+        private const int WaitTimeOut = 300000;
 
         public static void RegisterLoginThridAction(Action<int, ThirdAccountInfo> action, bool once, Action activeLoading = null)
         {

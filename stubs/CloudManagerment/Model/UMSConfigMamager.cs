@@ -12,11 +12,10 @@ namespace CloudManagerment.Model
         private static UMSConfigMamager instance;
         private static readonly object lockObj = new object();
 
-        public string ConfigPath { get; set; }
+        private readonly string ConfigPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Configue", "UMSUser.json");
 
         private UMSConfigMamager()
         {
-            ConfigPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Configue", "UMSUser.json");
         }
 
         public static UMSConfigMamager GetInstance()

@@ -35,14 +35,10 @@ namespace CloudManagerment.Model
     {
         public string service { get; set; }
         public string oauth_token { get; set; }
-        public string nickname { get; set; }
-        public string email { get; set; }
     }
 
+    /// <summary>A coupon of the account; the program only counts them.</summary>
     public class CouponInfo
     {
-        public string code { get; set; }
-        public string name { get; set; }
-        public string expire { get; set; }
     }
 }
