@@ -35,7 +35,7 @@ namespace NamePipe
         private readonly string serverName;
         private NamedPipeClientStream stream;
 
-        public int ConnectTimeOut { get; set; } = 5000;
+        private const int ConnectTimeOut = 5000;
 
         public ClientPipeConnection(string pipeName, string serverName)
         {

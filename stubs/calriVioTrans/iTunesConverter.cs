@@ -17,13 +17,11 @@ namespace calriVioTrans.Service.Entity
     {
         private static readonly string[] AndroidAudio = { ".mp3", ".m4a", ".aac", ".wav", ".ogg", ".flac", ".amr", ".mid", ".midi", ".opus" };
         private static readonly string[] AndroidVideo = { ".mp4", ".3gp", ".mkv", ".webm" };
-        private readonly Nodes node;
         private readonly bool checkVideo;
         private readonly bool checkAudio;
 
         public iTunesCheckNeedConvert(Nodes node, bool checkVideo, bool checkAudio)
         {
-            this.node = node;
             this.checkVideo = checkVideo;
             this.checkAudio = checkAudio;
         }
@@ -63,7 +61,7 @@ namespace calriVioTrans.Service.Entity
         public event iTunesConvertCompleteHandler iTunesConvertCompleteEvent;
         public event iTunesConvertProcessEventHandler iTunesCvProcessEvent;
 
-        public static string FFmpegPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.static.exe");
+        private static readonly string FFmpegPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.static.exe");
 
         private static iTunesConverter instence;
 

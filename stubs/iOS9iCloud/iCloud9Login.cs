@@ -37,8 +37,6 @@ namespace iOS9iCloud
         public string UserName { get; private set; }
         public bool LoginStatus { get; private set; }
         public bool IsDoubleAuth { get; set; }
-        private string password;
-        private string securityCode;
 
         public static iCloud9Login getInstence()
         {
@@ -52,14 +50,11 @@ namespace iOS9iCloud
                 LoginStatus = false;
             }
             UserName = userName;
-            password = pwd;
         }
 
         /// <summary>The password with the two-factor code, for accounts with two-factor sign-in.</summary>
         public void SetDoubleAuthPassword(string pwd, string code)
         {
-            password = pwd;
-            securityCode = code;
             IsDoubleAuth = true;
         }
 

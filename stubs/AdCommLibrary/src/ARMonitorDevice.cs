@@ -50,14 +50,12 @@ namespace AdCommLibrary.MonitorDevice
 
         public const string AppPortSetting = "AndroidAppPort";
 
-        private readonly SupportDeviceEnum supportDevice;
         private readonly Dictionary<string, ARDeviceInfo> connectedDevices = new Dictionary<string, ARDeviceInfo>();
         /// <summary>serial → last state reported by adb</summary>
         private readonly Dictionary<string, string> knownStates = new Dictionary<string, string>();
 
         public ARMonitorDevice(SupportDeviceEnum supportDevice)
         {
-            this.supportDevice = supportDevice;
         }
 
         /// <summary>

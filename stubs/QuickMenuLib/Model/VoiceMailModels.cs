@@ -22,18 +22,18 @@ namespace QuickMenuLib.Model
 
     public class VoiceMailItemModel : NotifyModel
     {
-        public VoiceMailModel VoiceMail { get; private set; }
+        private readonly VoiceMailModel voiceMail;
 
         public VoiceMailItemModel(VoiceMailModel voiceMail)
         {
-            VoiceMail = voiceMail;
+            this.voiceMail = voiceMail;
             callbackNum = voiceMail.CallbackNum;
         }
 
-        public string RemoteUid { get { return VoiceMail.RemoteUid; } }
+        public string RemoteUid { get { return voiceMail.RemoteUid; } }
         /// <summary>The voicemail's audio file in the backup.</summary>
-        public string FilePath { get { return VoiceMail.BackupPath; } }
-        public long Size { get { return VoiceMail.FileSize; } }
+        public string FilePath { get { return voiceMail.BackupPath; } }
+        public long Size { get { return voiceMail.FileSize; } }
 
         private string callbackNum;
         public string CallbackNum { get { return callbackNum; } set { Set(ref callbackNum, value, "CallbackNum"); } }
