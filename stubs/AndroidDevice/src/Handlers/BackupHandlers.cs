@@ -27,11 +27,11 @@ namespace AndroidDevice.Handlers
             Backup(server, AdHttpRequestURLManager.Video, (r, d) => d.Video.AddRange(Files(r, "/Movies")));
             Backup(server, AdHttpRequestURLManager.Book, (r, d) => d.Book.AddRange(Files(r, "/Books")));
             Backup(server, AdHttpRequestURLManager.Document, (r, d) => d.Document.AddRange(Files(r, "/")));
-            Backup(server, "zip", (r, d) => d.Zip.AddRange(Files(r, "/").Where(p => new[] { ".zip", ".rar", ".7z", ".gz", ".tar" }.Contains(Path.GetExtension(p.Name).ToLowerInvariant()))));
+            Backup(server, "zip", (r, d) => d.Zip.AddRange(Files(r, "/").Where(p => FileHandlers.MimeOf(Path.GetExtension(p.Name).TrimStart('.').ToLowerInvariant()) == "COMPRESSED")));
             // The body names the folder as the phone sees it ("/storage/emulated/0/..."); the stand-in's root is that storage.
             Backup(server, "files", (r, d) => d.Files.AddRange(Files(r, "/" + ((string)JObject.Parse(System.Text.Encoding.UTF8.GetString(r.Body))["parentId"] ?? "").Replace("/storage/emulated/0", "").Trim('/'))));
             // Albums are the folders under DCIM; hidden photos (".hidden") are not listed, whatever the isDelete filter says.
-            Backup(server, AdHttpRequestURLManager.Photo, (r, d) => d.Album.AddRange(Files(r, "/DCIM").GroupBy(p => AlbumOf(p.Path))
+            Backup(server, AdHttpRequestURLManager.Photo, (r, d) => d.Album.AddRange(Files(r, "/DCIM").GroupBy(p => FileHandlers.AlbumOf("/DCIM", p.Path))
                 .Select(p => { var album = new Album { Name = p.Key }; album.Photo.AddRange(p); return album; })));
             Backup(server, AdHttpRequestURLManager.Contact, (r, d) => d.Contact.AddRange(Contacts(r, AdHttpRequestURLManager.Contact)));
             Backup(server, "simcontact", (r, d) => d.SimContact.AddRange(Contacts(r, "simcontact")));
@@ -109,13 +109,6 @@ namespace AndroidDevice.Handlers
             {
                 Id = r.Storage.ToPhonePath(p.FullName), Name = p.Name, Path = r.Storage.ToPhonePath(p.FullName), Size = p.Length, Modified = PhoneStorage.ToMillis(p.LastWriteTime),
             }).ToList();
-        }
-
-        /// <summary>The first folder under DCIM; files lying in DCIM directly are in the album "DCIM"</summary>
-        private static string AlbumOf(string phonePath)
-        {
-            string[] parts = phonePath.Substring("/DCIM".Length).Trim('/').Split('/');
-            return parts.Length > 1 ? parts[0] : "DCIM";
         }
 
         private static IEnumerable<Contact> Contacts(PhoneRequest r, string category)

@@ -107,7 +107,7 @@ namespace AndroidDevice.Handlers
                 r.Reply(r.Storage.Files("/Music").Select(p => new HttpAudioModel
                 {
                     id = r.Storage.ToPhonePath(p), url = r.Storage.ToPhonePath(p), displayName = Path.GetFileName(p), title = Path.GetFileNameWithoutExtension(p),
-                    album = AlbumOf(r, "/Music", p), albumId = AlbumOf(r, "/Music", p), extension = Path.GetExtension(p).TrimStart('.'), size = new FileInfo(p).Length
+                    album = AlbumOf("/Music", r.Storage.ToPhonePath(p)), albumId = AlbumOf("/Music", r.Storage.ToPhonePath(p)), extension = Path.GetExtension(p).TrimStart('.'), size = new FileInfo(p).Length
                 }).ToList()));
             server.Handle(AdHttpRequestURLManager.Audio, AdHttpRequestURLManager.Albums, r =>
                 r.Reply(Albums(r, "/Music").Select(p => new HttpAudioAlbumModel { albumId = p.Key, album = p.Key, count = p.Value.Count }).ToList()));
@@ -216,18 +216,18 @@ namespace AndroidDevice.Handlers
 
         private static Dictionary<string, List<string>> Albums(PhoneRequest r, string folder)
         {
-            return r.Storage.Files(folder).GroupBy(p => AlbumOf(r, folder, p)).ToDictionary(p => p.Key, p => p.ToList());
+            return r.Storage.Files(folder).GroupBy(p => AlbumOf(folder, r.Storage.ToPhonePath(p))).ToDictionary(p => p.Key, p => p.ToList());
         }
 
         private static List<string> AlbumFiles(PhoneRequest r, string folder, string albumId)
         {
-            return r.Storage.Files(folder).Where(p => AlbumOf(r, folder, p) == albumId).ToList();
+            return r.Storage.Files(folder).Where(p => AlbumOf(folder, r.Storage.ToPhonePath(p)) == albumId).ToList();
         }
 
         /// <summary>The first folder under the category folder; files lying in it directly are in its own album</summary>
-        private static string AlbumOf(PhoneRequest r, string folder, string file)
+        internal static string AlbumOf(string folder, string phonePath)
         {
-            string[] parts = r.Storage.ToPhonePath(file).Substring(folder.Length).Trim('/').Split('/');
+            string[] parts = phonePath.Substring(folder.Length).Trim('/').Split('/');
             return parts.Length > 1 ? parts[0] : folder.Trim('/');
         }
 
@@ -297,7 +297,7 @@ namespace AndroidDevice.Handlers
             }
         }
 
-        private static string MimeOf(string extension)
+        internal static string MimeOf(string extension)
         {
             switch (extension)
             {
