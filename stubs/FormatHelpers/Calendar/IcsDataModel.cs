@@ -10,13 +10,8 @@ namespace FormatHelpers.Calendar
         /// </summary>
         public string ParentKeyID { get; set; }
         public string ParentKeyName { get; set; }
-        public string Uid { get; set; }
         public string Summary { get; set; }
-        public string Location { get; set; }
-        public string Description { get; set; }
-        public string Url { get; set; }
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }
-        public bool AllDay { get; set; }
     }
 }

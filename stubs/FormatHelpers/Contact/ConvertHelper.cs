@@ -23,21 +23,21 @@ namespace FormatHelpers.Contact
         public ContactKeyValueEntity CreateKeyValueEntity_1(int index, ContactDetailModel item, ContactContentType type)
         {
             ContactKeyValueEntity entity = new ContactKeyValueEntity { Value = item.Value };
-            Fill(entity, index, item, type);
+            Fill(entity, item);
             return entity;
         }
 
         public ContactIMEntity CreateIMEntity_1(int index, ContactDetailModel item, ContactContentType type)
         {
             ContactIMEntity entity = new ContactIMEntity { Service = item.Service, User = item.Value };
-            Fill(entity, index, item, type);
+            Fill(entity, item);
             return entity;
         }
 
         public ContactDateEntity CreateDateEntity_1(int index, ContactDetailModel item, ContactContentType type)
         {
             ContactDateEntity entity = new ContactDateEntity { Value = item.Date == 0 ? (DateTime?)null : CommonTool.GetDateTimeFromTimeStamp2001(item.Date) };
-            Fill(entity, index, item, type);
+            Fill(entity, item);
             return entity;
         }
 
@@ -51,28 +51,17 @@ namespace FormatHelpers.Contact
                 PostalCode = item.PotalCode,
                 Country = item.Country
             };
-            Fill(entity, index, item, type);
+            Fill(entity, item);
             return entity;
         }
 
         /// <summary>
-        /// The label keeps the device's "_$!&lt;Mobile&gt;!$_" form in Label and its plain word in Type.
+        /// The type the vCard and CSV writers print: the label's plain word, without the device's
+        /// "_$!&lt;Mobile&gt;!$_" marks.
         /// </summary>
-        private static void Fill(ContactValueEntity entity, int index, ContactDetailModel item, ContactContentType type)
+        private static void Fill(ContactValueEntity entity, ContactDetailModel item)
         {
-            entity.Key = index.ToString();
-            entity.Label = item.Label;
             entity.Type = string.IsNullOrEmpty(item.Label) ? "" : item.Label.Replace("_$!<", "").Replace(">!$_", "");
-            switch (type)
-            {
-                case ContactContentType.PhoneNumber: entity.ContactCategory = ContactInfoCategoryEnum.phone; entity.RecordEntityName = "com.apple.contacts.Phone Number"; break;
-                case ContactContentType.Email: entity.ContactCategory = ContactInfoCategoryEnum.email; entity.RecordEntityName = "com.apple.contacts.Email Address"; break;
-                case ContactContentType.Address: entity.ContactCategory = ContactInfoCategoryEnum.address; entity.RecordEntityName = "com.apple.contacts.Street Address"; break;
-                case ContactContentType.Date: entity.ContactCategory = ContactInfoCategoryEnum.date; entity.RecordEntityName = "com.apple.contacts.Date"; break;
-                case ContactContentType.IM: entity.ContactCategory = ContactInfoCategoryEnum.im; entity.RecordEntityName = "com.apple.contacts.IM"; break;
-                case ContactContentType.Url: entity.ContactCategory = ContactInfoCategoryEnum.url; entity.RecordEntityName = "com.apple.contacts.URL"; break;
-                case ContactContentType.RelatedName: entity.ContactCategory = ContactInfoCategoryEnum.relatedname; entity.RecordEntityName = "com.apple.contacts.Related Name"; break;
-            }
         }
     }
 }
