@@ -1,7 +1,7 @@
 // Stands in for the Arc shape of the Blend SDK's Microsoft.Expression.Drawing assembly (XAML
 // namespace http://schemas.microsoft.com/expression/2010/drawing): a ring segment from StartAngle
-// to EndAngle (degrees, clockwise from the top) of ArcThickness, in pixels or as a part of the
-// radius, drawn inside the shape's bounds.
+// to EndAngle (degrees, clockwise from the top) of ArcThickness pixels, drawn inside the shape's
+// bounds.
 using System;
 using System.Windows;
 using System.Windows.Markup;
@@ -15,8 +15,7 @@ namespace Microsoft.Expression.Media
 {
     public enum UnitType
     {
-        Pixel,
-        Percent
+        Pixel
     }
 }
 
@@ -47,8 +46,7 @@ namespace Microsoft.Expression.Shapes
             {
                 Rect bounds = new Rect(0, 0, Math.Max(ActualWidth, 0), Math.Max(ActualHeight, 0));
                 double radius = Math.Min(bounds.Width, bounds.Height) / 2;
-                double thickness = ArcThicknessUnit == UnitType.Percent ? ArcThickness * radius : ArcThickness;
-                return ArcGeometry.Build(bounds, StartAngle, EndAngle, Math.Max(0, Math.Min(thickness, radius)));
+                return ArcGeometry.Build(bounds, StartAngle, EndAngle, Math.Max(0, Math.Min(ArcThickness, radius)));
             }
         }
     }
