@@ -1,7 +1,8 @@
 // Stands in for iTunesAnalyze.LibraryAnalyze.ParseLibrary of the absent iTunesAnalyze library:
 // reads the iTunes library. The .itl file is checked for its "hdfm" header (IsItlDamage when it
 // lacks it); the tracks and playlists are read from the XML library iTunes writes beside it
-// ("iTunes Library.xml" or "iTunes Music Library.xml", a property list).
+// ("iTunes Library.xml" or "iTunes Music Library.xml", a property list, read with ToolsHelper's
+// PListReadWrite).
 using iTunesAnalyze.Entity;
 using iTunesAnalyze.Model;
 using iTunesAnalyze.Util;
@@ -10,7 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Xml.Linq;
+using ToolsHelper.Plist;
 
 namespace iTunesAnalyze.LibraryAnalyze
 {
@@ -29,8 +30,7 @@ namespace iTunesAnalyze.LibraryAnalyze
             {
                 return null;
             }
-            XElement root = XDocument.Load(xmlPath).Root.Element("dict");
-            Dictionary<string, object> plist = ReadDict(root);
+            Dictionary<string, object> plist = (Dictionary<string, object>)PListReadWrite.readPlist(xmlPath);
             Library library = new Library();
             object folder;
             if (plist.TryGetValue("Music Folder", out folder))
@@ -93,32 +93,6 @@ namespace iTunesAnalyze.LibraryAnalyze
                 property.SetValue(target, type == typeof(string) ? Convert.ToString(pair.Value) : Convert.ChangeType(pair.Value, type));
             }
             return target;
-        }
-
-        private static Dictionary<string, object> ReadDict(XElement dict)
-        {
-            Dictionary<string, object> result = new Dictionary<string, object>();
-            List<XElement> nodes = dict.Elements().ToList();
-            for (int i = 0; i + 1 < nodes.Count; i += 2)
-            {
-                result[nodes[i].Value] = ReadValue(nodes[i + 1]);
-            }
-            return result;
-        }
-
-        private static object ReadValue(XElement node)
-        {
-            switch (node.Name.LocalName)
-            {
-                case "dict": return ReadDict(node);
-                case "array": return node.Elements().Select(ReadValue).ToList();
-                case "integer": return long.Parse(node.Value);
-                case "real": return double.Parse(node.Value, System.Globalization.CultureInfo.InvariantCulture);
-                case "true": return true;
-                case "false": return false;
-                case "data": return Convert.FromBase64String(node.Value);
-                default: return node.Value;
-            }
         }
     }
 }
