@@ -1,9 +1,10 @@
 // Stands in for CloudManagerment.Model.UMSConfigMamager of the absent CloudManagerment library:
 // keeps the signed-in account (token, profile, remembered password) in a JSON file under
-// %APPDATA%, so the next start can sign in again without asking.
+// the program's application-data folder (beside its other settings, in Configue), so the next
+// start can sign in again without asking.
 using Newtonsoft.Json;
-using System;
 using System.IO;
+using ToolsHelper.Tool;
 
 namespace CloudManagerment.Model
 {
@@ -12,7 +13,7 @@ namespace CloudManagerment.Model
         private static UMSConfigMamager instance;
         private static readonly object lockObj = new object();
 
-        private readonly string ConfigPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Configue", "UMSUser.json");
+        private readonly string ConfigPath = Path.Combine(Tools.GetAPPDATAPath(), "Configue", "UMSUser.json");
 
         private UMSConfigMamager()
         {
