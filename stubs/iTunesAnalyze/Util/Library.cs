@@ -17,11 +17,10 @@ namespace iTunesAnalyze.Util
 
     public static class UtilTool
     {
-        /// <summary>The iTunes folder; ITUNES_FOLDER overrides the default Music\iTunes.</summary>
+        /// <summary>The iTunes folder, Music\iTunes.</summary>
         public static string GetiTunesFolder()
         {
-            string folder = Environment.GetEnvironmentVariable("ITUNES_FOLDER");
-            return string.IsNullOrEmpty(folder) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes") : folder;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
         }
 
         public static string GetiTunesLibraryItlFilePath()
