@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using SqliteDAO.DeviceData;
-using SqliteDAO.Interface;
+using SqliteDAO.Utility;
 using SqliteDAO.Model;
 using Xunit;
 

@@ -4,7 +4,6 @@ using AndroidTransfer.Model;
 using AndroidTransfer.Utilities;
 using AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel;
 using CommonModelLibrary.Model;
-using SqliteDAO.Interface;
 using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;

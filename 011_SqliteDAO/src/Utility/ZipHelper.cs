@@ -1,7 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 
-namespace SqliteDAO.Interface
+namespace SqliteDAO.Utility
 {
     /// <summary>
     /// GZip, the compression of the note bodies in NoteStore.sqlite (ZICNOTEDATA.ZDATA).

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using ToolsHelper.SysLog;
 
-namespace SqliteDAO.Interface
+namespace SqliteDAO.Utility
 {
     /// <summary>
     /// Reads and writes the note body of NoteStore.sqlite: a protobuf message
