@@ -50,8 +50,6 @@ namespace ElsaRo.ViewModel.ContentViewModel
 
         public ObservableCollection<AnalysisItem> AnalysisItems { get; set; }
 
-        public AnalysisTypeEnum AnalysisType { get; private set; }
-
         public bool IsAnalysing
         {
             get { return _isAnalysing; }
@@ -65,7 +63,6 @@ namespace ElsaRo.ViewModel.ContentViewModel
 
         public void InitAnalysisItemData(AnalysisTypeEnum analysisType)
         {
-            AnalysisType = analysisType;
             backupPath = MainWindowManager.getInstence().AnalysisBackupPath;
             AnalysisItems.Clear();
             AnalysisItems.Add(new AnalysisItem { Name = "Contacts", Domain = "HomeDomain", RelativePath = "Library/AddressBook/AddressBook.sqlitedb", Table = "ABPerson" });
