@@ -284,7 +284,10 @@ namespace SqliteDAO.DeviceData
             return targetCmd.ExecuteNonQuery();
         }
 
-        private List<string> TableColumns(SQLiteCommand cmd, string schema, string table)
+        /// <summary>
+        /// Column names of a table of the given schema (main, or an attached database).
+        /// </summary>
+        internal static List<string> TableColumns(SQLiteCommand cmd, string schema, string table)
         {
             List<string> columns = new List<string>();
             cmd.CommandText = "PRAGMA " + schema + ".table_info(" + table + ")";

@@ -169,8 +169,8 @@ namespace SqliteDAO.DeviceData
             LogMessager.WriteInfo("----Step----:Clone Note " + table + " table");
             try
             {
-                List<string> targetColumns = NoteTableColumns(targetCmd, table);
-                List<string> columns = NoteTableColumns(sourceCmd, table).Where(c => targetColumns.Contains(c)).ToList();
+                List<string> targetColumns = BackupDataDAL.TableColumns(targetCmd, "main", table);
+                List<string> columns = BackupDataDAL.TableColumns(sourceCmd, "main", table).Where(c => targetColumns.Contains(c)).ToList();
                 if (columns.Count == 0)
                 {
                     return;
@@ -216,20 +216,6 @@ namespace SqliteDAO.DeviceData
             {
                 LogMessager.WriteInfo(ex.ToString());
             }
-        }
-
-        private static List<string> NoteTableColumns(SQLiteCommand cmd, string table)
-        {
-            List<string> columns = new List<string>();
-            cmd.CommandText = "PRAGMA table_info(" + table + ")";
-            using (SQLiteDataReader reader = cmd.ExecuteReader())
-            {
-                while (reader.Read())
-                {
-                    columns.Add(reader["name"].ToString());
-                }
-            }
-            return columns;
         }
     }
 }
