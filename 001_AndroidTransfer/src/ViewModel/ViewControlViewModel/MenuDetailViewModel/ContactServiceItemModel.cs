@@ -33,7 +33,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             FirstName = icloudContact.FirstName;
             LastName = icloudContact.LastName;
             Key = icloudContact.ContactId;
-            PhoneNumbers = icloudContact.Phones != null && icloudContact.Phones.Count > 0 ? icloudContact.Phones[0].FieldText : "";
             _isHasContactImage = icloudContact.ContactPhotoData != null;
         }
 
@@ -69,12 +68,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
         }
 
-        /// <summary>The first phone number, shown in the list.</summary>
-        private string _phoneNumbers;
-        public string PhoneNumbers
+        /// <summary>The device contact's phone numbers; null for an iCloud contact.</summary>
+        public List<ContactKeyValueEntity> PhoneNumbers
         {
-            get { return _phoneNumbers; }
-            set { _phoneNumbers = value; this.OnPropertyChanged("PhoneNumbers"); }
+            get { return ContactItemEntity?.PhoneNumberList; }
         }
 
         private byte[] _image;
@@ -123,7 +120,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             Key = contactEntity.Key;
             FirstName = contactEntity.FirstName;
             LastName = contactEntity.LastName;
-            PhoneNumbers = contactEntity.PhoneNumberList != null && contactEntity.PhoneNumberList.Count > 0 ? contactEntity.PhoneNumberList[0].Value : "";
             Image = contactEntity.Image;
         }
 

@@ -392,9 +392,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                                                                     // contact wins and no later contact is checked.
                                                                     if (item.isFind)
                                                                         break;
-                                                                    if (contact.ContactItemEntity != null && contact.ContactItemEntity.PhoneNumberList != null && contact.ContactItemEntity.PhoneNumberList.Count > 0)
+                                                                    if (contact.PhoneNumbers != null && contact.PhoneNumbers.Count > 0)
                                                                     {
-                                                                        foreach (var phoneNumber in contact.ContactItemEntity.PhoneNumberList)
+                                                                        foreach (var phoneNumber in contact.PhoneNumbers)
                                                                         {
                                                                             if (!item.isFind && !string.IsNullOrEmpty(phoneNumber.Value))
                                                                             {
