@@ -1,7 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using SyncLibrary.Converter.ConvertTools;
 using ToolsHelper.SysLog;
 
 namespace AndroidTransfer.Utilities.DownLoadMedia
@@ -20,26 +21,16 @@ namespace AndroidTransfer.Utilities.DownLoadMedia
         {
             string[] others = Directory.GetFiles(folder).Where(f => !string.Equals(f, videoPath, StringComparison.OrdinalIgnoreCase)
                 && !string.Equals(f, outputPath, StringComparison.OrdinalIgnoreCase)).ToArray();
-            string inputs = string.Join(" ", new[] { videoPath }.Concat(others).Select(f => "-i \"" + f + "\""));
-            string maps = string.Join(" ", Enumerable.Range(0, others.Length + 1).Select(i => "-map " + i));
-            ProcessStartInfo info = new ProcessStartInfo(ffmpegPath, string.Format("-y {0} {1} -c copy \"{2}\"", inputs, maps, outputPath))
+            string parameters = string.Join(" ", others.Select(f => "-i \"" + f + "\"")
+                .Concat(Enumerable.Range(0, others.Length + 1).Select(i => "-map " + i))) + " -c copy";
+            StringBuilder log = new StringBuilder();
+            if (!MediaConverter.RunFfmpeg(ffmpegPath, videoPath, outputPath, parameters, p => { }, log))
             {
-                UseShellExecute = false,
-                CreateNoWindow = true,
-                RedirectStandardError = true
-            };
+                LogMessager.WriteInfo("Video assemble failed: " + log);
+                return 0;
+            }
             try
             {
-                using (Process process = Process.Start(info))
-                {
-                    string log = process.StandardError.ReadToEnd();
-                    process.WaitForExit();
-                    if (process.ExitCode != 0 || !File.Exists(outputPath))
-                    {
-                        LogMessager.WriteInfo("Video assemble failed: " + log);
-                        return 0;
-                    }
-                }
                 foreach (string file in others.Concat(new[] { videoPath }))
                 {
                     File.Delete(file);
