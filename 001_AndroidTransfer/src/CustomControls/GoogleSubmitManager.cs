@@ -27,16 +27,7 @@ namespace AndroidTransfer.CustomControls
 
         public void AnalysisStartupArguments()
         {
-            AnalysisStartupArguments(Environment.GetCommandLineArgs());
-        }
-
-        public void AnalysisStartupArguments(string[] args)
-        {
-            if (args == null)
-            {
-                return;
-            }
-            foreach (string arg in args)
+            foreach (string arg in Environment.GetCommandLineArgs())
             {
                 string a = (arg ?? string.Empty).Trim();
                 foreach (string prefix in new[] { "-track=", "/track:" })
