@@ -1379,9 +1379,6 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         #endregion
 
         #region 传输iOS设备
-        /// <summary>
-        /// Moving to an iOS device does nothing for this screen.
-        /// </summary>
         /// <summary>导入多媒体到手机端　.</summary>
         public override void ImportToDevice()
         {
@@ -1392,6 +1389,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
         }
 
+        /// <summary>
+        /// Moving to an iOS device does nothing for this screen.
+        /// </summary>
         public override void MoveToIOSDevice(bool isAll)
         {
         }
