@@ -5,6 +5,7 @@ using System.Windows;
 using AndroidTransfer.View.WindowView;
 using AndroidTransfer.ViewModel.WindowViewModel;
 using Microsoft.Win32;
+using ToolsHelper.GoogleTracing;
 using ToolsHelper.SysLog;
 
 namespace AndroidTransfer.Utilities.BrowserTool
@@ -23,7 +24,7 @@ namespace AndroidTransfer.Utilities.BrowserTool
 
     /// <summary>
     /// Knows the browsers installed on this PC and opens the buy page in the one the user picks;
-    /// also records the user's clicks on the buy and ad screens.
+    /// also reports the user's clicks on the buy and ad screens as usage events.
     /// </summary>
     public class BrowserManager
     {
@@ -101,11 +102,11 @@ namespace AndroidTransfer.Utilities.BrowserTool
         }
 
         /// <summary>
-        /// Records a user action on the buy and ad screens in the program log.
+        /// Sends a user action on the buy and ad screens as a usage event (the value is not sent).
         /// </summary>
         public static void SubmitUserBehiver(string category, string action, string label = "", string value = "")
         {
-            LogMessager.WriteInfo(string.Format("User behaviour: category={0}, action={1}, label={2}, value={3}", category, action, label, value));
+            TracingUserAction.getInstence().CreateActionToAnayticsLibrary(category, action, label);
         }
     }
 }
