@@ -47,8 +47,6 @@ namespace AndroidTransfer.iCloud.Model
     /// </summary>
     public class CalendarTypeItemModel : ViewModelBase
     {
-        private bool _isSelected;
-
         public CalendarTypeItemModel(iCloudCalendarEventModel calendar)
         {
             CalendarItem = calendar;
@@ -59,16 +57,6 @@ namespace AndroidTransfer.iCloud.Model
         public string Title
         {
             get { return CalendarItem != null ? CalendarItem.title : ""; }
-        }
-
-        public bool IsSelected
-        {
-            get { return _isSelected; }
-            set
-            {
-                _isSelected = value;
-                OnPropertyChanged("IsSelected");
-            }
         }
     }
 

@@ -104,13 +104,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             set { _isCheck = value; this.OnPropertyChanged("IsCheck"); }
         }
 
-        private bool _isSelected;
-        public bool IsSelected
-        {
-            get { return _isSelected; }
-            set { _isSelected = value; this.OnPropertyChanged("IsSelected"); }
-        }
-
         /// <summary>
         /// Shows the contact as the device now holds it (after a load or an edit).
         /// </summary>

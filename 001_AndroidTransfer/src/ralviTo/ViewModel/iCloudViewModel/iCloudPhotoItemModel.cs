@@ -12,7 +12,6 @@ namespace ralviTo.ViewModel.iCloudViewModel
     /// </summary>
     public class iCloudPhotoItemModel : ViewModelBase
     {
-        private bool _isSelected;
         private BitmapSource _photoThumbSource;
         private BitmapImage _tipImage;
         private Visibility _tipImageVisibility = Visibility.Collapsed;
@@ -43,16 +42,6 @@ namespace ralviTo.ViewModel.iCloudViewModel
         public bool IsVideo { get; set; }
         public string OriginalDownloadURL { get; set; }
         public byte[] ImgDataByte { get; set; }
-
-        public bool IsSelected
-        {
-            get { return _isSelected; }
-            set
-            {
-                _isSelected = value;
-                OnPropertyChanged("IsSelected");
-            }
-        }
 
         public BitmapSource PhotoThumbSource
         {
