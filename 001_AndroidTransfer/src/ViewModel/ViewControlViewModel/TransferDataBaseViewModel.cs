@@ -39,8 +39,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
 
         public string targetBackupPath = "";
 
-        public SyncLibrary.IPod _targetIpod;
-          public SyncLibrary.IPod _sourceIpod;
+        public CalrivioPodLib.IPod _targetIpod;
+          public CalrivioPodLib.IPod _sourceIpod;
 
         /// <summary>
         /// Raised at the end of CopyDBWhileCopyData when no step before it has thrown.
@@ -409,7 +409,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             return recoveryFormat;
         }
 
-        private void CopyAppDocumentToTargetDevice(SyncLibrary.IPod source)
+        private void CopyAppDocumentToTargetDevice(CalrivioPodLib.IPod source)
         {
             LogMessager.WriteInfo("CopyAppDocumentToTargetDevice method.");
             WindowViewModel.DialogViewModel.AppDocumentManager appManager = new WindowViewModel.DialogViewModel.AppDocumentManager(new SystemDataDAL(InfoHelpSingle.CreateInstence().TargetIOSVersion));
@@ -450,7 +450,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
         /// name. It then removes them all and rewrites the MBDB file once. Group keys are not
         /// included.
         /// </summary>
-        private void DeleteAppDomain(SyncLibrary.IPod source)
+        private void DeleteAppDomain(CalrivioPodLib.IPod source)
         {
             LogMessager.WriteInfo("DeleteAppDomain method.");
             WindowViewModel.DialogViewModel.AppDocumentManager appManager = new WindowViewModel.DialogViewModel.AppDocumentManager(new SystemDataDAL(InfoHelpSingle.CreateInstence().TargetIOSVersion));
