@@ -5,7 +5,6 @@
 using IPhoneConnector;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using ToolsHelper.Plist;
 
 namespace SyncLibrary.ConfigerPlists
@@ -28,10 +27,7 @@ namespace SyncLibrary.ConfigerPlists
             {
                 return;
             }
-            string localPath = Path.Combine(ToolsHelper.Tool.Tools.GetTempPath(), "calriVioAppConfig.plist");
-            iphone.CopyFileFromDevice(ConfigDevicePath, localPath);
-            Dictionary<string, object> values = PListReadWrite.readPlist(localPath) as Dictionary<string, object>;
-            File.Delete(localPath);
+            Dictionary<string, object> values = PListReadWrite.readPlist(iphone.ReadFileFromDevice(ConfigDevicePath)) as Dictionary<string, object>;
             if (values == null)
             {
                 return;

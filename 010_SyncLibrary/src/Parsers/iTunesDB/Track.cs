@@ -122,16 +122,7 @@ namespace SyncLibrary.Parsers.iTunesDB
             {
                 return null;
             }
-            string localPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            try
-            {
-                iphone.CopyFileFromDevice(devicePath, localPath);
-                return File.ReadAllBytes(localPath);
-            }
-            finally
-            {
-                File.Delete(localPath);
-            }
+            return iphone.ReadFileFromDevice(devicePath);
         }
 
         private static int IndexOf(byte[] data, byte[] pattern)
