@@ -79,12 +79,6 @@ namespace SyncLibrary.Transfer.MediaOperate
         {
             ProcedureErrorEvent?.Invoke(messID, parms);
         }
-
-        /// <summary>The device path of a track's file (the database writes ":iTunes_Control:Music:F00:X.mp3").</summary>
-        protected static string DevicePath(Track track)
-        {
-            return string.IsNullOrEmpty(track.FilePath) ? null : track.FilePath.Replace(':', '/');
-        }
     }
 
     /// <summary>Deletes tracks: their files on the device and their entries in the database and its playlists.</summary>
@@ -105,10 +99,9 @@ namespace SyncLibrary.Transfer.MediaOperate
             for (int i = 0; i < tracks.Count; i++)
             {
                 Track track = tracks[i];
-                string path = DevicePath(track);
-                if (path != null && ipod.FileSystem.FileExists(path))
+                if (!string.IsNullOrEmpty(track.FilePath) && ipod.FileSystem.FileExists(track.AvailablePath))
                 {
-                    ipod.FileSystem.DeleteFile(path);
+                    ipod.FileSystem.DeleteFile(track.AvailablePath);
                 }
                 foreach (Playlist playlist in ipod.Playlists.BindingList)
                 {
