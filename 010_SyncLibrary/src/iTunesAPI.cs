@@ -3,12 +3,14 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
+using IPhoneConnector;
 
 namespace SyncLibrary
 {
     /// <summary>
     /// Apple's AirTrafficHost.dll (the ATH sync session) and CoreFoundation.dll, reached by
-    /// P/Invoke, with the CFString conversions and the unpacking of the library's own resources.
+    /// P/Invoke, with the CFString conversions (IPhoneConnector's) and the unpacking of the
+    /// library's own resources.
     /// </summary>
     public static unsafe class iTunesAPI
     {
@@ -80,34 +82,18 @@ namespace SyncLibrary
         public static extern void* CFNumberCreate(int allocator, int numberType, void* value);
         [DllImport(CF, CallingConvention = CallingConvention.Cdecl)]
         public static extern void* CFPropertyListCreateXMLData(int allocator, void* propertyList);
-        [DllImport(CF, CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr CFStringCreateWithCharacters(IntPtr allocator, [MarshalAs(UnmanagedType.LPWStr)] string chars, int length);
-        [DllImport(CF, CallingConvention = CallingConvention.Cdecl)]
-        private static extern int CFStringGetLength(IntPtr text);
-        [DllImport(CF, CallingConvention = CallingConvention.Cdecl)]
-        private static extern void CFStringGetCharacters(IntPtr text, CFRange range, char[] buffer);
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct CFRange
-        {
-            public IntPtr Location;
-            public IntPtr Length;
-        }
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         public static extern int GetPrivateProfileString(string section, string key, string defaultValue, StringBuilder value, int size, string filePath);
 
         public static IntPtr StringToCFString(string text)
         {
-            return CFStringCreateWithCharacters(IntPtr.Zero, text, text.Length);
+            return AppleMobileDeviceAPI.StringToCFString(text);
         }
 
         public static string CFStringRefToString(IntPtr text)
         {
-            int length = CFStringGetLength(text);
-            char[] buffer = new char[length];
-            CFStringGetCharacters(text, new CFRange { Location = IntPtr.Zero, Length = (IntPtr)length }, buffer);
-            return new string(buffer);
+            return AppleMobileDeviceAPI.CFStringRefToString(text);
         }
 
         /// <summary>
