@@ -2,8 +2,6 @@
 // CalrivioPodLib.Converter.FFMPEGEncoderAsync): a video's thumbnail and a short GIF of a video.
 // ffmpeg is a host program (FFmpegPath, "ffmpeg.static.exe" beside the program): it is started,
 // not rebuilt.
-using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 
@@ -29,25 +27,9 @@ namespace SyncLibrary.Converter.FFMPEGEncoderAsync
 
         private bool Run(string arguments, string outputPath)
         {
-            try
-            {
-                ProcessStartInfo info = new ProcessStartInfo(FFmpegPath, arguments)
-                {
-                    UseShellExecute = false,
-                    CreateNoWindow = true,
-                    RedirectStandardError = true
-                };
-                using (Process process = Process.Start(info))
-                {
-                    process.StandardError.ReadToEnd();
-                    process.WaitForExit();
-                    return process.ExitCode == 0 && File.Exists(outputPath) && new FileInfo(outputPath).Length > 0;
-                }
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            int exitCode;
+            RunForOutput(arguments, out exitCode);
+            return exitCode == 0 && File.Exists(outputPath) && new FileInfo(outputPath).Length > 0;
         }
     }
 }

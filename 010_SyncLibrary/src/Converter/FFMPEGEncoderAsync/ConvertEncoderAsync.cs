@@ -39,7 +39,7 @@ namespace SyncLibrary.Converter.FFMPEGEncoderAsync
         /// </summary>
         public void GetMediaInfo(MediaFile media)
         {
-            string info = RunForOutput(string.Format("-hide_banner -i \"{0}\"", media.Path));
+            string info = RunForOutput(string.Format("-hide_banner -i \"{0}\"", media.Path), out _);
             media.RawInfo = info;
             Match duration = Regex.Match(info, @"Duration: (\d+):(\d+):(\d+(\.\d+)?)");
             if (duration.Success)
@@ -77,15 +77,20 @@ namespace SyncLibrary.Converter.FFMPEGEncoderAsync
         {
             new Thread(() =>
             {
-                RunForOutput(string.Format("-y -i \"{0}\" {1} \"{2}\"", media.Path, encodingParams, outPath));
+                RunForOutput(string.Format("-y -i \"{0}\" {1} \"{2}\"", media.Path, encodingParams, outPath), out _);
                 bool success = File.Exists(outPath) && new FileInfo(outPath).Length > 0;
                 OnEncodeProgress?.Invoke(this, new EncodeProgressEventArgs { Progress = 1 });
                 OnEncodeFinished?.Invoke(this, new EncodeFinishedEventArgs { EncodedMediaInfo = new EncodedMediaInfo { Success = success, EncodedMediaPath = success ? outPath : "" } });
             }) { IsBackground = true }.Start();
         }
 
-        private string RunForOutput(string arguments)
+        /// <summary>
+        /// Runs ffmpeg and gives what it wrote to its error output (its report) and its exit code;
+        /// "" and -1 when it could not be started.
+        /// </summary>
+        private string RunForOutput(string arguments, out int exitCode)
         {
+            exitCode = -1;
             try
             {
                 ProcessStartInfo info = new ProcessStartInfo(FFmpegPath, arguments)
@@ -98,6 +103,7 @@ namespace SyncLibrary.Converter.FFMPEGEncoderAsync
                 {
                     string output = process.StandardError.ReadToEnd();
                     process.WaitForExit();
+                    exitCode = process.ExitCode;
                     return output;
                 }
             }
