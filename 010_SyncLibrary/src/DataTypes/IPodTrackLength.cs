@@ -32,10 +32,5 @@ namespace SyncLibrary.DataTypes
         }
 
         public int Ratingnum { get; private set; }
-
-        public int Stars
-        {
-            get { return Ratingnum / 20; }
-        }
     }
 }

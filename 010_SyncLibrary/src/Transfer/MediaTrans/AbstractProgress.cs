@@ -742,7 +742,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                 }
                 return true;
             }
-            catch (Exceptions.BaseCalrivioTransLibException ex)
+            catch (SyncLibrary.Exceptions.BaseCalrivioTransLibException ex)
             {
                 // Library exceptions and all other exceptions are handled the same way, by logging
                 // at info level and ending the sync.
