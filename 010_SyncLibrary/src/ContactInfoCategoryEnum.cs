@@ -1,9 +1,9 @@
-namespace SyncLibrary
+namespace SyncLibrary.Parsers.Information
 {
 	/// <summary>
 	/// enumeration : ContactInfoCategoryEnum
 	/// </summary>
-	internal enum ContactInfoCategoryEnum
+	public enum ContactInfoCategoryEnum
 	{
 		/// <summary>
 		///  default
@@ -12,30 +12,30 @@ namespace SyncLibrary
 		/// <summary>
 		/// phone type
 		/// </summary>
-		Contact_PhoneNumber = 3,
+		phone = 3,
 		/// <summary>
 		/// email type
 		/// </summary>
-		Contact_EmailAddressNumber = 4,
+		email = 4,
 		/// <summary>
 		/// RelatedName type
 		/// </summary>
-		Contact_RelatedName = 23,
+		relatedname = 23,
 		/// <summary>
 		/// IM type
 		/// </summary>
-		Contact_IM = 13,
+		im = 13,
 		/// <summary>
 		/// URL type
 		/// </summary>
-		Contact_URL = 22,
+		url = 22,
 		/// <summary>
 		/// Date type
 		/// </summary>
-		Contact_Date = 12,
+		date = 12,
 		/// <summary>
 		/// Address type
 		/// </summary>
-		Contact_StreetAddress = 5,
+		address = 5,
 	}
 }

@@ -6,17 +6,6 @@ using System.Collections.Generic;
 
 namespace SyncLibrary.Parsers.Information
 {
-    public enum ContactInfoCategoryEnum
-    {
-        phone,
-        email,
-        address,
-        date,
-        im,
-        url,
-        relatedname
-    }
-
     public abstract class ContactValueEntity
     {
         public string Key { get; set; }
