@@ -4,7 +4,6 @@
 using IPhoneConnector;
 using SyncLibrary.IPodDevice.FileSystems;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace SyncLibrary.Entity
 {
@@ -75,27 +74,12 @@ namespace SyncLibrary.Entity
 
         public List<FileInfoEntity> GetAllFiles(string path)
         {
-            return List(path, DirectoryItems.Files);
+            return LoadMediaLibrary.Instence().GetAllFiles(path, iphone);
         }
 
         public List<FileInfoEntity> GetAllFolders(string path)
         {
-            return List(path, DirectoryItems.Folders);
-        }
-
-        private List<FileInfoEntity> List(string path, DirectoryItems items)
-        {
-            List<IPhoneFileInfo> list = iphone.GetItemsInDirectory(path, items);
-            if (list == null)
-                return null;
-            return list.Select(p => new FileInfoEntity
-            {
-                FileName = p.Name,
-                FilePath = p.Path,
-                ByteLenth = p.Size,
-                FileSize = p.FileSize,
-                LastEditedTime = p.LastEdited.ToString()
-            }).ToList();
+            return LoadMediaLibrary.Instence().GetAllFolders(path, iphone);
         }
     }
 }
