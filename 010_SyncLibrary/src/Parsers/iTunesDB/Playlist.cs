@@ -103,8 +103,6 @@ namespace SyncLibrary.Parsers.iTunesDB
             reader.ReadBytes(4);
             int headerSize = reader.ReadInt32();
             int sectionSize = reader.ReadInt32();
-            int mhodCount = reader.ReadInt32();
-            int mhipCount = reader.ReadInt32();
             reader.BaseStream.Position = start;
             _header = reader.ReadBytes(headerSize);
             Id = BitConverter.ToInt64(_header, 0x1C);
