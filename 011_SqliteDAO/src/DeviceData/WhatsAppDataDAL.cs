@@ -143,6 +143,7 @@ namespace SqliteDAO.DeviceData
                     attach.AttachDevicePath = "Message/" + attach.AttachLocalPath;
                     attach.RealPath = GetBackupFilePath(Domain, attach.AttachDevicePath);
                     attach.RealAttachLocalPath = attach.RealPath;
+                    attach.AttachLocalPath = attach.RealPath;
                     if (!string.IsNullOrEmpty(attach.RealPath))
                     {
                         whatsappAttaList[attach.AttachDevicePath] = attach.RealPath;
