@@ -217,7 +217,7 @@ namespace DeviceRecoverDLL.Tests
         }
 
         [Fact]
-        public void WhatsAppHtmlAndPdfExports_WriteEachChatWithItsMessages()
+        public void WhatsAppHtmlAndPdfExports_WriteEachChatWithItsMessagesAndPictures()
         {
             string backup = Path.Combine(_root, "backup");
             CreateDatabase(Path.Combine(backup, "7c", "7c7fba66680ef796b916b067077cc246adacf01d"),
@@ -229,8 +229,13 @@ namespace DeviceRecoverDLL.Tests
                 "INSERT INTO ZWAMESSAGE VALUES(1,1,0,0,0,600000000,600000000,'4915550001@s.whatsapp.net',NULL,'Carla','S1','hello Carla');" +
                 "INSERT INTO ZWAMESSAGE VALUES(2,1,1,8,0,600000100,600000100,NULL,'4915550001@s.whatsapp.net',NULL,'S2',NULL);" +
                 "INSERT INTO ZWAMESSAGE VALUES(3,2,0,0,0,600000200,600000200,'4915550002@s.whatsapp.net',NULL,'Dino','S3','ok');" +
-                "INSERT INTO ZWAMEDIAITEM VALUES(1,2,'Media/a.pdf',NULL,NULL,'plan.pdf',2048,0,NULL,NULL,0,0);");
+                "INSERT INTO ZWAMESSAGE VALUES(4,2,0,1,0,600000300,600000300,'4915550002@s.whatsapp.net',NULL,'Dino','S4',NULL);" +
+                "INSERT INTO ZWAMEDIAITEM VALUES(1,2,'Media/a.pdf',NULL,NULL,'plan.pdf',2048,0,NULL,NULL,0,0);" +
+                "INSERT INTO ZWAMEDIAITEM VALUES(2,4,'Media/4915550002@s.whatsapp.net/m/a/map.png',NULL,NULL,NULL,70,0,NULL,NULL,0,0);");
             WhatsAppDataDAL dal = new WhatsAppDataDAL(new Version(12, 0), backup, false);
+            string picture = dal.CreateManifestFileKey("AppDomainGroup-group.net.whatsapp.WhatsApp.shared-Message/Media/4915550002@s.whatsapp.net/m/a/map.png").ToLower();
+            Directory.CreateDirectory(Path.Combine(backup, picture.Substring(0, 2)));
+            File.WriteAllBytes(Path.Combine(backup, picture.Substring(0, 2), picture), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
             Assert.True(dal.InitNormalDataBase(backup));
             Assert.True(dal.QueryDataBaseData());
             dal.WAChatItemList.ForEach(c => c.MsgModelList.ForEach(m => m.IsRevoverChecked = true));
@@ -241,12 +246,17 @@ namespace DeviceRecoverDLL.Tests
             string html = File.ReadAllText(Path.Combine(_exportDir, "Carla.html"));
             Assert.Contains("hello Carla", html);
             Assert.Contains("plan.pdf", html);
-            Assert.Contains("ok", File.ReadAllText(Path.Combine(_exportDir, "Dino.html")));
+            string dino = File.ReadAllText(Path.Combine(_exportDir, "Dino.html"));
+            Assert.Contains("ok", dino);
+            Assert.Contains("<img src=\"Attach/" + picture + ".png\"", dino);
+            Assert.True(File.Exists(Path.Combine(_exportDir, "Attach", picture + ".png")));
             PdfReader reader = new PdfReader(Path.Combine(_exportDir, "Carla.pdf"));
             string page = System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1));
             reader.Close();
             Assert.Contains("(hello Carla)", page);
-            Assert.True(File.Exists(Path.Combine(_exportDir, "Dino.pdf")));
+            reader = new PdfReader(Path.Combine(_exportDir, "Dino.pdf"));
+            Assert.Contains(" Do", System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1)));
+            reader.Close();
         }
 
         [Fact]
