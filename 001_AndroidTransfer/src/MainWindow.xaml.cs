@@ -1429,9 +1429,9 @@ namespace AndroidTransfer
             if (this.DataContext is HomeMainViewModel)
             {
                 HomeMainViewModel vm = this.DataContext as HomeMainViewModel;
-                if (vm != null && vm.MenuTabControlVM != null)
+                if (vm != null)
                 {
-                    if (vm.MenuTabControlVM.CheckExistDevice())
+                    if ((vm.MenuTabControlVM != null && vm.MenuTabControlVM.CheckExistDevice()) || (vm.MenuIOSTabControlVM != null && vm.MenuIOSTabControlVM.CheckExistDevice()))
                     {
                         this.popupMenu.IsOpen = true;
                     }
