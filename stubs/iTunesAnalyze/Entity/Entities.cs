@@ -26,7 +26,7 @@ namespace iTunesAnalyze.Entity
         public int Rating { get; set; }
         public string Persistentid { get; set; }
         public string Tracktype { get; set; }
-        /// <summary>The file URL as iTunes keeps it (file://localhost/...).</summary>
+        /// <summary>The file's local path (the library keeps it as a file://localhost/... URL).</summary>
         public string Location { get; set; }
         public int Filefoldercount { get; set; }
         public int Libraryfoldercount { get; set; }
@@ -35,7 +35,7 @@ namespace iTunesAnalyze.Entity
         public string Summary { get; set; }
         public bool Hasvideo { get; set; }
         public string AppKey { get; set; }
-        /// <summary>The local path of Location.</summary>
+        /// <summary>The file's local path, as Location.</summary>
         public string Localurl { get; set; }
         /// <summary>The playlists that hold this track.</summary>
         public List<Playlist> Playlistlist { get; set; } = new List<Playlist>();

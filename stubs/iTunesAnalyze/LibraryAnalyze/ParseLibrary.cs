@@ -48,7 +48,7 @@ namespace iTunesAnalyze.LibraryAnalyze
                     {
                         track.Lastplaydate = (int)Convert.ToInt64(playDate);
                     }
-                    track.Localurl = UtilTool.UrlToLocalPath(track.Location);
+                    track.Location = track.Localurl = UtilTool.UrlToLocalPath(track.Location);
                     library.Tracks.Add(track);
                 }
             }
