@@ -222,17 +222,20 @@ namespace AdHttpCommLibrary.Tests
         public void Documents_FileManagerGroupsAndDocumentCategoryFindTheirFiles()
         {
             string[] files = { "/Download/report.pdf", "/DCIM/Camera/a.jpg", "/Music/b.mp3", "/Movies/c.mp4", "/Download/d.apk", "/Download/e.7z" };
-            foreach (string file in files)
+            string[] office = { "/Documents/letter.docx", "/Documents/sheet.xlsx", "/Documents/slides.pptx" };
+            foreach (string file in files.Concat(office))
             {
                 phone.PhoneFile(file, "x");
             }
             HttpDocument document = new HttpDocument(phone.Address);
             Func<string, IEnumerable<string>> search = group => document.SearchFile<HttpDocumentRoot>(group, 0, 100).list.Select(p => p.filePath);
 
-            Assert.Equal(files.OrderBy(p => p, StringComparer.Ordinal), search("all"));
-            Assert.Equal(files, new[] { "document", "image", "audio", "video", "apk", "zip" }.Select(p => Assert.Single(search(p))));
-            // The Document category lists documents wherever they lie.
-            Assert.Equal("/Download/report.pdf", Assert.Single(new HttpiBook(phone.Address).Query<List<HttpDocumentModel>>()).filePath);
+            Assert.Equal(files.Concat(office).OrderBy(p => p, StringComparer.Ordinal), search("all"));
+            Assert.Equal(files.Skip(1), new[] { "image", "audio", "video", "apk", "zip" }.Select(p => Assert.Single(search(p))));
+            // The document group and the Document category list documents wherever they lie, Word, Excel and PowerPoint files too.
+            string[] documents = office.Concat(files.Take(1)).ToArray();
+            Assert.Equal(documents, search("document"));
+            Assert.Equal(documents, new HttpiBook(phone.Address).Query<List<HttpDocumentModel>>().Select(p => p.filePath));
         }
 
         [Fact]

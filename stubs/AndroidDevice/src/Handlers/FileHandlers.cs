@@ -304,7 +304,7 @@ namespace AndroidDevice.Handlers
                 case "jpg": case "jpeg": case "png": case "gif": case "bmp": case "webp": return "PICTURE";
                 case "mp3": case "m4a": case "aac": case "wav": case "ogg": case "flac": case "amr": return "AUDIO";
                 case "mp4": case "3gp": case "mkv": case "avi": case "mov": return "VIDEO";
-                case "epub": case "pdf": case "txt": case "mobi": return "BOOK";
+                case "epub": case "pdf": case "txt": case "mobi": case "doc": case "docx": case "xls": case "xlsx": case "ppt": case "pptx": return "BOOK";
                 case "zip": case "rar": case "7z": case "gz": case "tar": return "COMPRESSED";
                 default: return "OTHER";
             }
