@@ -80,16 +80,23 @@ namespace AdHttpCommLibrary.Tests
             // thread after its attachments.
             Assert.Equal("0000", new HttpGrantedPermission(phone.Address).CheckIsSetSMSImport(true));
             HttpSMS sms = new HttpSMS(phone.Address);
+            // A picture added from the PC, and one copied from another phone (its path there).
             HttpPartModel picture = new HttpPartModel { name = "a.jpg", _data = new byte[] { 1, 2, 3 } };
-            string id;
-            Assert.Equal("0000", sms.UploadSMSAtta(picture, out id));
-            picture.name = id;
-            HttpSMSModel hello = new HttpSMSModel { address = "123", body = "hello", partList = new List<HttpPartModel> { picture } };
+            HttpPartModel copied = new HttpPartModel { name = "b.jpg", _data = new byte[] { 4, 5, 6 }, attachmentUrl = "/.attachments/on-phone-a.jpg" };
+            foreach (HttpPartModel part in new[] { picture, copied })
+            {
+                string id;
+                Assert.Equal("0000", sms.UploadSMSAtta(part, out id));
+                part.name = id;
+            }
+            HttpSMSModel hello = new HttpSMSModel { address = "123", body = "hello", partList = new List<HttpPartModel> { picture, copied } };
             Assert.Equal("0000", sms.Import(new List<HttpThreadsEntity> { new HttpThreadsEntity { threadsname = "Ann", smsList = new List<HttpSMSModel> { hello } } }));
 
             HttpSMSModel listed = Assert.Single(Assert.Single(sms.Query<List<HttpThreadsEntity>>()).smsList);
             Assert.Equal("hello", listed.body);
-            Assert.Equal(new byte[] { 1, 2, 3 }, sms.GetMsgAttachment(listed.partList[0].name));
+            // The message page reads each picture by its attachmentUrl.
+            Assert.Equal(new byte[] { 1, 2, 3 }, sms.GetMsgAttachment(listed.partList[0].attachmentUrl));
+            Assert.Equal(new byte[] { 4, 5, 6 }, sms.GetMsgAttachment(listed.partList[1].attachmentUrl));
         }
 
         [Fact]

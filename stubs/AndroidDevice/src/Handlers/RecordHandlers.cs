@@ -1,6 +1,7 @@
 // Stands in for the Android phone's companion app: contacts, call logs, messages and calendars,
-// kept as JSON lists in the stand-in's storage; imports add records (with new ids), edits replace
-// them by id, deletes remove them, erase clears the category.
+// kept as JSON lists in the stand-in's storage; imports add records (with new ids; a message's parts
+// point at their uploaded attachments), edits replace them by id, deletes remove them, erase clears
+// the category.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +19,7 @@ namespace AndroidDevice.Handlers
         {
             RegisterRecords<HttpContactModel>(server, AdHttpRequestURLManager.Contact, p => p.id, (p, id) => p.id = p.rowContactId = id, p => p.displayname?.value);
             RegisterRecords<HttpCallLogModel>(server, AdHttpRequestURLManager.CallLog, p => p.id, (p, id) => p.id = id, p => p.number + "|" + p.Date);
-            RegisterRecords<HttpThreadsEntity>(server, AdHttpRequestURLManager.Sms, p => p.id.ToString(), (p, id) => p.id = int.Parse(id), p => p.threadsname);
+            RegisterRecords<HttpThreadsEntity>(server, AdHttpRequestURLManager.Sms, p => p.id.ToString(), (p, id) => { p.id = int.Parse(id); PointAtAttachments(p); }, p => p.threadsname);
 
             // Contact photos are kept as files; their name is the id the contact refers to.
             server.Handle(AdHttpRequestURLManager.Contact, HttpContact.HeadImage, r =>
@@ -58,6 +59,15 @@ namespace AndroidDevice.Handlers
             });
 
             RegisterCalendar(server);
+        }
+
+        /// <summary>The parts of an imported message name the attachments uploaded before it: they point at those files</summary>
+        private static void PointAtAttachments(HttpThreadsEntity thread)
+        {
+            foreach (HttpPartModel part in (thread.smsList ?? new List<HttpSMSModel>()).SelectMany(p => p.partList ?? new List<HttpPartModel>()).Where(p => !string.IsNullOrEmpty(p.name)))
+            {
+                part.attachmentUrl = "/.attachments/" + part.name;
+            }
         }
 
         private static void SaveBase64(PhoneRequest r, string folder, string name, string base64)
