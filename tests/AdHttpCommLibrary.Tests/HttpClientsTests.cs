@@ -80,16 +80,23 @@ namespace AdHttpCommLibrary.Tests
             // thread after its attachments.
             Assert.Equal("0000", new HttpGrantedPermission(phone.Address).CheckIsSetSMSImport(true));
             HttpSMS sms = new HttpSMS(phone.Address);
+            // A picture added from the PC, and one copied from another phone (its path there).
             HttpPartModel picture = new HttpPartModel { name = "a.jpg", _data = new byte[] { 1, 2, 3 } };
-            string id;
-            Assert.Equal("0000", sms.UploadSMSAtta(picture, out id));
-            picture.name = id;
-            HttpSMSModel hello = new HttpSMSModel { address = "123", body = "hello", partList = new List<HttpPartModel> { picture } };
+            HttpPartModel copied = new HttpPartModel { name = "b.jpg", _data = new byte[] { 4, 5, 6 }, attachmentUrl = "/.attachments/on-phone-a.jpg" };
+            foreach (HttpPartModel part in new[] { picture, copied })
+            {
+                string id;
+                Assert.Equal("0000", sms.UploadSMSAtta(part, out id));
+                part.name = id;
+            }
+            HttpSMSModel hello = new HttpSMSModel { address = "123", body = "hello", partList = new List<HttpPartModel> { picture, copied } };
             Assert.Equal("0000", sms.Import(new List<HttpThreadsEntity> { new HttpThreadsEntity { threadsname = "Ann", smsList = new List<HttpSMSModel> { hello } } }));
 
             HttpSMSModel listed = Assert.Single(Assert.Single(sms.Query<List<HttpThreadsEntity>>()).smsList);
             Assert.Equal("hello", listed.body);
-            Assert.Equal(new byte[] { 1, 2, 3 }, sms.GetMsgAttachment(listed.partList[0].name));
+            // The message page reads each picture by its attachmentUrl.
+            Assert.Equal(new byte[] { 1, 2, 3 }, sms.GetMsgAttachment(listed.partList[0].attachmentUrl));
+            Assert.Equal(new byte[] { 4, 5, 6 }, sms.GetMsgAttachment(listed.partList[1].attachmentUrl));
         }
 
         [Fact]
@@ -222,17 +229,20 @@ namespace AdHttpCommLibrary.Tests
         public void Documents_FileManagerGroupsAndDocumentCategoryFindTheirFiles()
         {
             string[] files = { "/Download/report.pdf", "/DCIM/Camera/a.jpg", "/Music/b.mp3", "/Movies/c.mp4", "/Download/d.apk", "/Download/e.7z" };
-            foreach (string file in files)
+            string[] office = { "/Documents/letter.docx", "/Documents/sheet.xlsx", "/Documents/slides.pptx" };
+            foreach (string file in files.Concat(office))
             {
                 phone.PhoneFile(file, "x");
             }
             HttpDocument document = new HttpDocument(phone.Address);
             Func<string, IEnumerable<string>> search = group => document.SearchFile<HttpDocumentRoot>(group, 0, 100).list.Select(p => p.filePath);
 
-            Assert.Equal(files.OrderBy(p => p, StringComparer.Ordinal), search("all"));
-            Assert.Equal(files, new[] { "document", "image", "audio", "video", "apk", "zip" }.Select(p => Assert.Single(search(p))));
-            // The Document category lists documents wherever they lie.
-            Assert.Equal("/Download/report.pdf", Assert.Single(new HttpiBook(phone.Address).Query<List<HttpDocumentModel>>()).filePath);
+            Assert.Equal(files.Concat(office).OrderBy(p => p, StringComparer.Ordinal), search("all"));
+            Assert.Equal(files.Skip(1), new[] { "image", "audio", "video", "apk", "zip" }.Select(p => Assert.Single(search(p))));
+            // The document group and the Document category list documents wherever they lie, Word, Excel and PowerPoint files too.
+            string[] documents = office.Concat(files.Take(1)).ToArray();
+            Assert.Equal(documents, search("document"));
+            Assert.Equal(documents, new HttpiBook(phone.Address).Query<List<HttpDocumentModel>>().Select(p => p.filePath));
         }
 
         [Fact]
