@@ -3,9 +3,15 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Security.Cryptography;
+using System.Linq;
 using System.Text;
+using AdHttpCommLibrary.Communicate.Contact;
+using AdHttpCommLibrary.Model;
+using AdHttpCommLibrary.Tests;
+using AndroidTransfer.Utilities.APKModelConvert;
 using AndroidTransfer.Utilities.DownLoadMedia;
 using AndroidTransfer.Utilities.NewiCloud;
+using SqliteDAO.DeviceData;
 using SqliteDAO.Interface;
 using SqliteDAO.Model;
 using Xunit;
@@ -87,6 +93,37 @@ namespace AndroidTransfer.Tests
             Assert.False(reported[0].IsVideo);
             Assert.True(reported[1].IsVideo);
             Assert.Equal("", reported[1].BackupPath);
+        }
+
+        [Fact]
+        public void ContactsOfAnITunesBackupReachThePhoneWithTheirAddress()
+        {
+            AddFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb", path =>
+            {
+                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + path))
+                {
+                    conn.Open();
+                    Exec(conn, "CREATE TABLE ABPerson (ROWID INTEGER PRIMARY KEY, First TEXT, Last TEXT, Middle TEXT, Nickname TEXT, Organization TEXT, Department TEXT, JobTitle TEXT, Note TEXT, Birthday TEXT, ModificationDate REAL, guid TEXT);" +
+                        "CREATE TABLE ABMultiValue (UID INTEGER PRIMARY KEY, record_id INTEGER, property INTEGER, identifier INTEGER, label INTEGER, value TEXT);" +
+                        "CREATE TABLE ABMultiValueLabel (value TEXT);CREATE TABLE ABMultiValueEntryKey (value TEXT);CREATE TABLE ABMultiValueEntry (parent_id INTEGER, key INTEGER, value TEXT);" +
+                        "INSERT INTO ABPerson VALUES (1,'Ann',NULL,NULL,NULL,'Acme',NULL,'Engineer',NULL,NULL,0,'G1');" +
+                        "INSERT INTO ABMultiValueLabel VALUES ('_$!<Home>!$_');INSERT INTO ABMultiValue VALUES (1,1,5,0,1,NULL);" +
+                        "INSERT INTO ABMultiValueEntryKey VALUES ('Street');INSERT INTO ABMultiValueEntryKey VALUES ('City');" +
+                        "INSERT INTO ABMultiValueEntry VALUES (1,1,'1 Ann St');INSERT INTO ABMultiValueEntry VALUES (1,2,'Annville')");
+                }
+            });
+            // As the move reads the backup (BackupContactViewModel), converts each contact and imports them.
+            ContactDataDAL dal = new ContactDataDAL(new Version(12, 4));
+            Assert.True(dal.InitNormalDataBase(backup));
+            Assert.True(dal.QueryDataBaseData());
+            using (StandInPhone phone = new StandInPhone())
+            {
+                HttpContact contact = new HttpContact(phone.Address);
+                Assert.Equal("0000", contact.Import(dal.ContactItemList.Select(APKModelConvertHelper.ConvertToContact).ToList()));
+
+                HttpContactModel ann = contact.Query<List<HttpContactModel>>().Single();
+                Assert.Equal("1 Ann St Annville", ann.addressData.Single().value);
+            }
         }
 
         [Fact]

@@ -133,6 +133,10 @@ namespace SqliteDAO.DeviceData
             });
             foreach (ContactDALModel contact in contacts.Values)
             {
+                foreach (ContactDetailModel address in contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.Address && string.IsNullOrEmpty(d.Value)))
+                {
+                    address.Value = string.Join(" ", new[] { address.Street, address.City, address.State, address.PotalCode, address.Country }.Where(p => !string.IsNullOrEmpty(p)));
+                }
                 contact.SearchPhone = string.Join(",", contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.PhoneNumber).Select(d => d.Value));
                 contact.SearchEmail = string.Join(",", contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.Email).Select(d => d.Value));
                 ContactItemList.Add(contact);
