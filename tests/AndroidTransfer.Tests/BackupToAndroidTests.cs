@@ -96,7 +96,7 @@ namespace AndroidTransfer.Tests
         }
 
         [Fact]
-        public void ContactsOfAnITunesBackupReachThePhoneWithTheirAddress()
+        public void ContactsOfAnITunesBackupReachThePhoneWithTheirAddressCompanyAndJob()
         {
             AddFile("HomeDomain", "Library/AddressBook/AddressBook.sqlitedb", path =>
             {
@@ -123,6 +123,7 @@ namespace AndroidTransfer.Tests
 
                 HttpContactModel ann = contact.Query<List<HttpContactModel>>().Single();
                 Assert.Equal("1 Ann St Annville", ann.addressData.Single().value);
+                Assert.Equal(new[] { "Acme", "Engineer" }, new[] { ann.companyName.value, ann.companyJob.value });
             }
         }
 

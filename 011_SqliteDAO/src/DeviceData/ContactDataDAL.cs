@@ -69,10 +69,10 @@ namespace SqliteDAO.DeviceData
                 contact.LastName = GetString(reader, "Last");
                 contact.MiddleName = GetString(reader, "Middle");
                 contact.NickName = GetString(reader, "Nickname");
-                contact.Organization = GetString(reader, "Organization");
-                contact.Company = contact.Organization;
+                contact.Company = GetString(reader, "Organization");
                 contact.Department = GetString(reader, "Department");
                 contact.JobTitle = GetString(reader, "JobTitle");
+                contact.Organization = contact.JobTitle;
                 contact.Note = GetString(reader, "Note");
                 double birthday;
                 double.TryParse(GetString(reader, "Birthday"), out birthday);
@@ -82,7 +82,7 @@ namespace SqliteDAO.DeviceData
                 contact.ContactName = string.Join(" ", new[] { contact.FirstName, contact.MiddleName, contact.LastName }.Where(n => !string.IsNullOrEmpty(n)));
                 if (string.IsNullOrEmpty(contact.ContactName))
                 {
-                    contact.ContactName = contact.Organization;
+                    contact.ContactName = contact.Company;
                 }
                 contact.DisplayName = contact.ContactName;
                 contact.ContactDetailList = new List<ContactDetailModel>();
