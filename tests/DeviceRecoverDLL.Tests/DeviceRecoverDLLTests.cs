@@ -250,14 +250,22 @@ namespace DeviceRecoverDLL.Tests
         }
 
         [Fact]
-        public void ContactMerge_AddsTheSourceContactsToTheTargetBackup()
+        public void ContactMergeAndClone_CarryTheSourceContactsWithTheirOwnAddresses()
         {
             string source = Path.Combine(_root, "source");
             string target = Path.Combine(_root, "target");
             CreateAddressBook(Path.Combine(source, ContactDbKey), "SRC-1", "Ann");
             CreateAddressBook(Path.Combine(target, ContactDbKey), "TGT-1", "Tom");
-            CreateDatabase(Path.Combine(source, ContactDbKey), "INSERT INTO ABMultiValueLabel VALUES('_$!<Mobile>!$_');INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555123');");
-            CreateDatabase(Path.Combine(target, ContactDbKey), "INSERT INTO ABMultiValueLabel VALUES('_$!<Home>!$_');INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555999');");
+            CreateDatabase(Path.Combine(source, ContactDbKey), "INSERT INTO ABPerson(First, guid) VALUES('Bea', 'SRC-2');" +
+                "INSERT INTO ABMultiValueLabel VALUES('_$!<Mobile>!$_');INSERT INTO ABMultiValueLabel VALUES('_$!<Home>!$_');" +
+                "INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555123');INSERT INTO ABMultiValue VALUES(2,1,5,0,2,NULL);INSERT INTO ABMultiValue VALUES(3,2,5,0,2,NULL);" +
+                "INSERT INTO ABMultiValueEntryKey VALUES('Street');INSERT INTO ABMultiValueEntryKey VALUES('City');" +
+                "INSERT INTO ABMultiValueEntry VALUES(2,1,'1 Ann St');INSERT INTO ABMultiValueEntry VALUES(2,2,'Annville');INSERT INTO ABMultiValueEntry VALUES(3,1,'2 Bea Rd');" +
+                // Tom's address as the target has it, with another street: a merge keeps the target's.
+                "INSERT INTO ABPerson(First, guid) VALUES('Tom', 'TGT-1');INSERT INTO ABMultiValue VALUES(4,3,5,0,2,NULL);INSERT INTO ABMultiValueEntry VALUES(4,1,'7 New Rd');");
+            CreateDatabase(Path.Combine(target, ContactDbKey), "INSERT INTO ABMultiValueLabel VALUES('_$!<Home>!$_');" +
+                "INSERT INTO ABMultiValue VALUES(1,1,3,0,1,'+1555999');INSERT INTO ABMultiValue VALUES(2,1,5,0,1,NULL);" +
+                "INSERT INTO ABMultiValueEntryKey VALUES('City');INSERT INTO ABMultiValueEntryKey VALUES('Street');INSERT INTO ABMultiValueEntry VALUES(2,2,'9 Tom Way');");
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
             info.SourceBackupPath = source;
             info.TargetBackupPath = target;
@@ -265,13 +273,18 @@ namespace DeviceRecoverDLL.Tests
             info.TargetIOSVersion = new Version(9, 3);
             ContactDataDAL dal = new ContactDataDAL(info.TargetIOSVersion);
             Assert.True(dal.InitNormalDataBase(target));
+            Func<IEnumerable<string>> read = () =>
+            {
+                ContactDataDAL written = new ContactDataDAL(info.TargetIOSVersion) { dbPath = Path.Combine(target, ContactDbKey) };
+                Assert.True(written.QueryDataBaseData());
+                return written.ContactItemList.Select(c => c.FirstName + " " + string.Join(",", c.ContactDetailList.Select(d => d.Value + " " + d.Label))).OrderBy(c => c);
+            };
 
             Assert.True(new ContactRecover(dal, RecoveryFormat.Merge).StartRecoveryData());
+            Assert.Equal(new[] { "Ann +1555123 Mobile,1 Ann St Annville Home", "Bea 2 Bea Rd Home", "Tom +1555999 Home,9 Tom Way Home" }, read());
 
-            ContactDataDAL merged = new ContactDataDAL(info.TargetIOSVersion) { dbPath = Path.Combine(target, ContactDbKey) };
-            Assert.True(merged.QueryDataBaseData());
-            Assert.Equal(new[] { "Ann +1555123 Mobile", "Tom +1555999 Home" },
-                merged.ContactItemList.Select(c => c.FirstName + " " + string.Join(",", c.ContactDetailList.Select(d => d.Value + " " + d.Label))).OrderBy(c => c));
+            Assert.True(new ContactRecover(dal, RecoveryFormat.Clone).StartRecoveryData());
+            Assert.Equal(new[] { "Ann +1555123 Mobile,1 Ann St Annville Home", "Bea 2 Bea Rd Home", "Tom 7 New Rd Home" }, read());
         }
 
         [Fact]
@@ -321,6 +334,8 @@ namespace DeviceRecoverDLL.Tests
                     command.CommandText = "CREATE TABLE ABPerson (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, First TEXT, Last TEXT, Middle TEXT, Nickname TEXT, Organization TEXT, Department TEXT, JobTitle TEXT, Note TEXT, Birthday TEXT, ModificationDate REAL, guid TEXT);" +
                         "CREATE TABLE ABMultiValue (UID INTEGER PRIMARY KEY, record_id INTEGER, property INTEGER, identifier INTEGER, label INTEGER, value TEXT);" +
                         "CREATE TABLE ABMultiValueLabel (value TEXT);" +
+                        "CREATE TABLE ABMultiValueEntryKey (value TEXT);" +
+                        "CREATE TABLE ABMultiValueEntry (parent_id INTEGER, key INTEGER, value TEXT, UNIQUE(parent_id, key));" +
                         "INSERT INTO ABPerson(First, guid) VALUES(@first, @guid);";
                     command.Parameters.AddWithValue("@first", first);
                     command.Parameters.AddWithValue("@guid", guid);

@@ -235,14 +235,13 @@ namespace SqliteDAO.DeviceData
         /// Copies the rows of one table from the attached source; the integer primary key is left
         /// for the target to number, and a linked row id becomes the target's id of that row (a
         /// row whose link finds none is left out). A merge adds the rows whose key the target
-        /// lacks, or, in a table without a key, the rows the target lacks. Returns the rows written.
+        /// lacks, or, in a table without a key, the rows the target lacks, but not a row a unique
+        /// index of the target refuses (the target's row stays). Returns the rows written.
         /// </summary>
         private int TransferTable(SQLiteCommand targetCmd, string table, Dictionary<string, string> tables, bool isClone)
         {
             string keyColumn = tables[table];
-            List<string> targetColumns = TableColumns(targetCmd, "main", table);
-            List<string> sourceColumns = TableColumns(targetCmd, "source", table);
-            List<string> columns = targetColumns.Where(c => sourceColumns.Contains(c) && c != "ROWID" && c != "Z_PK" && c != "UID").ToList();
+            List<string> columns = CopiedColumns(targetCmd, table);
             if (columns.Count == 0)
             {
                 return 0;
@@ -262,7 +261,7 @@ namespace SqliteDAO.DeviceData
                     values.Add("x." + column);
                     continue;
                 }
-                string targetId = "(SELECT t.ROWID FROM main." + parent + " t JOIN source." + parent + " s ON s." + tables[parent] + "=t." + tables[parent] + " WHERE s.ROWID=x." + column + ")";
+                string targetId = TargetId(targetCmd, parent, "x." + column, tables, links);
                 values.Add("IFNULL(" + targetId + ",x." + column + ")");
                 conditions.Add("(IFNULL(x." + column + ",0)=0 OR " + targetId + " IS NOT NULL)");
             }
@@ -271,7 +270,7 @@ namespace SqliteDAO.DeviceData
             {
                 conditions.Add("x." + keyColumn + " NOT IN (SELECT " + keyColumn + " FROM main." + table + " WHERE " + keyColumn + " IS NOT NULL)");
             }
-            string sql = "INSERT INTO main." + table + "(" + columnList + ") SELECT " + string.Join(",", values) + " FROM source." + table + " x";
+            string sql = "INSERT " + (isClone ? "" : "OR IGNORE ") + "INTO main." + table + "(" + columnList + ") SELECT " + string.Join(",", values) + " FROM source." + table + " x";
             if (conditions.Count > 0)
             {
                 sql += " WHERE " + string.Join(" AND ", conditions);
@@ -282,6 +281,44 @@ namespace SqliteDAO.DeviceData
             }
             targetCmd.CommandText = sql;
             return targetCmd.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Columns the copy of a table writes: those the target and the source share, but the
+        /// integer primary key.
+        /// </summary>
+        private static List<string> CopiedColumns(SQLiteCommand cmd, string table)
+        {
+            List<string> sourceColumns = TableColumns(cmd, "source", table);
+            return TableColumns(cmd, "main", table).Where(c => sourceColumns.Contains(c) && c != "ROWID" && c != "Z_PK" && c != "UID").ToList();
+        }
+
+        /// <summary>
+        /// SQL giving the target's row id of the source row sourceId of parent: the row with the same
+        /// key, or, in a table without one, the row with the same values, its own links followed.
+        /// </summary>
+        private static string TargetId(SQLiteCommand cmd, string parent, string sourceId, Dictionary<string, string> tables, Dictionary<string, string> links)
+        {
+            string key = tables[parent];
+            if (key != "")
+            {
+                return "(SELECT t.ROWID FROM main." + parent + " t JOIN source." + parent + " s ON s." + key + "=t." + key + " WHERE s.ROWID=" + sourceId + ")";
+            }
+            string joins = "";
+            List<string> same = new List<string>();
+            foreach (string column in CopiedColumns(cmd, parent))
+            {
+                string link;
+                if (!links.TryGetValue(parent + "." + column, out link))
+                {
+                    same.Add("t." + column + " IS s." + column);
+                    continue;
+                }
+                joins += " LEFT JOIN source." + link + " s_" + column + " ON s_" + column + ".ROWID=s." + column +
+                    " LEFT JOIN main." + link + " t_" + column + " ON t_" + column + "." + tables[link] + "=s_" + column + "." + tables[link];
+                same.Add("t." + column + " IS t_" + column + ".ROWID");
+            }
+            return "(SELECT t.ROWID FROM source." + parent + " s" + joins + " JOIN main." + parent + " t ON " + string.Join(" AND ", same) + " WHERE s.ROWID=" + sourceId + ")";
         }
 
         /// <summary>

@@ -42,12 +42,13 @@ namespace SqliteDAO.DeviceData
 
         protected override Dictionary<string, string> TransferTables
         {
-            get { return new Dictionary<string, string>() { { "ABPerson", "guid" }, { "ABMultiValueLabel", "value" }, { "ABMultiValue", "" } }; }
+            get { return new Dictionary<string, string>() { { "ABPerson", "guid" }, { "ABMultiValueLabel", "value" }, { "ABMultiValue", "" }, { "ABMultiValueEntryKey", "value" }, { "ABMultiValueEntry", "" } }; }
         }
 
         protected override Dictionary<string, string> TransferLinks
         {
-            get { return new Dictionary<string, string>() { { "ABMultiValue.record_id", "ABPerson" }, { "ABMultiValue.label", "ABMultiValueLabel" } }; }
+            get { return new Dictionary<string, string>() { { "ABMultiValue.record_id", "ABPerson" }, { "ABMultiValue.label", "ABMultiValueLabel" },
+                { "ABMultiValueEntry.parent_id", "ABMultiValue" }, { "ABMultiValueEntry.key", "ABMultiValueEntryKey" } }; }
         }
 
         /// <summary>
