@@ -288,27 +288,25 @@ namespace DeviceRecoverDLL.Tests
         }
 
         [Fact]
-        public void ContactInsert_WritesTheContactAndItsLabelledPhoneIntoTheTargetBackup()
+        public void ContactInsert_WritesTheContactWithItsLabelledPhoneCompanyAndJobIntoTheTargetBackup()
         {
             string target = Path.Combine(_root, "target");
             CreateAddressBook(Path.Combine(target, ContactDbKey), "TGT-1", "Tom");
             InfoHelpSingle.CreateInstence().TargetBackupPath = target;
             ContactDataDAL dal = new ContactDataDAL(new Version(9, 3));
             Assert.True(dal.InitNormalDataBase(target));
+            // As the move from an Android phone fills it: the company in Company, the job in Organization.
+            ContactDALModel ann = Contact("Ann", "Lee", "+1555123");
+            ann.Company = "Acme";
+            ann.Organization = "Engineer";
 
-            Assert.True(new ContactRecoverDetail(dal).StartInsertData(new List<ContactDALModel> { Contact("Ann", "Lee", "+1555123") }));
+            Assert.True(new ContactRecoverDetail(dal).StartInsertData(new List<ContactDALModel> { ann }));
 
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(target, ContactDbKey) + ";Version=3;"))
-            using (SQLiteCommand command = new SQLiteCommand("SELECT p.First, p.Last, v.value, l.value FROM ABPerson p JOIN ABMultiValue v ON v.record_id = p.ROWID JOIN ABMultiValueLabel l ON l.ROWID = v.label", connection))
-            {
-                connection.Open();
-                using (SQLiteDataReader reader = command.ExecuteReader())
-                {
-                    Assert.True(reader.Read());
-                    Assert.Equal(new object[] { "Ann", "Lee", "+1555123", "_$!<Mobile>!$_" }, new object[] { reader[0], reader[1], reader[2], reader[3] });
-                    Assert.False(reader.Read());
-                }
-            }
+            ContactDataDAL written = new ContactDataDAL(new Version(9, 3)) { dbPath = Path.Combine(target, ContactDbKey) };
+            Assert.True(written.QueryDataBaseData());
+            ContactDALModel read = written.ContactItemList.Single(c => c.FirstName == "Ann");
+            Assert.Equal(new[] { "Ann Lee", "Acme", "Engineer" }, new[] { read.ContactName, read.Company, read.JobTitle });
+            Assert.Equal(new[] { "+1555123 Mobile" }, read.ContactDetailList.Select(d => d.Value + " " + d.Label));
         }
 
         private static void CreateDatabase(string path, string sql)

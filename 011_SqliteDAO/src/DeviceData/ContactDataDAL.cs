@@ -210,9 +210,9 @@ namespace SqliteDAO.DeviceData
                         targetCmd.Parameters.AddWithValue("@Last", item.LastName);
                         targetCmd.Parameters.AddWithValue("@Middle", item.MiddleName);
                         targetCmd.Parameters.AddWithValue("@Nickname", item.NickName);
-                        targetCmd.Parameters.AddWithValue("@Organization", item.Organization ?? item.Company);
+                        targetCmd.Parameters.AddWithValue("@Organization", item.Company);
                         targetCmd.Parameters.AddWithValue("@Department", item.Department);
-                        targetCmd.Parameters.AddWithValue("@JobTitle", item.JobTitle);
+                        targetCmd.Parameters.AddWithValue("@JobTitle", item.Organization);
                         targetCmd.Parameters.AddWithValue("@Note", item.Note);
                         targetCmd.Parameters.AddWithValue("@Birthday", item.BirthDay == 0 ? (object)DBNull.Value : item.BirthDay.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         targetCmd.Parameters.AddWithValue("@guid", string.IsNullOrEmpty(item.DataGuid) ? Guid.NewGuid().ToString().ToUpper() : item.DataGuid);
