@@ -288,7 +288,7 @@ namespace DeviceRecoverDLL.Tests
         }
 
         [Fact]
-        public void ContactInsert_WritesTheContactWithItsLabelledPhoneCompanyAndJobIntoTheTargetBackup()
+        public void ContactInsert_WritesTheContactWithItsLabelledPhoneAddressCompanyAndJobIntoTheTargetBackup()
         {
             string target = Path.Combine(_root, "target");
             CreateAddressBook(Path.Combine(target, ContactDbKey), "TGT-1", "Tom");
@@ -299,6 +299,7 @@ namespace DeviceRecoverDLL.Tests
             ContactDALModel ann = Contact("Ann", "Lee", "+1555123");
             ann.Company = "Acme";
             ann.Organization = "Engineer";
+            ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Address, Label = "Home", Street = "1 Ann St", City = "Annville", PotalCode = "12345" });
 
             Assert.True(new ContactRecoverDetail(dal).StartInsertData(new List<ContactDALModel> { ann }));
 
@@ -306,7 +307,7 @@ namespace DeviceRecoverDLL.Tests
             Assert.True(written.QueryDataBaseData());
             ContactDALModel read = written.ContactItemList.Single(c => c.FirstName == "Ann");
             Assert.Equal(new[] { "Ann Lee", "Acme", "Engineer" }, new[] { read.ContactName, read.Company, read.JobTitle });
-            Assert.Equal(new[] { "+1555123 Mobile" }, read.ContactDetailList.Select(d => d.Value + " " + d.Label));
+            Assert.Equal(new[] { "+1555123 Mobile", "1 Ann St Annville 12345 Home" }, read.ContactDetailList.Select(d => d.Value + " " + d.Label));
         }
 
         private static void CreateDatabase(string path, string sql)

@@ -187,7 +187,7 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// 插入联系人: each contact becomes an ABPerson row, its values ABMultiValue rows with
-        /// their labels.
+        /// their labels, and an address's parts ABMultiValueEntry rows under their keys.
         /// </summary>
         public void InsertRecovertDeletedData(List<ContactDALModel> dataList)
         {
@@ -223,17 +223,7 @@ namespace SqliteDAO.DeviceData
                             object labelId = DBNull.Value;
                             if (!string.IsNullOrEmpty(detail.Label))
                             {
-                                string label = detail.Label.StartsWith("_$!<") ? detail.Label : "_$!<" + detail.Label + ">!$_";
-                                targetCmd.Parameters.Clear();
-                                targetCmd.CommandText = "SELECT ROWID FROM ABMultiValueLabel WHERE value=@value";
-                                targetCmd.Parameters.AddWithValue("@value", label);
-                                labelId = targetCmd.ExecuteScalar();
-                                if (labelId == null)
-                                {
-                                    targetCmd.CommandText = "INSERT INTO ABMultiValueLabel(value) VALUES(@value)";
-                                    targetCmd.ExecuteNonQuery();
-                                    labelId = dbConnection.LastInsertRowId;
-                                }
+                                labelId = ValueRowId(targetCmd, "ABMultiValueLabel", detail.Label.StartsWith("_$!<") ? detail.Label : "_$!<" + detail.Label + ">!$_");
                             }
                             targetCmd.Parameters.Clear();
                             targetCmd.CommandText = "INSERT INTO ABMultiValue(record_id,property,identifier,label,value) VALUES(@record_id,@property,@identifier,@label,@value)";
@@ -243,6 +233,19 @@ namespace SqliteDAO.DeviceData
                             targetCmd.Parameters.AddWithValue("@label", labelId);
                             targetCmd.Parameters.AddWithValue("@value", detail.Value);
                             targetCmd.ExecuteNonQuery();
+                            long parentId = dbConnection.LastInsertRowId;
+                            Dictionary<string, string> parts = new Dictionary<string, string>() { { "Street", detail.Street }, { "City", detail.City }, { "State", detail.State },
+                                { "ZIP", detail.PotalCode }, { "Country", detail.Country }, { "CountryCode", detail.CountryCode } };
+                            foreach (KeyValuePair<string, string> part in parts.Where(p => detail.ContentType == ContactContentType.Address && !string.IsNullOrEmpty(p.Value)))
+                            {
+                                object keyId = ValueRowId(targetCmd, "ABMultiValueEntryKey", part.Key);
+                                targetCmd.Parameters.Clear();
+                                targetCmd.CommandText = "INSERT INTO ABMultiValueEntry(parent_id,key,value) VALUES(@parent_id,@key,@value)";
+                                targetCmd.Parameters.AddWithValue("@parent_id", parentId);
+                                targetCmd.Parameters.AddWithValue("@key", keyId);
+                                targetCmd.Parameters.AddWithValue("@value", part.Value);
+                                targetCmd.ExecuteNonQuery();
+                            }
                         }
                         SuccessCount++;
                     }
@@ -258,6 +261,25 @@ namespace SqliteDAO.DeviceData
             {
                 CloseDBCon(true);
             }
+        }
+
+        /// <summary>
+        /// Row id of the row of a value table (ABMultiValueLabel, ABMultiValueEntryKey) that holds
+        /// value; the row is added when there is none.
+        /// </summary>
+        private object ValueRowId(SQLiteCommand targetCmd, string table, string value)
+        {
+            targetCmd.Parameters.Clear();
+            targetCmd.CommandText = "SELECT ROWID FROM " + table + " WHERE value=@value";
+            targetCmd.Parameters.AddWithValue("@value", value);
+            object id = targetCmd.ExecuteScalar();
+            if (id == null)
+            {
+                targetCmd.CommandText = "INSERT INTO " + table + "(value) VALUES(@value)";
+                targetCmd.ExecuteNonQuery();
+                id = dbConnection.LastInsertRowId;
+            }
+            return id;
         }
     }
 }
