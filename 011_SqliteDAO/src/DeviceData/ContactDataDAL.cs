@@ -42,12 +42,13 @@ namespace SqliteDAO.DeviceData
 
         protected override Dictionary<string, string> TransferTables
         {
-            get { return new Dictionary<string, string>() { { "ABPerson", "guid" }, { "ABMultiValueLabel", "value" }, { "ABMultiValue", "" } }; }
+            get { return new Dictionary<string, string>() { { "ABPerson", "guid" }, { "ABMultiValueLabel", "value" }, { "ABMultiValue", "" }, { "ABMultiValueEntryKey", "value" }, { "ABMultiValueEntry", "" } }; }
         }
 
         protected override Dictionary<string, string> TransferLinks
         {
-            get { return new Dictionary<string, string>() { { "ABMultiValue.record_id", "ABPerson" }, { "ABMultiValue.label", "ABMultiValueLabel" } }; }
+            get { return new Dictionary<string, string>() { { "ABMultiValue.record_id", "ABPerson" }, { "ABMultiValue.label", "ABMultiValueLabel" },
+                { "ABMultiValueEntry.parent_id", "ABMultiValue" }, { "ABMultiValueEntry.key", "ABMultiValueEntryKey" } }; }
         }
 
         /// <summary>
@@ -69,10 +70,10 @@ namespace SqliteDAO.DeviceData
                 contact.LastName = GetString(reader, "Last");
                 contact.MiddleName = GetString(reader, "Middle");
                 contact.NickName = GetString(reader, "Nickname");
-                contact.Organization = GetString(reader, "Organization");
-                contact.Company = contact.Organization;
+                contact.Company = GetString(reader, "Organization");
                 contact.Department = GetString(reader, "Department");
                 contact.JobTitle = GetString(reader, "JobTitle");
+                contact.Organization = contact.JobTitle;
                 contact.Note = GetString(reader, "Note");
                 double birthday;
                 double.TryParse(GetString(reader, "Birthday"), out birthday);
@@ -82,7 +83,7 @@ namespace SqliteDAO.DeviceData
                 contact.ContactName = string.Join(" ", new[] { contact.FirstName, contact.MiddleName, contact.LastName }.Where(n => !string.IsNullOrEmpty(n)));
                 if (string.IsNullOrEmpty(contact.ContactName))
                 {
-                    contact.ContactName = contact.Organization;
+                    contact.ContactName = contact.Company;
                 }
                 contact.DisplayName = contact.ContactName;
                 contact.ContactDetailList = new List<ContactDetailModel>();
@@ -133,6 +134,10 @@ namespace SqliteDAO.DeviceData
             });
             foreach (ContactDALModel contact in contacts.Values)
             {
+                foreach (ContactDetailModel address in contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.Address && string.IsNullOrEmpty(d.Value)))
+                {
+                    address.Value = string.Join(" ", new[] { address.Street, address.City, address.State, address.PotalCode, address.Country }.Where(p => !string.IsNullOrEmpty(p)));
+                }
                 contact.SearchPhone = string.Join(",", contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.PhoneNumber).Select(d => d.Value));
                 contact.SearchEmail = string.Join(",", contact.ContactDetailList.Where(d => d.ContentType == ContactContentType.Email).Select(d => d.Value));
                 ContactItemList.Add(contact);
@@ -182,7 +187,7 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// 插入联系人: each contact becomes an ABPerson row, its values ABMultiValue rows with
-        /// their labels.
+        /// their labels, and an address's parts ABMultiValueEntry rows under their keys.
         /// </summary>
         public void InsertRecovertDeletedData(List<ContactDALModel> dataList)
         {
@@ -205,9 +210,9 @@ namespace SqliteDAO.DeviceData
                         targetCmd.Parameters.AddWithValue("@Last", item.LastName);
                         targetCmd.Parameters.AddWithValue("@Middle", item.MiddleName);
                         targetCmd.Parameters.AddWithValue("@Nickname", item.NickName);
-                        targetCmd.Parameters.AddWithValue("@Organization", item.Organization ?? item.Company);
+                        targetCmd.Parameters.AddWithValue("@Organization", item.Company);
                         targetCmd.Parameters.AddWithValue("@Department", item.Department);
-                        targetCmd.Parameters.AddWithValue("@JobTitle", item.JobTitle);
+                        targetCmd.Parameters.AddWithValue("@JobTitle", item.Organization);
                         targetCmd.Parameters.AddWithValue("@Note", item.Note);
                         targetCmd.Parameters.AddWithValue("@Birthday", item.BirthDay == 0 ? (object)DBNull.Value : item.BirthDay.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         targetCmd.Parameters.AddWithValue("@guid", string.IsNullOrEmpty(item.DataGuid) ? Guid.NewGuid().ToString().ToUpper() : item.DataGuid);
@@ -218,17 +223,7 @@ namespace SqliteDAO.DeviceData
                             object labelId = DBNull.Value;
                             if (!string.IsNullOrEmpty(detail.Label))
                             {
-                                string label = detail.Label.StartsWith("_$!<") ? detail.Label : "_$!<" + detail.Label + ">!$_";
-                                targetCmd.Parameters.Clear();
-                                targetCmd.CommandText = "SELECT ROWID FROM ABMultiValueLabel WHERE value=@value";
-                                targetCmd.Parameters.AddWithValue("@value", label);
-                                labelId = targetCmd.ExecuteScalar();
-                                if (labelId == null)
-                                {
-                                    targetCmd.CommandText = "INSERT INTO ABMultiValueLabel(value) VALUES(@value)";
-                                    targetCmd.ExecuteNonQuery();
-                                    labelId = dbConnection.LastInsertRowId;
-                                }
+                                labelId = ValueRowId(targetCmd, "ABMultiValueLabel", detail.Label.StartsWith("_$!<") ? detail.Label : "_$!<" + detail.Label + ">!$_");
                             }
                             targetCmd.Parameters.Clear();
                             targetCmd.CommandText = "INSERT INTO ABMultiValue(record_id,property,identifier,label,value) VALUES(@record_id,@property,@identifier,@label,@value)";
@@ -238,6 +233,19 @@ namespace SqliteDAO.DeviceData
                             targetCmd.Parameters.AddWithValue("@label", labelId);
                             targetCmd.Parameters.AddWithValue("@value", detail.Value);
                             targetCmd.ExecuteNonQuery();
+                            long parentId = dbConnection.LastInsertRowId;
+                            Dictionary<string, string> parts = new Dictionary<string, string>() { { "Street", detail.Street }, { "City", detail.City }, { "State", detail.State },
+                                { "ZIP", detail.PotalCode }, { "Country", detail.Country }, { "CountryCode", detail.CountryCode } };
+                            foreach (KeyValuePair<string, string> part in parts.Where(p => detail.ContentType == ContactContentType.Address && !string.IsNullOrEmpty(p.Value)))
+                            {
+                                object keyId = ValueRowId(targetCmd, "ABMultiValueEntryKey", part.Key);
+                                targetCmd.Parameters.Clear();
+                                targetCmd.CommandText = "INSERT INTO ABMultiValueEntry(parent_id,key,value) VALUES(@parent_id,@key,@value)";
+                                targetCmd.Parameters.AddWithValue("@parent_id", parentId);
+                                targetCmd.Parameters.AddWithValue("@key", keyId);
+                                targetCmd.Parameters.AddWithValue("@value", part.Value);
+                                targetCmd.ExecuteNonQuery();
+                            }
                         }
                         SuccessCount++;
                     }
@@ -253,6 +261,25 @@ namespace SqliteDAO.DeviceData
             {
                 CloseDBCon(true);
             }
+        }
+
+        /// <summary>
+        /// Row id of the row of a value table (ABMultiValueLabel, ABMultiValueEntryKey) that holds
+        /// value; the row is added when there is none.
+        /// </summary>
+        private object ValueRowId(SQLiteCommand targetCmd, string table, string value)
+        {
+            targetCmd.Parameters.Clear();
+            targetCmd.CommandText = "SELECT ROWID FROM " + table + " WHERE value=@value";
+            targetCmd.Parameters.AddWithValue("@value", value);
+            object id = targetCmd.ExecuteScalar();
+            if (id == null)
+            {
+                targetCmd.CommandText = "INSERT INTO " + table + "(value) VALUES(@value)";
+                targetCmd.ExecuteNonQuery();
+                id = dbConnection.LastInsertRowId;
+            }
+            return id;
         }
     }
 }
