@@ -310,6 +310,7 @@ namespace DeviceRecoverDLL.Tests
             ann.Company = "Acme";
             ann.Organization = "Engineer";
             ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Address, Label = "Home", Street = "1 Ann St", City = "Annville", PotalCode = "12345" });
+            ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Address, Label = "Work", Value = "5 Oak Ave, Portland, OR 97201" });
 
             Assert.True(new ContactRecoverDetail(dal).StartInsertData(new List<ContactDALModel> { ann }));
 
@@ -317,7 +318,8 @@ namespace DeviceRecoverDLL.Tests
             Assert.True(written.QueryDataBaseData());
             ContactDALModel read = written.ContactItemList.Single(c => c.FirstName == "Ann");
             Assert.Equal(new[] { "Ann Lee", "Acme", "Engineer" }, new[] { read.ContactName, read.Company, read.JobTitle });
-            Assert.Equal(new[] { "+1555123 Mobile", "1 Ann St Annville 12345 Home" }, read.ContactDetailList.Select(d => d.Value + " " + d.Label));
+            Assert.Equal(new[] { "+1555123 Mobile", "1 Ann St Annville 12345 Home", "5 Oak Ave, Portland, OR 97201 Work" }, read.ContactDetailList.Select(d => d.Value + " " + d.Label));
+            Assert.Equal("5 Oak Ave, Portland, OR 97201", read.ContactDetailList.Last().Street);
         }
 
         private static void CreateDatabase(string path, string sql)

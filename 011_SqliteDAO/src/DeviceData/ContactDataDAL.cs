@@ -236,6 +236,8 @@ namespace SqliteDAO.DeviceData
                             long parentId = dbConnection.LastInsertRowId;
                             Dictionary<string, string> parts = new Dictionary<string, string>() { { "Street", detail.Street }, { "City", detail.City }, { "State", detail.State },
                                 { "ZIP", detail.PotalCode }, { "Country", detail.Country }, { "CountryCode", detail.CountryCode } };
+                            // An address given only as text (as an Android phone gives it) is written as its Street, the part a phone and the exports read.
+                            if (parts.Values.All(string.IsNullOrEmpty)) parts["Street"] = detail.Value;
                             foreach (KeyValuePair<string, string> part in parts.Where(p => detail.ContentType == ContactContentType.Address && !string.IsNullOrEmpty(p.Value)))
                             {
                                 object keyId = ValueRowId(targetCmd, "ABMultiValueEntryKey", part.Key);
