@@ -231,11 +231,16 @@ namespace DeviceRecoverDLL.Tests
                 "INSERT INTO ZWAMESSAGE VALUES(3,2,0,0,0,600000200,600000200,'4915550002@s.whatsapp.net',NULL,'Dino','S3','ok');" +
                 "INSERT INTO ZWAMESSAGE VALUES(4,2,0,1,0,600000300,600000300,'4915550002@s.whatsapp.net',NULL,'Dino','S4',NULL);" +
                 "INSERT INTO ZWAMEDIAITEM VALUES(1,2,'Media/a.pdf',NULL,NULL,'plan.pdf',2048,0,NULL,NULL,0,0);" +
-                "INSERT INTO ZWAMEDIAITEM VALUES(2,4,'Media/4915550002@s.whatsapp.net/m/a/map.png',NULL,NULL,NULL,70,0,NULL,NULL,0,0);");
+                "INSERT INTO ZWAMEDIAITEM VALUES(2,4,'Media/4915550002@s.whatsapp.net/m/a/map.png',NULL,NULL,NULL,70,0,NULL,NULL,0,0);" +
+                "INSERT INTO ZWAMESSAGE VALUES(5,2,0,2,0,600000400,600000400,'4915550002@s.whatsapp.net',NULL,'Dino','S5',NULL);" +
+                "INSERT INTO ZWAMEDIAITEM VALUES(3,5,'Media/4915550002@s.whatsapp.net/v/a/clip.mp4','Media/4915550002@s.whatsapp.net/v/a/clip.thumb',NULL,NULL,900,3,NULL,NULL,0,0);");
             WhatsAppDataDAL dal = new WhatsAppDataDAL(new Version(12, 0), backup, false);
             string picture = dal.CreateManifestFileKey("AppDomainGroup-group.net.whatsapp.WhatsApp.shared-Message/Media/4915550002@s.whatsapp.net/m/a/map.png").ToLower();
             Directory.CreateDirectory(Path.Combine(backup, picture.Substring(0, 2)));
             File.WriteAllBytes(Path.Combine(backup, picture.Substring(0, 2), picture), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+            string thumb = dal.CreateManifestFileKey("AppDomainGroup-group.net.whatsapp.WhatsApp.shared-Message/Media/4915550002@s.whatsapp.net/v/a/clip.thumb").ToLower();
+            Directory.CreateDirectory(Path.Combine(backup, thumb.Substring(0, 2)));
+            File.Copy(Path.Combine(backup, picture.Substring(0, 2), picture), Path.Combine(backup, thumb.Substring(0, 2), thumb));
             Assert.True(dal.InitNormalDataBase(backup));
             Assert.True(dal.QueryDataBaseData());
             dal.WAChatItemList.ForEach(c => c.MsgModelList.ForEach(m => m.IsRevoverChecked = true));
@@ -250,6 +255,8 @@ namespace DeviceRecoverDLL.Tests
             Assert.Contains("ok", dino);
             Assert.Contains("<img src=\"Attach/" + picture + ".png\"", dino);
             Assert.True(File.Exists(Path.Combine(_exportDir, "Attach", picture + ".png")));
+            Assert.Contains("poster=\"Attach/" + thumb + ".png\"", dino);
+            Assert.True(File.Exists(Path.Combine(_exportDir, "Attach", thumb + ".png")));
             PdfReader reader = new PdfReader(Path.Combine(_exportDir, "Carla.pdf"));
             string page = System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1));
             reader.Close();

@@ -131,7 +131,7 @@ namespace SqliteDAO.DeviceData
                 attach.AttachType = message.MsgType;
                 attach.AttachLocalPath = GetString(reader, "ZMEDIALOCALPATH");
                 attach.AttName = Path.GetFileName(attach.AttachLocalPath);
-                attach.AttachThumbPath = GetString(reader, "ZTHUMBNAILLOCALPATH");
+                attach.AttachThumbPath = GetBackupFilePath(Domain, "Message/" + GetString(reader, "ZTHUMBNAILLOCALPATH"));
                 attach.AttachUrl = GetString(reader, "ZMEDIAURL");
                 attach.AttachTitle = GetString(reader, "ZTITLE");
                 attach.AttachFileSize = GetLong(reader, "ZFILESIZE");
