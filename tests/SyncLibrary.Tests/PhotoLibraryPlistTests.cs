@@ -11,19 +11,21 @@ namespace SyncLibrary.Tests
 {
     public class PhotoLibraryPlistTests
     {
-        [Fact]
-        public void TwoQueuedPhotosBecomeAssetsOfANewAlbumInPhotoLibraryPlist()
-        {
-            string folder = MediaDatabaseFiles.NewFolder();
-            string photosDb = Path.Combine(folder, "Photos.sqlite");
-            DeviceStandIn.Execute(photosDb, @"
+        private const string PhotosSchema = @"
                 CREATE TABLE Z_METADATA (Z_VERSION INTEGER, Z_UUID TEXT);
                 INSERT INTO Z_METADATA VALUES (1, 'LIBRARY-UUID-1');
                 CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER, Z_NAME TEXT);
                 CREATE TABLE ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, ZKIND INTEGER, ZTITLE TEXT, ZUUID TEXT);
                 CREATE TABLE ZADDITIONALASSETATTRIBUTES (Z_PK INTEGER PRIMARY KEY, ZORIGINALFILENAME TEXT);
                 CREATE TABLE ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZUUID TEXT, ZDATECREATED REAL, ZMODIFICATIONDATE REAL,
-                    ZFILENAME TEXT, ZDIRECTORY TEXT, ZSAVEDASSETTYPE INTEGER, ZADDITIONALATTRIBUTES INTEGER);");
+                    ZFILENAME TEXT, ZDIRECTORY TEXT, ZSAVEDASSETTYPE INTEGER, ZADDITIONALATTRIBUTES INTEGER);";
+
+        [Fact]
+        public void TwoQueuedPhotosBecomeAssetsOfANewAlbumInPhotoLibraryPlist()
+        {
+            string folder = MediaDatabaseFiles.NewFolder();
+            string photosDb = Path.Combine(folder, "Photos.sqlite");
+            DeviceStandIn.Execute(photosDb, PhotosSchema);
             DateTime taken = new DateTime(2021, 3, 4, 10, 0, 0);
             PhotoOperateInfo queue = PhotoOperateInfo.getInstence();
             queue.ReleaseData();
@@ -56,15 +58,8 @@ namespace SyncLibrary.Tests
         {
             string folder = MediaDatabaseFiles.NewFolder();
             string photosDb = Path.Combine(folder, "Photos.sqlite");
-            DeviceStandIn.Execute(photosDb, @"
-                CREATE TABLE Z_METADATA (Z_VERSION INTEGER, Z_UUID TEXT);
-                INSERT INTO Z_METADATA VALUES (1, 'LIBRARY-UUID-1');
-                CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER, Z_NAME TEXT);
-                CREATE TABLE ZGENERICALBUM (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, ZKIND INTEGER, ZTITLE TEXT, ZUUID TEXT);
+            DeviceStandIn.Execute(photosDb, PhotosSchema + @"
                 INSERT INTO ZGENERICALBUM VALUES (7, 1, 1552, 'Synced', 'ALBUM-UUID');
-                CREATE TABLE ZADDITIONALASSETATTRIBUTES (Z_PK INTEGER PRIMARY KEY, ZORIGINALFILENAME TEXT);
-                CREATE TABLE ZGENERICASSET (Z_PK INTEGER PRIMARY KEY, ZUUID TEXT, ZDATECREATED REAL, ZMODIFICATIONDATE REAL,
-                    ZFILENAME TEXT, ZDIRECTORY TEXT, ZSAVEDASSETTYPE INTEGER, ZADDITIONALATTRIBUTES INTEGER);
                 INSERT INTO ZGENERICASSET VALUES (1, 'PHOTO-UUID-1', 1, 1, 'IMG_0001.JPG', 'PhotoData/Sync/100SYNCD', 256, NULL);
                 INSERT INTO ZGENERICASSET VALUES (2, 'PHOTO-UUID-2', 2, 2, 'IMG_0002.JPG', 'PhotoData/Sync/100SYNCD', 256, NULL);");
             PhotoOperateInfo queue = PhotoOperateInfo.getInstence();
