@@ -96,7 +96,7 @@ namespace AndroidTransfer.AttachBehavior.ListViewSort
 
         public static void SetIsSort(DependencyObject obj, string value)
         {
-            obj.SetValue(IsSortProperty, value);
+            obj.SetValue(IsSortProperty, Convert.ToBoolean(value));
         }
 
         private static void OnHeaderSortPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
@@ -129,9 +129,9 @@ namespace AndroidTransfer.AttachBehavior.ListViewSort
         /// </summary>
         public static readonly DependencyProperty DefaultSortNameProperty = DependencyProperty.RegisterAttached(
             "DefaultSortName", typeof(string), typeof(ListViewBehavior));
-        public static bool GetDefaultSortName(DependencyObject obj)
+        public static string GetDefaultSortName(DependencyObject obj)
         {
-            return (bool)obj.GetValue(DefaultSortNameProperty);
+            return (string)obj.GetValue(DefaultSortNameProperty);
         }
 
         public static void SetDefaultSortName(DependencyObject obj, string value)
@@ -191,7 +191,7 @@ namespace AndroidTransfer.AttachBehavior.ListViewSort
 
         /// <summary>
         /// Same steps as a header click but without the IsSort check, so the default column sorts
-        /// even when IsSort is not set on it.
+        /// even when IsSort is not set on it, and the same header keeps its direction.
         /// </summary>
         private static void DefaultSort(GridViewColumnHeader gridViewColumn)
         {
@@ -212,12 +212,12 @@ namespace AndroidTransfer.AttachBehavior.ListViewSort
                 {
                     sortinfo = new SortInfo();
                 }
-                // Same header again flips the existing decorator. A new header gets a fresh
-                // adorner starting ascending. For example, the first sort on a column gives
-                // Ascending and the second gives Descending.
+                // Same header again keeps the existing decorator's direction. A new header gets a
+                // fresh adorner starting ascending. For example, the first sort on a column gives
+                // Ascending and a repeated default sort keeps it.
                 if (sortinfo.LastSortColumn == col)
                 {
-                    listsort = (sortinfo.CurrentAdorner.Child as ListSortDecorator).SortDirection == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending;
+                    listsort = (sortinfo.CurrentAdorner.Child as ListSortDecorator).SortDirection;
                     (sortinfo.CurrentAdorner.Child as ListSortDecorator).SortDirection = listsort;
                 }
                 else
