@@ -42,6 +42,10 @@ namespace AndroidTransfer.Controls
 
         private void ChooseDataPanel_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (!ChooseDataPanel.SelectedDate.HasValue)
+            {
+                return;
+            }
             DateTime date = (DateTime)ChooseDataPanel.SelectedDate;
             DateTimeText.Text = date.ToShortDateString();
             ClosePopup();
@@ -65,6 +69,7 @@ namespace AndroidTransfer.Controls
                 {
                     HourTextbox.Text = hour.ToString("00");
                 }
+                HourTextbox.CaretIndex = HourTextbox.Text.Length;
             }
         }
         /// <summary>
@@ -84,6 +89,7 @@ namespace AndroidTransfer.Controls
                 {
                     MinuteTextbox.Text = hour.ToString("00");
                 }
+                MinuteTextbox.CaretIndex = MinuteTextbox.Text.Length;
             }
         }
 
