@@ -275,6 +275,24 @@ namespace AndroidTransfer.Export
             }), null);
         }
 
+        private void CloseDeleteWindowAndNotify()
+        {
+            if (Application.Current != null)
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    if (deleteWindow != null)
+                    {
+                        deleteWindow.Close();
+                    }
+                });
+            }
+            if (ProcedureCompeleteEvent != null)
+            {
+                ProcedureCompeleteEvent();
+            }
+        }
+
         #region photo
         /// <summary>
         /// Deletes the given photos from one album. At completion, SuccessCount is set to the size
@@ -357,6 +375,7 @@ namespace AndroidTransfer.Export
                 if (_ipod == null)
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");
+                    CloseDeleteWindowAndNotify();
                     return;
                 }
                 // Only the photo keys are passed on to DeletePhotos.
@@ -461,7 +480,10 @@ namespace AndroidTransfer.Export
                     foreach (ApplicationItemModel app in appVMItems)
                     {
                         _ipod.AppObject.RemoveApplication(app.AppKey, app.AppName, false);
-                        RemoveAppItemEvent(app);
+                        if (RemoveAppItemEvent != null)
+                        {
+                            RemoveAppItemEvent(app);
+                        }
                     }
                 }
                 if (Application.Current != null)
@@ -508,6 +530,7 @@ namespace AndroidTransfer.Export
                                                      if (_ipod == null)
                                                      {
                                                          ToolsHelper.SysLog.LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");
+                                                         CloseDeleteWindowAndNotify();
                                                          return;
                                                      }
                                                      SetDeleteTip(LanguageResManager.GetResourceValue("MSG_COM_Deleting"));
@@ -588,6 +611,7 @@ namespace AndroidTransfer.Export
                 if (ProgramCaches.getInstence().GetCurrSelDeviceIPod() == null)
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");
+                    CloseDeleteWindowAndNotify();
                     return;
                 }
                 SetDeleteTip(LanguageResManager.GetResourceValue("MSG_COM_Deleting"));
