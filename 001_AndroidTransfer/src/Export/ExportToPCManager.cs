@@ -1001,6 +1001,11 @@ namespace AndroidTransfer.Export
         public int ExportAppToPC(ApplicationEntry ApplicationEntity, string appName, string appKey, string appVersion)
         {
             int result = 0;
+            if (_ipod == null)
+            {
+                LogMessager.WriteInfo("Device ipod object lost, Export to pc stop.");
+                return -1;
+            }
             if (appManager == null)
             {
                 appManager = _ipod.AppObject;
@@ -1030,8 +1035,8 @@ namespace AndroidTransfer.Export
             {
                 try
                 {
-                    _ipod.FileSystem.AsyncCopyFileFromDevice(sourcePath, targetPath);
                     SuccessCount++;
+                    _ipod.FileSystem.AsyncCopyFileFromDevice(sourcePath, targetPath);
                     // TransferResultEvent is raised only after a successful copy, and only from
                     // this method.
                     if (TransferResultEvent != null)
@@ -1148,13 +1153,13 @@ namespace AndroidTransfer.Export
             string fullName = name + extension;
             targetPath = Path.Combine(targetPath, fullName);
 
-            if (Directory.Exists(targetPath))
+            if (File.Exists(targetPath) || Directory.Exists(targetPath))
             {
                 int i = 0;
                 while (true)
                 {
                     fullName = name + "(" + i + ")" + extension;
-                    targetPath = Path.Combine(ExportFolder, fullName);
+                    targetPath = Path.Combine(Path.GetDirectoryName(targetPath), fullName);
                     if (!File.Exists(targetPath))
                     {
                         break;
@@ -1239,7 +1244,7 @@ namespace AndroidTransfer.Export
                 while (true)
                 {
                     newFolderName = folderName + "(" + i + ")";
-                    targetPath = Path.Combine(ExportFolder, newFolderName);
+                    targetPath = Path.Combine(Path.GetDirectoryName(targetPath), newFolderName);
                     if (!Directory.Exists(targetPath))
                     {
                         break;
@@ -1801,8 +1806,8 @@ namespace AndroidTransfer.Export
                     if (deleteWindow != null)
                     {
                         deleteWindow.StopWaitAnimation();
+                        deleteWindow.ProgressWidth.Width = 300 * difference;
                     }
-                    deleteWindow.ProgressWidth.Width = 300 * difference;
 
                 }));
             }
