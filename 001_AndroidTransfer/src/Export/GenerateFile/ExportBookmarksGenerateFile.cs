@@ -152,7 +152,7 @@ namespace AndroidTransfer.Export.GenerateFile
                 {
                     OnTransferFileInfoEvent(pv.TitleName);
                     //写入内容信息
-                    List<string> HtmlConList = CreateDataContent(pv);
+                    List<string> HtmlConList = new List<string>() { string.Format("{0},{1}", CovertSpecialChar(pv.Name), CovertSpecialChar(pv.Url)) };
                     if (HtmlConList != null)
                     {
                         SuccessCount += 1;
