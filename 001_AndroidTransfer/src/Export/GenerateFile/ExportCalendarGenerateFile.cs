@@ -149,9 +149,9 @@ namespace AndroidTransfer.Export.GenerateFile
 
                 this.OnTransferFileInfoEvent(model.Summary);
 
-                // Rows come from CreateDataContent, the same builder the text export uses, with no
-                // title line before them.
-                txtContentList.AddRange(CreateDataContent(model));
+                // Each row is one comma-separated line from CreateCsvDataRow, with no title line
+                // before it.
+                txtContentList.Add(CreateCsvDataRow(model));
                 SuccessCount++;
                 this.OnTransferResultEvent(SuccessCount);
             }
@@ -244,6 +244,28 @@ namespace AndroidTransfer.Export.GenerateFile
         {
             // Eight names in the same order as the fields in CreateDataContent.
             return "Summary,Description,Location,Url,IsAllday,Create Date,Start Time,End Time";
+        }
+
+        private string CreateCsvDataRow(CalendarItemModel model)
+        {
+            // Eight comma-separated fields in the same order as CreateCSVFileHeadData.
+            StringBuilder stringBuilderData = new StringBuilder();
+            stringBuilderData.Append(ConvertContent(model.Summary));
+            stringBuilderData.Append(",");
+            stringBuilderData.Append(ConvertContent(model.Description));
+            stringBuilderData.Append(",");
+            stringBuilderData.Append(ConvertContent(model.Location));
+            stringBuilderData.Append(",");
+            stringBuilderData.Append(ConvertContent(model.Url));
+            stringBuilderData.Append(",");
+            stringBuilderData.Append(model.AllDay);
+            stringBuilderData.Append(",");
+            stringBuilderData.Append(ConvertContent(model.CreationDateText));
+            stringBuilderData.Append(",");
+            stringBuilderData.Append(ConvertContent(model.StartTimeString));
+            stringBuilderData.Append(",");
+            stringBuilderData.Append(ConvertContent(model.EndTimeString));
+            return stringBuilderData.ToString();
         }
 
         /// <summary>
