@@ -35,7 +35,7 @@ namespace AndroidTransfer.Export.GenerateFile
         /// </summary>
         public override bool CreateHtmlMethod()
         {
-            bool isSuccess = false;
+            bool isSuccess = true;
             SuccessCount = 0;
             string fileExtName = ".html";
             SingleTransfer transfer = SingleTransfer.GetInstance();
@@ -82,6 +82,11 @@ namespace AndroidTransfer.Export.GenerateFile
                 OnTransferFileInfoEvent(fileName);
                 List<string> htmlBodyContent = CreateHtmlBody(fileName);
                 List<string> htmlContentList = new List<string>();
+                if (entity.CallmodelList == null)
+                {
+                    ResultDataManager.getInstence().AddSkipToCollection(entity.TitleName);
+                    continue;
+                }
                 foreach (var callHistoryModel in entity.CallmodelList)
                 {
                     if (callHistoryModel.IsChecked || _isAllExport)
