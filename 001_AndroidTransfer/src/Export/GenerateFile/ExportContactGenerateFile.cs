@@ -242,12 +242,13 @@ namespace AndroidTransfer.Export.GenerateFile
             if (contactModel != null)
             {
                 var fullName = Tools.CorrectFileName(contactModel.ContactName);
-                // Each field and its trailing comma are added only when the field has content.
+                // Each field is added only when it has content. Its trailing comma is always added,
+                // so the columns stay under their headers.
                 if (!string.IsNullOrEmpty(fullName))
                 {
                     conactInfo.Append(CovertSpecialChar(fullName));
-                    conactInfo.Append(",");
                 }
+                conactInfo.Append(",");
                 if (contactModel.PhoneData != null && contactModel.PhoneData.Count > 0)
                 {
                     var phoneContent = new StringBuilder();
@@ -263,15 +264,15 @@ namespace AndroidTransfer.Export.GenerateFile
                     if (!string.IsNullOrEmpty(phoneContent.ToString()))
                     {
                         conactInfo.Append(CovertSpecialChar(phoneContent.ToString()).TrimStart());
-                        conactInfo.Append(",");
                     }
                 }
+                conactInfo.Append(",");
 
                 if (!string.IsNullOrEmpty(contactModel.Note))
                 {
                     conactInfo.Append(CovertSpecialChar(contactModel.Note));
-                    conactInfo.Append(",");
                 }
+                conactInfo.Append(",");
                 if (contactModel.WebsiteData != null && contactModel.WebsiteData.Count > 0)
                 {
                     var content = new StringBuilder();
@@ -283,9 +284,9 @@ namespace AndroidTransfer.Export.GenerateFile
                     if (!string.IsNullOrEmpty(CovertSpecialChar(content.ToString())))
                     {
                         conactInfo.Append(content);
-                        conactInfo.Append(",");
                     }
                 }
+                conactInfo.Append(",");
 
                 if (contactModel.EmailData != null && contactModel.EmailData.Count > 0)
                 {
@@ -300,9 +301,9 @@ namespace AndroidTransfer.Export.GenerateFile
                     if (!string.IsNullOrEmpty(content.ToString()))
                     {
                         conactInfo.Append(CovertSpecialChar(content.ToString()));
-                        conactInfo.Append(",");
                     }
                 }
+                conactInfo.Append(",");
 
                 if (contactModel.AddressData != null && contactModel.AddressData.Count > 0)
                 {
@@ -317,9 +318,9 @@ namespace AndroidTransfer.Export.GenerateFile
                     if (!string.IsNullOrEmpty(CovertSpecialChar(content.ToString())))
                     {
                         conactInfo.Append(CovertSpecialChar(content.ToString()));
-                        conactInfo.Append(",");
                     }
                 }
+                conactInfo.Append(",");
                 if (contactModel.ImData != null && contactModel.ImData.Count > 0)
                 {
                     var content = new StringBuilder();
@@ -498,7 +499,7 @@ namespace AndroidTransfer.Export.GenerateFile
 
                 if (!string.IsNullOrEmpty(contactModel.Note))
                 {
-                    contactInfo.AppendLine("NOTE;CHARSET=utf-8:" + contactModel.Note);
+                    contactInfo.AppendLine("NOTE;CHARSET=utf-8:" + VcfFilterContent(contactModel.Note));
                 }
                 if (contactModel.PhoneData != null && contactModel.PhoneData.Count>0)
                 {
@@ -537,7 +538,7 @@ namespace AndroidTransfer.Export.GenerateFile
                         }
                         else
                         {
-                            lablel = phoneData.Lable.ToLower();
+                            lablel = (phoneData.Lable ?? "").ToLower();
                         }
                         contactInfo.AppendLine("TEL;TYPE=" + lablel + ":" + phoneData.Value);
                     }
@@ -554,7 +555,7 @@ namespace AndroidTransfer.Export.GenerateFile
                 {
                     foreach (var webSiteData in contactModel.WebsiteData)
                     {
-                        contactInfo.AppendLine("URL;TYPE=" + webSiteData.Value);
+                        contactInfo.AppendLine("URL:" + webSiteData.Value);
                     }
                 }
 
@@ -586,7 +587,7 @@ namespace AndroidTransfer.Export.GenerateFile
         {
             if (!string.IsNullOrEmpty(content))
             {
-                return content.Replace("\n", " ").Replace(":", " ").Replace(";", " ");
+                return content.Replace("\r", " ").Replace("\n", " ").Replace(":", " ").Replace(";", " ");
             }
             return "";
         }
