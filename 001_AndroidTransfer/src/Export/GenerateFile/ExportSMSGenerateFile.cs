@@ -322,7 +322,7 @@ namespace AndroidTransfer.Export.GenerateFile
                             continue;
                         }
                         // Without an HTTP connection, non-text parts add nothing to the text file.
-                        if (_messageVM._httpSMS == null) continue;
+                        if (_messageVM?._httpSMS == null) continue;
                         foreach (MessagePartModel itemPart in item.PartList)
                         {
                             if (itemPart.AttachPartType == MMSPartEnum.None) continue;
@@ -487,14 +487,16 @@ namespace AndroidTransfer.Export.GenerateFile
                                             CreateAttachemntHtml(attPath, attPath, isIMessage);
                                         }
                                     }
-                                    else if (_messageVM._httpSMS != null)
+                                    else if (_messageVM?._httpSMS != null)
                                     {
                                         foreach (MessagePartModel part in smsItem.PartList)
                                         {
                                             if (part.AttachPartType == MMSPartEnum.None) continue;
                                             if (part.AttachPartType == MMSPartEnum.Image)
                                             {
+                                                if (!ReferenceEquals(part, smsItem.PartList[i])) continue;
                                                 byte[] attaData = _messageVM._httpSMS.GetMsgAttachment(part.AttachmentUrl);
+                                                if (attaData == null) continue;
                                                 // Without a usable temp folder the cache copy is
                                                 // skipped, but the attachment is still saved below.
                                                 if (!string.IsNullOrEmpty(_tempSavePath) && Directory.Exists(_tempSavePath))
@@ -551,7 +553,7 @@ namespace AndroidTransfer.Export.GenerateFile
                                     // saved name is the file name taken from Cl.
                                     attName = Path.GetFileName(smsItem.PartList[i].Cl);
                                     attPath = Path.Combine(partMediaSavePath, attName);
-                                    if (_messageVM._httpSMS != null)
+                                    if (_messageVM?._httpSMS != null)
                                     {
                                         foreach (MessagePartModel part in smsItem.PartList)
                                         {
@@ -560,6 +562,7 @@ namespace AndroidTransfer.Export.GenerateFile
                                                 || part.AttachPartType == MMSPartEnum.Vcf
                                                 || part.AttachPartType == MMSPartEnum.Video)
                                             {
+                                                if (!ReferenceEquals(part, smsItem.PartList[i])) continue;
                                                 byte[] attaData = _messageVM._httpSMS.GetMsgAttachment(part.AttachmentUrl);
                                                 // The attachment is written only when the temp
                                                 // folder is usable and data arrived. Otherwise
