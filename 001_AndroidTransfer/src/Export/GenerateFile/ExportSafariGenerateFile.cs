@@ -102,7 +102,7 @@ namespace AndroidTransfer.Export.GenerateFile
                 }
                 this.CheckSuspendThread();
                 OnTransferFileInfoEvent(item.Title);
-                List<string> list = CreateDataContent(item);
+                List<string> list = new List<string>() { CovertSpecialChar(item.Title) + "," + CovertSpecialChar(item.Url) };
                 if (list != null)
                 {
                     this.SuccessCount++;
