@@ -88,7 +88,7 @@ namespace AndroidTransfer.Export
 
             if (_ipod == null)
             {
-                return (int)CalrivioReturn.ErrorConstants.Sucess;
+                return (int)CalrivioReturn.ErrorConstants.NoDevice;
             }
             if (_ipod.FileSystem.FileExists(sourcePath))
             {
@@ -171,7 +171,7 @@ namespace AndroidTransfer.Export
 
             if (_ipod == null)
             {
-                return (int)CalrivioReturn.ErrorConstants.Sucess;
+                return (int)CalrivioReturn.ErrorConstants.NoDevice;
             }
             if (_ipod.FileSystem.FileExists(sourcePath))
             {
