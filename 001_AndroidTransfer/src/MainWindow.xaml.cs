@@ -294,6 +294,8 @@ namespace AndroidTransfer
         /// </summary>
         private void CheckUpdateResult()
         {
+            try
+            {
             string setupFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup.ini");
             if (File.Exists(setupFile))
             {
@@ -350,7 +352,11 @@ namespace AndroidTransfer
                     }
                 }
             }
-            IsCheckGuideEnd = true;
+            }
+            finally
+            {
+                IsCheckGuideEnd = true;
+            }
         }
         /// <summary>
         /// Returns true when ConfigOther.plist is missing or does not read as a dictionary, and in
@@ -2167,9 +2173,9 @@ namespace AndroidTransfer
             }
         }
         /// <summary>
-        /// Asks for confirmation only while a transfer is running and not complete. The temp
-        /// cleanup and the exit log entry run even when the user cancels the close. Devices are
-        /// disconnected only when the window really closes.
+        /// Asks for confirmation only while a transfer is running and not complete. The exit log
+        /// entry runs even when the user cancels the close. Temp cleanup and device disconnection
+        /// happen only when the window really closes.
         /// </summary>
         private void ModernWindow_Closing(object sender, CancelEventArgs e)
         {
@@ -2194,11 +2200,11 @@ namespace AndroidTransfer
 
                 }
             }
-            DelDirectory();
-            PreviewHelper.GetInstance().ClearTempPath();
             ToolsHelper.SysLog.LogMessager.WriteInfo("Exit Application ! \r\n");
             if (!cancel)
             {
+                DelDirectory();
+                PreviewHelper.GetInstance().ClearTempPath();
                 DeviceManager.getInstence().DisAllConnected();
             }
             e.Cancel = cancel;
