@@ -1,5 +1,6 @@
 using AndroidTransfer.Model;
 using SyncLibrary;
+using System;
 
 namespace AndroidTransfer.Utilities
 {
@@ -120,6 +121,50 @@ namespace AndroidTransfer.Utilities
         public event ChildWindowKeyDownHandler ChildWindowKeyDownEvent;
 
         public delegate void ChildWindowKeyDownHandler(System.Windows.Input.KeyEventArgs e);
+        #endregion
+
+        #region Weak Subscriptions
+        /// <summary>
+        /// Subscribes handler for target to UpdateLanguageEvent through a weak reference, so this
+        /// singleton does not keep a list item alive; the subscription removes itself once target
+        /// has been collected.
+        /// </summary>
+        public void AddWeakUpdateLanguage<T>(T target, Action<T> handler) where T : class
+        {
+            WeakReference weak = new WeakReference(target);
+            UpdateLanguageHandler relay = null;
+            relay = delegate
+            {
+                T item = weak.Target as T;
+                if (item == null)
+                {
+                    UpdateLanguageEvent -= relay;
+                    return;
+                }
+                handler(item);
+            };
+            UpdateLanguageEvent += relay;
+        }
+
+        /// <summary>
+        /// The same as AddWeakUpdateLanguage, for SwitchThemeEvent.
+        /// </summary>
+        public void AddWeakSwitchTheme<T>(T target, Action<T> handler) where T : class
+        {
+            WeakReference weak = new WeakReference(target);
+            SwitchThemeHandler relay = null;
+            relay = delegate
+            {
+                T item = weak.Target as T;
+                if (item == null)
+                {
+                    SwitchThemeEvent -= relay;
+                    return;
+                }
+                handler(item);
+            };
+            SwitchThemeEvent += relay;
+        }
         #endregion
 
         #region Functions For Define Events

@@ -64,9 +64,9 @@ namespace AndroidTransfer.Model.AndroidModel
         public AndroidAudioDataModel(HttpAudioModel adtrack)
         {
             this.Audiotrack = adtrack;
-            // The notification singleton keeps a reference to this handler, and with it this
-            // model, for as long as the subscription lasts.
-            RadioNotification.getInstence().UpdateLanguageEvent += new RadioNotification.UpdateLanguageHandler(this.AndroidAudioDataModel_UpdateLanguageEvent);
+            // The notification singleton holds only a weak reference to this model; the
+            // subscription removes itself once the model has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.AndroidAudioDataModel_UpdateLanguageEvent());
         }
 
         /// <summary>
