@@ -61,9 +61,9 @@ namespace AndroidTransfer.Model.AndroidModel
                 IsNeedAdd = false;
             }
 
-            // The event holds a reference to this handler, so the notifier keeps this instance
-            // reachable.
-            RadioNotification.getInstence().UpdateLanguageEvent += AndroidCallLogDataModel_UpdateLanguageEvent;
+            // The notification singleton holds only a weak reference to this entry; the
+            // subscription removes itself once the entry has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.AndroidCallLogDataModel_UpdateLanguageEvent());
         }
 
         private void AndroidCallLogDataModel_UpdateLanguageEvent()
@@ -266,9 +266,9 @@ namespace AndroidTransfer.Model.AndroidModel
                 time = time / 1000;
                 if (time != 0)
                 {
-                    // The local offset is applied to the 1970 base before the seconds are added.
+                    // The seconds are added to the UTC 1970 base, then the local offset at that time is applied.
                     // The result is DateTime's default string for the current culture.
-                    return System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)).AddSeconds(time) + "";
+                    return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(time).ToLocalTime() + "";
 
                 }
                 return _binddate;
