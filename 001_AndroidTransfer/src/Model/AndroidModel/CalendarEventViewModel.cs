@@ -6,6 +6,7 @@ using SqliteDAO.Utility;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 
 namespace AndroidTransfer.Model.AndroidModel
 {
@@ -489,10 +490,10 @@ namespace AndroidTransfer.Model.AndroidModel
             {
                 IsNeedAdd = false;
             }
-            // Subscribed even when data is null. The singleton keeps this instance reachable while
-            // it is subscribed.
-            RadioNotification.getInstence().UpdateLanguageEvent += new RadioNotification.UpdateLanguageHandler(CalendarEventViewModel_UpdateLanguageEvent);
-            RadioNotification.getInstence().SwitchThemeEvent += new RadioNotification.SwitchThemeHandler(CalendarEventViewModel_SwitchThemeEvent);
+            // Subscribed even when data is null. The singleton holds only a weak reference to this
+            // instance; each subscription removes itself once the instance has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.CalendarEventViewModel_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.CalendarEventViewModel_SwitchThemeEvent());
         }
 
 
@@ -556,21 +557,21 @@ namespace AndroidTransfer.Model.AndroidModel
             DateTime sTime = SqliteDAO.Utility.CommonTool.GetDateTimeFromMiliTimeStamp1970(timeStamp_start);
 
             DateTime eTime = DateTime.Now;
-            // A zero end becomes 11:59:59 on the start's date.
+            // A zero end becomes 23:59:59 on the start's date.
             if (timeStp_end!=0)
             {
                 eTime = SqliteDAO.Utility.CommonTool.GetDateTimeFromMiliTimeStamp1970(timeStp_end);
             }
             else
             {
-                eTime = new DateTime(sTime.Year, sTime.Month, sTime.Day, 11, 59, 59);
+                eTime = new DateTime(sTime.Year, sTime.Month, sTime.Day, 23, 59, 59);
             }
 
             // Formatting to text and parsing back keeps only whole seconds: 14:05:30.250 becomes
-            // "... 02:05:30 PM" and parses to 14:05:30. Parsing uses the current culture, which
-            // also produced the AM/PM designator.
-            calendarModel.TimeStarted = DateTime.Parse(sTime.ToString("yyyy-MM-dd hh:mm:ss tt"));
-            calendarModel.TimeEnded = DateTime.Parse(eTime.ToString("yyyy-MM-dd hh:mm:ss tt"));
+            // "... 14:05:30" and parses to 14:05:30. Parsing uses the current culture, which
+            // also produced the text.
+            calendarModel.TimeStarted = DateTime.Parse(sTime.ToString("yyyy-MM-dd HH:mm:ss"));
+            calendarModel.TimeEnded = DateTime.Parse(eTime.ToString("yyyy-MM-dd HH:mm:ss"));
             #endregion
 
             // Tags the record as a calendar event for the iOS side.
@@ -617,11 +618,11 @@ namespace AndroidTransfer.Model.AndroidModel
             HttpCalendarEventModel calendarEventCacheModel = new HttpCalendarEventModel();
             calendarEventCacheModel.location = Location;
             calendarEventCacheModel.calendarId = this.CalendarIdCalendarEvent;
-            // DateTime.Parse uses the current culture, so the MM/dd/yyyy text must be readable in
+            // The text is read with the same MM/dd/yyyy HH:mm:ss pattern and culture that wrote
             // it. Local time minus the local-time epoch gives milliseconds (ticks / 10000): at
             // UTC+8, 1970-01-01 09:00 local minus 08:00 gives 3,600,000.
-            calendarEventCacheModel.dtstart = (DateTime.Parse(this.StartTimeCalender) - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks / 10000;
-            calendarEventCacheModel.dtend = (DateTime.Parse(this.EndTimeCalendarEvent) - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks / 10000;
+            calendarEventCacheModel.dtstart = (DateTime.ParseExact(this.StartTimeCalender, "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture) - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks / 10000;
+            calendarEventCacheModel.dtend = (DateTime.ParseExact(this.EndTimeCalendarEvent, "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture) - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks / 10000;
             calendarEventCacheModel.title = this.TitleCalendarEvent;
             calendarEventCacheModel.description = this.DescriptionCalendarEvent;
             calendarEventCacheModel.id = _calendarEventModel.id;
@@ -649,16 +650,17 @@ namespace AndroidTransfer.Model.AndroidModel
 
 
         /// <summary>
-        /// Parse throws FormatException when the text is not a date the current culture can read.
+        /// The text is read with the MM/dd/yyyy HH:mm:ss pattern and culture that wrote it;
+        /// ParseExact throws FormatException on text of any other shape.
         /// </summary>
         internal DateTime GetStartDateTime()
         {
-            return DateTime.Parse(this.StartTimeCalender);
+            return DateTime.ParseExact(this.StartTimeCalender, "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
         }
 
         internal DateTime GetEndDateTime()
         {
-            return DateTime.Parse(this.EndTimeCalendarEvent);
+            return DateTime.ParseExact(this.EndTimeCalendarEvent, "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
         }
         /// <summary>
         /// Builds separate start and end day-half lists, each with AM first and selected and PM
