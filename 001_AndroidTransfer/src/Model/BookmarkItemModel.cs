@@ -66,7 +66,7 @@ namespace AndroidTransfer.Model
 
             _highlightFolder = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("BookmarkFolder")));
             _highlightBookmark = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("BookmarkNav")));
-            RadioNotification.getInstence().SwitchThemeEvent += radioNotification_SwitchThemeEvent;
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.radioNotification_SwitchThemeEvent());
         }
 
         /// <summary>
