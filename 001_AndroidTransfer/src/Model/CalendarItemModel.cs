@@ -633,7 +633,8 @@ namespace AndroidTransfer.Model
                 {
                     AllDay = 0;
                 }
-                Url = calendarItem.subscribedUrl;
+                if (string.IsNullOrEmpty(Url))
+                    Url = calendarItem.subscribedUrl;
 
                 // Element 0 is only shown as text. Elements 1 to 5 go to DateTime as year, month,
                 // day, hour and minute, with seconds fixed at 0. DateTime throws
