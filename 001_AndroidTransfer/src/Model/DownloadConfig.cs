@@ -320,7 +320,7 @@ namespace AndroidTransfer.Model
                     }
                     
                 }
-                else
+                else if (client != null)
                 {
                     client.Dispose();
                 }
