@@ -310,12 +310,12 @@ namespace AndroidTransfer.Model
         }
 
         /// <summary>
-        /// Both constructors subscribe to the language event. The notifier then holds a reference
-        /// to this item for as long as the subscription exists.
+        /// Both constructors subscribe to the language event through a weak reference, so the
+        /// notifier does not keep the item alive.
         /// </summary>
         public FolderItemViewModel()
         {
-            RadioNotification.getInstence().UpdateLanguageEvent += new RadioNotification.UpdateLanguageHandler(FolderItemViewModel_UpdateLanguageEvent);
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.FolderItemViewModel_UpdateLanguageEvent());
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace AndroidTransfer.Model
         public FolderItemViewModel(AdHttpCommLibrary.Model.HttpDocumentModel document)
         {
             androidDocument = document;
-            RadioNotification.getInstence().UpdateLanguageEvent += new RadioNotification.UpdateLanguageHandler(FolderItemViewModel_UpdateLanguageEvent);
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.FolderItemViewModel_UpdateLanguageEvent());
         }
 
         public AdHttpCommLibrary.Model.HttpDocumentModel androidDocument;
