@@ -749,6 +749,7 @@ namespace AndroidTransfer.Transfer
             if (string.IsNullOrEmpty(folderPath))
             {
                 GetTargetFolder();
+                folderPath = _exportFolder;
             }
             if (string.IsNullOrEmpty(folderPath))
             {
