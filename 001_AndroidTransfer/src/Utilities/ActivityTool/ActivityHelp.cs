@@ -111,7 +111,7 @@ namespace AndroidTransfer.Utilities.ActivityTool
                                     MediaDownloadInfo.DonwloadCount = downloadDict["donwloadCount"] != null ? Convert.ToInt32(downloadDict["donwloadCount"]) : 1;
                                 }
                             }
-                            if (activitydict.ContainsKey("icloud"))
+                            if (activitydict.ContainsKey("icloud") && activitydict["icloud"] is Dictionary<string, object>)
                             {
                                 Dictionary<string, object> icloudDict = activitydict["icloud"] as Dictionary<string, object>;
 
@@ -136,7 +136,7 @@ namespace AndroidTransfer.Utilities.ActivityTool
                                     iCloudInfo.Icloud_List5_URL = icloudDict["ListTitle5_URL"] != null ? icloudDict["ListTitle5_URL"].ToString() : "";
                                 }
                             }
-                            if (activitydict.ContainsKey("iosmover"))
+                            if (activitydict.ContainsKey("iosmover") && activitydict["iosmover"] is Dictionary<string, object>)
                             {
                                 Dictionary<string, object> iosmoverDict = activitydict["iosmover"] as Dictionary<string, object>;
 
