@@ -66,8 +66,14 @@ namespace AndroidTransfer.Utilities.Android
             using (StreamReader sr = new StreamReader(filePath))
             {
                 string FileLineContent = sr.ReadLine();
-                while (!string.IsNullOrEmpty(FileLineContent))
+                while (FileLineContent != null)
                 {
+                    if (FileLineContent.Length == 0)
+                    {
+                        FileLineContent = sr.ReadLine();
+                        continue;
+                    }
+
                     //Determine whether the new contact is created
                     if (!string.IsNullOrEmpty(FileLineContent))
                     {
@@ -410,10 +416,11 @@ namespace AndroidTransfer.Utilities.Android
         /// <returns></returns>
         private static ContactListModel GetVcfContactKeyValueEntity(string propertyValue, string propertyCategory, string propertyType)
         {
-            if (propertyValue == null || propertyCategory == null || propertyType == null)
+            if (propertyValue == null || propertyCategory == null)
             {
                 return null;
             }
+            propertyType = propertyType ?? string.Empty;
 
             ContactListModel entity = null;
             switch (propertyCategory)
