@@ -289,7 +289,10 @@ namespace AndroidTransfer.Utilities
                         {
                             clientPipeConnection.Dispose();
                             LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
-                            p.Kill();
+                            if (!p.HasExited)
+                            {
+                                p.Kill();
+                            }
                         }
                         #region 解析更新服务器推送过来的信息
 
@@ -467,7 +470,10 @@ namespace AndroidTransfer.Utilities
                         {
                             clientPipeConnection.Dispose();
                             LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
-                            p.Kill();
+                            if (!p.HasExited)
+                            {
+                                p.Kill();
+                            }
                         }
                         #region 解析更新服务器推送过来的信息
 
@@ -754,7 +760,10 @@ namespace AndroidTransfer.Utilities
                         {
                             clientPipeConnection.Dispose();
                             LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", e.StackTrace, e.Message), LogMessager.LogMessageType.Error);
-                            p.Kill();
+                            if (!p.HasExited)
+                            {
+                                p.Kill();
+                            }
                         }
                     }
                     else
