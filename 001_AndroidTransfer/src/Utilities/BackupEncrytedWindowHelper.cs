@@ -17,6 +17,12 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static BackupEncrytedWindow GetInstance(string deviceName, string deviceType)
         {
+            var app = System.Windows.Application.Current;
+            if (app != null && !app.Dispatcher.CheckAccess())
+            {
+                return app.Dispatcher.Invoke(() => GetInstance(deviceName, deviceType));
+            }
+
             lock (lockObject)
             {
                 if (backupEncryted == null && System.Windows.Application.Current != null)
