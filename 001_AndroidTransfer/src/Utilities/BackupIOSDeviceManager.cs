@@ -122,9 +122,12 @@ namespace AndroidTransfer.Utilities
         private void CompleteBackup()
         {
             LogMessager.WriteInfo("----backup end----: Backup completed.");
-            deviceBackupTool.ProgressValueEvent -= new DeviceBackUp.ProgressValueHandler(sourceDeviceBackupTool_ProgressValueEvent);
-            deviceBackupTool.ProgressErrorEvent -= new DeviceBackUp.ProgressErrorHandler(sourceDeviceBackupTool_ProgressErrorEvent);
-            deviceBackupTool.ProgressCompleteEvent -= new DeviceBackUp.ProgressCompleteHandler(sourceDeviceBackupTool_ProgressCompleteEvent);
+            if (deviceBackupTool != null)
+            {
+                deviceBackupTool.ProgressValueEvent -= new DeviceBackUp.ProgressValueHandler(sourceDeviceBackupTool_ProgressValueEvent);
+                deviceBackupTool.ProgressErrorEvent -= new DeviceBackUp.ProgressErrorHandler(sourceDeviceBackupTool_ProgressErrorEvent);
+                deviceBackupTool.ProgressCompleteEvent -= new DeviceBackUp.ProgressCompleteHandler(sourceDeviceBackupTool_ProgressCompleteEvent);
+            }
             if (Application.Current == null)
             {
                 return;
