@@ -74,6 +74,10 @@ namespace AndroidTransfer.Utilities
         {
             // Hidden windows take priority over queued requests. If one is waiting, it becomes the
             // shared window again and the queue is left untouched.
+            if (sender != baseWindow)
+            {
+                return;
+            }
             if (hideWindowList.Count > 0)
             {
                 baseWindow = hideWindowList[0];
@@ -178,6 +182,10 @@ namespace AndroidTransfer.Utilities
                         // ShowDialog blocks until the window closes, so the next two calls run
                         // only after the dialog is gone.
                         baseWindow.ShowDialog();
+                        if (hideWindowList.Contains(windowModel.BaswWindow))
+                        {
+                            return;
+                        }
                         // Passing true skips CloseChildWindow, since the window is already closed.
                         // If the content already reported a result, isEventActioned stops this
                         // false result from being sent.
@@ -261,8 +269,12 @@ namespace AndroidTransfer.Utilities
                 if (hideWindowList.Count > 0)
                 {
 
-                    baseWindow = hideWindowList[0];
+                    var hiddenWindow = hideWindowList[0];
                     hideWindowList.RemoveAt(0);
+                    if (baseWindow == null || !baseWindow.IsLoaded)
+                    {
+                        baseWindow = hiddenWindow;
+                    }
 
                     // LoadedEvent is posted through a task and back to the main thread instead of
                     // being called directly, because ShowDialog below blocks this call until the
@@ -276,7 +288,7 @@ namespace AndroidTransfer.Utilities
                     });
 
 
-                    baseWindow.ShowDialog();
+                    hiddenWindow.ShowDialog();
                 }
             });
         }
@@ -290,9 +302,9 @@ namespace AndroidTransfer.Utilities
 
                 if (hideWindowList.Count > 0)
                 {
-                    baseWindow = hideWindowList[0];
+                    var hiddenWindow = hideWindowList[0];
                     hideWindowList.RemoveAt(0);
-                    baseWindow.Close();
+                    hiddenWindow.Close();
                 }
             });
         }
