@@ -69,7 +69,7 @@ namespace AndroidTransfer.Utilities.DownLoadMedia
 			    {
 				    OutputEvent(_id, e.Data);
 			    }
-			    if (_process != null)
+			    if (_process != null && _process.HasExited)
 			    {
 				    _process.Close();
 				    _process = null;
