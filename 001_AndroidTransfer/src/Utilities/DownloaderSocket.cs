@@ -332,10 +332,10 @@ namespace AndroidTransfer.Utilities
                         }
                         catch (Exception ex)
                         {
-                            // A failed handshake read ends the whole accept loop, so no later
-                            // helper can connect.
+                            // A failed handshake read closes only this client; the accept loop
+                            // keeps serving later helpers.
                             suckclient.Close();
-                            break;
+                            continue;
                         }
                     }
                 }
