@@ -36,7 +36,10 @@ namespace AndroidTransfer.Utilities
                     BitmapEncoder enc = new BmpBitmapEncoder();
                     enc.Frames.Add(BitmapFrame.Create(bitmapImage));
                     enc.Save(outStream);
-                    resultBitmap = new Bitmap(outStream);
+                    using (Bitmap streamBitmap = new Bitmap(outStream))
+                    {
+                        resultBitmap = new Bitmap(streamBitmap);
+                    }
                 }
             }
             catch (Exception ex)
@@ -88,7 +91,11 @@ namespace AndroidTransfer.Utilities
                     using (MemoryStream stream = new MemoryStream(IconByte))
                     {
                         stream.Write(IconByte, 0, IconByte.Length);
-                        retImg = Image.FromStream(stream, true);
+                        stream.Position = 0;
+                        using (Image loaded = Image.FromStream(stream, true))
+                        {
+                            retImg = new Bitmap(loaded);
+                        }
                     }
                     Bitmap srcBitMap = KiResizeImage(new Bitmap(retImg), size, size, 0);
                     img = TransForm(srcBitMap);
@@ -117,7 +124,11 @@ namespace AndroidTransfer.Utilities
                     using (MemoryStream stream = new MemoryStream(IconByte))
                     {
                         stream.Write(IconByte, 0, IconByte.Length);
-                        retImg = Image.FromStream(stream, true);
+                        stream.Position = 0;
+                        using (Image loaded = Image.FromStream(stream, true))
+                        {
+                            retImg = new Bitmap(loaded);
+                        }
                     }
                     Bitmap srcBitMap = KiResizeImage(new Bitmap(retImg), width, height, 0);
                     img = TransForm(srcBitMap);
@@ -203,6 +214,10 @@ namespace AndroidTransfer.Utilities
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo("GetAPPThumbnailData BitmapSource file fail" + e.ToString());
                 }
+                catch (ArgumentException e)
+                {
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("GetAPPThumbnailData BitmapSource file fail" + e.ToString());
+                }
             }
             return bi;
         }
@@ -244,8 +259,7 @@ namespace AndroidTransfer.Utilities
 
         /// <summary>
         /// Returns a square JPEG thumbnail cut from the photo, or null when the file is missing,
-        /// empty or fails to decode. ReadWrite access means the file must be writable even though
-        /// it is only read.
+        /// empty or fails to decode.
         /// </summary>
         public static byte[] GetPhotoThumbnailData(string filePath)
         {
@@ -255,7 +269,7 @@ namespace AndroidTransfer.Utilities
             {
                 try
                 {
-                    using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite))
+                    using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         if (fs != null && fs.Length > 0)
                         {
@@ -294,7 +308,11 @@ namespace AndroidTransfer.Utilities
             try
             {
                 FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite);
-                Image image = Image.FromStream(fs);
+                Image image = null;
+                using (Image loaded = Image.FromStream(fs))
+                {
+                    image = new Bitmap(loaded);
+                }
                 fs.Close();
                 var imageFormat = image.RawFormat;
                 int drawWidth = 0, drawHeight = 0;
@@ -414,10 +432,10 @@ namespace AndroidTransfer.Utilities
             int stride = 0;
             bool hasAlphaChannel = true;
             //if the BPP is 8 bits per pixel  we don't use alpha channels just set the width as 
-            //Bits per pixel *Crop width
+            //Crop width padded to whole 32-bit words
             if (sourceBitmap.Format.BitsPerPixel == 8)
             {
-                stride = sourceBitmap.Format.BitsPerPixel * cropBitmapRect.Width;
+                stride = (cropBitmapRect.Width * sourceBitmap.Format.BitsPerPixel + 31) / 32 * 4;
                 hasAlphaChannel = false;
             }
             //else if the BPP is 32 bits per pixel  we use alpha channels 
@@ -456,8 +474,8 @@ namespace AndroidTransfer.Utilities
                 else
                 {
                     croppedBitmap = BitmapSource.Create(
-                   cropBitmapRect.Width, cropBitmapRect.Height, 96, 96, System.Windows.Media.PixelFormats.Bgr24,
-                   null, croppedBitmapBits, stride);
+                   cropBitmapRect.Width, cropBitmapRect.Height, 96, 96, sourceBitmap.Format,
+                   sourceBitmap.Palette, croppedBitmapBits, stride);
                 }
 
 
@@ -602,6 +620,10 @@ namespace AndroidTransfer.Utilities
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo("get device file fail" + e.ToString());
                 }
+                catch (ArgumentException e)
+                {
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("get device file fail" + e.ToString());
+                }
             }
             else
             {
@@ -618,10 +640,12 @@ namespace AndroidTransfer.Utilities
             BitmapSource bi;
             try
             {
+                IntPtr hBitmap = bmp.GetHbitmap();
                 bi = Imaging.CreateBitmapSourceFromHBitmap(
-                      bmp.GetHbitmap(), IntPtr.Zero,
+                      hBitmap, IntPtr.Zero,
                       Int32Rect.Empty,
                       BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
                 bmp.Dispose();
             }
             catch
@@ -699,7 +723,7 @@ namespace AndroidTransfer.Utilities
             {
                 try
                 {
-                    using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite))
+                    using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         if (fs != null && fs.Length > 0)
                         {
@@ -905,6 +929,10 @@ namespace AndroidTransfer.Utilities
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo("GetScalingImageData bytes fail" + e.ToString());
                 }
+                catch (ArgumentException e)
+                {
+                    ToolsHelper.SysLog.LogMessager.WriteInfo("GetScalingImageData bytes fail" + e.ToString());
+                }
             }
             return bi;
         }
@@ -939,7 +967,7 @@ namespace AndroidTransfer.Utilities
             {
                 try
                 {
-                    using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.ReadWrite))
+                    using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                     {
                         if (fs != null && fs.Length > 0)
                         {
