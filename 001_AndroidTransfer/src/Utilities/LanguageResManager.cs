@@ -302,6 +302,7 @@ namespace AndroidTransfer.Utilities
                         dirctionaryList.Add(dictionary);
                     }
                     SwitchLangResource(cultureStr, dirctionaryList);
+                    serviceKeys.Clear();
 
                     // Culture is saved even when the requested file failed to load and en-US was
                     // loaded instead. Nothing is saved when no WPF Application exists.
@@ -350,10 +351,11 @@ namespace AndroidTransfer.Utilities
 
             try
             {
-                // The file is searched only while ResourcePath is empty. A path found by an
-                // earlier call is reused as is.
-                if (string.IsNullOrEmpty(ResourcePath))
+                // A path set beforehand (the language window sets it) is used only when its file is
+                // named for the requested culture; otherwise the file is searched again.
+                if (string.IsNullOrEmpty(ResourcePath) || !Path.GetFileName(ResourcePath).StartsWith(cultureStr + "."))
                 {
+                    ResourcePath = string.Empty;
                     GetResourceFilePath(cultureStr);
                 }
 
@@ -779,8 +781,8 @@ namespace AndroidTransfer.Utilities
                 return "";
             }
             
-            // Filled once, with the labels of the language loaded at that moment; after a language
-            // switch the table still holds the old labels. Each label must be distinct, because
+            // Filled with the labels of the language loaded at that moment; a language switch
+            // empties the table so it is filled again. Each label must be distinct, because
             // Dictionary.Add throws on equal texts (for example two missing keys both giving ""),
             // and the throw leaves the table partly filled.
             if (serviceKeys == null || serviceKeys.Count == 0)
