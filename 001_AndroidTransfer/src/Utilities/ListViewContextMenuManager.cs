@@ -133,6 +133,7 @@ namespace AndroidTransfer.Utilities
         private void GetDeviceList(MenuItem menuItem, string deviceNumber)
         {
             List<DeviceDataViewModel> AndroidList = new List<DeviceDataViewModel>();
+            contentToDeviceDataVM = null;
             HomeMainViewModel mainVM = ProgramCaches.getInstence().MainWindowVM;
             if (mainVM == null || mainVM.MenuTabControlVM == null)
             {
@@ -142,7 +143,7 @@ namespace AndroidTransfer.Utilities
             AndroidList = mainVM.MenuTabControlVM.GetOtherAndroidDeviceDataVM(deviceNumber);
             // With several other devices, each one becomes a submenu entry carrying the device in
             // Tag. With exactly one, it is chosen at once and no submenu is shown. With none, the
-            // previous target is left as is.
+            // target stays cleared.
             if (AndroidList != null && AndroidList.Count > 0)
             {
                 if (AndroidList.Count > 1)
@@ -199,7 +200,7 @@ namespace AndroidTransfer.Utilities
             }
 
             DetailManagerBase detailViewModel = menuItem.DataContext as DetailManagerBase;
-            if (null == detailViewModel)
+            if (null == detailViewModel || detailViewModel.menuItemModel == null)
             {
                 return;
             }
