@@ -105,16 +105,19 @@ namespace AndroidTransfer.Utilities
                 {
                     try
                     {
-                        WebHeaderCollection responseHeaders = ((HttpWebResponse)((HttpWebRequest)WebRequest.Create(new Uri(httpServers[i]))).GetResponse()).Headers;
-                        if (responseHeaders != null && responseHeaders.Count > 0)
+                        using (HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(new Uri(httpServers[i]))).GetResponse())
                         {
-                            string encodedUsernameAndPassword = responseHeaders.Get("Date");
-                            if (!string.IsNullOrEmpty(encodedUsernameAndPassword))
+                            WebHeaderCollection responseHeaders = response.Headers;
+                            if (responseHeaders != null && responseHeaders.Count > 0)
                             {
-                                // Parsed with the current culture. Because the header ends in GMT,
-                                // DateTime.Parse returns it converted to local time, not UTC.
-                                curTime = Convert.ToDateTime(encodedUsernameAndPassword);
-                                break;
+                                string encodedUsernameAndPassword = responseHeaders.Get("Date");
+                                if (!string.IsNullOrEmpty(encodedUsernameAndPassword))
+                                {
+                                    // Parsed with the current culture. Because the header ends in GMT,
+                                    // DateTime.Parse returns it converted to local time, not UTC.
+                                    curTime = Convert.ToDateTime(encodedUsernameAndPassword);
+                                    break;
+                                }
                             }
                         }
                     }
@@ -173,6 +176,10 @@ namespace AndroidTransfer.Utilities
                 return DateTime.MinValue;
             }
             catch (Exception)
+            {
+                return DateTime.MinValue;
+            }
+            if (reply == null || reply.Length < 47)
             {
                 return DateTime.MinValue;
             }
