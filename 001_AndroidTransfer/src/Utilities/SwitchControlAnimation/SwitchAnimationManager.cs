@@ -174,12 +174,11 @@ namespace AndroidTransfer.Utilities.SwitchControlAnimation
                         // effect. A plain assignment would stay hidden under the held animation.
                         scale1.BeginAnimation(ScaleTransform.ScaleXProperty, null);
                         scale1.BeginAnimation(ScaleTransform.ScaleYProperty, null);
-                        // c2 is left at scale 0, so it stays invisible even when made Visible
-                        // again, until its RenderTransform is replaced. The other transition
-                        // methods that use a transform replace a ScaleTransform on entry, but
-                        // AnimationSwitchDetailPage does not.
-                        scale1.ScaleX = 0;
-                        scale1.ScaleY = 0;
+                        // c2 is returned to scale 1, so it shows again when made Visible. The
+                        // other transition methods that use a transform replace a ScaleTransform
+                        // on entry, but AnimationSwitchDetailPage does not.
+                        scale1.ScaleX = 1;
+                        scale1.ScaleY = 1;
                     }
                     if (c1.RenderTransform is ScaleTransform scale2)
                     {
@@ -796,6 +795,8 @@ namespace AndroidTransfer.Utilities.SwitchControlAnimation
             // Only c2 is hidden; both opacities stay held at their end values.
             sb.Completed += delegate (object a, EventArgs b)
             {
+                animationComplete?.Invoke();
+
                 if (c2 != null)
                 {
                     // hide
