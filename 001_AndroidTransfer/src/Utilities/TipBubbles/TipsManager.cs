@@ -94,7 +94,7 @@ namespace AndroidTransfer.Utilities.TipBubbles
             opacityAnimation.To = isOpen ? 1 : 0;
             opacityAnimation.Duration = TimeSpan.FromMilliseconds(300);
 
-            currentControl.BeginAnimation(UIElement.OpacityProperty, opacityAnimation);
+            control.BeginAnimation(UIElement.OpacityProperty, opacityAnimation);
 
             DoubleAnimation translateYAnimation = new DoubleAnimation();
             translateYAnimation.From = isOpen ? 50 : 0;
@@ -116,7 +116,7 @@ namespace AndroidTransfer.Utilities.TipBubbles
                     }
                 };
             }
-            currentControl.P_MainGrid_TT.BeginAnimation(TranslateTransform.YProperty, translateYAnimation);
+            control.P_MainGrid_TT.BeginAnimation(TranslateTransform.YProperty, translateYAnimation);
         }
 
 
@@ -148,16 +148,16 @@ namespace AndroidTransfer.Utilities.TipBubbles
                 }
                 else if (isError == false)
                 {
-                    currentControl.AnimationImage(true);
-                    currentControl.P_Text.Foreground = Brushes.Green;
-                    currentControl.P_Effect.Color = Colors.Green;
-                }
-                else
-                {
                     currentControl.AnimationImage(false);
                     currentControl.P_Text.Foreground = Brushes.Green;
                     currentControl.P_Effect.Color = Colors.Green;
                     currentControl.P_IMG.Source = LanguageResManager.GetImageSourceValue("Preview_Success");
+                }
+                else
+                {
+                    currentControl.AnimationImage(true);
+                    currentControl.P_Text.Foreground = Brushes.Green;
+                    currentControl.P_Effect.Color = Colors.Green;
                 }
               
             });
