@@ -176,7 +176,8 @@ namespace AndroidTransfer.Utilities.iTunesUtiliti
                 {
                     foreach (int trackid in pm.Items)
                     {
-                        if (_library.Tracks.Find((p) => { return p.Trackid == trackid; }).AppKey == appkey)
+                        var track = _library.Tracks.Find((p) => { return p.Trackid == trackid; });
+                        if (track != null && track.AppKey == appkey)
                         {
                             return true;
                         }
