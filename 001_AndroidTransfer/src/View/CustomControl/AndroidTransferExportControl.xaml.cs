@@ -155,6 +155,7 @@ namespace AndroidTransfer.View.CustomControl
             TransferPanel.Visibility = Visibility.Visible;
             transferPanel.Visibility = Visibility.Hidden;
             ProgramValidTools validTools = ProgramValidTools.getInstance();
+            RadioNotification.getInstence().DisconnectDeviceEvent -= new RadioNotification.DisconnectDeviceHandler(radioNotification_DisconnectDeviceEvent);
             RadioNotification.getInstence().DisconnectDeviceEvent += new RadioNotification.DisconnectDeviceHandler(radioNotification_DisconnectDeviceEvent);
             // Registered users skip the offer: the animation is prepared now and the transfer
             // starts after a short delay.
@@ -1205,6 +1206,7 @@ namespace AndroidTransfer.View.CustomControl
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             UMSReportUseRecordManager.GetInstence().Record(ControlViewEnum.NotSet);
+            RadioNotification.getInstence().DisconnectDeviceEvent -= new RadioNotification.DisconnectDeviceHandler(radioNotification_DisconnectDeviceEvent);
         }
     }
 }
