@@ -1,5 +1,6 @@
 using AndroidTransfer.Controls;
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -61,9 +62,9 @@ namespace AndroidTransfer.View.CustomControl.Animation
                 {
                     // The curve ends at the full width, and only the control points are floored.
                     // For a width of 900 the result is "M0,60 C300,0 450,135 900,50".
-                    path1 = Geometry.Parse(string.Format("M0,60 C{0},0 {1},135 {2},50", Math.Floor(width / 3), Math.Floor(width / 2), width));
+                    path1 = Geometry.Parse(string.Format(CultureInfo.InvariantCulture, "M0,60 C{0},0 {1},135 {2},50", Math.Floor(width / 3), Math.Floor(width / 2), width));
 
-                    path2 = Geometry.Parse(string.Format("M0,120 C{0},135 {1},40 {2},130", Math.Floor(width / 3), Math.Floor(width / 2), width));
+                    path2 = Geometry.Parse(string.Format(CultureInfo.InvariantCulture, "M0,120 C{0},135 {1},40 {2},130", Math.Floor(width / 3), Math.Floor(width / 2), width));
                     InitIconPath();
                 }
                 catch (Exception ex)
