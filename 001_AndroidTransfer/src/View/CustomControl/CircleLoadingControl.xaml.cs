@@ -136,7 +136,7 @@ namespace AndroidTransfer.View.CustomControl
             // HoldEnd keeps the edge at its target after completion, so the arc stays drawn until
             // the next step starts.
             doubleAnimationEndPoint.FillBehavior = FillBehavior.HoldEnd;
-            P_Arc.BeginAnimation(property, doubleAnimationEndPoint, HandoffBehavior.Compose);
+            P_Arc.BeginAnimation(property, doubleAnimationEndPoint, HandoffBehavior.SnapshotAndReplace);
         }
         /// <summary>
         /// A zero-length animation is used instead of a local value because an animated property
