@@ -149,13 +149,19 @@ namespace AndroidTransfer.View.CustomControl
 
         private void ListenLanguageChange()
         {
-            // This runs before InitializeComponent. The handler rebuilds the whole message through
-            // UpdateNoDataView on every language change.
+            // This runs before InitializeComponent. The handler rebuilds the whole message on every
+            // language change, through UpdateNoDataView or the download-video layout.
             RadioNotification.getInstence().UpdateLanguageEvent += Radio_UpdateLanguageEvent;
         }
 
         void Radio_UpdateLanguageEvent()
         {
+            if (isDownLoadVideoPage)
+            {
+                _noDataType = LanguageResManager.GetResourceValue("downloadpageNoDataTips");
+                CreateDownLoadVideoNoDataTips();
+                return;
+            }
             UpdateNoDataView(_itemKind);
         }
         #endregion
