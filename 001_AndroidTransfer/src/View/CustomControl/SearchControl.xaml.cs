@@ -149,7 +149,8 @@ namespace AndroidTransfer.View.CustomControl
                 // Backspace, Enter and Space pass.
                 if ((!string.IsNullOrEmpty(txtContent) ? txtContent.Length : 0) > EnterMaxLength)
                 {
-                    if (e.ImeProcessedKey == Key.Delete || e.ImeProcessedKey == Key.Back || e.ImeProcessedKey == Key.Enter || e.ImeProcessedKey == Key.Space)
+                    Key pressedKey = e.Key == Key.ImeProcessed ? e.ImeProcessedKey : e.Key;
+                    if (pressedKey == Key.Delete || pressedKey == Key.Back || pressedKey == Key.Enter || pressedKey == Key.Space)
                     {
                         e.Handled = false;
                     }
