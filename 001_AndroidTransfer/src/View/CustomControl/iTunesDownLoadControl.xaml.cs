@@ -51,10 +51,9 @@ namespace AndroidTransfer.View.CustomControl
             }
             Application.Current.Dispatcher.Invoke(() =>
             {
+                _isAnimation = true;
                 if (_moveStoryboard == null)
                 {
-                    _isAnimation = true;
-
                     _moveStoryboard = new Storyboard();
 
                     // Moves the margin to 340 left over 1.4 s. FillBehavior.Stop restores the
@@ -65,21 +64,22 @@ namespace AndroidTransfer.View.CustomControl
                     _moveStoryboard.Children.Add(albumAnimation);
                     _moveStoryboard.FillBehavior = FillBehavior.Stop;
                     _moveStoryboard.Completed += MoveStoryboard_Completed;
+                    _moveStoryboard.Begin(this);
                 }
             });
 
         }
 
         /// <summary>
-        /// While the flag is set, this calls StartWaitAnimation, which builds nothing while the
-        /// storyboard exists. Otherwise the handler is detached and the field cleared, so the next
+        /// While the flag is set, the existing storyboard is begun again for another pass.
+        /// Otherwise the handler is detached and the field cleared, so the next
         /// start builds afresh.
         /// </summary>
         private void MoveStoryboard_Completed(object sender, EventArgs e)
         {
             if (_isAnimation)
             {
-                StartWaitAnimation();
+                _moveStoryboard.Begin(this);
             }
             else
             {
