@@ -140,11 +140,14 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
             _leftSlideStoryboard.Completed -= OnLeftSlideStoryboard_Completed;
             _leftSlideStoryboard.Stop();
             _leftSlideStoryboard = null;
-            _opacityStoryboard.Stop();
-            _opacityStoryboard = null;
-            if (contentGrid.Children != null && contentGrid.Children.Count > 0)
+            if (_opacityStoryboard != null)
             {
-                contentGrid.Children.RemoveAt(0);
+                _opacityStoryboard.Stop();
+                _opacityStoryboard = null;
+                if (contentGrid.Children != null && contentGrid.Children.Count > 0)
+                {
+                    contentGrid.Children.RemoveAt(0);
+                }
             }
         }
 
