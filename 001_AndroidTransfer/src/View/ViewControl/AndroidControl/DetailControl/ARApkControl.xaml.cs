@@ -264,6 +264,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 }
                 totalCount = vm.ApkList.Count();
             }
+            else
+            {
+                return;
+            }
 
             int selCount = 0;
             vm.ApkList.ToList().ForEach(p =>
@@ -510,7 +514,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public void SetContextMenuTool()
         {
             ARApkViewModel VM = this.DataContext as ARApkViewModel;
-            ARDetailBaseControlViewModel detailBaseVM = GetDetailControlVM(VM);
+            ARDetailBaseControlViewModel detailBaseVM = VM == null ? null : GetDetailControlVM(VM);
             if (detailBaseVM != null)
             {
                 List<AndroidDocumentDataModel> selectedList = VM.ApkList.ToList().FindAll(p => p.IsSelected == true);
