@@ -697,7 +697,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                         return;
                     }
                     DateTime selectedDate = DateTime.Parse(ChooseDataPanel.SelectedDate.ToString());
-                    vm.SelectedCalendar.StartTimeCalender = selectedDate.ToString("MM/dd/yyyy hh:mm:ss");
+                    vm.SelectedCalendar.StartTimeCalender = selectedDate.ToString("MM/dd/yyyy HH:mm:ss");
                 }
             }
         }
@@ -1129,7 +1129,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                         return;
                     }
                     DateTime selectedDate = DateTime.Parse(ToChooseDataPanel.SelectedDate.ToString());
-                    vm.SelectedCalendar.EndTimeCalendarEvent = selectedDate.ToString("MM/dd/yyyy hh:mm:ss");
+                    vm.SelectedCalendar.EndTimeCalendarEvent = selectedDate.ToString("MM/dd/yyyy HH:mm:ss");
                 }
             }
         }
