@@ -95,6 +95,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public ARCallLogsControl()
         {
             InitializeComponent();
+            this.Unloaded += (s, args) => RadioNotification.getInstence().SwitchThemeEvent -= ARCallLogsControl_SwitchThemeEvent;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -135,6 +136,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 mv.SetSearchControlVisibility(true);
             }
 
+            RadioNotification.getInstence().SwitchThemeEvent -= ARCallLogsControl_SwitchThemeEvent;
             RadioNotification.getInstence().SwitchThemeEvent += new RadioNotification.SwitchThemeHandler(ARCallLogsControl_SwitchThemeEvent);
         }
 
