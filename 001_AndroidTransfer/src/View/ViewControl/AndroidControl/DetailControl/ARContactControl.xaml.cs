@@ -101,6 +101,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             ProgramCaches.getInstence().SetSeachControlVisibility(true);
+            RadioNotification.getInstence().UpdateLanguageEvent -= RadioNotification_UpdateLanguageEvent;
             RadioNotification.getInstence().UpdateLanguageEvent += RadioNotification_UpdateLanguageEvent;
             // If the edit panel was left open, the control comes back showing the read-only
             // details instead.
@@ -487,12 +488,13 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     if (!_delModel.IsDelete)
                     {
                         // Entries that came from the phone (IsDelete false) also have their value
-                        // nulled in ContactData's list at the same position. The index must be
+                        // nulled in ContactData's list, at the same position among the entries
+                        // that still hold a value. The index must be
                         // taken before Remove, and it relies on the displayed collection and the
                         // ContactData list keeping the same order. Entries added in this session
                         // (IsDelete true) are only dropped from the display.
                         int index = androidData.PhoneData.IndexOf(_delModel);
-                        androidData.ContactData.phoneData[index].value = null;
+                        androidData.ContactData.phoneData.Where(p => p.value != null).ElementAt(index).value = null;
                     }
                     _contact.SelectedContact.PhoneData.Remove(_delModel);
                     // An emptied collection is set to null. AddSingleData_Click recreates it on
@@ -507,7 +509,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     if (!_delModel.IsDelete)
                     {
                         int index = androidData.EmailData.IndexOf(_delModel);
-                        androidData.ContactData.emailData[index].value = null;
+                        androidData.ContactData.emailData.Where(p => p.value != null).ElementAt(index).value = null;
                     }
                     _contact.SelectedContact.EmailData.Remove(_delModel);
                     if (_contact.SelectedContact.EmailData.Count == 0)
@@ -520,7 +522,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     if (!_delModel.IsDelete)
                     {
                         int index = androidData.WebsiteData.IndexOf(_delModel);
-                        androidData.ContactData.websiteData[index].value = null;
+                        androidData.ContactData.websiteData.Where(p => p.value != null).ElementAt(index).value = null;
                     }
                     _contact.SelectedContact.WebsiteData.Remove(_delModel);
                     if (_contact.SelectedContact.WebsiteData.Count == 0)
@@ -533,7 +535,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     if (!_delModel.IsDelete)
                     {
                         int index = androidData.RelationData.IndexOf(_delModel);
-                        androidData.ContactData.relationData[index].value = null;
+                        androidData.ContactData.relationData.Where(p => p.value != null).ElementAt(index).value = null;
                     }
                     _contact.SelectedContact.RelationData.Remove(_delModel);
                     if (_contact.SelectedContact.RelationData.Count == 0)
@@ -546,7 +548,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     if (!_delModel.IsDelete)
                     {
                         int index = androidData.AddressData.IndexOf(_delModel);
-                        androidData.ContactData.addressData[index].value = null;
+                        androidData.ContactData.addressData.Where(p => p.value != null).ElementAt(index).value = null;
                     }
                     _contact.SelectedContact.AddressData.Remove(_delModel);
                     if (_contact.SelectedContact.AddressData.Count == 0)
@@ -559,7 +561,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     if (!_delModel.IsDelete)
                     {
                         int index = androidData.ImData.IndexOf(_delModel);
-                        androidData.ContactData.imData[index].value = null;
+                        androidData.ContactData.imData.Where(p => p.value != null).ElementAt(index).value = null;
                     }
                     _contact.SelectedContact.ImData.Remove(_delModel);
                     if (_contact.SelectedContact.ImData.Count == 0)
@@ -572,7 +574,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     if (!_delModel.IsDelete)
                     {
                         int index = androidData.EventData.IndexOf(_delModel);
-                        androidData.ContactData.eventData[index].value = null;
+                        androidData.ContactData.eventData.Where(p => p.value != null).ElementAt(index).value = null;
                     }
                     _contact.SelectedContact.EventData.Remove(_delModel);
                     if (_contact.SelectedContact.EventData.Count == 0)
