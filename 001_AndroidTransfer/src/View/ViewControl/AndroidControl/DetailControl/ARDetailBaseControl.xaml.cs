@@ -261,10 +261,13 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl {
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
             ProgramCaches instence = ProgramCaches.getInstence();
-            // Clears the title set in Loaded. The event subscriptions stay until the next Loaded
-            // replaces them.
+            // Clears the title set in Loaded. The event subscriptions are removed here and added
+            // again by the next Loaded.
             instence.MainWindowVM?.SetTopTitle("");
             instence.ARBaseView = null;
+            RadioNotification radioNotificatin = RadioNotification.getInstence();
+            radioNotificatin.WindowDragOrDeactivatedEvent -= new RadioNotification.WindowDragOrDeactivatedHandler(this.RadioNotificatin_WindowDragOrDeactivatedEvent);
+            radioNotificatin.UpdateLanguageEvent -= this.RadioNotificatin_UpdateLanguageEvent;
         }
 
         /// <summary>
