@@ -612,9 +612,9 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
             // not pile up.
             toDeviceGridMenu.Items.Clear();
             toDeviceTitleMenu.Items.Clear();
-            // When the DataContext is not an ARMusicViewModel, the whole menu is rebuilt from the
+            // When the DataContext is not an ARPhotosViewModel, the whole menu is rebuilt from the
             // detail view model's FileMenuList instead.
-            ARMusicViewModel pVM = this.DataContext as ARMusicViewModel;
+            ARPhotosViewModel pVM = this.DataContext as ARPhotosViewModel;
 
             ContextMenu menu = sender as ContextMenu;
             if (pVM != null)
