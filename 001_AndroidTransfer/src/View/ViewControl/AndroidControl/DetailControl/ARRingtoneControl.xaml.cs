@@ -221,6 +221,8 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 }
 
                 listCount = vm.RingtoneList.Count();
+            } else {
+                return;
             }
 
             // 列表中被选中的Item数量
@@ -481,7 +483,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public void SetContextMenuTool()
         {
             AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.ARRingtoneViewModel vm = this.DataContext as AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.ARRingtoneViewModel;
-            AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.ARDetailBaseControlViewModel baseVM = this.GetDetailControlVM(vm);
+            AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel.ARDetailBaseControlViewModel baseVM = vm == null ? null : this.GetDetailControlVM(vm);
 
             if (baseVM != null) {
                 List<AndroidRingtoneDataModel> selectedRingtoneList = vm.RingtoneList.ToList().FindAll(p => p.IsSelected);
