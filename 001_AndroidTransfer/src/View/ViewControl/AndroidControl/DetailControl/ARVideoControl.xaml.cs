@@ -210,6 +210,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 if (PDVM.VideoList == null) { return; }
                 count = PDVM.VideoList.Count();
             }
+            else
+            {
+                return;
+            }
             int selCount = 0;
             PDVM.VideoList.ToList().ForEach(p =>
             {
@@ -608,7 +612,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public void SetContextMenuTool()
         {
             ARVideoViewModel ARVideoVM = this.DataContext as ARVideoViewModel;
-            ARDetailBaseControlViewModel vm = this.GetDetailControlVM(ARVideoVM);
+            ARDetailBaseControlViewModel vm = ARVideoVM == null ? null : this.GetDetailControlVM(ARVideoVM);
             if (vm != null)
             {
                 List<AndroidVideoDataModel> selectedMedias = ARVideoVM.VideoList.ToList().FindAll(p => p.IsSelected);
