@@ -170,8 +170,13 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.TransferCompleteContro
         /// <param name="e"></param>
         private void TextBlock_Loaded(object sender, RoutedEventArgs e)
         {
-            // Kept so UserControl_Loaded can put the button text into it.
+            // Kept so UserControl_Loaded can put the button text into it; the text is also set here
+            // in case UserControl_Loaded has already run.
             _btnTextBlock = sender as TextBlock;
+            if (_btnTextBlock != null)
+            {
+                _btnTextBlock.Text = ActivityHelp.getInstence().iOSMoverInfo.BtnContent;
+            }
         }
     }
 }
