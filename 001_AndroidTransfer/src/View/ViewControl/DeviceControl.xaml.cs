@@ -153,6 +153,7 @@ namespace AndroidTransfer.View.ViewControl
                     viewModel.MenuViewChecked = false;
                 }
             }
+            RadioNotification.getInstence().SwitchThemeEvent -= new RadioNotification.SwitchThemeHandler(radioNotification_SwitchThemeEvent);
             RadioNotification.getInstence().SwitchThemeEvent += new RadioNotification.SwitchThemeHandler(radioNotification_SwitchThemeEvent);
             _cachesHeight = this.ActualHeight;
         }
@@ -561,6 +562,7 @@ namespace AndroidTransfer.View.ViewControl
             // of ContentPanel, negative the second. The click and wheel handlers compare only its
             // sign, so any wheel delta works.
             _currDelta = delta;
+            _IsShowToolView = delta < 0;
             // The switch buttons stay disabled for the 0.4 s slide and are enabled again in
             // OnMoveStoryboardCompleted, so a click cannot start a competing slide.
             MenuViewRaddio.IsEnabled = false;
