@@ -130,7 +130,8 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
                     itemsPanelContextMenu.HorizontalOffset = -10;
 
                     CommonCreateMenuItems(itemsPanelContextMenu);
-                    // The menu is built to be shown: open it under the mouse.
+                    itemsPanelContextMenu.PlacementTarget = this;
+                    // The menu is built to be shown: open it below this control.
                     itemsPanelContextMenu.IsOpen = true;
                 }));
             }
