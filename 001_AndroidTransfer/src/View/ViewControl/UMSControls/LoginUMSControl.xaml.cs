@@ -41,6 +41,7 @@ namespace AndroidTransfer.View.ViewControl.UMSControls
         private void LoginUMSControl_UpdateLanguageEvent()
         {
             IsFirstLoad = true;
+            PolicyTB.Inlines.Clear();
             InitPolicyTextBlock();
         }
 
