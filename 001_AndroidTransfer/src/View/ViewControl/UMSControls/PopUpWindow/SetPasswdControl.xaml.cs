@@ -128,7 +128,7 @@ namespace AndroidTransfer.View.ViewControl.UMSControls.PopUpWindow
                 }
                 else
                 {
-                    vm.TracingFailAction(uMSEventAction);
+                    vm?.TracingFailAction(uMSEventAction);
 
                     // A server message is preferred; the localized text is the fallback.
                     string error_msg = CloudManagerment.CloudManager.LastErrors;
@@ -170,7 +170,7 @@ namespace AndroidTransfer.View.ViewControl.UMSControls.PopUpWindow
         {
             // Enter acts only while the change button is enabled, so a second request cannot start
             // mid-call. The handler ignores its event args, so null is passed.
-            if(e.Key == Key.Return && e.KeyStates == KeyStates.Down)
+            if(e.Key == Key.Return && (e.KeyStates & KeyStates.Down) == KeyStates.Down)
             {
                 if(btn_change.IsEnabled)
                 {
