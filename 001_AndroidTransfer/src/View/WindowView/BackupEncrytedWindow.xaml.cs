@@ -182,7 +182,7 @@ namespace AndroidTransfer.View.WindowView
         {
             if (e.NewSize.Height > this.BorderText.ActualHeight)
             {
-                this.Height = 200 + this.BorderText.Height - e.NewSize.Height;
+                this.Height = 200 + e.NewSize.Height - this.BorderText.Height;
             }
             else
             {
