@@ -73,9 +73,10 @@ namespace AndroidTransfer.View.WindowView
             {
                 DeviceManager manager = DeviceManager.getInstence();
                 ARDeviceInfo aRDeviceInfo = manager.FindDeviceByDeviceIPAddressPort(iPAddressPort);
-                // If no device matches, the thread ends without ever calling the result callback.
+                // If no device matches, the result callback is called with false.
                 if (aRDeviceInfo == null)
                 {
+                    CheckDeviceResultAction(false);
                     return;
                 }
                 bool isRet = false;
@@ -95,9 +96,14 @@ namespace AndroidTransfer.View.WindowView
                     if (type != 1)
                     {
                         manager.TryConnect(iPAddressPort, timeOut);
+                        type = manager.CheckDeviceStatus(iPAddressPort);
+                        if (type != 1)
+                        {
+                            OpenCheckDeviceWindow(type, iPAddressPort);
+                            manager.TryConnect(iPAddressPort, timeOut);
+                        }
                     }
-                    type = 1;
-                    isRet = true;
+                    isRet = type == 1;
                 }
                 else
                 {
