@@ -63,6 +63,11 @@ namespace AndroidTransfer.View.WindowView.Dialog
 
         private void _timer_Tick1(object sender, EventArgs e)
         {
+            if (sender is DispatcherTimer timer)
+            {
+                timer.Stop();
+                timer.Tick -= _timer_Tick1;
+            }
             if (System.Windows.Application.Current != null)
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
@@ -94,6 +99,11 @@ namespace AndroidTransfer.View.WindowView.Dialog
 
         private void _timer_Tick(object sender, EventArgs e)
         {
+            if (sender is DispatcherTimer timer)
+            {
+                timer.Stop();
+                timer.Tick -= _timer_Tick;
+            }
             this.Close();
         }
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
