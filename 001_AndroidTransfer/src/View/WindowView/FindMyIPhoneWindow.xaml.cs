@@ -43,6 +43,7 @@ namespace AndroidTransfer.View.WindowView {
 		public FindMyIPhoneWindow(bool IsContinueCancel) {
 			InitializeComponent();
 			_isContinueCancel = IsContinueCancel;
+			this.TxtCloseItem.Text = string.Format(LanguageResManager.GetResourceValue("CloseiCloud_id_5"), LanguageResManager.GetResourceValue("FindMyiPhone_Tips"));
 		}
 
 		private void ContinueBtn_Click(object sender, RoutedEventArgs e) {
