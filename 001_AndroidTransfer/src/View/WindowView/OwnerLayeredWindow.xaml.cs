@@ -153,11 +153,11 @@ namespace AndroidTransfer.View.WindowView
 
                 if (resizeDirection == ResizeDirection.Left)
                 {
-                    this._ownerWindow.Left = this.Left - 10;
+                    this._ownerWindow.Left = this.Left + 10;
                 }
 
                 else if (resizeDirection == ResizeDirection.Top)
-                    this._ownerWindow.Top = this.Top - 10;
+                    this._ownerWindow.Top = this.Top + 10;
 
                 //unsubscribe layeredwindow'sizechanged event
                 this.SizeChanged -= LayeredWindow_SizeChanged;
@@ -174,6 +174,11 @@ namespace AndroidTransfer.View.WindowView
                     _appDocWindow.Height = this.ActualHeight - 20;
                     _appDocWindow.LayeredBorder.Background = null;
                     _appDocWindow.LayeredBorder.Visibility = Visibility.Collapsed;
+                }
+                else if (this._ownerWindow is ResultWindow)
+                {
+                    this._ownerWindow.Width = this.ActualWidth - 20;
+                    this._ownerWindow.Height = this.ActualHeight - 20;
                 }
 
                 this.BgLayered.Background = LanguageResManager.GetBrushValue("ChildWindowBackground");
