@@ -285,6 +285,8 @@ namespace AndroidTransfer.View.Windows
             // controls is marshalled through Dispatcher.Invoke.
             Thread loadimg = new Thread(new ThreadStart(() =>
             {
+              try
+              {
                 if (_iphone.ItemExists(PhotoPath))
                 {
                     Stream fs = OpenFile(_iphone, PhotoPath, FileAccess.ReadWrite);
@@ -352,6 +354,11 @@ namespace AndroidTransfer.View.Windows
                         }
                     });
                 }
+              }
+              catch (Exception ex)
+              {
+                  ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
+              }
 
             }));
 
