@@ -500,10 +500,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
 
 
         /// <summary>
-        /// Returns false when the text equals the previous search, meaning no change. Only names
-        /// are normalized (lowercased, spaces removed). searchContent is used as given, so callers
-        /// must pass it lowercase and without spaces. Example: "Google Maps" becomes "googlemaps",
-        /// which matches "lemap" but not "Maps".
+        /// Returns false when the text equals the previous search, meaning no change. Names and
+        /// searchContent are both normalized (lowercased, spaces removed). Example: "Google Maps"
+        /// becomes "googlemaps", which matches "lemap" and "Maps".
         /// </summary>
         public override bool SearchData(string searchContent)
         {
@@ -521,6 +520,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             else
             {
+                searchContent = searchContent.ToLower().Replace(" ", "");
                 List<AndroidAppDataModel> searchCollection = cacheList.FindAll(p => { return p.AppName.ToLower().Replace(" ", "").Contains(searchContent); });
                 APPList.Clear();
                 if (searchCollection != null)
@@ -650,7 +650,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
 
         /// <summary>
         /// Blocks the calling thread on autoResetEvent until the permission callback sets it. The
-        /// callback sets it only when result is true.
+        /// callback sets it whatever the result.
         /// </summary>
         public void InstallSelectedApplication(List<string> prepareApps)
         {
@@ -667,8 +667,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 if (result)
                 {
                     isContine = true;
-                    autoResetEvent.Set();
                 }
+                autoResetEvent.Set();
             }));
             autoResetEvent.WaitOne();
             if (isContine)
@@ -1257,11 +1257,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         AndroidAppDataModel panelAppVM = null;
                         lock (isLoopLock)
                         {
-                            if (_stackUrl.Count > 0)
+                            lock (thumbnailUrlLock)
                             {
-                                panelAppVM = _stackUrl.Pop();
+                                if (_stackUrl.Count > 0)
+                                {
+                                    panelAppVM = _stackUrl.Pop();
+                                }
                             }
-                            else
+                            if (panelAppVM == null)
                             {
                                 mEvent.WaitOne();
                             }
