@@ -1118,7 +1118,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 if (eventCalendar.dtstart != 0)
                 {
                     var dt = SqliteDAO.Utility.CommonTool.GetDateTimeFromMiliTimeStamp1970(eventCalendar.dtstart);
-                    var accurateTime = new DateTime(dt.Year, dt.Month, dt.Day, 11, 59, 59);
+                    var accurateTime = new DateTime(dt.Year, dt.Month, dt.Day, 23, 59, 59);
                     ioscalendar.EndTime = SqliteDAO.Utility.CommonTool.Get2001TimeStampFromDate(accurateTime);
                 }
                 else
@@ -1230,6 +1230,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             else
             {
                 //缓存为空的状态下重设缓存，如果缓存不为空则继续使用已缓存数据进行快速搜索
+                searchContent = searchContent.ToLower().Replace(" ", "");
                 List<CalendarEventViewModel> selecItems = currentCache.FindAll(p => p.TitleCalendarEvent.ToLower().Replace(" ", "").Contains(searchContent));
                 DataItems.Clear();
                 if (selecItems != null)
