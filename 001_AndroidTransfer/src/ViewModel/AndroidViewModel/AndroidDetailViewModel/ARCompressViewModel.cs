@@ -686,10 +686,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 return true;
             }
 
-            // The search text is used as given, while titles and types are lowercased with spaces
-            // removed, so only lowercase text without spaces can match: a title "My Archive.zip"
-            // is compared as "myarchive.zip", which "archive" matches and "My Archive" does not.
-            List<AndroidDocumentDataModel> contactVMList = CachesCompressList.FindAll(b => b.Title.ToLower().Replace(" ", "").Contains(searchContent) || b.Mimetype.ToLower().Replace(" ", "").Contains(searchContent));
+            // The search text, titles and types are all lowercased with spaces removed: a title
+            // "My Archive.zip" is compared as "myarchive.zip", which both "archive" and "My Archive" match.
+            string searchKey = searchContent.ToLower().Replace(" ", "");
+            List<AndroidDocumentDataModel> contactVMList = CachesCompressList.FindAll(b => b.Title.ToLower().Replace(" ", "").Contains(searchKey) || b.Mimetype.ToLower().Replace(" ", "").Contains(searchKey));
             if (contactVMList != null && contactVMList.Count > 0)
             {
                 foreach (var item in contactVMList)
