@@ -336,7 +336,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 Contacts.Clear();
             });
 
-            foreach (var contactApk in AllContacts)
+            foreach (var contactApk in AllContacts ?? new List<HttpContactModel>())
             {
                 AndroidContactDataModel contactItem = new AndroidContactDataModel();
                 contactItem.AndroidContactDataModelIsCheckedChangedEvent += ChildCheckBoxCheckedChangedEvent;
@@ -366,10 +366,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             if (Contacts != null && Contacts.Count > 0)
             {
                 LoadDataCount = Contacts.Count;
-                // cachesContacts is taken only when it is null, so a snapshot kept by an active
-                // search is not replaced here.
-                if (cachesContacts == null)
-                    cachesContacts = Contacts.ToList();
+                // cachesContacts is taken again on every load, so it holds the full list just
+                // read from the device.
+                cachesContacts = Contacts.ToList();
                 Contacts[0].IsSelected = true;
                 IsHasBorder = System.Windows.Visibility.Visible;
             }
@@ -1189,6 +1188,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 ChildCheckBoxCheckedChangedEvent(false);
                 return true;
             }
+            searchContent = searchContent.ToLower().Replace(" ", "");
             var contactVMList = cachesContacts.FindAll(b => b.ContactName.ToLower().Replace(" ", "").Contains(searchContent));
             if (contactVMList != null && contactVMList.Count > 0)
             {
@@ -1280,7 +1280,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     var contact = EditModel(SelectedContact.ContactData);
                     var contactList = new List<HttpContactModel>();
                     // Images over 300,000 bytes are rescaled to 60x60 before upload.
-                    if (!string.IsNullOrEmpty(contactHeadImgPath) || contact != null)
+                    if (!string.IsNullOrEmpty(contactHeadImgPath) && contact != null)
                     {
                         string picId = null;
                         var tempBytes = ImageHelper.GetImageFileBytes(contactHeadImgPath);
