@@ -1914,6 +1914,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                          }
                      }
                  }
+                 else
+                 {
+                     this.isTodevice = false;
+                 }
              }));
         }
 
