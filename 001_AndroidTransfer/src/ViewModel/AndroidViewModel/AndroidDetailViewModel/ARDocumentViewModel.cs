@@ -138,7 +138,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         /// <summary>
         /// Exports the chosen items into ExportPath\Temp\&lt;ItemCategory&gt; and returns every
         /// file found there. An item is taken while the running total of sizes seen so far, skipped
-        /// items included, stays below deviceFreeSpace. Each taken item's size is subtracted from
+        /// items included, stays below the deviceFreeSpace passed in. Each taken item's size is subtracted from
         /// deviceFreeSpace, and the caller sees the new value.
         /// </summary>
         public List<String> GetToDeviceTracks(bool isAllItem, ref long deviceFreeSpace)
@@ -169,10 +169,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             if (temp != null && temp.Count() > 0)
             {
                 long itemSize = 0;
+                long freeSpace = deviceFreeSpace;
                 foreach (AndroidDocumentDataModel documentModel in temp)
                 {
                     itemSize += documentModel.Size;
-                    if (itemSize < deviceFreeSpace)//device free space
+                    if (itemSize < freeSpace)//device free space
                     {
                         documentModelList.Add(documentModel._documentM);
                         deviceFreeSpace = deviceFreeSpace - documentModel.Size;
@@ -384,8 +385,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             else
             {
-                // The lowercased Title and Mimetype are tested with Contains against searchContent
-                // as given.
+                // The lowercased Title and Mimetype are tested with Contains against the lowercased
+                // searchContent.
+                searchContent = searchContent.ToLower();
                 List<AndroidDocumentDataModel> contactVMList = this.CachesDocumentList.FindAll(b => b.Title.ToLower().Contains(searchContent)
                     || b.Mimetype.ToLower().Contains(searchContent)
                     );
