@@ -266,6 +266,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     if (parentFloder.Count > 0)
                     {
                         MatchFile(floderItem.Children, parentFloder, documentModel);
+                        foreach (FolderItemViewModel child in floderItem.Children.Where(c => c.Parent == null))
+                        {
+                            child.Parent = floderItem;
+                            floderItem.IsHasChildFloder = true;
+                        }
                     }
                     else if (documentModel.isFile)
                     {
@@ -284,7 +289,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     // the entry is a file.
                     floderItem = CreateFloder(parentFloder, documentModel);
                     // All items in one list share a parent, so the parent is copied from the first
-                    // item. On an empty list it stays null.
+                    // item. On an empty list it stays null here, and a calling MatchFile sets it.
                     if (floderList.Count > 0)
                     {
                         floderItem.Parent = floderList[0].Parent;
