@@ -126,6 +126,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         private Dictionary<string, int> deleteList;
         // 上一次生成附件目录时使用的随机下标
         private int randomIndex;
+        // 群聊名称使用的随机数生成器
+        private readonly Random chatRandom = new Random();
 
         // 构造函数，接收菜单模型并初始化
         public ARMessageViewModel(MenuItemModel menuItem) : base(menuItem)
@@ -217,6 +219,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // allAPKDatas is cleared before the query. If the query throws, LoadDetailData
                 // then finds nothing and shows the no-data state, not the previous result.
                 allAPKDatas = null;
+                this.cachesSMS = null;
                 this.DataItems.Clear();
             }));
             
@@ -2167,9 +2170,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         // 生成随机数
         private string GetRandomChat()
         {
-            // A new Random is seeded from the clock on each call, so two calls within the same
-            // clock tick can return the same 18 digits.
-            Random random = new Random();
+            // One Random is shared by all calls, so calls in quick succession give different digits.
+            Random random = this.chatRandom;
             string text = "";
             for (int i = 0; i < 18; i++)
             {
@@ -2278,11 +2280,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     this.DataItems.Clear();
                 }));
             }
+            searchContent = searchContent.ToLower().Replace(" ", "");
             foreach (AndroidMessageDataModel current in this.cachesSMS)
             {
-                // Thread names and contents are lower-cased with spaces removed, but searchContent
-                // is used as given, so it must already be in that form to match. A thread matches
-                // on its name or on the first message whose content contains the text.
+                // Thread names, contents and searchContent are lower-cased with spaces removed. A
+                // thread matches on its name or on the first message whose content contains the
+                // text.
                 if (current.ThreadsName.ToLower().Replace(" ", "").Contains(
                     searchContent))
                 {
