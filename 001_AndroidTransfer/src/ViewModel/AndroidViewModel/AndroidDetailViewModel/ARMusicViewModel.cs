@@ -948,9 +948,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             if (importData != null && importData.Count() > 0)
             {
-                // When cloning, the device's music is erased before anything else. Duplicate
-                // detection still compares against the list loaded earlier.
-                if (ProgramCaches.getInstence().IsCloneAndroidDevice) { _httpAduio.EraseDevice(); }
+                // When cloning, the device's music is erased before anything else, and the list
+                // loaded earlier is dropped so duplicate detection does not compare against it.
+                if (ProgramCaches.getInstence().IsCloneAndroidDevice) { _httpAduio.EraseDevice(); data = null; }
 
                 MediaTypeDll MI = new MediaTypeDll();
                 List<string> filterFilePathes = new List<string>();
@@ -1127,9 +1127,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 }
                 return true;
             }
-            // Title, singer and album are lowercased with spaces removed, but searchContent is
-            // used as passed. The query must already be in that form: "abbey" matches album "Abbey
-            // Road", "Abbey" does not.
+            // Title, singer and album are lowercased with spaces removed, and so is searchContent:
+            // "abbey" and "Abbey" both match album "Abbey Road".
+            searchContent = searchContent.ToLower().Replace(" ", "");
             List<AndroidAudioDataModel> contactVMList = CachesAudioList.FindAll(b => b.Title.ToLower().Replace(" ", "").Contains(searchContent)
                         ||
                         b.Singer.ToLower().Replace(" ", "").Contains(searchContent)
