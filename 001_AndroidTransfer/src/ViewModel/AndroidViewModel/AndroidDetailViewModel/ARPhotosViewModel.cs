@@ -817,14 +817,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                             // Reselects the album remembered by GetDatas, matching by AlbumId
                             // because the model objects were recreated. The memo is then cleared
                             // so a later load does not reuse it.
-                            if (_upPhotoAlbumModel != null)
+                            if (_upPhotoAlbumModel != null && PhotoAlbumList.Any(p => p.AlbumId == _upPhotoAlbumModel.AlbumId))
                             {
                                 PhotoAlbumList.ToList().ForEach(p =>
                                 {
-                                    if (p.AlbumId == _upPhotoAlbumModel.AlbumId)
-                                    {
-                                        p.IsSelected = true;
-                                    }
+                                    p.IsSelected = p.AlbumId == _upPhotoAlbumModel.AlbumId;
                                 });
                             }
                             _upPhotoAlbumModel = null;
@@ -1071,7 +1068,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                             AndroidTransfer.Model.AndroidModel.AndroidPhotoDataModel panelPhotoVM = null;
                             lock (thumbnailUrlLock)
                             {
-                                panelPhotoVM = _stackUrl.Pop();
+                                panelPhotoVM = _stackUrl.Count > 0 ? _stackUrl.Pop() : null;
                             }
                             if (panelPhotoVM != null)
                             {
@@ -2307,12 +2304,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             else
             {
+                searchContent = searchContent.ToLower().Replace(" ", "");
                 List<AndroidTransfer.Model.AndroidModel.AndroidPhotoDataModel> searchResult = cachePhotoInAlbum.FindAll(
                     b =>
                     {
-                        // Each name is lowercased with spaces removed before the match, but
-                        // searchContent is used unchanged. Input containing capitals or spaces
-                        // will not match here.
+                        // Each name is lowercased with spaces removed before the match, and so
+                        // is searchContent.
                         return b.NamePM.ToLower().Replace(" ", "").Contains(searchContent);
                     });
                 if (searchResult != null && searchResult.Count > 0)
@@ -3006,10 +3003,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 {
                                     addTextWindow.Close();
                                     // The device path is "/storage/emulated/0" plus the album's
-                                    // node. The new path replaces the old title in that string
+                                    // node, unless the node already holds that full path. The new
+                                    // path replaces the old title in that string
                                     // with the entered name, so "/DCIM/Trip" renamed to "Beach"
                                     // gives "/storage/emulated/0/DCIM/Beach".
-                                    oldPath = "/storage/emulated/0" + selectPhotoAlbumItem.PhotoAlbumNode;
+                                    oldPath = (selectPhotoAlbumItem.PhotoAlbumNode ?? "").StartsWith("/storage/emulated/0") ? selectPhotoAlbumItem.PhotoAlbumNode : "/storage/emulated/0" + selectPhotoAlbumItem.PhotoAlbumNode;
                                     newPath = oldPath.Replace(selectPhotoAlbumItem.AlbumTitle, addContent);
                                     newName = addContent;
                                     ProgramCaches.getInstence();
