@@ -168,6 +168,13 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 IsDataLoading = Visibility.Collapsed;
                 IsRefreshData = false;
             }
+            else
+            {
+                IsHasData = Visibility.Visible;
+                IsDataLoading = Visibility.Collapsed;
+                SetDetailToolsBtnEnable(true);
+                IsRefreshData = false;
+            }
         }
 
         public override void AddData()
@@ -638,8 +645,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
 
             // Titles are lower-cased and stripped of spaces before matching, so "My Tone" matches
-            // "mytone"; searchContent is used exactly as passed.
-            List<AndroidRingtoneDataModel> contactVMList = CachesRingtoneList.FindAll(b => b.Title.ToLower().Replace(" ", "").Contains(searchContent));
+            // "mytone"; searchContent is normalized the same way.
+            string normalizedSearch = searchContent.ToLower().Replace(" ", "");
+            List<AndroidRingtoneDataModel> contactVMList = CachesRingtoneList.FindAll(b => b.Title.ToLower().Replace(" ", "").Contains(normalizedSearch));
             if (contactVMList != null && contactVMList.Count > 0)
             {
                 foreach (AndroidRingtoneDataModel model in contactVMList)
