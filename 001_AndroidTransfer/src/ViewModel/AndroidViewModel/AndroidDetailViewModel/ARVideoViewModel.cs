@@ -932,7 +932,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 {
                     // This is the same duplicate check as in AddData, run against the list loaded
                     // into data.
-                    if (CheckIsAlreadyExist(item, MI) == null)
+                    if (ProgramCaches.getInstence().IsCloneAndroidDevice || CheckIsAlreadyExist(item, MI) == null)
                     {
                         itemsToImport.Add(item);
                     }
@@ -1140,12 +1140,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 return true;
             }
             //Call the search box to reset the data and use the buffer for the results of the search operation
+            searchContent = searchContent.ToLower().Replace(" ", "");
             List<AndroidVideoDataModel> contactVMList = CacheVideoList.FindAll(b => b.Name.ToLower().Replace(" ", "").Contains(searchContent) 
             || b.Artist.ToLower().Replace(" ", "").Contains(searchContent) || b.Album.ToLower().Replace(" ", "").Contains(searchContent));
             
-            // The filter above lowercases Name, Artist and Album and removes their spaces, but it
-            // uses searchContent as given. Only lowercase terms without spaces can match: "myclip"
-            // finds "My Clip", but "My Clip" finds nothing.
+            // The filter above lowercases Name, Artist and Album and removes their spaces, and
+            // does the same to searchContent, so "myclip" and "My Clip" both find "My Clip".
             if (contactVMList != null && contactVMList.Count > 0)
             {
                 foreach (var searchItem in contactVMList)
