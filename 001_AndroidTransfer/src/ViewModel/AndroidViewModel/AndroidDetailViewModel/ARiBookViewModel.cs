@@ -1075,10 +1075,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 List<AndroidDocumentDataModel> contactVMList = CachesBookList.FindAll(
                     delegate (AndroidDocumentDataModel b)
                     {
-                        // Title and type are lowercased with spaces removed. searchContent is used
-                        // as given, so "my book" never matches.
-                        return b.Title.ToLower().Replace(" ", "").Contains(searchContent)
-                        || b.Mimetype.ToLower().Replace(" ", "").Contains(searchContent);
+                        // Title, type and searchContent are lowercased with spaces removed, so
+                        // "my book" matches "My Book".
+                        return b.Title.ToLower().Replace(" ", "").Contains(searchContent.ToLower().Replace(" ", ""))
+                        || b.Mimetype.ToLower().Replace(" ", "").Contains(searchContent.ToLower().Replace(" ", ""));
                     });
                 if (contactVMList != null && contactVMList.Count > 0)
                 {
