@@ -509,7 +509,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 }
                 else if (resultStr == "0003")  //需要用户输入密码授权
                 {
-                    if (currDevice != null)
+                    if (currDevice != null && arDetailBaseVM != null)
                     {
                         arDetailBaseVM.InitDataCompleteEvent += new ARDetailBaseControlViewModel.InitDataCompleteHandler(arDetailBaseVM_InitDataCompleteEvent);
                         arDetailBaseVM.IsOfficial = (currDevice.DeviceBaseData.appStore?.ToLower() == "google");
