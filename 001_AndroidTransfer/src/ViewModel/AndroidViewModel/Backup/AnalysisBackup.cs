@@ -182,6 +182,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
             {
                 handle.SourceiOSVersion = null;
                 LogMessager.WriteInfo("Analysis Backup: ios version is null.");
+                AnalysisCompleteEvent?.Invoke();
                 ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("HintMessage_BackupVersionIsNull"), ButtonType.Ok, false, "", ImageType.Alert);
                 return;
             }
