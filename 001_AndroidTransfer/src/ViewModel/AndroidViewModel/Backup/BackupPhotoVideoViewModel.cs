@@ -122,8 +122,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
         {
             List<object> photoVideoTmp = new List<object>();
             // The temp folder is named after the menu item and cleared first. If the delete fails,
-            // the old folder is reused. CopyTo does not overwrite, so a leftover file with the
-            // same name makes that copy fail.
+            // the old folder is reused. A name already taken there gets a unique suffix before
+            // CopyTo.
             string photoTempPath = Path.Combine(Path.GetTempPath(), menuItem.MenuItemName);
             if (Directory.Exists(photoTempPath))
             {
@@ -149,6 +149,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
                     photo.Name = Guid.NewGuid().ToString("N");
                 }
                 string tempPath = Path.Combine(photoTempPath, photo.Name);
+                if (File.Exists(tempPath))
+                    tempPath = Path.Combine(photoTempPath, Path.GetFileNameWithoutExtension(photo.Name) + "_" + Guid.NewGuid().ToString("N") + Path.GetExtension(photo.Name));
                 try
                 {
                     new FileInfo(photo.BackupPath).CopyTo(tempPath);
