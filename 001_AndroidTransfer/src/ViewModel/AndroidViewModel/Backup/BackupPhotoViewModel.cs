@@ -104,7 +104,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
         {
             List<object> photoTmp = new List<object>();
             // Same temp-folder rule as for videos: cleared first, reused if the delete fails, and
-            // existing names make CopyTo fail.
+            // an existing name gets a unique suffix before CopyTo.
             string photoTempPath = Path.Combine(Path.GetTempPath(), menuItem.MenuItemName);
             if (Directory.Exists(photoTempPath))
             {
@@ -157,6 +157,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
                 }
                 //拷贝照片文件到本地
                 string tempPath = Path.Combine(photoTempPath, photo.Name);
+                if (File.Exists(tempPath))
+                    tempPath = Path.Combine(photoTempPath, Path.GetFileNameWithoutExtension(photo.Name) + "_" + Guid.NewGuid().ToString("N") + Path.GetExtension(photo.Name));
                 try
                 {
                     new FileInfo(ext).CopyTo(tempPath);
