@@ -96,10 +96,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.Backup
         /// </summary>
         public void CheckThreadState()
         {
-            // Only resets the event while paused; this method itself does not block.
+            // Blocks while paused until continue or stop signals the event.
             if (isThreadPause)
             {
-                autoReset?.Reset();
+                autoReset?.WaitOne();
             }
 
         }
