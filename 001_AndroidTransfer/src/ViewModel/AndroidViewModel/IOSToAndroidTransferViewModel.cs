@@ -391,7 +391,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                             // Only mp4, m4v and mov, in any case, count as video.
                             if (CheckImportFileType(Path.GetExtension(item2)) == ContentEnum.Video)
                             {
-                                InformationCacheModel informationCacheModel2 = toDeviceInfors[MenuItemCategory.Movies];
+                                InformationCacheModel informationCacheModel2 = toDeviceInfors.ContainsKey(MenuItemCategory.Movies) ? toDeviceInfors[MenuItemCategory.Movies] : null;
                                 if (informationCacheModel2 != null)
                                 {
                                     if (informationCacheModel2.VideoImportData == null)
@@ -440,7 +440,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     Dictionary<string, List<string>> toDeviceTracks2 = (item.Value as PhotosViewModel).GetToDeviceTracks(_isAllToDevice, ref trackCount);
                     // For PhotoVideo every album is flattened into the Movies video list, and
                     // album names are lost.
-                    if (item.Key == MenuItemCategory.PhotoVideo)
+                    if (item.Key == MenuItemCategory.PhotoVideo && toDeviceInfors.ContainsKey(MenuItemCategory.Movies))
                     {
                         InformationCacheModel informationCacheModel5 = toDeviceInfors[MenuItemCategory.Movies];
                         if (informationCacheModel5.VideoImportData == null)
@@ -453,7 +453,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                         }
                         InforTotalCount += trackCount;
                     }
-                    else
+                    else if (item.Key != MenuItemCategory.PhotoVideo && toDeviceInfors.ContainsKey(MenuItemCategory.PhotoLibrary))
                     {
                         // Other photo categories keep their album grouping under the PhotoLibrary
                         // entry.
@@ -485,9 +485,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                                     item4.Value.AddRange(collection);
                                 }
                             }
-                            // Add throws ArgumentException when an album name was already added by
-                            // an earlier photo category.
-                            informationCacheModel6.AlbumPhotoList.Add(item4.Key, item4.Value);
+                            // When an album name was already added by an earlier photo category,
+                            // its files are appended to that album.
+                            if (informationCacheModel6.AlbumPhotoList.ContainsKey(item4.Key))
+                            {
+                                informationCacheModel6.AlbumPhotoList[item4.Key].AddRange(item4.Value);
+                            }
+                            else
+                            {
+                                informationCacheModel6.AlbumPhotoList.Add(item4.Key, item4.Value);
+                            }
                         }
                         InforTotalCount += trackCount;
                     }
