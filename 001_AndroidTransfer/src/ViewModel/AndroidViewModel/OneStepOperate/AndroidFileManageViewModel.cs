@@ -4095,7 +4095,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
                             dItem.IsRoot = true;
                             dItem.FilePath = deviceInfo.DeviceStorage[i].rootPath;
                             dItem.TitleName = deviceInfo.DeviceStorage[i].description;
-                            dItem.IsSDCard = deviceInfo.DeviceStorage[i].storageKind == "SDCARD" ? false : true;
+                            dItem.IsSDCard = deviceInfo.DeviceStorage[i].storageKind == "SDCARD" ? true : false;
 
                             // Unnamed storages get default names by position. Index 1 is internal
                             // storage, index 2 is the SD card with no number, index 3 is SD card "
@@ -4500,9 +4500,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
             {
                 foreach (var item in DataItems)
                 {
-                    // Matching ignores case, and spaces are removed from titles but not from the
-                    // search text. "myfile" matches "My File.txt", but "my file" does not.
-                    if (item.Title.Trim().ToLower().Replace(" ", "").Contains(name.Trim().ToLower()))
+                    // Matching ignores case, and spaces are removed from titles and from the
+                    // search text. "myfile" and "my file" both match "My File.txt".
+                    if (item.Title.Trim().ToLower().Replace(" ", "").Contains(name.Trim().ToLower().Replace(" ", "")))
                     {
                         searchList.Add(item);
                     }
