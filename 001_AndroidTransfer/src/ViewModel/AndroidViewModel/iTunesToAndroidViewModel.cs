@@ -217,10 +217,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         void Value_TransferProgressEvent(double Progress)
         {
             // Scales progress across all categories: finished categories plus the current one's
-            // share, over the category count, times 100 times 360. With 4 categories, 1 finished
-            // and the current one at 50, this gives (1 + 0.5) / 4 * 100 * 360 = 13500. With no
+            // share, over the category count, times 360. With 4 categories, 1 finished
+            // and the current one at 50, this gives (1 + 0.5) / 4 * 360 = 135. With no
             // categories the loop never subscribes, so this never divides by zero.
-            TransferProgress = (currentTransferMenuCount + (Progress / 100.0)) / transferMenuItemCount * 100.0 * 360.0;
+            TransferProgress = (currentTransferMenuCount + (Progress / 100.0)) / transferMenuItemCount * 360.0;
         }
 
         /// <summary>
