@@ -507,10 +507,13 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 _detailManagerVM.TransferCountEvent += new DetailManagerBase.TransferCountHandler(OnTransferCountEvent);
                 _detailManagerVM.AddToiTunes(false);
 
-                _detailManagerVM.TransferCountEvent -= new DetailManagerBase.TransferCountHandler(OnTransferCountEvent);
-                _detailManagerVM.TransferFileInfoEvent -= new DetailManagerBase.TransferFileInfoHandler(OnTransferFileInfoEvent);
-                _detailManagerVM.TransferMessageEvent -= new DetailManagerBase.TransferMessageHandler(OnTransferMessageEvent);
-                _detailManagerVM.TransferProgressEvent -= new DetailManagerBase.TransferProgressHandler(OnTransferProgressEvent);
+                if (_detailManagerVM != null)
+                {
+                    _detailManagerVM.TransferCountEvent -= new DetailManagerBase.TransferCountHandler(OnTransferCountEvent);
+                    _detailManagerVM.TransferFileInfoEvent -= new DetailManagerBase.TransferFileInfoHandler(OnTransferFileInfoEvent);
+                    _detailManagerVM.TransferMessageEvent -= new DetailManagerBase.TransferMessageHandler(OnTransferMessageEvent);
+                    _detailManagerVM.TransferProgressEvent -= new DetailManagerBase.TransferProgressHandler(OnTransferProgressEvent);
+                }
                 TransferComplete();
 
             };
