@@ -95,14 +95,18 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             _isLoadSMS = isLoadSMS;
         }
         /// <summary>
-        /// Rebuilds the device message, and the completion text if one exists, in the new language.
+        /// Rebuilds the device message when a device is set, and the completion or error heading if
+        /// one exists, in the new language.
         /// </summary>
         private void RadioNotification_UpdateLanguageEvent()
         {
-            TransferMsg = string.Format(LanguageResManager.GetResourceValue("CloneMerge_Backup_Message"), _ipod.DeviceInfo.DeviceName);
+            if (_ipod != null)
+            {
+                TransferMsg = string.Format(LanguageResManager.GetResourceValue("CloneMerge_Backup_Message"), _ipod.DeviceInfo.DeviceName);
+            }
             if (CompleteTextBlock != null)
             {
-                CompleteTextBlock.Text = LanguageResManager.GetResourceValue("Transfer_text_Backup_complete");
+                CompleteTextBlock.Text = LanguageResManager.GetResourceValue(_isBackupError ? "backup_error_text_tips" : "Transfer_text_Backup_complete");
             }
         }
 
@@ -144,10 +148,11 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         {
             RecoverySingle recoverySingle = RecoverySingle.CreateInstence();
             currBackupPath = recoverySingle.BackupPath;
-            // With an empty backup path, no backup tool is created and no backup event will
-            // follow.
+            // With an empty backup path, no backup tool is created; the error path is run
+            // directly.
             if (string.IsNullOrEmpty(currBackupPath))
             {
+                sourceDeviceBackupTool_ProgressErrorEvent("backup path is empty");
                 return;
             }
             if (!Directory.Exists(currBackupPath))
@@ -166,13 +171,13 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
             deviceBackupTool.ProgressCompleteEvent += new DeviceBackUp.ProgressCompleteHandler(sourceDeviceBackupTool_ProgressCompleteEvent);
             try
             {
-                // An exception here is only logged. No error or completion screen is raised for
-                // it.
+                // An exception here is logged and then shown through the error path.
                 deviceBackupTool.PrepareBackUp();
             }
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("----error----: Backup device unknow error:" + ex.StackTrace.ToString() + ex.Message);
+                sourceDeviceBackupTool_ProgressErrorEvent(ex.Message);
             }
         }
 
