@@ -469,10 +469,13 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 _detailManagerVM.TransferProgressEvent += OnTransferProgressEvent;
                 _detailManagerVM.TransferCountEvent += OnTransferCountEvent;
                 _detailManagerVM.AddToiTunes(false);
-                _detailManagerVM.TransferCountEvent -= OnTransferCountEvent;
-                _detailManagerVM.TransferFileInfoEvent -= OnTransferFileInfoEvent;
-                _detailManagerVM.TransferMessageEvent -= OnTransferMessageEvent;
-                _detailManagerVM.TransferProgressEvent -= OnTransferProgressEvent;
+                if (_detailManagerVM != null)
+                {
+                    _detailManagerVM.TransferCountEvent -= OnTransferCountEvent;
+                    _detailManagerVM.TransferFileInfoEvent -= OnTransferFileInfoEvent;
+                    _detailManagerVM.TransferMessageEvent -= OnTransferMessageEvent;
+                    _detailManagerVM.TransferProgressEvent -= OnTransferProgressEvent;
+                }
                 TransferComplete();
             });
             thread.Name = "ExportThread";
