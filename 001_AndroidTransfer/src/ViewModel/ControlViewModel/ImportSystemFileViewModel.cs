@@ -198,7 +198,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                     destinationPath = destinationPath.Replace("\\","/");
                     string folderPath = Path.Combine(currentFloderPath, destinationPath).Replace("\\", "/");
                     string newCreatePath = CopyItemToDevice(path, currentFloderPath);    
-                    if (_iphone.ItemExists(newCreatePath))
+                    if (!File.Exists(path) && _iphone.ItemExists(newCreatePath))
                     {
                         SuccessCount++;
                     }
@@ -443,12 +443,14 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         }
 
         /// <summary>
-        /// Recursive sum of every file under the folder. Access errors from GetFiles and
-        /// GetDirectories are not caught here.
+        /// Recursive sum of every file under the folder. A folder that cannot be read is skipped
+        /// and adds nothing beyond what was already summed.
         /// </summary>
         private long CalculateLocalFolderSize(string Path)
         {
             long FileSize = 0;
+            try
+            {
             if (System.IO.Directory.Exists(Path))
             {
                 DirectoryInfo Fileroot = new DirectoryInfo(Path);
@@ -468,6 +470,10 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                         FileSize += CalculateLocalFolderSize(directroy.FullName);
                     }
                 }
+            }
+            }
+            catch (UnauthorizedAccessException)
+            {
             }
             return FileSize;
         }
