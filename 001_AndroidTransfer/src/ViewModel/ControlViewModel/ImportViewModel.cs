@@ -554,8 +554,8 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 converter.EncodeProgressMessageEvent += new MediaConverter.EncodeProgressMessageHandler(OnEncodeProgressMessageEvent);
                 converter.EncodePopupEvent += new MediaConverter.EncodePopupHandler(OnEncodePopupEvent);
                 converter.AllEncodeFinishedEvent += new MediaConverter.AllEncodeFinishedHandler(OnAllEncodeFinishedEvent);
-                // An exception from cleaning or converting is only logged here, and the method
-                // still returns true.
+                // An exception from cleaning or converting is logged here, and the transfer then
+                // goes on as after a finished conversion; the method still returns true.
                 try
                 {
                         converter.CleanConvertThumbnail();//清除缩略图（只有媒体文件）
@@ -564,6 +564,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 catch (Exception ex)
                 {
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                    OnAllEncodeFinishedEvent(null);
                 }
             }
             else
@@ -1118,6 +1119,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 ImportCompletedEvent(SuccessCount, TotalCount);
             }
             ProgramCaches.getInstence().IsAirSyncing = false;
+            PrepareImport.getInstence().TrackPrepareCompleteEvent -= new PrepareImport.TrackPrepareCompleteHandler(prepareImport_TrackPrepareCompleteEvent);
             GC.Collect();
         }
 
@@ -1733,6 +1735,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 catch (Exception ex)
                 {
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                    OnDownLoadAllEncodeFinishedEvent(null);
                 }
             }
             else
