@@ -269,6 +269,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                     // The General stream's Format value, lower-cased and trimmed, stands in for
                     // the missing extension; if it comes back empty, the file is dropped at the
                     // check below.
+                    MI.Open(item);
                     string format = MI.Get(StreamKind.General, 0, "Format");
                     if (!string.IsNullOrEmpty(format))
                         extension = format.ToLower().Trim();
