@@ -158,9 +158,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
 
 			IsUnlocking = false;
 			LogMessager.WriteInfo("Unlock backup file result: " + _result);
-			// Returns true only when _result is still null, meaning the password was accepted and
-			// no error handler has set it to false yet.
-			return !_result.HasValue;
+			// Returns true unless _result is false, meaning the password was accepted and no error
+			// has set it to false.
+			return _result != false;
 		}
 
 		/// <summary>
@@ -253,6 +253,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
 								(Brush)
 								new BrushConverter().ConvertFromString("#D72F2F");
 							CreateTip("BL_UnlockView_error_failed", true);
+							_result = false;
+							IsWaitting = false;
 						}
 					}
 					else
@@ -268,6 +270,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
 				{
 					IsWaitting = false;
 					CreateTip("BL_UnlockView_error_exeption", true);
+					_result = false;
 					LogMessager.Write(string.Format("Decription Exception: strack:{0},\n Messages:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
 				}
 			}
@@ -275,6 +278,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
 			{
 				IsWaitting = false;
 				CreateTip("BL_UnlockView_error_failed", true);
+				_result = false;
 				LogMessager.WriteInfo("Unlock Backup: failed to delete unlock folder.");
 			}
 		}
