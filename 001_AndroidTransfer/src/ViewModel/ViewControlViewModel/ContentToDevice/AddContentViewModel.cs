@@ -430,6 +430,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToDevice
             {
                 CanTransferFile = new List<string>();
             }
+            else
+            {
+                CanTransferFile.Clear();
+            }
 
             if (AddContentItems != null && AddContentItems.Count > 0)
             {
