@@ -101,7 +101,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToPCVM
         /// </summary>
         public void CheckSuspendThread()
         {
-            if (IsSuspend)
+            while (IsSuspend)
             {
                 if (autoReset != null)
                 {
