@@ -389,7 +389,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                             SerialNo = deviceSerialNumber,
                             ItemCategory = MenuItemCategory.CallHistory,
                             ResourceName = SplicingResourceName(resourceName,"23"),
-                            MenuDetailView = ControlViewEnum.VoiceMailView,
+                            MenuDetailView = ControlViewEnum.CallHistoryView,
                             MenuItemName = LanguageResManager.GetResourceValue(SplicingResourceName(resourceName,"23")),
                             ImgName = "callhistory.png",
                             ImagePath = SplicingResourceName(menuImagePath,"callhistory.png"),
