@@ -1565,13 +1565,14 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                         {
                             try
                             {
-                                string[] files = Directory.GetFiles(vProcess.VideoDownLoadFilePath);
-                                // Takes the first file the folder lists. It is renamed to
+                                string[] files = new string[] { File.Exists(videoFilePath) ? videoFilePath : assembleSourcePath };
+                                // Takes the item's own file: "<Name>.<Format>" when it exists,
+                                // otherwise "video.<Format>". It is renamed to
                                 // "<Name>.<Format>" only when its name differs from Name and its
                                 // path contains the format text; otherwise it is used as is.
                                 // Example: the folder holds "video.mp4", Name is "clip" and Format
-                                // is "mp4", so the file is moved to "clip.mp4". An empty folder
-                                // throws here; the catch only logs it and the finally block still
+                                // is "mp4", so the file is moved to "clip.mp4". A missing file
+                                // throws at the move; the catch only logs it and the finally block still
                                 // runs.
                                 if (Path.GetFileNameWithoutExtension(files[0]) != vProcess.Name && files[0].Contains(vProcess.Format))
                                 {
@@ -2068,6 +2069,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                 if (currentTransferVideo.ToDeviceObject != null || currentTransferVideo.DownloadTypeModel != null)
                 {
                     currentTransferVideo.ImportToDeviceBgVisibility = Visibility.Visible;
+                    currentTransferVideo.IsImportToDevice = true;
                     downloadQue.Enqueue(currentTransferVideo);
                     currentTransferVideo.ProgressPanelVisibility = Visibility.Visible;
                     currentTransferVideo.PermisionPanelVisibility = Visibility.Collapsed;
@@ -2708,9 +2710,11 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                     while(true)
                     {
                         WebResponse web = WebRequest.Create(item.DownloadUrl).GetResponse();
-                        if (web.ContentLength > 0)
+                        long contentLength = web.ContentLength;
+                        web.Close();
+                        if (contentLength > 0)
                         {
-                            item.Size = web.ContentLength.ToString();
+                            item.Size = contentLength.ToString();
                             break;
                         }
                         else
@@ -3380,6 +3384,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                         transferVM_ImportDownLoadCompletedEvent();
                         return;
                     }
+                }
+                else
+                {
+                    ImportToDevice();
                 }
             }
             else
