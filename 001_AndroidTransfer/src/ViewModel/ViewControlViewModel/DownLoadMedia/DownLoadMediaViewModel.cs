@@ -1263,7 +1263,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
             // so those cases also take the else branch.
             if (File.Exists(path))
             {
-                FileStream fileStream = new FileStream(path, FileMode.Open);
+                FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
                 // Reads at most BufferSize bytes from the start of the file in a single call. The
                 // stream travels as the state object because the callback must end the read and
                 // close it.
@@ -1287,9 +1287,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                 Thread.Sleep(1000);
                 // EndRead must come before Close. It finishes the pending read and surfaces any
                 // I/O error.
-                fileStream.EndRead(ar);
+                int bytesRead = fileStream.EndRead(ar);
                 fileStream.Close();
-                string returnInfo = Encoding.UTF8.GetString(Buffer);
+                string returnInfo = Encoding.UTF8.GetString(Buffer, 0, bytesRead);
                 Console.WriteLine("读取的文件信息：{0}", returnInfo);
             }
 
