@@ -735,6 +735,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
         {
             SucessCount = 0;
             AddCachesData();
+            isOperating = true;
             new Thread(() =>
             {
                 Thread.Sleep(1000);
@@ -1335,6 +1336,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
         {
             // The listing runs on its own thread. Every change to DataItems or Children is
             // marshalled through the dispatcher because those collections are bound to the view.
+            FolderItemViewModel loadFolder = currentExpandedFolder;
             Thread loadThread = new Thread(() =>
             {
                 if (System.Windows.Application.Current != null)
@@ -1346,7 +1348,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
                     }));
                 }
                 IsDataLoading = Visibility.Visible;
-                List<FileInfoEntity> allFolders = GetAllFolders(currentExpandedFolder.FilePath, currentExpandedFolder.IsJailbreak);
+                List<FileInfoEntity> allFolders = GetAllFolders(loadFolder.FilePath, loadFolder.IsJailbreak);
                 if (allFolders != null && allFolders.Count > 0)
                 {
                     for (int i = 0; i < allFolders.Count; i++)
@@ -1385,8 +1387,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
                                     filemodel.ModifyDate = lastDate.ToString("yyyy-MM-dd HH:mm");
                                     filemodel.ItemSize = ToolsHelperView.GetFileSizeString(filesize, 2, true);
                                     filemodel.ItemByteLenth = filesize;
-                                    filemodel.IsJailbreak = currentExpandedFolder.IsJailbreak;
-                                    filemodel.Parent = currentExpandedFolder;
+                                    filemodel.IsJailbreak = loadFolder.IsJailbreak;
+                                    filemodel.Parent = loadFolder;
                                     filemodel.FilePath = forderInfo.FilePath;
                                     filemodel.ItemType = LanguageResManager.GetResourceValue("Bookmark_id_6");
                                     filemodel.IsFolder = true;
@@ -1405,9 +1407,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
                                     // Children is filled only on a folder's first load. Backward
                                     // and Forward later rebuild DataItems from this cache without
                                     // asking the device.
-                                    if (!currentExpandedFolder.IsAlreadyAddChild)
+                                    if (!loadFolder.IsAlreadyAddChild)
                                     {
-                                        currentExpandedFolder.Children.Add(filemodel);
+                                        loadFolder.Children.Add(filemodel);
                                     }
                                 }));
                             }
@@ -1415,7 +1417,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
                     }
                 }
                 // Files are listed after folders, so folders come first in DataItems.
-                List<FileInfoEntity> allFiles = GetAllFiles(currentExpandedFolder.FilePath, currentExpandedFolder.IsJailbreak);
+                List<FileInfoEntity> allFiles = GetAllFiles(loadFolder.FilePath, loadFolder.IsJailbreak);
                 if (allFiles != null && allFiles.Count > 0)
                 {
                     for (int i = 0; i < allFiles.Count; i++)
@@ -1444,8 +1446,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
                                 filemodel.ModifyDate = lastDate.ToString("yyyy-MM-dd HH:mm");
                                 filemodel.ItemSize = ToolsHelperView.GetFileSizeString(fileInfo.ByteLenth, 2, true);
                                 filemodel.ItemByteLenth = fileInfo.ByteLenth;
-                                filemodel.IsJailbreak = currentExpandedFolder.IsJailbreak;
-                                filemodel.Parent = currentExpandedFolder;
+                                filemodel.IsJailbreak = loadFolder.IsJailbreak;
+                                filemodel.Parent = loadFolder;
                                 filemodel.FilePath = fileInfo.FilePath;
                                 filemodel.IsFolder = false;
                                 filemodel.ItemType = Path.GetExtension(fileInfo.FilePath).ToUpper().Replace(".", "");
@@ -1454,9 +1456,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
                                 filemodel.FolderItemIcon = iconSource;
 
                                 this.DataItems.Add(filemodel);
-                                if (!currentExpandedFolder.IsAlreadyAddChild)
+                                if (!loadFolder.IsAlreadyAddChild)
                                 {
-                                    currentExpandedFolder.Children.Add(filemodel);
+                                    loadFolder.Children.Add(filemodel);
                                 }
                             }));
                         }
@@ -1464,7 +1466,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
                 }
                 // The folder is marked as loaded only after both folders and files have been
                 // listed.
-                currentExpandedFolder.IsAlreadyAddChild = true;
+                loadFolder.IsAlreadyAddChild = true;
                 this.IsDataLoading = Visibility.Collapsed;
                 if (System.Windows.Application.Current != null)
                 {
