@@ -304,7 +304,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     {
                         for (int i = 0; i < ApplicationCollection.Count; i++)
                         {
-                            if (i > ApplicationCollection.Count)
+                            if (i >= ApplicationCollection.Count)
                             {
                                 break;
                             }
@@ -336,7 +336,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     {
                         for (int i = 0; i < ApplicationCollection.Count; i++)
                         {
-                            if (i > ApplicationCollection.Count)
+                            if (i >= ApplicationCollection.Count)
                             {
                                 break;
                             }
@@ -534,6 +534,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// </summary>
         public override void AddData()
         {
+            if (this._ipod == null)
+            {
+                return;
+            }
             Version version = new Version(this._ipod.DeviceInfo.Version);
             Version _verCom = new Version("8.3.0");
             string[] files = null;
@@ -748,9 +752,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 }
                 ExportToPCManager exportManager = new ExportToPCManager(menuItemModel, _ipod);
                 // An empty ExportFolder means there is no target folder. The method returns before
-                // any handler is attached, so there is nothing to detach.
+                // the export manager handlers are attached, so only the copy progress handler is detached.
                 if (string.IsNullOrEmpty(exportManager.ExportFolder))
                 {
+                    if (_ipod != null)
+                    {
+                        _ipod.FileSystem.FileCopyProgress -= this.FileSystem_FileCopyProgress;
+                    }
                     this.isCreateFloderSuccess = false;
                     this.OnTransferCountEvent(-1, -1); // 为了区别导出成功数的0数据
                     return;
@@ -972,7 +980,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
 
             // The filter matches against the lowered app name.
-            List<ApplicationItemModel> contactVMList = this.CachesApps.FindAll(b => b.AppName.ToLower().Contains(searchContent));
+            List<ApplicationItemModel> contactVMList = this.CachesApps.FindAll(b => b.AppName.ToLower().Contains(searchContent.ToLower()));
             if (contactVMList != null && contactVMList.Count > 0)
             {
                 foreach (ApplicationItemModel appVM in contactVMList)
