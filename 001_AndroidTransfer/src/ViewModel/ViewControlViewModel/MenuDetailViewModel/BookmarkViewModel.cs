@@ -665,9 +665,12 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         {
                             this.newBookmark = this.CreateBookmark(fileName, bookWindow.Bookmark_Url, folder, operateItemModel.Key);
                         }
-                        this._insertBookmarkList.Clear();
-                        this._insertBookmarkList.Add(newBookmark);
-                        this.InsertData();
+                        if (this.newBookmark != null)
+                        {
+                            this._insertBookmarkList.Clear();
+                            this._insertBookmarkList.Add(newBookmark);
+                            this.InsertData();
+                        }
                     }
                 }
             }
@@ -690,7 +693,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 if (service.OpenBookmarkService() && this.operateItemModel != null)
                 {
                     service.InsertBookmarks(this._insertBookmarkList);
-                    this.AllBookmarks.AddRange(this._insertBookmarkList);
+                    if (this.AllBookmarks != null)
+                    {
+                        this.AllBookmarks.AddRange(this._insertBookmarkList);
+                    }
                     this.StatisticalData();
                 }
                 service.CloseBookmarkService();
@@ -731,7 +737,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 isRepeat = false;
                 newBookmark.Key = Bookmark.GetBookmarkKey();
-                foreach (var item in AllBookmarks)
+                foreach (var item in AllBookmarks ?? new List<Bookmark>())
                 {
                     if (item.Key == newBookmark.Key)
                     {
@@ -1029,7 +1035,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             if (isAllItem)
             {
                 List<BookmarkItemModel> allItems = new List<BookmarkItemModel>();
-                if (AllBookmarks.Count > 0)
+                if (AllBookmarks != null && AllBookmarks.Count > 0)
                 {
                     foreach (var item in AllBookmarks)
                     {
@@ -1183,7 +1189,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 }
                 return true;
             }
-            List<BookmarkItemModel> searchBookmarks = CachesBookmark.FindAll(b => b.Name.ToLower().Contains(searchContent));
+            List<BookmarkItemModel> searchBookmarks = CachesBookmark.FindAll(b => b.Name.ToLower().Contains(searchContent.ToLower()));
 
             if (searchBookmarks != null && searchBookmarks.Count > 0)
             {
@@ -1280,7 +1286,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         if (item.ServiceBookmarks != null)
                         {
                             Bookmark newBookmark = new Bookmark();
-                            newBookmark = item.ServiceBookmarks;
+                            newBookmark.Name = item.ServiceBookmarks.Name;
+                            newBookmark.Url = item.ServiceBookmarks.Url;
+                            newBookmark.IsFolder = item.ServiceBookmarks.IsFolder;
+                            newBookmark.Key = item.ServiceBookmarks.Key;
                             // Each copied item gets a single parent, the matched or new folder.
                             newBookmark.ParentKeys = new List<string>();
                             newBookmark.ParentKeys.Add(findBookmark.Key);
