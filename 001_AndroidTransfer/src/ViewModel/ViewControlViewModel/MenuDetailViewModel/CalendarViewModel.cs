@@ -1074,9 +1074,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 return true;
             }
 
-            // The summary is lowercased but the search text is not, so matching ignores case only
-            // for lowercase input: "den" finds "Dentist", while "Den" finds nothing.
-            List<CalendarItemModel> contactVMList = CachesCalendar.FindAll(b => b.Summary.ToLower().Contains(searchContent));
+            // The summary and the search text are both lowercased, so matching ignores case:
+            // "den" and "Den" both find "Dentist".
+            List<CalendarItemModel> contactVMList = CachesCalendar.FindAll(b => b.Summary.ToLower().Contains(searchContent.ToLower()));
 
             //Search Items
             if (contactVMList != null && contactVMList.Count > 0)
