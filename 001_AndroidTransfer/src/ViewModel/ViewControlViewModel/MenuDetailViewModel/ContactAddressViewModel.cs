@@ -290,6 +290,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 {
                     entity.Type = "other";
                 }
+                else
+                {
+                    entity.Type = Type;
+                }
             }
 			else
             {
