@@ -209,6 +209,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 {
                     entity.Type = LanguageResManager.GetResourceValue("contact_id_8");
                 }
+                else
+                {
+                    entity.Type = Type;
+                }
             }
             else
             {
