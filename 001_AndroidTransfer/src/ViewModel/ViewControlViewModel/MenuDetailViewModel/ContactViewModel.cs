@@ -58,6 +58,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         public ContactServiceItemModel cacheSelectContact = null;
         public ContactServiceItemModel cacheEditContact = null;
         private ContactServiceItemModel _selectedContact;
+        private int loadContactVersion = 0;
         private ICommand _importCommand;
         private Service_Contact serviceContact;
         #endregion
@@ -313,6 +314,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 return;
             }
 
+            int version = Interlocked.Increment(ref loadContactVersion);
             App.Current.Dispatcher.Invoke(new Action(() =>
             {
                 Contacts.Clear();
@@ -323,13 +325,17 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 {
                     foreach (ContactEntity contactEntity in AllContacts)
                     {
-                        if (Application.Current == null)
+                        if (Application.Current == null || version != loadContactVersion)
                         {
                             break;
                         }
 
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
+                            if (version != loadContactVersion)
+                            {
+                                return;
+                            }
                             ContactServiceItemModel contactServiceItemModel = new ContactServiceItemModel(contactEntity);
                             Contacts.Add(contactServiceItemModel);
                         }));
@@ -766,6 +772,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                             {
                                 AllContacts.Remove(AllContacts.ToList().Find(p => p.Key == ce.Key));
                                 Contacts.Remove(Contacts.ToList().Find(p => p.Key == ce.Key));
+                                if (CachesContacts != null)
+                                {
+                                    CachesContacts.Remove(CachesContacts.Find(p => p.Key == ce.Key));
+                                }
                             }
                         }));
                     }
