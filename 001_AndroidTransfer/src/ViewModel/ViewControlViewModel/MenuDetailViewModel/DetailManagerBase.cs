@@ -364,10 +364,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel {
 		/// Blocks the calling worker thread while IsSuspend is true, until ResetThread signals
 		/// autoReset. Never call it on the UI thread, or the window freezes for the whole pause. An
 		/// AutoResetEvent lets one waiter through and then resets. A Set with no waiter stays
-		/// signalled, so the next wait returns at once.
+		/// signalled, so the next wait returns at once and waits again while IsSuspend is set.
 		/// </summary>
 		public void CheckSuspendThread() {
-			if (IsSuspend) {
+			while (IsSuspend) {
 				if (autoReset != null) {
 					autoReset.WaitOne();
 				}
@@ -610,6 +610,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel {
 				}
 			});
 			progressThread.Name = "LoadProgressThread";
+			progressThread.IsBackground = true;
 			progressThread.Start();
 		}
 
