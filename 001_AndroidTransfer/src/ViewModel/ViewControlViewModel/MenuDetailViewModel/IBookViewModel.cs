@@ -167,8 +167,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             //等于初始化时先不显示书籍类别按钮
             IsDataLoading = Visibility.Visible;
             // The type buttons, grid and empty prompt start hidden and the tool buttons disabled.
-            // Only GetiBookCollection, once it finds at least one collection, clears the loading
-            // state and enables the buttons again.
+            // GetiBookCollection clears the loading state and enables the buttons again.
             IsShowBookType = System.Windows.Visibility.Collapsed;
             IsGridViewVisiable = Visibility.Collapsed;
             IsHasData = Visibility.Collapsed;
@@ -230,7 +229,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             LogMessager.WriteInfo("Book Collection Count:" + _iBooksManage.BookCollectionList.Count);
             List<IBookCollection> tempBookCollDic = _iBooksManage.BookCollectionList;    //加载iBooks数据信息
 
-            // With no collections, loading stays visible and the tool buttons stay disabled.
             if (tempBookCollDic != null && tempBookCollDic.Count > 0)
             {
                 for (int i = 0; i < tempBookCollDic.Count; i++)
@@ -289,16 +287,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     });
                 }
 
-                // isFirst is static, so it is shared by every instance in the process. Only the
-                // first initialisation auto-loads the first collection's books. Later ones,
-                // including Refresh and new view models, only select the first button and leave
-                // the book list as it was cleared.
+                // Every initialisation, including Refresh and new view models, selects the first
+                // button and loads the first collection's books.
                 if (isInit && BookTypeList.Count > 0)     //如果是初始化，则bind第一个数据类型为默认显示数据，并且按钮默认选中
                 {
                     IsShowBookType = System.Windows.Visibility.Visible;
                     BookTypeList[0].IsSelected = true;
-                    //初始化时，只有第一次自动显示第一个数据列表
-                    if (isFirst)
+                    //初始化时，自动显示第一个数据列表
                     {
                         isFirst = false;
                         RefreshCollectionBooks(BookTypeList[0]);  //显示第一项所有iBook数据  
@@ -337,10 +332,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
                 }
 
-                // Only reached when at least one collection exists.
-                IsDataLoading = Visibility.Collapsed;
-                SetDetailToolsBtnEnable(true);   //loading完成后   方法操作按钮（例如：全选，导出，删除 ，搜索）
             }
+            IsDataLoading = Visibility.Collapsed;
+            SetDetailToolsBtnEnable(true);   //loading完成后   方法操作按钮（例如：全选，导出，删除 ，搜索）
         }
 
         public void RefreshCollectionBooks(BookTypeViewModel bookTypeVM)
@@ -718,6 +712,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // 判断是否需要创建文件夹 
             if (string.IsNullOrEmpty(exportManager.ExportFolder))
             {
+                if (_ipod != null)
+                {
+                    _ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                }
                 isCreateFloderSuccess = false;
                 // -1, -1 tells the listener the export folder could not be created.
                 OnTransferCountEvent(-1, -1);
@@ -832,6 +830,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // 判断是否需要创建文件夹 
             if (string.IsNullOrEmpty(exportManager.ExportFolder))
             {
+                if (_ipod != null)
+                {
+                    _ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                }
                 isCreateFloderSuccess = false;
                 OnTransferCountEvent(-1, -1);
                 return;
@@ -1287,10 +1289,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             //开始搜索
             List<IBookItemModel> searchBooks = CachesIBook.FindAll(delegate(IBookItemModel b)
             {
-                // The book fields are lower-cased but searchContent is used as given, so only a
-                // lower-case query can match. This reads BookName, Author and BookAlbum directly.
-                return b.BookName.ToLower().Contains(searchContent) || b.Author.ToLower().Contains(searchContent)
-                        || b.BookAlbum.ToLower().Contains(searchContent);
+                // The book fields and the query are both lower-cased, so matching ignores case.
+                // This reads BookName, Author and BookAlbum directly.
+                return b.BookName.ToLower().Contains(searchContent.ToLower()) || b.Author.ToLower().Contains(searchContent.ToLower())
+                        || b.BookAlbum.ToLower().Contains(searchContent.ToLower());
             });
 
             //绑定数据
@@ -1385,7 +1387,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             totalSize = 0;
             successCount = 0;
             currCount = 0;
-            List<Track> exportItemList = GetOperationItems(isAllItem).ToList();
+            List<Track> exportItemList = GetOperationItems(isAllItem) ?? new List<Track>();
 
             // exportCount is the number of tracks attempted. It can differ from the number of
             // files returned when items are skipped or fail.
