@@ -381,10 +381,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             // Both checks below end the method without touching ArtworkImg, so the row keeps the
             // default image.
-            if (trackModelItem.ArtworkByte == null || trackModelItem.ArtworkByte.Length == 0) return;
+            if ((trackModelItem.ArtworkByte == null || trackModelItem.ArtworkByte.Length == 0) && trackModelItem.ArtworkBitmap == null) return;
 
             // A buffer whose first byte is zero is treated as having no artwork.
-            if (trackModelItem.ArtworkByte[0]==0)
+            if (trackModelItem.ArtworkByte != null && trackModelItem.ArtworkByte.Length > 0 && trackModelItem.ArtworkByte[0]==0)
             {
                 return;
             }
@@ -1375,11 +1375,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             var searchTracks = CachesMedia.FindAll(
                 delegate (TrackModel b)
                 {
-                    // Only the track fields are lowered; searchContent is used as given, so it
-                    // must already be lowercase to match.
-                    return b.Name.ToLower().Contains(searchContent)
-                        || b.Artist.ToLower().Contains(searchContent)
-                        || b.AlbumName.ToLower().Contains(searchContent);
+                    // The track fields and searchContent are both lowered, so matching ignores case.
+                    return b.Name.ToLower().Contains(searchContent.ToLower())
+                        || b.Artist.ToLower().Contains(searchContent.ToLower())
+                        || b.AlbumName.ToLower().Contains(searchContent.ToLower());
                 }
 
                 );
