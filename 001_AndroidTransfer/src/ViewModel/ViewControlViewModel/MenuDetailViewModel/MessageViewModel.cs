@@ -66,6 +66,11 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
         private SMSContactModel _currContactItem = null;
 
+        /// <summary>
+        /// Number of source messages of _smsMessageList already rendered into MessageList.
+        /// </summary>
+        private int _loadedMsgCount = 0;
+
         private IEnumerable<SMSContactModel> _selectMsgList = null;
 
         /// <summary>
@@ -410,12 +415,12 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
         private void Radio_SwitchThemeEvent()
         {
-            // This iterates over a copy of the cache. Avatars whose IsDefaultImage is false are
+            // This iterates over a copy of the cache. Avatars whose IsDefaultImage is true are
             // replaced with the current theme's contact or group image. The resource URIs are
             // resolved now so they pick up the new theme.
             CachesSMS.ToList().ForEach(p => 
             {
-                if (!p.IsDefaultImage)
+                if (p.IsDefaultImage)
                 {
                     if (p.IsGroupMsg == true)
                     {
@@ -784,6 +789,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => 
                 {
                     SMSDataList.Clear();
+                    foreach (SMSContactModel item in CachesSMS)
+                    {
+                        SMSDataList.Add(item);
+                    }
                 }));
 
                 if (SMSDataList!=null && SMSDataList.Count>0)
@@ -843,12 +852,14 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 if (smsItem.ImageBytes != null)
                 {
                     smsModel.ChatImage = ImageHelper.ConvertBytesToBitmapSource(smsItem.ImageBytes);
+                    smsModel.IsDefaultImage = false;
                 }
                 else
                     smsModel.ChatImage = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("ContactDefaultImg")));
                 if (smsModel.IsGroupMsg == true)
                 {
                     smsModel.ChatImage = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("ContactGroupDefaultImg")));
+                    smsModel.IsDefaultImage = true;
                 }
                 CachesSMS.Add(smsModel);
             }));
@@ -887,15 +898,16 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             // GetContactMessages must already have set _smsMessageList and _currContactItem; both
             // start as null.
-            if (MessageList.Count>= _smsMessageList.Count)
+            if (_loadedMsgCount >= _smsMessageList.Count)
             {
                 return;
             }
-            // This appends the next page. With 300 entries shown and 750 messages loaded, it adds
-            // indices 300 to 599. The start index into _smsMessageList is the current
-            // MessageList.Count, so the two lists are treated as aligned one to one.
-            int sumCount = MessageList.Count + pageSize;
-            for (int i = MessageList.Count; i < sumCount; i++)
+            // This appends the next page. With 300 messages rendered and 750 messages loaded, it
+            // adds indices 300 to 599. The start index into _smsMessageList is the count of
+            // source messages already rendered.
+            int startIndex = _loadedMsgCount;
+            int sumCount = startIndex + pageSize;
+            for (int i = startIndex; i < sumCount; i++)
             {
                 if (i < _smsMessageList.Count)
                 {
@@ -916,6 +928,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     {
                         MessageList.Add(itemdata);
                     }));
+                    _loadedMsgCount = i + 1;
                 }
             }
         }
@@ -960,6 +973,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     {
                         MessageList.Clear();
                     }
+                    _loadedMsgCount = 0;
                     if (_smsMessageList != null && _smsMessageList.Count > 0)
                     {
                         int iCount = 0;
@@ -1105,6 +1119,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                                 }
                             }
                             iCount++;
+                            _loadedMsgCount = iCount;
                         }
                     }
                 }));
@@ -1686,7 +1701,11 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
             try
             {
-                imageTemp = System.Drawing.Image.FromStream(ms);
+                ms.Position = 0;
+                using (System.Drawing.Image streamImage = System.Drawing.Image.FromStream(ms))
+                {
+                    imageTemp = new System.Drawing.Bitmap(streamImage);
+                }
             }
             catch (Exception ex)
             {
@@ -1921,6 +1940,16 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 }
 
                 mainControl.Child = mainStackPanle;
+                if (isRead)
+                {
+                    LeftControl = new ContentControl();
+                    LeftControl.Content = mainControl;
+                }
+                else
+                {
+                    RightControl = new ContentControl();
+                    RightControl.Content = mainControl;
+                }
 
             }));
             
@@ -2136,10 +2165,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             int cleanSMS = 0;
             foreach (SMSContactModel item in CachesSMS)
             {
-                // Only the conversation side is lowered, so matching ignores case only when the
-                // query is already lower case. Messages are searched only when the name does not
-                // match, and their MsgText must not be null.
-                if (item.SMSName.ToLower().Contains(searchContent))
+                // Both sides are lowered, so matching ignores case. Messages are searched only
+                // when the name does not match, and their MsgText must not be null.
+                if (item.SMSName.ToLower().Contains(searchContent.ToLower()))
                 {
                     item.GetMessages(item.IsNewDate);
                     cleanSMS++;
@@ -2165,7 +2193,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
                     if (msgs != null && msgs.Count > 0)
                     {
-                        if (msgs.Find(s => s.MsgText.ToLower().Contains(searchContent)) != null)
+                        if (msgs.Find(s => s.MsgText.ToLower().Contains(searchContent.ToLower())) != null)
                         {
                             cleanSMS++;
                             if (System.Windows.Application.Current != null)
@@ -2182,6 +2210,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         }
                     }
                 }
+            }
+            if (cleanSMS == 0 && System.Windows.Application.Current != null)
+            {
+                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    SMSDataList.Clear();
+                }));
             }
             cleanSMS = 0;
             if (this.SMSDataList.Count > 0)
