@@ -206,10 +206,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             get
             {
-                // Read only after a title has been set, because the getter calls Replace on the
-                // stored value. The parameterless and NoteRecords constructors leave it null. Any
+                // Returns null while no title has been set. The parameterless and NoteRecords
+                // constructors leave it null. Any
                 // CR or LF in the stored title is removed on every read.
-                return _noteTitle.Replace("\r","").Replace("\n","");
+                return _noteTitle == null ? null : _noteTitle.Replace("\r","").Replace("\n","");
             }
             set
             {
