@@ -1099,7 +1099,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 }
                 return true;
             }
-            List<NoteItemViewModel> noteVMList = this.CachesNoteList.FindAll(p => p.NoteTitle.ToLower().Contains(searchContent) || p.NoteContent.ToLower().Contains(searchContent));
+            string lowerSearchContent = searchContent.ToLower();
+            List<NoteItemViewModel> noteVMList = this.CachesNoteList.FindAll(p => p.NoteTitle.ToLower().Contains(lowerSearchContent) || p.NoteContent.ToLower().Contains(lowerSearchContent));
             if (noteVMList != null && noteVMList.Count > 0)
             {
                 if (Application.Current != null)
