@@ -54,6 +54,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
         private int _selectKey;
 
+        private readonly object _switchLoadLock = new object();
+        private int _switchLoadVersion;
+
         private List<CalrivioLib.Parsers.Photo.NewPhoto> _cacheAlbumPhotos;
         private List<CalrivioLib.Parsers.Photo.NewPhoto> _selectPhotoList;
         private PhotoDataAccess _photoDataAccess;
@@ -617,46 +620,59 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             _selectAlbumName = photoAlbumVM.AlbumTitle;
             GetDetailControlVM();
             // Photos are read on a background thread so the album list stays responsive. The
-            // visibility flags are set from that thread.
+            // visibility flags are set from that thread. Loaders run one at a time, and a loader
+            // whose album is no longer the latest choice stops without adding rows.
+            int loadVersion = Interlocked.Increment(ref _switchLoadVersion);
             Thread loadThread = new Thread(new ThreadStart(() =>
             {
-                IsRightDataLoading = Visibility.Visible;
-                if (menuItemModel.ItemCategory != MenuItemCategory.PhotoBursts)
+                lock (_switchLoadLock)
                 {
-                    if (photoAlbumVM.PhotoAlbum != null)
+                    if (loadVersion != _switchLoadVersion)
                     {
-                        _cacheAlbumPhotos = _photoDataAccess.GetPhotoInfoByAlbum(photoAlbumVM.PhotoAlbum);
+                        return;
                     }
-                }
-                else
-                {
-                    _cacheAlbumPhotos = _photoDataAccess.GetPhotoInfoByPhotoBurstsAlbum(photoAlbumVM.PhotoAlbum);
-                }
-                // A null or empty result shows the no-photo view.
-                if (_cacheAlbumPhotos != null && _cacheAlbumPhotos.Count > 0)
-                {
-                    if (isGridView)
+                    IsRightDataLoading = Visibility.Visible;
+                    if (menuItemModel.ItemCategory != MenuItemCategory.PhotoBursts)
                     {
-                        IsGridViewVisiable = Visibility.Collapsed;
-                        IsTileViewVisiable = Visibility.Visible;
-                        IsNoPhotoData = Visibility.Collapsed;
-                        IsRightDataLoading = Visibility.Collapsed;
+                        if (photoAlbumVM.PhotoAlbum != null)
+                        {
+                            _cacheAlbumPhotos = _photoDataAccess.GetPhotoInfoByAlbum(photoAlbumVM.PhotoAlbum);
+                        }
                     }
                     else
                     {
-                        IsGridViewVisiable = Visibility.Visible;
+                        _cacheAlbumPhotos = _photoDataAccess.GetPhotoInfoByPhotoBurstsAlbum(photoAlbumVM.PhotoAlbum);
+                    }
+                    if (loadVersion != _switchLoadVersion)
+                    {
+                        return;
+                    }
+                    // A null or empty result shows the no-photo view.
+                    if (_cacheAlbumPhotos != null && _cacheAlbumPhotos.Count > 0)
+                    {
+                        if (isGridView)
+                        {
+                            IsGridViewVisiable = Visibility.Collapsed;
+                            IsTileViewVisiable = Visibility.Visible;
+                            IsNoPhotoData = Visibility.Collapsed;
+                            IsRightDataLoading = Visibility.Collapsed;
+                        }
+                        else
+                        {
+                            IsGridViewVisiable = Visibility.Visible;
+                            IsTileViewVisiable = Visibility.Collapsed;
+                            IsNoPhotoData = Visibility.Collapsed;
+                            IsRightDataLoading = Visibility.Collapsed;
+                        }
+                        LoadPhotoDataToView(_cacheAlbumPhotos);
+                    }
+                    else
+                    {
+                        IsGridViewVisiable = Visibility.Collapsed;
                         IsTileViewVisiable = Visibility.Collapsed;
-                        IsNoPhotoData = Visibility.Collapsed;
+                        IsNoPhotoData = Visibility.Visible;
                         IsRightDataLoading = Visibility.Collapsed;
                     }
-                    LoadPhotoDataToView(_cacheAlbumPhotos);
-                }
-                else
-                {
-                    IsGridViewVisiable = Visibility.Collapsed;
-                    IsTileViewVisiable = Visibility.Collapsed;
-                    IsNoPhotoData = Visibility.Visible;
-                    IsRightDataLoading = Visibility.Collapsed;
                 }
             })) { Name = "LoadPhotoDataThread" };
             loadThread.Start();
@@ -1043,6 +1059,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // An empty ExportFolder ends the export, and -1, -1 reports that outcome.
             if (string.IsNullOrEmpty(exportManager.ExportFolder))
             {
+                if (ipod != null)
+                {
+                    ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                }
                 this.isCreateFloderSuccess = false;
                 OnTransferCountEvent(-1, -1);
                 return;
@@ -1218,6 +1238,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             ExportToPCManager exportManager = new ExportToPCManager(menuItemModel, ipod);
             if (string.IsNullOrEmpty(exportManager.ExportFolder))
             {
+                if (ipod != null)
+                {
+                    ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                }
                 this.isCreateFloderSuccess = false;
                 OnTransferCountEvent(-1, -1);
                 return;
@@ -1234,6 +1258,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // With an empty folder path, nothing is exported.
             if (string.IsNullOrEmpty(creatExportPath))
             {
+                exportManager.TransferFileInfoEvent -= new ExportToPCManager.TransferFileInfoHandler(exportManager_TransferFileInfoEvent);
+                if (ipod != null)
+                {
+                    ipod.FileSystem.FileCopyProgress -= new SyncLibrary.IPodDevice.FileSystems.FileCopyProgressHandler(FileSystem_FileCopyProgress);
+                }
+                this.isCreateFloderSuccess = false;
+                OnTransferCountEvent(-1, -1);
                 return;
             }
             for (int i = 0; i < selectItems.Count(); i++)
