@@ -1468,7 +1468,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 }
             }
             this.copySize = 0; this.totalSize = 0; this.successCount = 0; this.currCount = 0;
-            List<NewPhoto> exportItemList = GetOperationItems(isAllItem);
+            List<NewPhoto> exportItemList = GetOperationItems(isAllItem) ?? new List<NewPhoto>();
             exportCount = exportItemList.Count();
             if (!string.IsNullOrEmpty(albumFile) && Directory.Exists(albumFile))
             {
