@@ -126,6 +126,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         private AddTextWindow addPlWindow;
         private DeletingWaitWindow deleteWindow;
         private PlaylistManager playlistManager;
+        private volatile int _loadPlaylistVersion; //歌曲加载批次
         #endregion
 
         #region 属性
@@ -314,6 +315,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // thread. Callers may be on worker threads, for example Refresh.
             Application.Current.Dispatcher.Invoke((Action)(() =>
            {
+               _loadPlaylistVersion++;
+               CachesPlaylist = null;
                if (PlayListCollections != null)
                {
                    PlayListCollections.Clear();
@@ -502,6 +505,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             {
                 PlaylistTracks.Clear();
             }
+            CachesPlaylist = null;
             _selectedPlayList = playlist;
             playlist.IsSelected = true;
             _currPlID = playlist.PlaylistItem.Id;
@@ -518,6 +522,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             // Songs load on a worker thread. Each song is dispatched to the UI one at a time, so
             // the list fills in progressively.
+            int generation = ++_loadPlaylistVersion;
             Thread loadPlaylistThread = new Thread(() =>
             {
                 if (playlistItem.BindingTrackList !=null && playlistItem.BindingTrackList.Count() > 0)
@@ -533,6 +538,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     int index = 0;
                     foreach (Track trackItem in sortedPlayTracks)
                     {
+                        if (generation != _loadPlaylistVersion)
+                        {
+                            return;
+                        }
                         //不处理下列媒体类型
                         if (trackItem.MediaType == MediaType.Podcast || trackItem.MediaType == MediaType.Audiobook
                             || trackItem.MediaType == MediaType.Ringtone || trackItem.MediaType == MediaType.PurchasedMusic
@@ -570,13 +579,20 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         Application.Current.Dispatcher.Invoke(() =>
                         {
                             //加载到源中
-                            PlaylistTracks.Add(trackModel);
+                            if (generation == _loadPlaylistVersion)
+                            {
+                                PlaylistTracks.Add(trackModel);
+                            }
                         });
                         index++;
                     }
                 }
                 // TracksCount becomes the number of songs shown after filtering. Example: a
                 // playlist with 12 tracks, 2 of them podcasts, shows 10.
+                if (generation != _loadPlaylistVersion)
+                {
+                    return;
+                }
                 _selectedPlayList.TracksCount = PlaylistTracks.Count;
                 if (PlaylistTracks != null)
                 {
@@ -1460,13 +1476,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 exportManager.TransferFileInfoEvent += exportManager_TransferFileInfoEvent;
                 for (int j = 0; j < PlayListCollections.Count; j++)
                 {
-                    // Skip during a full PC export records every track of every listed playlist as
-                    // skipped, then stops the whole export.
+                    // Skip during a full PC export records every track of the user playlists not
+                    // yet started as skipped, then stops the whole export.
                     if (IsSkip)
                     {
-                        for (int i = 0; i < PlayListCollections.Count; i++)
+                        for (int i = j; i < PlayListCollections.Count; i++)
                         {
-                            if (PlayListCollections[i].PlaylistItem.BindingTrackList != null)
+                            if (PlayListCollections[i].PlaylistItem.BindingTrackList != null && !PlayListCollections[i].IsMaster && !PlayListCollections[i].IsSmartPlaylist)
                             {
                                 for (int k = 0; k < PlayListCollections[i].PlaylistItem.Tracks.Count; k++)
                                 {
@@ -1833,9 +1849,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             }
             else
             {
-                // Only the stored fields are lowercased, not searchContent. Matching ignores case
-                // only when searchContent is already lowercase.
-                List<TrackModel> SearchPlayListTracks = CachesPlaylist.FindAll(b => b.Name.ToLower().Contains(searchContent) || b.Artist.ToLower().Contains(searchContent) || b.AlbumName.ToLower().Contains(searchContent));
+                // Both the stored fields and searchContent are lowercased, so matching ignores
+                // case.
+                string lowerContent = searchContent.ToLower();
+                List<TrackModel> SearchPlayListTracks = CachesPlaylist.FindAll(b => b.Name.ToLower().Contains(lowerContent) || b.Artist.ToLower().Contains(lowerContent) || b.AlbumName.ToLower().Contains(lowerContent));
                 if (SearchPlayListTracks != null && SearchPlayListTracks.Count > 0)
                 {
                     if (Application.Current != null)
