@@ -134,7 +134,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         private string ringtonePlistPcPath = String.Empty;
         private string purchasedRingtonePlistPcPath = String.Empty;
         /// <summary>
-        /// Filled by GetSelectTracks and emptied only in deleteM_ProcedureCompeleteEvent.
+        /// Filled by GetSelectTracks and emptied in deleteM_ProcedureCompeleteEvent, or when a
+        /// delete is declined.
         /// </summary>
         private List<Track> deleteTrackList = new List<Track>();
 
@@ -188,6 +189,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 IsDataLoading = Visibility.Visible;
                 SetDetailToolsBtnEnable(false);
 
+                CachesRingTones = null;
                 if (MediaTrackList != null)
                     MediaTrackList.Clear();
             }));
@@ -351,9 +353,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             IPhone ios = _ipod.iPhoneObject;
             List<Track> tracks = new List<Track>();
-            // Throws KeyNotFoundException when the plist has no "Ringtones" key. The indexer does
-            // not return null for a missing key.
-            Dictionary<string, Object> ringtoneDict = dict["Ringtones"] == null ? null : (Dictionary<string, Object>)dict["Ringtones"];
+            // A plist without a "Ringtones" key gives no tracks.
+            Dictionary<string, Object> ringtoneDict = !dict.ContainsKey("Ringtones") || dict["Ringtones"] == null ? null : (Dictionary<string, Object>)dict["Ringtones"];
             if (ringtoneDict != null)
             {
                 foreach (string ringtoneName in ringtoneDict.Keys)
@@ -903,6 +904,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 deleteM.ProcedureCompeleteEvent += new DeleteDataManager.ProcedureCompeleteHandler(deleteM_ProcedureCompeleteEvent);
                 deleteM.DeleteMedia(deleteTrackList, _nodeEnum);
             }
+            else
+            {
+                deleteTrackList.Clear();
+            }
             return true;
         }
 
@@ -938,6 +943,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
                     {
                         MediaTrackList.Remove(trackModel);
+                        if (CachesRingTones != null)
+                            CachesRingTones.Remove(trackModel);
                     }));
                     if (MediaTrackList != null)
                     {
