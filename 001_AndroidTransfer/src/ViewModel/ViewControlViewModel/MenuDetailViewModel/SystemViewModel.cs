@@ -819,7 +819,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
         List<FileInfoEntity> result = null;
         try
         {
-            result = _ipod.FileSystem.GetAllFiles(path);
+            result = fileSystem.GetAllFiles(path);
             return result;
         }
         catch (Exception)
@@ -1736,6 +1736,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
         // Returns null rather than an empty list, and the exports treat both as nothing to do.
         if (list != null && list.Count() > 0)
         {
+            _selectItems = list;
             PrepareExportData();
             return list;
         }
@@ -1792,8 +1793,8 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             }
             return true;
         }
-        // Titles are lower-cased but the query is not, so callers pass the query in lower case.
-        List<FolderItemViewModel> searchFiles = CachesFolders.FindAll((FolderItemViewModel b) => b.Title.ToLower().Contains(searchContent));
+        // Titles and the query are both lower-cased, so matching ignores case.
+        List<FolderItemViewModel> searchFiles = CachesFolders.FindAll((FolderItemViewModel b) => b.Title.ToLower().Contains(searchContent.ToLower()));
         if (searchFiles != null && searchFiles.Count > 0)
         {
             foreach (FolderItemViewModel item in searchFiles)
