@@ -378,11 +378,12 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                                                 {
                                                     // Matching runs on a background thread so the nested
                                                     // contact loops do not block the UI. It iterates
-                                                    // DataItems, so it must start only after the
+                                                    // a copy of DataItems, so it must start only after the
                                                     // conversations have been built.
+                                                    List<VoiceMailConversationModel> conversations = DataItems.ToList();
                                                     Thread thread = new Thread(new ThreadStart(() =>
                                                     {
-                                                        foreach (VoiceMailConversationModel item in DataItems)
+                                                        foreach (VoiceMailConversationModel item in conversations)
                                                         {
                                                             if (!string.IsNullOrEmpty(item.TitleName))
                                                             {
@@ -427,7 +428,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                                                                                         {
                                                                                             if (string.IsNullOrEmpty(contact.FirstName))
                                                                                             {
-                                                                                                item.TitleName = contact.LastName;
+                                                                                                item.TitleName = string.IsNullOrEmpty(contact.LastName) ? item.TitleName : contact.LastName;
                                                                                             }
                                                                                             else
                                                                                             {
@@ -541,11 +542,14 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
             if (duration > 3600)
             {
-                hour = (((double)duration / 3600).ToString() + ":");
+                hour = (((int)duration / 3600).ToString() + ":");
+                min = ((int)duration % 3600 / 60).ToString("00") + ":";
+                second = ((int)duration % 60).ToString("00");
             }
             else if (duration > 60)
             {
-                min = Convert.ToString((double)duration / 60) + ":";
+                min = ((int)duration / 60).ToString("00") + ":";
+                second = ((int)duration % 60).ToString("00");
             }
             else if (duration > 10)
             {
