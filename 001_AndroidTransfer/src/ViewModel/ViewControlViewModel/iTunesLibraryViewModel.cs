@@ -699,8 +699,19 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                             LogMessager.WriteInfo("iTunes library Tracks Count:" + tracks.Tracks.Count);
 
                             //左侧菜单
-                            tracks.Playlists.FindAll(p => p.Distinguishedkind == 4 || p.Distinguishedkind == 2 || p.Distinguishedkind == 48 || p.Distinguishedkind == 3 || p.Distinguishedkind == 57 || p.Distinguishedkind == 59 || p.Distinguishedkind == 6 || p.Distinguishedkind == 10 || p.Distinguishedkind == 31 || p.Distinguishedkind == 58 || p.Distinguishedkind == 17 || p.Distinguishedkind == 18);
-                            tracks.Playlists.FindAll(p => p.Distinguishedkind != 4 && p.Distinguishedkind != 2 && p.Distinguishedkind != 3 && p.Distinguishedkind != 5 && p.Distinguishedkind != 6 && p.Distinguishedkind != 10 && p.Distinguishedkind != 31 && p.Distinguishedkind != 18);
+                            List<Playlist> playListMenuItems = tracks.Playlists.FindAll(p => p.Distinguishedkind == 4 || p.Distinguishedkind == 2 || p.Distinguishedkind == 48 || p.Distinguishedkind == 3 || p.Distinguishedkind == 57 || p.Distinguishedkind == 59 || p.Distinguishedkind == 6 || p.Distinguishedkind == 10 || p.Distinguishedkind == 31 || p.Distinguishedkind == 58 || p.Distinguishedkind == 17 || p.Distinguishedkind == 18);
+                            List<Playlist> musicPlaylistItems = tracks.Playlists.FindAll(p => p.Distinguishedkind != 4 && p.Distinguishedkind != 2 && p.Distinguishedkind != 3 && p.Distinguishedkind != 5 && p.Distinguishedkind != 6 && p.Distinguishedkind != 10 && p.Distinguishedkind != 31 && p.Distinguishedkind != 18);
+                            if (Application.Current != null)
+                            {
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    ItunesMenuItems.Clear();
+                                    ItunesPlaylistItems.Clear();
+                                    ItunesTrackItems.Clear();
+                                    this.LoadItunesMenuItems(playListMenuItems);
+                                    this.LoadMusicPlaylist(musicPlaylistItems);
+                                }));
+                            }
                         }
                     }
                     else
@@ -1185,7 +1196,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                 playlistTempMenuItem.IsSelected = false;
 
                 int playlistCount = 0;
-                playlistCount = CommoniTunes.getInstence().Library.Playlists.Count - musicPlaylistItemsCount;
+                playlistCount = CommoniTunes.getInstence().Library.Playlists.Count - playListMenuItems.Count;
                 
                 playlistTempMenuItem.PlayListMediaCount = playlistCount;
                 playlistTempMenuItem.Name = LanguageResManager.GetResourceValue("ItunesLibrary_id_2");
@@ -1216,6 +1227,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             // PlayListMediaCount back to it. The export and analytics paths later read its style
             // key.
             this._currPlaylist = playlistItemVM;
+            CachesLibraryTrack = null;
             if (_currPlaylist != null)
             {
                 string category = SwitchCategoryString(_currPlaylist.StyleResourceKey);
@@ -2395,7 +2407,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             }
             else
             {
-                List<iTunesLibraryTrackItemViewModel> contactVMList = CachesLibraryTrack.FindAll(b => b.Name.ToLower().Contains(searchContent));
+                List<iTunesLibraryTrackItemViewModel> contactVMList = CachesLibraryTrack.FindAll(b => b.Name != null && b.Name.ToLower().Contains(searchContent.ToLower()));
                 // When nothing matches, ItunesTrackItems keeps its previous contents, and the
                 // return value reflects that list.
                 if (contactVMList != null && contactVMList.Count > 0)
