@@ -781,7 +781,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel.DialogViewModel
                         {
                             isDefaultType = true;
                         }
-                        else if (ExcuteVerify(sr))
+                        else if (firstLine != "[InternetShortcut]" && ExcuteVerify(sr))
                         {
                             isDefaultType = true;
                         }
@@ -794,7 +794,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel.DialogViewModel
                             }
                             if (secondline.Contains("URL"))
                             {
-                                string[] urlArr = secondline.Split('=');
+                                string[] urlArr = secondline.Split(new char[] { '=' }, 2);
                                 if (urlArr != null && urlArr.Length > 1 && urlArr[0].ToUpper() == "BASEURL")
                                 {
                                     url = urlArr[1];
@@ -823,7 +823,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel.DialogViewModel
                                 {
                                     return "";
                                 }
-                                string[] urlArr = secondline.Split('=');
+                                string[] urlArr = secondline.Split(new char[] { '=' }, 2);
                                 if (urlArr != null && urlArr.Length > 1 && urlArr[0].ToUpper() == "URL")
                                 {
                                     url = urlArr[1];
