@@ -1158,8 +1158,8 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 if (!isConnect)
                 {
                     loadCount = 0;
-                    if (connectList.ContainsKey(deviceNO))
-                        connectList.Remove(deviceNO);
+                    if (connectList.ContainsKey(key))
+                        connectList.Remove(key);
                     if (connectList.Count > 0)
                     {
                         // 当有多个设备的情况下，拔出后，连接到最新的设备
@@ -1170,6 +1170,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                             ToolsHelper.SysLog.LogMessager.WriteInfo("Connect device error!");
                             return;
                         }
+                        loadCount = 1;
                         LoadDeviceDataToMenuTab(nextIPod);
                         SwitchToDeviceControl(nextIPod);
                     }
@@ -1512,6 +1513,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                         return;
                     }
 
+                    loadCount = 1;
                     LoadDeviceDataToMenuTab(ipod);
                     SwitchToDeviceControl(ipod);
                 }
