@@ -548,6 +548,8 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
             fontButton.Margin = new Thickness(4, 0, 0, -3);
             TxtCaution.Inlines.Add(run1);
             TxtCaution.Inlines.Add(run2);
+            TxtCaution.Inlines.Add(new Run(" " + tip3) { Foreground = LanguageResManager.GetBrushValue("ExplainFontColor") });
+            TxtCaution.Inlines.Add(new InlineUIContainer(fontButton));
         }
 
         private void OpenReadMoreWebPage()
