@@ -319,8 +319,8 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
             // thread.
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate
             {
-                // The window is created once and kept. Only OpenDownloadUpdateWindow sets it back
-                // to null.
+                // The window is created once and kept. Only OpenDownloadUpdateWindow and
+                // RemindAndCloseWindow set it back to null.
                 if (updateFrm == null)
                 {
                     updateFrm = new UpdateWindow();
@@ -678,7 +678,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                                     // take its place.
                                     if (this.TxtTips != null)
                                     {
-                                        this.TxtTips.Height = 0;
+                                        this.TxtTips.Dispatcher.Invoke(new Action(() => this.TxtTips.Height = 0));
                                     }
                                 }
                             }
@@ -689,7 +689,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                                 MustUpdate = false;
                                 if (this.TxtTips != null)
                                 {
-                                    this.TxtTips.Height = 0;
+                                    this.TxtTips.Dispatcher.Invoke(new Action(() => this.TxtTips.Height = 0));
                                 }
                             }
                         }
@@ -784,7 +784,10 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         private void RemindAndCloseWindow()
         {
             if (updateFrm != null)
+            {
                 updateFrm.Close();
+                updateFrm = null;
+            }
         }
         /// <summary>
         /// Persists the skipped version. Later automatic checks hide only that exact version; any
