@@ -954,7 +954,10 @@ namespace AndroidTransfer.ViewModel.calriVioUMSViewModel
             // finished.
             if (IsShowDetail)
             {
-                OnBackCommand();
+                FunctionInvoke.InvokeByMainThread(() =>
+                {
+                    OnBackCommand();
+                });
             }
         }
 
