@@ -610,8 +610,8 @@ namespace ralviTo.ViewModel.iCloudViewModel
         }
 
         /// <summary>
-        /// Closes the transfer view before the caches are cleared. It re-enables page buttons and
-        /// the skin menu but sets the language menu to disabled. The operateType argument is not
+        /// Closes the transfer view before the caches are cleared. It re-enables page buttons,
+        /// the skin menu and the language menu. The operateType argument is not
         /// read.
         /// </summary>
         public void OnBackViewCommand(int operateType = 3)
@@ -626,7 +626,7 @@ namespace ralviTo.ViewModel.iCloudViewModel
             HomeMainViewModel homeMainViewModel = ProgramCaches.getInstence().MainWindowVM;
             if (homeMainViewModel != null)
             {
-                homeMainViewModel.LanguageMenuEnabled = false;
+                homeMainViewModel.LanguageMenuEnabled = true;
                 homeMainViewModel.IsPageBtnEnable = true;
                 homeMainViewModel.IsSkinMenuEnabled = true;
             }
