@@ -110,7 +110,10 @@ namespace ralviTo.ViewModel.iCloudViewModel
         }
         public override void LoadiCloudData()
         {
-            DataItems.Clear();
+            if (Application.Current != null)
+                Application.Current.Dispatcher.Invoke(() => DataItems.Clear());
+            else
+                DataItems.Clear();
             int result = 0;
             if (IsHasData == Visibility.Visible)
             {
