@@ -50,6 +50,7 @@ namespace ralviTo.ViewModel.iCloudViewModel
         {
             DataItems.Clear();
             contactResponse = null;
+            isSkipLoadHead = false;
 
             int totalCount = 0;
             int currentResult = 0;
@@ -339,7 +340,7 @@ namespace ralviTo.ViewModel.iCloudViewModel
                             item.isHeadLoaded = true;
                             continue;
                         }
-                        SuspendThread();
+                        CheckSuspendThread();
                         byte[] data = null;
                         if (item.IcloudContactModel.ContactPhotoData != null
                             && !string.IsNullOrEmpty(item.IcloudContactModel.ContactPhotoData.url))
