@@ -104,6 +104,16 @@ namespace ralviTo.ViewModel.iCloudViewModel
             // the previous account's notes behind.
             noteResponse = null;
             lowNoteResponse = null;
+            if (System.Windows.Application.Current != null)
+            {
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    if (DataItems != null && DataItems.Count > 0)
+                    {
+                        DataItems.Clear();
+                    }
+                }));
+            }
             IsHasData = Visibility.Collapsed;
 
             int errorCode = 0;
