@@ -259,21 +259,23 @@ namespace ralviTo.ViewModel.iCloudViewModel
         public void ChangeAlbumGetPhotos(AlbumPhotoViewModel albumPhotoVM)
         {
             // A second album click is ignored while a load is still running. IsRefreshLoad is set
-            // inside the worker thread and cleared once items are shown.
+            // before the worker thread starts and cleared when the thread ends.
             if (IsRefreshLoad)
             {
                 return;
             }
+            this.IsRefreshLoad = true;
             // Network reads run on a worker thread. Every change to the bound collections is sent
             // to the UI thread through Dispatcher.Invoke.
             Thread t = new Thread((ThreadStart)delegate
             {
+                try
+                {
                 if (IsHasData == Visibility.Visible)
                 {
                     IsHasData = Visibility.Collapsed;
                 }
                 IsListViewEnable = false;
-                this.IsRefreshLoad = true;
 
                 string recordName = albumPhotoVM.RecordName;
                 if (string.IsNullOrEmpty(recordName))
@@ -457,6 +459,12 @@ namespace ralviTo.ViewModel.iCloudViewModel
                     this.IsRefreshLoad = false;
                     IsHasData = Visibility.Collapsed;
                 }
+                }
+                finally
+                {
+                    IsListViewEnable = true;
+                    this.IsRefreshLoad = false;
+                }
             })
             {
                 Name = "ChangeAlbumThread"
@@ -473,15 +481,27 @@ namespace ralviTo.ViewModel.iCloudViewModel
             {
                 for (int i = startIndex; i < endIndex; i++)
                 {
-                    // The count is checked on every pass because CloudPhotoList is cleared and
-                    // refilled by other threads.
-                    if (i >= CloudPhotoList.Count)
+                    // The count is checked and the item read on the UI thread on every pass,
+                    // because CloudPhotoList is cleared and refilled there.
+                    iCloudPhotoItemModel item = null;
+                    if (Application.Current == null)
                     {
                         break;
                     }
-                    if (CloudPhotoList[i].ImgDataByte == null)
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        GetPhotoThumbnail(CloudPhotoList[i]);
+                        if (i < CloudPhotoList.Count)
+                        {
+                            item = CloudPhotoList[i];
+                        }
+                    }));
+                    if (item == null)
+                    {
+                        break;
+                    }
+                    if (item.ImgDataByte == null)
+                    {
+                        GetPhotoThumbnail(item);
                     }
                 }
             })
@@ -1095,9 +1115,8 @@ namespace ralviTo.ViewModel.iCloudViewModel
                 iCloudPhotoItemModel photoItem = new iCloudPhotoItemModel(photoRecord);
                 if (photoRecord.created != null && photoRecord.created.timestamp > 0)
                 {
-                    photoRecord.created.timestamp = photoRecord.created.timestamp / 1000;
-                    photoItem.DateTimeSpan = photoRecord.created.timestamp;
-                    DateTime createTime = ToolsHelperView.GetDateTimeFromTimeStamp1970(photoRecord.created.timestamp);
+                    photoItem.DateTimeSpan = photoRecord.created.timestamp / 1000;
+                    DateTime createTime = ToolsHelperView.GetDateTimeFromTimeStamp1970(photoRecord.created.timestamp / 1000);
                     photoItem.CreateDateTime = createTime;
                     photoItem.CreateDate = createTime.ToString("yyyy-MM-dd HH:mm:ss");
                 }
