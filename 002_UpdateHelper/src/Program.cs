@@ -69,8 +69,8 @@ namespace UpdateHelper
             {
                 Directory.CreateDirectory(logFolderPath);
             }
-            logFolderPath = Path.Combine(logFolderPath, "log-" + DateTime.Now.ToString("yyyyddMMHHmmss") + ".txt");
-            using (StreamWriter writer = new StreamWriter(logFolderPath, true))
+            string logFilePath = Path.Combine(logFolderPath, "log-" + DateTime.Now.ToString("yyyyddMMHHmmss") + ".txt");
+            using (StreamWriter writer = new StreamWriter(logFilePath, true))
             {
                 writer.WriteLine(log);
             }
