@@ -8,6 +8,7 @@ using System.Text;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Model;
 using AdHttpCommLibrary.Tests;
+using AndroidTransfer.Utilities;
 using AndroidTransfer.Utilities.APKModelConvert;
 using AndroidTransfer.Utilities.DownLoadMedia;
 using AndroidTransfer.Utilities.NewiCloud;
@@ -125,6 +126,15 @@ namespace AndroidTransfer.Tests
                 Assert.Equal("1 Ann St Annville", ann.addressData.Single().value);
                 Assert.Equal(new[] { "Acme", "Engineer" }, new[] { ann.companyName.value, ann.companyJob.value });
             }
+        }
+
+        [Fact]
+        public void AContactPhotoThatCannotBeDecodedIsSentUnscaled()
+        {
+            // Contact photos over 300,000 bytes are scaled before upload; one that is no image
+            // is sent as it is instead of ending the upload thread.
+            byte[] photo = Encoding.ASCII.GetBytes(new string('x', 300001));
+            Assert.Same(photo, ImageHelper.GetScalingImageData(photo, 60, 60));
         }
 
         [Fact]
