@@ -413,8 +413,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 return true;
             }
 
-            // Only Title is lowercased. The search text is compared as given.
-            List<SafariHistoryItemModel> searchHistorys = CachesSafariHistory.FindAll(b => b.Title.ToLower().Contains(searchContent));
+            // Both Title and the search text are lowercased, so matching ignores case.
+            string lowerContent = searchContent.ToLower();
+            List<SafariHistoryItemModel> searchHistorys = CachesSafariHistory.FindAll(b => b.Title.ToLower().Contains(lowerContent));
             if (searchHistorys != null && searchHistorys.Count > 0)
             {
                 foreach (SafariHistoryItemModel history in searchHistorys)
