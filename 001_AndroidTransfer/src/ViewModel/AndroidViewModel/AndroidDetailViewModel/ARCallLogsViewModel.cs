@@ -895,10 +895,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // This returns true on restore even if the restored list is empty.
                 return true;
             }
-            // Names are lowercased and stripped of spaces, but searchContent is used as given. The
-            // caller must pass it in the same form: "Home Office" matches "homeoffice" and
-            // "office", but not "Office".
-            List<AndroidCallLogDataModel> filterList = cachesCallLogs.FindAll(b => b.Cachedname.ToLower().Replace(" ", "").Contains(searchContent));
+            // Names and searchContent are both lowercased and stripped of spaces: "Home Office"
+            // is matched by "homeoffice", "office", "Office" and "Home Office".
+            string searchKey = searchContent.ToLower().Replace(" ", "");
+            List<AndroidCallLogDataModel> filterList = cachesCallLogs.FindAll(b => b.Cachedname.ToLower().Replace(" ", "").Contains(searchKey));
             if (filterList != null && filterList.Count > 0)
             {
                 if (Application.Current != null)
