@@ -792,11 +792,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 return true;
             }
 
-            // Titles and types are lowercased and stripped of spaces before matching, but the
-            // search text is used as given, so it must already be lowercase and without spaces to
-            // match. Matching always runs against the cached full list, never against the
+            // Titles, types and the search text are all lowercased and stripped of spaces before
+            // matching. Matching always runs against the cached full list, never against the
             // currently filtered list.
-            List<AndroidDocumentDataModel> contactVMList = CachesApkList.FindAll(b => b.Title.ToLower().Replace(" ","").Contains(searchContent) || b.Mimetype.ToLower().Replace(" ","").Contains(searchContent));
+            string searchKey = searchContent.ToLower().Replace(" ", "");
+            List<AndroidDocumentDataModel> contactVMList = CachesApkList.FindAll(b => b.Title.ToLower().Replace(" ","").Contains(searchKey) || b.Mimetype.ToLower().Replace(" ","").Contains(searchKey));
             if (contactVMList != null && contactVMList.Count > 0)
             {
                 foreach (AndroidDocumentDataModel model in contactVMList)
