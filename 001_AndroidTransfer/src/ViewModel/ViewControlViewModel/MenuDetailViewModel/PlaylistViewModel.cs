@@ -670,9 +670,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         }
                     }
                 }
-                // Conversion goes ahead only when ArtworkByte is non-empty and its first byte is
-                // non-zero. Otherwise the default cover stays.
-                if (track.ArtworkByte == null || track.ArtworkByte.Length == 0 || track.ArtworkByte[0] == 0)
+                // Conversion goes ahead when ArtworkByte is non-empty with a non-zero first byte, or
+                // when there are no bytes but an ArtworkBitmap. Otherwise the default cover stays.
+                if ((track.ArtworkByte == null || track.ArtworkByte.Length == 0) && track.ArtworkBitmap == null
+                    || (track.ArtworkByte != null && track.ArtworkByte.Length > 0 && track.ArtworkByte[0] == 0))
                 {
                     return;
                 }
