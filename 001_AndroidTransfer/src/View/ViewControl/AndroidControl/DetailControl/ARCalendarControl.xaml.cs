@@ -15,6 +15,7 @@ using AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel;
 using AndroidTransfer.Model;
 using System.Windows.Media.Animation;
 using System.Collections.Specialized;
+using System.Globalization;
 
 namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 {
@@ -545,18 +546,18 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
             cevm.DescriptionCalendarEvent = vm.SelectedCalendar.DescriptionCalendarEvent;
             cevm.StartTimeCalender = vm.SelectedCalendar.StartTimeCalender;
             cevm.EndTimeCalendarEvent = vm.SelectedCalendar.EndTimeCalendarEvent;
-            // A string that cannot be parsed falls back to the current time. DateTime.Parse uses
-            // the current culture.
+            // A string that cannot be parsed falls back to the current time. The text is read with
+            // the MM/dd/yyyy HH:mm:ss pattern and culture that wrote it.
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
             try
             {
-                start = DateTime.Parse(vm.SelectedCalendar.StartTimeCalender);
+                start = DateTime.ParseExact(vm.SelectedCalendar.StartTimeCalender, "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
             }
             catch { }
             try
             {
-                end = DateTime.Parse(vm.SelectedCalendar.EndTimeCalendarEvent);
+                end = DateTime.ParseExact(vm.SelectedCalendar.EndTimeCalendarEvent, "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
             }
             catch { }
             // Fills the time boxes without padding (9 becomes "9"), and their TextChanged handlers
@@ -672,7 +673,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 {
                     // Content is the bound start string. If it cannot be parsed, the calendar
                     // opens on today.
-                    currentsTime = DateTime.Parse(DateTimeCheckBox.Content.ToString());
+                    currentsTime = DateTime.ParseExact(DateTimeCheckBox.Content.ToString(), "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
                 }
                 catch { }
                 // If this date differs from the calendar's current one, setting it raises
@@ -1108,7 +1109,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 DateTime currentsTime = DateTime.Now;
                 try
                 {
-                    currentsTime = DateTime.Parse(DateTimeToCheckBox.Content.ToString());
+                    currentsTime = DateTime.ParseExact(DateTimeToCheckBox.Content.ToString(), "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
                 }
                 catch { }
                 ToChooseDataPanel.SelectedDate = currentsTime;
