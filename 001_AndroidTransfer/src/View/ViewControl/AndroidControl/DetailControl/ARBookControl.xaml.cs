@@ -198,6 +198,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 }
                 destCount = vm.BookList.Count;
             }
+            else
+            {
+                return;
+            }
             int selCount = 0;
             vm.BookList.ToList().ForEach(p =>
             {
@@ -535,7 +539,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public void SetContextMenuTool()
         {
             ARiBookViewModel vm = this.DataContext as ARiBookViewModel;
-            ARDetailBaseControlViewModel vm2 = GetDetailControlVM(vm);
+            ARDetailBaseControlViewModel vm2 = vm == null ? null : GetDetailControlVM(vm);
             if (vm2 != null)
             {
                 List<AndroidDocumentDataModel> selDataModels = vm.BookList.ToList().FindAll(p => p.IsSelected);
