@@ -169,6 +169,8 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 if (viewModel.CompressList == null) return;
                 count = viewModel.CompressList.Count();
             }
+            else
+                return;
             int selCount = 0;
             viewModel.CompressList.ToList().ForEach(p =>
             {
@@ -391,7 +393,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public void SetContextMenuTool()
         {
             ARCompressViewModel viewModel = this.DataContext as ARCompressViewModel;
-            var detailVM = GetDetailControlVM(viewModel);
+            var detailVM = viewModel == null ? null : GetDetailControlVM(viewModel);
             if (detailVM != null)
             {
                 List<AndroidDocumentDataModel> selects = viewModel.CompressList.ToList().FindAll(p => p.IsSelected == true);
