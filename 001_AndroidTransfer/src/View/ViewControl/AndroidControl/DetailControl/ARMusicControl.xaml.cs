@@ -210,6 +210,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     return;
                 totalCount = detailVM.AudioList.Count();
             }
+            else
+            {
+                return;
+            }
 
             var selCount = 0;
             detailVM.AudioList.ToList().ForEach(p => { if (p.IsSelected) { selCount += 1; } });
@@ -587,7 +591,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public void SetContextMenuTool()
         {
             ARMusicViewModel mediaVM = this.DataContext as ARMusicViewModel;
-            var detailBaseVM = GetDetailControlVM(mediaVM);
+            var detailBaseVM = mediaVM == null ? null : GetDetailControlVM(mediaVM);
             if (detailBaseVM != null)
             {
                 var images = mediaVM.AudioList.ToList().FindAll(p => p.IsSelected == true);
