@@ -86,6 +86,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.iTunes
                                     }
                                     break;
                                 }
+                                // ExportMediaToiTunes has already recorded any other failure; it is not counted.
+                                _completeSize += _currentSize;
+                                continue;
                             }
 
                             _completeSize += _currentSize;
