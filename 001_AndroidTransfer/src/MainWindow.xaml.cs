@@ -764,14 +764,17 @@ namespace AndroidTransfer
                 {
                     try
                     {
-                        WebHeaderCollection whc = ((HttpWebResponse)((HttpWebRequest)WebRequest.Create(new Uri(urls[i]))).GetResponse()).Headers;
-                        if (whc != null && whc.Count > 0)
+                        using (HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(new Uri(urls[i]))).GetResponse())
                         {
-                            string info = whc.Get("Date");
-                            if (!string.IsNullOrEmpty(info))
+                            WebHeaderCollection whc = response.Headers;
+                            if (whc != null && whc.Count > 0)
                             {
-                                dateTime = Convert.ToDateTime(info);
-                                break;
+                                string info = whc.Get("Date");
+                                if (!string.IsNullOrEmpty(info))
+                                {
+                                    dateTime = Convert.ToDateTime(info);
+                                    break;
+                                }
                             }
                         }
                     }
