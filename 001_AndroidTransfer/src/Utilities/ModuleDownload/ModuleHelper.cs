@@ -51,6 +51,10 @@ namespace AndroidTransfer.Utilities.ModuleDownload
                                 httpWebRequest.Abort();
                             }
                         }
+                        else
+                        {
+                            webRes.Close();
+                        }
                     }
                     catch (Exception ex)
                     {
