@@ -307,15 +307,18 @@ namespace SqliteDAO.Utility
             string hourFormat = "";
             string minuteFormat = "00:";
             string secondsFormat = "00";
-            // Only the largest unit is filled in. 3700 gives "1:00:00", 125 gives "0:02:00" and 5
-            // gives "0:00:05".
+            // Every unit is filled in. 3700 gives "1:01:40", 125 gives "0:02:05" and 5 gives
+            // "0:00:05".
             if (duration > 60 * 60)
             {
-                hourFormat = Math.Round(duration / (60 * 60)).ToString() + ":"; // round
+                hourFormat = Math.Floor(duration / (60 * 60)).ToString() + ":";
+                minuteFormat = Math.Floor(duration % (60 * 60) / 60).ToString("00") + ":";
+                secondsFormat = (duration % 60).ToString("00");
             }
             else if (duration > 60)
             {
-                double minu = Math.Round(duration / 60); // round
+                double minu = Math.Floor(duration / 60);
+                secondsFormat = (duration % 60).ToString("00");
                 if (minu < 10)
                 {
                     minuteFormat = "0" + Convert.ToString(minu) + ":";
