@@ -82,6 +82,14 @@ namespace SqliteDAO.Tests
         }
 
         [Fact]
+        public void CallHistory_DurationText_KeepsEveryUnit()
+        {
+            Assert.Equal("0:00:05", SqliteDAO.Utility.CommonTool.GetTimeDuration(5));
+            Assert.Equal("0:02:05", SqliteDAO.Utility.CommonTool.GetTimeDuration(125));
+            Assert.Equal("1:01:40", SqliteDAO.Utility.CommonTool.GetTimeDuration(3700));
+        }
+
+        [Fact]
         public void Calendar_ReadsEvents_AndInsertsNewOnes()
         {
             using (BackupBuilder backup = new BackupBuilder())
