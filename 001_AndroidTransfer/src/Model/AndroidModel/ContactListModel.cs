@@ -363,12 +363,12 @@ namespace AndroidTransfer.Model.AndroidModel
         bool _isCustomize;
         /// <summary>
         /// Subscribes to the language-change event of the RadioNotification singleton so ItemName
-        /// follows the current language. The singleton's event keeps a reference to every item
-        /// created.
+        /// follows the current language. The singleton holds only a weak reference to the item;
+        /// the subscription removes itself once the item has been collected.
         /// </summary>
         public ConatctMenuItemModel()
         {
-            RadioNotification.getInstence().UpdateLanguageEvent += new RadioNotification.UpdateLanguageHandler(ConatctMenuItemModel_UpdateLanguageEvent);
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.ConatctMenuItemModel_UpdateLanguageEvent());
         }
 
         void ConatctMenuItemModel_UpdateLanguageEvent()
