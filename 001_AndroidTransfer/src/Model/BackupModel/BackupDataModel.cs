@@ -78,8 +78,10 @@ namespace AndroidTransfer.Model.BackupModel
 
         public BackupDataModel()
         {
-            RadioNotification.getInstence().UpdateLanguageEvent += BackupDataModel_UpdateLanguageEvent;
-            RadioNotification.getInstence().SwitchThemeEvent += BackupDataModel_SwitchThemeEvent;
+            // The singleton holds only a weak reference to this row; each subscription removes
+            // itself once the row has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.BackupDataModel_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.BackupDataModel_SwitchThemeEvent());
         }
 
         /// <summary>
@@ -152,8 +154,8 @@ namespace AndroidTransfer.Model.BackupModel
             {
                 this.FolderName=System.IO.Path.GetDirectoryName(icloudBackupItem.DownloadFolderPath);
             }
-            RadioNotification.getInstence().UpdateLanguageEvent += BackupDataModel_UpdateLanguageEvent;
-            RadioNotification.getInstence().SwitchThemeEvent += BackupDataModel_SwitchThemeEvent;
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.BackupDataModel_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.BackupDataModel_SwitchThemeEvent());
         }
 
         /// <summary>
@@ -217,8 +219,8 @@ namespace AndroidTransfer.Model.BackupModel
             }
 
 
-            RadioNotification.getInstence().UpdateLanguageEvent += BackupDataModel_UpdateLanguageEvent;
-            RadioNotification.getInstence().SwitchThemeEvent += BackupDataModel_SwitchThemeEvent;
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.BackupDataModel_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.BackupDataModel_SwitchThemeEvent());
         }
 
         /// <summary>
