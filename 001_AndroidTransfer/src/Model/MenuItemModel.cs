@@ -69,8 +69,9 @@ namespace AndroidTransfer.Model
         public MenuItemModel()
         {
             // Subscribes to the shared language event so that a no-data title is re-read in the
-            // new language.
-            RadioNotification.getInstence().UpdateLanguageEvent += MenuItemModel_UpdateLanguageEvent;
+            // new language. The singleton holds only a weak reference to this item; the
+            // subscription removes itself once the item has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.MenuItemModel_UpdateLanguageEvent());
         }
 
         private void MenuItemModel_UpdateLanguageEvent()
