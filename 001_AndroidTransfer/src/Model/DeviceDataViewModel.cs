@@ -38,11 +38,10 @@ namespace AndroidTransfer.Model
             MenuTypeEnum = MenuTabEnum.AddWIFiConnect;
             DetailVisibility = Visibility.Collapsed;
             SetDeviceImage();
-            RadioNotification radioNotification = RadioNotification.getInstence();
-            // The singleton keeps this instance reachable through these handlers for as long as
-            // they stay subscribed.
-            radioNotification.SwitchThemeEvent += radioNotification_SwitchThemeEvent;
-            radioNotification.UpdateLanguageEvent += this.RadioNotification_UpdateLanguageEvent;
+            // The singleton holds only a weak reference to this instance through these handlers;
+            // each removes itself once the instance has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.RadioNotification_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.radioNotification_SwitchThemeEvent());
         }
 
         public DeviceDataViewModel(IPod ipod)
@@ -53,9 +52,8 @@ namespace AndroidTransfer.Model
             this.MenuTypeEnum = MenuTabEnum.IOSDevice;
             this._ipod = ipod;
             SetDeviceImage();
-            RadioNotification radioNotification = RadioNotification.getInstence();
-            radioNotification.SwitchThemeEvent += radioNotification_SwitchThemeEvent;
-            radioNotification.UpdateLanguageEvent += this.RadioNotification_UpdateLanguageEvent;
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.RadioNotification_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.radioNotification_SwitchThemeEvent());
 
             // Restart and shutdown stay collapsed unless the device info reports an iOS device.
             if (_ipod != null)
@@ -77,9 +75,8 @@ namespace AndroidTransfer.Model
             _arDevice = ARDevice;
             DetailVisibility = Visibility.Collapsed;
             SetDeviceImage();
-            RadioNotification radioNotification = RadioNotification.getInstence();
-            radioNotification.SwitchThemeEvent += radioNotification_SwitchThemeEvent;
-            radioNotification.UpdateLanguageEvent += RadioNotification_UpdateLanguageEvent;
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.RadioNotification_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.radioNotification_SwitchThemeEvent());
         }
 
         /// <summary>
@@ -87,8 +84,7 @@ namespace AndroidTransfer.Model
         /// </summary>
         private void RegistLanguageChangeEvent()
         {
-            RadioNotification radioNotification = RadioNotification.getInstence();
-            radioNotification.UpdateLanguageEvent += DeviceDataViewModel_UpdateLanguageEvent;
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.DeviceDataViewModel_UpdateLanguageEvent());
         }
 
         private void DeviceDataViewModel_UpdateLanguageEvent()
