@@ -338,10 +338,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
         public BookTypeViewModel()
         {
-            // The singleton notifier holds a reference to each instance through these handlers, so
-            // instances stay reachable while it lives.
-            RadioNotification.getInstence().UpdateLanguageEvent += new RadioNotification.UpdateLanguageHandler(IBookItemModel_UpdateLanguageEvent);
-            RadioNotification.getInstence().SwitchThemeEvent += new RadioNotification.SwitchThemeHandler(IBookItemModel_SwitchThemeEvent);
+            // The singleton notifier holds only a weak reference to each instance; each
+            // subscription removes itself once the instance has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.IBookItemModel_UpdateLanguageEvent());
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.IBookItemModel_SwitchThemeEvent());
         }
 
         /// <summary>
