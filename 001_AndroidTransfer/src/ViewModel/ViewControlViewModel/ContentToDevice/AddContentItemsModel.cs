@@ -35,9 +35,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.ContentToDevice
 
         public AddContentItemsModel()
         {
-            // The handler re-reads every localized label when the language changes. Nothing here
-            // removes the subscription.
-            RadioNotification.getInstence().UpdateLanguageEvent += new RadioNotification.UpdateLanguageHandler(Radio_UpdateLanguageEvent);
+            // The handler re-reads every localized label when the language changes. The singleton
+            // holds only a weak reference to this model; the subscription removes itself once the
+            // model has been collected.
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.Radio_UpdateLanguageEvent());
         }
 
         private void Radio_UpdateLanguageEvent()
