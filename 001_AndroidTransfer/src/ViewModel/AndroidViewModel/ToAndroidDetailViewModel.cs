@@ -550,12 +550,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     DetailControlViewModel iosVM = ProgramCaches.getInstence().MainWindowVM?.GetDeviceDetailManageViewModel(pod);
                     IOSToAndroidTransferViewModel iosToAndroid = new IOSToAndroidTransferViewModel(pod, target, ToDictionary(items, p => iosVM?.GetSingleMenuItemDetailVM(p)), true);
                     LinkTargetPages(iosToAndroid.toDeviceInfors, items, target);
+                    iosToAndroid.ClosetoDeviceViewEvent += vm => ProgramCaches.getInstence().MainWindowObject?.CloseTransferControlView(false, false);
                     transferVM = iosToAndroid;
                     break;
                 case ToAndroidSourceType.Android:
                     ARDetailBaseControlViewModel sourceVM = ProgramCaches.getInstence().MainWindowVM?.GetAndroidDetailManageViewModel(SelectedSourceDevice._arDevice.SerialNumber);
                     AndroidToAndroidDeviceViewModel androidToAndroid = new AndroidToAndroidDeviceViewModel(target, ToDictionary(items, p => sourceVM?.GetSingleMenuItemDetailVM(p)), true);
                     LinkTargetPages(androidToAndroid.toDeviceInfors, items, target);
+                    androidToAndroid.ClosetoDeviceViewEvent += vm => ProgramCaches.getInstence().MainWindowObject?.CloseTransferControlView(false, false);
                     transferVM = androidToAndroid;
                     break;
                 case ToAndroidSourceType.iCloud:
