@@ -294,6 +294,8 @@ namespace AndroidTransfer
         /// </summary>
         private void CheckUpdateResult()
         {
+            try
+            {
             string setupFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setup.ini");
             if (File.Exists(setupFile))
             {
@@ -350,7 +352,11 @@ namespace AndroidTransfer
                     }
                 }
             }
-            IsCheckGuideEnd = true;
+            }
+            finally
+            {
+                IsCheckGuideEnd = true;
+            }
         }
         /// <summary>
         /// Returns true when ConfigOther.plist is missing or does not read as a dictionary, and in
@@ -758,14 +764,17 @@ namespace AndroidTransfer
                 {
                     try
                     {
-                        WebHeaderCollection whc = ((HttpWebResponse)((HttpWebRequest)WebRequest.Create(new Uri(urls[i]))).GetResponse()).Headers;
-                        if (whc != null && whc.Count > 0)
+                        using (HttpWebResponse response = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(new Uri(urls[i]))).GetResponse())
                         {
-                            string info = whc.Get("Date");
-                            if (!string.IsNullOrEmpty(info))
+                            WebHeaderCollection whc = response.Headers;
+                            if (whc != null && whc.Count > 0)
                             {
-                                dateTime = Convert.ToDateTime(info);
-                                break;
+                                string info = whc.Get("Date");
+                                if (!string.IsNullOrEmpty(info))
+                                {
+                                    dateTime = Convert.ToDateTime(info);
+                                    break;
+                                }
                             }
                         }
                     }
@@ -2167,9 +2176,9 @@ namespace AndroidTransfer
             }
         }
         /// <summary>
-        /// Asks for confirmation only while a transfer is running and not complete. The temp
-        /// cleanup and the exit log entry run even when the user cancels the close. Devices are
-        /// disconnected only when the window really closes.
+        /// Asks for confirmation only while a transfer is running and not complete. The exit log
+        /// entry runs even when the user cancels the close. Temp cleanup and device disconnection
+        /// happen only when the window really closes.
         /// </summary>
         private void ModernWindow_Closing(object sender, CancelEventArgs e)
         {
@@ -2194,11 +2203,11 @@ namespace AndroidTransfer
 
                 }
             }
-            DelDirectory();
-            PreviewHelper.GetInstance().ClearTempPath();
             ToolsHelper.SysLog.LogMessager.WriteInfo("Exit Application ! \r\n");
             if (!cancel)
             {
+                DelDirectory();
+                PreviewHelper.GetInstance().ClearTempPath();
                 DeviceManager.getInstence().DisAllConnected();
             }
             e.Cancel = cancel;
