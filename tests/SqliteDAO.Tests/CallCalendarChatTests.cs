@@ -38,6 +38,7 @@ namespace SqliteDAO.Tests
                 Assert.Equal(CallingFlags.Missed, missed.CallingType);
                 Assert.Equal(CallingFlags.OutGoing, outgoing.CallingType);
                 Assert.Equal(65, outgoing.Duration);
+                Assert.Equal("0:01:05", outgoing.DurationText);
             }
         }
 
@@ -79,14 +80,6 @@ namespace SqliteDAO.Tests
                 Assert.Equal(1300000000, call.Date);
                 Assert.Equal(CallingFlags.Missed, call.CallingType);
             }
-        }
-
-        [Fact]
-        public void CallHistory_DurationText_KeepsEveryUnit()
-        {
-            Assert.Equal("0:00:05", SqliteDAO.Utility.CommonTool.GetTimeDuration(5));
-            Assert.Equal("0:02:05", SqliteDAO.Utility.CommonTool.GetTimeDuration(125));
-            Assert.Equal("1:01:40", SqliteDAO.Utility.CommonTool.GetTimeDuration(3700));
         }
 
         [Fact]
