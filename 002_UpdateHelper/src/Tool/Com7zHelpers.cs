@@ -82,7 +82,7 @@ namespace UpdateHelper.Tool
                         }
                         Thread.Sleep(500);
                         var directoryInfo = new DirectoryInfo(tagDirPath);
-                        if (directoryInfo.GetFiles().Length + directoryInfo.GetDirectories().Length == 0)//解压完成
+                        if (directoryInfo.GetFiles().Count(f => f.Name != Path.GetFileName(filePath)) + directoryInfo.GetDirectories().Count(d => d.Name != Path.GetFileName(tempDirPath)) == 0)//解压完成
                         {
                             builder.Append("DeCompress File Failed.");
                             builder.AppendLine();
@@ -141,7 +141,12 @@ namespace UpdateHelper.Tool
             {
                 Process p = Process.Start(pInfo);
                 p.WaitForExit();
-                status = true;
+                status = p.ExitCode < 2;//1 is a warning, files are still extracted
+                if (!status)
+                {
+                    builder.Append("Run process failed, exit code: " + p.ExitCode);
+                    builder.Append("\r\n");
+                }
             }
             catch (Exception ex)
             {
