@@ -90,7 +90,7 @@ namespace UpdateHelper.Tool.Dwonload
                                 }
 
                                 so.Write(by, 0, osize);
-                                if (transferedByte >= totalByte)
+                                if (osize == 0 || transferedByte >= totalByte)
                                 {
                                     break;
                                 }
