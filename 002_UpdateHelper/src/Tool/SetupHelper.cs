@@ -148,7 +148,7 @@ namespace UpdateHelper.Tool
                             {
                                 if (currentProccessName != p.ProcessName)
                                 {
-                                    if (p.ProcessName.ToLower().Contains(processName.ToLower()))
+                                    if (string.Equals(p.ProcessName, processName, StringComparison.OrdinalIgnoreCase))
                                     {
                                         builder.Append(",Kill: " + p.ProcessName);
                                         p.Kill();
@@ -196,6 +196,7 @@ namespace UpdateHelper.Tool
                         {
                             builder.Append("Copy file Failed : " + ex.Message);
                             builder.AppendLine();
+                            throw;
                         }
                     }
                 }
