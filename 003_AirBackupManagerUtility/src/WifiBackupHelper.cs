@@ -332,6 +332,8 @@ namespace AirBackupManager.Utility
             // thread does not keep the process alive at exit.
             Thread backupMediaThread = new Thread(new ThreadStart(() =>
             {
+                try
+                {
                 if (IsSkip)
                 {
                     BackupDeviceError("-1007", new object[] { "BackupMedia Backup Skip 0!" });
@@ -362,6 +364,11 @@ namespace AirBackupManager.Utility
                     // it returns.
                     _backupDataTool.StartBackupMediaDataToPC();
                     _backupDataTool.ProgressValueEvent -= BackupDataTool_ProgressValueEvent;
+                    if (IsSkip)
+                    {
+                        BackupDeviceError("-1007", new object[] { "BackupMedia Backup Skip 1!" });
+                        return;
+                    }
 
                     //等待一小会，防止一些文件未处理完成,最后，删除LAST Backup
                     System.Threading.Thread.Sleep(3 * 1000);
@@ -388,6 +395,12 @@ namespace AirBackupManager.Utility
                 // Also reached after the early return for the same device, which clears the slot
                 // that run was using.
                 WiFiDaemoDeviceManager._currentBackupDevice = "";
+                }
+                catch (System.Exception ex)
+                {
+                    SysLog.LogMessager.WriteInfo("BackupMedia Exception:" + ex.ToString());
+                    BackupDeviceError("-1003", new object[] { "BackupMedia is Exception" });
+                }
             }));
             backupMediaThread.Name = "BackupMediaThread";
             backupMediaThread.IsBackground = true;
