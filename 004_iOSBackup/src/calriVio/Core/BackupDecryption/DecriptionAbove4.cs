@@ -314,9 +314,9 @@ namespace calriVio.Core.BackupDecryption
                             byte[] dKey = this.kb.UnwrapKeyForClass((int)record.ProtectionClass, clskey);
                             if (dKey == null || dKey.Length == 0)
                             {
-                                // This return leaves flag true, so the empty target is deleted by
+                                // This leaves flag true, so the empty target is deleted by
                                 // the cleanup below.
-                                return;
+                                throw new InvalidDataException("file key unwrap failed");
                             }
                             aES_CBC = new AES_CBC(dKey, AES_CBC.ZERO_IV);
                         }
