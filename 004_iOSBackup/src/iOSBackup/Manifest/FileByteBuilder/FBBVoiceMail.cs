@@ -4,7 +4,7 @@ using iOSBackup.Manifest.Model;
 namespace iOSBackup.Manifest.FileByteBuilder
 {
     /// <summary>
-    /// Always points the class at UID 5, but indices 3 and 4 exist only when isFile is true.
+    /// Points the class at UID 5 when isFile is true, where indices 3 and 4 exist, and at UID 3 otherwise.
     /// </summary>
     internal class FBBVoiceMail : FileByteBuilderBase
     {
@@ -19,7 +19,7 @@ namespace iOSBackup.Manifest.FileByteBuilder
             objs.Add("$null");
             Dictionary<string, object> obj = new Dictionary<string, object>();
             Dictionary<string, object> obj1 = new Dictionary<string, object>();
-            obj1.Add("CF$UID", 5);
+            obj1.Add("CF$UID", isFile ? 5 : 3);
             obj.Add("$class", obj1);
             obj.Add("Birth", source.aTimeSpan);
             if (isFile)
