@@ -368,6 +368,8 @@ namespace iOSBackup.Manifest
 
                     foreach (var record in records)
                     {
+                        cmd.CommandText = "savepoint insert_record";
+                        cmd.ExecuteNonQuery();
                         // An existing row with the same key is deleted first, so the insert acts
                         // as a replace. If the count is anything other than 0 or 1, the record is
                         // skipped silently without being added to failedRecords.
@@ -481,8 +483,13 @@ namespace iOSBackup.Manifest
                                 // remaining records continue within the same transaction.
                                 Trace.TraceWarning($"insert \"{record}\" to \"{manifestPath}\" ex: {ex}");
                                 failedRecords.Add(record);
+                                cmd.CommandText = "rollback to insert_record";
+                                cmd.ExecuteNonQuery();
                             }
                         }
+
+                        cmd.CommandText = "release insert_record";
+                        cmd.ExecuteNonQuery();
                     }
                 }));
 
@@ -546,7 +553,7 @@ namespace iOSBackup.Manifest
                         // already in the table still advances the counter.
                         node++;
                         cmd.CommandText = "select fileID from files where fileID=@relativePath";
-                        cmd.Parameters.AddWithValue("@relativePath", folder);
+                        cmd.Parameters.AddWithValue("@relativePath", BuildFileKey(record.domain, folder));
                         var fileID = cmd.ExecuteScalar();
                         if (fileID == null)
                         {
@@ -652,7 +659,7 @@ namespace iOSBackup.Manifest
             record.Path = relativePath;
             record.Mode = 16877;
             record.inode = inode;
-            record.flag = 0;
+            record.flag = 2;
             record.key = BuildFileKey(record.domain, record.relativePath);
 
             inode = inode + 1;
@@ -778,7 +785,7 @@ namespace iOSBackup.Manifest
                     }
                 }
             }
-            await task;
+            await task.ConfigureAwait(false);
 
             return FileRecords;
         }
