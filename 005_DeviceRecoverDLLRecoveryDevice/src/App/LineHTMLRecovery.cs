@@ -364,7 +364,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                 classType = "cont_block";
                 bgpos = "right";
             }
-            string displayContactName = attachmentItem.MsgText;
+            string displayContactName = global::System.Net.WebUtility.HtmlEncode(attachmentItem.MsgText);
             string newPath = CreateContactVcf(attachmentItem.MsgText, attachmentItem.MsgText);
 
             _smsbuilderList.Add(string.Format(@"<div class=""{0}"">", classType));
@@ -515,6 +515,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
         /// </summary> 
         private void CreateMsgTextHtml(string msgText, bool isimessage, bool isread, string titleVal)
         {
+            msgText = global::System.Net.WebUtility.HtmlEncode(msgText);
             string bgpos = "";
             string classType = "block_table";
             string fourNum = "";
