@@ -76,9 +76,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                     return false;
                 }
 
-                // TotalCount is the number of messages, but CurrCount advances once per session.
-                // Progress is therefore a message total compared against a session count.
-                this.TotalCount = messageList.Sum(p => p.MessageCount);
+                // TotalCount is the number of sessions, matching CurrCount, which advances once per session.
+                this.TotalCount = messageList.Count;
 
                 switch (this._recoveryFormat)
                 {
@@ -173,9 +172,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                         }
                     }
 
-                    // Any other non-zero copy result still falls through and is counted as a
+                    // Any other non-zero copy result falls through but is not counted as a
                     // success.
-                    this.SuccessCount += 1;
+                    if (ret == 0)
+                    {
+                        this.SuccessCount += 1;
+                    }
                 }
 
                 this.CurrCount++;
