@@ -172,12 +172,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
             }
             else
             {
-                // Failures count only items not reached; a save failure after this leaves
-                // SuccessCount as it was.
-                this.FailureCount = Convert.ToInt32(TotalCount) - SuccessCount;
+                // Failures are worked out after the save; a save failure resets SuccessCount so
+                // that every item counts as failed.
                 int result = RecoveryHelp.CommonSaveDataToFile(filePath, dataList);
                 if (result != 0)
                 {
+                    this.SuccessCount = 0;
                     // -39 is the save helper's result that raises the disk-space event; any
                     // non-zero result marks every item as failed.
                     if (result == -39)
@@ -191,6 +191,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                     }
                     ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("save {0} file failed.", this._recoveryFormat.ToString()));
                 }
+                this.FailureCount = Convert.ToInt32(TotalCount) - SuccessCount;
             }
             dataList.Clear();
             dataList = null;
@@ -200,8 +201,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
             return true;
         }
         /// <summary>
-        /// Same flow as the text export, except that skip or save failure resets SuccessCount to 0
-        /// so that every item counts as failed.
+        /// Same flow as the text export, except that a skip also resets SuccessCount to 0 so that
+        /// every item counts as failed.
         /// </summary>
         public bool CreateCsvMethod(List<CalendarModel> calendarList, bool isCalendar)
         {
