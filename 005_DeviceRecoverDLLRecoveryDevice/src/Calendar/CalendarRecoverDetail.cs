@@ -49,19 +49,19 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                 this._recoverDataDal.GetSourceBackupInfo(infoHelp.SourceiOSVersion, (infoHelp.IsSourceBackupEncrypted ? infoHelp.SourceBackupEncrypted : infoHelp.SourceBackupPath));
             else
                 this._recoverDataDal._sourceVersion = infoHelp.SourceiOSVersion;
-            // Errors here are only logged: the manifest update still runs and the method returns
-            // true.
+            // Errors here are logged and the method returns false.
             try
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Merge calendarData start");
                 this._recoverDataDal.MergeDadaBaseTables();
                 ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Merge calendarData finished");
+                this.UpdateCalendarManifest();
             }
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
-            this.UpdateCalendarManifest();
             return true;
         }
         public bool StartCloneData()
@@ -87,12 +87,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                 ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone calendarData start");
                 this._recoverDataDal.CloneDataBaseTables();
                 ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Clone calendarData finished");
+                this.UpdateCalendarManifest();
             }
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
-            this.UpdateCalendarManifest();
             return true;
         }
         public bool StartInsertData(List<CalendarModel> insertData)
@@ -108,18 +109,19 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                 ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Insert CalendarData start");
                 this._recoverDataDal.InsertRecovertDeletedData(insertData);
                 ToolsHelper.SysLog.LogMessager.WriteInfo("----Step----:Insert CalendarData finished");
+                this.UpdateCalendarManifest();
             }
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert Calendar data failed. Message:" + ex.ToString());
+                return false;
             }
-            this.UpdateCalendarManifest();
             return true;
         }
 
         /// <summary>
         /// Copies the working database into the target backup, then updates the source and target
-        /// manifests. Every error is caught and only logged.
+        /// manifests. Every error is logged and rethrown.
         /// </summary>
         private void UpdateCalendarManifest()
         {
@@ -193,9 +195,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                         UpdateTargetBackupItemMBDBFile(Path_Last, this._recoverDataDal.dbKeyName);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                ToolsHelper.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
+                throw;
             }
         }
     }
