@@ -416,11 +416,16 @@ namespace DeviceRecoverDLL.RecoveryDevice.Contact
         /// <returns></returns>
         private string CovertSpecialChar(string str)
         {
-            // Embedded line feeds are replaced so a value cannot break a CSV row. Commas and
-            // quotes are not escaped. An empty input returns two spaces.
+            // Embedded line feeds are replaced so a value cannot break a CSV row. A value with a
+            // comma or quote is wrapped in quotes, its quotes doubled. An empty input returns two spaces.
             if(!string.IsNullOrEmpty(str))
             {
-                return str.Replace("\n", " ");
+                str = str.Replace("\n", " ");
+                if (str.IndexOfAny(new[] { ',', '"' }) >= 0)
+                {
+                    return "\"" + str.Replace("\"", "\"\"") + "\"";
+                }
+                return str;
             }
             else
             {
