@@ -101,8 +101,8 @@ namespace DeviceRecoverDLL.Html
             foreach (var message in chat.MsgModelList.OrderBy(j => j.MsgDate))
             {
                 // A message with neither text nor attachments produces nothing. MsgText can still
-                // be null past this point when attachments exist, and the Replace call below would
-                // then throw into the catch.
+                // be null past this point when attachments exist, so the text checks below test
+                // for that first.
                 if (message.MsgText == null && message.AttachmentList == null)
                 {
                     continue;
@@ -126,7 +126,7 @@ namespace DeviceRecoverDLL.Html
                         messageModel.type = WhatsAppMessageType.image;
                         chatModel.chat_list.Add(messageModel);
                     }
-                    else if (!message.MsgText.Replace("￼", "").IsNullOrEmpty() && message.IsBalloonUrl == false)
+                    else if (message.MsgText != null && !message.MsgText.Replace("￼", "").IsNullOrEmpty() && message.IsBalloonUrl == false)
                     {
                         messageModel.text = text.Replace("￼", "");
                         messageModel.type = WhatsAppMessageType.text;
@@ -162,7 +162,7 @@ namespace DeviceRecoverDLL.Html
 
             // Only a balloon whose text holds "http" and that has payload data is parsed as a rich
             // link. Every other case falls through to the media attachment handling.
-            if (message.MsgText.Contains("http") && message.IsBalloonUrl && message.Payload_data != null)
+            if (message.MsgText != null && message.MsgText.Contains("http") && message.IsBalloonUrl && message.Payload_data != null)
             {
                 tempModel = CreateURLBallonMessage(message);
                 messageList.Add(tempModel);
@@ -206,7 +206,7 @@ namespace DeviceRecoverDLL.Html
                     // type and url. For example, a file ending in ".amr" whose MIME type contains
                     // "application/" ends up as apple_vcf, not doc. Keep the order if you add
                     // cases.
-                    if (attachModel.MimeType.Contains("image/"))
+                    if (attachModel.MimeType != null && attachModel.MimeType.Contains("image/"))
                     {
                         tempModel.type = WhatsAppMessageType.image;
                         tempModel.videoWidth = 100;
@@ -227,10 +227,11 @@ namespace DeviceRecoverDLL.Html
                                 {
                                     // The original file is deleted after a successful conversion.
                                     // AttSavePath is then repointed at the JPEG, so later code and
-                                    // the shared attachment model see the new file. Note that url
-                                    // was set from the old file name just above.
+                                    // the shared attachment model see the new file. url is
+                                    // repointed at the new file name as well.
                                     Tools.TryDeleteFile(saveModel.AttSavePath);
                                     saveModel.AttSavePath = newFilePath;
+                                    tempModel.url = @"MessageAttach\" + Path.GetFileName(newFilePath);
                                     tempModel.videoThumbnailPath = newFilePath;
                                 }
                                 break;
@@ -249,13 +250,13 @@ namespace DeviceRecoverDLL.Html
                             }
                         }
                     }
-                    if (attachModel.MimeType.Contains("video/"))
+                    if (attachModel.MimeType != null && attachModel.MimeType.Contains("video/"))
                     {
                         tempModel.videoThumbnailPath = @"img\movie.png";
                         tempModel.type = WhatsAppMessageType.video;
                         tempModel.url = @"MessageAttach\" + System.IO.Path.GetFileName(saveModel.AttSavePath);
                     }
-                    if (attachModel.MimeType.Contains("text/vcard"))
+                    if (attachModel.MimeType != null && attachModel.MimeType.Contains("text/vcard"))
                     {
                         tempModel.type = WhatsAppMessageType.contact;
                         tempModel.contactName = saveModel.FileName.TrimEnd(".vcf".ToArray());
@@ -263,7 +264,7 @@ namespace DeviceRecoverDLL.Html
                         tempModel.videoThumbnailPath = @"img\contact.png";
 
                     }
-                    if (attachModel.MimeType.Contains("application/"))
+                    if (attachModel.MimeType != null && attachModel.MimeType.Contains("application/"))
                     {
                         tempModel.type = WhatsAppMessageType.doc;
                         tempModel.url = @"MessageAttach\" + System.IO.Path.GetFileName(saveModel.AttSavePath);
@@ -369,7 +370,7 @@ namespace DeviceRecoverDLL.Html
             {
                 char[] errorMsg = new char[1000];
                 IntPtr cfplist = IPhoneConnector.AppleMobileDeviceAPI.CFPropertyListCreateWithData(IntPtr.Zero, cfdata, 0, IntPtr.Zero, errorMsg);
-                IntPtr cfplistxml = IPhoneConnector.AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, cfplist);
+                IntPtr cfplistxml = cfplist != IntPtr.Zero ? IPhoneConnector.AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, cfplist) : IntPtr.Zero;
                 if (cfplistxml != IntPtr.Zero)
                 {
                     int len = IPhoneConnector.AppleMobileDeviceAPI.CFDataGetLength(cfplistxml);
@@ -390,7 +391,10 @@ namespace DeviceRecoverDLL.Html
                 }
                 // Every CF object created here is released exactly once on this path, in reverse
                 // order of creation.
-                IPhoneConnector.AppleMobileDeviceAPI.CFRelease(cfplist.ToInt64());
+                if (cfplist != IntPtr.Zero)
+                {
+                    IPhoneConnector.AppleMobileDeviceAPI.CFRelease(cfplist.ToInt64());
+                }
                 IPhoneConnector.AppleMobileDeviceAPI.CFRelease(cfdata.ToInt64());
             }
             return databyteR;
@@ -678,12 +682,13 @@ namespace DeviceRecoverDLL.Html
                                     tempItemModel.contactName = message.Media.VCardName;
                                     if (message.Media.VCardString != null)
                                     {
-                                        // The vCard is split into lines, and the text after "FN:"
-                                        // on the first such line goes into contactNumber.
+                                        // The vCard is split into lines, and the value after the
+                                        // last ':' of the first TEL line goes into contactNumber.
                                         string[] vlist = message.Media.VCardString.Split('\n');
-                                        if (vlist.FirstOrDefault(p => p.StartsWith("FN:")) != null)
+                                        string telLine = vlist.FirstOrDefault(p => p.StartsWith("TEL") || p.Contains(".TEL"));
+                                        if (telLine != null)
                                         {
-                                            tempItemModel.contactNumber = vlist.First(p => p.StartsWith("FN:")).Substring(3);
+                                            tempItemModel.contactNumber = telLine.Substring(telLine.LastIndexOf(':') + 1).Trim();
                                         }
                                     }
                                     else
