@@ -88,10 +88,11 @@ namespace DeviceRecoverDLL.Utility
                 if (String.IsNullOrEmpty(correctedFileName))
                 {
                     // fileName is overwritten too, because the numbered retries below build on
-                    // fileName and not on the corrected name.
+                    // fileName.
                     fileName = "Unknown";
                     correctedFileName = fileName;
                 }
+                fileName = correctedFileName;
                 path = Path.Combine(folderPath, correctedFileName + suffix);
             }
             catch (Exception ex)
@@ -109,8 +110,8 @@ namespace DeviceRecoverDLL.Utility
             {
                 if (File.Exists(path) && isFile)
                 {
-                    // The retry uses the raw fileName without sanitising or the 80-character cap,
-                    // so these names can differ from the first try.
+                    // The retry builds on fileName, which holds the sanitised and capped name
+                    // from the first try.
                     correctedFileName = fileName + "-" + number.ToString();
                     path = Path.Combine(folderPath, correctedFileName + suffix);
                     number++;
