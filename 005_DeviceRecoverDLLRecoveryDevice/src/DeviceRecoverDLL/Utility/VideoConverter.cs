@@ -97,12 +97,12 @@ namespace DeviceRecoverDLL.Utility
                 ConvertEncoder getMediaInfoEncoder = new ConvertEncoder();
                 getMediaInfoEncoder.FFmpegPath = "ffmpeg.static.exe";
                 getMediaFormat = new MediaFile(mediapath);
-                // Errors are swallowed; if the MediaFile constructor throws, getMediaFormat stays
-                // null and the lines below throw NullReferenceException.
+                // If construction or probing throws, no media info is returned.
                 getMediaInfoEncoder.GetMediaInfo(getMediaFormat);
             }
             catch
             {
+                return null;
             }
 
             // DARorSAR, SAR and MediaType are never assigned in this method, so these overrides
@@ -160,6 +160,11 @@ namespace DeviceRecoverDLL.Utility
         public void ConverterSingleMedia(string sourcePath, MediaFile mediaFile, string extStr)
         {
             ToolsHelper.SysLog.LogMessager.WriteDebug("ConverterSingleMedia method enter,SourceFormat" + sourcePath.TryGetExtension());
+            // CreateConvertInfo returns null for a file it could not read; nothing is converted.
+            if (mediaFile == null)
+            {
+                return;
+            }
             string folderName = mediaFile.Path.TryGetFolderName();
             string ConvertString = "";
             string ThumbnailSize = "";
@@ -329,7 +334,7 @@ namespace DeviceRecoverDLL.Utility
                 string outFile = e.EncodedMediaInfo.EncodedMediaPath;
 
                 //转换成功，删除原始数据
-                if (!string.IsNullOrEmpty(_sourcePath))
+                if (e.EncodedMediaInfo.Success && !string.IsNullOrEmpty(_sourcePath))
                 {
                     if (File.Exists(_sourcePath))
                     {
