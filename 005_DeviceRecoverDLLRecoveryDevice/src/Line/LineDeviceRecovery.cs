@@ -309,7 +309,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                     }
                     else
                     {
-                        UpdateTargetBackupItemMBDBFile(MainfestFilePath, _dataDal.dbKeyName);
+                        UpdateTargetBackupItemMBDBFile(MainfestFilePath, _dataDal.sourceDBKeyName);
                     }
                     // The target entry follows the target layout flag, which may differ from the
                     // source version used just above.
