@@ -217,15 +217,15 @@ namespace DeviceRecoverDLL.RecoveryDevice.Message
                                             this.CreateMsgTextHtml(moretext[i], isimessage, isread, phoneNumber);
                                         }
 
-                                        // After a non-empty text run the attachment at the same
-                                        // index i is also emitted, independently of indexatt, so
-                                        // one attachment can appear twice.
-                                        if (arrattachemnt == null || i >= arrattachemnt.Count)
+                                        // After a non-empty text run the next attachment is
+                                        // emitted unless the only segment left is empty, which
+                                        // emits it itself.
+                                        if (arrattachemnt == null || indexatt >= arrattachemnt.Count || i + 1 >= moretext.Length || (i + 2 == moretext.Length && string.IsNullOrEmpty(moretext[i + 1])))
                                         {
                                             continue;
                                         }
 
-                                        var attmenu = arrattachemnt[i];
+                                        var attmenu = arrattachemnt[indexatt++];
                                         if (attmenu != null && attmenu.AttachDetailList.Count > 0)
                                         {
                                             foreach (var detailItem in attmenu.AttachDetailList)
@@ -344,7 +344,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Message
             }
 
             this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", readstr));
-            string imagepath = "file:///" + attItem.AttSavePath.Replace("\\", "/").Replace(":", "|");
+            string imagepath = "file:///" + (attItem.AttSavePath ?? string.Empty).Replace("\\", "/").Replace(":", "|");
             string imgreadpath = imagepath;
             string maxwidth = "180";
             string br = "16px";
@@ -373,7 +373,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Message
 
                 // Location cards read the vCard and use the text after "URL;type=pref:" as the
                 // link; the last such line wins.
-                if (attItem.FileName.Contains(".loc.vcf"))
+                if (!string.IsNullOrEmpty(attItem.FileName) && attItem.FileName.Contains(".loc.vcf"))
                 {
                     string[] locations = File.ReadLines(attItem?.AttachFilePath).ToList<string>().ToArray();
                     foreach (string str in locations)
