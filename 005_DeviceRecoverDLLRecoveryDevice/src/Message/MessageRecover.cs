@@ -417,8 +417,6 @@ using ToolsHelper.Tool;
             messageHTMLReco.Culture = this.Culture;
 
             RecoveryCaches recover = RecoveryCaches.CreateInstence();
-            // For HTML and PDF the total is reset to the number of conversations.
-            this.TotalCount = smsList.Count();
             for (int i = 0; i < smsList.Count; i++)
             {
                 SMSChatModel smsChatModel = smsList[i];
@@ -456,7 +454,6 @@ using ToolsHelper.Tool;
                 HtmlCreater creater = new HtmlCreater(recoveryFormat == RecoveryFormat.PDF ? HtmlSourceType.PDF : HtmlSourceType.HTML);
                 HtmlChatConvertor convertor = new HtmlChatConvertor(smsChatModel);
                 creater.Create(convertor, recover.SaveRecoveryPath);
-                this.SuccessCount += smsChatModel.MsgModelList.Count;
 
                 // The written file is read from the first chat model of the converter, and its
                 // existence decides whether the file is reported.
@@ -476,8 +473,9 @@ using ToolsHelper.Tool;
                     }
                     else if (recoveryFormat == RecoveryFormat.HTML)
                     {
-                        // HTML files are only reported, so they add nothing more to the count
-                        // here.
+                        // HTML files add their messages to the count and are reported.
+                        int messageCount = smsChatModel.MsgModelList == null ? 0 : smsChatModel.MsgModelList.Count;
+                        this.SuccessCount += messageCount;
                         if (this.EventFileExportPath != null)
                         {
                             this.EventFileExportPath(filePath);
@@ -489,7 +487,8 @@ using ToolsHelper.Tool;
                     LogMessager.WriteInfo(String.Format("create {0} data is failed.", this._recoveryFormat.ToString()));
                 }
 
-                CurrCount++;
+                // Progress advances by the conversation's messages, as TotalCount counts messages.
+                CurrCount += smsChatModel.MsgModelList == null ? 0 : smsChatModel.MsgModelList.Count;
                 OnRecoveryCountProgress();
             }
             return true;
