@@ -199,6 +199,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert Note data failed. Message:" + ex.ToString());
+                return false;
             }
                         UpdateManifest(_recoverDataDal.dbKeyName);
             return true;
@@ -823,12 +824,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
 
                         }
 
-                        // The destination uses the two-character subfolder of the key. The rebuilt
-                        // mbdb further down looks for files at the flat path
-                        // "TargetBackupPath/key", so its hash update only runs where a file exists
-                        // there.
-                        string desFileName = System.IO.Path.Combine(
-                            System.IO.Path.Combine(infoHelper.TargetBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
+                        // The destination is the flat path "TargetBackupPath/key", the same place
+                        // the rebuilt mbdb further down reads for its hash update.
+                        string desFileName = System.IO.Path.Combine(infoHelper.TargetBackupPath, mbFileRecord.key);
 
                         if (!System.IO.File.Exists(desFileName))
                         {
