@@ -152,6 +152,7 @@ namespace DeviceRecoverDLL.RecoveryDevice
             if (!mbdb.WriteMBDB(targetMbFileRecords, currentMBFilePath, newMbFilePath))
             {
                 LogMessager.WriteInfo("write mbdb file failed. path:" + newMbFilePath);
+                return;
             }
             // File.Move throws when the destination exists, so the copy name is cleared first,
             // together with any numbered copy names the loop reaches.
