@@ -21,6 +21,11 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
         /// </summary>
         private SafariHistoryDataDAL _recoverDataDal;
 
+        /// <summary>
+        /// set when the last manifest update did not complete.
+        /// </summary>
+        private bool _manifestUpdateFailed;
+
         #endregion
 
         #region construction method
@@ -77,13 +82,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
             }
             catch (Exception ex)
             {
-                // A merge exception is only logged. The manifests are still updated and the method
-                // still returns true.
+                // A merge exception is logged and the method returns false.
                 LogMessager.WriteInfo(
                     "Insert SafariHistory data Failed. Message:" + ex.ToString());
+                return false;
             }
             UpdateSafariManifest();
-            return true;
+            return !_manifestUpdateFailed;
         }
 
         /// <summary>
@@ -125,10 +130,11 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
             {
                 LogMessager.WriteInfo(
                     "Insert SafariHistory data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             UpdateSafariManifest();
-            return true;
+            return !_manifestUpdateFailed;
         }
 
         /// <summary>
@@ -136,6 +142,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
         /// </summary>
         private void UpdateSafariManifest()
         {
+            _manifestUpdateFailed = false;
             InfoHelpSingle targetInfoHelp = InfoHelpSingle.CreateInstence();
 
             try
@@ -226,12 +233,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure while copying or updating a manifest is swallowed, so a caller
-                // cannot tell that a backup may now be inconsistent.
+                // Any failure while copying or updating a manifest is logged and recorded, so the
+                // start methods report it to the caller.
+                _manifestUpdateFailed = true;
                 LogMessager.WriteInfo(
-                    "InsertDeletedDataToDataBase method.Update MBDB failed");
+                    "InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
             }
         }
 
