@@ -20,6 +20,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
 
         private SystemDataDAL _recoverDataDal = null;
         private const String _systemDomainName = "HomeDomain";
+        private bool _manifestUpdateFailed = false;
         #endregion
 
 
@@ -64,16 +65,18 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert systemDatabase data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             UpdateSystemManifest();
 
-            return true;
+            return !_manifestUpdateFailed;
         }
 
         public void UpdateSystemManifest()
         {
             var modelhelp = InfoHelpSingle.CreateInstence();
+            _manifestUpdateFailed = false;
             try
             {
                 if (!String.IsNullOrEmpty(modelhelp.TargetBackupPath))
@@ -165,8 +168,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
             catch (Exception)
             {
                 // Any failure aborts the rest of the manifest work without rethrowing.
-                // StartCloneData still returns true, so a caller cannot tell from the result that
-                // the index was left stale.
+                // The failure is recorded so StartCloneData can report it in its result.
+                _manifestUpdateFailed = true;
                 LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
             }
         }
@@ -270,20 +273,20 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
                 _recoverDataDal.DeleteManifestDB(modelhelp.TargetBackupPath, removeItems);
             }
 
-            // targetMbdbItems is only set for pre-10 targets, so for iOS 10+ targets this whole
-            // block, including the file copy and InsertManifestDB, is skipped.
-            if (targetMbdbItems != null && targetMbdbItems.Count > 0)
+            // targetMbdbItems is only set for pre-10 targets; iOS 10+ targets enter this block
+            // through the version check.
+            if (modelhelp.TargetIOSVersion.Major >= 10 || (targetMbdbItems != null && targetMbdbItems.Count > 0))
             {
                 if (mbSourceItems != null && mbSourceItems.Count > 0)
                 {
                     // Records are sorted by Path so they are inserted into the index in a stable,
                     // grouped order.
                     var newMbSourceItems = mbSourceItems.OrderBy(t => t.Path);
-                    var indexHeader = targetMbdbItems.IndexOf(headerItem);
-                    // The header must sit after position 0. If it was not found (IndexOf returns
-                    // -1) or it is the very first record, no records are inserted, but the files
-                    // are still copied below.
-                    if (indexHeader > 0)
+                    var indexHeader = targetMbdbItems != null ? targetMbdbItems.IndexOf(headerItem) : -1;
+                    // For pre-10 targets the header must sit after position 0. If it was not found
+                    // (IndexOf returns -1) or it is the very first record, no records are inserted,
+                    // but the files are still copied below.
+                    if (indexHeader > 0 || modelhelp.TargetIOSVersion.Major >= 10)
                     {
                         if (modelhelp.TargetIOSVersion.Major >= 10)
                         {
