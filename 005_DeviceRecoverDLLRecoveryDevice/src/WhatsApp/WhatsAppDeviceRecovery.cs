@@ -21,6 +21,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
         private const int _copySharingViolation = -39;
         string _sourceBackupPath = "";
         string _currentBackupPath = "";
+        private bool _manifestUpdateFailed = false;
 
         public WhatsAppDeviceRecovery(SqliteDAO.DeviceData.WhatsAppDataDAL dataDal)
         {
@@ -123,14 +124,17 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
             else
                 _dataDal.GetSourceBackupInfo(infoHelp.SourceiOSVersion, _sourceBackupPath);
 
-            // An exception from either step is logged and the merge still returns true.
+            // An exception from either step is logged and the merge still goes on.
             try
             {
                 _dataDal.CopyDataBase();
-                // The high-to-high copy runs here regardless of the version pair. A failure in it
-                // or in the database copy is only logged, and the merge goes on to the transfer
-                // and manifest update.
-                CopyAttachmentHightToHight();
+                // The high-to-high copy runs only when both backups use the newer layout. A
+                // failure in it or in the database copy is only logged, and the merge goes on to
+                // the transfer and manifest update.
+                if (infoHelp.SourceiOSVersion.Major >= 10 && infoHelp.TargetIOSVersion.Major >= 10)
+                {
+                    CopyAttachmentHightToHight();
+                }
             }
             catch (Exception ex)
             {
@@ -167,7 +171,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
             // database file is present.
             UpdateManifest();
 
-            return true;
+            return !_manifestUpdateFailed;
         }
 
         /// <summary>
@@ -224,12 +228,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
 
             UpdateManifest();
 
-            return true;
+            return !_manifestUpdateFailed;
         }
 
         private void UpdateManifest()
         {
             ToolsHelper.Tool.InfoHelpSingle infoHelp = ToolsHelper.Tool.InfoHelpSingle.CreateInstence();
+            _manifestUpdateFailed = false;
 
             try
             {
@@ -309,9 +314,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                ToolsHelper.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                ToolsHelper.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
+                _manifestUpdateFailed = true;
             }
         }
 
@@ -774,9 +780,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                     MBFileRecord tmbFileRecord = CreateMBFileRecordObject(item, sourceMbFileRecordKeyTemplet, destItemFileName);
 
 
-                    // The target file goes into the two-character key subfolder even though this
-                    // branch writes the older record list.
-                    string targetFileName = Path.Combine(Path.Combine(_currentBackupPath, tmbFileRecord.key.Substring(0, 2)), tmbFileRecord.key);
+                    // The target file goes directly into the backup root, as this branch writes
+                    // the older record list.
+                    string targetFileName = Path.Combine(_currentBackupPath, tmbFileRecord.key);
 
                     if (!File.Exists(targetFileName) && File.Exists(sourceitemfileName))
                     {
@@ -846,7 +852,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                     MBFileRecord tmbFileRecord = CreateMBFileRecordObject(item, sourceMbFileRecordKeyTemplet, destItemFileName);
 
 
-                    string targetFileName = Path.Combine(Path.Combine(_currentBackupPath, tmbFileRecord.key.Substring(0, 2)), tmbFileRecord.key);
+                    string targetFileName = Path.Combine(_currentBackupPath, tmbFileRecord.key);
 
                     if (!File.Exists(targetFileName) && File.Exists(sourceitemfileName))
                     {
@@ -967,10 +973,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
 
             MBFileRecord sourceMbFileRecordKeyTemplet = targetMbfilerecordlist.FirstOrDefault();
 
-            // Max throws InvalidOperationException on an empty sequence, so this needs at least
-            // one existing target record whose path contains "Media". New records then take inode
-            // values above every inode already in that list.
-            ulong maxInodr = targetMbfilerecordlist.Max(p => p.inode);
+            // With no existing target record whose path contains "Media" the count starts at
+            // zero. New records then take inode values above every inode already in that list.
+            ulong maxInodr = targetMbfilerecordlist.Select(p => p.inode).DefaultIfEmpty().Max();
             foreach (MBFileRecord item in sourceMbs)
             {
                 string sourceitemfileName = Path.Combine(Path.Combine(_sourceBackupPath, item.key.Substring(0, 2)), item.key);
