@@ -68,8 +68,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                 // e.g. "ab12..." is stored under "/Media/<chat>/a/b/ab12...<ext>".
                 string text2 = GenerateUniqueId.Generate(32).ToLower();
                 WhatsAppMediaData whatsAppMediaData = new WhatsAppMediaData();
-                // Throws if the file name is not numeric, which aborts the whole merge.
-                whatsAppMediaData._id = Convert.ToInt32(Tools.TryGetFileNameWithoutExtension(array[i], true));
+                // Files whose name is not numeric are skipped.
+                int mediaId;
+                if (!int.TryParse(Tools.TryGetFileNameWithoutExtension(array[i], true), out mediaId))
+                {
+                    continue;
+                }
+                whatsAppMediaData._id = mediaId;
                 if (keyRemoteJid.ContainsKey(whatsAppMediaData._id))
                 {
                     string value = keyRemoteJid[whatsAppMediaData._id];
