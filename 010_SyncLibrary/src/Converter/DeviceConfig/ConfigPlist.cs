@@ -79,7 +79,7 @@ namespace SyncLibrary.Converter.DeviceConfig
 			ipod = pod;
 			if (ipod != null)
 			{
-				configDevicePath = Path.Combine("/iTunes_Control", DeviceConfigPath);
+				configDevicePath = Path.Combine("/iTunes_Control", DeviceConfigPath).Replace("\\", "/");
 				if (!ipod.ItemExists(configDevicePath))
 				{
 					ipod.CreateDirectory(configDevicePath);
@@ -118,7 +118,10 @@ namespace SyncLibrary.Converter.DeviceConfig
 			value.Add("Quality", Quality.ToString());
 
 			newPlist.Add("calriVioConvertConfig", value);
-			PListReadWrite.writeBinary(newPlist, configLocalPath);
+			if (!String.IsNullOrEmpty(configLocalPath))
+			{
+				PListReadWrite.writeBinary(newPlist, configLocalPath);
+			}
 			if (ipod != null)
 			{
 				FileInfo fileinfo = new FileInfo(configLocalPath);
