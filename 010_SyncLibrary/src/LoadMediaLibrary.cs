@@ -216,7 +216,7 @@ namespace SyncLibrary
             }
             // Any earlier database is dropped before the reload. The Tracks and Playlists getters
             // see null until the parse below finishes.
-            if (this._mediadb != null)
+            if (this._mediadb != null && !isMisicDBLoading)
             {
                 if (this._mediadb.TracksList != null)
                 {
