@@ -325,8 +325,8 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
             List<Dictionary<string, object>> newAlbumsList = new List<Dictionary<string, object>>();
             List<string> ALbumNameList = new List<string>();
             // This first pass records every existing album name. It also chooses which existing
-            // albums receive every new photo: the subclass 5 album always does, and other albums
-            // only when some sync group names their albumKey.
+            // albums receive new photos: the subclass 5 album takes every one, and another album
+            // only the photos of the sync groups that name its albumKey.
             foreach (object item in AlbumsData)
             {
                 Dictionary<string, object> AlbumDict = item as Dictionary<string, object>;
@@ -485,11 +485,17 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
 
                     #region [原来相册和重新创建的相册加入图片UUID-start]
 
-                    // Each new photo is also added to every album chosen in the first pass. This
-                    // includes the subclass 5 album, so every synced photo appears there.
+                    // Each new photo is also added to the albums chosen in the first pass whose
+                    // albumKey matches its group. The subclass 5 album always takes it, so every
+                    // synced photo appears there.
                     for (int i = 0; i < AllAlbumsList.Count; i++)
                     {
                         Dictionary<string, object> NewAlbumItem = AllAlbumsList[i];
+                        if (!(NewAlbumItem.ContainsKey("subclass") && NewAlbumItem["subclass"].ToString() == "5")
+                            && NewAlbumItem.ContainsKey("albumKey") && NewAlbumItem["albumKey"].ToString() != photo.AlbumKey.ToString())
+                        {
+                            continue;
+                        }
 
                         if (NewAlbumItem.ContainsKey("assetUUIDs"))
                         {
