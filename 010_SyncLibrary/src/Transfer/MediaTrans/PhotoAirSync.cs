@@ -128,9 +128,9 @@ namespace SyncLibrary.Transfer.MediaTrans
                 }
                 catch (Exception ex)
                 {
-                    // An exception while building the list is logged, but the method still reports
-                    // success.
-                    isSuccess = true;
+                    // An exception while building the list is logged, and the method reports
+                    // failure.
+                    isSuccess = false;
                     LogMessager.WriteInfo("Current sync photo Path:" + syncDataItem.SourcePhotoPath);
                     LogMessager.WriteInfo(string.Format("Message:{0},Stack:{1}", ex.Message, ex.StackTrace));
                 }
@@ -224,8 +224,7 @@ namespace SyncLibrary.Transfer.MediaTrans
             }
 
             // The handlers are attached only after the service is up. Every exit path (complete,
-            // failed, stop) detaches the same six handlers, except that SyncFailedEvent is never
-            // detached.
+            // failed, stop) detaches the same six handlers.
             LoadMediaLibrary.Instence().SendSyncRequestEvent += new LoadMediaLibrary.SendSyncRequestHandler(OnSendSyncRequestEvent);
             LoadMediaLibrary.Instence().SendMetadataSyncEvent += new LoadMediaLibrary.SendMetadataSyncHandler(OnSendMetadataSyncEvent);
             LoadMediaLibrary.Instence().TransferMediaFileEvent += new LoadMediaLibrary.TransferMediaFileHandler(OnTransferMediaFileEvent);
@@ -732,6 +731,7 @@ namespace SyncLibrary.Transfer.MediaTrans
             LoadMediaLibrary.Instence().TransferMediaFileEvent -= new LoadMediaLibrary.TransferMediaFileHandler(OnTransferMediaFileEvent);
             LoadMediaLibrary.Instence().TransferMediaFileErrorEvent -= new LoadMediaLibrary.TransferMediaFileErrorHandler(OnTransferMediaFileErrorEvent);
             LoadMediaLibrary.Instence().SyncCompleteEvent -= new LoadMediaLibrary.SyncCompleteHandler(OnSyncCompleteEvent);
+            LoadMediaLibrary.Instence().SyncFailedEvent -= new LoadMediaLibrary.SyncFailedHandler(OnSyncFailedEvent);
             if (SyncFinishedEvent != null)
                 SyncFinishedEvent(true);
             return issuccess;
@@ -754,6 +754,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                 LoadMediaLibrary.Instence().TransferMediaFileEvent -= new LoadMediaLibrary.TransferMediaFileHandler(OnTransferMediaFileEvent);
                 LoadMediaLibrary.Instence().TransferMediaFileErrorEvent -= new LoadMediaLibrary.TransferMediaFileErrorHandler(OnTransferMediaFileErrorEvent);
                 LoadMediaLibrary.Instence().SyncCompleteEvent -= new LoadMediaLibrary.SyncCompleteHandler(OnSyncCompleteEvent);
+                LoadMediaLibrary.Instence().SyncFailedEvent -= new LoadMediaLibrary.SyncFailedHandler(OnSyncFailedEvent);
             }
 
             // This is called only on the failure path.
@@ -782,16 +783,17 @@ namespace SyncLibrary.Transfer.MediaTrans
                 LoadMediaLibrary.Instence().TransferMediaFileEvent -= new LoadMediaLibrary.TransferMediaFileHandler(OnTransferMediaFileEvent);
                 LoadMediaLibrary.Instence().TransferMediaFileErrorEvent -= new LoadMediaLibrary.TransferMediaFileErrorHandler(OnTransferMediaFileErrorEvent);
                 LoadMediaLibrary.Instence().SyncCompleteEvent -= new LoadMediaLibrary.SyncCompleteHandler(OnSyncCompleteEvent);
+                LoadMediaLibrary.Instence().SyncFailedEvent -= new LoadMediaLibrary.SyncFailedHandler(OnSyncFailedEvent);
             }
             // The device is sent a sync-failed notice only when a live connection handle exists.
             if (null != athEntity && 0 < athEntity.ThreadValue)
             {
                 iTunesAPI.ATHostConnectionSendSyncFailed(athEntity.ThreadValue, 2);
             }
-            // A forced stop reports true to SyncFinishedEvent, the same value as a successful
-            // sync. Only OnSyncFailedEvent reports false.
+            // A forced stop reports false to SyncFinishedEvent, the same value as a failed
+            // sync.
             if (SyncFinishedEvent != null)
-                SyncFinishedEvent(true);
+                SyncFinishedEvent(false);
             return true;
         }
 
