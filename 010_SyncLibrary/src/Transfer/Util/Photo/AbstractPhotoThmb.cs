@@ -243,12 +243,12 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// <returns></returns>
         private string GetNumberAssetID(string FormatString)
         {
-            // Returns an empty string when the first character already counts, because num stays
-            // 0; for example "12" gives "".
+            // Returns an empty string when no character counts, because num stays
+            // -1; for example "00" gives "".
             string result = "";
             if (!string.IsNullOrEmpty(FormatString))
             {
-                int num = 0;
+                int num = -1;
                 for (int i = 0; i < FormatString.Length; i++)
                 {
                     if (FormatString[i].ToString() != "0")
@@ -260,7 +260,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                         }
                     }
                 }
-                if (num != 0)
+                if (num >= 0)
                 {
                     result = FormatString.Substring(num, FormatString.Length - num);
                 }
@@ -390,7 +390,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                 {
                     // "H" means a landscape source: it skips (width - height) / 2 columns, for
                     // example 4000x3000 skips 500.
-                    newOffset = (originalImage.Width - newHeight) / 2;
+                    newOffset = (originalImage.Width - originalImage.Height) / 2;
                     oldOffset = 0;
                     drafWidth = originalImage.Height;
                     // For a square target, newHeight becomes the source's short side, giving a
@@ -400,7 +400,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                 else
                 {
                     newOffset = 0;
-                    oldOffset = (originalImage.Height - newWidth) / 2;
+                    oldOffset = (originalImage.Height - originalImage.Width) / 2;
                     drafWidth = originalImage.Width;
                     newHeight = (originalImage.Width) * newHeight / newWidth;
                 }
