@@ -20,9 +20,9 @@ namespace SyncLibrary.Transfer.Util.Photo
             Image bmp = null;
             if (!string.IsNullOrEmpty(ImagePath) && File.Exists(ImagePath))
             {
-                // Opening for ReadWrite fails on read-only files, and the exception is not caught
+                // The file is opened for reading only, and an exception from opening is not caught
                 // here.
-                FileStream fs = new FileStream(ImagePath, FileMode.Open, FileAccess.ReadWrite);
+                FileStream fs = new FileStream(ImagePath, FileMode.Open, FileAccess.Read);
                 if (fs != null)
                 {
                     try
@@ -48,6 +48,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                             {
                                 try
                                 {
+                                    stream.Position = 0;
                                     bmp = Image.FromStream(stream, true);
                                 }
                                 catch (Exception exc)
@@ -58,8 +59,11 @@ namespace SyncLibrary.Transfer.Util.Photo
                             {
                                 bmp = null;
                             }
-                            stream.Close();
-                            stream.Dispose();
+                            if (bmp == null)
+                            {
+                                stream.Close();
+                                stream.Dispose();
+                            }
                         }
                         else
                         {
@@ -74,10 +78,11 @@ namespace SyncLibrary.Transfer.Util.Photo
                                 {
                                     using (MemoryStream ms = new MemoryStream(imgbyte))
                                     {
-                                        // The stream already holds imgbyte, so this Write appends
-                                        // a second copy after it; decoding reads from the current
-                                        // position onwards.
+                                        // The stream already holds imgbyte, so this Write only
+                                        // overwrites it with the same bytes and leaves the position
+                                        // at the end; decoding reads from the current position.
                                         ms.Write(imgbyte, 0, imgbyte.Length);
+                                        ms.Position = 0;
                                         bmp = Image.FromStream(ms, true);
                                         ms.Close();
                                     }
