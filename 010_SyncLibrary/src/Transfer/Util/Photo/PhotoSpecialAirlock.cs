@@ -305,7 +305,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                         return null;
                     }
                     // Reads the whole file into imgByte; files over 2 GB overflow the int cast.
-                    FileStream fs = new FileStream(_sourceImgPath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite);
+                    FileStream fs = new FileStream(_sourceImgPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     BinaryReader reader = new BinaryReader(fs);
                     imgByte = reader.ReadBytes((int)reader.BaseStream.Length);
                     reader.Close();
@@ -354,15 +354,20 @@ namespace SyncLibrary.Transfer.Util.Photo
                 MemoryStream ms = GetThumbnailDataFromStream(imgByte);
                 if (ms != null)
                 {
-                    bmp = Image.FromStream(ms);
+                    ms.Position = 0;
+                    using (Image tmp = Image.FromStream(ms))
+                    {
+                        bmp = new Bitmap(tmp);
+                    }
                     ms.Close();
                     ms.Dispose();
                 }
                 else
                 {
                     using (MemoryStream newMs = new MemoryStream(imgByte))
+                    using (Image tmp = Image.FromStream(newMs))
                     {
-                        bmp = Image.FromStream(newMs);
+                        bmp = new Bitmap(tmp);
                     }
                 }
             }
