@@ -145,7 +145,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                 }
             }
 
-            if (thumbDict[3141])
+            if (thumbDict[4040])
             {
                 ithmb_4040_data = Createithmb_4040_Image(imgTemp);
                 if ((ithmb_4040_data == null) || (ithmb_4040_data.Length == 0))
@@ -329,7 +329,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             byte[] ithmb_4032_type = ReverseByte(4032, 4);
             fileStream.Write(ithmb_4032_type, 0, ithmb_4032_type.Length);
 
-            int offset4032 = offset4031 + ithmb_4031_data.Length;
+            int offset4032 = offset4031 + ithmb_4032_data.Length;
             byte[] beginByte4032 = ReverseByte(offset4032, 4);
             fileStream.Write(beginByte4032, 0, beginByte4032.Length);
 
@@ -506,11 +506,10 @@ namespace SyncLibrary.Transfer.Util.Photo
             try
             {
                 // imgByte is kept as a field after decoding, because CreateSyncImage writes these
-                // raw bytes to the file.
-                using (MemoryStream byteStream = new MemoryStream(imgByte))
-                {
-                    img = Image.FromStream(byteStream);
-                }
+                // raw bytes to the file. The stream is left open, because the decoded image reads
+                // from it for its lifetime.
+                MemoryStream byteStream = new MemoryStream(imgByte);
+                img = Image.FromStream(byteStream);
             }
             catch (Exception e)
             {
@@ -560,6 +559,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 // is returned, not the square crop.
                 newImg = originalImage;
             }
+
+            if (!ReferenceEquals(newImg, tempImg))
+                tempImg.Dispose();
 
             return newImg;
         }
