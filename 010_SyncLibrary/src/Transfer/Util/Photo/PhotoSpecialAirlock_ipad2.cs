@@ -487,11 +487,9 @@ namespace SyncLibrary.Transfer.Util.Photo
             originalImage = null;
             try
             {
-                // Image.FromStream is called inside a using block here.
-                using (MemoryStream stream = new MemoryStream(imgByte))
-                {
-                    originalImage = Image.FromStream(stream);
-                }
+                // The stream is left open, because the decoded image reads from it for its lifetime.
+                MemoryStream stream = new MemoryStream(imgByte);
+                originalImage = Image.FromStream(stream);
             }
             catch (Exception ex)
             {
@@ -525,10 +523,10 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             else
             {
-                // No scaling is needed here, so the uncut original instance itself is returned,
-                // not the square cut.
-                ThumbImage = originalImage;
+                // No scaling is needed here, so the square cut itself is returned.
+                ThumbImage = OriginalCutImage;
             }
+            if (ThumbImage != OriginalCutImage) { OriginalCutImage.Dispose(); }
             return ThumbImage;
         }
 
@@ -545,6 +543,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                 int cWidth = imgFileInfo.Width * f_heigth / imgFileInfo.Width;
                 int cHeight = f_heigth;
                 BigImg = iPadSuchAsScalingImage(imgFileInfo, cWidth, cHeight);
+                if (BigImg != imgFileInfo) { imgFileInfo.Dispose(); }
             }
             return BigImg;
         }
@@ -597,7 +596,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             if (IsOutPut) { BigImg.Save(tempSavePath); }
             // This returns null when no bitmap was made, and CreateSyncImage treats null as
             // failure.
-            if (BigImg != null) { imgByte = GetByteData(BigImg); }
+            if (BigImg != null) { imgByte = GetByteData(BigImg); BigImg.Dispose(); }
             return imgByte;
         }
 
@@ -624,7 +623,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 BigImg = CreateSmallImg(originalImage, f_width, f_height, "4031_336X336.jpg");
             }
             if (IsOutPut) { BigImg.Save(tempSavePath); }
-            return GetByteData(BigImg);
+            byte[] result = GetByteData(BigImg);
+            if (BigImg != null) { BigImg.Dispose(); }
+            return result;
         }
 
         private byte[] Createithmb_4131_Image(Image originalImage, int compressWidth, int compressHeight)
@@ -649,7 +650,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 BigImg = CreateSmallImg(originalImage, f_width, f_height, "4131_120X120.jpg");
             }
             if (IsOutPut) { BigImg.Save(tempSavePath); }
-            return GetByteData(BigImg);
+            byte[] result = GetByteData(BigImg);
+            if (BigImg != null) { BigImg.Dispose(); }
+            return result;
         }
 
         private byte[] Createithmb_4132_Image(Image originalImage, int compressWidth, int compressHeight)
@@ -674,7 +677,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 BigImg = CreateSmallImg(originalImage, f_width, f_height, "4132_240X240.jpg");
             }
             if (IsOutPut) { BigImg.Save(tempSavePath); }
-            return GetByteData(BigImg);
+            byte[] result = GetByteData(BigImg);
+            if (BigImg != null) { BigImg.Dispose(); }
+            return result;
         }
 
         private byte[] Createithmb_32_Image(Image originalImage, int compressWidth, int compressHeight)
@@ -702,7 +707,9 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             if (IsOutPut) { BigImg.Save(tempSavePath); }
 
-            return GetByteData(BigImg);
+            byte[] result = GetByteData(BigImg);
+            if (BigImg != null) { BigImg.Dispose(); }
+            return result;
         }
     }
 }
