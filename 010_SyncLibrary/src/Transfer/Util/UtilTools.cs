@@ -77,7 +77,7 @@ namespace SyncLibrary.Transfer.Util
                 var fileInfo = new FileInfo(track.FilePath);
                 var fileName = fileInfo.Name;
                 // The title is the file name up to its last dot, so "a.b.mp3" becomes "a.b".
-                track.Title = fileName.Substring(0, fileName.LastIndexOf('.'));
+                track.Title = Path.GetFileNameWithoutExtension(fileName);
             }
             track.SampleRate = Convert.ToInt32(string.IsNullOrEmpty(Media.Get(StreamKind.Audio, 0, "SamplingRate")) ? "0" : Media.Get(StreamKind.Audio, 0, "SamplingRate"));
 
@@ -139,7 +139,7 @@ namespace SyncLibrary.Transfer.Util
             {
                 var fileInfo = new FileInfo(track.FilePath);
                 var fileName = fileInfo.Name;
-                track.Title = fileName.Substring(0, fileName.LastIndexOf('.'));
+                track.Title = Path.GetFileNameWithoutExtension(fileName);
             }
             track.SampleRate = Convert.ToInt32(string.IsNullOrEmpty(Media.Get(StreamKind.Audio, 0, "SamplingRate")) ? "0" : Media.Get(StreamKind.Audio, 0, "SamplingRate"));
 
@@ -571,9 +571,8 @@ namespace SyncLibrary.Transfer.Util
         public static string GenerateRandomID()
         {
             string id = "";
-            // The seed is the current millisecond (0 to 999), so calls in the same millisecond
-            // give the same id.
-            id = new Random(DateTime.Now.Millisecond).Next().ToString();
+            // The seed is taken from a new GUID, so each call starts from a different seed.
+            id = new Random(Guid.NewGuid().GetHashCode()).Next().ToString();
             // Long values keep their first 8 digits, so 1234567890 becomes "12345678". Shorter
             // ones are zero-padded, so 4567 becomes "00004567".
             if (id.Length > 8)
