@@ -702,7 +702,7 @@ namespace SqliteDAO.DeviceData
                     //CFDATA to CFPropertyList
                     IntPtr pList = AppleMobileDeviceAPI.CFPropertyListCreateWithData(IntPtr.Zero, cfdata, 0, IntPtr.Zero, error);
                     //to xml
-                    IntPtr xmldata = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, pList);//转换为XML
+                    IntPtr xmldata = pList != IntPtr.Zero ? AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, pList) : IntPtr.Zero;//转换为XML
 
                     if (xmldata != IntPtr.Zero)
                     {
@@ -720,7 +720,10 @@ namespace SqliteDAO.DeviceData
 
                         AppleMobileDeviceAPI.CFRelease(xmldata);
                     }
-                    AppleMobileDeviceAPI.CFRelease(pList);
+                    if (pList != IntPtr.Zero)
+                    {
+                        AppleMobileDeviceAPI.CFRelease(pList);
+                    }
                     AppleMobileDeviceAPI.CFRelease(cfdata);
                 }
             }
@@ -1812,6 +1815,10 @@ namespace SqliteDAO.DeviceData
                                     {
                                         cmd.Parameters.AddWithValue("@flags", 1);
                                     }
+                                    else
+                                    {
+                                        cmd.Parameters.AddWithValue("@flags", item.flag);
+                                    }
 
                                     cmd.Parameters.AddWithValue("@file", writebyte);
 
@@ -2348,7 +2355,7 @@ namespace SqliteDAO.DeviceData
             firstVodDic.Add("LastStatusChange", source.cTimeSpan);
             firstVodDic.Add("Mode", source.Mode);
             // DB records use ProtectionClass 3 and others use 4. When isDB is set, hashByte is
-            // inserted into $objects before the dict.
+            // added to $objects after the path.
             if (isDB)
             {
                 firstVodDic.Add("ProtectionClass", 3);
@@ -2369,11 +2376,14 @@ namespace SqliteDAO.DeviceData
                 Dictionary<string, object> fouOddDic = new Dictionary<string, object>();
                 fouOddDic.Add("CF$UID", 3);
                 firstVodDic.Add("Digest", fouOddDic);
-                firstArrary.Add(hashByte);
             }
 
             firstArrary.Add(firstVodDic);
             firstArrary.Add(source.Path);
+            if (isDB == true)
+            {
+                firstArrary.Add(hashByte);
+            }
 
             Dictionary<string, object> fistChildDic = new Dictionary<string, object>();
             List<object> fistChildArrary = new List<object>();
