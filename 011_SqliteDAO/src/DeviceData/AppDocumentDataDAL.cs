@@ -24,13 +24,18 @@ namespace SqliteDAO.DeviceData
             // ManifestManager is a shared instance, so the manifest is read only once per backup.
             // Later constructors reuse the loaded file list.
             ManifestManager manigeManager = ManifestManager.CreateInstence();
-            if (manigeManager.MbFileModelList == null || manigeManager.MbFileModelList.Count == 0)
+            if (manigeManager.MbFileModelList == null || manigeManager.MbFileModelList.Count == 0
+                || manigeManager.BackUpFolder != backupPath)
             {
                 // The Manifest.db rows are loaded only when that file exists in the backup folder.
                 // Otherwise ReadManifestDataBase works from the backup folder alone.
                 if (File.Exists(Path.Combine(backupPath, "Manifest.db")))
                 {
                     manigeManager.MbFileList = ReadManifestDB(backupPath);
+                }
+                else
+                {
+                    manigeManager.MbFileList = null;
                 }
                 // BackUpFolder must be set before ReadManifestDataBase, which reads from that
                 // folder.
