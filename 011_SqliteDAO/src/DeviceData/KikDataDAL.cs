@@ -243,9 +243,8 @@ namespace SqliteDAO.DeviceData
             // that case KikchactItemList is simply not filled.
             if (OpenDBCon(dbPath, true))
             {
-                // Only these names are checked, while the queries below read ZKIKMESSAGE and
-                // ZKIKUSER.
-                if (CheckTableExist("ZKIKCHAT") && CheckTableExist("Z_4MESSAGES") && CheckTableExist("KIKUSER") && CheckTableExist("Z_9MEMBERS") && CheckTableExist("KIKMESSAGE"))
+                // The tables read by the queries below must all exist.
+                if (CheckTableExist("ZKIKCHAT") && CheckTableExist("Z_4MESSAGES") && CheckTableExist("ZKIKUSER") && CheckTableExist("Z_9MEMBERS") && CheckTableExist("ZKIKMESSAGE"))
                 {
                     
                     handleIdList = new List<int>();
@@ -315,9 +314,9 @@ namespace SqliteDAO.DeviceData
                                             }
                                             model.MsgText = dataReader["ZBODY"] != DBNull.Value ? dataReader["ZBODY"].ToString() : "";
                                             model.ZSender = dataReader["ZTYPE"] != DBNull.Value ? Convert.ToInt32(dataReader["ZTYPE"]) : 0;
-                                            // Column 6 is ZTIMESTAMP. This line throws for a chat
-                                            // row that has no joined message.
-                                            model.ZTimeStamp = dataReader.GetDecimal(6);
+                                            // Column 6 is ZTIMESTAMP. A chat row that has no
+                                            // joined message gets 0.
+                                            model.ZTimeStamp = dataReader["ZTIMESTAMP"] != DBNull.Value ? dataReader.GetDecimal(6) : 0;
                                             m.MsgModelList.Add(model);
                                         }
                                     }
@@ -452,8 +451,7 @@ namespace SqliteDAO.DeviceData
                                     attachData.AttachType = dr["ZTYPE"] != DBNull.Value ? Convert.ToInt32(dr["ZTYPE"]) : 0;
                                     // Several matches: paths containing data_cache supply the
                                     // thumbnail, and any other match supplies the main file. The
-                                    // local path and size always come from the first match,
-                                    // whichever it is.
+                                    // local path and size come from the main file match.
                                     if (resultModelList.Count() > 1)
                                     {
                                         foreach (ManifestDataModel temp in resultModelList)
@@ -468,9 +466,9 @@ namespace SqliteDAO.DeviceData
                                             {
                                                 attachData.AttachPath = fileName;
                                                 attachData.AttachFileSize = temp.FileSize;
-                                                attachData.AttachLocalPath = fileModel.FileBackUpPath;
+                                                attachData.AttachLocalPath = temp.FileBackUpPath;
                                                 attachData.AttachTitle = temp.FileName;
-                                                attachData.AttachFileSize = fileModel.FileSize;
+                                                attachData.AttachFileSize = temp.FileSize;
                                                 attachData.AttachType = dr["ZTYPE"] != DBNull.Value ? Convert.ToInt32(dr["ZTYPE"]) : 0;
                                                 attachData.AttachFileType = CheckFileIsPlist(attachData.AttachLocalPath);
                                             }
@@ -644,6 +642,8 @@ namespace SqliteDAO.DeviceData
             // Each dictionary entry is one recovered row, and its columns are matched to
             // tableDelModels by column index.
             DelDataSingleStand convertHelper = DelDataSingleStand.CreateInstence();
+            if (KikchactItemList == null)
+                KikchactItemList = new List<KikChatModel>();
             //Conversion results
             Dictionary<string, List<Column>> resultModelDictionary = JsonSerializer.Parse<Dictionary<string, List<Column>>>(jsonString);
             if (resultModelDictionary != null)
@@ -717,8 +717,7 @@ namespace SqliteDAO.DeviceData
                         if (!string.IsNullOrEmpty(model.MsgText))
                         {
                             // Deleted messages join an existing chat by user, or else start a chat
-                            // flagged as deleted. KikchactItemList must be non-null here, so
-                            // QueryDataBaseData has to run first.
+                            // flagged as deleted.
                             KikChatModel result = KikchactItemList.Find(chat => chat.ChatUser == model.MessageUser);
                             if (result == null)
                             {
