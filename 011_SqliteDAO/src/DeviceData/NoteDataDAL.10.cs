@@ -481,7 +481,7 @@ namespace SqliteDAO.DeviceData
                                         model.DataGuid = reader[newNote ? "ZIDENTIFIER" : "ZGUID"] != DBNull.Value ? reader[newNote ? "ZIDENTIFIER" : "ZGUID"].ToString() : "";
                                         try
                                         {
-                                            model.ModifyData = reader.IsDBNull(1) ? 0 : reader.GetDouble(1);
+                                            model.ModifyData = reader.IsDBNull(newNote ? 1 : 5) ? 0 : reader.GetDouble(newNote ? 1 : 5);
                                         }
                                         catch
                                         {
