@@ -752,16 +752,17 @@ namespace SqliteDAO.DeviceData
                 targetCmd.CommandText = tZIDENTIFIER;
                 targetCmd.Parameters.AddWithValue("@TZIDENTIFIER", sZIDENTIFIER);
                 int itemTZMARKEDFORDELETION = -1;
+                int targetZpk = -1;
                 using (SQLiteDataReader reader = targetCmd.ExecuteReader())
                 {
                     while (reader.Read())
                     {
-                        // GetInt32 throws on a NULL ZMARKEDFORDELETION before isInsert is set. The
-                        // outer catch logs it and the method returns false.
+                        // A NULL ZMARKEDFORDELETION is read as -1, the same as for the source flag.
                         int tzpk = reader.GetInt32(0);
-                        itemTZMARKEDFORDELETION = reader.GetInt32(1);
+                        itemTZMARKEDFORDELETION = reader.IsDBNull(1) ? -1 : reader.GetInt32(1);
                         if (tzpk > 0)
                         {
+                            targetZpk = tzpk;
                             isInsert = true;
                             break;
                         }
@@ -778,7 +779,7 @@ namespace SqliteDAO.DeviceData
                         targetCmd.CommandText = "update ZICCLOUDSYNCINGOBJECT set ZMARKEDFORDELETION=@ZMARKEDFORDELETION,ZFOLDER=@ZFOLDER where Z_PK = @Z_PK";
                         targetCmd.Parameters.AddWithValue("@ZMARKEDFORDELETION", itemSZMARKEDFORDELETION);
                         targetCmd.Parameters.AddWithValue("@ZFOLDER", localDefualtFOLDERZpk);
-                        targetCmd.Parameters.AddWithValue("@Z_PK", item);
+                        targetCmd.Parameters.AddWithValue("@Z_PK", targetZpk);
                         targetCmd.ExecuteNonQuery();
                     }
                     else
