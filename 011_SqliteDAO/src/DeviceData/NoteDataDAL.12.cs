@@ -159,7 +159,7 @@ namespace SqliteDAO.DeviceData
                                             InsertICloudAttachRecordItem(preview, att.RowID, -1, -1, 2, targetCmd, identifierPreview);
                                             if (preview.RowID > 0)
                                             {
-                                                preview.DBPath = string.Format(@"Previews/{0}.png", identifier);
+                                                preview.DBPath = string.Format(@"Previews/{0}.png", identifierPreview);
                                                 _noteAttList.Add(preview);
                                             }
                                             pageNo++;
@@ -186,7 +186,7 @@ namespace SqliteDAO.DeviceData
         private void InsertICloudAttachRecordItem(NoteAttachment att, int z_pk, int zNOTE, int zMEDIA, int type, SQLiteCommand targetCmd, 
             string guid){
             int zPK = -1;
-            string count_sql = "insert into ZICCLOUDSYNCINGOBJECT(Z_ENT,Z_OPT,ZMARKEDFORDELETION,ZMINIMUMSUPPORTEDNOTESVERSION,ZNEEDSINITIALFETCHFROMCLOUD,ZCHECKEDFORLOCATION,ZFILESIZE,ZORIENTATION,ZSECTION,ZMEDIA,ZNOTE,ZDURATION,ZMODIFICATIONDATE,ZORIGINX,ZORIGINY,ZPREVIEWUPDATEDATE,ZCREATIONDATE1,ZIDENTIFIER,ZFILENAME,ZATTACHMENT) values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@ZMINIMUMSUPPORTEDNOTESVERSION,@ZNEEDSINITIALFETCHFROMCLOUD,@ZCHECKEDFORLOCATION,@ZFILESIZE,@ZORIENTATION,@ZSECTION,@ZMEDIA,@ZNOTE,@ZDURATION,@ZMODIFICATIONDATE,@ZORIGINX,@ZORIGINY,@ZPREVIEWUPDATEDATE,@ZCREATIONDATE1,@ZIDENTIFIER,@ZFILENAME,@ZATTACHMENT)";
+            string count_sql = "insert into ZICCLOUDSYNCINGOBJECT(Z_ENT,Z_OPT,ZMARKEDFORDELETION,ZMINIMUMSUPPORTEDNOTESVERSION,ZNEEDSINITIALFETCHFROMCLOUD,ZCHECKEDFORLOCATION,ZFILESIZE,ZORIENTATION,ZSECTION,ZMEDIA,ZNOTE,ZDURATION,ZMODIFICATIONDATE,ZORIGINX,ZORIGINY,ZPREVIEWUPDATEDATE,ZCREATIONDATE1,ZIDENTIFIER,ZFILENAME,ZATTACHMENT,ZTYPEUTI) values(@Z_ENT,@Z_OPT,@ZMARKEDFORDELETION,@ZMINIMUMSUPPORTEDNOTESVERSION,@ZNEEDSINITIALFETCHFROMCLOUD,@ZCHECKEDFORLOCATION,@ZFILESIZE,@ZORIENTATION,@ZSECTION,@ZMEDIA,@ZNOTE,@ZDURATION,@ZMODIFICATIONDATE,@ZORIGINX,@ZORIGINY,@ZPREVIEWUPDATEDATE,@ZCREATIONDATE1,@ZIDENTIFIER,@ZFILENAME,@ZATTACHMENT,@ZTYPEUTI)";
             // Before iOS 10 the table has no ZMINIMUMSUPPORTEDNOTESVERSION column and uses
             // ZCREATIONDATE. Both the column and its parameter are dropped or renamed, to match
             // the parameters added below.
@@ -208,7 +208,8 @@ namespace SqliteDAO.DeviceData
                 zMedia = DBNull.Value;
             }
             
-            targetCmd.CommandText = "select Z_ENT FROM Z_PRIMARYKEY WHERE Z_NAME='ICAttachment' OR Z_NAME='ICMedia' OR Z_NAME='ICAttachmentPreviewImage'";
+            targetCmd.CommandText = "select Z_ENT FROM Z_PRIMARYKEY WHERE Z_NAME=@Z_NAME";
+            targetCmd.Parameters.AddWithValue("@Z_NAME", type == 1 ? "ICMedia" : type == 2 ? "ICAttachmentPreviewImage" : "ICAttachment");
             object eNT = targetCmd.ExecuteScalar();
             targetCmd.Parameters.AddWithValue("@Z_ENT", eNT);
             targetCmd.Parameters.AddWithValue("@Z_OPT", 4);
