@@ -45,7 +45,7 @@ namespace SqliteDAO.DeviceData
                                 // Only the first row is ever used, because the loop returns on its
                                 // first pass. The method returns null when there is no row or when
                                 // any step throws.
-                                ManifestDataModel manifestData2 = mbFileRecords.Where((ManifestDataModel J) => J.FilePath.Contains(ZGENERATION) && J.IsFile).ToList().FirstOrDefault();
+                                ManifestDataModel manifestData2 = mbFileRecords.Where((ManifestDataModel J) => !string.IsNullOrEmpty(ZGENERATION) && J.FilePath.Contains(ZGENERATION) && J.IsFile).ToList().FirstOrDefault();
                                 return manifestData2;
                             }
                         }
