@@ -21,7 +21,7 @@ namespace SqliteDAO.DeviceData
         private int InsertZICCLOUDSYNCINGOBJECTRecords(int item, Dictionary<int, List<int>> attachementImgs, SQLiteCommand sourceCmd, SQLiteCommand targetCmd)
         {
             // Starts at -1 so a missing or filtered-out source row is told apart from a real key.
-            // The check near the end only excludes 0, so -1 still goes through that block.
+            // The check near the end only lets positive keys through that block.
             int attachPK = -1;
             // Set when the identifier lookup finds an existing target row. The row is then not
             // inserted again, and only the note-specific update path runs afterwards.
@@ -104,7 +104,7 @@ namespace SqliteDAO.DeviceData
             }
             else if (_sourceVersion.Major >= 9)
             {
-                // Major 9 reads ZIDENTIFIER4 in place of ZIDENTIFIER. This matches the exact 9.0.0
+                // Major 9 reads ZIDENTIFIER4 in place of ZIDENTIFIER. This matches the major-9
                 // check used later when the identifier is read.
                 querySql.Append("Z_ENT,Z_OPT,ZMODIFICATIONDATE,ZMODIFIEDDATE,ZPREVIEWUPDATEDATE,ZSTATEMODIFICATIONDATE,ZMODIFICATIONDATEATIMPORT,ZCREATIONDATE,ZLEGACYMODIFICATIONDATEATIMPORT,ZMODIFICATIONDATE1," +
                     "ZDATEFORLASTTITLEMODIFICATION,ZPARENTMODIFICATIONDATE,ZMARKEDFORDELETION,ZNEEDSINITIALFETCHFROMCLOUD,ZNEEDSTOBEFETCHEDFROMCLOUD,ZCLOUDSTATE,ZCHECKEDFORLOCATION,ZFILESIZE,ZORIENTATION,ZSECTION,ZLOCATION,ZMEDIA," +
@@ -288,9 +288,8 @@ namespace SqliteDAO.DeviceData
                             // any other key and queued with note key 0 if nothing matches.
                             notzpk = 0;
                         }
-                        // When noteIDList has entries but none matches, @ZNOTE is never added
-                        // here. In that case the insert depends on whatever @ZNOTE value targetCmd
-                        // already holds.
+                        // When noteIDList has entries but none matches, the source ZNOTE is
+                        // written here, as when the list is empty.
                         if (noteIDList.Count > 0)
                         {
                             foreach (KeyValuePair<int, int> kv in noteIDList)
@@ -301,6 +300,10 @@ namespace SqliteDAO.DeviceData
                                     targetCmd.Parameters.AddWithValue("@ZNOTE", kv.Value);
                                     break;
                                 }
+                            }
+                            if (!isNoteImported)
+                            {
+                                targetCmd.Parameters.AddWithValue("@ZNOTE", sreader["ZNOTE"]);
                             }
                         }
                         else
@@ -456,10 +459,9 @@ namespace SqliteDAO.DeviceData
                     }
 
                         object sourIDObj = null;
-                        // Only an exact 9.0.0 version uses ZIDENTIFIER4. Any other 9.x version
-                        // reads ZIDENTIFIER, even though the major-9 SELECT list does not include
-                        // it.
-                        if (_sourceVersion == new Version("9.0.0"))
+                        // Major 9 uses ZIDENTIFIER4, matching the major-9 SELECT list. Other
+                        // versions read ZIDENTIFIER.
+                        if (_sourceVersion.Major == 9)
                         {
                             sourIDObj = sreader["ZIDENTIFIER4"];
                         }
@@ -468,7 +470,7 @@ namespace SqliteDAO.DeviceData
                             sourIDObj = sreader["ZIDENTIFIER"];
                         }
 
-                        if (_iosVersion == new Version("9.0.0"))
+                        if (_iosVersion.Major == 9)
                         {
                             targetCmd.Parameters.AddWithValue("@ZIDENTIFIER4", sourIDObj);
                         }
@@ -543,7 +545,7 @@ namespace SqliteDAO.DeviceData
                             string attachType = sreader["ZTYPEUTI"] != DBNull.Value ? sreader["ZTYPEUTI"].ToString() : "";
                             string sourceId = "";
                             string sql = "";
-                            if (_sourceVersion == new Version("9.0.0"))
+                            if (_sourceVersion.Major == 9)
                             {
                                 sourceId = sreader["ZIDENTIFIER4"].ToString();
                             }
@@ -719,7 +721,7 @@ namespace SqliteDAO.DeviceData
                             // inserting, so a note copied twice is not duplicated. The SQL text is
                             // replaced, but the parameters added for the insert stay on the
                             // command.
-                            if (_iosVersion == new Version("9.0.0"))
+                            if (_iosVersion.Major == 9)
                             {
                                 sql = "select z_pk,ZMARKEDFORDELETION from ZICCLOUDSYNCINGOBJECT where ZIDENTIFIER4 = @SOURCEIDENTIFIER";
                                 targetCmd.CommandText = sql;
@@ -810,9 +812,9 @@ namespace SqliteDAO.DeviceData
                 }
             }
 
-            // Runs for a new insert and for an existing match alike, and also when attachPK is
+            // Runs for a new insert and for an existing match alike, but not when attachPK is
             // still -1.
-            if (attachPK!=0)
+            if (attachPK > 0)
             {
                 // Records source key to target key. Attachments processed later use this to
                 // resolve their ZNOTE.
@@ -873,7 +875,7 @@ namespace SqliteDAO.DeviceData
                             }
 
                             //media内容不为空的时候，需要给它更新参数
-                            if (mediaLists.ContainsKey(mediaID))
+                            if (mediaID != 0 && mediaLists.ContainsKey(mediaID))
                             {
                                 int targetMedia = mediaLists[mediaID];
                                 if(targetMedia!=0)
