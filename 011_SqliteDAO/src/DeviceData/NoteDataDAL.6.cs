@@ -48,7 +48,9 @@ namespace SqliteDAO.DeviceData
             {
                 while (sourceReader.Read())
                 {
-                    targetCmd.CommandText="insert into ZICNOTEDATA( Z_ENT,Z_OPT,ZNOTE,ZDATA,ZCRYPTOINITIALIZATIONVECTOR,ZCRYPTOTAG) values( @Z_ENT,@Z_OPT,@ZNOTE,@ZDATA,@ZCRYPTOINITIALIZATIONVECTOR,@ZCRYPTOTAG)";
+                    targetCmd.CommandText = ishaveNoteColumn
+                        ? "insert into ZICNOTEDATA( Z_ENT,Z_OPT,ZNOTE,ZDATA,ZCRYPTOINITIALIZATIONVECTOR,ZCRYPTOTAG) values( @Z_ENT,@Z_OPT,@ZNOTE,@ZDATA,@ZCRYPTOINITIALIZATIONVECTOR,@ZCRYPTOTAG)"
+                        : "insert into ZICNOTEDATA( Z_ENT,Z_OPT,ZNOTE,ZDATA) values( @Z_ENT,@Z_OPT,@ZNOTE,@ZDATA)";
                     targetCmd.Parameters.AddWithValue("@Z_ENT", Z_ENT);
                     targetCmd.Parameters.AddWithValue("@Z_OPT", sourceReader["Z_OPT"]);
                     targetCmd.Parameters.AddWithValue("@ZNOTE", newNoteID);
