@@ -132,8 +132,8 @@ namespace SqliteDAO.DeviceData
                     // the existence lookup.
                     targetCmd.Parameters.AddWithValue("@ZIDENTIFIER", Guid.NewGuid().ToString().ToUpper());
                     targetCmd.Parameters.AddWithValue("@ZTITLE1", dr["ZTITLE"]);
-                    // The snippet is filled with the title, not the body text.
-                    targetCmd.Parameters.AddWithValue("@ZSNIPPET", dr["ZTITLE"]);
+                    // The snippet is filled with the body text.
+                    targetCmd.Parameters.AddWithValue("@ZSNIPPET", dr["ZCONTENT"]);
 
                     targetCmd.Parameters.AddWithValue("@ZNEEDSINITIALFETCHFROMCLOUD", 0);
                     if (_iosVersion.Major < 10)
@@ -182,6 +182,7 @@ namespace SqliteDAO.DeviceData
                         // returned so the caller does not count it as a new note.
                         if (value > 0)
                         {
+                            noteID = value;
                             if (isdeleteFlag == 1)
                             {
                                 targetCmd.CommandText = "update ZICCLOUDSYNCINGOBJECT set ZMARKEDFORDELETION=@ZMARKEDFORDELETION where rowid=@ROWID";
