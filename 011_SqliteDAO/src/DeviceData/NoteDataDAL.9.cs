@@ -106,11 +106,12 @@ ZTHUMBNAILATTACHMENTIDENTIFIER,ZTITLE1,ZACCOUNTNAMEFORACCOUNTLISTSORTING,ZNESTED
 ZMERGEABLEDATA,ZMETADATA,ZATTACHMENT,ZNEEDSTOSAVEUSERSPECIFICRECORD,ZMINIMUMSUPPORTEDNOTESVERSION,ZATTACHMENTVIEWTYPE FROM ZICCLOUDSYNCINGOBJECT");
 
             StringBuilder iOS9MoreBuilder = new StringBuilder();
-            iOS9MoreBuilder.Append(@"SELECT Z_PK,Z_ENT,Z_OPT,ZMARKEDFORDELETION,ZNEEDSINITIALFETCHFROMCLOUD,ZNEEDSTOBEFETCHEDFROMCLOUD,ZCLOUDSTATE,
+            iOS9MoreBuilder.Append(@"SELECT Z_PK,Z_ENT,Z_OPT,ZMODIFICATIONDATE,ZMODIFIEDDATE,ZPREVIEWUPDATEDATE,ZSTATEMODIFICATIONDATE,ZMODIFICATIONDATEATIMPORT,ZCREATIONDATE,
+ZLEGACYMODIFICATIONDATEATIMPORT,ZMODIFICATIONDATE1,ZDATEFORLASTTITLEMODIFICATION,ZPARENTMODIFICATIONDATE,ZMARKEDFORDELETION,ZNEEDSINITIALFETCHFROMCLOUD,ZNEEDSTOBEFETCHEDFROMCLOUD,ZCLOUDSTATE,
             ZCHECKEDFORLOCATION,ZFILESIZE,ZORIENTATION,ZSECTION,ZLOCATION,ZMEDIA,ZNOTE,ZSCALEWHENDRAWING,ZSTATE,ZACCOUNT,ZTYPE,ZACCOUNT1,ZINTEGERID,
 ZLEGACYNOTEINTEGERID,ZLEGACYNOTEWASPLAINTEXT,ZNOTEHASCHANGES,ZACCOUNT2,ZNOTEDATA,ZISHIDDENNOTECONTAINER,ZSORTORDER,ZOWNER,ZACCOUNTTYPE,
-ZDIDCHOOSETOMIGRATE,ZDIDFINISHMIGRATION,ZDIDMIGRATEONMAC,ZFOLDERTYPE,ZIMPORTEDFROMLEGACY,ZACCOUNT3,ZPARENT,ZDURATION,ZMODIFICATIONDATE,ZORIGINX,ZORIGINY,
-ZPREVIEWUPDATEDATE,ZSIZEHEIGHT,ZSIZEWIDTH,ZHEIGHT,ZMODIFIEDDATE,ZSCALE,ZWIDTH,ZSTATEMODIFICATIONDATE,ZMODIFICATIONDATEATIMPORT,ZCREATIONDATE,ZLEGACYMODIFICATIONDATEATIMPORT,ZMODIFICATIONDATE1,ZDATEFORLASTTITLEMODIFICATION,ZPARENTMODIFICATIONDATE,ZIDENTIFIER4,ZSUMMARY,
+ZDIDCHOOSETOMIGRATE,ZDIDFINISHMIGRATION,ZDIDMIGRATEONMAC,ZFOLDERTYPE,ZIMPORTEDFROMLEGACY,ZACCOUNT3,ZPARENT,ZDURATION,ZORIGINX,ZORIGINY,
+ZSIZEHEIGHT,ZSIZEWIDTH,ZHEIGHT,ZSCALE,ZWIDTH,ZIDENTIFIER4 AS ZIDENTIFIER,ZSUMMARY,
 ZTITLE,ZTYPEUTI,ZURLSTRING,ZDEVICEIDENTIFIER,ZCONTENTHASHATIMPORT,ZFILENAME,ZLEGACYCONTENTHASHATIMPORT,ZLEGACYIMPORTDEVICEIDENTIFIER,
 ZLEGACYMANAGEDOBJECTIDURIREPRESENTATION,ZSNIPPET,ZTHUMBNAILATTACHMENTIDENTIFIER,ZTITLE1,ZACCOUNTNAMEFORACCOUNTLISTSORTING,ZNESTEDTITLEFORSORTING,ZNAME,
 ZUSERRECORDNAME,ZTITLE2,ZSERVERRECORD,ZREMOTEFILEURL,ZMERGEABLEDATA,ZMETADATA FROM ZICCLOUDSYNCINGOBJECT");
@@ -231,7 +232,7 @@ ZMERGEABLEDATA,ZMETADATA");
                 catch (Exception ex)
                 {
                     // A failed read of the join table is only logged. The map stays partial or
-                    // empty, and the preview rows concerned then get no @ZATTACHMENT parameter.
+                    // empty, and the preview rows concerned then get a NULL ZATTACHMENT.
                     LogMessager.WriteInfo(ex.ToString());
                 }
             }
@@ -289,6 +290,7 @@ ZMERGEABLEDATA,ZMETADATA");
                             // The source Z_PK. It becomes the target Z_PK and is the key into
                             // attachDict.
                             int legacyPK = reader.GetInt32(0);
+                            targetCmd.Parameters.Clear();
 
                             #region 赋值基本参数
                             
@@ -667,13 +669,14 @@ ZMERGEABLEDATA,ZMETADATA");
                             {
                                 // Source below 10 and target 10 or later: the link comes from the
                                 // join-table map built above, keyed by this row's Z_PK. A preview
-                                // that is not in the map gets no @ZATTACHMENT parameter.
-                                if (tmpnoteEntValue == this.preViewZENT)
+                                // that is not in the map, and every other row, gets NULL.
+                                if (tmpnoteEntValue == this.preViewZENT && attachDict.ContainsKey(legacyPK))
                                 {
-                                    if (attachDict.ContainsKey(legacyPK))
-                                    {
-                                        targetCmd.Parameters.AddWithValue("@ZATTACHMENT", attachDict[legacyPK]);
-                                    }
+                                    targetCmd.Parameters.AddWithValue("@ZATTACHMENT", attachDict[legacyPK]);
+                                }
+                                else
+                                {
+                                    targetCmd.Parameters.AddWithValue("@ZATTACHMENT", DBNull.Value);
                                 }
                             }
 
@@ -705,9 +708,13 @@ ZMERGEABLEDATA,ZMETADATA");
 
                             // The insert text is assigned last, just before execution, because the
                             // same targetCmd was handed to InsertClone4PREVIEWIMAGESTable above.
-                            // Targets 10 or later use the iOS 10 insert. The 9.0.0 branch differs
-                            // from the one below only by its log line.
-                            if (_iosVersion.Major >= 10)
+                            // Targets 11 or later use the iOS 11 insert, targets at 10 the iOS 10
+                            // insert. The 9.0.0 branch differs from the one below only by its log line.
+                            if (_iosVersion.Major >= 11)
+                            {
+                                targetCmd.CommandText = iOS11InsertBuilder.ToString();
+                            }
+                            else if (_iosVersion.Major >= 10)
                             {
                                 targetCmd.CommandText = iOS10InsertBuilder.ToString();
                             }
