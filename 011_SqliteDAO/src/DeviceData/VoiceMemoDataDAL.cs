@@ -296,8 +296,8 @@ namespace SqliteDAO.DeviceData
                                             // The audio blobs are kept on the model, so
                                             // InsertRecovertDeletedData can write them back when a
                                             // deleted recording is restored.
-                                            voiceModel.ZAUDIOFUTURE = dataReader["ZAUDIOFUTURE"] != DBNull.Value ? dataReader["ZAUDIOFUTURE"] as byte[] : null;
-                                            voiceModel.ZAUDIODIGEST = dataReader["ZAUDIODIGEST"] != DBNull.Value ? dataReader["ZAUDIODIGEST"] as byte[] : null;
+                                            voiceModel.ZAUDIOFUTURE = _version != null && _version.Major >= 12 && dataReader["ZAUDIOFUTURE"] != DBNull.Value ? dataReader["ZAUDIOFUTURE"] as byte[] : null;
+                                            voiceModel.ZAUDIODIGEST = _version != null && _version.Major >= 12 && dataReader["ZAUDIODIGEST"] != DBNull.Value ? dataReader["ZAUDIODIGEST"] as byte[] : null;
                                             // GetMBData sets BackupPath only when a matching
                                             // manifest entry exists and its stored file is on
                                             // disk. Rows without it are never listed.
@@ -614,7 +614,7 @@ namespace SqliteDAO.DeviceData
                                         {
                                             CheckSuspendThread();
                                             string zpath = "";
-                                            var temppath = dataReader["ZPATH"]?.ToString();
+                                            var temppath = dataReader["ZPATH"] != DBNull.Value ? dataReader["ZPATH"]?.ToString() : null;
                                             // Source rows with a NULL ZPATH are skipped, because
                                             // no file could be tied to them.
                                             if (temppath == null)
@@ -688,8 +688,8 @@ namespace SqliteDAO.DeviceData
                                             // cannot share ZUNIQUEID with a recording already in
                                             // the target.
                                             insertcmd.Parameters.AddWithValue("@ZUNIQUEID", Guid.NewGuid().ToString().ToUpper());
-                                            insertcmd.Parameters.AddWithValue("@ZAUDIODIGEST", dataReader["ZAUDIODIGEST"]);
-                                            insertcmd.Parameters.AddWithValue("@ZAUDIOFUTURE", dataReader["ZAUDIOFUTURE"]);
+                                            insertcmd.Parameters.AddWithValue("@ZAUDIODIGEST", this._sourceVersion.Major >= 15 ? dataReader["ZAUDIODIGEST"] : DBNull.Value);
+                                            insertcmd.Parameters.AddWithValue("@ZAUDIOFUTURE", this._sourceVersion.Major >= 12 ? dataReader["ZAUDIOFUTURE"] : DBNull.Value);
 
                                             zpath = dataReader["ZPATH"]?.ToString();
                                             if (!string.IsNullOrEmpty(zpath))
@@ -793,9 +793,12 @@ namespace SqliteDAO.DeviceData
                                 // Runs after either commit or rollback. It sets the key counter
                                 // for "CloudRecording" to the table's current highest Z_PK, so
                                 // keys given out later do not collide with the inserted rows.
-                                insertcmd.CommandText = "update Z_PRIMARYKEY set Z_MAX=(select max(Z_PK) from ZCLOUDRECORDING) where Z_NAME=@Z_NAME";
-                                insertcmd.Parameters.AddWithValue("@Z_NAME", "CloudRecording");
-                                insertcmd.ExecuteNonQuery();
+                                if (_version.Major >= 12)
+                                {
+                                    insertcmd.CommandText = "update Z_PRIMARYKEY set Z_MAX=(select max(Z_PK) from ZCLOUDRECORDING) where Z_NAME=@Z_NAME";
+                                    insertcmd.Parameters.AddWithValue("@Z_NAME", "CloudRecording");
+                                    insertcmd.ExecuteNonQuery();
+                                }
                             }
                         }
                     }
@@ -822,7 +825,7 @@ namespace SqliteDAO.DeviceData
 
 
                         cmd.CommandText = "select z_ent from z_primarykey where z_name='Recording'";
-                        var z_ent = (int)cmd.ExecuteScalar();
+                        var z_ent = Convert.ToInt32(cmd.ExecuteScalar());
                         using (var trans = cmd.Connection.BeginTransaction())
                         {
                             try
