@@ -238,11 +238,10 @@ namespace SqliteDAO.DeviceData
                                     // with an empty id.
                                     if (IsDataAvailable(idList, dataguid, book))
                                     {
-                                        // GetDouble and GetInt32 throw on a NULL column, so these
-                                        // IsNullOrEmpty checks never reject a value; a NULL
-                                        // creation date, content type or size aborts the whole
-                                        // query through the caller's catch.
-                                        if (!string.IsNullOrEmpty(reader.GetDouble(1).ToString()))
+                                        // GetDouble and GetInt32 throw on a NULL column, so a NULL
+                                        // creation date, content type or size is left at its
+                                        // default instead of being read.
+                                        if (!reader.IsDBNull(1))
                                         {
                                             book.CreateDate = reader.GetDouble(1);
                                         }
@@ -252,12 +251,12 @@ namespace SqliteDAO.DeviceData
                                         book.Path = reader["ZPATH"] != null ? reader["ZPATH"].ToString() : "";
                                         book.Author = reader["ZAUTHOR"] != null ? reader["ZAUTHOR"].ToString() : "";
 
-                                        if (!string.IsNullOrEmpty(reader.GetInt32(2).ToString()))
+                                        if (!reader.IsDBNull(2))
                                         {
                                             book.FormatType = reader.GetInt32(2);
                                         }
 
-                                        if (!string.IsNullOrEmpty(reader.GetInt32(3).ToString()))
+                                        if (!reader.IsDBNull(3))
                                         {
                                             book.FileSize = reader.GetInt32(3);
                                         }
@@ -294,7 +293,8 @@ namespace SqliteDAO.DeviceData
                                                 // title without its extension. The ?. leaves
                                                 // _modelList null when ExportManifestItems was never
                                                 // set, and the null check below then skips it.
-                                                _modelList = this.ExportManifestItems?.FindAll(m => { return m.BackupPath.Contains(Tools.TryGetFileNameWithoutExtension(title, true)); });
+                                                string searchName = Tools.TryGetFileNameWithoutExtension(title, true);
+                                                _modelList = string.IsNullOrEmpty(searchName) ? null : this.ExportManifestItems?.FindAll(m => { return m.BackupPath.Contains(searchName); });
                                                 if (_modelList != null && _modelList.Count > 0)
                                                 {
                                                     book.BackupPath = _modelList.First().BackupPath;
