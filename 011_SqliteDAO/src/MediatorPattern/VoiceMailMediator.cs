@@ -76,6 +76,7 @@ namespace SqliteDAO.MediatorPattern
             if (_deviceVoiceMailDal.AddVoiceMailItems == null)
                 _deviceVoiceMailDal.AddVoiceMailItems = new List<VoiceMailModel>();
             //query all valid voicemail data rorder by time order
+            int existingCount = _deviceVoiceMailDal.AddVoiceMailItems.Count;
             _backupVoiceMailDal.AnalysisProgressEvent += new VoiceMailDataDAL.AnalysisProgressHanlder(backupVoiceMailDal_AnalysisProgressEvent);
             // The handler is attached just before the query because QueryDataBaseData reports each
             // record through AnalysisProgressEvent, and the handler both notifies listeners and
@@ -88,11 +89,11 @@ namespace SqliteDAO.MediatorPattern
             _backupVoiceMailDal.AnalysisProgressEvent -= new VoiceMailDataDAL.AnalysisProgressHanlder(backupVoiceMailDal_AnalysisProgressEvent);
             //notify each collected voicemail item
             var tempList = _deviceVoiceMailDal.AddVoiceMailItems;
-            // This list also holds every item the handler added during the query, so those items
-            // reach CompareProgressEvent a second time here.
+            // This list also holds every item the handler added during the query; those items were
+            // already raised to CompareProgressEvent, so only earlier items are raised here.
             if (tempList != null && tempList.Count > 0)
             {
-                foreach (VoiceMailModel item in tempList)
+                foreach (VoiceMailModel item in tempList.Take(existingCount))
                 {
                     if (CompareProgressEvent != null)
                         CompareProgressEvent(item);
