@@ -294,9 +294,9 @@ namespace SqliteDAO.Utility
             try {
                 bool isdotnext = true;
                 byte[] dataByteArray = null;
-                // Opening with write access fails on read-only or locked files, which then count
-                // as not matching.
-                using (System.IO.FileStream _FileStream = new System.IO.FileStream(path, FileMode.Open, FileAccess.ReadWrite)) {
+                // Opened for reading only and shared with other readers and writers, so read-only
+                // or open files can still be checked.
+                using (System.IO.FileStream _FileStream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                     if (_FileStream.Length > 16) {
                         using (System.IO.BinaryReader _BinaryReader = new System.IO.BinaryReader(_FileStream)) {
                             dataByteArray = _BinaryReader.ReadBytes(16);
@@ -342,7 +342,7 @@ namespace SqliteDAO.Utility
                 bool isdotnext = true;
                 byte[] dataByteArray = null;
 
-                using (System.IO.FileStream _FileStream = new System.IO.FileStream(path, FileMode.Open, FileAccess.ReadWrite)) {
+                using (System.IO.FileStream _FileStream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                     if (_FileStream.Length > 16) {
                         using (System.IO.BinaryReader _BinaryReader = new System.IO.BinaryReader(_FileStream)) {
                             dataByteArray = _BinaryReader.ReadBytes(16);
@@ -383,7 +383,7 @@ namespace SqliteDAO.Utility
                 bool isdotnext = true;
                 byte[] dataByteArray = null;
 
-                using (System.IO.FileStream _FileStream = new System.IO.FileStream(path, FileMode.Open, FileAccess.ReadWrite)) {
+                using (System.IO.FileStream _FileStream = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 
                     if (_FileStream.Length > 16) {
                         using (System.IO.BinaryReader _BinaryReader = new System.IO.BinaryReader(_FileStream)) {
