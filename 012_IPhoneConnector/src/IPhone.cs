@@ -1602,6 +1602,7 @@ namespace IPhoneConnector
                 if (0 == AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr((long)socket_id)))
                     if (socket_id > 0)
                         AppleMobileDeviceAPI.CFRelease(socket_id);
+                socket_id = 0;
             }
         }
         /// <summary>
@@ -4339,14 +4340,14 @@ namespace IPhoneConnector
         #region screenshot
         /// <summary>
         /// The existing springboard connection is closed and reopened before the screenshot
-        /// exchange.
+        /// exchange. Returns the received reply, or null when the exchange fails.
         /// </summary>
-        public void getScreenShot()
+        public byte[] getScreenShot()
         {
             CloseAppIconconnect();
             if (!InitAppIconSpringBoard())
             {
-                return;
+                return null;
             }
             List<object> sl = null;
             // The version exchange must come before the screenshot request; the reply is read and
@@ -4361,7 +4362,7 @@ namespace IPhoneConnector
             {
                 DeviceStopSession();
                 DeviceDisconnect();
-                return;
+                return null;
             }
 
             AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, dd, imsglen);
@@ -4417,13 +4418,15 @@ namespace IPhoneConnector
                 }
                 //返回空则结束本次调用
                 if (readbyte == null)
-                    return;
+                    return null;
                 //短时间的调用来接收比较多的数据
                 if (recvflag != length)
                 {
                     //一直循环调用知道数据收完
                     while (true)
                     {
+                        if (recvflag <= 0)
+                            break;
                         //将收到的数据放到List<byte>中
                         for (var i = 0; i < recvflag; i++)
                         {
@@ -4445,8 +4448,11 @@ namespace IPhoneConnector
                         }
                     }
                     var datalistarr = datalist.ToArray();
+                    return recvflag > 0 ? datalistarr : null;
                 }
+                return readbyte;
             }
+            return null;
         }
         #endregion
 
@@ -4829,11 +4835,8 @@ namespace IPhoneConnector
                                     using (System.IO.MemoryMappedFiles.MemoryMappedViewStream viewStream = mappedFile.CreateViewStream(offset, FILE_SIZE > buffer.Length ? buffer.Length : FILE_SIZE))
                                     {
                                         int dataRead = viewStream.Read(buffer, 0, buffer.Length);
-                                        // The full buffer length is written rather than dataRead.
-                                        // This only matches the source because the buffer is
-                                        // resized to exactly the remaining bytes before the last
-                                        // pass.
-                                        deviceFile.Write(buffer, 0, buffer.Length);
+                                        // Only the bytes read from the view are written.
+                                        deviceFile.Write(buffer, 0, dataRead);
                                         offset += dataRead;
                                         FILE_SIZE -= dataRead;
                                         if (FILE_SIZE < buffer.Length)
