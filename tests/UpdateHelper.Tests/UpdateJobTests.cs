@@ -120,6 +120,17 @@ namespace UpdateHelper.Tests
         }
 
         [Fact]
+        public void ReportsAFailedInstallWhenTheArchiveIsCorrupt()
+        {
+            archive = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+            string install = Directory.CreateDirectory(Path.Combine(work, "install")).FullName;
+
+            Run(WriteConfig(baseUrl + "update.7z", install, Path.Combine(work, "logs")), "true");
+
+            Assert.DoesNotContain("000", File.ReadAllText(Path.Combine(install, "setup.ini")));
+        }
+
+        [Fact]
         public void ReportsADownloadErrorWhenTheServerAnswers404()
         {
             string install = Path.Combine(work, "install");
