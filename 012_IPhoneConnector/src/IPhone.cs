@@ -3311,6 +3311,7 @@ namespace IPhoneConnector
                     if (socket_id > 0)
                         AppleMobileDeviceAPI.CFRelease(socket_id);
                 }
+                socket_id = 0;
             }
         }
 
@@ -3425,6 +3426,7 @@ namespace IPhoneConnector
                     if (socket_id > 0)
                         AppleMobileDeviceAPI.CFRelease(socket_id);
                 }
+                socket_id = 0;
             }
         }
         #endregion
