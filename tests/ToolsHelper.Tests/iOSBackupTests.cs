@@ -114,6 +114,12 @@ namespace ToolsHelper.Tests
             Assert.Equal(1, progress);
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(unlocked, fileID.Substring(0, 2), fileID)));
 
+            // A file of a class the keybag holds no key for leaves no empty file behind.
+            records.Single().ProtectionClass = 1;
+            string locked = Path.Combine(unlocked, "locked");
+            decryption.DecryptSingleFile(records.Single(), Path.Combine(backup, fileID.Substring(0, 2), fileID), locked, true);
+            Assert.False(File.Exists(locked));
+
             // A second check of the same password is answered from the key cache; a wrong one is refused.
             Assert.True(new DecriptionAbove4(backup).VerifyPassword("p@ss"));
             Assert.False(new DecriptionAbove4(backup).VerifyPassword("other"));
