@@ -152,6 +152,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
 
         private void CreateDefaultFileHtml(bool isread, LineMessageModel item, int fileType, string message)
         {
+            message = global::System.Net.WebUtility.HtmlEncode(message);
             string bgpos = "";
             string classType = "block_table";
             string fourNum = "";
