@@ -79,9 +79,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Reminder
             {
                 LogMessager.WriteInfo(
                     "Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
-            UpdateCalendarManifest();
-            return true;
+            return UpdateCalendarManifest();
         }
 
         /// <summary>
@@ -108,11 +108,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Reminder
             {
                 LogMessager.WriteInfo(
                     "Insert Calendar data failed. Message:" + ex.ToString());
+                return false;
             }
-            // Runs even after a failed insert, so the manifests reflect whatever database file is
-            // currently on disk.
-            UpdateCalendarManifest();
-            return true;
+            return UpdateCalendarManifest();
         }
 
         /// <summary>
@@ -154,16 +152,16 @@ namespace DeviceRecoverDLL.RecoveryDevice.Reminder
             {
                 LogMessager.WriteInfo(
                     "Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
 
-            UpdateCalendarManifest();
-            return true;
+            return UpdateCalendarManifest();
         }
 
         /// <summary>
-        /// Update calendar manifest file data.
+        /// Update calendar manifest file data; false when that failed.
         /// </summary>
-        private void UpdateCalendarManifest()
+        private bool UpdateCalendarManifest()
         {
             InfoHelpSingle targetInfoHelp = InfoHelpSingle.CreateInstence();
 
@@ -244,12 +242,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.Reminder
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Failures are swallowed, so callers still get true from the start methods.
                 LogMessager.WriteInfo(
-                    "InsertDeletedDataToDataBase method.Update MBDB failed");
+                    "InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
+                return false;
             }
+            return true;
         }
 
         #endregion
