@@ -72,9 +72,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                     return false;
                 }
 
-                // TotalCount counts messages, but CurrCount goes up once per conversation in the
-                // export loops, so progress can stay below the total.
-                this.TotalCount = messageList.Sum(p => p.MessageCount);
+                // TotalCount is the number of conversations, matching CurrCount, which goes up
+                // once per conversation in the export loops.
+                this.TotalCount = messageList.Count;
 
                 switch (this._recoveryFormat)
                 {
@@ -297,8 +297,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
 
                 var result = Tools.TryCopyFile(attach.AttachLocalPath, filePath);
 
-                // Only -39, disk full, stops the loop. Other copy errors fall through and are
-                // still counted as successes.
+                // Only -39, disk full, stops the loop. Other copy errors fall through but are not
+                // counted as successes.
                 if (result != 0)
                 {
                     if (result == -39)
@@ -309,7 +309,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                     }
                 }
                 this.CurrCount++;
-                SuccessCount += 1;
+                if (result == 0)
+                {
+                    SuccessCount += 1;
+                }
                 OnRecoveryCountProgress();
             }
             return true;
