@@ -343,8 +343,9 @@ using ToolsHelper.Tool;
                 }
 
                 // Progress moves before the path and the file are written, so conversations that
-                // fail below still advance it.
-                CurrCount++;
+                // fail below still advance it. It moves by the conversation's messages, as
+                // TotalCount counts messages.
+                CurrCount += smsChatModel.MsgModelList == null ? 0 : smsChatModel.MsgModelList.Count;
                 OnRecoveryCountProgress();
 
                 string savePath = recover.CommonSaveFilePath(name, extension, true);
