@@ -155,6 +155,12 @@ namespace DeviceRecoverDLL.Tests
             Assert.Contains("Phone 1 - Value", lines[0]);
             Assert.StartsWith("Ann Lee,Ann,,Lee,", lines[1]);
             Assert.EndsWith("Mobile,+1555123", lines[1]);
+
+            // The general layout quotes a value that holds a comma, and only such a value.
+            ContactDALModel acme = Contact("Ann", "Lee", "+1555123");
+            acme.Company = "Acme, Inc.";
+            Assert.True(new ContactRecover(Contacts(acme), RecoveryFormat.CSV).StartRecoveryData());
+            Assert.StartsWith("Ann,Lee, ,\"Acme, Inc.\", ,", File.ReadAllLines(Path.Combine(_exportDir, "Contact-1.csv"))[1]);
         }
 
         [Fact]
@@ -202,6 +208,7 @@ namespace DeviceRecoverDLL.Tests
             Assert.Contains("Hello there", html);
             Assert.Contains("Hi &lt;Ann&gt;", html);
             Assert.Equal(new[] { path }, reported);
+            Assert.Equal(new[] { 2, 0 }, new[] { recover.SuccessCount, recover.FailureCount });
         }
 
         [Fact]
@@ -228,6 +235,8 @@ namespace DeviceRecoverDLL.Tests
                 "INSERT INTO ZWACHATSESSION VALUES(2,'4915550002@s.whatsapp.net','Dino',600000200,'ok',0,0);" +
                 "INSERT INTO ZWAMESSAGE VALUES(1,1,0,0,0,600000000,600000000,'4915550001@s.whatsapp.net',NULL,'Carla','S1','hello Carla');" +
                 "INSERT INTO ZWAMESSAGE VALUES(2,1,1,8,0,600000100,600000100,NULL,'4915550001@s.whatsapp.net',NULL,'S2',NULL);" +
+                "INSERT INTO ZWAMESSAGE VALUES(6,1,1,4,0,600000150,600000150,NULL,'4915550001@s.whatsapp.net',NULL,'S6',NULL);" +
+                "INSERT INTO ZWAMEDIAITEM VALUES(4,6,NULL,NULL,NULL,NULL,0,0,'Eve Moss','BEGIN:VCARD\nFN:Eve Moss\nitem1.TEL;type=CELL:+49 1555 0009\nEND:VCARD',0,0);" +
                 "INSERT INTO ZWAMESSAGE VALUES(3,2,0,0,0,600000200,600000200,'4915550002@s.whatsapp.net',NULL,'Dino','S3','ok');" +
                 "INSERT INTO ZWAMESSAGE VALUES(4,2,0,1,0,600000300,600000300,'4915550002@s.whatsapp.net',NULL,'Dino','S4',NULL);" +
                 "INSERT INTO ZWAMEDIAITEM VALUES(1,2,'Media/a.pdf',NULL,NULL,'plan.pdf',2048,0,NULL,NULL,0,0);" +
@@ -251,6 +260,7 @@ namespace DeviceRecoverDLL.Tests
             string html = File.ReadAllText(Path.Combine(_exportDir, "Carla.html"));
             Assert.Contains("hello Carla", html);
             Assert.Contains("plan.pdf", html);
+            Assert.Contains("Eve Moss</a> +49 1555 0009", html);
             string dino = File.ReadAllText(Path.Combine(_exportDir, "Dino.html"));
             Assert.Contains("ok", dino);
             Assert.Contains("<img src=\"Attach/" + picture + ".png\"", dino);
