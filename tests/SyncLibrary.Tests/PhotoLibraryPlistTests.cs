@@ -54,6 +54,33 @@ namespace SyncLibrary.Tests
         }
 
         [Fact]
+        public void EachQueuedPhotoGoesOnlyIntoTheExistingAlbumItWasQueuedFor()
+        {
+            string folder = MediaDatabaseFiles.NewFolder();
+            string photosDb = Path.Combine(folder, "Photos.sqlite");
+            DeviceStandIn.Execute(photosDb, PhotosSchema + @"
+                CREATE TABLE Z_16ASSETS (Z_16ALBUMS INTEGER, Z_23ASSETS INTEGER);
+                INSERT INTO ZGENERICALBUM VALUES (7, 1, 1550, 'Beach', 'ALBUM-7'), (8, 1, 1550, 'Hills', 'ALBUM-8');");
+            PhotoOperateInfo queue = PhotoOperateInfo.getInstence();
+            queue.ReleaseData();
+            queue.AddSyncPhotos(7, "Beach", new PhotoModel { PhotoPath = Path.Combine(folder, "beach.jpg") });
+            queue.AddSyncPhotos(8, "Hills", new PhotoModel { PhotoPath = Path.Combine(folder, "hill.jpg") });
+
+            SyncPhotoPlistBuilder builder = new SyncPhotoPlistBuilder(DeviceStandIn.Disconnected("9.3", new Dictionary<string, string> { { "TimeZoneOffsetFromUTC", "0" } }), true);
+            builder.PhotoDBPath = photosDb;
+            string plistPath = Path.Combine(folder, "PhotoLibrary.plist");
+            Assert.True(builder.CreatePlistHeadAndContent(plistPath));
+
+            List<object> updates = (List<object>)((Dictionary<string, object>)PListReadWrite.readPlist(plistPath))["updates"];
+            foreach (PhotoSyncModel group in queue.SyncPhotoList)
+            {
+                Dictionary<string, object> album = updates.Cast<Dictionary<string, object>>().Single(u => (string)u["itemType"] == "Album" && (string)u["albumName"] == group.AlbumName);
+                Assert.Equal(group.PhotoLists.Select(p => (object)p.AssetId), (List<object>)album["assetUUIDs"]);
+            }
+            queue.ReleaseData();
+        }
+
+        [Fact]
         public void DeleteModeLeavesTheRemovedPhotoOutOfTheLibraryItSends()
         {
             string folder = MediaDatabaseFiles.NewFolder();
