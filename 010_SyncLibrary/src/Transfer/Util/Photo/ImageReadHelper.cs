@@ -76,16 +76,15 @@ namespace SyncLibrary.Transfer.Util.Photo
                             {
                                 try
                                 {
-                                    using (MemoryStream ms = new MemoryStream(imgbyte))
-                                    {
-                                        // The stream already holds imgbyte, so this Write only
-                                        // overwrites it with the same bytes and leaves the position
-                                        // at the end; decoding reads from the current position.
-                                        ms.Write(imgbyte, 0, imgbyte.Length);
-                                        ms.Position = 0;
-                                        bmp = Image.FromStream(ms, true);
-                                        ms.Close();
-                                    }
+                                    // The stream is left open, because the decoded image reads
+                                    // from it for its lifetime.
+                                    MemoryStream ms = new MemoryStream(imgbyte);
+                                    // The stream already holds imgbyte, so this Write only
+                                    // overwrites it with the same bytes and leaves the position
+                                    // at the end; decoding reads from the current position.
+                                    ms.Write(imgbyte, 0, imgbyte.Length);
+                                    ms.Position = 0;
+                                    bmp = Image.FromStream(ms, true);
                                 }
                                 catch (Exception exc)
                                 {
