@@ -555,9 +555,9 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             else
             {
-                // When the original already fits within 300 by 300, the uncropped original itself
-                // is returned, not the square crop.
-                newImg = originalImage;
+                // When the original already fits within 300 by 300, the square crop itself is
+                // returned.
+                newImg = tempImg;
             }
 
             if (!ReferenceEquals(newImg, tempImg))
@@ -583,6 +583,7 @@ namespace SyncLibrary.Transfer.Util.Photo
 
 
                 newBmp = iPadSuchAsScalingImage(smallImg, newWidth, newHeigth);
+                smallImg.Dispose();
             }
 
             return newBmp;
@@ -654,6 +655,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             if (newImg_result != null)
             {
                 imgByte_result = GetByteData(newImg_result);
+                newImg_result.Dispose();
             }
 
 
@@ -705,7 +707,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         private byte[] Createithmb_4031_Image(Image originalImage)
@@ -749,7 +753,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         private byte[] Createithmb_4032_Image(Image originalImage)
@@ -790,7 +796,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         /// <summary>
@@ -833,7 +841,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         #endregion
