@@ -149,6 +149,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                     return false;
                 }
             }
+            // Only the byte arrays are needed from here on.
+            scalImage.Dispose();
+            compressImage.Dispose();
             // Deleting first makes OpenMode.WriteNew start from an empty file.
             if (_isToDevice)
             {
@@ -396,15 +399,15 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             //根据原始图片Ipad影响范围按比例生成
             Image resimage;
-            // Tests the uncropped size, yet returns the uncropped original when it is small
-            // enough, so small non-square sources stay non-square.
+            // Tests the uncropped size, and returns the square cut itself when it is small enough.
             if (originalImage.Width > controlWidth || originalImage.Height > controlHeight)
             {
                 resimage = iPadSuchAsScalingImage(cutImage, controlWidth, controlHeight);
+                cutImage.Dispose();
             }
             else
             {
-                resimage = originalImage;
+                resimage = cutImage;
             }
             return resimage;
         }
@@ -449,6 +452,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     bmp.Save(confFilePath4031);
                 }
                 AirlockImageTypeNewdata = GetByteData(bmp);
+                bmp.Dispose();
             }
             else
             {
@@ -481,6 +485,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     bmp.Save(confFilePath4031);
                 }
                 AirlockImageTypeNewdata = GetByteData(bmp);
+                bmp.Dispose();
             }
             else
             {
