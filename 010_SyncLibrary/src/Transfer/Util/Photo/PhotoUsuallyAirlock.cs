@@ -430,7 +430,11 @@ namespace SyncLibrary.Transfer.Util.Photo
                 MemoryStream ms = GetThumbnailDataFromStream(this.imgByte);
                 if (ms != null)
                 {
-                    sourceImage = Image.FromStream(ms);
+                    ms.Position = 0;
+                    using (Image tmp = Image.FromStream(ms))
+                    {
+                        sourceImage = new Bitmap(tmp);
+                    }
                     ms.Close();
                     ms.Dispose();
                 }
@@ -438,8 +442,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 {
                     // Fallback path. Any decode error here is logged and turns into a null result.
                     using (MemoryStream stream = new MemoryStream(this.imgByte))
+                    using (Image tmp = Image.FromStream(stream))
                     {
-                        sourceImage = Image.FromStream(stream);
+                        sourceImage = new Bitmap(tmp);
                     }
                 }
             }
@@ -780,7 +785,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     return null;
                 }
                 // The pixels are wrapped as a 96-dpi Bgra32 bitmap and encoded as JPEG. The
-                // returned stream is left positioned at its end.
+                // returned stream is left positioned at its end, so the caller rewinds it.
                 BitmapSource bitmapSource = BitmapSource.Create(cropRect.Width, cropRect.Height, 96, 96, PixelFormats.Bgra32, null, dst, stride);
                 JpegBitmapEncoder jpgbitEncoder = new JpegBitmapEncoder();
                 jpgbitEncoder.Frames.Add(BitmapFrame.Create(bitmapSource));
