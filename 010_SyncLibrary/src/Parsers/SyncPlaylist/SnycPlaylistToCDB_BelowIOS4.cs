@@ -70,7 +70,7 @@ namespace SyncLibrary.Parsers.SyncPlaylist
 
                     long playListPersisitentId = (long)_dictionary["playlistPersistentID"];
                     //playlist track ids
-                    List<object> keys = null;
+                    List<object> keys = new List<object>();
                     if (_dictionary["trackPersistentIDs"] != null)
                     {
                         keys = (List<object>)_dictionary["trackPersistentIDs"];
