@@ -122,9 +122,9 @@ namespace SyncLibrary.Parsers.SyncPlaylist
                 // KeyNotFoundException.
                 long playListPersisitentId = (long)_dictionary["playlistPersistentID"];
                 //playlist track ids
-                List<object> keys = null;
+                List<object> keys = new List<object>();
                 // The indexer throws when the key is absent rather than returning null. If the
-                // value is null, keys stays null and the foreach below throws.
+                // value is null, keys stays empty and no tracks are added.
                 if (_dictionary["trackPersistentIDs"] != null)
                 {
                     keys = (List<object>)_dictionary["trackPersistentIDs"];
