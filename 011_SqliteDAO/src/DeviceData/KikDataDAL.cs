@@ -112,13 +112,18 @@ namespace SqliteDAO.DeviceData
             _attachmentPath = GetAttachmentTempFolder();
             ManifestManager manifestManager = ManifestManager.CreateInstence();
             manifestManager.iosVersion =iOsVersion;
-            // The shared manifest is read only when nothing is loaded yet. A manifest from a
-            // different backup that is already loaded is reused as it stands.
-            if (manifestManager.MbFileModelList == null || manifestManager.MbFileModelList.Count == 0)
+            // The shared manifest is read when nothing is loaded yet or when the loaded one
+            // belongs to a different backup.
+            if (manifestManager.MbFileModelList == null || manifestManager.MbFileModelList.Count == 0
+                || manifestManager.BackUpFolder != backupPath)
             {
                 if (File.Exists(Path.Combine(backupPath, "Manifest.db")))
                 {
                     manifestManager.MbFileList = ReadManifestDB(backupPath);
+                }
+                else
+                {
+                    manifestManager.MbFileList = null;
                 }
                 manifestManager.BackUpFolder = backupPath;
                 manifestManager.ReadManifestDataBase();
