@@ -739,7 +739,7 @@ namespace SqliteDAO.DeviceData
                             {
                                 while (reader.Read())
                                 {
-                                    markDeleted = reader.GetInt32(1);
+                                    markDeleted = reader.IsDBNull(1) ? -1 : reader.GetInt32(1);
                                     count = reader.GetInt32(0);
                                 }
                             }
