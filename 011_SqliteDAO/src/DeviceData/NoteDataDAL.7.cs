@@ -173,7 +173,7 @@ namespace SqliteDAO.DeviceData
                         {
                             while (reader.Read())
                             {
-                                isdeleteFlag = reader.GetInt32(1);
+                                isdeleteFlag = reader.IsDBNull(1) ? -1 : reader.GetInt32(1);
                                 value = reader.GetInt32(0);
                             }
                         }
