@@ -39,5 +39,26 @@ namespace SqliteDAO.Tests
                 Assert.All(chat.MsgModelList, m => Assert.StartsWith("secret message number", m.MsgText));
             }
         }
+
+        [Fact]
+        public void ChatLinkedToAMissingMessage_DoesNotStopTheChatScan()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                string db = System.IO.Path.Combine(backup.Path, "kik.sqlite");
+                BackupBuilder.Execute(db, "CREATE TABLE ZKIKCHAT(Z_PK INTEGER PRIMARY KEY, ZUSER INTEGER, ZDATEUPDATED REAL);" +
+                    "CREATE TABLE Z_4MESSAGES(Z_4CHAT INTEGER, Z_6MESSAGES INTEGER);" +
+                    "CREATE TABLE ZKIKUSER(Z_PK INTEGER PRIMARY KEY, ZDISPLAYNAME TEXT, ZJID TEXT, ZEXTRA INTEGER);" +
+                    "CREATE TABLE Z_9MEMBERS(Z_9MEMBERSINVERSE INTEGER, Z_9MEMBERS INTEGER);" +
+                    "CREATE TABLE ZKIKMESSAGE(Z_PK INTEGER PRIMARY KEY, ZTYPE INTEGER, ZUSER INTEGER, ZTIMESTAMP REAL, ZBODY TEXT, ZFLAGS INTEGER, ZSTATE INTEGER);" +
+                    "INSERT INTO ZKIKCHAT VALUES(1,7,600000001.5);INSERT INTO ZKIKMESSAGE VALUES(1,1,7,600000000.5,'hello',0,0);" +
+                    "INSERT INTO Z_4MESSAGES VALUES(1,1);INSERT INTO Z_4MESSAGES VALUES(1,2);");
+                KikDataDAL dal = new KikDataDAL(new Version(14, 0), backup.Path);
+                dal.dbPath = db;
+
+                Assert.True(dal.QueryDataBaseData());
+                Assert.Contains(dal.KikchactItemList.Single().MsgModelList, m => m.MsgText == "hello");
+            }
+        }
     }
 }
