@@ -55,6 +55,7 @@ namespace SqliteDAO.Tests
                 NoteModel note = dal.NoteItemList.Single();
                 Assert.Equal("Old note", note.Title);
                 Assert.Contains("written long ago", note.Content);
+                Assert.Equal(500000100, dal.QueryKeyWorld(backup.Path, false, false).Single().ModifyData);
             }
         }
     }
