@@ -412,24 +412,24 @@ namespace AndroidTransfer.Export
                                     vc.ConverterSingleMedia(targetPath, mf, ".m4v");
                                     break;
                                 case "highGif":
-                                    // GIF output needs positive width and height from
+                                    // GIF output needs media info with positive width and height from
                                     // CreateConvertInfo; otherwise no conversion is made.
                                     // GifQualityType is 0 for high, 1 for medium and 2 for low.
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 0;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "mediumGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 1;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "lowGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 2;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
@@ -641,21 +641,21 @@ namespace AndroidTransfer.Export
                                     vc.ConverterSingleMedia(targetPath, mf, ".m4v");
                                     break;
                                 case "highGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 0;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "mediumGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 1;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "lowGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 2;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
@@ -783,21 +783,21 @@ namespace AndroidTransfer.Export
                                     vc.ConverterSingleMedia(targetPath, mf, ".m4v");
                                     break;
                                 case "highGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 0;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "mediumGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 1;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "lowGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 2;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
@@ -920,21 +920,21 @@ namespace AndroidTransfer.Export
                                     vc.ConverterSingleMedia(targetPath, mf, ".m4v");
                                     break;
                                 case "highGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 0;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "mediumGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 1;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
                                     }
                                     break;
                                 case "lowGif":
-                                    if (mf.Width > 0 && mf.Height > 0)
+                                    if (mf != null && mf.Width > 0 && mf.Height > 0)
                                     {
                                         mf.GifQualityType = 2;
                                         vc.ConverterSingleMedia(targetPath, mf, ".gif");
