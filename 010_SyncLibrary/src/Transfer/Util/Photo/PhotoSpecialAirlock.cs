@@ -149,6 +149,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                     return false;
                 }
             }
+            // Only the byte arrays are needed from here on.
+            scalImage.Dispose();
+            compressImage.Dispose();
             // Deleting first makes OpenMode.WriteNew start from an empty file.
             if (_isToDevice)
             {
@@ -305,7 +308,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                         return null;
                     }
                     // Reads the whole file into imgByte; files over 2 GB overflow the int cast.
-                    FileStream fs = new FileStream(_sourceImgPath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite);
+                    FileStream fs = new FileStream(_sourceImgPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     BinaryReader reader = new BinaryReader(fs);
                     imgByte = reader.ReadBytes((int)reader.BaseStream.Length);
                     reader.Close();
@@ -354,15 +357,20 @@ namespace SyncLibrary.Transfer.Util.Photo
                 MemoryStream ms = GetThumbnailDataFromStream(imgByte);
                 if (ms != null)
                 {
-                    bmp = Image.FromStream(ms);
+                    ms.Position = 0;
+                    using (Image tmp = Image.FromStream(ms))
+                    {
+                        bmp = new Bitmap(tmp);
+                    }
                     ms.Close();
                     ms.Dispose();
                 }
                 else
                 {
                     using (MemoryStream newMs = new MemoryStream(imgByte))
+                    using (Image tmp = Image.FromStream(newMs))
                     {
-                        bmp = Image.FromStream(newMs);
+                        bmp = new Bitmap(tmp);
                     }
                 }
             }
@@ -391,15 +399,15 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             //根据原始图片Ipad影响范围按比例生成
             Image resimage;
-            // Tests the uncropped size, yet returns the uncropped original when it is small
-            // enough, so small non-square sources stay non-square.
+            // Tests the uncropped size, and returns the square cut itself when it is small enough.
             if (originalImage.Width > controlWidth || originalImage.Height > controlHeight)
             {
                 resimage = iPadSuchAsScalingImage(cutImage, controlWidth, controlHeight);
+                cutImage.Dispose();
             }
             else
             {
-                resimage = originalImage;
+                resimage = cutImage;
             }
             return resimage;
         }
@@ -444,6 +452,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     bmp.Save(confFilePath4031);
                 }
                 AirlockImageTypeNewdata = GetByteData(bmp);
+                bmp.Dispose();
             }
             else
             {
@@ -476,6 +485,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                     bmp.Save(confFilePath4031);
                 }
                 AirlockImageTypeNewdata = GetByteData(bmp);
+                bmp.Dispose();
             }
             else
             {

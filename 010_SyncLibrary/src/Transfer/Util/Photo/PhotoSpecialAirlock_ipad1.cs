@@ -145,7 +145,7 @@ namespace SyncLibrary.Transfer.Util.Photo
                 }
             }
 
-            if (thumbDict[3141])
+            if (thumbDict[4040])
             {
                 ithmb_4040_data = Createithmb_4040_Image(imgTemp);
                 if ((ithmb_4040_data == null) || (ithmb_4040_data.Length == 0))
@@ -329,7 +329,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             byte[] ithmb_4032_type = ReverseByte(4032, 4);
             fileStream.Write(ithmb_4032_type, 0, ithmb_4032_type.Length);
 
-            int offset4032 = offset4031 + ithmb_4031_data.Length;
+            int offset4032 = offset4031 + ithmb_4032_data.Length;
             byte[] beginByte4032 = ReverseByte(offset4032, 4);
             fileStream.Write(beginByte4032, 0, beginByte4032.Length);
 
@@ -506,11 +506,10 @@ namespace SyncLibrary.Transfer.Util.Photo
             try
             {
                 // imgByte is kept as a field after decoding, because CreateSyncImage writes these
-                // raw bytes to the file.
-                using (MemoryStream byteStream = new MemoryStream(imgByte))
-                {
-                    img = Image.FromStream(byteStream);
-                }
+                // raw bytes to the file. The stream is left open, because the decoded image reads
+                // from it for its lifetime.
+                MemoryStream byteStream = new MemoryStream(imgByte);
+                img = Image.FromStream(byteStream);
             }
             catch (Exception e)
             {
@@ -556,10 +555,13 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             else
             {
-                // When the original already fits within 300 by 300, the uncropped original itself
-                // is returned, not the square crop.
-                newImg = originalImage;
+                // When the original already fits within 300 by 300, the square crop itself is
+                // returned.
+                newImg = tempImg;
             }
+
+            if (!ReferenceEquals(newImg, tempImg))
+                tempImg.Dispose();
 
             return newImg;
         }
@@ -581,6 +583,7 @@ namespace SyncLibrary.Transfer.Util.Photo
 
 
                 newBmp = iPadSuchAsScalingImage(smallImg, newWidth, newHeigth);
+                smallImg.Dispose();
             }
 
             return newBmp;
@@ -652,6 +655,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             if (newImg_result != null)
             {
                 imgByte_result = GetByteData(newImg_result);
+                newImg_result.Dispose();
             }
 
 
@@ -703,7 +707,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         private byte[] Createithmb_4031_Image(Image originalImage)
@@ -747,7 +753,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         private byte[] Createithmb_4032_Image(Image originalImage)
@@ -788,7 +796,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         /// <summary>
@@ -831,7 +841,9 @@ namespace SyncLibrary.Transfer.Util.Photo
                 newBmp_result.Save(tempFileFullName);
             }
 
-            return GetByteData(newBmp_result);
+            byte[] result = GetByteData(newBmp_result);
+            if (newBmp_result != null) { newBmp_result.Dispose(); }
+            return result;
         }
 
         #endregion
