@@ -21,11 +21,6 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
         /// </summary>
         private SafariHistoryDataDAL _recoverDataDal;
 
-        /// <summary>
-        /// set when the last manifest update did not complete.
-        /// </summary>
-        private bool _manifestUpdateFailed;
-
         #endregion
 
         #region construction method
@@ -87,8 +82,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
                     "Insert SafariHistory data Failed. Message:" + ex.ToString());
                 return false;
             }
-            UpdateSafariManifest();
-            return !_manifestUpdateFailed;
+            return UpdateSafariManifest();
         }
 
         /// <summary>
@@ -133,16 +127,14 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
                 return false;
             }
 
-            UpdateSafariManifest();
-            return !_manifestUpdateFailed;
+            return UpdateSafariManifest();
         }
 
         /// <summary>
         /// Update Safari Manifest file data.
         /// </summary>
-        private void UpdateSafariManifest()
+        private bool UpdateSafariManifest()
         {
-            _manifestUpdateFailed = false;
             InfoHelpSingle targetInfoHelp = InfoHelpSingle.CreateInstence();
 
             try
@@ -235,12 +227,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
             }
             catch (Exception ex)
             {
-                // Any failure while copying or updating a manifest is logged and recorded, so the
+                // Any failure while copying or updating a manifest is logged and returned, so the
                 // start methods report it to the caller.
-                _manifestUpdateFailed = true;
                 LogMessager.WriteInfo(
                     "InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
+                return false;
             }
+            return true;
         }
 
         #endregion

@@ -20,7 +20,6 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
 
         private SystemDataDAL _recoverDataDal = null;
         private const String _systemDomainName = "HomeDomain";
-        private bool _manifestUpdateFailed = false;
         #endregion
 
 
@@ -68,15 +67,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
                 return false;
             }
 
-            UpdateSystemManifest();
-
-            return !_manifestUpdateFailed;
+            return UpdateSystemManifest();
         }
 
-        public void UpdateSystemManifest()
+        public bool UpdateSystemManifest()
         {
             var modelhelp = InfoHelpSingle.CreateInstence();
-            _manifestUpdateFailed = false;
             try
             {
                 if (!String.IsNullOrEmpty(modelhelp.TargetBackupPath))
@@ -168,10 +164,11 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
             catch (Exception)
             {
                 // Any failure aborts the rest of the manifest work without rethrowing.
-                // The failure is recorded so StartCloneData can report it in its result.
-                _manifestUpdateFailed = true;
+                // The failure is returned so StartCloneData can report it in its result.
                 LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
 
         /// <summary>

@@ -21,7 +21,6 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
         private const int _copySharingViolation = -39;
         string _sourceBackupPath = "";
         string _currentBackupPath = "";
-        private bool _manifestUpdateFailed = false;
 
         public WhatsAppDeviceRecovery(SqliteDAO.DeviceData.WhatsAppDataDAL dataDal)
         {
@@ -169,9 +168,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
 
             // This runs even after a copy failure, so the manifests always describe whatever
             // database file is present.
-            UpdateManifest();
-
-            return !_manifestUpdateFailed;
+            return UpdateManifest();
         }
 
         /// <summary>
@@ -226,15 +223,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                 CopyAttachmentHightToHight();
             }
 
-            UpdateManifest();
-
-            return !_manifestUpdateFailed;
+            return UpdateManifest();
         }
 
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             ToolsHelper.Tool.InfoHelpSingle infoHelp = ToolsHelper.Tool.InfoHelpSingle.CreateInstence();
-            _manifestUpdateFailed = false;
 
             try
             {
@@ -317,8 +311,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
-                _manifestUpdateFailed = true;
+                return false;
             }
+            return true;
         }
 
         private void TransferLineAttachement()
