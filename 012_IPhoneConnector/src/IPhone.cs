@@ -460,28 +460,28 @@ namespace IPhoneConnector
             IntPtr lookupResult = IntPtr.Zero;
             AppleMobileDeviceAPI.AMDeviceLookupApplications(DeviceHandle, newMobInstproxyOptions, ref lookupResult);
 
-            IntPtr xmlTest1 = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, lookupResult);
+            IntPtr xmlData = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, lookupResult);
 
             int length = 0;
 
             IntPtr NewBytePtr = IntPtr.Zero;
-            if (xmlTest1 != IntPtr.Zero)
+            if (xmlData != IntPtr.Zero)
             {
-                length = AppleMobileDeviceAPI.CFDataGetLength(xmlTest1);
-                NewBytePtr = AppleMobileDeviceAPI.CFDataGetBytePtr(xmlTest1);
+                length = AppleMobileDeviceAPI.CFDataGetLength(xmlData);
+                NewBytePtr = AppleMobileDeviceAPI.CFDataGetBytePtr(xmlData);
             }
 
             Byte[] xmlinfobytes = new Byte[length];
 
             if (NewBytePtr != IntPtr.Zero)
             {
-                Byte dd = 0;
+                Byte currentByte = 0;
                 for (int i = 0; i < length; i++)
                 {
-                    dd = Marshal.ReadByte(NewBytePtr, i);
+                    currentByte = Marshal.ReadByte(NewBytePtr, i);
                     // NUL bytes in the XML are replaced with spaces, so the byte count stays the
                     // same and string conversion downstream does not stop early.
-                    xmlinfobytes[i] = (dd == 0) ? Convert.ToByte(' ') : dd;
+                    xmlinfobytes[i] = (currentByte == 0) ? Convert.ToByte(' ') : currentByte;
                 }
             }
             return xmlinfobytes;
@@ -528,26 +528,26 @@ namespace IPhoneConnector
             IntPtr lookupResult = IntPtr.Zero;
             AppleMobileDeviceAPI.AMDeviceLookupApplications(DeviceHandle, newMobInstproxyOptions, ref lookupResult);
 
-            IntPtr xmlTest1 = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, lookupResult);
+            IntPtr xmlData = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, lookupResult);
 
             int length = 0;
 
             IntPtr NewBytePtr = IntPtr.Zero;
-            if (xmlTest1 != IntPtr.Zero)
+            if (xmlData != IntPtr.Zero)
             {
-                length = AppleMobileDeviceAPI.CFDataGetLength(xmlTest1);
-                NewBytePtr = AppleMobileDeviceAPI.CFDataGetBytePtr(xmlTest1);
+                length = AppleMobileDeviceAPI.CFDataGetLength(xmlData);
+                NewBytePtr = AppleMobileDeviceAPI.CFDataGetBytePtr(xmlData);
             }
 
             Byte[] xmlinfobytes = new Byte[length];
 
             if (NewBytePtr != IntPtr.Zero)
             {
-                Byte dd = 0;
+                Byte currentByte = 0;
                 for (int i = 0; i < length; i++)
                 {
-                    dd = Marshal.ReadByte(NewBytePtr, i);
-                    xmlinfobytes[i] = (dd == 0) ? Convert.ToByte(' ') : dd;
+                    currentByte = Marshal.ReadByte(NewBytePtr, i);
+                    xmlinfobytes[i] = (currentByte == 0) ? Convert.ToByte(' ') : currentByte;
                 }
             }
             return xmlinfobytes;
@@ -584,11 +584,11 @@ namespace IPhoneConnector
             Byte[] xmlinfobytes = new Byte[length];
             if (NewBytePtr != IntPtr.Zero)
             {
-                Byte dd = 0;
+                Byte currentByte = 0;
                 for (int i = 0; i < length; i++)
                 {
-                    dd = Marshal.ReadByte(NewBytePtr, i);
-                    xmlinfobytes[i] = (dd == 0) ? Convert.ToByte(' ') : dd;
+                    currentByte = Marshal.ReadByte(NewBytePtr, i);
+                    xmlinfobytes[i] = (currentByte == 0) ? Convert.ToByte(' ') : currentByte;
                 }
             }
             return xmlinfobytes;
@@ -1461,11 +1461,11 @@ namespace IPhoneConnector
             IntPtr NewBytePtr = AppleMobileDeviceAPI.CFDataGetBytePtr(xmlresult);
 
             Byte[] xmlinfobytes = new Byte[length];
-            Byte dd = 0;
+            Byte currentByte = 0;
             for (int i = 0; i < length; i++)
             {
-                dd = Marshal.ReadByte(NewBytePtr, i);
-                xmlinfobytes[i] = dd != 0 ? dd : Convert.ToByte(' ');
+                currentByte = Marshal.ReadByte(NewBytePtr, i);
+                xmlinfobytes[i] = currentByte != 0 ? currentByte : Convert.ToByte(' ');
             }
             if (xmlinfobytes != null && xmlinfobytes.Length > 0 && AppProxyProgreeEvent != null)
                 AppProxyProgreeEvent(xmlinfobytes);
@@ -2746,11 +2746,11 @@ namespace IPhoneConnector
                         data = new Byte[length];
                         if (NewBytePtr != IntPtr.Zero)
                         {
-                            Byte dd = 0;
+                            Byte currentByte = 0;
                             for (int i = 0; i < length; i++)
                             {
-                                dd = Marshal.ReadByte(NewBytePtr, i);
-                                data[i] = dd;
+                                currentByte = Marshal.ReadByte(NewBytePtr, i);
+                                data[i] = currentByte;
                             }
                         }
                     }
@@ -2773,18 +2773,18 @@ namespace IPhoneConnector
                     char[] createDataError = new char[1000];
                     // Re-serialises as binary plist; 200 is the format value passed to the
                     // library.
-                    IntPtr cfDate2 = AppleMobileDeviceAPI.CFPropertyListCreateData(IntPtr.Zero, cfPropertyListData, 200, 0, createDataError);
-                    if (cfDate2 != IntPtr.Zero)
+                    IntPtr binaryData = AppleMobileDeviceAPI.CFPropertyListCreateData(IntPtr.Zero, cfPropertyListData, 200, 0, createDataError);
+                    if (binaryData != IntPtr.Zero)
                     {
-                        int Length2 = AppleMobileDeviceAPI.CFDataGetLength(cfDate2);
-                        if (Length2 > 0)
+                        int binaryLength = AppleMobileDeviceAPI.CFDataGetLength(binaryData);
+                        if (binaryLength > 0)
                         {
-                            IntPtr NewBytePtr = AppleMobileDeviceAPI.CFDataGetBytePtr(cfDate2);
-                            data = new byte[Length2];
+                            IntPtr NewBytePtr = AppleMobileDeviceAPI.CFDataGetBytePtr(binaryData);
+                            data = new byte[binaryLength];
                             if (NewBytePtr != IntPtr.Zero)
                             {
                                 byte currentByte = 0;
-                                for (int i = 0; i < Length2; i++)
+                                for (int i = 0; i < binaryLength; i++)
                                 {
                                     currentByte = Marshal.ReadByte(NewBytePtr, i);
                                     data[i] = currentByte;
@@ -2799,7 +2799,7 @@ namespace IPhoneConnector
 
         public bool IsCheckInputPass()
         {
-            bool flag = false;
+            bool isPasswordProtected = false;
             int flagResult = 1;
             try
             {
@@ -2825,16 +2825,16 @@ namespace IPhoneConnector
                             {
                                 if (value == "1")
                                 {
-                                    flag = true;
+                                    isPasswordProtected = true;
                                 }
                                 else
                                 {
-                                    flag = false;
+                                    isPasswordProtected = false;
                                 }
                             }
                             catch (Exception)
                             {
-                                flag = false;
+                                isPasswordProtected = false;
                             }
                         }
                     }
@@ -2844,7 +2844,7 @@ namespace IPhoneConnector
                     ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                 }
             }
-            return flag;
+            return isPasswordProtected;
         }
 
         #region devices information
@@ -2877,8 +2877,8 @@ namespace IPhoneConnector
             }
             else if (!string.IsNullOrEmpty(domain))
             {
-                IntPtr intPtr = AppleMobileDeviceAPI.AMDeviceCopyValueIntPtr(DeviceHandle, domain);
-                IntPtr result = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, intPtr);
+                IntPtr domainValues = AppleMobileDeviceAPI.AMDeviceCopyValueIntPtr(DeviceHandle, domain);
+                IntPtr result = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, domainValues);
                 int length = 0;
                 IntPtr NewBytePtr = IntPtr.Zero;
                 if (result != IntPtr.Zero)
@@ -2963,21 +2963,21 @@ namespace IPhoneConnector
                 string ret = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, "com.apple.fmip", "IsAssociated");
                 if (!string.IsNullOrEmpty(ret))
                 {
-                    bool flag = false;
+                    bool isNumeric = false;
                     // The value counts as numeric only when its last character is a digit, because
-                    // each character overwrites the flag.
+                    // each character overwrites isNumeric.
                     char[] ch = ret.ToCharArray();
                     if (ch != null && ch.Count() > 0)
                     {
                         foreach (char cr in ch)
                         {
                             if (Char.IsNumber(cr))
-                                flag = true;
+                                isNumeric = true;
                             else
-                                flag = false;
+                                isNumeric = false;
                         }
                     }
-                    if (flag)
+                    if (isNumeric)
                     {
                         // Any non-zero number means Find My is on.
                         if (Convert.ToBoolean(Convert.ToInt32(ret)))
@@ -2995,8 +2995,8 @@ namespace IPhoneConnector
             Dictionary<string, object> AppliationInfo = null;
             if (AMDeviceConnectOrCheck() == 0 && AMDeviceStartSession() == 0)
             {
-                IntPtr intPtr = AppleMobileDeviceAPI.getiTunesSetting(DeviceHandle, "com.apple.iTunes");
-                IntPtr xmlResult = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, intPtr);
+                IntPtr iTunesSettings = AppleMobileDeviceAPI.getiTunesSetting(DeviceHandle, "com.apple.iTunes");
+                IntPtr xmlResult = AppleMobileDeviceAPI.CFPropertyListCreateXMLData(IntPtr.Zero, iTunesSettings);
                 int length = 0;
                 IntPtr NewBytePtr = IntPtr.Zero;
                 if (xmlResult != IntPtr.Zero)
@@ -3095,11 +3095,11 @@ namespace IPhoneConnector
                 }
                 if (error != 0)
                     return;
-                Dictionary<string, string> dictionary = AppleMobileDeviceAPI.ReadDictionary(Handle);
+                Dictionary<string, string> fileInfo = AppleMobileDeviceAPI.ReadDictionary(Handle);
 
-                if (dictionary.ContainsKey("st_size"))
+                if (fileInfo.ContainsKey("st_size"))
                 {
-                    fileSize = Int64.Parse(dictionary["st_size"]);
+                    fileSize = Int64.Parse(fileInfo["st_size"]);
                 }
             }
             catch (Exception ex)
@@ -3324,38 +3324,38 @@ namespace IPhoneConnector
 
         bool RestartUserDevice(bool isRestart)
         {
-            bool flag = false;
+            bool requestSent = false;
             if (AppleMobileDeviceAPI.AMDeviceSecureStartService(DeviceHandle, "com.apple.mobile.diagnostics_relay", IntPtr.Zero, ref socket_id) != 0)
             {
-                return flag;
+                return requestSent;
             }
             AppleMobileDeviceAPI.AMDServiceConnectionGetSecureIOContext(socket_id);
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
+            Dictionary<string, object> request = new Dictionary<string, object>();
             if (isRestart)
             {
-                dictionary.Add("Request", "Restart");
+                request.Add("Request", "Restart");
             }
             else
             {
-                dictionary.Add("Request", "Shutdown");
+                request.Add("Request", "Shutdown");
             }
-            byte[] data = ToolsHelper.Plist.PListReadWrite.writeBinary(dictionary);
+            byte[] data = ToolsHelper.Plist.PListReadWrite.writeBinary(request);
             int length = data.Length;
             // The restart or shutdown request uses the same 4-byte big-endian length framing as
             // springboard messages.
             byte[] msglen = ReByte(BitConverter.GetBytes(length));
             if (AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, msglen, 4) != 4)
             {
-                return flag;
+                return requestSent;
             }
             // Returns true once the header has been sent, whether or not the body is fully sent.
-            flag = true;
+            requestSent = true;
             if ((long)AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, data, length) != length)
             {
-                return flag;
+                return requestSent;
             }
-            flag = true;
-            return flag;
+            requestSent = true;
+            return requestSent;
         }
         #endregion
 
@@ -3631,12 +3631,12 @@ namespace IPhoneConnector
         //获取 基础信息
         private void GetDeviceBaseInfo()
         {
-            string sts = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, 0, "DeviceName");
-            if (!string.IsNullOrEmpty(sts))
+            string deviceName = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, 0, "DeviceName");
+            if (!string.IsNullOrEmpty(deviceName))
             {
-                sts = sts.Replace("\0", "");
+                deviceName = deviceName.Replace("\0", "");
             }
-            FillDictionary("DeviceName", sts);
+            FillDictionary("DeviceName", deviceName);
             _serialNumber = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, 0, "SerialNumber");
             if (!string.IsNullOrEmpty(_serialNumber))
             {
@@ -3651,9 +3651,9 @@ namespace IPhoneConnector
                 machineType = machineType.Replace("\0", "");
             }
             FillDictionary("DeviceClass", machineType);
-            string ds = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, 0, "ProductVersion");
-            FillDictionary("ProductVersion", ds);
-            Device_VERSION = GetDeviceVersion(ds);//OS Version
+            string productVersion = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, 0, "ProductVersion");
+            FillDictionary("ProductVersion", productVersion);
+            Device_VERSION = GetDeviceVersion(productVersion);//OS Version
 
             IntPtr uidinfo = AppleMobileDeviceAPI.AMDeviceCopyDeviceIdentifier(DeviceHandle);
             _uuid = AppleMobileDeviceAPI.CFStringRefToString(uidinfo);
@@ -3670,12 +3670,12 @@ namespace IPhoneConnector
             var BatteryCurrentCapacity = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, "com.apple.mobile.battery", "BatteryCurrentCapacity");
             FillDictionary("BatteryCurrentCapacity", BatteryCurrentCapacity);
             //获取 设备 可用空间
-            var ta = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, "com.apple.disk_usage", "TotalDataAvailable");
-            FillDictionary("TotalDataAvailable", ta);
-            var td = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, "com.apple.disk_usage", "TotalDiskCapacity");
-            FillDictionary("TotalDiskCapacity", td);
-            string strR = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, 0, "ProductType").Replace("\0", "");
-            FillDictionary("ProductType", strR);
+            var totalDataAvailable = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, "com.apple.disk_usage", "TotalDataAvailable");
+            FillDictionary("TotalDataAvailable", totalDataAvailable);
+            var totalDiskCapacity = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, "com.apple.disk_usage", "TotalDiskCapacity");
+            FillDictionary("TotalDiskCapacity", totalDiskCapacity);
+            string productType = AppleMobileDeviceAPI.AMDeviceCopyValue(DeviceHandle, 0, "ProductType").Replace("\0", "");
+            FillDictionary("ProductType", productType);
             string strRegion = AppleMobileDeviceAPI.AMDeviceCopyValueStr(DeviceHandle, "com.apple.mobile.iTunes.store", "Storefront");
         }
 
@@ -3685,7 +3685,7 @@ namespace IPhoneConnector
             Version VERSION = new Version("1.0.0");
             try
             {
-                string ds = _dic["ProductVersion"];
+                string productVersion = _dic["ProductVersion"];
 
                 // A version string that cannot be parsed leaves VERSION null.
                 Version.TryParse(version, out VERSION);
@@ -4272,10 +4272,10 @@ namespace IPhoneConnector
             if (data != null && data.Length > 0)
             {
 
-                var d = ToolsHelper.Plist.PListReadWrite.readPlist(data) as Dictionary<string, object>;
-                if (d != null && d.ContainsKey("pngData"))
+                var wallpaper = ToolsHelper.Plist.PListReadWrite.readPlist(data) as Dictionary<string, object>;
+                if (wallpaper != null && wallpaper.ContainsKey("pngData"))
                 {
-                    var imgdata= (Byte[])d["pngData"];
+                    var imgdata= (Byte[])wallpaper["pngData"];
                     //保存图片到本地
                     if(!string.IsNullOrEmpty(path))
                     {
@@ -4323,10 +4323,10 @@ namespace IPhoneConnector
             {
                 try
                 {
-                    var d = ToolsHelper.Plist.PListReadWrite.readPlist(data) as Dictionary<string, object>;
-                    if (d != null && d.ContainsKey("pngData"))
+                    var wallpaper = ToolsHelper.Plist.PListReadWrite.readPlist(data) as Dictionary<string, object>;
+                    if (wallpaper != null && wallpaper.ContainsKey("pngData"))
                     {
-                       return  (byte[])d["pngData"];
+                       return  (byte[])wallpaper["pngData"];
                     }
                 }
                 catch(Exception ex)
@@ -4354,9 +4354,9 @@ namespace IPhoneConnector
             List<object> sl = null;
             // The version exchange must come before the screenshot request; the reply is read and
             // thrown away.
-            Byte[] dd = ToolsHelper.Plist.PListReadWrite.writeBinary(new List<object>() { "DLMessageVersionExchange", "DLVersionsOk", 100 });
+            Byte[] message = ToolsHelper.Plist.PListReadWrite.writeBinary(new List<object>() { "DLMessageVersionExchange", "DLVersionsOk", 100 });
 
-            int imsglen = dd.Length;
+            int imsglen = message.Length;
 
             byte[] msglen = ReByte(BitConverter.GetBytes(imsglen));
 
@@ -4367,7 +4367,7 @@ namespace IPhoneConnector
                 return null;
             }
 
-            AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, dd, imsglen);
+            AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, message, imsglen);
 
             Byte[] recvDataheadLen = new byte[4];
 
@@ -4382,20 +4382,20 @@ namespace IPhoneConnector
             ToolsHelper.Plist.PListReadWrite.readPlist(recvData);
 
 
-            List<object> obj = new List<object> { "DLMessageProcessMessage" };
+            List<object> screenShotRequest = new List<object> { "DLMessageProcessMessage" };
 
             Dictionary<string, object> objDict = new Dictionary<string, object>();
             objDict.Add("MessageType", "ScreenShotRequest");
-            obj.Add(objDict);
+            screenShotRequest.Add(objDict);
 
-            dd = ToolsHelper.Plist.PListReadWrite.writeBinary(obj);
+            message = ToolsHelper.Plist.PListReadWrite.writeBinary(screenShotRequest);
 
-            imsglen = dd.Length;
+            imsglen = message.Length;
 
             msglen = ReByte(BitConverter.GetBytes(imsglen));
             var akb = AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, msglen, 4);
 
-            var bxx = AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, dd, imsglen);
+            var bxx = AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, message, imsglen);
 
             recvDataheadLen = new byte[4];
 
