@@ -160,9 +160,9 @@ namespace IPhoneConnector
         /// </summary>
         internal static byte[] StringToCString(string value)
         {
-            byte[] text = Encoding.UTF8.GetBytes(value ?? "");
-            byte[] cstring = new byte[text.Length + 1];
-            Array.Copy(text, cstring, text.Length);
+            byte[] utf8Bytes = Encoding.UTF8.GetBytes(value ?? "");
+            byte[] cstring = new byte[utf8Bytes.Length + 1];
+            Array.Copy(utf8Bytes, cstring, utf8Bytes.Length);
             return cstring;
         }
 
