@@ -243,26 +243,26 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// <returns></returns>
         private string GetNumberAssetID(string FormatString)
         {
-            // Returns an empty string when no character counts, because num stays
+            // Returns an empty string when no character counts, because startIndex stays
             // -1; for example "00" gives "".
             string result = "";
             if (!string.IsNullOrEmpty(FormatString))
             {
-                int num = -1;
+                int startIndex = -1;
                 for (int i = 0; i < FormatString.Length; i++)
                 {
                     if (FormatString[i].ToString() != "0")
                     {
                         if (FormatString[i].ToString() != "-")
                         {
-                            num = i;
+                            startIndex = i;
                             break;
                         }
                     }
                 }
-                if (num >= 0)
+                if (startIndex >= 0)
                 {
-                    result = FormatString.Substring(num, FormatString.Length - num);
+                    result = FormatString.Substring(startIndex, FormatString.Length - startIndex);
                 }
             }
             return result;

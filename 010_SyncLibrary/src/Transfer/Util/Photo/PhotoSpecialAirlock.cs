@@ -195,8 +195,8 @@ namespace SyncLibrary.Transfer.Util.Photo
             byte[] imagelist = ReverseByte(4036, 4);
             airlock.Write(imagelist, 0, imagelist.Length);
             //4.写入 image list 图片 offset
-            byte[] fff = new byte[4];
-            airlock.Write(fff, 0, fff.Length);
+            byte[] imageListOffset = new byte[4];
+            airlock.Write(imageListOffset, 0, imageListOffset.Length);
 
             byte[] imgbytelength = ReverseByte(this.imgByte.Length, 4);
             airlock.Write(imgbytelength, 0, imgbytelength.Length);
@@ -218,9 +218,9 @@ namespace SyncLibrary.Transfer.Util.Photo
 
             // The byte offset right after the original image and the 4031 data, which is where the
             // 120 data starts.
-            int mh = this.sourceoffset + AirlockImageTypeNewdata_4031.Length;
+            int thumbnail120Offset = this.sourceoffset + AirlockImageTypeNewdata_4031.Length;
 
-            byte[] offsethex = ReverseByte(mh, 4);
+            byte[] offsethex = ReverseByte(thumbnail120Offset, 4);
             airlock.Write(offsethex, 0, offsethex.Length);
 
             // Size of a 120x120 thumbnail at 2 bytes per pixel: 28800.
@@ -281,7 +281,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             AirlockImageTypeNewdata_120 = null;
 
             imagelist = null;
-            fff = null;
+            imageListOffset = null;
             imgbytelength = null;
             imageimagecount = null;
             imglength = null;

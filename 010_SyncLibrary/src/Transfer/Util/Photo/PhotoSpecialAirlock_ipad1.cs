@@ -450,10 +450,10 @@ namespace SyncLibrary.Transfer.Util.Photo
                     // CreateSyncImage.
                     _sourceImgPath = FilterImagePath(_sourceImgPath);
 
-                    IPhoneFile stream2 = new IPhoneFile(_ipod, _sourceImgPath, OpenMode.Read);
-                    imgByte = new byte[stream2.Length];
-                    stream2.Read(imgByte, 0, imgByte.Length);
-                    stream2.Close();
+                    IPhoneFile sourceFile = new IPhoneFile(_ipod, _sourceImgPath, OpenMode.Read);
+                    imgByte = new byte[sourceFile.Length];
+                    sourceFile.Read(imgByte, 0, imgByte.Length);
+                    sourceFile.Close();
                 }
                 else
                 {

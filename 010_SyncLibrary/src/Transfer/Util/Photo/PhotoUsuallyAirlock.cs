@@ -273,8 +273,8 @@ namespace SyncLibrary.Transfer.Util.Photo
             Byte[] offsetsize = ReverseByte(sourceoffset, 4);
             DeviceFileInfo.Write(offsetsize, 0, offsetsize.Length);
 
-            Byte[] ss = ReverseByte(0x0be1, 4);
-            DeviceFileInfo.Write(ss, 0, ss.Length);
+            Byte[] formatId3041 = ReverseByte(0x0be1, 4);
+            DeviceFileInfo.Write(formatId3041, 0, formatId3041.Length);
 
             DeviceFileInfo.Write(offsetsize, 0, offsetsize.Length);
             int offset2 = 0;
@@ -282,8 +282,8 @@ namespace SyncLibrary.Transfer.Util.Photo
             {
                 Byte[] size2 = ReverseByte(Createithmb_3141_Data.Length, 4);
                 DeviceFileInfo.Write(size2, 0, size2.Length);
-                Byte[] ss2 = ReverseByte(0x0c45, 4);
-                DeviceFileInfo.Write(ss2, 0, ss2.Length);
+                Byte[] formatId3141 = ReverseByte(0x0c45, 4);
+                DeviceFileInfo.Write(formatId3141, 0, formatId3141.Length);
                 // Each offset adds one more thumbnail length to the previous one. For example, a
                 // 1000-byte photo with a 500-byte 3141 thumbnail gives offset2 = 1500, and a
                 // 700-byte 4040 thumbnail then gives offset3 = 2200.
@@ -296,8 +296,8 @@ namespace SyncLibrary.Transfer.Util.Photo
             {
                 Byte[] size3 = ReverseByte(Createithmb_4040_Data.Length, 4);
                 DeviceFileInfo.Write(size3, 0, size3.Length);
-                Byte[] ss3 = ReverseByte(0x0fc8, 4);
-                DeviceFileInfo.Write(ss3, 0, ss3.Length);
+                Byte[] formatId4040 = ReverseByte(0x0fc8, 4);
+                DeviceFileInfo.Write(formatId4040, 0, formatId4040.Length);
                 offset3 = offset2 + Createithmb_4040_Data.Length;
                 Byte[] offsetsize3 = ReverseByte(offset3, 4);
                 DeviceFileInfo.Write(offsetsize3, 0, offsetsize3.Length);
@@ -307,8 +307,8 @@ namespace SyncLibrary.Transfer.Util.Photo
             {
                 Byte[] size4 = ReverseByte(Createithmb_4031_Data.Length, 4);
                 DeviceFileInfo.Write(size4, 0, size4.Length);
-                Byte[] ss4 = ReverseByte(0x0fbf, 4);
-                DeviceFileInfo.Write(ss4, 0, ss4.Length);
+                Byte[] formatId4031 = ReverseByte(0x0fbf, 4);
+                DeviceFileInfo.Write(formatId4031, 0, formatId4031.Length);
                 offset4 = offset3 + Createithmb_4031_Data.Length;
                 Byte[] offsetsize4 = ReverseByte(offset4, 4);
                 DeviceFileInfo.Write(offsetsize4, 0, offsetsize4.Length);
@@ -318,8 +318,8 @@ namespace SyncLibrary.Transfer.Util.Photo
             {
                 Byte[] size5 = ReverseByte(Createithmb_4032_Data.Length, 4);
                 DeviceFileInfo.Write(size5, 0, size5.Length);
-                Byte[] ss5 = ReverseByte(0x0fc0, 4);
-                DeviceFileInfo.Write(ss5, 0, ss5.Length);
+                Byte[] formatId4032 = ReverseByte(0x0fc0, 4);
+                DeviceFileInfo.Write(formatId4032, 0, formatId4032.Length);
                 offset5 = offset4 + Createithmb_4032_Data.Length;
                 Byte[] offsetsize5 = ReverseByte(offset5, 4);
                 DeviceFileInfo.Write(offsetsize5, 0, offsetsize5.Length);
@@ -392,7 +392,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             sizehead = null;
             nullsize = null;
             offsetsize = null;
-            ss = null;
+            formatId3041 = null;
             sizenull = null;
             offsetnull = null;
             sizenumByte = null;
