@@ -555,13 +555,13 @@ namespace SyncLibrary
                                 iTunesAPI.CFDictionarySetValue(hostinfodict, iTunesAPI.StringToCFString("LibraryID"), iTunesAPI.StringToCFString(this._athServiceInfo.iTunesLibID));
                                 iTunesAPI.CFDictionarySetValue(hostinfodict, iTunesAPI.StringToCFString("SyncHostName"), iTunesAPI.StringToCFString(this._athServiceInfo.ComputerName));
 
-                                IntPtr arry = iTunesAPI.CFArrayCreateMutable(0, 0, (void*)0);
+                                IntPtr syncedDataclasses = iTunesAPI.CFArrayCreateMutable(0, 0, (void*)0);
 
                                 #region Support the Data Classes
 
                                 // An empty array is sent as SyncedDataclasses, so the host info
                                 // dictionary lists no data classes.
-                                iTunesAPI.CFDictionarySetValue(hostinfodict, iTunesAPI.StringToCFString("SyncedDataclasses"), arry);
+                                iTunesAPI.CFDictionarySetValue(hostinfodict, iTunesAPI.StringToCFString("SyncedDataclasses"), syncedDataclasses);
                                 iTunesAPI.CFDictionarySetValue(hostinfodict, iTunesAPI.StringToCFString("Version"), iTunesAPI.StringToCFString(this._athServiceInfo.iTunesVer));
 
                                 #endregion
@@ -618,7 +618,7 @@ namespace SyncLibrary
         private object GetSyncPlistData(long msgid)
         {
             byte[] plistdata = null;
-            object obj;
+            object plist;
             try
             {
                 unsafe
@@ -636,19 +636,19 @@ namespace SyncLibrary
                 plistdata = null;
             }
             
-            obj = null;
+            plist = null;
             if (plistdata != null && plistdata.Length > 0)
             {
                 try
                 {
-                    obj = PListReadWrite.readPlist(plistdata);
+                    plist = PListReadWrite.readPlist(plistdata);
                 }
                 catch
                 {
-                    obj = null;
+                    plist = null;
                 }
             }
-            return obj;
+            return plist;
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace SyncLibrary
         /// <returns></returns>
         public bool OpenDataBase()
         {
-            bool flag = true;
+            bool isOpened = true;
             try
             {
                 if (this._ipod == null)
@@ -99,13 +99,13 @@ namespace SyncLibrary
                 // Version=3 selects the SQLite 3 file format for System.Data.SQLite.
                 this._libraryConnection = new SQLiteConnection("Data Source=" + LoadMediaLibrary.Instence().MediaDBPath + ";Version=3;");
                 this._libraryConnection.Open();
-                flag = true;
+                isOpened = true;
             }
             catch (Exception ex)
             {
-                flag = false;
+                isOpened = false;
             }
-            return flag;
+            return isOpened;
         }
 
         /// <summary>
@@ -515,11 +515,11 @@ select item_pid from item_store where sync_id =@sync_id))", this._libraryConnect
                     // hex characters, which callers lowercase.
                     byte[] cacheIDByte = Encoding.UTF8.GetBytes(CacheId);
                     //计算哈希
-                    byte[] ab = sha1.ComputeHash(cacheIDByte);
+                    byte[] digest = sha1.ComputeHash(cacheIDByte);
                     sha1.Clear();
                     cacheIDByte = null;
                     //转换为十六进制字符串输出
-                    hash = BitConverter.ToString(ab).Replace("-", "");
+                    hash = BitConverter.ToString(digest).Replace("-", "");
                 }
             }
             catch (Exception ex)

@@ -1017,14 +1017,14 @@ namespace SyncLibrary.Transfer.MediaTrans
         private unsafe void GetEachAssetEntity(List<ParamsAssetEntity> AssetIDList, IntPtr paramValue, string MediaTypeStr)
         {
             int count = 0;
-            IntPtr tt = IntPtr.Zero;
-            tt = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(MediaTypeStr));
-            if (tt != IntPtr.Zero)
+            IntPtr assetEntries = IntPtr.Zero;
+            assetEntries = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(MediaTypeStr));
+            if (assetEntries != IntPtr.Zero)
             {
-                count = iTunesAPI.CFArrayGetCount(tt);
+                count = iTunesAPI.CFArrayGetCount(assetEntries);
                 for (int i = 0; i < count; i++)
                 {
-                    IntPtr temp = iTunesAPI.CFDictionaryGetValue(iTunesAPI.CFArrayGetValueAtIndex((void*)tt, i), ConverToCFStringIntPrt("AssetID"));
+                    IntPtr temp = iTunesAPI.CFDictionaryGetValue(iTunesAPI.CFArrayGetValueAtIndex((void*)assetEntries, i), ConverToCFStringIntPrt("AssetID"));
                     // Array entries without an AssetID are skipped.
                     if (!temp.Equals(IntPtr.Zero))
                     {
@@ -1076,12 +1076,12 @@ namespace SyncLibrary.Transfer.MediaTrans
         private unsafe string GetSyncFileTempName(IntPtr paramValue, string keyName)
         {
             string key = "";
-            IntPtr tg = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(keyName));
-            if (!tg.Equals(IntPtr.Zero))
+            IntPtr keyValue = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(keyName));
+            if (!keyValue.Equals(IntPtr.Zero))
             {
                 try
                 {
-                    key = iTunesAPI.CFStringRefToString(tg);
+                    key = iTunesAPI.CFStringRefToString(keyValue);
                 }
                 catch
                 {
