@@ -1599,7 +1599,7 @@ namespace IPhoneConnector
             {
                 // The service connection is released only after it has been invalidated
                 // successfully.
-                if (0 == AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr((long)socket_id)))
+                if (0 == AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(socket_id)))
                     if (socket_id > 0)
                         AppleMobileDeviceAPI.CFRelease(socket_id);
                 socket_id = 0;
@@ -3306,7 +3306,7 @@ namespace IPhoneConnector
         {
             if (socket_id != 0)
             {
-                if (0 == AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr((long)socket_id)))
+                if (0 == AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(socket_id)))
                 {
                     if (socket_id > 0)
                         AppleMobileDeviceAPI.CFRelease(socket_id);
@@ -3350,7 +3350,7 @@ namespace IPhoneConnector
             }
             // Returns true once the header has been sent, whether or not the body is fully sent.
             requestSent = true;
-            if ((long)AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, data, length) != length)
+            if (AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, data, length) != length)
             {
                 return requestSent;
             }
@@ -3421,7 +3421,7 @@ namespace IPhoneConnector
         {
             if (socket_id > 0)
             {
-                if (0 == AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr((long)socket_id)))
+                if (0 == AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(socket_id)))
                 {
                     if (socket_id > 0)
                         AppleMobileDeviceAPI.CFRelease(socket_id);
@@ -5316,7 +5316,7 @@ namespace IPhoneConnector
                         }
                         // Each block is appended at totalRead. This assumes the device never
                         // returns more bytes than the length it reported.
-                        Array.Copy(buffer, 0L, fileData, totalRead, (long)dataRead);
+                        Array.Copy(buffer, 0L, fileData, totalRead, dataRead);
                         totalRead += dataRead;
                         if (FileCopyProgress != null)
                             FileCopyProgress(fileLength, totalRead, dataRead);
