@@ -828,7 +828,7 @@ namespace SyncLibrary
                 // name, which matches no case in the dispatch.
                 if (iTunesAPI.CFDictionaryContainsKey((System.IntPtr)msgid, iTunesAPI.StringToCFString("Command")))//atc name
                 {
-                    read = iTunesAPI.CFStringRefToString(iTunesAPI.ATCFMessageGetName((long)msgid));
+                    read = iTunesAPI.CFStringRefToString(iTunesAPI.ATCFMessageGetName(msgid));
                 }
             }
             return read;

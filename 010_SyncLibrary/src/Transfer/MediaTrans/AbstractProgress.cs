@@ -229,7 +229,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         {
             //Calculate transfer rate
             if (TakeTime > 0)
-                TransferRate = (double)CopidByte / TakeTime;
+                TransferRate = CopidByte / TakeTime;
             else TransferRate = 0;
             // The rate divides the bytes counted so far by this accumulated figure, which grows by
             // 0.01 per tick whatever interval CalculateTimer is set to. A 10 ms interval makes it
@@ -619,7 +619,7 @@ namespace SyncLibrary.Transfer.MediaTrans
                 // current rate, floored to a whole number. For example, 50,000,000 bytes at
                 // 2,000,000 per unit gives 25. Round-tripping through a string can throw if the
                 // quotient does not fit a long.
-                TotalTime = long.Parse(System.Math.Floor((double)transTotalSize / TransferRate).ToString());
+                TotalTime = long.Parse(System.Math.Floor(transTotalSize / TransferRate).ToString());
             }
             else
                 TotalTime = 0;

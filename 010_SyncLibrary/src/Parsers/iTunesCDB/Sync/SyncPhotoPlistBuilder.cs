@@ -600,7 +600,7 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
         {
             DateTime start = new DateTime(1904, 1, 1, 0, 0, 0);
             TimeSpan ts = new TimeSpan(date.Ticks - start.Ticks);
-            return Math.Round(ts.TotalSeconds - (double)timeOffset, 0);
+            return Math.Round(ts.TotalSeconds - timeOffset, 0);
         }
         /// <summary>
         /// 创建Photo UUID
