@@ -370,8 +370,8 @@ namespace IPhoneConnector
                             {
                                 for (int i = 0; i < nBytes; ++i)
                                 {
-                                    byte by = Marshal.ReadByte(bytePtrRow, i);
-                                    RowBytes[i] = by;
+                                    byte currentByte = Marshal.ReadByte(bytePtrRow, i);
+                                    RowBytes[i] = currentByte;
                                 }
                             }
 
@@ -4393,9 +4393,9 @@ namespace IPhoneConnector
             imsglen = message.Length;
 
             msglen = ReByte(BitConverter.GetBytes(imsglen));
-            var akb = AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, msglen, 4);
+            AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, msglen, 4);
 
-            var bxx = AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, message, imsglen);
+            AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_id, message, imsglen);
 
             recvDataheadLen = new byte[4];
 
