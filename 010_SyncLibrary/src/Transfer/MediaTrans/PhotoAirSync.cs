@@ -1024,11 +1024,11 @@ namespace SyncLibrary.Transfer.MediaTrans
                 count = iTunesAPI.CFArrayGetCount(assetEntries);
                 for (int i = 0; i < count; i++)
                 {
-                    IntPtr temp = iTunesAPI.CFDictionaryGetValue(iTunesAPI.CFArrayGetValueAtIndex((void*)assetEntries, i), ConverToCFStringIntPrt("AssetID"));
+                    IntPtr assetIdRef = iTunesAPI.CFDictionaryGetValue(iTunesAPI.CFArrayGetValueAtIndex((void*)assetEntries, i), ConverToCFStringIntPrt("AssetID"));
                     // Array entries without an AssetID are skipped.
-                    if (!temp.Equals(IntPtr.Zero))
+                    if (!assetIdRef.Equals(IntPtr.Zero))
                     {
-                        string assetID = iTunesAPI.CFStringRefToString(temp);
+                        string assetID = iTunesAPI.CFStringRefToString(assetIdRef);
                         AssetIDList.Add(new ParamsAssetEntity() { AssetID = assetID, MediaTypeStr = MediaTypeStr });
                     }
                 }

@@ -565,8 +565,8 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
                 {
                     // Example: if 1000 and 1060 are already taken, and the time maps to 1000, the
                     // result is 1120.
-                    double result1 = photoTimes.Find(p => p == newDate);
-                    if (result1 <= 0)
+                    double takenTime = photoTimes.Find(p => p == newDate);
+                    if (takenTime <= 0)
                     { break; }
                     newdt = newdt.AddMinutes(1);
                     newDate = GetTimeStampFromDate(newdt, TimeZone);
