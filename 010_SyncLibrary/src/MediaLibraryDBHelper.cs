@@ -338,8 +338,7 @@ select item_pid from item_store where sync_id =@sync_id))", this._libraryConnect
             }
 
             string hash = ConvertArtworkCacheID(artid.ToString());
-            string fileName = GetArtworkFileName(hash);
-            return fileName;
+            return GetArtworkFileName(hash);
         }
 
         /// <summary>

@@ -194,8 +194,7 @@ namespace SyncLibrary.Parsers.Photo
                 return null;
             }
 
-            List<int> list = Enumerable.ToList<int>(removePhotos.Keys);
-            return list;
+            return Enumerable.ToList<int>(removePhotos.Keys);
         }
 
         /// <summary>

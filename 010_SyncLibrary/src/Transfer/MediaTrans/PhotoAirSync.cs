@@ -245,8 +245,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         private byte[] GetGrappaData()
         {
             // 84-byte Grappa payload placeholder
-            byte[] buffer = new byte[84];
-            return buffer;
+            return new byte[84];
         }
         /// <summary>
         /// 发送数据信使消息(同步开始前)
