@@ -245,8 +245,7 @@ namespace SyncLibrary.Transfer.MediaTrans
         private byte[] GetGrappaData()
         {
             // 84-byte Grappa payload placeholder
-            byte[] buffer = new byte[84];
-            return buffer;
+            return new byte[84];
         }
         /// <summary>
         /// 发送数据信使消息(同步开始前)
@@ -1017,18 +1016,18 @@ namespace SyncLibrary.Transfer.MediaTrans
         private unsafe void GetEachAssetEntity(List<ParamsAssetEntity> AssetIDList, IntPtr paramValue, string MediaTypeStr)
         {
             int count = 0;
-            IntPtr tt = IntPtr.Zero;
-            tt = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(MediaTypeStr));
-            if (tt != IntPtr.Zero)
+            IntPtr assetEntries = IntPtr.Zero;
+            assetEntries = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(MediaTypeStr));
+            if (assetEntries != IntPtr.Zero)
             {
-                count = iTunesAPI.CFArrayGetCount(tt);
+                count = iTunesAPI.CFArrayGetCount(assetEntries);
                 for (int i = 0; i < count; i++)
                 {
-                    IntPtr temp = iTunesAPI.CFDictionaryGetValue(iTunesAPI.CFArrayGetValueAtIndex((void*)tt, i), ConverToCFStringIntPrt("AssetID"));
+                    IntPtr assetIdRef = iTunesAPI.CFDictionaryGetValue(iTunesAPI.CFArrayGetValueAtIndex((void*)assetEntries, i), ConverToCFStringIntPrt("AssetID"));
                     // Array entries without an AssetID are skipped.
-                    if (!temp.Equals(IntPtr.Zero))
+                    if (!assetIdRef.Equals(IntPtr.Zero))
                     {
-                        string assetID = iTunesAPI.CFStringRefToString(temp);
+                        string assetID = iTunesAPI.CFStringRefToString(assetIdRef);
                         AssetIDList.Add(new ParamsAssetEntity() { AssetID = assetID, MediaTypeStr = MediaTypeStr });
                     }
                 }
@@ -1076,12 +1075,12 @@ namespace SyncLibrary.Transfer.MediaTrans
         private unsafe string GetSyncFileTempName(IntPtr paramValue, string keyName)
         {
             string key = "";
-            IntPtr tg = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(keyName));
-            if (!tg.Equals(IntPtr.Zero))
+            IntPtr keyValue = iTunesAPI.CFDictionaryGetValue((void*)paramValue, ConverToCFStringIntPrt(keyName));
+            if (!keyValue.Equals(IntPtr.Zero))
             {
                 try
                 {
-                    key = iTunesAPI.CFStringRefToString(tg);
+                    key = iTunesAPI.CFStringRefToString(keyValue);
                 }
                 catch
                 {
