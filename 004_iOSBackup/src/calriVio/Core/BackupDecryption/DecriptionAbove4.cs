@@ -35,7 +35,7 @@ namespace calriVio.Core.BackupDecryption
 
         public override bool VerifyPassword(string password)
         {
-            bool flag = false;
+            bool isUnlocked = false;
             if (string.IsNullOrEmpty(password))
                 return false;
 
@@ -58,15 +58,15 @@ namespace calriVio.Core.BackupDecryption
 
             try
             {
-                flag = this.kb.UnlockBackupKeybagWithPasscode(password, ref this.dKey);
+                isUnlocked = this.kb.UnlockBackupKeybagWithPasscode(password, ref this.dKey);
                 // A cached key that fails to unlock is retried once and, if that works, re-cached
                 // because cacheFound is cleared.
-                if (!flag & cacheFound)
+                if (!isUnlocked & cacheFound)
                 {
-                    flag = this.kb.UnlockBackupKeybagWithPasscode(password, ref this.dKey);
+                    isUnlocked = this.kb.UnlockBackupKeybagWithPasscode(password, ref this.dKey);
                     cacheFound = false;
                 }
-                if (!this.progressBreaked && flag && !cacheFound)
+                if (!this.progressBreaked && isUnlocked && !cacheFound)
                 {
                     // The cache gets a copy, so later changes to dKey through the ref parameter
                     // leave the cached bytes untouched.
@@ -78,12 +78,12 @@ namespace calriVio.Core.BackupDecryption
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.TraceWarning("verify backup password ex:" + ex.Message);
-                flag = false;
+                isUnlocked = false;
             }
 
             // The password is kept only after a successful unlock; a failure clears it.
-            this.password = flag ? password : "";
-            return flag;
+            this.password = isUnlocked ? password : "";
+            return isUnlocked;
         }
 
         public override void DecryptManifestDB(string sourcePath, string targPath)
@@ -96,16 +96,16 @@ namespace calriVio.Core.BackupDecryption
             // wrapped key, e.g. 44 bytes give class plus a 40-byte wrapped key.
             byte[] manifestKey = this.kb.ManifestKey;
             iOSBackup.Manifest.Extension.FileExtension.FileTryDelete(targPath);
-            using (FileStream fileStream = System.IO.File.OpenRead(sourcePath))
+            using (FileStream sourceStream = System.IO.File.OpenRead(sourcePath))
             {
-                using (FileStream fileStream2 = System.IO.File.Create(targPath))
+                using (FileStream targetStream = System.IO.File.Create(targPath))
                 {
-                    AES_CBC aES_CBC = null;
+                    AES_CBC cipher = null;
                     if (manifestKey != null && this.kb != null)
                     {
-                        int num = manifestKey.Length - 4;
-                        byte[] clskey = new byte[num];
-                        Array.Copy(manifestKey, 4, clskey, 0, num);
+                        int wrappedKeyLength = manifestKey.Length - 4;
+                        byte[] clskey = new byte[wrappedKeyLength];
+                        Array.Copy(manifestKey, 4, clskey, 0, wrappedKeyLength);
                         byte[] cls = new byte[4];
                         Array.Copy(manifestKey, 0, cls, 0, cls.Length);
                         int cls_int = LittleEndianBitConverter.ToInt32(cls, 0);
@@ -116,50 +116,50 @@ namespace calriVio.Core.BackupDecryption
                         {
                             return;
                         }
-                        aES_CBC = new AES_CBC(dKey, AES_CBC.ZERO_IV);
+                        cipher = new AES_CBC(dKey, AES_CBC.ZERO_IV);
                     }
-                    byte[] array = null;
+                    byte[] decrypted = null;
                     while (true)
                     {
                         // The buffer is sized to the whole file, so the first read takes
                         // everything and the second read returns 0 and ends the loop.
-                        byte[] array2 = new byte[fileStream.Length];
-                        int num2 = fileStream.Read(array2, 0, array2.Length);
-                        if (num2 <= 0)
+                        byte[] buffer = new byte[sourceStream.Length];
+                        int bytesRead = sourceStream.Read(buffer, 0, buffer.Length);
+                        if (bytesRead <= 0)
                         {
                             break;
                         }
-                        if (aES_CBC != null)
+                        if (cipher != null)
                         {
-                            array = aES_CBC.DecryptCBC(array2, num2);
-                            array2 = array;
+                            decrypted = cipher.DecryptCBC(buffer, bytesRead);
+                            buffer = decrypted;
                         }
-                        if (array2 != null && array2.Length != 0)
+                        if (buffer != null && buffer.Length != 0)
                         {
-                            fileStream2.Write(array2, 0, array2.Length);
-                            fileStream2.Flush();
+                            targetStream.Write(buffer, 0, buffer.Length);
+                            targetStream.Flush();
                         }
                     }
                     // Removes padding: when the last byte n is below 17 and the last n bytes all
                     // equal n, the file is cut by n, e.g. ending 04 04 04 04 loses 4 bytes.
-                    if (aES_CBC != null && array != null && array.Length != 0)
+                    if (cipher != null && decrypted != null && decrypted.Length != 0)
                     {
-                        byte b = array[array.Length - 1];
-                        int num3 = (int)b;
-                        if (array.Length >= num3 + 1)
+                        byte lastByte = decrypted[decrypted.Length - 1];
+                        int paddingLength = lastByte;
+                        if (decrypted.Length >= paddingLength + 1)
                         {
-                            byte[] compArray = new byte[num3];
-                            Array.Copy(array, array.Length - num3, compArray, 0, num3);
-                            byte[] targtArray = new byte[num3];
-                            for (int i = 0; i < num3; i++)
+                            byte[] compArray = new byte[paddingLength];
+                            Array.Copy(decrypted, decrypted.Length - paddingLength, compArray, 0, paddingLength);
+                            byte[] targtArray = new byte[paddingLength];
+                            for (int i = 0; i < paddingLength; i++)
                             {
-                                targtArray[i] = b;
+                                targtArray[i] = lastByte;
                             }
                             // Values from 17 up can't be padding for a 16-byte block, so the file
                             // is left at full length.
-                            if (num3 < 17 && this.CompareBytes(compArray, targtArray))
+                            if (paddingLength < 17 && this.CompareBytes(compArray, targtArray))
                             {
-                                fileStream2.SetLength((long)(array.Length - num3));
+                                targetStream.SetLength(decrypted.Length - paddingLength);
                             }
                         }
                     }
@@ -174,16 +174,16 @@ namespace calriVio.Core.BackupDecryption
         {
             byte[] manifestKey = this.kb.ManifestKey;
             iOSBackup.Manifest.Extension.FileExtension.FileTryDelete(targPath);
-            using (FileStream fileStream = System.IO.File.OpenRead(sourcePath))
+            using (FileStream sourceStream = System.IO.File.OpenRead(sourcePath))
             {
-                using (FileStream fileStream2 = System.IO.File.Create(targPath))
+                using (FileStream targetStream = System.IO.File.Create(targPath))
                 {
-                    AES_CBC aES_CBC = null;
+                    AES_CBC cipher = null;
                     if (manifestKey != null && this.kb != null)
                     {
-                        int num = manifestKey.Length - 4;
-                        byte[] clskey = new byte[num];
-                        Array.Copy(manifestKey, 4, clskey, 0, num);
+                        int wrappedKeyLength = manifestKey.Length - 4;
+                        byte[] clskey = new byte[wrappedKeyLength];
+                        Array.Copy(manifestKey, 4, clskey, 0, wrappedKeyLength);
                         byte[] cls = new byte[4];
                         Array.Copy(manifestKey, 0, cls, 0, cls.Length);
                         int cls_int = LittleEndianBitConverter.ToInt32(cls, 0);
@@ -192,26 +192,26 @@ namespace calriVio.Core.BackupDecryption
                         {
                             return;
                         }
-                        aES_CBC = new AES_CBC(dKey, AES_CBC.ZERO_IV);
+                        cipher = new AES_CBC(dKey, AES_CBC.ZERO_IV);
                     }
-                    byte[] array = null;
+                    byte[] encrypted = null;
                     while (true)
                     {
-                        byte[] array2 = new byte[fileStream.Length];
-                        int num2 = fileStream.Read(array2, 0, array2.Length);
-                        if (num2 <= 0)
+                        byte[] buffer = new byte[sourceStream.Length];
+                        int bytesRead = sourceStream.Read(buffer, 0, buffer.Length);
+                        if (bytesRead <= 0)
                         {
                             break;
                         }
-                        if (aES_CBC != null)
+                        if (cipher != null)
                         {
-                            array = aES_CBC.EncryptCBC(array2, num2);
-                            array2 = array;
+                            encrypted = cipher.EncryptCBC(buffer, bytesRead);
+                            buffer = encrypted;
                         }
-                        if (array2 != null && array2.Length != 0)
+                        if (buffer != null && buffer.Length != 0)
                         {
-                            fileStream2.Write(array2, 0, array2.Length);
-                            fileStream2.Flush();
+                            targetStream.Write(buffer, 0, buffer.Length);
+                            targetStream.Flush();
                         }
                     }
                 }
@@ -296,82 +296,82 @@ namespace calriVio.Core.BackupDecryption
         {
             if (!System.IO.File.Exists(sourcePath))
                 return;
-            bool flag = true;
+            bool deleteTarget = true;
             try
             {
                 using (FileStream input_stream = new FileStream(sourcePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
                 {
                     using (FileStream fileStream = System.IO.File.Create(targetPath))
                     {
-                        AES_CBC aES_CBC = null;
+                        AES_CBC cipher = null;
                         if (record.Encryption_Key != null && this.kb != null)
                         {
                             // The first 4 bytes of Encryption_Key are dropped; the class used is
                             // record.ProtectionClass.
-                            int num = record.Encryption_Key.Length - 4;
-                            byte[] clskey = new byte[num];
-                            Array.Copy(record.Encryption_Key, 4, clskey, 0, num);
+                            int wrappedKeyLength = record.Encryption_Key.Length - 4;
+                            byte[] clskey = new byte[wrappedKeyLength];
+                            Array.Copy(record.Encryption_Key, 4, clskey, 0, wrappedKeyLength);
                             byte[] dKey = this.kb.UnwrapKeyForClass((int)record.ProtectionClass, clskey);
                             if (dKey == null || dKey.Length == 0)
                             {
-                                // This leaves flag true, so the empty target is deleted by
+                                // This leaves deleteTarget true, so the empty target is deleted by
                                 // the cleanup below.
                                 throw new InvalidDataException("file key unwrap failed");
                             }
-                            aES_CBC = new AES_CBC(dKey, AES_CBC.ZERO_IV);
+                            cipher = new AES_CBC(dKey, AES_CBC.ZERO_IV);
                         }
-                        byte[] array = null;
+                        byte[] decrypted = null;
                         while (true)
                         {
-                            byte[] array2 = new byte[input_stream.Length];
-                            int num2 = 0;
+                            byte[] buffer = new byte[input_stream.Length];
+                            int bytesRead = 0;
                             try
                             {
                                 // A read error counts as end of file, so whatever was written so
                                 // far is kept.
-                                num2 = input_stream.Read(array2, 0, array2.Length);
+                                bytesRead = input_stream.Read(buffer, 0, buffer.Length);
                             }
                             catch
                             {
-                                num2 = 0;
+                                bytesRead = 0;
                             }
-                            if (num2 <= 0)
+                            if (bytesRead <= 0)
                             {
                                 break;
                             }
-                            if (aES_CBC != null)
+                            if (cipher != null)
                             {
-                                array = aES_CBC.DecryptCBC(array2, num2);
-                                array2 = array;
+                                decrypted = cipher.DecryptCBC(buffer, bytesRead);
+                                buffer = decrypted;
                             }
-                            if (array2 != null && array2.Length != 0)
+                            if (buffer != null && buffer.Length != 0)
                             {
-                                fileStream.Write(array2, 0, array2.Length);
+                                fileStream.Write(buffer, 0, buffer.Length);
                                 fileStream.Flush();
                             }
                         }
-                        if (aES_CBC != null && array != null && array.Length != 0)
+                        if (cipher != null && decrypted != null && decrypted.Length != 0)
                         {
-                            byte b = array[array.Length - 1];
-                            int num3 = (int)b;
-                            if (array.Length >= num3 + 1)
+                            byte lastByte = decrypted[decrypted.Length - 1];
+                            int paddingLength = lastByte;
+                            if (decrypted.Length >= paddingLength + 1)
                             {
-                                byte[] compArray = new byte[num3];
-                                System.Array.Copy(array, array.Length - num3, compArray, 0, num3);
-                                byte[] targtArray = new byte[num3];
-                                for (int i = 0; i < num3; i++)
+                                byte[] compArray = new byte[paddingLength];
+                                System.Array.Copy(decrypted, decrypted.Length - paddingLength, compArray, 0, paddingLength);
+                                byte[] targtArray = new byte[paddingLength];
+                                for (int i = 0; i < paddingLength; i++)
                                 {
-                                    targtArray[i] = b;
+                                    targtArray[i] = lastByte;
                                 }
-                                if (num3 < 17 && this.CompareBytes(compArray, targtArray))
+                                if (paddingLength < 17 && this.CompareBytes(compArray, targtArray))
                                 {
-                                    fileStream.SetLength((long)(array.Length - num3));
+                                    fileStream.SetLength(decrypted.Length - paddingLength);
                                 }
                             }
                         }
-                        // Reached only when the copy finishes; any exception leaves flag true and
+                        // Reached only when the copy finishes; any exception leaves deleteTarget true and
                         // the partial target is deleted.
-                        flag = false;
+                        deleteTarget = false;
                     }
                 }
             }
@@ -381,7 +381,7 @@ namespace calriVio.Core.BackupDecryption
                 System.Diagnostics.Trace.TraceInformation("Extract target path:" + targetPath);
                 System.Diagnostics.Trace.TraceInformation("ExtractSingleFileTotargetFile file exception:" + ex.Message);
             }
-            if (flag)
+            if (deleteTarget)
                 iOSBackup.Manifest.Extension.FileExtension.FileTryDelete(targetPath);
         }
 
@@ -395,25 +395,25 @@ namespace calriVio.Core.BackupDecryption
                 {
                     using (FileStream output_stream = System.IO.File.Create(targetPath))
                     {
-                        AES_Tool aES_CBC = null;
+                        AES_Tool cipher = null;
                         // Decrypts only with a 32-byte key; otherwise the bytes are copied
                         // unchanged.
                         if (keys != null && keys.Length == 32)
                         {
-                            aES_CBC = new AES_Tool(keys, AES_Tool.ZERO_IV);
+                            cipher = new AES_Tool(keys, AES_Tool.ZERO_IV);
                         }
-                        byte[] array = null;
+                        byte[] decrypted = null;
                         bool isContinue = false;
                         while (true)
                         {
                             byte[] buffer = new byte[input_stream.Length];
                             // Chunk size depends on file size: over 500 KB reads 500 KB, over 100
                             // KB reads 200 KB, and anything else reads 20 KB.
-                            if (input_stream.Length > (long)(1024 * 500))
+                            if (input_stream.Length > 1024 * 500)
                                 buffer = new byte[1024 * 500];
-                            else if (input_stream.Length <= (long)(1024 * 500) && input_stream.Length > (long)(1024 * 100))
+                            else if (input_stream.Length <= 1024 * 500 && input_stream.Length > 1024 * 100)
                                 buffer = new byte[1024 * 200];
-                            else if (input_stream.Length <= (long)(1024 * 100))
+                            else if (input_stream.Length <= 1024 * 100)
                             {
                                 isContinue = true;
                                 buffer = new byte[1024 * 20];
@@ -431,15 +431,15 @@ namespace calriVio.Core.BackupDecryption
                             {
                                 break;
                             }
-                            if (aES_CBC != null)
+                            if (cipher != null)
                             {
-                                array = aES_CBC.DecryptCBC(buffer, curLength);
+                                decrypted = cipher.DecryptCBC(buffer, curLength);
                                 if (isContinue == true)
                                 {
-                                    buffer = array;
+                                    buffer = decrypted;
                                 }
                                 else
-                                    buffer = array;
+                                    buffer = decrypted;
                             }
                             if (buffer != null && buffer.Length != 0)
                             {
