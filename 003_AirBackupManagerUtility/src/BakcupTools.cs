@@ -95,7 +95,7 @@ namespace AirBackupManager.Utility
         /// </summary>
         private static bool CheckPathAvailable(string backupDir, DirectoryInfo target, string iosVersiong)
         {
-            bool flag2 = false;
+            bool isAvailable = false;
             if (JudgeIsBackupList(target.FullName) && JudgeBackupiOSVersion(target.FullName, iosVersiong))
             {
                 // Creation time plus 180 days is compared with today's midnight, so a folder made
@@ -111,11 +111,11 @@ namespace AirBackupManager.Utility
                     string parentPath = Path.Combine(backupDir, model.FolderPath);
                     if (CheckParentFolder(model, backupDir))
                     {
-                        flag2 = true;
+                        isAvailable = true;
                     }
                 }
             }
-            return flag2;
+            return isAvailable;
         }
 
         /// <summary>
@@ -124,27 +124,27 @@ namespace AirBackupManager.Utility
         /// </summary>
         private static bool JudgeBackupiOSVersion(string fullName, string iosVersiong)
         {
-            bool flag = false;
+            bool isSameMajorVersion = false;
             string path = Path.Combine(fullName, "Info.plist");
-            Version version = new Version();
-            if (File.Exists(path) && Version.TryParse(iosVersiong, out version))
+            Version requestedVersion = new Version();
+            if (File.Exists(path) && Version.TryParse(iosVersiong, out requestedVersion))
             {
-                Dictionary<string, object> dictionary = PListReadWrite.readPlist(path) as Dictionary<string, object>;
-                if ((dictionary != null) && ((dictionary.Count > 0) && dictionary.ContainsKey("Product Version")))
+                Dictionary<string, object> info = PListReadWrite.readPlist(path) as Dictionary<string, object>;
+                if ((info != null) && ((info.Count > 0) && info.ContainsKey("Product Version")))
                 {
-                    object obj2 = dictionary["Product Version"];
-                    string str = obj2 as string;
-                    if (!string.IsNullOrEmpty(str))
+                    object productVersionValue = info["Product Version"];
+                    string productVersion = productVersionValue as string;
+                    if (!string.IsNullOrEmpty(productVersion))
                     {
-                        Version version2;
-                        if (Version.TryParse(str, out version2) && (version2.Major == version.Major))
+                        Version backupVersion;
+                        if (Version.TryParse(productVersion, out backupVersion) && (backupVersion.Major == requestedVersion.Major))
                         {
-                            flag = true;
+                            isSameMajorVersion = true;
                         }
                     }
                 }
             }
-            return flag;
+            return isSameMajorVersion;
         }
 
         /// <summary>
@@ -154,23 +154,23 @@ namespace AirBackupManager.Utility
         public static bool CheckParentFolder(ParentFolderModel parentFolder, string backupDir)
         {
             var isAvailable = true;
-            string str = Path.Combine(Path.Combine(backupDir, parentFolder.FolderPath), "info.plist");
-            if (File.Exists(str))
+            string infoPath = Path.Combine(Path.Combine(backupDir, parentFolder.FolderPath), "info.plist");
+            if (File.Exists(infoPath))
             {
-                Dictionary<string, object> dictionary = (Dictionary<string, object>)PListReadWrite.readPlist(str);
-                if (dictionary.ContainsKey("PreviousBackupIDList"))
+                Dictionary<string, object> info = (Dictionary<string, object>)PListReadWrite.readPlist(infoPath);
+                if (info.ContainsKey("PreviousBackupIDList"))
                 {
  
                     // The loop keeps going after a failure so every predecessor ID is still
                     // recorded in BackupRelationList.
-                    foreach (object obj2 in dictionary["PreviousBackupIDList"] as List<object>)
+                    foreach (object previousBackupId in info["PreviousBackupIDList"] as List<object>)
                     {
-                        string previousBackupPath = Path.Combine(backupDir, (string)obj2);
+                        string previousBackupPath = Path.Combine(backupDir, (string)previousBackupId);
                         if (!Directory.Exists(previousBackupPath) || !JudgeIsBackupList(previousBackupPath))
                         {
                             isAvailable = false;
                         }
-                        BackupRelationList.Add((string)obj2);
+                        BackupRelationList.Add((string)previousBackupId);
                     }
                 }
                 else
@@ -191,27 +191,27 @@ namespace AirBackupManager.Utility
         /// </summary>
         public static bool JudgeIsBackupList(string itemPath)
         {
-            bool flag = false;
-            string path = Path.Combine(itemPath, "Manifest.mbdb");
-            string str2 = Path.Combine(itemPath, "Manifest.db");
-            if (File.Exists(path) || File.Exists(str2))
+            bool isBackup = false;
+            string mbdbPath = Path.Combine(itemPath, "Manifest.mbdb");
+            string manifestDbPath = Path.Combine(itemPath, "Manifest.db");
+            if (File.Exists(mbdbPath) || File.Exists(manifestDbPath))
             {
-                flag = true;
+                isBackup = true;
             }
-            if (flag)
+            if (isBackup)
             {
-                string str3 = Path.Combine(itemPath, "Info.plist");
-                string str4 = Path.Combine(itemPath, "Manifest.plist");
-                if (File.Exists(str3) || File.Exists(str4))
+                string infoPlistPath = Path.Combine(itemPath, "Info.plist");
+                string manifestPlistPath = Path.Combine(itemPath, "Manifest.plist");
+                if (File.Exists(infoPlistPath) || File.Exists(manifestPlistPath))
                 {
-                    flag = true;
+                    isBackup = true;
                 }
                 else
                 {
-                    flag = false;
+                    isBackup = false;
                 }
             }
-            return flag;
+            return isBackup;
         }
 
 
@@ -220,25 +220,25 @@ namespace AirBackupManager.Utility
         /// </summary>
         public static bool JudgeBackupIsEncrypt(string fullName)
         {
-            bool flag = false;
+            bool isEncrypted = false;
             string path = Path.Combine(fullName, "Manifest.plist");
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
+            Dictionary<string, object> manifest = new Dictionary<string, object>();
             if (File.Exists(path))
             {
                 try
                 {
-                    dictionary = (Dictionary<string, object>)PListReadWrite.readPlist(path);
+                    manifest = (Dictionary<string, object>)PListReadWrite.readPlist(path);
                 }
                 catch (Exception)
                 {
-                    dictionary = null;
+                    manifest = null;
                 }
             }
-            if (((dictionary != null) && (dictionary.Count > 0)) && ((dictionary.ContainsKey("IsEncrypted") && (dictionary["IsEncrypted"] != null))))
+            if (((manifest != null) && (manifest.Count > 0)) && ((manifest.ContainsKey("IsEncrypted") && (manifest["IsEncrypted"] != null))))
             {
-                flag = Convert.ToBoolean(dictionary["IsEncrypted"]);
+                isEncrypted = Convert.ToBoolean(manifest["IsEncrypted"]);
             }
-            return flag;
+            return isEncrypted;
         }
 
         /// <summary>
@@ -256,35 +256,35 @@ namespace AirBackupManager.Utility
             // targetBackupPath matches folders whose names start with the serial, such as the
             // renamed "_AirBackup" results.
             List<string> allTargetBackup = Directory.GetDirectories(config.BackupPath).ToList().FindAll(p => p.Contains(targetBackupPath) && p.Contains("AirBackup"));
-            string path2 = "";
+            string copiedBackupPath = "";
             DateTime now = DateTime.Now;
-            foreach (string str3 in allTargetBackup)
+            foreach (string backupFolder in allTargetBackup)
             {
-                if (JudgeIsBackupList(str3))
+                if (JudgeIsBackupList(backupFolder))
                 {
-                    string filename = Path.Combine(str3, "Info.plist");
+                    string filename = Path.Combine(backupFolder, "Info.plist");
                     if (File.Exists(filename))
                     {
-                        Dictionary<string, object> dictionary = (Dictionary<string, object>)PListReadWrite.readPlist(filename);
-                        if ((dictionary != null) && dictionary.ContainsKey("BackupProgram"))
+                        Dictionary<string, object> info = (Dictionary<string, object>)PListReadWrite.readPlist(filename);
+                        if ((info != null) && info.ContainsKey("BackupProgram"))
                         {
                             // Only backups stamped with one of these BackupProgram values are
                             // reused; others are left untouched.
-                            if (dictionary["BackupProgram"].ToString().Equals("Anytrans for iOS Wifi") || dictionary["BackupProgram"].ToString().Equals("Anytrans Wifi"))
+                            if (info["BackupProgram"].ToString().Equals("Anytrans for iOS Wifi") || info["BackupProgram"].ToString().Equals("Anytrans Wifi"))
                             {
                                 if (!Directory.Exists(tempBackupPath))
                                 {
                                     Directory.CreateDirectory(tempBackupPath);
                                 }
-                                CopyFolder(str3, tempBackupPath);
-                                path2 = str3;
+                                CopyFolder(backupFolder, tempBackupPath);
+                                copiedBackupPath = backupFolder;
                                 break;
                             }
                         }
                     }
                 }
             }
-            return path2;
+            return copiedBackupPath;
         }
 
         /// <summary>
@@ -449,15 +449,15 @@ namespace AirBackupManager.Utility
                 object infoPlist = PListReadWrite.readPlist(path);
                 if ((infoPlist != null) && (infoPlist is Dictionary<string, object>))
                 {
-                    Dictionary<string, object> dictionary = infoPlist as Dictionary<string, object>;
-                    if (dictionary.ContainsKey("Last Backup Date"))
+                    Dictionary<string, object> backupInfo = infoPlist as Dictionary<string, object>;
+                    if (backupInfo.ContainsKey("Last Backup Date"))
                     {
                         try
                         {
-                            object obj2 = dictionary["Last Backup Date"];
-                            if (obj2 != null)
+                            object lastBackupDate = backupInfo["Last Backup Date"];
+                            if (lastBackupDate != null)
                             {
-                                return Convert.ToDateTime(obj2);
+                                return Convert.ToDateTime(lastBackupDate);
                             }
                         }
                         catch (Exception)
@@ -477,7 +477,7 @@ namespace AirBackupManager.Utility
         /// </summary>
         public static void RecordBackupInfo(string keyStr, string valueStr, string path)
         {
-            bool flag = false;
+            bool isWritten = false;
             if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
             {
                 return;
@@ -485,16 +485,16 @@ namespace AirBackupManager.Utility
             string filename = Path.Combine(path, "info.plist");
             if (File.Exists(filename))
             {
-                Dictionary<string, object> dictionary = PListReadWrite.readPlist(filename) as Dictionary<string, object>;
-                if ((dictionary != null) && (dictionary.Count > 0))
+                Dictionary<string, object> info = PListReadWrite.readPlist(filename) as Dictionary<string, object>;
+                if ((info != null) && (info.Count > 0))
                 {
-                    if (dictionary.ContainsKey(keyStr))
+                    if (info.ContainsKey(keyStr))
                     {
-                        dictionary[keyStr] = valueStr;
+                        info[keyStr] = valueStr;
                     }
                     else
                     {
-                        dictionary.Add(keyStr, valueStr);
+                        info.Add(keyStr, valueStr);
                     }
                     try
                     {
@@ -505,15 +505,15 @@ namespace AirBackupManager.Utility
                             File.Delete(filename);
                         }
                         PListReadWrite.InsertLineBreaks = true;
-                        PListReadWrite.writeXml(dictionary, filename);
-                        flag = true;
+                        PListReadWrite.writeXml(info, filename);
+                        isWritten = true;
                     }
                     catch (Exception exception)
                     {
                         SysLog.LogMessager.WriteInfo(string.Format("Write info.plist Key-Value failed, reason: {0}", exception.Message));
-                        flag = false;
+                        isWritten = false;
                     }
-                    SysLog.LogMessager.WriteInfo("Create Info Plist Result:" + flag.ToString());
+                    SysLog.LogMessager.WriteInfo("Create Info Plist Result:" + isWritten.ToString());
                 }
             }
         }
