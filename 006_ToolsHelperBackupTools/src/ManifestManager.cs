@@ -376,7 +376,7 @@ namespace ToolsHelper.BackupTools
         {
             string[] MatchChar = { "\\", "/", ":", "*", "?", "\"", "<", ">", "|" };
             string[] MatchFolderChar = { "\\", "/", ":", "*", "?", "\"", "<", ">", "|", "." };
-            bool flag = false;
+            bool hasSpecialChar = false;
 
             if (Folder)
             {
@@ -384,22 +384,22 @@ namespace ToolsHelper.BackupTools
                 {
                     if (ValidateString.Contains(item))
                     {
-                        flag = true;
+                        hasSpecialChar = true;
                         break;
                     }
                 }
-                return flag;
+                return hasSpecialChar;
             }
 
             foreach (string item in MatchChar)
             {
                 if (ValidateString.Contains(item))
                 {
-                    flag = true;
+                    hasSpecialChar = true;
                     break;
                 }
             }
-            return flag;
+            return hasSpecialChar;
         }
 
         /// <summary>
