@@ -41,7 +41,7 @@ namespace calriVio.Core.BackupDecryption
         {
             if (string.IsNullOrEmpty(password))
                 return false;
-            bool flag = false;
+            bool isPasswordCorrect = false;
             // Only a manifest marked encrypted and carrying AuthData can pass; any other returns
             // false.
             if (manifestDic != null && manifestDic.ContainsKey("IsEncrypted") && Convert.ToBoolean(manifestDic["IsEncrypted"]) && manifestDic.ContainsKey("AuthData"))
@@ -86,11 +86,11 @@ namespace calriVio.Core.BackupDecryption
                 // stored hash.
                 if (CompareBytes(compHash, sha1Data))
                 {
-                    flag = true;
+                    isPasswordCorrect = true;
                 }
             }
 
-            if (flag)
+            if (isPasswordCorrect)
             {
                 this.password = password;
                 return true;
