@@ -11,86 +11,86 @@ namespace iOSBackup.Manifest.FileByteBuilder
     {
         protected override Dictionary<string, object> OnBuild(MBFileRecord source, FileByteParameter parameter)
         {
-            Dictionary<string, object> p1 = new Dictionary<string, object>
+            Dictionary<string, object> archive = new Dictionary<string, object>
             {
                 {"$archiver", "NSKeyedArchiver"}
             };
-            List<object> objs = new List<object>();
-            objs.Add("$null");
+            List<object> objects = new List<object>();
+            objects.Add("$null");
 
-            Dictionary<string, object> obj = new Dictionary<string, object>();
-            Dictionary<string, object> obj1 = new Dictionary<string, object>();
+            Dictionary<string, object> mbFile = new Dictionary<string, object>();
+            Dictionary<string, object> classUid = new Dictionary<string, object>();
             // The class UID must point to the MBFile class entry, which moves from index 3 to 5
             // when the hash data and its class are inserted at 3 and 4.
             if (parameter.IsCreateHash)
-                obj1.Add("CF$UID", 5);
+                classUid.Add("CF$UID", 5);
             else
-                obj1.Add("CF$UID", 3);
-            obj.Add("$class", obj1);
-            obj.Add("Birth", source.aTimeSpan);
+                classUid.Add("CF$UID", 3);
+            mbFile.Add("$class", classUid);
+            mbFile.Add("Birth", source.aTimeSpan);
             if (parameter.IsCreateHash)
             {
                 Dictionary<string, object> extended_Attributes = new Dictionary<string, object>();
                 // Points at index 3, the data object holding parameter.SHA1.
                 extended_Attributes.Add("CF$UID", 3);
-                obj.Add("ExtendedAttributes", extended_Attributes);
+                mbFile.Add("ExtendedAttributes", extended_Attributes);
             }
-            obj.Add("GroupID", source.GroupId);
-            obj.Add("InodeNumber", source.inode);
-            obj.Add("LastModified", source.bTimeSpan);
-            obj.Add("LastStatusChange", source.cTimeSpan);
-            obj.Add("Mode", source.Mode);
+            mbFile.Add("GroupID", source.GroupId);
+            mbFile.Add("InodeNumber", source.inode);
+            mbFile.Add("LastModified", source.bTimeSpan);
+            mbFile.Add("LastStatusChange", source.cTimeSpan);
+            mbFile.Add("Mode", source.Mode);
             if (parameter.IsFile)
             {
-                obj.Add("ProtectionClass", 3);
+                mbFile.Add("ProtectionClass", 3);
             }
             else
             {
-                obj.Add("ProtectionClass", 0);
+                mbFile.Add("ProtectionClass", 0);
             }
-            Dictionary<string, object> obj6 = new Dictionary<string, object>();
-            obj6.Add("CF$UID", 2);
+            Dictionary<string, object> relativePathUid = new Dictionary<string, object>();
+            relativePathUid.Add("CF$UID", 2);
             // UID 2 is the path string appended right after this object.
-            obj.Add("RelativePath", obj6);
-            obj.Add("Size", source.FileLength);
-            obj.Add("UserID", source.UserId);
-            objs.Add(obj);
-            objs.Add(source.Path);
+            mbFile.Add("RelativePath", relativePathUid);
+            mbFile.Add("Size", source.FileLength);
+            mbFile.Add("UserID", source.UserId);
+            objects.Add(mbFile);
+            objects.Add(source.Path);
 
             if (parameter.IsCreateHash)
             {
-                Dictionary<string, object> obj8 = new Dictionary<string, object>();
-                Dictionary<string, object> obj9 = new Dictionary<string, object>();
-                obj9.Add("CF$UID", 4);
-                obj8.Add("$class", obj9);
-                obj8.Add("NS.data", parameter.SHA1);
-                Dictionary<string, object> obj10 = new Dictionary<string, object>();
-                List<object> list = new List<object>();
-                list.Add("NSMutableData");
-                list.Add("NSData");
-                list.Add("NSObject");
-                obj10.Add("$classes", list);
-                obj10.Add("$classname", "NSMutableData");
-                objs.Add(obj8);
-                objs.Add(obj10);
+                Dictionary<string, object> hashData = new Dictionary<string, object>();
+                Dictionary<string, object> hashDataClassUid = new Dictionary<string, object>();
+                hashDataClassUid.Add("CF$UID", 4);
+                hashData.Add("$class", hashDataClassUid);
+                hashData.Add("NS.data", parameter.SHA1);
+                Dictionary<string, object> dataClass = new Dictionary<string, object>();
+                List<object> dataClassNames = new List<object>();
+                dataClassNames.Add("NSMutableData");
+                dataClassNames.Add("NSData");
+                dataClassNames.Add("NSObject");
+                dataClass.Add("$classes", dataClassNames);
+                dataClass.Add("$classname", "NSMutableData");
+                objects.Add(hashData);
+                objects.Add(dataClass);
             }
-            Dictionary<string, object> obj11 = new Dictionary<string, object>();
-            List<object> objs2 = new List<object>();
-            objs2.Add("MBFile");
-            objs2.Add("NSObject");
-            obj11.Add("$classes", objs2);
-            obj11.Add("$classname", "MBFile");
-            objs.Add(obj11);
-            p1.Add("$objects", objs);
-            Dictionary<string, object> obj12 = new Dictionary<string, object>();
-            Dictionary<string, object> obj13 = new Dictionary<string, object>();
-            // Root UID 1 is the MBFile object; reordering objs breaks every UID reference.
-            obj13.Add("CF$UID", 1);
-            obj12.Add("root", obj13);
-            p1.Add("$top", obj12);
-            p1.Add("$version", 100000);
+            Dictionary<string, object> mbFileClass = new Dictionary<string, object>();
+            List<object> mbFileClassNames = new List<object>();
+            mbFileClassNames.Add("MBFile");
+            mbFileClassNames.Add("NSObject");
+            mbFileClass.Add("$classes", mbFileClassNames);
+            mbFileClass.Add("$classname", "MBFile");
+            objects.Add(mbFileClass);
+            archive.Add("$objects", objects);
+            Dictionary<string, object> top = new Dictionary<string, object>();
+            Dictionary<string, object> rootUid = new Dictionary<string, object>();
+            // Root UID 1 is the MBFile object; reordering objects breaks every UID reference.
+            rootUid.Add("CF$UID", 1);
+            top.Add("root", rootUid);
+            archive.Add("$top", top);
+            archive.Add("$version", 100000);
 
-            return p1;
+            return archive;
         }
     }
 }

@@ -13,77 +13,77 @@ namespace iOSBackup.Manifest.FileByteBuilder
             bool isFile = parameter.IsFile;
             byte[] sha1 = parameter.SHA1;
 
-            Dictionary<string, object> objs1 = new Dictionary<string, object>();
-            objs1.Add("$archiver", "NSKeyedArchiver");
-            List<object> objs = new List<object>();
-            objs.Add("$null");
-            Dictionary<string, object> obj = new Dictionary<string, object>();
-            Dictionary<string, object> obj1 = new Dictionary<string, object>();
-            obj1.Add("CF$UID", isFile ? 5 : 3);
-            obj.Add("$class", obj1);
-            obj.Add("Birth", source.aTimeSpan);
+            Dictionary<string, object> archive = new Dictionary<string, object>();
+            archive.Add("$archiver", "NSKeyedArchiver");
+            List<object> objects = new List<object>();
+            objects.Add("$null");
+            Dictionary<string, object> mbFile = new Dictionary<string, object>();
+            Dictionary<string, object> classUid = new Dictionary<string, object>();
+            classUid.Add("CF$UID", isFile ? 5 : 3);
+            mbFile.Add("$class", classUid);
+            mbFile.Add("Birth", source.aTimeSpan);
             if (isFile)
             {
                 // Digest references index 3, the data object added further down under the same
                 // condition.
-                Dictionary<string, object> obj7 = new Dictionary<string, object>();
-                obj7.Add("CF$UID", 3);
-                obj.Add("Digest", obj7);
+                Dictionary<string, object> digestUid = new Dictionary<string, object>();
+                digestUid.Add("CF$UID", 3);
+                mbFile.Add("Digest", digestUid);
             }
-            obj.Add("GroupID", source.GroupId);
-            obj.Add("InodeNumber", source.inode);
-            obj.Add("LastModified", source.bTimeSpan);
-            obj.Add("LastStatusChange", source.cTimeSpan);
-            obj.Add("Mode", source.Mode);
+            mbFile.Add("GroupID", source.GroupId);
+            mbFile.Add("InodeNumber", source.inode);
+            mbFile.Add("LastModified", source.bTimeSpan);
+            mbFile.Add("LastStatusChange", source.cTimeSpan);
+            mbFile.Add("Mode", source.Mode);
             if (isFile)
             {
                 // Files are written with protection class 4; directories get 0.
-                obj.Add("ProtectionClass", 4);
+                mbFile.Add("ProtectionClass", 4);
             }
             else
             {
-                obj.Add("ProtectionClass", 0);
+                mbFile.Add("ProtectionClass", 0);
             }
-            Dictionary<string, object> obj2 = new Dictionary<string, object>();
-            obj2.Add("CF$UID", 2);
-            obj.Add("RelativePath", obj2);
-            obj.Add("Size", source.FileLength);
-            obj.Add("UserID", source.UserId);
-            objs.Add(obj);
-            objs.Add(source.Path);
+            Dictionary<string, object> relativePathUid = new Dictionary<string, object>();
+            relativePathUid.Add("CF$UID", 2);
+            mbFile.Add("RelativePath", relativePathUid);
+            mbFile.Add("Size", source.FileLength);
+            mbFile.Add("UserID", source.UserId);
+            objects.Add(mbFile);
+            objects.Add(source.Path);
             // Inserted before the MBFile class so the Digest UID 3 and class UID 4 line up.
             if (isFile)
             {
-                Dictionary<string, object> obj7 = new Dictionary<string, object>();
-                Dictionary<string, object> obj8 = new Dictionary<string, object>();
-                obj8.Add("CF$UID", 4);
-                obj7.Add("$class", obj8);
-                obj7.Add("NS.data", sha1);
-                Dictionary<string, object> obj9 = new Dictionary<string, object>();
-                List<object> objs3 = new List<object>();
-                objs3.Add("NSMutableData");
-                objs3.Add("NSData");
-                objs3.Add("NSObject");
-                obj9.Add("$classes", objs3);
-                obj9.Add("$classname", "NSMutableData");
-                objs.Add(obj7);
-                objs.Add(obj9);
+                Dictionary<string, object> hashData = new Dictionary<string, object>();
+                Dictionary<string, object> hashDataClassUid = new Dictionary<string, object>();
+                hashDataClassUid.Add("CF$UID", 4);
+                hashData.Add("$class", hashDataClassUid);
+                hashData.Add("NS.data", sha1);
+                Dictionary<string, object> dataClass = new Dictionary<string, object>();
+                List<object> dataClassNames = new List<object>();
+                dataClassNames.Add("NSMutableData");
+                dataClassNames.Add("NSData");
+                dataClassNames.Add("NSObject");
+                dataClass.Add("$classes", dataClassNames);
+                dataClass.Add("$classname", "NSMutableData");
+                objects.Add(hashData);
+                objects.Add(dataClass);
             }
-            Dictionary<string, object> obj3 = new Dictionary<string, object>();
-            List<object> objs2 = new List<object>();
-            objs2.Add("MBFile");
-            objs2.Add("NSObject");
-            obj3.Add("$classes", objs2);
-            obj3.Add("$classname", "MBFile");
-            objs.Add(obj3);
-            objs1.Add("$objects", objs);
-            Dictionary<string, object> obj4 = new Dictionary<string, object>();
-            Dictionary<string, object> obj5 = new Dictionary<string, object>();
-            obj5.Add("CF$UID", 1);
-            obj4.Add("root", obj5);
-            objs1.Add("$top", obj4);
-            objs1.Add("$version", 100000);
-            return objs1;
+            Dictionary<string, object> mbFileClass = new Dictionary<string, object>();
+            List<object> mbFileClassNames = new List<object>();
+            mbFileClassNames.Add("MBFile");
+            mbFileClassNames.Add("NSObject");
+            mbFileClass.Add("$classes", mbFileClassNames);
+            mbFileClass.Add("$classname", "MBFile");
+            objects.Add(mbFileClass);
+            archive.Add("$objects", objects);
+            Dictionary<string, object> top = new Dictionary<string, object>();
+            Dictionary<string, object> rootUid = new Dictionary<string, object>();
+            rootUid.Add("CF$UID", 1);
+            top.Add("root", rootUid);
+            archive.Add("$top", top);
+            archive.Add("$version", 100000);
+            return archive;
         }
     }
 }

@@ -13,48 +13,48 @@ namespace iOSBackup.Manifest.FileByteBuilder
         {
             byte[] sha1 = parameter.SHA1;
 
-            Dictionary<string, object> objs1 = new Dictionary<string, object>(){
+            Dictionary<string, object> archive = new Dictionary<string, object>(){
             {
                 "$archiver",
                 "NSKeyedArchiver"
             }};
-            List<object> objs = new List<object>();
-            objs.Add("$null");
-            Dictionary<string, object> obj = new Dictionary<string, object>();
-            Dictionary<string, object> obj1 = new Dictionary<string, object>();
-            obj1.Add("CF$UID", 4);
-            obj.Add("$class", obj1);
-            obj.Add("Birth", source.aTimeSpan);
-            obj.Add("GroupID", source.GroupId);
-            obj.Add("InodeNumber", source.inode);
-            obj.Add("LastModified", source.bTimeSpan);
-            obj.Add("LastStatusChange", source.cTimeSpan);
-            obj.Add("Mode", source.Mode);
+            List<object> objects = new List<object>();
+            objects.Add("$null");
+            Dictionary<string, object> mbFile = new Dictionary<string, object>();
+            Dictionary<string, object> classUid = new Dictionary<string, object>();
+            classUid.Add("CF$UID", 4);
+            mbFile.Add("$class", classUid);
+            mbFile.Add("Birth", source.aTimeSpan);
+            mbFile.Add("GroupID", source.GroupId);
+            mbFile.Add("InodeNumber", source.inode);
+            mbFile.Add("LastModified", source.bTimeSpan);
+            mbFile.Add("LastStatusChange", source.cTimeSpan);
+            mbFile.Add("Mode", source.Mode);
             // Protection class is 3 here whether or not the entry is a file.
-            obj.Add("ProtectionClass", 3);
-            Dictionary<string, object> obj2 = new Dictionary<string, object>();
-            obj2.Add("CF$UID", 2);
-            obj.Add("RelativePath", obj2);
-            obj.Add("Size", source.FileLength);
-            obj.Add("UserID", source.UserId);
-            objs.Add(obj);
-            objs.Add(source.Path);
-            objs.Add(sha1);
-            Dictionary<string, object> obj3 = new Dictionary<string, object>();
-            List<object> objs2 = new List<object>();
-            objs2.Add("MBFile");
-            objs2.Add("NSObject");
-            obj3.Add("$classes", objs2);
-            obj3.Add("$classname", "MBFile");
-            objs.Add(obj3);
-            objs1.Add("$objects", objs);
-            Dictionary<string, object> obj4 = new Dictionary<string, object>();
-            Dictionary<string, object> obj5 = new Dictionary<string, object>();
-            obj5.Add("CF$UID", 1);
-            obj4.Add("root", obj5);
-            objs1.Add("$top", obj4);
-            objs1.Add("$version", 100000);
-            return objs1;
+            mbFile.Add("ProtectionClass", 3);
+            Dictionary<string, object> relativePathUid = new Dictionary<string, object>();
+            relativePathUid.Add("CF$UID", 2);
+            mbFile.Add("RelativePath", relativePathUid);
+            mbFile.Add("Size", source.FileLength);
+            mbFile.Add("UserID", source.UserId);
+            objects.Add(mbFile);
+            objects.Add(source.Path);
+            objects.Add(sha1);
+            Dictionary<string, object> mbFileClass = new Dictionary<string, object>();
+            List<object> mbFileClassNames = new List<object>();
+            mbFileClassNames.Add("MBFile");
+            mbFileClassNames.Add("NSObject");
+            mbFileClass.Add("$classes", mbFileClassNames);
+            mbFileClass.Add("$classname", "MBFile");
+            objects.Add(mbFileClass);
+            archive.Add("$objects", objects);
+            Dictionary<string, object> top = new Dictionary<string, object>();
+            Dictionary<string, object> rootUid = new Dictionary<string, object>();
+            rootUid.Add("CF$UID", 1);
+            top.Add("root", rootUid);
+            archive.Add("$top", top);
+            archive.Add("$version", 100000);
+            return archive;
         }
     }
 }

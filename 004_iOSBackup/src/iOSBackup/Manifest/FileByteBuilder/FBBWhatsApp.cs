@@ -14,70 +14,70 @@ namespace iOSBackup.Manifest.FileByteBuilder
         {
             bool isCreateHash = parameter.IsCreateHash;
 
-            Dictionary<string, object> objs = new Dictionary<string, object>
+            Dictionary<string, object> archive = new Dictionary<string, object>
             {
             {
                 "$archiver",
                 "NSKeyedArchiver"
             }};
 
-            List<object> objs1 = new List<object>();
-            objs1.Add("$null");
+            List<object> objects = new List<object>();
+            objects.Add("$null");
 
-            Dictionary<string, object> obj = new Dictionary<string, object>();
-            Dictionary<string, object> obj2 = new Dictionary<string, object>();
-            obj2.Add("CF$UID", 3);
-            obj.Add("$class", obj2);
+            Dictionary<string, object> mbFile = new Dictionary<string, object>();
+            Dictionary<string, object> classUid = new Dictionary<string, object>();
+            classUid.Add("CF$UID", 3);
+            mbFile.Add("$class", classUid);
             //使用信对应的时间戳
-            obj.Add("Birth", ConvertCurrentToLowTime());
-            obj.Add("Flags", 0);
-            obj.Add("GroupID", source.GroupId);
+            mbFile.Add("Birth", ConvertCurrentToLowTime());
+            mbFile.Add("Flags", 0);
+            mbFile.Add("GroupID", source.GroupId);
             if (isCreateHash)
             {
-                Dictionary<string, object> obj6 = new Dictionary<string, object>();
-                obj6.Add("CF$UID", 3);
+                Dictionary<string, object> extendedAttributesUid = new Dictionary<string, object>();
+                extendedAttributesUid.Add("CF$UID", 3);
                 // UID 3 here is the MBFile class entry, since no data object is added in this
                 // builder.
-                obj.Add("ExtendedAttributes", obj6);
+                mbFile.Add("ExtendedAttributes", extendedAttributesUid);
             }
-            obj.Add("InodeNumber", source.inode);
-            obj.Add("LastModified", ConvertCurrentToLowTime());
-            obj.Add("LastStatusChange", ConvertCurrentToLowTime());
-            obj.Add("Mode", source.Mode);
+            mbFile.Add("InodeNumber", source.inode);
+            mbFile.Add("LastModified", ConvertCurrentToLowTime());
+            mbFile.Add("LastStatusChange", ConvertCurrentToLowTime());
+            mbFile.Add("Mode", source.Mode);
             if (parameter.IsFile)
             {
 
-                obj.Add("ProtectionClass", 3);
+                mbFile.Add("ProtectionClass", 3);
 
             }
             else
             {
-                obj.Add("ProtectionClass", 0);
+                mbFile.Add("ProtectionClass", 0);
             }
-            Dictionary<string, object> obj7 = new Dictionary<string, object>();
-            obj7.Add("CF$UID", 2);
-            obj.Add("RelativePath", obj7);
-            obj.Add("Size", source.FileLength);
-            obj.Add("UserID", source.UserId);
-            objs1.Add(obj);
-            objs1.Add(source.Path);
+            Dictionary<string, object> relativePathUid = new Dictionary<string, object>();
+            relativePathUid.Add("CF$UID", 2);
+            mbFile.Add("RelativePath", relativePathUid);
+            mbFile.Add("Size", source.FileLength);
+            mbFile.Add("UserID", source.UserId);
+            objects.Add(mbFile);
+            objects.Add(source.Path);
 
 
-            Dictionary<string, object> obj5 = new Dictionary<string, object>();
-            List<object> objL2 = new List<object>();
-            objL2.Add("MBFile");
-            objL2.Add("NSObject");
-            obj5.Add("$classes", objL2);
-            obj5.Add("$classname", "MBFile");
-            objs1.Add(obj5);
-            objs.Add("$objects", objs1);
-            Dictionary<string, object> obj6s = new Dictionary<string, object>();
-            Dictionary<string, object> obj7s = new Dictionary<string, object>();
-            obj7s.Add("CF$UID", 1);
-            obj6s.Add("root", obj7s);
-            objs.Add("$top", obj6s);
-            objs.Add("$version", 100000);
-            return objs;
+            Dictionary<string, object> mbFileClass = new Dictionary<string, object>();
+            List<object> mbFileClassNames = new List<object>();
+            mbFileClassNames.Add("MBFile");
+            mbFileClassNames.Add("NSObject");
+            mbFileClass.Add("$classes", mbFileClassNames);
+            mbFileClass.Add("$classname", "MBFile");
+            objects.Add(mbFileClass);
+            archive.Add("$objects", objects);
+            Dictionary<string, object> top = new Dictionary<string, object>();
+            Dictionary<string, object> rootUid = new Dictionary<string, object>();
+            rootUid.Add("CF$UID", 1);
+            top.Add("root", rootUid);
+            archive.Add("$top", top);
+            archive.Add("$version", 100000);
+            return archive;
         }
 
         /// <summary>
