@@ -241,16 +241,16 @@ namespace iOSBackup.Manifest
             // Each CoreFoundation object created here is released in reverse order. The XML data
             // is copied into managed memory before its release, because the pointer is invalid
             // after CFRelease.
-            var imutablePtr1 = CFDataCreate(IntPtr.Zero, databyte, (uint)databyte.Length);
-            if (imutablePtr1 != IntPtr.Zero)
+            var inputData = CFDataCreate(IntPtr.Zero, databyte, (uint)databyte.Length);
+            if (inputData != IntPtr.Zero)
             {
                 char[] charValue = new char[1000];
-                var imutablePtr2 = CFPropertyListCreateWithData(IntPtr.Zero, imutablePtr1, (int)0, IntPtr.Zero, charValue);
-                var imutablePtr3 = CFPropertyListCreateXMLData(IntPtr.Zero, imutablePtr2);
-                if (imutablePtr3 != IntPtr.Zero)
+                var propertyList = CFPropertyListCreateWithData(IntPtr.Zero, inputData, 0, IntPtr.Zero, charValue);
+                var outputData = CFPropertyListCreateXMLData(IntPtr.Zero, propertyList);
+                if (outputData != IntPtr.Zero)
                 {
-                    var length = CFDataGetLength(imutablePtr3);
-                    var valuebufferPtr = CFDataGetBytePtr(imutablePtr3);
+                    var length = CFDataGetLength(outputData);
+                    var valuebufferPtr = CFDataGetBytePtr(outputData);
                     databackup = new byte[length];
                     if (valuebufferPtr != IntPtr.Zero)
                     {
@@ -260,10 +260,10 @@ namespace iOSBackup.Manifest
                             databackup[i] = tempByte;
                         }
                     }
-                    CFRelease(imutablePtr3);
+                    CFRelease(outputData);
                 }
-                CFRelease(imutablePtr2);
-                CFRelease(imutablePtr1);
+                CFRelease(propertyList);
+                CFRelease(inputData);
             }
 
             return databackup;
@@ -276,8 +276,8 @@ namespace iOSBackup.Manifest
         public static byte[] WriteBinaryManifestPlist(object manifest)
         {
             byte[] databyte = null;
-            var plist1 = PListReadWrite.writeXml(manifest);
-            var plist = Encoding.UTF8.GetBytes(plist1);
+            var xml = PListReadWrite.writeXml(manifest);
+            var plist = Encoding.UTF8.GetBytes(xml);
 
             if (plist != null && plist.Length > 0)
             {
@@ -289,23 +289,23 @@ namespace iOSBackup.Manifest
         private static byte[] FormatPlistFromXMLData(byte[] databyte)
         {
             byte[] databackup = null;
-            var imutablePtr1 = CFDataCreate(IntPtr.Zero, databyte, (uint)databyte.Length);
-            if (imutablePtr1 != IntPtr.Zero)
+            var inputData = CFDataCreate(IntPtr.Zero, databyte, (uint)databyte.Length);
+            if (inputData != IntPtr.Zero)
             {
                 char[] charValue = new char[1000];
-                var imutablePtr2 = CFPropertyListCreateFromXMLData(IntPtr.Zero, imutablePtr1, 0, charValue);
-                if (imutablePtr2 != IntPtr.Zero)
+                var propertyList = CFPropertyListCreateFromXMLData(IntPtr.Zero, inputData, 0, charValue);
+                if (propertyList != IntPtr.Zero)
                 {
                     char[] charValue1 = new char[1000];
-                    var imutablePtr3 = CFPropertyListCreateData(IntPtr.Zero, imutablePtr2, 200, 0, charValue1);
-                    if (imutablePtr3 != IntPtr.Zero)
+                    var outputData = CFPropertyListCreateData(IntPtr.Zero, propertyList, 200, 0, charValue1);
+                    if (outputData != IntPtr.Zero)
                     {
-                        int length = CFDataGetLength(imutablePtr3);
+                        int length = CFDataGetLength(outputData);
                         // A zero-length result leaves the return value null rather than an empty
                         // array.
                         if (length > 0)
                         {
-                            var valuebufferPtr = CFDataGetBytePtr(imutablePtr3);
+                            var valuebufferPtr = CFDataGetBytePtr(outputData);
                             databackup = new byte[length];
                             if (valuebufferPtr != IntPtr.Zero)
                             {
@@ -316,12 +316,12 @@ namespace iOSBackup.Manifest
                                 }
                             }
                         }
-                        CFRelease(imutablePtr3);
+                        CFRelease(outputData);
                     }
-                    CFRelease(imutablePtr2);
+                    CFRelease(propertyList);
                 }
 
-                CFRelease(imutablePtr1);
+                CFRelease(inputData);
             }
             return databackup;
         }
@@ -918,14 +918,14 @@ namespace iOSBackup.Manifest
                     return;
                 }
 
-                Dictionary<string, object> dic1 = plist as Dictionary<string, object>;
-                if (dic1 != null)
+                Dictionary<string, object> archive = plist as Dictionary<string, object>;
+                if (archive != null)
                 {
-                    object obj = dic1["$objects"];
+                    object obj = archive["$objects"];
                     if (obj != null && obj is List<object>)
                     {
                         bool isFind = false;
-                        List<object> objs = dic1["$objects"] as List<object>;
+                        List<object> objs = archive["$objects"] as List<object>;
                         for (int i = 0; i < objs.Count; i++)
                         {
                             // A bare byte array of exactly 20 bytes, the length of a SHA-1 digest
@@ -940,17 +940,17 @@ namespace iOSBackup.Manifest
                             }
                             else if (objs[i] is Dictionary<string, object>)
                             {
-                                var obj1 = objs[i] as Dictionary<string, object>;
-                                if (obj1.ContainsKey("Size"))
+                                var archivedObject = objs[i] as Dictionary<string, object>;
+                                if (archivedObject.ContainsKey("Size"))
                                 {
-                                    obj1["Size"] = fileSize;
+                                    archivedObject["Size"] = fileSize;
                                 }
-                                if (obj1.ContainsKey("NS.data"))
+                                if (archivedObject.ContainsKey("NS.data"))
                                 {
-                                    byte[] bytes = obj1["NS.data"] as byte[];
+                                    byte[] bytes = archivedObject["NS.data"] as byte[];
                                     if (bytes != null && bytes.Length == 20)
                                     {
-                                        obj1["NS.data"] = fileHash;
+                                        archivedObject["NS.data"] = fileHash;
                                         isFind = true;
                                         break;
                                     }
