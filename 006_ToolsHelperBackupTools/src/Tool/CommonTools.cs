@@ -19,9 +19,9 @@ namespace ToolsHelper.Tool
         {
             if (string.IsNullOrEmpty(version))
                 return null;
-            string text = version.Trim().Split(' ')[0];
+            string versionNumber = version.Trim().Split(' ')[0];
             List<int> parts = new List<int>();
-            foreach (string part in text.Split('.'))
+            foreach (string part in versionNumber.Split('.'))
             {
                 int value;
                 if (!int.TryParse(part, out value))
