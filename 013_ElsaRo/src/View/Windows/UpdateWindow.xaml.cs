@@ -24,7 +24,7 @@ namespace ElsaRo.View.Windows
         /// <summary>
         /// Story对象
         /// </summary>
-        Storyboard rotateStoryboard1;
+        Storyboard rotateStoryboard;
 
         public UpdateWindow()
         {
@@ -142,29 +142,29 @@ namespace ElsaRo.View.Windows
             {
                 expand_itemDetail_storyboard = new Storyboard();
 
-                DoubleAnimationUsingKeyFrames doubleKeyFrame1 = new DoubleAnimationUsingKeyFrames();
-                EasingDoubleKeyFrame easingDoubleKeyFrame1 = new EasingDoubleKeyFrame();
+                DoubleAnimationUsingKeyFrames scaleXAnimation = new DoubleAnimationUsingKeyFrames();
+                EasingDoubleKeyFrame scaleXKeyFrame = new EasingDoubleKeyFrame();
                 // Both axes reach toValue after 0.2 seconds, for example 0 to 1 on load, with a
                 // circular ease-out.
-                easingDoubleKeyFrame1.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.2));
-                easingDoubleKeyFrame1.Value = toValue;
-                easingDoubleKeyFrame1.EasingFunction = new CircleEase() { EasingMode = EasingMode.EaseOut };
-                doubleKeyFrame1.KeyFrames.Add(easingDoubleKeyFrame1);
-                Storyboard.SetTarget(doubleKeyFrame1, this.mainPanel);
+                scaleXKeyFrame.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.2));
+                scaleXKeyFrame.Value = toValue;
+                scaleXKeyFrame.EasingFunction = new CircleEase() { EasingMode = EasingMode.EaseOut };
+                scaleXAnimation.KeyFrames.Add(scaleXKeyFrame);
+                Storyboard.SetTarget(scaleXAnimation, this.mainPanel);
                 // The path reaches the ScaleTransform declared in XAML; the panel starts at scale
                 // 0, so until this runs the window is invisible.
-                Storyboard.SetTargetProperty(doubleKeyFrame1, new PropertyPath("RenderTransform.ScaleX"));
-                expand_itemDetail_storyboard.Children.Add(doubleKeyFrame1);
+                Storyboard.SetTargetProperty(scaleXAnimation, new PropertyPath("RenderTransform.ScaleX"));
+                expand_itemDetail_storyboard.Children.Add(scaleXAnimation);
 
-                DoubleAnimationUsingKeyFrames doubleKeyFrame2 = new DoubleAnimationUsingKeyFrames();
-                EasingDoubleKeyFrame easingDoubleKeyFrame2 = new EasingDoubleKeyFrame();
-                easingDoubleKeyFrame2.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.2));
-                easingDoubleKeyFrame2.Value = toValue;
-                easingDoubleKeyFrame2.EasingFunction = new CircleEase() { EasingMode = EasingMode.EaseOut };
-                doubleKeyFrame2.KeyFrames.Add(easingDoubleKeyFrame2);
-                Storyboard.SetTarget(doubleKeyFrame2, this.mainPanel);
-                Storyboard.SetTargetProperty(doubleKeyFrame2, new PropertyPath("RenderTransform.ScaleY"));
-                expand_itemDetail_storyboard.Children.Add(doubleKeyFrame2);
+                DoubleAnimationUsingKeyFrames scaleYAnimation = new DoubleAnimationUsingKeyFrames();
+                EasingDoubleKeyFrame scaleYKeyFrame = new EasingDoubleKeyFrame();
+                scaleYKeyFrame.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.2));
+                scaleYKeyFrame.Value = toValue;
+                scaleYKeyFrame.EasingFunction = new CircleEase() { EasingMode = EasingMode.EaseOut };
+                scaleYAnimation.KeyFrames.Add(scaleYKeyFrame);
+                Storyboard.SetTarget(scaleYAnimation, this.mainPanel);
+                Storyboard.SetTargetProperty(scaleYAnimation, new PropertyPath("RenderTransform.ScaleY"));
+                expand_itemDetail_storyboard.Children.Add(scaleYAnimation);
 
                 expand_itemDetail_storyboard.Completed += new EventHandler(expand_itemDetail_storyboard_Completed);
                 // SnapshotAndReplace takes over from any running scale animation at its current
@@ -199,24 +199,24 @@ namespace ElsaRo.View.Windows
         {
             // The storyboard and its Completed handler are built once and reused for every turn,
             // so the handler is attached only once.
-            if (rotateStoryboard1 == null)
+            if (rotateStoryboard == null)
             {
-                rotateStoryboard1 = new Storyboard();
+                rotateStoryboard = new Storyboard();
                 DoubleAnimation doubleAnimation = new DoubleAnimation(0, 360, new Duration(TimeSpan.FromSeconds(1)));
                 Storyboard.SetTarget(doubleAnimation, LoadingImge);
                 Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath("RenderTransform.Angle"));
-                rotateStoryboard1.Children.Add(doubleAnimation);
+                rotateStoryboard.Children.Add(doubleAnimation);
                 //让控件持续旋转的关键在这里 旋转完成时监听一个方法 在这个方法中重新启动动画
                 //此种方式还需要注意内存泄漏的情况发生
-                rotateStoryboard1.Completed += new EventHandler(rotateStoryboard_Completed1);
+                rotateStoryboard.Completed += new EventHandler(rotateStoryboard_Completed);
                 // With Stop, the angle falls back to its base value when a turn completes, so
                 // every restart begins again from 0 to 360.
-                rotateStoryboard1.FillBehavior = FillBehavior.Stop;
+                rotateStoryboard.FillBehavior = FillBehavior.Stop;
             }
             // The third argument makes the storyboard controllable, which Pause and Remove in
             // StopRenderTransform1 rely on; SnapshotAndReplace lets each restart replace the
             // finished clock.
-            LoadingImge.BeginStoryboard(rotateStoryboard1, HandoffBehavior.SnapshotAndReplace, true);
+            LoadingImge.BeginStoryboard(rotateStoryboard, HandoffBehavior.SnapshotAndReplace, true);
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace ElsaRo.View.Windows
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void rotateStoryboard_Completed1(object sender, EventArgs e)
+        private void rotateStoryboard_Completed(object sender, EventArgs e)
         {
             // Looping only continues while isTransform is true; StopRenderTransform1 clears it,
             // and nothing shown sets it back.
@@ -240,16 +240,16 @@ namespace ElsaRo.View.Windows
         {
             //更新状态 停止循环
             isTransform = false;
-            if (rotateStoryboard1 != null)
+            if (rotateStoryboard != null)
             {
-                rotateStoryboard1.Pause();
+                rotateStoryboard.Pause();
                 //暂停动画 移除动画
-                rotateStoryboard1.Remove(LoadingImge);
+                rotateStoryboard.Remove(LoadingImge);
                 //移除监听事件
-                rotateStoryboard1.Completed -= rotateStoryboard_Completed1;
+                rotateStoryboard.Completed -= rotateStoryboard_Completed;
                 //重新赋空Story对象
-                rotateStoryboard1 = new Storyboard();
-                rotateStoryboard1 = null;
+                rotateStoryboard = new Storyboard();
+                rotateStoryboard = null;
             }
             // The indicator is also hidden, so its last angle is never shown.
             this.LoadingImge.Visibility = Visibility.Collapsed;
