@@ -301,10 +301,10 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
                             else if (viewModel.DeviceModelList[i].DeviceModel == ModelEnum.DFU)
                             {
                                 DownloadIPSWControl view = new DownloadIPSWControl(false);
-                                DownloadIPSWViewModel viewModel1 =new DownloadIPSWViewModel(iphone, DeviceViewContentControl.DataContext as DeviceModelSelectViewModel);
-                                viewModel1.InitDFUInfo();
-                                IPSWExtractPath = viewModel1.ExtractIPSWPath;
-                                view.DataContext = viewModel1;
+                                DownloadIPSWViewModel downloadViewModel =new DownloadIPSWViewModel(iphone, DeviceViewContentControl.DataContext as DeviceModelSelectViewModel);
+                                downloadViewModel.InitDFUInfo();
+                                IPSWExtractPath = downloadViewModel.ExtractIPSWPath;
+                                view.DataContext = downloadViewModel;
                                 // The model-select view is cached under AnalysisModelSelectView so
                                 // Back can restore it from EnterDFUView. Add throws if the key is
                                 // already present, for example when Next runs twice without a Back
