@@ -362,8 +362,8 @@ namespace ToolsHelper.BackupTools
             {
                 // When the stored file is missing, the backup folder's creation time is used as
                 // the date.
-                FileInfo fi2 = new FileInfo(BackUpFolder);
-                ManifestDataItem.EditTime = fi2.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
+                FileInfo backupFolderInfo = new FileInfo(BackUpFolder);
+                ManifestDataItem.EditTime = backupFolderInfo.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
                 ManifestDataItem.IsFileExist = false;
             }
         }
