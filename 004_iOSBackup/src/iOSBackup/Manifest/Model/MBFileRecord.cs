@@ -217,14 +217,14 @@ namespace iOSBackup.Manifest.Model
                         // NS.data wins.
                         if (dic.TryGetValue("$objects", out o))
                         {
-                            List<object> list = o as List<object>;
-                            if (list != null)
-                                foreach (object d in list)
+                            List<object> objects = o as List<object>;
+                            if (objects != null)
+                                foreach (object archived in objects)
                                 {
-                                    Dictionary<string, object> x = d as Dictionary<string, object>;
-                                    if (x != null)
+                                    Dictionary<string, object> archivedObject = archived as Dictionary<string, object>;
+                                    if (archivedObject != null)
                                     {
-                                        if (x.TryGetValue("NS.data", out o))
+                                        if (archivedObject.TryGetValue("NS.data", out o))
                                         {var data = o as byte[];
                                             if (data != null && data.Length == 44)
                                             {
@@ -234,7 +234,7 @@ namespace iOSBackup.Manifest.Model
                                         // Also sets ProtectionClass as a side effect; a value
                                         // above 255 is truncated by the byte cast.
                                         int protectionClass;
-                                        if (x.TryGetValue("ProtectionClass", out o))
+                                        if (archivedObject.TryGetValue("ProtectionClass", out o))
                                             if (o != null)
                                                 if (int.TryParse(o.ToString(), out protectionClass))
                                                     ProtectionClass = (byte)protectionClass;
