@@ -146,13 +146,13 @@ namespace Android.Data
                 lock (_lockInit)
                 {
                     AndroidMessage androidMessage = new AndroidMessage(_deiviceIP);
-                    var list = androidMessage.GetMessage();
+                    var smsChats = androidMessage.GetMessage();
                     if (_service == null)
                     {
                         _service = new SELLEVEXDevice();
                     }
 
-                    _service.SmsChat.AddRange(list);
+                    _service.SmsChat.AddRange(smsChats);
 
                     if (this.QueryCompletedEvent != null) this.QueryCompletedEvent(dataType, _service.SmsChat.ToList().Sum(p => p.SmsMessage.Count));
                 }
