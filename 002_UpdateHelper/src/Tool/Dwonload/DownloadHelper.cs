@@ -13,8 +13,8 @@ namespace UpdateHelper.Tool.Dwonload
         #region 下载字段
         private long totalByte;
         private long transferedByte;
-        private Stream st;
-        private Stream so;
+        private Stream webStream;
+        private Stream fileStream;
         #endregion
 
         #region 下载文件
@@ -36,61 +36,61 @@ namespace UpdateHelper.Tool.Dwonload
                     DownloadProgress(Math.Round((Convert.ToDouble(transferedByte) / Convert.ToDouble(totalByte) * 100), 2));
                 }
 
-                st = GetWebStream(rep, url);
-                if (st != null)
+                webStream = GetWebStream(rep, url);
+                if (webStream != null)
                 {
-                    so = new FileStream(saveFullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    fileStream = new FileStream(saveFullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                 }
                 else
                 {
                     Program.OutputMessgae(OperationEnum.DwonloadError, "Get WebStream is null.");
                 }
 
-                if (so != null)
+                if (fileStream != null)
                 {
-                    st.ReadTimeout = 10 * 1000;
-                    byte[] by = new byte[848576];
-                    int osize = 0;
+                    webStream.ReadTimeout = 10 * 1000;
+                    byte[] buffer = new byte[848576];
+                    int bytesRead = 0;
                     try
                     {
                         while (true)
                         {
                             try
                             {
-                                osize = st.Read(by, 0, (int)by.Length);
+                                bytesRead = webStream.Read(buffer, 0, buffer.Length);
                             }
                             catch (Exception)
                             {
-                                osize = -22;
+                                bytesRead = -22;
                             }
 
-                            if (osize == -22)
+                            if (bytesRead == -22)
                             {
-                                //状态码为 -22时，需要重试重新获取st
-                                if (st != null)
+                                //状态码为 -22时，需要重试重新获取webStream
+                                if (webStream != null)
                                 {
-                                    st.Close();
+                                    webStream.Close();
                                 }
                                 if (rep != null)//拿到上一次未下载完的WebResponse对象
                                 {
                                     rep.Close();
                                 }
-                                st = tryGetResponseStream(url, rep, Convert.ToInt32(transferedByte), Convert.ToInt32(totalByte));
-                                if (st == null)//重试仍未获取到stream则跳出循环
+                                webStream = tryGetResponseStream(url, rep, Convert.ToInt32(transferedByte), Convert.ToInt32(totalByte));
+                                if (webStream == null)//重试仍未获取到stream则跳出循环
                                 {
                                     break;
                                 }
                             }
                             else
                             {
-                                transferedByte += osize;//已下载的数据量
+                                transferedByte += bytesRead;//已下载的数据量
                                 if (DownloadProgress != null)
                                 {
                                     DownloadProgress(Math.Round((Convert.ToDouble(transferedByte) / Convert.ToDouble(totalByte) * 100), 2));
                                 }
 
-                                so.Write(by, 0, osize);
-                                if (osize == 0 || transferedByte >= totalByte)
+                                fileStream.Write(buffer, 0, bytesRead);
+                                if (bytesRead == 0 || transferedByte >= totalByte)
                                 {
                                     break;
                                 }
@@ -103,13 +103,13 @@ namespace UpdateHelper.Tool.Dwonload
                     }
                     finally
                     {
-                        if (so != null)
+                        if (fileStream != null)
                         {
-                            so.Close();
+                            fileStream.Close();
                         }
-                        if (st != null)
+                        if (webStream != null)
                         {
-                            st.Close();
+                            webStream.Close();
                         }
                         if (rep != null)
                         {
