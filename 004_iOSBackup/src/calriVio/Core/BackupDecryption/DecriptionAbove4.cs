@@ -311,7 +311,7 @@ namespace calriVio.Core.BackupDecryption
                             int wrappedKeyLength = record.Encryption_Key.Length - 4;
                             byte[] clskey = new byte[wrappedKeyLength];
                             Array.Copy(record.Encryption_Key, 4, clskey, 0, wrappedKeyLength);
-                            byte[] dKey = this.kb.UnwrapKeyForClass((int)record.ProtectionClass, clskey);
+                            byte[] dKey = this.kb.UnwrapKeyForClass(record.ProtectionClass, clskey);
                             if (dKey == null || dKey.Length == 0)
                             {
                                 // This leaves deleteTarget true, so the empty target is deleted by
