@@ -542,11 +542,11 @@ namespace iOSBackup.Manifest
                 // The top segment, which has no "/", never gets a record of its own.
                 while (folder.Contains("/"))
                 {
-                    var r = records.Find(mb => mb.Path == folder);
-                    var f = folderRecords.Find(mb => mb.Path == folder);
+                    var existingRecord = records.Find(mb => mb.Path == folder);
+                    var generatedRecord = folderRecords.Find(mb => mb.Path == folder);
                     // A folder that is already among the input records or already generated is
                     // skipped without using up an inode.
-                    if (r != null || f != null) folder = folder.Substring(0, folder.LastIndexOf("/"));
+                    if (existingRecord != null || generatedRecord != null) folder = folder.Substring(0, folder.LastIndexOf("/"));
                     else
                     {
                         // The inode is consumed before the lookup, so a folder that is found
@@ -557,19 +557,19 @@ namespace iOSBackup.Manifest
                         var fileID = cmd.ExecuteScalar();
                         if (fileID == null)
                         {
-                            var dr = new MBFileRecord();
-                            dr.Domain = record.Domain;
-                            dr.FileLength = 0;
-                            dr.UserId = 501;
-                            dr.GroupId = 501;
-                            dr.Path = folder;
-                            dr.Mode = 16877;
-                            dr.inode = node;
-                            dr.flag = 2;
+                            var folderRecord = new MBFileRecord();
+                            folderRecord.Domain = record.Domain;
+                            folderRecord.FileLength = 0;
+                            folderRecord.UserId = 501;
+                            folderRecord.GroupId = 501;
+                            folderRecord.Path = folder;
+                            folderRecord.Mode = 16877;
+                            folderRecord.inode = node;
+                            folderRecord.flag = 2;
                             // Unlike BuildRecordOfFolder, this key is lowercased explicitly.
-                            dr.key = BuildFileKey(dr.domain, dr.Path).ToLower();
+                            folderRecord.key = BuildFileKey(folderRecord.domain, folderRecord.Path).ToLower();
 
-                            folderRecords.Add(dr);
+                            folderRecords.Add(folderRecord);
                         }
 
                         folder = folder.Substring(0, folder.LastIndexOf("/"));
