@@ -289,8 +289,7 @@ namespace AirBackupManager.Utility
         /// <returns>Mobile backup object</returns>
         public MobileBackupService CreateMobileBackup(IPhone phone)
         {
-            MobileBackupService mobileBackupService = new MobileBackupService(phone);
-            return mobileBackupService;
+            return new MobileBackupService(phone);
         }
 
         /// <summary>
