@@ -27,8 +27,7 @@ namespace ToolsHelper.BackupTools
             aes_global.Mode = CipherMode.CBC;
             aes_global.Padding = PaddingMode.None;
 
-            byte[] result = aes_global.CreateEncryptor().TransformFinalBlock(bsFile, 0, bsFile.Length);
-            return result;
+            return aes_global.CreateEncryptor().TransformFinalBlock(bsFile, 0, bsFile.Length);
         }
 
         /// <summary>
@@ -40,8 +39,7 @@ namespace ToolsHelper.BackupTools
             aes_global.Mode = CipherMode.CBC;
             aes_global.Padding = PaddingMode.None;
 
-            byte[] destfile = aes_global.CreateDecryptor().TransformFinalBlock(bsFile, 0, bsFile.Length);
-            return destfile;
+            return aes_global.CreateDecryptor().TransformFinalBlock(bsFile, 0, bsFile.Length);
         }
     }
 }
