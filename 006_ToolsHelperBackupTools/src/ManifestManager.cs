@@ -212,22 +212,22 @@ namespace ToolsHelper.BackupTools
 
                     if (Directory.Exists(BackUpFolder))
                     {
-                        string tmp = "";
+                        string backupRoot = "";
                         // A folder ending in DBTemp is treated as a subfolder of the backup, so
                         // its parent is used as the backup root.
                         if (BackUpFolder.EndsWith("DBTemp"))
                         {
-                            tmp = Path.GetDirectoryName(BackUpFolder);
+                            backupRoot = Path.GetDirectoryName(BackUpFolder);
                         }
                         else
                         {
-                            tmp = BackUpFolder;
+                            backupRoot = BackUpFolder;
                         }
                         // Only versions below 10 read the index here; for 10 and up MbFileList
                         // must already be filled.
                         if (MbFileList == null && iosVersion != null && iosVersion.Major < 10)
                         {
-                            this.MbFileList = mbdb.ReadMBDB(tmp, null);
+                            this.MbFileList = mbdb.ReadMBDB(backupRoot, null);
                         }
 
                         if (MbFileList != null && MbFileList.Count > 0)
@@ -239,7 +239,7 @@ namespace ToolsHelper.BackupTools
                             {
                                 var records = item.ToList();
 
-                                System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CreateManifestDataModel), (item, dic, lockCount, tmp));
+                                System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(CreateManifestDataModel), (item, dic, lockCount, backupRoot));
                             }
 
                             while (true)
@@ -274,7 +274,7 @@ namespace ToolsHelper.BackupTools
         private void CreateManifestDataModel(object state)
         {
             // State tuple order must match the one queued in ReadManifestDataBase.
-            var (item, dic, lockCount, tmp) = ((System.Linq.IGrouping<string, MBFileRecord>, Dictionary<string, List<ManifestDataModel>>, object, string))state;
+            var (item, dic, lockCount, backupRoot) = ((System.Linq.IGrouping<string, MBFileRecord>, Dictionary<string, List<ManifestDataModel>>, object, string))state;
 
             try
             {
@@ -285,9 +285,9 @@ namespace ToolsHelper.BackupTools
                     ManifestDataModel manifestDataItem = new ManifestDataModel(record);
                     manifestDataItem.Filekey = record.key;
                     manifestDataItem.FilePath = record.Path;
-                    manifestDataItem.BackupPath = tmp;
+                    manifestDataItem.BackupPath = backupRoot;
                     manifestDataItem.FileDomain = record.Domain;
-                    GetBackUpFileInfo(tmp, record.key, record.Path, manifestDataItem);
+                    GetBackUpFileInfo(backupRoot, record.key, record.Path, manifestDataItem);
                     manifestDataList.Add(manifestDataItem);
                 }
                 // MbFileModelList and dic are shared by all workers, so both are updated under one
