@@ -40,10 +40,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             if (voiceMailDataDAL.VoiceMailList != null)
             {
                 // FindAll never returns null, so this check always passes.
-                List<VoiceMailModel> list2 = voiceMailDataDAL.VoiceMailList.FindAll((VoiceMailModel n) => n.IsSelected);
-                if (list2 != null)
+                List<VoiceMailModel> selectedList = voiceMailDataDAL.VoiceMailList.FindAll((VoiceMailModel n) => n.IsSelected);
+                if (selectedList != null)
                 {
-                    list.AddRange(list2);
+                    list.AddRange(selectedList);
                 }
             }
             return list;
@@ -87,32 +87,32 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                 for (int i = 0; i < recoverVoiceMailData.Count; i++)
                 {
                     VoiceMailModel voiceMailModel = recoverVoiceMailData[i];
-                    string text = Tools.CorrectFileName(voiceMailModel.FileName);
+                    string fileName = Tools.CorrectFileName(voiceMailModel.FileName);
                     // The file name falls back to the row id when it has no usable base name.
-                    string text2 = Tools.TryGetFileNameWithoutExtension(text, true);
-                    if (string.IsNullOrEmpty(text2))
+                    string baseName = Tools.TryGetFileNameWithoutExtension(fileName, true);
+                    if (string.IsNullOrEmpty(baseName))
                     {
-                        text2 = voiceMailModel.RowId.ToString();
+                        baseName = voiceMailModel.RowId.ToString();
                     }
                     // Once the disk fills up, the loop breaks, so this branch is reached only if
                     // the flag was already set before the call.
                     if (this.IsSkip)
                     {
-                        ResultDataManager.getInstence().AddSkipToCollection(text2);
+                        ResultDataManager.getInstence().AddSkipToCollection(baseName);
                     }
                     else
                     {
-                        string fileExtension = Tools.TryGetExtension(text);
+                        string fileExtension = Tools.TryGetExtension(fileName);
                         // The last argument presumably yields a unique path, so duplicate names
                         // should not overwrite each other.
-                        string text3 = recoveryCaches.CommonSaveFilePath(text2, fileExtension, true);
-                        int num = Tools.TryCopyFile(voiceMailModel.BackupPath, text3);
-                        if (num != 0)
+                        string savePath = recoveryCaches.CommonSaveFilePath(baseName, fileExtension, true);
+                        int copyResult = Tools.TryCopyFile(voiceMailModel.BackupPath, savePath);
+                        if (copyResult != 0)
                         {
                             // -39 from TryCopyFile is treated as "disk full". The current item and
                             // all later ones are recorded as failed with the disk-space reason,
                             // and the loop stops.
-                            if (num == -39)
+                            if (copyResult == -39)
                             {
                                 this.IsSkip = true;
                                 this.OnDiskSpaceException();
@@ -179,14 +179,14 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                     VoiceMailModel voiceMailModel = VoiceMailList[i];
                     // The name is "Match(Sender)" when a matched name exists, otherwise just the
                     // sender. "Unknown" is used when both are empty.
-                    string text = string.IsNullOrEmpty(voiceMailModel.MatchedName) ? voiceMailModel.Sender : (voiceMailModel.MatchedName + "(" + voiceMailModel.Sender + ")");
-                    if (string.IsNullOrEmpty(text))
+                    string contactName = string.IsNullOrEmpty(voiceMailModel.MatchedName) ? voiceMailModel.Sender : (voiceMailModel.MatchedName + "(" + voiceMailModel.Sender + ")");
+                    if (string.IsNullOrEmpty(contactName))
                     {
-                        text = "Unknown";
+                        contactName = "Unknown";
                     }
                     if (this.IsSkip)
                     {
-                        ResultDataManager.getInstence().AddSkipToCollection(text);
+                        ResultDataManager.getInstence().AddSkipToCollection(contactName);
                     }
                     else
                     {
@@ -194,11 +194,11 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                         this.CheckSuspendThread();
                         // Every export is saved as .amr, whatever the source format.
                         string fileExtension = ".amr";
-                        string text2 = recoveryCaches.CommonSaveFilePath(text, fileExtension, true);
-                        int num = Tools.TryCopyFile(voiceMailModel.BackupPath, text2);
-                        if (num != 0)
+                        string savePath = recoveryCaches.CommonSaveFilePath(contactName, fileExtension, true);
+                        int copyResult = Tools.TryCopyFile(voiceMailModel.BackupPath, savePath);
+                        if (copyResult != 0)
                         {
-                            if (num == -39)
+                            if (copyResult == -39)
                             {
                                 this.IsSkip = true;
                                 this.OnDiskSpaceException();
@@ -212,12 +212,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                         }
                         else
                         {
-                            FileInfo fileInfo = new FileInfo(text2);
+                            FileInfo fileInfo = new FileInfo(savePath);
                             // Stamps the exported file with the voicemail's time, read as a
                             // timestamp counted from 1970, so the files sort by when the message
                             // was received.
                             fileInfo.CreationTime = CommonTool.GetDateTimeFromTimeStamp1970(VoiceMailList[i].Date);
-                            this.OnGetFilePathEvent(text2);
+                            this.OnGetFilePathEvent(savePath);
                             this.SuccessCount++;
                         }
                         this.CurrCount += 1.0;
