@@ -334,8 +334,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                         {
                             if (mbdbTargetFile.Find(t => { return t.Path == tmbFileRecord.Path && t.Domain == tmbFileRecord.Domain; }) == null)
                                 mbdbTargetFile.Add(tmbFileRecord);
-                            int b = Tools.TryCopyFile(sourceFilePath, filepath);
-                            if (b != (int)ErrorCode.kNoError && b == (int)ErrorCode.kMBErrorNoSpace)
+                            int copyResult = Tools.TryCopyFile(sourceFilePath, filepath);
+                            if (copyResult != (int)ErrorCode.kNoError && copyResult == (int)ErrorCode.kMBErrorNoSpace)
                             {
                                 LogMessager.WriteInfo("Copy voicemail attache failed.disk space fill.");
                                 break;
@@ -433,8 +433,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                                 mbdbTemp.Find(mbob => { return mbob.key == tmbFileRecord.key; }) == null)                         
                                 mbdbTemp.Add(tmbFileRecord);
 
-                            int b = Tools.TryCopyFile(sourceFilePath, filepath);
-                            if (b != (int)ErrorCode.kNoError && b == (int)ErrorCode.kMBErrorNoSpace)
+                            int copyResult = Tools.TryCopyFile(sourceFilePath, filepath);
+                            if (copyResult != (int)ErrorCode.kNoError && copyResult == (int)ErrorCode.kMBErrorNoSpace)
                             {
                                 LogMessager.WriteInfo("TransferAttachmentLowToHight method.Copy voicemail attache failed.disk space fill.");
                                 break;
@@ -503,8 +503,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                             {
                                 if (mbdbTargetTemp.Find(t => { return t.Path == tmbFileRecord.Path && t.Domain == tmbFileRecord.Domain; }) == null)
                                     mbdbTargetTemp.Add(tmbFileRecord);
-                                int b = Tools.TryCopyFile(sourceFilePath, filepath);
-                                if (b != (int)ErrorCode.kNoError && b == (int)ErrorCode.kMBErrorNoSpace)
+                                int copyResult = Tools.TryCopyFile(sourceFilePath, filepath);
+                                if (copyResult != (int)ErrorCode.kNoError && copyResult == (int)ErrorCode.kMBErrorNoSpace)
                                 {
                                     LogMessager.WriteInfo("TransferAttachmentHightToLow method.Copy voicemail attache failed.disk space fill.");
                                     break;
@@ -594,8 +594,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                         {
                             if (mbdbTargetFile.Find(t => { return t.Path == tmbFileRecord.Path && t.Domain == tmbFileRecord.Domain; }) == null)
                                 mbdbTemp.Add(tmbFileRecord);
-                            int b = Tools.TryCopyFile(sourceFilePath, filepath);
-                            if (b != (int)ErrorCode.kNoError && b == (int)ErrorCode.kMBErrorNoSpace)
+                            int copyResult = Tools.TryCopyFile(sourceFilePath, filepath);
+                            if (copyResult != (int)ErrorCode.kNoError && copyResult == (int)ErrorCode.kMBErrorNoSpace)
                             {
                                 LogMessager.WriteInfo("TransferAttachmentHightToHight method.Copy voicemail attache failed.disk space fill.");
                                 break;
