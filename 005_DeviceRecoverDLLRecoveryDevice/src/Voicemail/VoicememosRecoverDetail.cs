@@ -326,8 +326,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             // Domain and path lengths are stored in one byte, so UTF-8 lengths over 255 would
             // wrap.
             tempMBRecor.PathByte1 = (byte)tempMBRecor.PathBytes.Length;
-            string str = String.Format("{0}-{1}", tempMBRecor.Domain, tempMBRecor.Path);
-            tempMBRecor.key = _recoverDataDal.CreateManifestFileKey(str).ToLower();
+            string manifestKeySource = String.Format("{0}-{1}", tempMBRecor.Domain, tempMBRecor.Path);
+            tempMBRecor.key = _recoverDataDal.CreateManifestFileKey(manifestKeySource).ToLower();
             tempMBRecor.AlwaysByte0 = 255;
             tempMBRecor.AlwaysByte1 = 255;
             tempMBRecor.LinkByte0 = 255;
@@ -670,8 +670,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             tempMBRecord.Path = path;
             tempMBRecord.PathBytes = Encoding.UTF8.GetBytes(path);
             tempMBRecord.PathByte1 = (byte)tempMBRecord.PathBytes.Length;
-            string str = String.Format("{0}-{1}", tempMBRecord.Domain, tempMBRecord.Path);
-            tempMBRecord.key = _recoverDataDal.CreateManifestFileKey(str).ToLower();
+            string manifestKeySource = String.Format("{0}-{1}", tempMBRecord.Domain, tempMBRecord.Path);
+            tempMBRecord.key = _recoverDataDal.CreateManifestFileKey(manifestKeySource).ToLower();
             tempMBRecord.AlwaysByte0 = source.AlwaysByte0;
             tempMBRecord.AlwaysByte1 = source.AlwaysByte1;
             tempMBRecord.AlwaysBytes = source.AlwaysBytes;
