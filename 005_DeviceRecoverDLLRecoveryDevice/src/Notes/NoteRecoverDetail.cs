@@ -365,12 +365,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             foreach (var item in filePathList.OrderBy(p => p).ToList())
             {
                 // Matching here is exact, because both sides share the same flat relative paths.
-                List<iOSBackup.Manifest.Model.MBFileRecord> list = sourceMbFileRecords.FindAll((p) => { return item == p.Path && p.Domain == _noteDomainName; });
-                if (list == null || list.Count == 0)
+                List<iOSBackup.Manifest.Model.MBFileRecord> matchedRecords = sourceMbFileRecords.FindAll((p) => { return item == p.Path && p.Domain == _noteDomainName; });
+                if (matchedRecords == null || matchedRecords.Count == 0)
                 {
                     continue;
                 }
-                foreach (var iosbackup in list)
+                foreach (var iosbackup in matchedRecords)
                 {
                     if (iosbackup == null)
                     {
@@ -554,10 +554,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                                 {
                                     // The indexer throws KeyNotFoundException when "$objects" is
                                     // missing. Nothing in this method catches it.
-                                    var obj = dic["$objects"];
-                                    if (obj != null)
+                                    var objects = dic["$objects"];
+                                    if (objects != null)
                                     {
-                                        var dlist = obj as List<object>;
+                                        var dlist = objects as List<object>;
                                         if (dlist != null)
                                         {
                                             for (int i = 0; i < dlist.Count; i++)
@@ -657,8 +657,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             }
             foreach (var item in filePathList.OrderBy(p => p).ToList())
             {
-                List<iOSBackup.Manifest.Model.MBFileRecord> list = sourceMbFileRecords.FindAll((p) => { return item == p.Path && p.Domain == _noteDomainName; });
-                if (list == null || list.Count == 0)
+                List<iOSBackup.Manifest.Model.MBFileRecord> matchedRecords = sourceMbFileRecords.FindAll((p) => { return item == p.Path && p.Domain == _noteDomainName; });
+                if (matchedRecords == null || matchedRecords.Count == 0)
                 {
 
                     continue;
@@ -668,7 +668,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                 {
                     _filePath = "Accounts/LocalAccount/" + _filePath;
                 }
-                foreach (var iosbackup in list)
+                foreach (var iosbackup in matchedRecords)
                 {
                     if (iosbackup == null)
                     {
@@ -793,12 +793,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                     string fileItem = item;
                     // Matching is by path suffix, because an iOS 13+ source stores attachments
                     // under an account prefix while the older target does not.
-                    List<iOSBackup.Manifest.Model.MBFileRecord> list = sourceMbFileRecords.FindAll((p) => { return !string.IsNullOrEmpty(p.Path) && p.Path.EndsWith(item) && p.Domain == _noteDomainName; });
-                    if (list == null || list.Count == 0)
+                    List<iOSBackup.Manifest.Model.MBFileRecord> matchedRecords = sourceMbFileRecords.FindAll((p) => { return !string.IsNullOrEmpty(p.Path) && p.Path.EndsWith(item) && p.Domain == _noteDomainName; });
+                    if (matchedRecords == null || matchedRecords.Count == 0)
                     {
                         continue;
                     }
-                    foreach (var mbFileRecord in list)
+                    foreach (var mbFileRecord in matchedRecords)
                     {
                         if (mbFileRecord == null)
                         {
@@ -1014,13 +1014,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                 string _filePath;
                 if (!string.IsNullOrEmpty(item))
                 {
-                    List<iOSBackup.Manifest.Model.MBFileRecord> list = sourceMbFileRecords.FindAll((p) => { return !string.IsNullOrEmpty(p.Path) && p.Path.EndsWith(item) && p.Domain == _noteDomainName; });
-                    if (list == null || list.Count == 0)
+                    List<iOSBackup.Manifest.Model.MBFileRecord> matchedRecords = sourceMbFileRecords.FindAll((p) => { return !string.IsNullOrEmpty(p.Path) && p.Path.EndsWith(item) && p.Domain == _noteDomainName; });
+                    if (matchedRecords == null || matchedRecords.Count == 0)
                     {
                         continue;
                     }
                     _filePath = item;
-                    foreach (var mbFileRecord in list)
+                    foreach (var mbFileRecord in matchedRecords)
                     {
                         if (mbFileRecord == null)
                         {
@@ -1251,13 +1251,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                 // Source records are matched by suffix against the dictionary value for this key,
                 // not the key itself. So a short attachment path such as "Media/x" also matches
                 // "Accounts/LocalAccount/Media/x".
-                List<iOSBackup.Manifest.Model.MBFileRecord> list = sourceMbFileRecords.FindAll((p) => { return !string.IsNullOrEmpty(p.Path) && p.Path.EndsWith(attachmentFiles[item]) && p.Domain == _noteDomainName; });
-                if (list == null || list.Count == 0)
+                List<iOSBackup.Manifest.Model.MBFileRecord> matchedRecords = sourceMbFileRecords.FindAll((p) => { return !string.IsNullOrEmpty(p.Path) && p.Path.EndsWith(attachmentFiles[item]) && p.Domain == _noteDomainName; });
+                if (matchedRecords == null || matchedRecords.Count == 0)
                 {
                     continue;
                 }
                 _filePath = item;
-                foreach (var mbFileRecord in list)
+                foreach (var mbFileRecord in matchedRecords)
                 {
                     if (mbFileRecord == null)
                     {
@@ -1408,10 +1408,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                     var dic = plist as Dictionary<string, object>;
                     if (dic != null)
                     {
-                        var obj = dic["$objects"];
-                        if (obj != null)
+                        var objects = dic["$objects"];
+                        if (objects != null)
                         {
-                            var dlist = obj as List<object>;
+                            var dlist = objects as List<object>;
                             if (dlist != null)
                             {
                                 for (int i = 0; i < dlist.Count; i++)
