@@ -152,15 +152,15 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                         continue ;
                     }
                     CheckSuspendThread();
-                    string str = rocoveryDetail.GetFileName(note);
-                    if (string.IsNullOrEmpty(str))
+                    string noteFileName = rocoveryDetail.GetFileName(note);
+                    if (string.IsNullOrEmpty(noteFileName))
                     {
-                        str = "Unkonw";
+                        noteFileName = "Unkonw";
                     }
                     CurrCount++;
                     OnRecoveryCountProgress();
-                    string str2 = recoveryCaches.CommonSaveFilePath(str, fileFormat, true);
-                    if (string.IsNullOrEmpty(str2))
+                    string savePath = recoveryCaches.CommonSaveFilePath(noteFileName, fileFormat, true);
+                    if (string.IsNullOrEmpty(savePath))
                     {
                         LogMessager.WriteInfo("Create file path is failed.");
                         continue;
@@ -173,7 +173,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                         continue;
                     }
 
-                    int operationCode = RecoveryHelp.CommonSaveDataToFile(str2, dataList);
+                    int operationCode = RecoveryHelp.CommonSaveDataToFile(savePath, dataList);
                     if (operationCode != 0)
                     {
                         if (operationCode == -39)
