@@ -419,10 +419,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                     var targChatDbFile = Path.Combine(_currentBackupPath, tmpmb.key);
                     if (File.Exists(targChatDbFile))
                     {
-                        string str = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
-                        if (tmpmb.DataHash != str)
+                        string dataHash = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
+                        if (tmpmb.DataHash != dataHash)
                         {
-                            tmpmb.DataHash = str;
+                            tmpmb.DataHash = dataHash;
                         }
                     }
                     // Re-added by key, so a voicemail record is never listed twice.
@@ -616,10 +616,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                     var targChatDbFile = Path.Combine(_currentBackupPath, tmpmb.key);
                     if (File.Exists(targChatDbFile))
                     {
-                        string str = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
-                        if (tmpmb.DataHash != str)
+                        string dataHash = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
+                        if (tmpmb.DataHash != dataHash)
                         {
-                            tmpmb.DataHash = str;
+                            tmpmb.DataHash = dataHash;
                         }
                     }
                     if (targetMbFileRecords.Find(t => t.key == tmpmb.key) == null)
@@ -1090,10 +1090,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             {
                                 if (File.Exists(dstFilePath))
                                 {
-                                    string str = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
-                                    if (tmpMbFile.DataHash != str)
+                                    string dataHash = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
+                                    if (tmpMbFile.DataHash != dataHash)
                                     {
-                                        tmpMbFile.DataHash = str;
+                                        tmpMbFile.DataHash = dataHash;
                                     }
                                 }
                                 if (targetMbFileRecords.Find(t => t.Path == tmpMbFile.Path
@@ -1231,10 +1231,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             {
                                 if (File.Exists(dstFilePath))
                                 {
-                                    string str = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
-                                    if (tmpMbFile.DataHash != str)
+                                    string dataHash = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
+                                    if (tmpMbFile.DataHash != dataHash)
                                     {
-                                        tmpMbFile.DataHash = str;
+                                        tmpMbFile.DataHash = dataHash;
                                     }
                                 }
                                 if (targetMbFileRecords.Find(t => t.Path == tmpMbFile.Path) == null)
