@@ -494,22 +494,22 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
             {
                 if (isLivePhotoOrigenal)
                 {
-                    bool flag1 = false;
-                    bool flag2 = false;
+                    bool hasVideo = false;
+                    bool hasPhoto = false;
                     foreach (var itemV in item.AdjustmentsList)
                     {
                         if (itemV.Value.FilePath.ToLower().EndsWith(".mov"))
                         {
-                            flag1 = true;
+                            hasVideo = true;
                             sourcePaths.Add(itemV.Key);
                         }
                         else if (itemV.Value.FilePath.ToLower().EndsWith(".jpg") || itemV.Value.FilePath.ToLower().EndsWith(".heic"))
                         {
-                            flag2 = true;
+                            hasPhoto = true;
                             sourcePaths.Add(itemV.Key);
                         }
 
-                        if (flag2 && flag1)
+                        if (hasPhoto && hasVideo)
                         {
                             break;
                         }
@@ -528,15 +528,15 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                         {
                             var val = item.AdjustmentsList.FirstOrDefault(p =>
                             {
-                                bool b = false;
+                                bool isMatch = false;
                                 if (p.Value != null)
                                 {
                                     if (p.Value.FilePath.ToLower().Contains("/fullsizerender.mov"))
                                     {
-                                        b = true;
+                                        isMatch = true;
                                     }
                                 }
-                                return b;
+                                return isMatch;
                             });
                             temp = val.Key;
                             if (string.IsNullOrEmpty(temp))
@@ -743,7 +743,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                 {
                     newJpgPath = itemModel.AdjustmentsList.FirstOrDefault(p =>
                     {
-                        bool b = false;
+                        bool isMatch = false;
                         if (p.Value != null)
                         {
                             string tempValue = p.Value.FilePath.ToLower();
@@ -751,12 +751,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                             {
                                 if (!tempValue.Contains(".mov"))
                                 {
-                                    b = true;
+                                    isMatch = true;
                                 }
                             }
                         }
 
-                        return b;
+                        return isMatch;
                     }).Key;
                 }
             }
