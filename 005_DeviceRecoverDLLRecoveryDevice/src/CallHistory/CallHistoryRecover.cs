@@ -169,9 +169,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                 {
                     for (int j = i; j < callhistoryNewList.Count; j++)
                     {
-                        foreach (var item1 in callhistoryNewList[j])
+                        foreach (var callRecord in callhistoryNewList[j])
                         {
-                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(item1.Name);
+                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(callRecord.Name);
                         }
                     }
                     break;
@@ -235,9 +235,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                             this.OnDiskSpaceException();
                             for (int j = i; j < callhistoryNewList.Count; j++)
                             {
-                                foreach (var item1 in callhistoryNewList[j])
+                                foreach (var callRecord in callhistoryNewList[j])
                                 {
-                                    ResultDataManager.getInstence().AddFailedToCollection(item1.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
+                                    ResultDataManager.getInstence().AddFailedToCollection(callRecord.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
                                 }
                             }
 
@@ -283,9 +283,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                 {
                     for (int j = i; j < callhistoryNewList.Count; j++)
                     {
-                        foreach (var item1 in callhistoryNewList[j])
+                        foreach (var callRecord in callhistoryNewList[j])
                         {
-                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(item1.Name);
+                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(callRecord.Name);
                         }
                     }
                     break;
@@ -327,9 +327,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                             this.OnDiskSpaceException();
                             for (int j = i; j < callhistoryNewList.Count; j++)
                             {
-                                foreach (var item1 in callhistoryNewList[j])
+                                foreach (var callRecord in callhistoryNewList[j])
                                 {
-                                    ResultDataManager.getInstence().AddFailedToCollection(item1.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
+                                    ResultDataManager.getInstence().AddFailedToCollection(callRecord.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
                                 }
                             }
 
