@@ -141,10 +141,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                     string contactName = "";
                     string contactCode = "";
 
-                    var str = message.MsgText.Split(',');
-                    if (str != null)
+                    var fields = message.MsgText.Split(',');
+                    if (fields != null)
                     {
-                        foreach (var item in str)
+                        foreach (var item in fields)
                         {
                             if (item.Contains("contact_number"))
                             {
