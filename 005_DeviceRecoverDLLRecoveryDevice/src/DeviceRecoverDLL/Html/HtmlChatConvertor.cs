@@ -113,7 +113,7 @@ namespace DeviceRecoverDLL.Html
                     messageModel.fromMe = message.IsSent == 1;
                     messageModel.time = message.MsgDateText;
                     messageModel.MsgDate = message.MsgDate;
-                    string text = message.MsgText;
+                    string messageText = message.MsgText;
 
                     // This marker text stands for a Digital Touch bubble. It is shown as a fixed
                     // 100x100 placeholder image rather than as text.
@@ -128,7 +128,7 @@ namespace DeviceRecoverDLL.Html
                     }
                     else if (message.MsgText != null && !message.MsgText.Replace("￼", "").IsNullOrEmpty() && message.IsBalloonUrl == false)
                     {
-                        messageModel.text = text.Replace("￼", "");
+                        messageModel.text = messageText.Replace("￼", "");
                         messageModel.type = WhatsAppMessageType.text;
                         chatModel.chat_list.Add(messageModel);
                     }
