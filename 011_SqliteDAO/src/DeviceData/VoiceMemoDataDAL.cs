@@ -107,7 +107,7 @@ namespace SqliteDAO.DeviceData
                     this.isOverTenVersion = false;
                 }
             }
-            bool flag = false;
+            bool dbExists = false;
             this.currentPath = backupPath;
             if (_version != null)
             {
@@ -143,10 +143,10 @@ namespace SqliteDAO.DeviceData
             //备份sqlite文件
             if (!string.IsNullOrEmpty(this.dbPath) && System.IO.File.Exists(this.dbPath))
             {
-                flag = true;
+                dbExists = true;
             }
-            if (!flag) return false;
-            return flag;
+            if (!dbExists) return false;
+            return dbExists;
 
         }
 
@@ -257,13 +257,13 @@ namespace SqliteDAO.DeviceData
                                         if (IsDataAvailable(idList, id, voiceModel))
                                         {
                                             voiceModel.ZPK = dataReader["Z_PK"] != null ? Convert.ToInt32(dataReader["Z_PK"]) : 0;
-                                            var dbconnection = dataReader.GetDouble(1);
-                                            if (!string.IsNullOrEmpty(dbconnection.ToString()))
+                                            var columnValue = dataReader.GetDouble(1);
+                                            if (!string.IsNullOrEmpty(columnValue.ToString()))
                                             {
                                                 voiceModel.Date = dataReader.GetDouble(1);
                                             }
-                                            dbconnection = dataReader.GetDouble(2);
-                                            if (!string.IsNullOrEmpty(dbconnection.ToString()))
+                                            columnValue = dataReader.GetDouble(2);
+                                            if (!string.IsNullOrEmpty(columnValue.ToString()))
                                             {
                                                 voiceModel.Duration = dataReader.GetDouble(2);
                                             }
@@ -425,7 +425,7 @@ namespace SqliteDAO.DeviceData
             // Stores the source backup's path and version for InsertRecoverData, and resolves the
             // path of its recordings database.
             this.sourceBackupPath = sourcebackupPath;
-            bool flag = false;
+            bool hasSourceDBPath = false;
             this._sourceVersion = sourceVersion;
             string dbKey = "303e04f2a5b473c5ca2127d65365db4c3e055c05";
             if (_version != null)
@@ -449,8 +449,8 @@ namespace SqliteDAO.DeviceData
             // GetMBData.
             if (_sourceVersion.Major >= 10)
             {
-                string dbKey2 = System.IO.Path.Combine(sourcebackupPath, dbKey.Substring(0, 2));
-                this.sourceDBPath = System.IO.Path.Combine(dbKey2, dbKey);
+                string dbFolder = System.IO.Path.Combine(sourcebackupPath, dbKey.Substring(0, 2));
+                this.sourceDBPath = System.IO.Path.Combine(dbFolder, dbKey);
             }
             else
             {
@@ -461,9 +461,9 @@ namespace SqliteDAO.DeviceData
                 // The composed path is always non-empty, so this always runs and returns true. The
                 // final sourceDBPath is whatever CheckSourceBackupIsEncrypt returns.
                 this.sourceDBPath = this.CheckSourceBackupIsEncrypt(sourcebackupPath, dbKey);
-                flag = true;
+                hasSourceDBPath = true;
             }
-            return flag;
+            return hasSourceDBPath;
         }
 
         /// <summary>
@@ -961,13 +961,13 @@ namespace SqliteDAO.DeviceData
 
             // Returns null if the database cannot be opened or an exception occurs before the list
             // is created, and an empty list if the cloud table is missing.
-            List<IncreasseModel> list = null;
+            List<IncreasseModel> keywordList = null;
             ToolsHelper.SysLog.LogMessager.WriteInfo("Query voicemail keyworlds.");
             try
             {
                 if (OpenDBCon(dbPath, true))
                 {
-                    list = new List<IncreasseModel>();
+                    keywordList = new List<IncreasseModel>();
                     if (CheckTableExist("ZCLOUDRECORDING"))
                     {
                         using (var command = new SQLiteCommand(dbConnection))
@@ -990,8 +990,8 @@ namespace SqliteDAO.DeviceData
                                     // The hash of each entry is computed only when needed, by
                                     // calling back into Model_MeasureGuidEvent with its GUID.
                                     model.MeasureGuidEvent = Model_MeasureGuidEvent;
-                                    var dbconnection = dataReader.GetDouble(1);
-                                    if (!string.IsNullOrEmpty(dbconnection.ToString()))
+                                    var columnValue = dataReader.GetDouble(1);
+                                    if (!string.IsNullOrEmpty(columnValue.ToString()))
                                     {
                                         model.ModifyData = dataReader.GetDouble(1);
                                     }
@@ -1000,7 +1000,7 @@ namespace SqliteDAO.DeviceData
                                     // comparison keys on it.
                                     if (!string.IsNullOrEmpty(model.DataGuid))
                                     {
-                                        list.Add(model);
+                                        keywordList.Add(model);
                                     }
                                 }
                             }
@@ -1021,7 +1021,7 @@ namespace SqliteDAO.DeviceData
             // The database copy at dbPath is deleted after every query, whether it succeeded or
             // not.
             Tools.TryDeleteFile(dbPath);
-            return list;
+            return keywordList;
         }
 
         /// <summary>
