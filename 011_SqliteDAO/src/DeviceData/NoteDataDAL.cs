@@ -210,7 +210,7 @@ namespace SqliteDAO.DeviceData
         {
             // Returns true only when the count query finds at least one row. A missing file, a
             // failed open or a failed query all give false.
-            bool flag = false;
+            bool hasAccountRow = false;
             if (!File.Exists(tempPath))
             {
                 return false;
@@ -256,12 +256,12 @@ namespace SqliteDAO.DeviceData
                             int folderCount = Convert.ToInt32(sqlite_cmd.ExecuteScalar());
                             if (folderCount > 0)
                             {
-                                flag = true;
+                                hasAccountRow = true;
                             }
                         }
                         catch (Exception ex)
                         {
-                            flag = false;
+                            hasAccountRow = false;
                             LogMessager.WriteInfo("VerifyIsUpgrade failed.");                           
                         }                
                     }
@@ -269,11 +269,11 @@ namespace SqliteDAO.DeviceData
                 }
                 catch (Exception ex)
                 {
-                    flag = false;
+                    hasAccountRow = false;
                     LogMessager.WriteInfo("VerifyIsUpgrade failed: Open Sqlite Error");
                 }            
             }         
-            return flag;
+            return hasAccountRow;
         }
         /// <summary>
         /// Check iOS version is lower 11
@@ -283,7 +283,7 @@ namespace SqliteDAO.DeviceData
         {
             // Returns true when no table name matches either Z_11NOTES or Z_12NOTES, and also when
             // the lookup throws. Open is outside the try, so a failed open reaches the caller.
-            bool flag = false;    
+            bool isBelow11 = false;    
             using (SQLiteConnection sqlite_conn = new SQLiteConnection("Data Source=" + tempPath + ";Version=3;"))
             {
                 sqlite_conn.Open();
@@ -296,22 +296,22 @@ namespace SqliteDAO.DeviceData
                         bool isContianHasTable = CheckNoteTableExist(sqlite_cmd, "Z_11NOTES");
                         if (CheckNoteTableExist(sqlite_cmd, "Z_12NOTES") || isContianHasTable)
                         {
-                            flag = false;
+                            isBelow11 = false;
                         }
                         else
                         {
-                            flag = true;
+                            isBelow11 = true;
                         }
                     }
                     catch (Exception ex)
                     {
-                        flag = true;
+                        isBelow11 = true;
                         LogMessager.WriteInfo("CheckIs11Version failed.");
                     }
                 }
                 sqlite_conn.Close();
             }
-            return flag;
+            return isBelow11;
         }
         /// <summary>
         /// Check the note table is exist.
@@ -387,7 +387,7 @@ namespace SqliteDAO.DeviceData
                 }
                 _isNewNote = CheckiOSNotIsNewVersion(oldBackPath, true, false);
             }
-            bool flag = false;
+            bool dbExists = false;
             if (_isNewNote)
             {
                 currentPath = backupPath;
@@ -400,7 +400,7 @@ namespace SqliteDAO.DeviceData
                 {
                     if (File.Exists(dbPath) || File.Exists(dblastPath))
                     {
-                        flag = true;
+                        dbExists = true;
                     }
                 }              
             }
@@ -411,10 +411,10 @@ namespace SqliteDAO.DeviceData
                 dbPath = BackupChangeDataBase(DBTypeEnum.NotesLow, backupPath, dbKeyName, isCheckExist);
                 if (!string.IsNullOrEmpty(dbPath) && File.Exists(dbPath))
                 {
-                    flag = true;
+                    dbExists = true;
                 }
             }          
-            return flag;
+            return dbExists;
         }
         /// <summary>
         /// Init DFU DBPath
