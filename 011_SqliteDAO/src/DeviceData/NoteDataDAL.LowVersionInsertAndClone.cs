@@ -218,10 +218,10 @@ namespace SqliteDAO.DeviceData
                             // LAST_INSERT_ROWID is per connection, so it must be read on this
                             // connection before any other insert runs.
                             targetCmd.CommandText = "select LAST_INSERT_ROWID()";
-                            object obj = targetCmd.ExecuteScalar();
-                            if (obj != null)
+                            object lastRowId = targetCmd.ExecuteScalar();
+                            if (lastRowId != null)
                             {
-                                noteID = Convert.ToInt32(obj);
+                                noteID = Convert.ToInt32(lastRowId);
                                 // Z_MAX is set to the newest row id so that later key allocation
                                 // from Z_PRIMARYKEY continues past the rows written here.
                                 targetCmd.CommandText = "update Z_PRIMARYKEY set Z_MAX=@Z_MAX WHERE Z_NAME=@Z_NAME";
@@ -395,12 +395,12 @@ namespace SqliteDAO.DeviceData
                             {
                                 SuccessCount++;
                                 targetCmd.CommandText = "select LAST_INSERT_ROWID()";
-                                object obj = targetCmd.ExecuteScalar();
+                                object lastRowId = targetCmd.ExecuteScalar();
 
-                                if (obj != null)
+                                if (lastRowId != null)
                                 {
 
-                                    noteID = Convert.ToInt32(obj);
+                                    noteID = Convert.ToInt32(lastRowId);
                                     // The body is inserted after the note because ZOWNER needs the
                                     // note key. ZBODY starts as 0 and is linked back once the body
                                     // key is known.
