@@ -421,7 +421,7 @@ namespace SqliteDAO.DeviceData
             {
                 dbPath = GetIncreaseDataBasePath(newNote ? DBTypeEnum.Note_New : DBTypeEnum.Note, backupPath, dbKeyName);
             }
-            List<IncreasseModel> list = null;
+            List<IncreasseModel> keywordList = null;
             LogMessager.WriteInfo("Query note keyworlds.");
             try
             {
@@ -442,7 +442,7 @@ namespace SqliteDAO.DeviceData
                     {
                         sql = "SELECT A.ZGUID,A.Z_PK,ZDELETEDFLAG,ZTITLE AS Note_Title,IFNULL(ZCREATIONDATE,0),ZMODIFICATIONDATE,ZCONTENT AS Note_Content FROM ZNOTE AS A left join ZNOTEBODY AS B on A.ZBODY = B.Z_PK";
                     }
-                    list = new List<IncreasseModel>();
+                    keywordList = new List<IncreasseModel>();
                     if (CheckTableExist(newNote ? "ZICCLOUDSYNCINGOBJECT" : "ZNOTE"))
                     {
                         using (SQLiteCommand command = new SQLiteCommand(this.dbConnection))
@@ -487,7 +487,7 @@ namespace SqliteDAO.DeviceData
                                         {
 
                                         }
-                                        list.Add(model);
+                                        keywordList.Add(model);
                                     }
                                 }
                             }
@@ -504,7 +504,7 @@ namespace SqliteDAO.DeviceData
             }
             CloseDBCon(true);
             Tools.TryDeleteFile(dbPath);
-            return list;
+            return keywordList;
         }
 
         /// <summary>
