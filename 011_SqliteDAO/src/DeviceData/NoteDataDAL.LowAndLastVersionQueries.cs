@@ -17,23 +17,22 @@ namespace SqliteDAO.DeviceData
     {
         private ManifestDataModel FindScanSourcePath(string id)
         {
-            string id2 = id;
             // Among rows whose identifier starts with id, the one with the largest ZWIDTH is
             // chosen. The % and _ characters in id act as LIKE wildcards.
-            string sql2 = "SELECT ZGENERATION,Z_PK,ZIDENTIFIER FROM (SELECT Z_PK,ZMEDIA,ZTYPEUTI,ZIDENTIFIER,ZGENERATION,ZWIDTH,ZHEIGHT,ZSCALE FROM ZICCLOUDSYNCINGOBJECT WHERE ZIDENTIFIER like @identifier ) ORDER BY ZWIDTH DESC LIMIT 1";
+            string sql = "SELECT ZGENERATION,Z_PK,ZIDENTIFIER FROM (SELECT Z_PK,ZMEDIA,ZTYPEUTI,ZIDENTIFIER,ZGENERATION,ZWIDTH,ZHEIGHT,ZSCALE FROM ZICCLOUDSYNCINGOBJECT WHERE ZIDENTIFIER like @identifier ) ORDER BY ZWIDTH DESC LIMIT 1";
             try
             {
-                using (SQLiteCommand sqlStatement2 = new SQLiteCommand(dbConnection))
+                using (SQLiteCommand command = new SQLiteCommand(dbConnection))
                 {
-                    sqlStatement2.CommandText = sql2;
-                    sqlStatement2.Parameters.AddWithValue("@identifier", id2 + "%");
-                    using (SQLiteDataReader sqliteData2 = sqlStatement2.ExecuteReader())
+                    command.CommandText = sql;
+                    command.Parameters.AddWithValue("@identifier", id + "%");
+                    using (SQLiteDataReader reader = command.ExecuteReader())
                     {
-                        if (sqliteData2.HasRows)
+                        if (reader.HasRows)
                         {
-                            while (sqliteData2.Read())
+                            while (reader.Read())
                             {
-                                string ZGENERATION = ((sqliteData2["ZGENERATION"] != DBNull.Value) ? sqliteData2["ZGENERATION"].ToString() : "");
+                                string ZGENERATION = ((reader["ZGENERATION"] != DBNull.Value) ? reader["ZGENERATION"].ToString() : "");
                                 // The manifest is reloaded on every call and replaces the shared
                                 // mbFileRecords.
                                 ManifestManager manifest = ManifestManager.CreateInstence();
@@ -45,8 +44,7 @@ namespace SqliteDAO.DeviceData
                                 // Only the first row is ever used, because the loop returns on its
                                 // first pass. The method returns null when there is no row or when
                                 // any step throws.
-                                ManifestDataModel manifestData2 = mbFileRecords.Where((ManifestDataModel J) => !string.IsNullOrEmpty(ZGENERATION) && J.FilePath.Contains(ZGENERATION) && J.IsFile).ToList().FirstOrDefault();
-                                return manifestData2;
+                                return mbFileRecords.Where((ManifestDataModel J) => !string.IsNullOrEmpty(ZGENERATION) && J.FilePath.Contains(ZGENERATION) && J.IsFile).ToList().FirstOrDefault();
                             }
                         }
                     }
@@ -164,8 +162,7 @@ namespace SqliteDAO.DeviceData
             string[] directories = Directory.GetDirectories(folderPath);
             if (directories != null && directories.Count() > 0)
             {
-                string[] array = directories;
-                foreach (string dirPath in array)
+                foreach (string dirPath in directories)
                 {
                     GetRecursionNote(dirPath, ref fileList);
                 }
