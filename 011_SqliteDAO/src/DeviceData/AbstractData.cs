@@ -419,7 +419,7 @@ namespace SqliteDAO.DeviceData
             {
                 return null;
             }
-            List<TableModel> list = new List<TableModel>();
+            List<TableModel> columns = new List<TableModel>();
             string sql = "PRAGMA table_info (" + tableName + ")";
             try
             {
@@ -438,7 +438,7 @@ namespace SqliteDAO.DeviceData
                                     tmod.Cid = reader["cid"] != DBNull.Value ? Convert.ToInt32(reader["cid"]) : 0;
                                     tmod.Name = cname;
                                     tmod.Type = reader["type"] != DBNull.Value ? reader["type"].ToString() : "";
-                                    list.Add(tmod);
+                                    columns.Add(tmod);
                                 }
                             }
                         }
@@ -450,7 +450,7 @@ namespace SqliteDAO.DeviceData
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Get" + tableName + " table info failed.Message:" + ex.ToString());
             }
 
-            return list;
+            return columns;
         }
 
         /// <summary>
@@ -595,12 +595,12 @@ namespace SqliteDAO.DeviceData
             return backupDBPath;
         }
 
-        private void CopyDBAdditional(string s, string t, string ext)
+        private void CopyDBAdditional(string sourcePath, string targetPath, string ext)
         {
             // Only the main source file's existence is checked; the side file may be absent.
-            if (!File.Exists(s)) return;
-            var sourceWal = s + ext;
-            var targetWal = t + ext;
+            if (!File.Exists(sourcePath)) return;
+            var sourceWal = sourcePath + ext;
+            var targetWal = targetPath + ext;
             Tools.TryCopyFile(sourceWal, targetWal);
         }
 
@@ -970,86 +970,86 @@ namespace SqliteDAO.DeviceData
                                 {
                                     if (item is Dictionary<string, object>)
                                     {
-                                        Dictionary<string, object> dicold2 = item as Dictionary<string, object>;
-                                        if (dicold2 != null)
+                                        Dictionary<string, object> fileProperties = item as Dictionary<string, object>;
+                                        if (fileProperties != null)
                                         {
-                                            if (dicold2.ContainsKey("Size"))
+                                            if (fileProperties.ContainsKey("Size"))
                                             {
                                                 // This direct cast requires the plist reader to box
                                                 // Size as long. Any other boxed type throws
                                                 // InvalidCastException.
-                                                mbfile.FileLength = (long)dicold2["Size"];//文件大小
+                                                mbfile.FileLength = (long)fileProperties["Size"];//文件大小
                                             }
 
                                             //C time
-                                            if (dicold2.ContainsKey("Birth"))
+                                            if (fileProperties.ContainsKey("Birth"))
                                             {
-                                                mbfile.aTimeSpan = Convert.ToInt32(dicold2["Birth"]);
+                                                mbfile.aTimeSpan = Convert.ToInt32(fileProperties["Birth"]);
                                                 mbfile.aTime = Tools.ConvertLowToTime(mbfile.aTimeSpan);
                                             }
 
 
                                             //mtime
-                                            if (dicold2.ContainsKey("LastModified"))
+                                            if (fileProperties.ContainsKey("LastModified"))
                                             {
-                                                mbfile.bTimeSpan = Convert.ToInt32(dicold2["LastModified"]);
+                                                mbfile.bTimeSpan = Convert.ToInt32(fileProperties["LastModified"]);
                                                 mbfile.bTime = Tools.ConvertLowToTime(mbfile.bTimeSpan);
                                             }
 
                                             //GroupId
-                                            if (dicold2.ContainsKey("GroupID"))
+                                            if (fileProperties.ContainsKey("GroupID"))
                                             {
                                                 // Negative group and user ids are stored as 0,
                                                 // because the fields are unsigned.
-                                                if (Convert.ToInt32(dicold2["GroupID"]) < 0)
+                                                if (Convert.ToInt32(fileProperties["GroupID"]) < 0)
                                                 {
                                                     mbfile.GroupId = 0;
                                                 }
                                                 else
                                                 {
-                                                    mbfile.GroupId = Convert.ToUInt32(dicold2["GroupID"]);
+                                                    mbfile.GroupId = Convert.ToUInt32(fileProperties["GroupID"]);
                                                 }
                                             }
 
                                             //UserId
-                                            if (dicold2.ContainsKey("UserID"))
+                                            if (fileProperties.ContainsKey("UserID"))
                                             {
 
-                                                if (Convert.ToInt32(dicold2["UserID"]) < 0)
+                                                if (Convert.ToInt32(fileProperties["UserID"]) < 0)
                                                 {
                                                     mbfile.UserId = 0;
                                                 }
                                                 else
                                                 {
-                                                    mbfile.UserId = Convert.ToUInt32(dicold2["UserID"]);
+                                                    mbfile.UserId = Convert.ToUInt32(fileProperties["UserID"]);
                                                 }
                                             }
 
                                             //inode
-                                            if (dicold2.ContainsKey("InodeNumber"))
+                                            if (fileProperties.ContainsKey("InodeNumber"))
                                             {
-                                                mbfile.inode = Convert.ToUInt64(dicold2["InodeNumber"]);
+                                                mbfile.inode = Convert.ToUInt64(fileProperties["InodeNumber"]);
                                             }
 
                                             //LastStatusChange/cTimeSpan
-                                            if (dicold2.ContainsKey("LastStatusChange"))
+                                            if (fileProperties.ContainsKey("LastStatusChange"))
                                             {
-                                                mbfile.cTimeSpan = Convert.ToInt32(dicold2["LastStatusChange"]);
+                                                mbfile.cTimeSpan = Convert.ToInt32(fileProperties["LastStatusChange"]);
                                                 mbfile.cTime = Tools.ConvertLowToTime(mbfile.cTimeSpan);
                                             }
 
                                             //Mode
-                                            if (dicold2.ContainsKey("Mode"))
+                                            if (fileProperties.ContainsKey("Mode"))
                                             {
-                                                mbfile.Mode = Convert.ToUInt16(dicold2["Mode"]);
+                                                mbfile.Mode = Convert.ToUInt16(fileProperties["Mode"]);
                                             }
 
                                             //flag
-                                            if (dicold2.ContainsKey("ProtectionClass"))
+                                            if (fileProperties.ContainsKey("ProtectionClass"))
                                             {
                                                 // Convert.ToByte throws for a ProtectionClass
                                                 // outside 0–255.
-                                                mbfile.flag = Convert.ToByte(Convert.ToInt32(dicold2["ProtectionClass"]));
+                                                mbfile.flag = Convert.ToByte(Convert.ToInt32(fileProperties["ProtectionClass"]));
                                                 mbfile.flagbyte = new byte[1] { mbfile.flag };
                                             }
                                         }
@@ -1854,10 +1854,10 @@ namespace SqliteDAO.DeviceData
                 int tempMode = item.Mode & 0xF000;
                 if (tempMode == 0x8000)
                 {
-                    string path2 = item.Path;
-                    if (path2.Contains("/"))
+                    string filePath = item.Path;
+                    if (filePath.Contains("/"))
                     {
-                        string folder = path2.Substring(0, path2.LastIndexOf("/"));
+                        string folder = filePath.Substring(0, filePath.LastIndexOf("/"));
 
                         // Each generated folder takes the file's inode + 1000 + n, where n is its
                         // 1-based position on the way up. For example, inode 50 gives 1051 and
