@@ -18,7 +18,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
         const string targetLineAttaParentDir = "Message";
         private const string _whatsappDomainName = "AppDomain-net.whatsapp.WhatsApp";
         private const string _whatsappLikeDomainName = "whatsapp";
-        private const int _copySharingViolation = -39;
+        private const int _copyDiskFull = -39;
         string _sourceBackupPath = "";
         string _currentBackupPath = "";
 
@@ -372,7 +372,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                         {
                             MBFileRecord targetMbRecord = targetMbobjects.Find(t => t.Path == tmbFileRecord.Path && t.Domain == tmbFileRecord.Domain);
 
-                            // When TryCopyFile returns _copySharingViolation, only the inner loop
+                            // When TryCopyFile returns _copyDiskFull, only the inner loop
                             // over this attachment's records stops, and the outer loop goes on to
                             // the next attachment. A record is only added after a successful copy
                             // (result 0) and only when the target has no entry with the same path
@@ -385,7 +385,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                                     targetMbobjects.Add(tmbFileRecord);
                                 }
                             }
-                            else if (result == _copySharingViolation)
+                            else if (result == _copyDiskFull)
                                 break;
                         }
                     }
@@ -510,7 +510,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                                     }
                                 }
                             }
-                            else if (result == _copySharingViolation)
+                            else if (result == _copyDiskFull)
                                 break;
                         }
                     }
@@ -597,7 +597,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                                         targetMbobjects.Add(tmbFileRecord);
                                     }
                                 }
-                                else if (result == _copySharingViolation)
+                                else if (result == _copyDiskFull)
                                     break;
                             }
                         }
@@ -709,7 +709,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                                     newMbFileRecordList.Add(tmbFileRecord);
                                 }
                             }
-                            else if (result == _copySharingViolation)
+                            else if (result == _copyDiskFull)
                                 break;
                         }
                     }
@@ -791,7 +791,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                                 targetMbfilerecordlist.Add(tmbFileRecord);
                             }
                         }
-                        else if (result == _copySharingViolation)
+                        else if (result == _copyDiskFull)
                             break;
                     }
                 }
@@ -861,7 +861,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                                 targetMbfilerecordlist.Add(tmbFileRecord);
                             }
                         }
-                        else if (result == _copySharingViolation)
+                        else if (result == _copyDiskFull)
                             break;
                     }
                 }
@@ -929,7 +929,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                             newMbfiles.Add(tmbFileRecord);
                         }
                     }
-                    else if (result == _copySharingViolation)
+                    else if (result == _copyDiskFull)
                         break;
                 }
             }
@@ -1011,7 +1011,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                                     newMbfiles.Add(tmbFileRecord);
                                 }
                             }
-                            else if (result == _copySharingViolation)
+                            else if (result == _copyDiskFull)
                                 break;
 
                             // When the source has no file for this record, a directory-style entry
