@@ -164,7 +164,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                     {
                         // -39 is the disk-full code from the copy helper. The run stops, and this
                         // item is not counted.
-                        if (ret == -39)
+                        if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             this.IsSkip = true;
                             this.OnDiskSpaceException();
@@ -233,7 +233,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                 {
                     // On a full disk, the whole text export is reported as having no successes,
                     // not just the current file.
-                    if (ret == -39)
+                    if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                     {
                         this.SuccessCount = 0;
                         this.IsSkip = true;

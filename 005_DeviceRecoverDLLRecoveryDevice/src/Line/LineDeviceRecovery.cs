@@ -394,7 +394,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         {
                             // This result stops copying for the current attachment key only; the
                             // outer loop goes on with the next key.
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -510,7 +510,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -593,7 +593,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                             if (ret != 0)
                             {
-                                if (ret == -39)
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     break;
                                 }
@@ -695,7 +695,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -823,7 +823,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -952,7 +952,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -1078,7 +1078,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                             if (ret != 0)
                             {
-                                if (ret == -39)
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     break;
                                 }
@@ -1221,7 +1221,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                             if (ret != 0)
                             {
-                                if (ret == -39)
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     break;
                                 }

@@ -299,7 +299,7 @@ using ToolsHelper.Tool;
                 {
                     // -39 is the status treated as a full disk. It stops the remaining copies. Any
                     // other failed copy still advances the progress.
-                    if (copyStatus == -39)
+                    if (copyStatus == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                     {
                         IsSkip = true;
                         OnDiskSpaceException();
@@ -367,7 +367,7 @@ using ToolsHelper.Tool;
                 int status = RecoveryHelp.CommonSaveDataToFile(savePath, contents);
                 if (status != 0)
                 {
-                    if (status == -39)
+                    if (status == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                     {
                         // On a full disk the success count is reset, and this conversation and
                         // every one after it are recorded as failed with the no-space reason.

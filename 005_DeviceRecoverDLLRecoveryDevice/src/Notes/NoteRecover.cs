@@ -176,7 +176,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                     int operationCode = RecoveryHelp.CommonSaveDataToFile(savePath, dataList);
                     if (operationCode != 0)
                     {
-                        if (operationCode == -39)
+                        if (operationCode == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             IsSkip = true;
                             OnDiskSpaceException();
@@ -277,7 +277,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                 int operationCode = ToolsHelper.Tool.Tools.TryCopyFile(noteAttach.BackupPath, extPath);
                 if (operationCode != 0)
                 {
-                    if (operationCode == -39)
+                    if (operationCode == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                     {
                         IsSkip = true;
                         OnDiskSpaceException();

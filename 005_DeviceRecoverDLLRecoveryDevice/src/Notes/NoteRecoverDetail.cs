@@ -395,7 +395,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                         int ret = ToolsHelper.Tool.Tools.TryCopyFile(srcFileName, desFileName);
                         if (ret != 0)
                         {
-                            if (ret == -39) //磁盘空间不足
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC) //磁盘空间不足
                             {
                                 ToolsHelper.SysLog.LogMessager.WriteWarn("not enough space to copy note attachment.");
                                 break;
@@ -722,7 +722,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                         int ret = ToolsHelper.Tool.Tools.TryCopyFile(srcFileName, desFileName);
                         if (ret != 0)
                         {
-                            if (ret == -39) //磁盘空间不足
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC) //磁盘空间不足
                             {
                                 ToolsHelper.SysLog.LogMessager.WriteWarn("not enough space to copy note attachment1.");
                                 break;
@@ -835,7 +835,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                             int ret = ToolsHelper.Tool.Tools.TryCopyFile(srcFileName, desFileName);
                             if (ret != 0)
                             {
-                                if (ret == -39) //磁盘空间不足
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC) //磁盘空间不足
                                 {
                                     break;
                                 }
@@ -1072,7 +1072,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                             int ret = ToolsHelper.Tool.Tools.TryCopyFile(srcFileName, desFileName);
                             if (ret != 0)
                             {
-                                if (ret == -39) //磁盘空间不足
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC) //磁盘空间不足
                                 {
                                     break;
                                 }
@@ -1331,7 +1331,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                         int ret = ToolsHelper.Tool.Tools.TryCopyFile(srcFileName, desFileName);
                         if (ret != 0)
                         {
-                            if (ret == -39) //磁盘空间不足
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC) //磁盘空间不足
                             {
                                 break;
                             }

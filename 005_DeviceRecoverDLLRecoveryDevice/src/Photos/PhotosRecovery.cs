@@ -430,7 +430,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                             else
                             {
                                 //当磁盘空间不足的时候跳过全部等下所有文件
-                                if (state == -39)
+                                if (state == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     // A full disk marks every item in the list as failed,
                                     // including ones already exported, and then leaves only the
@@ -837,7 +837,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                     if (state != 0)
                     {
                         //当磁盘空间不足的时候跳过全部等下所有文件
-                        if (state == -39)
+                        if (state == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             IsSkip = true;
                             OnDiskSpaceException();
@@ -930,7 +930,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                     if (state != 0)
                     {
                         //当磁盘空间不足的时候跳过全部等下所有文件
-                        if (state == -39)
+                        if (state == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             IsSkip = true;
                             OnDiskSpaceException();

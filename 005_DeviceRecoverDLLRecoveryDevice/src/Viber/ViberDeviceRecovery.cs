@@ -411,7 +411,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                         int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
                         // The result -39 stops copying for the current map entry only; the outer
                         // loop continues with the next key.
-                        if (result != 0 && result == -39)
+                        if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             break;
                         }
@@ -527,7 +527,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                             mDBModelList.Add(iMbFileRecord);
                         }
                         int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
-                        if (result != 0 && result == -39)
+                        if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             break;
                         }
@@ -618,7 +618,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                             }
 
                             int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
-                            if (result != 0 && result == -39)
+                            if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -733,7 +733,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                             tTransferList.Add(iMbFileRecord);
                         }
                         int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
-                        if (result != 0 && result == -39)
+                        if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             break;
                         }
@@ -805,7 +805,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                             tTargetFiles.Add(findItem);
                         }
                         int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
-                        if (result != 0 && result == -39)
+                        if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             break;
                         }
@@ -872,7 +872,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                     }
 
                     int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
-                    if (result != 0 && result == -39)
+                    if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                     {
                         break;
                     }
@@ -937,7 +937,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                         }
 
                         int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
-                        if (result != 0 && result == -39)
+                        if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             break;
                         }
@@ -1002,7 +1002,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
                     }
 
                     int result = ToolsHelper.Tool.Tools.TryCopyFile(iSourceFilePath, tDestFilePath);
-                    if (result != 0 && result == -39)
+                    if (result != 0 && result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                     {
                         break;
                     }

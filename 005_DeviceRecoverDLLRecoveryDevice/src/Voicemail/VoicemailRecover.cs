@@ -112,7 +112,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                             // -39 from TryCopyFile is treated as "disk full". The current item and
                             // all later ones are recorded as failed with the disk-space reason,
                             // and the loop stops.
-                            if (copyResult == -39)
+                            if (copyResult == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 this.IsSkip = true;
                                 this.OnDiskSpaceException();
@@ -198,7 +198,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                         int copyResult = Tools.TryCopyFile(voiceMailModel.BackupPath, savePath);
                         if (copyResult != 0)
                         {
-                            if (copyResult == -39)
+                            if (copyResult == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 this.IsSkip = true;
                                 this.OnDiskSpaceException();

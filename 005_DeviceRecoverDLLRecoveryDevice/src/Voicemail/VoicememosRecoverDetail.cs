@@ -584,7 +584,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                         if (copyResult != 0)
                         {
                             hasInsertList.Remove(souceRecord);
-                            if (copyResult == -39)
+                            if (copyResult == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 SysLog.LogMessager.WriteInfo("TransferAttachmentLowToHight method.Copy voicemail attache failed.disk space fill.");
                                 break;
