@@ -65,9 +65,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             }
             else if (this._recoveryFormat == RecoveryFormat.Clone)
             {
-                VoicemailRecoverDetail voicemailRecoverDetail2 = new VoicemailRecoverDetail((VoiceMailDataDAL)this.RecoverDataDal);
+                VoicemailRecoverDetail voicemailRecoverDetail = new VoicemailRecoverDetail((VoiceMailDataDAL)this.RecoverDataDal);
                 LogMessager.WriteInfo("StartMergeData method=> Clone voicemail.");
-                voicemailRecoverDetail2.StartCloneData();
+                voicemailRecoverDetail.StartCloneData();
             }
             else
             {
@@ -79,7 +79,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                     return false;
                 }
                 this.CurrCount = 0.0;
-                this.TotalCount = (double)recoverVoiceMailData.Count;
+                this.TotalCount = recoverVoiceMailData.Count;
                 if (!recoveryCaches.CreateRecoverExportPath(RecoveryDataEnum.VoiceMail))
                 {
                     return false;
@@ -156,9 +156,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             }
             else if (this._recoveryFormat == RecoveryFormat.Clone)
             {
-                VoicemailRecoverDetail voicemailRecoverDetail2 = new VoicemailRecoverDetail((VoiceMailDataDAL)this.RecoverDataDal);
+                VoicemailRecoverDetail voicemailRecoverDetail = new VoicemailRecoverDetail((VoiceMailDataDAL)this.RecoverDataDal);
                 LogMessager.WriteInfo("StartMergeData method=> Clone voicemail.");
-                voicemailRecoverDetail2.StartCloneData();
+                voicemailRecoverDetail.StartCloneData();
             }
             else
             {
@@ -169,7 +169,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                     return false;
                 }
                 this.CurrCount = 0.0;
-                this.TotalCount = (double)VoiceMailList.Count;
+                this.TotalCount = VoiceMailList.Count;
                 if (!recoveryCaches.CreateRecoverExportPath(RecoveryDataEnum.VoiceMail))
                 {
                     return false;
