@@ -169,10 +169,10 @@ namespace DeviceRecoverDLL.Html
             }
             else
             {
-                List<WhatsAppMessageModel> messageList2 = CreateMediaAttachMessage(message);
-                if (messageList2 != null)
+                List<WhatsAppMessageModel> attachMessages = CreateMediaAttachMessage(message);
+                if (attachMessages != null)
                 {
-                    messageList.AddRange(messageList2);
+                    messageList.AddRange(attachMessages);
                 }
                 else
                 {
@@ -423,8 +423,7 @@ namespace DeviceRecoverDLL.Html
                         {
                             // Only dictionary-valued keys are references. Plain scalar entries are
                             // skipped.
-                            if (!(keyobject.Value is Dictionary<string, object> dic1)) { continue; }
-                            var dic = dic1;
+                            if (!(keyobject.Value is Dictionary<string, object> dic)) { continue; }
                             if (dic == null || !dic.Any()) { continue; }
                             var resultText = objects[int.Parse(dic["CF$UID"].ToString())];
                             if (keyobject.Key == "originalURL")
