@@ -965,8 +965,8 @@ namespace SqliteDAO.DeviceData
                         {
                             if (tempResource is List<object>)
                             {
-                                var listobj = dic["$objects"] as List<object>;
-                                foreach (var item in listobj)
+                                var objects = dic["$objects"] as List<object>;
+                                foreach (var item in objects)
                                 {
                                     if (item is Dictionary<string, object>)
                                     {
