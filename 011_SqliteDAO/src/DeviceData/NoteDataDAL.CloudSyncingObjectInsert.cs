@@ -141,10 +141,10 @@ namespace SqliteDAO.DeviceData
             // The filter skips rows with a null cloud state or those marked for deletion. A row
             // with a null ZMARKEDFORDELETION is also skipped, because in SQL the comparison with
             // null is not true.
-            string sql1 = SqlCreater.CreateSql(SqlType.Select, "ZICCLOUDSYNCINGOBJECT", querySql) + " where Z_PK=@Z_PK and ZCLOUDSTATE IS NOT NULL and ZMARKEDFORDELETION!=1";
+            string selectRowSql = SqlCreater.CreateSql(SqlType.Select, "ZICCLOUDSYNCINGOBJECT", querySql) + " where Z_PK=@Z_PK and ZCLOUDSTATE IS NOT NULL and ZMARKEDFORDELETION!=1";
             StringBuilder insertSql = new StringBuilder();
             // The INSERT column list follows the target schema. Every column listed here must get
-            // a matching @parameter on targetCmd before sql2 runs, or the insert fails.
+            // a matching @parameter on targetCmd before insertRowSql runs, or the insert fails.
             if (_iosVersion.Major >= 27)
             {
                 insertSql.Append("Z_ENT,Z_OPT,ZMARKEDFORDELETION,ZNEEDSINITIALFETCHFROMCLOUD,ZNEEDSTOBEFETCHEDFROMCLOUD,ZNEEDSTOSAVEUSERSPECIFICRECORD,ZMINIMUMSUPPORTEDNOTESVERSION,ZATTACHMENTVIEWTYPE,ZCLOUDSTATE,ZCHECKEDFORLOCATION,ZFILESIZE,ZORIENTATION,ZSECTION,ZLOCATION,ZMEDIA,ZNOTE," +
@@ -201,11 +201,11 @@ namespace SqliteDAO.DeviceData
             {
                 insertSql.Append(",ZMERGEABLEDATA");
             }
-            string sql2 = SqlCreater.CreateSql(SqlType.Insert, "ZICCLOUDSYNCINGOBJECT", insertSql);
+            string insertRowSql = SqlCreater.CreateSql(SqlType.Insert, "ZICCLOUDSYNCINGOBJECT", insertSql);
 
 
 
-            sourceCmd.CommandText = sql1;
+            sourceCmd.CommandText = selectRowSql;
             // The parameter stays on sourceCmd after this method. A later AddWithValue with the
             // same name can make the command hold two parameters with that name.
             sourceCmd.Parameters.AddWithValue("@Z_PK", item);
@@ -752,7 +752,7 @@ namespace SqliteDAO.DeviceData
                             }
                             else
                             {
-                                targetCmd.CommandText = sql2;
+                                targetCmd.CommandText = insertRowSql;
 
                                 // The insert runs with every parameter collected above. When it
                                 // adds no row, attachPK stays -1.
