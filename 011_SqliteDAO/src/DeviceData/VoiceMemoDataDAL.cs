@@ -664,8 +664,8 @@ namespace SqliteDAO.DeviceData
                                             // ZDURATION is looked up by name, because its position
                                             // moves by one depending on whether ZDATEFORSORTING
                                             // was selected.
-                                            int ordinal1 = dataReader.GetOrdinal("ZDURATION");
-                                            double zduration = dataReader.GetDouble(ordinal1);
+                                            int durationOrdinal = dataReader.GetOrdinal("ZDURATION");
+                                            double zduration = dataReader.GetDouble(durationOrdinal);
                                             insertcmd.Parameters.AddWithValue("@ZDURATION", zduration);
 
                                             // Label fallback: ZCUSTOMLABEL, then
