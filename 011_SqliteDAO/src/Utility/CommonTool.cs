@@ -264,8 +264,8 @@ namespace SqliteDAO.Utility
             try
             {
                 DateTime d = new DateTime(2001, 1, 1, 0, 0, 0);
-                DateTime d1 = d.AddSeconds(date).ToLocalTime();
-                convertDate = d1.ToString("yyyy-MM-dd HH:mm:ss");
+                DateTime localDate = d.AddSeconds(date).ToLocalTime();
+                convertDate = localDate.ToString("yyyy-MM-dd HH:mm:ss");
             }
             catch (Exception ex)
             {

@@ -16,10 +16,10 @@ namespace SqliteDAO.Utility
         {
             try
             {
-                using (var stream1 = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
+                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
                 {
 
-                    return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream1);
+                    return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
 
                 }
             }
