@@ -405,16 +405,16 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
             // Voicemail records are taken out, their size and hash are refreshed from the files
             // now on disk, and they are added back. The result is sorted by path, so they return
             // in path order.
-            var currsourceMbFileRecords1 = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
+            var voicemailRecords = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
             && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
-            for (var i = 0; i < currsourceMbFileRecords1.Count; i++)
+            for (var i = 0; i < voicemailRecords.Count; i++)
             {
-                targetMbFileRecords.Remove(currsourceMbFileRecords1[i]);
+                targetMbFileRecords.Remove(voicemailRecords[i]);
             }
             //Update MBDB
             try
             {
-                foreach (var tmpmb in currsourceMbFileRecords1)
+                foreach (var tmpmb in voicemailRecords)
                 {
                     var targChatDbFile = Path.Combine(_currentBackupPath, tmpmb.key);
                     if (File.Exists(targChatDbFile))
@@ -602,16 +602,16 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                     }
                 }
             }
-            var currsourceMbFileRecords1 = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
+            var voicemailRecords = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
             && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
-            for (var i = 0; i < currsourceMbFileRecords1.Count; i++)
+            for (var i = 0; i < voicemailRecords.Count; i++)
             {
-                targetMbFileRecords.Remove(currsourceMbFileRecords1[i]);
+                targetMbFileRecords.Remove(voicemailRecords[i]);
             }
             //Update MBDB
             try
             {
-                foreach (var tmpmb in currsourceMbFileRecords1)
+                foreach (var tmpmb in voicemailRecords)
                 {
                     var targChatDbFile = Path.Combine(_currentBackupPath, tmpmb.key);
                     if (File.Exists(targChatDbFile))
