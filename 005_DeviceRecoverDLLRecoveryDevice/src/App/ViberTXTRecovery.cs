@@ -84,8 +84,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
 
         public string GetViberFileName(ViberChatModel model)
         {
-            string fileName = Tools.CorrectFileName(model.ContactName);
-            return fileName;
+            return Tools.CorrectFileName(model.ContactName);
         }
 
         /// <summary>

@@ -78,8 +78,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
 
         public string GetWFileName(ChatSessionModel model)
         {
-            string fileName = ToolsHelper.Tool.Tools.CorrectFileName(model.ChatName);
-            return fileName;
+            return ToolsHelper.Tool.Tools.CorrectFileName(model.ChatName);
         }
 
         /// <summary>

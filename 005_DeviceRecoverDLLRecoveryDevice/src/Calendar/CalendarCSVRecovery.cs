@@ -21,8 +21,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
         public string CreateCSVFileHeadData()
         {
             // Eight columns, in the same order that CreateDataContent appends the fields.
-            string FileHead = "Summary,Description,Location,Url,IsAllday,Create Date,Start Time,End Time";
-            return FileHead;
+            return "Summary,Description,Location,Url,IsAllday,Create Date,Start Time,End Time";
         }
 
         public string GetRecoveryItemName()

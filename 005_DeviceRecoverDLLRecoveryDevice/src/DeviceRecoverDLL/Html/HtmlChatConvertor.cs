@@ -1027,8 +1027,7 @@ namespace DeviceRecoverDLL.Html
         /// </summary>
         private string GetLineAttchThumbnail(LineMessageModel model, string attachPath)
         {
-            string fileName = "";
-            return fileName;
+            return "";
         }
     }
 }
