@@ -606,8 +606,7 @@ namespace SqliteDAO.DeviceData
 
         public virtual T QueryCompareSimplifyData<T>()
         {
-            var tm = default(T);
-            return tm;
+            return default(T);
         }
         /// <summary>
         /// ios10 之上版本，读取Manifest.db中备份文件信息
