@@ -28,49 +28,49 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
         public void Restore(string backupPath, string sourceBackupPath, IPod pod, List<WhatsAppContactData> whatsAppContactDatas, List<OldWhatsAppMediaData> webWhatsAppMediaDatas)
         {
             LogMessager.WriteInfo("----------Start Merge WhatsApp ----------");
-            string text = Path.Combine(sourceBackupPath, "msgstore.db");
-            Dictionary<int, string> keyRemoteJid = WhatsAppOperateDbUtil.getKeyRemoteJid(text);
-            string[] array;
+            string msgStorePath = Path.Combine(sourceBackupPath, "msgstore.db");
+            Dictionary<int, string> keyRemoteJid = WhatsAppOperateDbUtil.getKeyRemoteJid(msgStorePath);
+            string[] mediaFiles;
             try
             {
                 // A missing or unreadable Media folder is logged and treated as empty, so messages
                 // still merge without media.
-                array = Directory.GetFiles(Path.Combine(sourceBackupPath, "Media"));
+                mediaFiles = Directory.GetFiles(Path.Combine(sourceBackupPath, "Media"));
             }
             catch (Exception ex)
             {
                 LogMessager.WriteWarn("Get WhatsApp Media Failed:" + ex.Message);
-                array = new string[0];
+                mediaFiles = new string[0];
             }
-            LogMessager.WriteInfo("Get media Local Files Count:" + array.Length);
-            List<WhatsAppMediaData> list = new List<WhatsAppMediaData>();
-            List<MBFileRecord> list2 = new List<MBFileRecord>();
+            LogMessager.WriteInfo("Get media Local Files Count:" + mediaFiles.Length);
+            List<WhatsAppMediaData> mediaList = new List<WhatsAppMediaData>();
+            List<MBFileRecord> manifestRecords = new List<MBFileRecord>();
             WhatsAppDataDAL whatsAppDataDAL = new WhatsAppDataDAL(new Version(pod.DeviceInfo.Version), backupPath, false);
             // Every parent folder of a copied file needs its own folder record. The set starts
             // with the two fixed parents and gains one entry per chat, then per hashed subfolder.
-            List<string> list3 = new List<string>();
-            list3.Add("Message");
-            list3.Add("Message/Media");
-            foreach (string current in keyRemoteJid.Values)
+            List<string> folderPaths = new List<string>();
+            folderPaths.Add("Message");
+            folderPaths.Add("Message/Media");
+            foreach (string chatJid in keyRemoteJid.Values)
             {
                 // Entries of "-1" in the map get no chat folder.
-                if (current != "-1" && !list3.Contains("Message/Media/" + current))
+                if (chatJid != "-1" && !folderPaths.Contains("Message/Media/" + chatJid))
                 {
-                    list3.Add("Message/Media/" + current);
+                    folderPaths.Add("Message/Media/" + chatJid);
                 }
             }
             // New records take inode numbers from here upward, one per file and then one per
             // folder, so each inserted record gets a distinct value.
-            ulong num = WhatsAppOperateDbUtil.GetLastLine(Path.Combine(backupPath, "Manifest.db"));
-            for (int i = 0; i < array.Length; i++)
+            ulong nextInode = WhatsAppOperateDbUtil.GetLastLine(Path.Combine(backupPath, "Manifest.db"));
+            for (int i = 0; i < mediaFiles.Length; i++)
             {
                 // A random 32-character name. Its first two characters become two folder levels,
                 // e.g. "ab12..." is stored under "/Media/<chat>/a/b/ab12...<ext>".
-                string text2 = GenerateUniqueId.Generate(32).ToLower();
+                string uniqueName = GenerateUniqueId.Generate(32).ToLower();
                 WhatsAppMediaData whatsAppMediaData = new WhatsAppMediaData();
                 // Files whose name is not numeric are skipped.
                 int mediaId;
-                if (!int.TryParse(Tools.TryGetFileNameWithoutExtension(array[i], true), out mediaId))
+                if (!int.TryParse(Tools.TryGetFileNameWithoutExtension(mediaFiles[i], true), out mediaId))
                 {
                     continue;
                 }
@@ -83,63 +83,63 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                         "/Media/",
                         value,
                         "/",
-                        text2[0].ToString(),
+                        uniqueName[0].ToString(),
                         "/",
-                        text2[1].ToString(),
+                        uniqueName[1].ToString(),
                         "/",
-                        text2,
-                        Tools.TryGetExtension(array[i])
+                        uniqueName,
+                        Tools.TryGetExtension(mediaFiles[i])
                     });
-                    list.Add(whatsAppMediaData);
-                    if (!list3.Contains("Message/Media/" + value + "/" + text2[0].ToString()))
+                    mediaList.Add(whatsAppMediaData);
+                    if (!folderPaths.Contains("Message/Media/" + value + "/" + uniqueName[0].ToString()))
                     {
-                        list3.Add("Message/Media/" + value + "/" + text2[0].ToString());
+                        folderPaths.Add("Message/Media/" + value + "/" + uniqueName[0].ToString());
                     }
-                    if (!list3.Contains(string.Concat(new string[]
+                    if (!folderPaths.Contains(string.Concat(new string[]
                     {
                         "Message/Media/",
                         value,
                         "/",
-                        text2[0].ToString(),
+                        uniqueName[0].ToString(),
                         "/",
-                        text2[1].ToString()
+                        uniqueName[1].ToString()
                     })))
                     {
-                        list3.Add(string.Concat(new string[]
+                        folderPaths.Add(string.Concat(new string[]
                         {
                             "Message/Media/",
                             value,
                             "/",
-                            text2[0].ToString(),
+                            uniqueName[0].ToString(),
                             "/",
-                            text2[1].ToString()
+                            uniqueName[1].ToString()
                         }));
                     }
                     MBFileRecord mBFileRecord = new MBFileRecord();
                     // Only file records carry the real length and protection class 3. Folder
                     // records below use length 0 and class 0.
                     mBFileRecord.Domain = "AppDomainGroup-group.net.whatsapp.WhatsApp.shared";
-                    mBFileRecord.FileLength = new FileInfo(array[i]).Length;
+                    mBFileRecord.FileLength = new FileInfo(mediaFiles[i]).Length;
                     mBFileRecord.UserId = 501u;
                     mBFileRecord.GroupId = 501u;
                     mBFileRecord.Path = "Message" + whatsAppMediaData.thumb_image;
                     mBFileRecord.ProtectionClass = 3;
                     mBFileRecord.Mode = 33188;
-                    mBFileRecord.inode = num;
-                    num += 1uL;
+                    mBFileRecord.inode = nextInode;
+                    nextInode += 1uL;
                     mBFileRecord.flag = 3;
                     // The backup key is derived from "<domain>-<path>". Its first two characters
                     // name the subfolder that holds the copy.
-                    string text3 = string.Format("{0}-{1}", mBFileRecord.Domain, mBFileRecord.Path);
-                    mBFileRecord.key = whatsAppDataDAL.CreateManifestFileKey(text3).ToLower();
+                    string manifestKeySource = string.Format("{0}-{1}", mBFileRecord.Domain, mBFileRecord.Path);
+                    mBFileRecord.key = whatsAppDataDAL.CreateManifestFileKey(manifestKeySource).ToLower();
                     try
                     {
                         DirectoryInfo directoryInfo = Directory.CreateDirectory(Path.Combine(backupPath, mBFileRecord.key.Substring(0, 2)));
                         // File.Copy does not overwrite, so an existing target fails here. The
                         // record is added only after a successful copy, so failed files stay out
                         // of the index.
-                        File.Copy(array[i], Path.Combine(directoryInfo.FullName, mBFileRecord.key));
-                        list2.Add(mBFileRecord);
+                        File.Copy(mediaFiles[i], Path.Combine(directoryInfo.FullName, mBFileRecord.key));
+                        manifestRecords.Add(mBFileRecord);
                     }
                     catch (Exception ex2)
                     {
@@ -148,40 +148,40 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
                 }
             }
             LogMessager.WriteInfo("Create whatsappMedia Complete");
-            foreach (string current2 in list3)
+            foreach (string folderPath in folderPaths)
             {
-                MBFileRecord mBFileRecord2 = new MBFileRecord();
-                mBFileRecord2.Domain = "AppDomainGroup-group.net.whatsapp.WhatsApp.shared";
-                mBFileRecord2.FileLength = 0L;
-                mBFileRecord2.UserId = 501u;
-                mBFileRecord2.GroupId = 501u;
-                mBFileRecord2.Path = current2;
-                mBFileRecord2.ProtectionClass = 0;
-                mBFileRecord2.Mode = 16877;
-                mBFileRecord2.inode = num;
-                num += 1uL;
-                mBFileRecord2.flag = 0;
-                string text4 = string.Format("{0}-{1}", mBFileRecord2.Domain, mBFileRecord2.Path);
-                mBFileRecord2.key = whatsAppDataDAL.CreateManifestFileKey(text4).ToLower();
-                list2.Add(mBFileRecord2);
+                MBFileRecord folderRecord = new MBFileRecord();
+                folderRecord.Domain = "AppDomainGroup-group.net.whatsapp.WhatsApp.shared";
+                folderRecord.FileLength = 0L;
+                folderRecord.UserId = 501u;
+                folderRecord.GroupId = 501u;
+                folderRecord.Path = folderPath;
+                folderRecord.ProtectionClass = 0;
+                folderRecord.Mode = 16877;
+                folderRecord.inode = nextInode;
+                nextInode += 1uL;
+                folderRecord.flag = 0;
+                string manifestKeySource = string.Format("{0}-{1}", folderRecord.Domain, folderRecord.Path);
+                folderRecord.key = whatsAppDataDAL.CreateManifestFileKey(manifestKeySource).ToLower();
+                manifestRecords.Add(folderRecord);
             }
             LogMessager.WriteInfo("Create whatsappFolder Complete");
             // Drops new records whose path already exists in the backup's index for this domain,
             // so existing folders are not inserted twice.
-            list2 = this.checkManifestDB(list2, backupPath, whatsAppDataDAL);
-            string text5 = Path.Combine(backupPath, "7c", "7c7fba66680ef796b916b067077cc246adacf01d");
+            manifestRecords = this.checkManifestDB(manifestRecords, backupPath, whatsAppDataDAL);
+            string targetMsgStorePath = Path.Combine(backupPath, "7c", "7c7fba66680ef796b916b067077cc246adacf01d");
             WhatsAppAndroidToiPhone whatsAppAndroidToiPhone = new WhatsAppAndroidToiPhone();
-            whatsAppAndroidToiPhone.MergeData(text, text5, list, whatsAppContactDatas, webWhatsAppMediaDatas);
+            whatsAppAndroidToiPhone.MergeData(msgStorePath, targetMsgStorePath, mediaList, whatsAppContactDatas, webWhatsAppMediaDatas);
             LogMessager.WriteInfo("Merge Data Complete");
             long length;
-            byte[] value2;
+            byte[] fileHash;
             // The message store is rewritten in place under this fixed key, so its length and
             // metadata are read again and written back to the index.
-            UpdateManifestDBFile(backupPath, "7c/7c7fba66680ef796b916b067077cc246adacf01d", out length, out value2);
-            whatsAppDataDAL.UpdateManifestDB(backupPath, "7c7fba66680ef796b916b067077cc246adacf01d", length, value2);
+            UpdateManifestDBFile(backupPath, "7c/7c7fba66680ef796b916b067077cc246adacf01d", out length, out fileHash);
+            whatsAppDataDAL.UpdateManifestDB(backupPath, "7c7fba66680ef796b916b067077cc246adacf01d", length, fileHash);
             // Sorted by path, so each parent folder is inserted before the files under it.
-            list2 = list2.OrderBy((MBFileRecord p) => p.Path).ToList<MBFileRecord>();
-            whatsAppDataDAL.InsertManifestDB(backupPath, list2);
+            manifestRecords = manifestRecords.OrderBy((MBFileRecord p) => p.Path).ToList<MBFileRecord>();
+            whatsAppDataDAL.InsertManifestDB(backupPath, manifestRecords);
             LogMessager.WriteInfo("----------End Merge WhatsApp ----------");
         }
         /// <summary>
@@ -191,12 +191,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
         public List<MBFileRecord> checkManifestDB(List<MBFileRecord> mBFileRecords, string backupPath, WhatsAppDataDAL whatsAppDataDAL)
         {
             LogMessager.WriteInfo("In CheckManifestDB Method");
-            List<MBFileRecord> list = whatsAppDataDAL.CreateManifestMBDBObject(backupPath, "AppDomainGroup-group.net.whatsapp.WhatsApp.shared");
-            if (list == null || list.Count == 0)
+            List<MBFileRecord> existingRecords = whatsAppDataDAL.CreateManifestMBDBObject(backupPath, "AppDomainGroup-group.net.whatsapp.WhatsApp.shared");
+            if (existingRecords == null || existingRecords.Count == 0)
             {
                 return mBFileRecords;
             }
-            foreach (MBFileRecord item in list)
+            foreach (MBFileRecord item in existingRecords)
             {
                 mBFileRecords.RemoveAll((MBFileRecord p) => p.Path.Equals(item.Path));
             }
