@@ -241,21 +241,21 @@ namespace SqliteDAO.DeviceData
                     #region 写ICNoteData表
 
                     targetCmd.CommandText = "select Z_ENT from Z_PRIMARYKEY where Z_NAME='ICNoteData'";
-                    object entValue1 = targetCmd.ExecuteScalar();
+                    object noteDataEnt = targetCmd.ExecuteScalar();
 
                     targetCmd.CommandText = @"insert into ZICNOTEDATA( Z_ENT,Z_OPT,ZNOTE,ZDATA) values( @Z_ENT,@Z_OPT,@ZNOTE,@ZDATA)";
-                    targetCmd.Parameters.AddWithValue("@Z_ENT", entValue1);
+                    targetCmd.Parameters.AddWithValue("@Z_ENT", noteDataEnt);
                     targetCmd.Parameters.AddWithValue("@Z_OPT", 3);
                     targetCmd.Parameters.AddWithValue("@ZNOTE", zNotePk);
                     //取出编码过的2进制内容
                     if (!string.IsNullOrEmpty(item.Content))
                     {
-                        byte[] noteData2 = NoteDataManager.WirteNoteDateToContent(item.Content);
-                        if (noteData2 != null)
+                        byte[] contentData = NoteDataManager.WirteNoteDateToContent(item.Content);
+                        if (contentData != null)
                         {
-                            noteData2 = ZipHelper.Compress(noteData2);
+                            contentData = ZipHelper.Compress(contentData);
                         }
-                        targetCmd.Parameters.AddWithValue("@ZDATA", noteData2);
+                        targetCmd.Parameters.AddWithValue("@ZDATA", contentData);
                     }
                     else
                     {
@@ -357,11 +357,11 @@ namespace SqliteDAO.DeviceData
 
                     #region 写ZNOTEBODY表
                     targetCmd.CommandText = "select Z_ENT from Z_PRIMARYKEY where Z_NAME='NoteBody'";
-                    object entValue1 = targetCmd.ExecuteScalar();
+                    object noteBodyEnt = targetCmd.ExecuteScalar();
 
                     targetCmd.CommandText = @"insert into ZNOTEBODY( Z_ENT, Z_OPT, ZOWNER, ZCONTENT)
                 values( @Z_ENT, @Z_OPT, @ZOWNER, @ZCONTENT)";
-                    targetCmd.Parameters.AddWithValue("@Z_ENT", entValue1);
+                    targetCmd.Parameters.AddWithValue("@Z_ENT", noteBodyEnt);
                     targetCmd.Parameters.AddWithValue("@Z_OPT", 2);
                     targetCmd.Parameters.AddWithValue("@ZOWNER", zNotePk);
                     targetCmd.Parameters.AddWithValue("@ZCONTENT", item.Content);
