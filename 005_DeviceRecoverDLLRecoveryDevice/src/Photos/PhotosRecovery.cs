@@ -129,8 +129,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                 // and steers which source files are picked.
                 var params_ = action.Invoke("format", item.PhotoKind == 2);
                 string photoLivePhotoGif = params_?.ToString();
-                var photoList2 = GetExportPhotoList(item, isDownloadOrgin, isLivePhotoOrgin, photoLivePhotoGif);
-                foreach (var photo in photoList2)
+                var sourcePaths = GetExportPhotoList(item, isDownloadOrgin, isLivePhotoOrgin, photoLivePhotoGif);
+                foreach (var photo in sourcePaths)
                 {
                     #region 导出照片
 
