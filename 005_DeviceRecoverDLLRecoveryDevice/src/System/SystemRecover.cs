@@ -20,7 +20,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.System
             {
                 // The cast assumes RecoverDataDal is a SystemDataDAL; any other type throws
                 // InvalidCastException here.
-                SystemRecoverDetail systemRecoverDetail = new SystemRecoverDetail((SqliteDAO.DeviceData.SystemDataDAL)(object)this.RecoverDataDal);
+                SystemRecoverDetail systemRecoverDetail = new SystemRecoverDetail((SqliteDAO.DeviceData.SystemDataDAL)this.RecoverDataDal);
                 ToolsHelper.SysLog.LogMessager.WriteInfo("StartMergeData method=> Clone System.");
                 systemRecoverDetail.StartCloneData();
             }
