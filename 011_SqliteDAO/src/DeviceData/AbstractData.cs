@@ -648,9 +648,9 @@ namespace SqliteDAO.DeviceData
 
                 if (pList != IntPtr.Zero)
                 {
-                    char[] error123 = new char[1000];
+                    char[] dataError = new char[1000];
                     //CFPropertyListRef转换为MAC可识别字节数据
-                    IntPtr binaryData = AppleMobileDeviceAPI.CFPropertyListCreateData(IntPtr.Zero, pList, (int)200, 0, error123);
+                    IntPtr binaryData = AppleMobileDeviceAPI.CFPropertyListCreateData(IntPtr.Zero, pList, 200, 0, dataError);
 
                     if (binaryData != IntPtr.Zero)
                     {
