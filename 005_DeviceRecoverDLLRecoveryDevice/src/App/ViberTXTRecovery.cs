@@ -84,8 +84,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
 
         public string GetViberFileName(ViberChatModel model)
         {
-            string fileName = Tools.CorrectFileName(model.ContactName);
-            return fileName;
+            return Tools.CorrectFileName(model.ContactName);
         }
 
         /// <summary>
@@ -141,10 +140,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                     string contactName = "";
                     string contactCode = "";
 
-                    var str = message.MsgText.Split(',');
-                    if (str != null)
+                    var fields = message.MsgText.Split(',');
+                    if (fields != null)
                     {
-                        foreach (var item in str)
+                        foreach (var item in fields)
                         {
                             if (item.Contains("contact_number"))
                             {

@@ -169,9 +169,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                 {
                     for (int j = i; j < callhistoryNewList.Count; j++)
                     {
-                        foreach (var item1 in callhistoryNewList[j])
+                        foreach (var callRecord in callhistoryNewList[j])
                         {
-                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(item1.Name);
+                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(callRecord.Name);
                         }
                     }
                     break;
@@ -230,14 +230,14 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                         // -39 from CommonSaveDataToFile is treated as a full disk. This contact
                         // and every later one are marked failed with the no-disk-space reason, and
                         // the loop ends.
-                        if (ret == -39)
+                        if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             this.OnDiskSpaceException();
                             for (int j = i; j < callhistoryNewList.Count; j++)
                             {
-                                foreach (var item1 in callhistoryNewList[j])
+                                foreach (var callRecord in callhistoryNewList[j])
                                 {
-                                    ResultDataManager.getInstence().AddFailedToCollection(item1.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
+                                    ResultDataManager.getInstence().AddFailedToCollection(callRecord.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
                                 }
                             }
 
@@ -283,9 +283,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                 {
                     for (int j = i; j < callhistoryNewList.Count; j++)
                     {
-                        foreach (var item1 in callhistoryNewList[j])
+                        foreach (var callRecord in callhistoryNewList[j])
                         {
-                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(item1.Name);
+                            ToolsHelper.ResultData.ResultDataManager.getInstence().AddSkipToCollection(callRecord.Name);
                         }
                     }
                     break;
@@ -322,14 +322,14 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                     int ret = RecoveryHelp.CommonSaveDataToFile(filePath, dataContext);
                     if (ret != 0)
                     {
-                        if (ret == -39)
+                        if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             this.OnDiskSpaceException();
                             for (int j = i; j < callhistoryNewList.Count; j++)
                             {
-                                foreach (var item1 in callhistoryNewList[j])
+                                foreach (var callRecord in callhistoryNewList[j])
                                 {
-                                    ResultDataManager.getInstence().AddFailedToCollection(item1.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
+                                    ResultDataManager.getInstence().AddFailedToCollection(callRecord.Name, "Ex_Op_NoDiskSpaceSkip_ToPCiTunes");
                                 }
                             }
 

@@ -394,7 +394,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         {
                             // This result stops copying for the current attachment key only; the
                             // outer loop goes on with the next key.
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -405,24 +405,24 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
             // Voicemail records are taken out, their size and hash are refreshed from the files
             // now on disk, and they are added back. The result is sorted by path, so they return
             // in path order.
-            var currsourceMbFileRecords1 = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
+            var voicemailRecords = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
             && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
-            for (var i = 0; i < currsourceMbFileRecords1.Count; i++)
+            for (var i = 0; i < voicemailRecords.Count; i++)
             {
-                targetMbFileRecords.Remove(currsourceMbFileRecords1[i]);
+                targetMbFileRecords.Remove(voicemailRecords[i]);
             }
             //Update MBDB
             try
             {
-                foreach (var tmpmb in currsourceMbFileRecords1)
+                foreach (var tmpmb in voicemailRecords)
                 {
                     var targChatDbFile = Path.Combine(_currentBackupPath, tmpmb.key);
                     if (File.Exists(targChatDbFile))
                     {
-                        string str = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
-                        if (tmpmb.DataHash != str)
+                        string dataHash = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
+                        if (tmpmb.DataHash != dataHash)
                         {
-                            tmpmb.DataHash = str;
+                            tmpmb.DataHash = dataHash;
                         }
                     }
                     // Re-added by key, so a voicemail record is never listed twice.
@@ -510,7 +510,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -593,7 +593,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                             if (ret != 0)
                             {
-                                if (ret == -39)
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     break;
                                 }
@@ -602,24 +602,24 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                     }
                 }
             }
-            var currsourceMbFileRecords1 = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
+            var voicemailRecords = targetMbFileRecords.FindAll(t => t.Domain == _lineDomainName
             && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
-            for (var i = 0; i < currsourceMbFileRecords1.Count; i++)
+            for (var i = 0; i < voicemailRecords.Count; i++)
             {
-                targetMbFileRecords.Remove(currsourceMbFileRecords1[i]);
+                targetMbFileRecords.Remove(voicemailRecords[i]);
             }
             //Update MBDB
             try
             {
-                foreach (var tmpmb in currsourceMbFileRecords1)
+                foreach (var tmpmb in voicemailRecords)
                 {
                     var targChatDbFile = Path.Combine(_currentBackupPath, tmpmb.key);
                     if (File.Exists(targChatDbFile))
                     {
-                        string str = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
-                        if (tmpmb.DataHash != str)
+                        string dataHash = mbdb.UpdateMBDBContentFileInfo(targChatDbFile, tmpmb);
+                        if (tmpmb.DataHash != dataHash)
                         {
-                            tmpmb.DataHash = str;
+                            tmpmb.DataHash = dataHash;
                         }
                     }
                     if (targetMbFileRecords.Find(t => t.key == tmpmb.key) == null)
@@ -695,7 +695,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -823,7 +823,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -952,7 +952,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                         int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                         if (ret != 0)
                         {
-                            if (ret == -39)
+                            if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                             {
                                 break;
                             }
@@ -1078,7 +1078,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                             if (ret != 0)
                             {
-                                if (ret == -39)
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     break;
                                 }
@@ -1090,10 +1090,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             {
                                 if (File.Exists(dstFilePath))
                                 {
-                                    string str = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
-                                    if (tmpMbFile.DataHash != str)
+                                    string dataHash = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
+                                    if (tmpMbFile.DataHash != dataHash)
                                     {
-                                        tmpMbFile.DataHash = str;
+                                        tmpMbFile.DataHash = dataHash;
                                     }
                                 }
                                 if (targetMbFileRecords.Find(t => t.Path == tmpMbFile.Path
@@ -1221,7 +1221,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             int ret = Tools.TryCopyFile(srcFilePath, dstFilePath);
                             if (ret != 0)
                             {
-                                if (ret == -39)
+                                if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     break;
                                 }
@@ -1231,10 +1231,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
                             {
                                 if (File.Exists(dstFilePath))
                                 {
-                                    string str = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
-                                    if (tmpMbFile.DataHash != str)
+                                    string dataHash = mbdb.UpdateMBDBContentFileInfo(dstFilePath, tmpMbFile);
+                                    if (tmpMbFile.DataHash != dataHash)
                                     {
-                                        tmpMbFile.DataHash = str;
+                                        tmpMbFile.DataHash = dataHash;
                                     }
                                 }
                                 if (targetMbFileRecords.Find(t => t.Path == tmpMbFile.Path) == null)

@@ -129,8 +129,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                 // and steers which source files are picked.
                 var params_ = action.Invoke("format", item.PhotoKind == 2);
                 string photoLivePhotoGif = params_?.ToString();
-                var photoList2 = GetExportPhotoList(item, isDownloadOrgin, isLivePhotoOrgin, photoLivePhotoGif);
-                foreach (var photo in photoList2)
+                var sourcePaths = GetExportPhotoList(item, isDownloadOrgin, isLivePhotoOrgin, photoLivePhotoGif);
+                foreach (var photo in sourcePaths)
                 {
                     #region 导出照片
 
@@ -430,7 +430,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                             else
                             {
                                 //当磁盘空间不足的时候跳过全部等下所有文件
-                                if (state == -39)
+                                if (state == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                                 {
                                     // A full disk marks every item in the list as failed,
                                     // including ones already exported, and then leaves only the
@@ -494,22 +494,22 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
             {
                 if (isLivePhotoOrigenal)
                 {
-                    bool flag1 = false;
-                    bool flag2 = false;
+                    bool hasVideo = false;
+                    bool hasPhoto = false;
                     foreach (var itemV in item.AdjustmentsList)
                     {
                         if (itemV.Value.FilePath.ToLower().EndsWith(".mov"))
                         {
-                            flag1 = true;
+                            hasVideo = true;
                             sourcePaths.Add(itemV.Key);
                         }
                         else if (itemV.Value.FilePath.ToLower().EndsWith(".jpg") || itemV.Value.FilePath.ToLower().EndsWith(".heic"))
                         {
-                            flag2 = true;
+                            hasPhoto = true;
                             sourcePaths.Add(itemV.Key);
                         }
 
-                        if (flag2 && flag1)
+                        if (hasPhoto && hasVideo)
                         {
                             break;
                         }
@@ -528,15 +528,15 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                         {
                             var val = item.AdjustmentsList.FirstOrDefault(p =>
                             {
-                                bool b = false;
+                                bool isMatch = false;
                                 if (p.Value != null)
                                 {
                                     if (p.Value.FilePath.ToLower().Contains("/fullsizerender.mov"))
                                     {
-                                        b = true;
+                                        isMatch = true;
                                     }
                                 }
-                                return b;
+                                return isMatch;
                             });
                             temp = val.Key;
                             if (string.IsNullOrEmpty(temp))
@@ -743,7 +743,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                 {
                     newJpgPath = itemModel.AdjustmentsList.FirstOrDefault(p =>
                     {
-                        bool b = false;
+                        bool isMatch = false;
                         if (p.Value != null)
                         {
                             string tempValue = p.Value.FilePath.ToLower();
@@ -751,12 +751,12 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                             {
                                 if (!tempValue.Contains(".mov"))
                                 {
-                                    b = true;
+                                    isMatch = true;
                                 }
                             }
                         }
 
-                        return b;
+                        return isMatch;
                     }).Key;
                 }
             }
@@ -837,7 +837,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                     if (state != 0)
                     {
                         //当磁盘空间不足的时候跳过全部等下所有文件
-                        if (state == -39)
+                        if (state == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             IsSkip = true;
                             OnDiskSpaceException();
@@ -930,7 +930,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Photos
                     if (state != 0)
                     {
                         //当磁盘空间不足的时候跳过全部等下所有文件
-                        if (state == -39)
+                        if (state == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
                         {
                             IsSkip = true;
                             OnDiskSpaceException();

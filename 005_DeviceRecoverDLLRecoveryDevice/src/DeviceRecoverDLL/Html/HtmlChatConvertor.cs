@@ -113,7 +113,7 @@ namespace DeviceRecoverDLL.Html
                     messageModel.fromMe = message.IsSent == 1;
                     messageModel.time = message.MsgDateText;
                     messageModel.MsgDate = message.MsgDate;
-                    string text = message.MsgText;
+                    string messageText = message.MsgText;
 
                     // This marker text stands for a Digital Touch bubble. It is shown as a fixed
                     // 100x100 placeholder image rather than as text.
@@ -128,7 +128,7 @@ namespace DeviceRecoverDLL.Html
                     }
                     else if (message.MsgText != null && !message.MsgText.Replace("￼", "").IsNullOrEmpty() && message.IsBalloonUrl == false)
                     {
-                        messageModel.text = text.Replace("￼", "");
+                        messageModel.text = messageText.Replace("￼", "");
                         messageModel.type = WhatsAppMessageType.text;
                         chatModel.chat_list.Add(messageModel);
                     }
@@ -169,10 +169,10 @@ namespace DeviceRecoverDLL.Html
             }
             else
             {
-                List<WhatsAppMessageModel> messageList2 = CreateMediaAttachMessage(message);
-                if (messageList2 != null)
+                List<WhatsAppMessageModel> attachMessages = CreateMediaAttachMessage(message);
+                if (attachMessages != null)
                 {
-                    messageList.AddRange(messageList2);
+                    messageList.AddRange(attachMessages);
                 }
                 else
                 {
@@ -423,8 +423,7 @@ namespace DeviceRecoverDLL.Html
                         {
                             // Only dictionary-valued keys are references. Plain scalar entries are
                             // skipped.
-                            if (!(keyobject.Value is Dictionary<string, object> dic1)) { continue; }
-                            var dic = dic1;
+                            if (!(keyobject.Value is Dictionary<string, object> dic)) { continue; }
                             if (dic == null || !dic.Any()) { continue; }
                             var resultText = objects[int.Parse(dic["CF$UID"].ToString())];
                             if (keyobject.Key == "originalURL")
@@ -1028,8 +1027,7 @@ namespace DeviceRecoverDLL.Html
         /// </summary>
         private string GetLineAttchThumbnail(LineMessageModel model, string attachPath)
         {
-            string fileName = "";
-            return fileName;
+            return "";
         }
     }
 }

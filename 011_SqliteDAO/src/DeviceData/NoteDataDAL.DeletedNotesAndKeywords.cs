@@ -241,21 +241,21 @@ namespace SqliteDAO.DeviceData
                     #region 写ICNoteData表
 
                     targetCmd.CommandText = "select Z_ENT from Z_PRIMARYKEY where Z_NAME='ICNoteData'";
-                    object entValue1 = targetCmd.ExecuteScalar();
+                    object noteDataEnt = targetCmd.ExecuteScalar();
 
                     targetCmd.CommandText = @"insert into ZICNOTEDATA( Z_ENT,Z_OPT,ZNOTE,ZDATA) values( @Z_ENT,@Z_OPT,@ZNOTE,@ZDATA)";
-                    targetCmd.Parameters.AddWithValue("@Z_ENT", entValue1);
+                    targetCmd.Parameters.AddWithValue("@Z_ENT", noteDataEnt);
                     targetCmd.Parameters.AddWithValue("@Z_OPT", 3);
                     targetCmd.Parameters.AddWithValue("@ZNOTE", zNotePk);
                     //取出编码过的2进制内容
                     if (!string.IsNullOrEmpty(item.Content))
                     {
-                        byte[] noteData2 = NoteDataManager.WirteNoteDateToContent(item.Content);
-                        if (noteData2 != null)
+                        byte[] contentData = NoteDataManager.WirteNoteDateToContent(item.Content);
+                        if (contentData != null)
                         {
-                            noteData2 = ZipHelper.Compress(noteData2);
+                            contentData = ZipHelper.Compress(contentData);
                         }
-                        targetCmd.Parameters.AddWithValue("@ZDATA", noteData2);
+                        targetCmd.Parameters.AddWithValue("@ZDATA", contentData);
                     }
                     else
                     {
@@ -357,11 +357,11 @@ namespace SqliteDAO.DeviceData
 
                     #region 写ZNOTEBODY表
                     targetCmd.CommandText = "select Z_ENT from Z_PRIMARYKEY where Z_NAME='NoteBody'";
-                    object entValue1 = targetCmd.ExecuteScalar();
+                    object noteBodyEnt = targetCmd.ExecuteScalar();
 
                     targetCmd.CommandText = @"insert into ZNOTEBODY( Z_ENT, Z_OPT, ZOWNER, ZCONTENT)
                 values( @Z_ENT, @Z_OPT, @ZOWNER, @ZCONTENT)";
-                    targetCmd.Parameters.AddWithValue("@Z_ENT", entValue1);
+                    targetCmd.Parameters.AddWithValue("@Z_ENT", noteBodyEnt);
                     targetCmd.Parameters.AddWithValue("@Z_OPT", 2);
                     targetCmd.Parameters.AddWithValue("@ZOWNER", zNotePk);
                     targetCmd.Parameters.AddWithValue("@ZCONTENT", item.Content);
@@ -421,7 +421,7 @@ namespace SqliteDAO.DeviceData
             {
                 dbPath = GetIncreaseDataBasePath(newNote ? DBTypeEnum.Note_New : DBTypeEnum.Note, backupPath, dbKeyName);
             }
-            List<IncreasseModel> list = null;
+            List<IncreasseModel> keywordList = null;
             LogMessager.WriteInfo("Query note keyworlds.");
             try
             {
@@ -442,7 +442,7 @@ namespace SqliteDAO.DeviceData
                     {
                         sql = "SELECT A.ZGUID,A.Z_PK,ZDELETEDFLAG,ZTITLE AS Note_Title,IFNULL(ZCREATIONDATE,0),ZMODIFICATIONDATE,ZCONTENT AS Note_Content FROM ZNOTE AS A left join ZNOTEBODY AS B on A.ZBODY = B.Z_PK";
                     }
-                    list = new List<IncreasseModel>();
+                    keywordList = new List<IncreasseModel>();
                     if (CheckTableExist(newNote ? "ZICCLOUDSYNCINGOBJECT" : "ZNOTE"))
                     {
                         using (SQLiteCommand command = new SQLiteCommand(this.dbConnection))
@@ -487,7 +487,7 @@ namespace SqliteDAO.DeviceData
                                         {
 
                                         }
-                                        list.Add(model);
+                                        keywordList.Add(model);
                                     }
                                 }
                             }
@@ -504,7 +504,7 @@ namespace SqliteDAO.DeviceData
             }
             CloseDBCon(true);
             Tools.TryDeleteFile(dbPath);
-            return list;
+            return keywordList;
         }
 
         /// <summary>
