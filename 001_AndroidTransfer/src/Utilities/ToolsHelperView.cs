@@ -53,33 +53,33 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static Version ConverStringToVersion(string version)
         {
-            Version version2 = new Version(6, 0, 0);
+            Version parsedVersion = new Version(6, 0, 0);
             try
             {
-                string[] strArray = version.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                if ((strArray != null) && (strArray.Count<string>() > 0))
+                string[] versionParts = version.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                if ((versionParts != null) && (versionParts.Count<string>() > 0))
                 {
-                    int major = Convert.ToInt32(strArray[0]);
+                    int major = Convert.ToInt32(versionParts[0]);
                     int minor = 0;
-                    if (strArray.Count<string>() > 1)
+                    if (versionParts.Count<string>() > 1)
                     {
-                        minor = Convert.ToInt32(strArray[1]);
+                        minor = Convert.ToInt32(versionParts[1]);
                     }
                     int build = 0;
-                    if (strArray.Count<string>() > 2)
+                    if (versionParts.Count<string>() > 2)
                     {
-                        build = Convert.ToInt32(strArray[2]);
+                        build = Convert.ToInt32(versionParts[2]);
                     }
-                    version2 = new Version(major, minor, build);
+                    parsedVersion = new Version(major, minor, build);
                 }
             }
             catch (Exception exception)
             {
                 LogMessager.WriteInfo(string.Format("Exception:{0}\r\n StackTrace:{1}", exception.Message, exception.StackTrace));
                 LogMessager.WriteInfo("Current version:" + version);
-                version2 = new Version(6, 0, 0);
+                parsedVersion = new Version(6, 0, 0);
             }
-            return version2;
+            return parsedVersion;
         }
         /// <summary>
         /// A failed read, such as a relative path with no root or a UNC path that DriveInfo
@@ -88,21 +88,21 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static bool CheckDriveFreeSpace(string drivePath, long compareSize)
         {
-            long num = 0L;
+            long availableFreeSpace = 0L;
             try
             {
                 DriveInfo info = new DriveInfo(Path.GetPathRoot(drivePath));
-                num = info.AvailableFreeSpace;
+                availableFreeSpace = info.AvailableFreeSpace;
             }
             catch (Exception exception)
             {
                 LogMessager.WriteInfo(string.Format("Get the path {0} Drive Available FreeSpace Exception:{1}", drivePath, exception.Message));
             }
-            if (num == 0L)
+            if (availableFreeSpace == 0L)
             {
                 return true;
             }
-            if (num > compareSize)
+            if (availableFreeSpace > compareSize)
             {
                 return true;
             }
@@ -126,9 +126,9 @@ namespace AndroidTransfer.Utilities
             iTunesBackupPath = Path.Combine(iTunesBackupPath, serialNumber);
             if (Directory.Exists(path) && Directory.Exists(iTunesBackupPath))
             {
-                DirectoryInfo info = new DirectoryInfo(path);
-                DirectoryInfo info2 = new DirectoryInfo(iTunesBackupPath);
-                if (info.LastWriteTime > info2.LastWriteTime)
+                DirectoryInfo recoveryBackupInfo = new DirectoryInfo(path);
+                DirectoryInfo iTunesBackupInfo = new DirectoryInfo(iTunesBackupPath);
+                if (recoveryBackupInfo.LastWriteTime > iTunesBackupInfo.LastWriteTime)
                 {
                     return path;
                 }
@@ -167,7 +167,7 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetRunProgramName()
         {
-            string str = "";
+            string programName = "";
             try
             {
                 Process currentProcess = Process.GetCurrentProcess();
@@ -176,51 +176,51 @@ namespace AndroidTransfer.Utilities
                     string moduleName = currentProcess.MainModule.ModuleName;
                     if (!string.IsNullOrEmpty(moduleName))
                     {
-                        str = moduleName.Replace(".exe", "");
+                        programName = moduleName.Replace(".exe", "");
                     }
                 }
             }
             catch (Exception exception)
             {
                 LogMessager.WriteInfo("GetCurrentProcess ModuleName Exception:" + exception.Message);
-                str = "";
+                programName = "";
             }
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(programName))
             {
                 try
                 {
                     if ((AppDomain.CurrentDomain != null) && !string.IsNullOrEmpty(AppDomain.CurrentDomain.FriendlyName))
                     {
-                        string[] source = AppDomain.CurrentDomain.FriendlyName.Split(new char[] { '.' });
-                        if ((source != null) && (source.Length != 0))
+                        string[] friendlyNameParts = AppDomain.CurrentDomain.FriendlyName.Split(new char[] { '.' });
+                        if ((friendlyNameParts != null) && (friendlyNameParts.Length != 0))
                         {
-                            str = source[0];
+                            programName = friendlyNameParts[0];
                         }
                         else
                         {
-                            str = Assembly.GetExecutingAssembly().ManifestModule.Name;
-                            if (!string.IsNullOrEmpty(str))
+                            programName = Assembly.GetExecutingAssembly().ManifestModule.Name;
+                            if (!string.IsNullOrEmpty(programName))
                             {
-                                str = str.Replace(".", "").Replace("exe", "").Replace("EXE", "");
+                                programName = programName.Replace(".", "").Replace("exe", "").Replace("EXE", "");
                             }
                         }
                     }
                     else
                     {
-                        str = Assembly.GetExecutingAssembly().ManifestModule.Name;
-                        if (!string.IsNullOrEmpty(str))
+                        programName = Assembly.GetExecutingAssembly().ManifestModule.Name;
+                        if (!string.IsNullOrEmpty(programName))
                         {
-                            str = str.Replace(".", "").Replace("exe", "");
+                            programName = programName.Replace(".", "").Replace("exe", "");
                         }
                     }
                 }
                 catch (Exception exception2)
                 {
                     LogMessager.WriteInfo("GetExecutingAssembly ManifestModule Name Exception:" + exception2.Message);
-                    str = "";
+                    programName = "";
                 }
             }
-            return str;
+            return programName;
         }
         /// <summary>
         /// Maps the UI culture to a site domain suffix. Unlike the overload below, this one has no
@@ -228,25 +228,25 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetURLDomainName()
         {
-            string str = "";
+            string domainSuffix = "";
             if (LanguageResManager.Culture == "en-US")
             {
                 return "com";
             }
             if (LanguageResManager.Culture == "ja-JP")
             {
-                str = "jp";
-                return str;
+                domainSuffix = "jp";
+                return domainSuffix;
             }
             if (LanguageResManager.Culture == "de-DE")
             {
-                str = "de";
-                return str;
+                domainSuffix = "de";
+                return domainSuffix;
             }
             if (LanguageResManager.Culture == "fr-FR")
             {
-                str = "fr";
-                return str;
+                domainSuffix = "fr";
+                return domainSuffix;
             }
             return "com";
         }
@@ -255,30 +255,30 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetURLDomainName(string systemLan)
         {
-            string str = "";
+            string domainSuffix = "";
             if (systemLan == "en-US")
             {
                 return "com";
             }
             if (systemLan == "ja-JP")
             {
-                str = "jp";
-                return str;
+                domainSuffix = "jp";
+                return domainSuffix;
             }
             if (systemLan == "es-ES")
             {
-                str = "es";
-                return str;
+                domainSuffix = "es";
+                return domainSuffix;
             }
             if (systemLan == "de-DE")
             {
-                str = "de";
-                return str;
+                domainSuffix = "de";
+                return domainSuffix;
             }
             if (systemLan == "fr-FR")
             {
-                str = "fr";
-                return str;
+                domainSuffix = "fr";
+                return domainSuffix;
             }
             return "com";
         }
@@ -497,16 +497,16 @@ namespace AndroidTransfer.Utilities
         public static bool IsDeviceExist(string identityKey)
         {
             IPod ipod = global::SyncLibrary.CPod.CIPodManager.getInstence().GetCIPodByKey(identityKey);
-            bool flag = false;
+            bool exists = false;
             try
             {
-                flag = (ipod != null) ? ipod.FileSystem.DirectoryExists("/") : false;
+                exists = (ipod != null) ? ipod.FileSystem.DirectoryExists("/") : false;
             }
             catch
             {
                 LogMessager.WriteInfo("-----------disconnect iphoneObject not exist------------");
             }
-            return flag;
+            return exists;
         }
         /// <summary>
         /// Example with decimalPoints 2: 1536 bytes gives "1.50 KB" and 5242880 gives "5.00 MB".
@@ -516,39 +516,39 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetFileSizeString(long fileSizeBytes, int decimalPoints, bool setSpace)
         {
-            double num = ((double)fileSizeBytes) / 1048576.0;
-            double num2 = ((double)fileSizeBytes) / 1024.0;
+            double sizeInMB = ((double)fileSizeBytes) / 1048576.0;
+            double sizeInKB = ((double)fileSizeBytes) / 1024.0;
             if (setSpace)
             {
                 if (fileSizeBytes < 0x400L)
                 {
                     return (fileSizeBytes + " " + LanguageResManager.GetResourceValue("MSG_Size_B"));
                 }
-                if (num > 1024.0)
+                if (sizeInMB > 1024.0)
                 {
                     // The GB branch ignores decimalPoints. It rounds to one place half-to-even and
                     // then prints two places, so about 1.2 GB shows as "1.20".
                     return (Math.Round((double)(((double)fileSizeBytes) / 1073741824.0), 1, MidpointRounding.ToEven).ToString("0.00") + " " + LanguageResManager.GetResourceValue("MSG_Size_GB"));
                 }
-                if (num2 > 1024.0)
+                if (sizeInKB > 1024.0)
                 {
-                    return (Math.Round(num, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + " " + LanguageResManager.GetResourceValue("MSG_Size_MB"));
+                    return (Math.Round(sizeInMB, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + " " + LanguageResManager.GetResourceValue("MSG_Size_MB"));
                 }
-                return (Math.Round(num2, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + " " + LanguageResManager.GetResourceValue("MSG_Size_KB"));
+                return (Math.Round(sizeInKB, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + " " + LanguageResManager.GetResourceValue("MSG_Size_KB"));
             }
             if (fileSizeBytes < 0x400L)
             {
                 return (fileSizeBytes + LanguageResManager.GetResourceValue("MSG_Size_B"));
             }
-            if (num > 1024.0)
+            if (sizeInMB > 1024.0)
             {
                 return (Math.Round((double)(((double)fileSizeBytes) / 1073741824.0), 1, MidpointRounding.ToEven).ToString("0.00") + LanguageResManager.GetResourceValue("MSG_Size_GB"));
             }
-            if (num2 > 1024.0)
+            if (sizeInKB > 1024.0)
             {
-                return (Math.Round(num, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + LanguageResManager.GetResourceValue("MSG_Size_MB"));
+                return (Math.Round(sizeInMB, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + LanguageResManager.GetResourceValue("MSG_Size_MB"));
             }
-            return (Math.Round(num2, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + LanguageResManager.GetResourceValue("MSG_Size_KB"));
+            return (Math.Round(sizeInKB, decimalPoints, MidpointRounding.AwayFromZero).ToString("0.00") + LanguageResManager.GetResourceValue("MSG_Size_KB"));
         }
         /// <summary>
         /// Categories with no entry here map to Audio.
@@ -669,17 +669,17 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static bool CheckSpecialChar(string ValidateString)
         {
-            string[] strArray = new string[] { @"\", ".", "/", ":", "*", "?", "\"", "<", ">", "|" };
-            bool flag = false;
-            foreach (string str in strArray)
+            string[] specialChars = new string[] { @"\", ".", "/", ":", "*", "?", "\"", "<", ">", "|" };
+            bool hasSpecialChar = false;
+            foreach (string specialChar in specialChars)
             {
-                if (ValidateString.Contains(str))
+                if (ValidateString.Contains(specialChar))
                 {
-                    flag = true;
+                    hasSpecialChar = true;
                     break;
                 }
             }
-            return flag;
+            return hasSpecialChar;
         }
         /// <summary>
         /// Each step needs the one before it. First the support install dir must hold
@@ -691,64 +691,64 @@ namespace AndroidTransfer.Utilities
         public static bool VerifyIsiTunesDriverInstall()
         {
             LogMessager.WriteInfo("-------Verify Is iTunes Driver Install--------");
-            string path = "";
-            bool flag = false;
-            string str2 = "";
-            string str3 = "";
-            string fileName = ReadRegisterLocalMachineValue(@"SOFTWARE\Apple Inc.\Apple Application Support", "InstallDir");
-            if (!string.IsNullOrEmpty(fileName))
+            string coreFoundationPath = "";
+            bool isInstalled = false;
+            string airTrafficHostDll = "";
+            string mobileDeviceDll = "";
+            string supportInstallDir = ReadRegisterLocalMachineValue(@"SOFTWARE\Apple Inc.\Apple Application Support", "InstallDir");
+            if (!string.IsNullOrEmpty(supportInstallDir))
             {
-                path = Path.Combine(fileName, "CoreFoundation.dll");
-                if (File.Exists(path))
+                coreFoundationPath = Path.Combine(supportInstallDir, "CoreFoundation.dll");
+                if (File.Exists(coreFoundationPath))
                 {
-                    flag = true;
+                    isInstalled = true;
                 }
                 LogMessager.WriteInfo("Apple Application Support 32bit");
             }
             else
             {
-                fileName = ReadRegisterLocalMachineValue(@"SOFTWARE\Wow6432Node\Apple Inc.\Apple Application Support", "InstallDir");
-                if (!string.IsNullOrEmpty(fileName))
+                supportInstallDir = ReadRegisterLocalMachineValue(@"SOFTWARE\Wow6432Node\Apple Inc.\Apple Application Support", "InstallDir");
+                if (!string.IsNullOrEmpty(supportInstallDir))
                 {
-                    path = Path.Combine(fileName, "CoreFoundation.dll");
-                    if (File.Exists(path))
+                    coreFoundationPath = Path.Combine(supportInstallDir, "CoreFoundation.dll");
+                    if (File.Exists(coreFoundationPath))
                     {
-                        flag = true;
+                        isInstalled = true;
                     }
                 }
                 LogMessager.WriteInfo("Apple Application Support 64bit");
             }
-            if (flag)
+            if (isInstalled)
             {
-                str2 = ReadRegisterLocalMachineValue(@"SOFTWARE\Apple Inc.\Apple Mobile Device Support\Shared", "AirTrafficHostDLL");
-                if (string.IsNullOrEmpty(str2))
+                airTrafficHostDll = ReadRegisterLocalMachineValue(@"SOFTWARE\Apple Inc.\Apple Mobile Device Support\Shared", "AirTrafficHostDLL");
+                if (string.IsNullOrEmpty(airTrafficHostDll))
                 {
-                    str2 = ReadRegisterLocalMachineValue(@"SOFTWARE\Wow6432Node\Apple Inc.\Apple Mobile Device Support\Shared", "AirTrafficHostDLL");
-                    if (string.IsNullOrEmpty(str2))
+                    airTrafficHostDll = ReadRegisterLocalMachineValue(@"SOFTWARE\Wow6432Node\Apple Inc.\Apple Mobile Device Support\Shared", "AirTrafficHostDLL");
+                    if (string.IsNullOrEmpty(airTrafficHostDll))
                     {
-                        flag = false;
+                        isInstalled = false;
                         LogMessager.WriteInfo("AirTrafficHostDLL not found");
                     }
                     else
                     {
-                        flag = true;
+                        isInstalled = true;
                         LogMessager.WriteInfo("AirTrafficHostDLL 32bit");
                     }
                 }
                 else
                 {
-                    flag = true;
+                    isInstalled = true;
                     LogMessager.WriteInfo("AirTrafficHostDLL 64bit");
                 }
-                if (flag)
+                if (isInstalled)
                 {
-                    str3 = ReadRegisterLocalMachineValue(@"SOFTWARE\Apple Inc.\Apple Mobile Device Support\Shared", "iTunesMobileDeviceDLL");
-                    if (string.IsNullOrEmpty(str3))
+                    mobileDeviceDll = ReadRegisterLocalMachineValue(@"SOFTWARE\Apple Inc.\Apple Mobile Device Support\Shared", "iTunesMobileDeviceDLL");
+                    if (string.IsNullOrEmpty(mobileDeviceDll))
                     {
-                        str3 = ReadRegisterLocalMachineValue(@"SOFTWARE\Wow6432Node\Apple Inc.\Apple Mobile Device Support\Shared", "iTunesMobileDeviceDLL");
-                        if (!string.IsNullOrEmpty(str3) && File.Exists(str3))
+                        mobileDeviceDll = ReadRegisterLocalMachineValue(@"SOFTWARE\Wow6432Node\Apple Inc.\Apple Mobile Device Support\Shared", "iTunesMobileDeviceDLL");
+                        if (!string.IsNullOrEmpty(mobileDeviceDll) && File.Exists(mobileDeviceDll))
                         {
-                            flag = true;
+                            isInstalled = true;
                             LogMessager.WriteInfo("iTunesMobileDeviceDLL 32bit");
                         }
                         else
@@ -756,31 +756,31 @@ namespace AndroidTransfer.Utilities
                             // On a 32-bit build where the first two parts were found but the
                             // mobile device DLL was not, a flag is set so that the 64-bit driver
                             // gets installed.
-                            if (LanguageResManager.GetResourceBoolValue("isPlatform32") && (!string.IsNullOrEmpty(path) && !string.IsNullOrEmpty(str2)))
+                            if (LanguageResManager.GetResourceBoolValue("isPlatform32") && (!string.IsNullOrEmpty(coreFoundationPath) && !string.IsNullOrEmpty(airTrafficHostDll)))
                             {
                                 ProgramCaches.getInstence().Install64Driver = true;
                             }
-                            flag = false;
+                            isInstalled = false;
                             LogMessager.WriteInfo("iTunesMobileDeviceDLL not found");
                         }
                     }
-                    else if (!File.Exists(str3))
+                    else if (!File.Exists(mobileDeviceDll))
                     {
-                        if (LanguageResManager.GetResourceBoolValue("isPlatform32") && (!string.IsNullOrEmpty(path) && !string.IsNullOrEmpty(str2)))
+                        if (LanguageResManager.GetResourceBoolValue("isPlatform32") && (!string.IsNullOrEmpty(coreFoundationPath) && !string.IsNullOrEmpty(airTrafficHostDll)))
                         {
                             ProgramCaches.getInstence().Install64Driver = true;
                         }
-                        flag = false;
+                        isInstalled = false;
                         LogMessager.WriteInfo("iTunesMobileDeviceDLL not found");
                     }
                     else
                     {
                         LogMessager.WriteInfo("iTunesMobileDeviceDLL 64bit");
-                        flag = true;
+                        isInstalled = true;
                     }
                     // When the whole chain is present, the driver install named by the
                     // "apple64_driver" resource runs before the signature checks.
-                    if (flag && File.Exists(str3))
+                    if (isInstalled && File.Exists(mobileDeviceDll))
                     {
                         string resourceValue = LanguageResManager.GetResourceValue("apple64_driver");
                         new InstallDriveTool().DoInstallDrive(resourceValue, "");
@@ -788,41 +788,41 @@ namespace AndroidTransfer.Utilities
                 }
                 else
                 {
-                    flag = false;
+                    isInstalled = false;
                 }
                 // All three signer checks must pass. Any failure leaves the result false for the
                 // rest.
-                if (flag)
+                if (isInstalled)
                 {
                     string signerName = "Apple Inc.";
-                    if (ToolsHelper.Tool.CommonTools.GetNameOfSigner(path, signerName))
+                    if (ToolsHelper.Tool.CommonTools.GetNameOfSigner(coreFoundationPath, signerName))
                     {
-                        flag = true;
+                        isInstalled = true;
                     }
                     else
                     {
-                        flag = false;
+                        isInstalled = false;
                     }
-                    if (flag && ToolsHelper.Tool.CommonTools.GetNameOfSigner(str2, signerName))
+                    if (isInstalled && ToolsHelper.Tool.CommonTools.GetNameOfSigner(airTrafficHostDll, signerName))
                     {
-                        flag = true;
-                    }
-                    else
-                    {
-                        flag = false;
-                    }
-                    if (flag && ToolsHelper.Tool.CommonTools.GetNameOfSigner(str3, signerName))
-                    {
-                        flag = true;
+                        isInstalled = true;
                     }
                     else
                     {
-                        flag = false;
+                        isInstalled = false;
+                    }
+                    if (isInstalled && ToolsHelper.Tool.CommonTools.GetNameOfSigner(mobileDeviceDll, signerName))
+                    {
+                        isInstalled = true;
+                    }
+                    else
+                    {
+                        isInstalled = false;
                     }
                 }
             }
-            LogMessager.WriteInfo("Verify Result:" + flag.ToString());
-            return flag;
+            LogMessager.WriteInfo("Verify Result:" + isInstalled.ToString());
+            return isInstalled;
         }
         /// <summary>
         /// Reads from HKEY_LOCAL_MACHINE. Returns "" when the key or value is missing or the read
@@ -830,14 +830,14 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string ReadRegisterLocalMachineValue(string RegisterPath, string KeyName)
         {
-            string str = "";
+            string valueText = "";
             try
             {
                 ToolsHelper.RegisterInfo.Register register = new ToolsHelper.RegisterInfo.Register(RegisterPath, RegDomain.LocalMachine);
                 if (register.IsSubKeyExist() && register.IsRegeditKeyExist(KeyName))
                 {
-                    object obj2 = register.ReadRegeditKey(KeyName);
-                    str = (obj2 != null) ? obj2.ToString() : "";
+                    object registryValue = register.ReadRegeditKey(KeyName);
+                    valueText = (registryValue != null) ? registryValue.ToString() : "";
                 }
             }
             catch (Exception exception)
@@ -846,7 +846,7 @@ namespace AndroidTransfer.Utilities
                 LogMessager.WriteInfo("Register Path:" + RegisterPath);
                 LogMessager.WriteInfo("Register Key Name:" + KeyName);
             }
-            return str;
+            return valueText;
         }
         /// <summary>
         /// Returns the text of the delete call's result, or "" when nothing was there or the delete
@@ -854,14 +854,14 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string DeleteRegisterLocalMachineValue(string RegisterPath, string KeyName)
         {
-            string str = "";
+            string valueText = "";
             try
             {
                 ToolsHelper.RegisterInfo.Register register = new ToolsHelper.RegisterInfo.Register(RegisterPath, RegDomain.LocalMachine);
                 if (register.IsSubKeyExist() && register.IsRegeditKeyExist(KeyName))
                 {
-                    object obj2 = register.DeleteRegeditKey(KeyName);
-                    str = (obj2 != null) ? obj2.ToString() : "";
+                    object registryValue = register.DeleteRegeditKey(KeyName);
+                    valueText = (registryValue != null) ? registryValue.ToString() : "";
                 }
             }
             catch (Exception exception)
@@ -870,7 +870,7 @@ namespace AndroidTransfer.Utilities
                 LogMessager.WriteInfo("Delete Path:" + RegisterPath);
                 LogMessager.WriteInfo("Delete Key Name:" + KeyName);
             }
-            return str;
+            return valueText;
         }
         /// <summary>
         /// A null device or a non-iOS device counts as "below 5". An iOS device with an empty
@@ -988,76 +988,76 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string getAddContentFilter(bool isSupportVideo, bool isIOSDevice = true)
         {
-            string str = "";
-            string str2 = "";
-            string str3 = "*.mp3;*.m4a;*.m4b;*.m4r;*.wma;*.wav;*.rm;*.mdi;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;";
-            StringBuilder builder1 = new StringBuilder();
+            string allSupportedPatterns = "";
+            string videoPatterns = "";
+            string audioPatterns = "*.mp3;*.m4a;*.m4b;*.m4r;*.wma;*.wav;*.rm;*.mdi;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;";
+            StringBuilder filter = new StringBuilder();
             if (isSupportVideo)
             {
-                str = "*.mp3;*.m4a;*.m4b;*.m4r;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;*.mp4;*.m4v;*.mov;*.epub;*.pdf;*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;*.ipa;*.pxl;*.wma;*.wav;*.rm;*.mdi;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;";
-                builder1.Append(string.Format("All Supported Format ({0})|{1}", str, str));
+                allSupportedPatterns = "*.mp3;*.m4a;*.m4b;*.m4r;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;*.mp4;*.m4v;*.mov;*.epub;*.pdf;*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;*.ipa;*.pxl;*.wma;*.wav;*.rm;*.mdi;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;";
+                filter.Append(string.Format("All Supported Format ({0})|{1}", allSupportedPatterns, allSupportedPatterns));
             }
             else
             {
                 if (isIOSDevice)
                 {
-                    str = "*.mp3;*.m4a;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;*.m4b;*.m4r;*.epub;*.pdf;*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;*.ipa;*.pxl;*.wma;*.wav;*.rm;*.mdi;";
+                    allSupportedPatterns = "*.mp3;*.m4a;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;*.m4b;*.m4r;*.epub;*.pdf;*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;*.ipa;*.pxl;*.wma;*.wav;*.rm;*.mdi;";
                 }
                 else
                 {
-                    str = "*.mp3;*.m4a;*.m4b;*.m4r;*.wma;*.wav;*.rm;*.mdi;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;";
+                    allSupportedPatterns = "*.mp3;*.m4a;*.m4b;*.m4r;*.wma;*.wav;*.rm;*.mdi;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;";
                 }
-                builder1.Append(string.Format("All Supported Format ({0})|{1}", str, str));
+                filter.Append(string.Format("All Supported Format ({0})|{1}", allSupportedPatterns, allSupportedPatterns));
             }
-            builder1.Append(string.Format("|Audio Files ({0})|{1}", str3, str3));
+            filter.Append(string.Format("|Audio Files ({0})|{1}", audioPatterns, audioPatterns));
             if (isSupportVideo)
             {
-                str2 = "*.mp4;*.m4v;*.mov;*.rm;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;";
-                builder1.Append(string.Format("|Video Files ({0})|{1}", str2, str2));
+                videoPatterns = "*.mp4;*.m4v;*.mov;*.rm;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;";
+                filter.Append(string.Format("|Video Files ({0})|{1}", videoPatterns, videoPatterns));
             }
             if (isIOSDevice)
             {
-                string str4 = "*.epub;*.pdf;";
-                string str5 = "*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;";
-                str5 = "*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;";
-                builder1.Append(string.Format("|Image Files ({0})|{1}", str5, str5));
-                builder1.Append(string.Format("|Books ({0})|{1}", str4, str4));
-                string str6 = "*.ipa;*.pxl;";
-                builder1.Append(string.Format("|Apps ({0})|{1}", str6, str6));
+                string bookPatterns = "*.epub;*.pdf;";
+                string imagePatterns = "*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;";
+                imagePatterns = "*.png;*.jpg;*.gif;*.jpeg;*.gif;*.bmp;*.tiff;";
+                filter.Append(string.Format("|Image Files ({0})|{1}", imagePatterns, imagePatterns));
+                filter.Append(string.Format("|Books ({0})|{1}", bookPatterns, bookPatterns));
+                string appPatterns = "*.ipa;*.pxl;";
+                filter.Append(string.Format("|Apps ({0})|{1}", appPatterns, appPatterns));
             }
-            builder1.Append("|All Files (*.*)|*.*");
-            return builder1.ToString();
+            filter.Append("|All Files (*.*)|*.*");
+            return filter.ToString();
         }
         /// <summary>
         /// The Android filter has no "All Files" entry, so the user can only pick listed types.
         /// </summary>
         public static string getAndroidAddContentFilter()
         {
-            string str = "";
-            string str2 = "*.mp4;*.m4v;*.mov;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;";
-            string str3 = "*.mp3;*.m4a;*.m4b;*.wav;*.wma;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;";
-            StringBuilder builder2 = new StringBuilder();
-            str = "*.mp3;*.m4a;*.m4b;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;*.mp4;*.m4v;*.mov;*.epub;*.pdf;*.doc;*.docx;*.xlsx;*.ppt;*.pptx;*.txt;*.png;*.jpg;*.gif;*.jpeg;*.bmp;*.apk;*.wma;*.wav;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;*.vcf;";
-            builder2.Append(string.Format("All Supported Format ({0})|{1}", str, str));
-            builder2.Append(string.Format("|Audio Files ({0})|{1}", str3, str3));
-            builder2.Append(string.Format("|Video Files ({0})|{1}", str2, str2));
-            string str4 = "*.epub;*.pdf;*.doc;*.docx;*.xlsx;*.ppt;*.pptx;*.txt;";
-            string str5 = "*.vcf;";
-            string str6 = "*.png;*.jpg;*.gif;*.jpeg;*.bmp;";
-            str6 = "*.png;*.jpg;*.gif;*.jpeg;*.bmp;";
-            builder2.Append(string.Format("|Image Files ({0})|{1}", str6, str6));
-            builder2.Append(string.Format("|Document ({0})|{1}", str4, str4));
-            builder2.Append(string.Format("|Contacts ({0})|{1}", str5, str5));
-            string str7 = "*.apk;";
-            builder2.Append(string.Format("|Apps ({0})|{1}", str7, str7));
-            return builder2.ToString();
+            string allSupportedPatterns = "";
+            string videoPatterns = "*.mp4;*.m4v;*.mov;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;";
+            string audioPatterns = "*.mp3;*.m4a;*.m4b;*.wav;*.wma;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;";
+            StringBuilder filter = new StringBuilder();
+            allSupportedPatterns = "*.mp3;*.m4a;*.m4b;*.amr;*.ape;*.aac;*.ogg;*.ac3;*.mka;*.flac;*.mp4;*.m4v;*.mov;*.epub;*.pdf;*.doc;*.docx;*.xlsx;*.ppt;*.pptx;*.txt;*.png;*.jpg;*.gif;*.jpeg;*.bmp;*.apk;*.wma;*.wav;*.wmv;*.rmvb;*.mkv;*.avi;*.flv;*.vcf;";
+            filter.Append(string.Format("All Supported Format ({0})|{1}", allSupportedPatterns, allSupportedPatterns));
+            filter.Append(string.Format("|Audio Files ({0})|{1}", audioPatterns, audioPatterns));
+            filter.Append(string.Format("|Video Files ({0})|{1}", videoPatterns, videoPatterns));
+            string documentPatterns = "*.epub;*.pdf;*.doc;*.docx;*.xlsx;*.ppt;*.pptx;*.txt;";
+            string contactPatterns = "*.vcf;";
+            string imagePatterns = "*.png;*.jpg;*.gif;*.jpeg;*.bmp;";
+            imagePatterns = "*.png;*.jpg;*.gif;*.jpeg;*.bmp;";
+            filter.Append(string.Format("|Image Files ({0})|{1}", imagePatterns, imagePatterns));
+            filter.Append(string.Format("|Document ({0})|{1}", documentPatterns, documentPatterns));
+            filter.Append(string.Format("|Contacts ({0})|{1}", contactPatterns, contactPatterns));
+            string appPatterns = "*.apk;";
+            filter.Append(string.Format("|Apps ({0})|{1}", appPatterns, appPatterns));
+            return filter.ToString();
         }
         public static string getAddToiCloudFilter()
         {
-            StringBuilder builder1 = new StringBuilder();
-            string str = "*.jpg;*.jpeg;*.vcf;*.csv;";
-            builder1.Append(string.Format("Files ({0})|{1}", str, str));
-            return builder1.ToString();
+            StringBuilder filter = new StringBuilder();
+            string patterns = "*.jpg;*.jpeg;*.vcf;*.csv;";
+            filter.Append(string.Format("Files ({0})|{1}", patterns, patterns));
+            return filter.ToString();
         }
         /// <summary>
         /// Returns "" when no patterns exist for the category. Otherwise the result has the form
@@ -1066,13 +1066,13 @@ namespace AndroidTransfer.Utilities
         public static string GetMediaFilter(this MenuItemCategory itemCategory, bool isSupportVideo = false)
         {
             global::SyncLibrary.CommonEnum.Nodes node = ConvertNodesEnumByName(itemCategory);
-            string str = ToolsHelper.Tool.CommonTools.GetSupportFilterFile(node.ToString(), isSupportVideo);
-            string str2 = "Media Files";
-            if (!string.IsNullOrEmpty(str))
+            string filter = ToolsHelper.Tool.CommonTools.GetSupportFilterFile(node.ToString(), isSupportVideo);
+            string label = "Media Files";
+            if (!string.IsNullOrEmpty(filter))
             {
-                str = string.Format("{0}({1})|{2}", str2, str, str);
+                filter = string.Format("{0}({1})|{2}", label, filter, filter);
             }
-            return str;
+            return filter;
         }
         public static string GetAndroidAddDataFilter(MenuItemCategory itemCategory)
         {
@@ -1184,13 +1184,13 @@ namespace AndroidTransfer.Utilities
             if (File.Exists(fileName))
             {
                 ProcessStartInfo psi = new ProcessStartInfo(fileName);
-                string str2 = CreateBugReportArgument(isResatrt);
+                string arguments = CreateBugReportArgument(isResatrt);
                 // Double quotes inside the serialized report would break the single command-line
                 // argument, so each one is replaced with "||".
-                str2 = str2.Replace("\"", "||");
-                if (!string.IsNullOrEmpty(str2))
+                arguments = arguments.Replace("\"", "||");
+                if (!string.IsNullOrEmpty(arguments))
                 {
-                    psi.Arguments = str2;
+                    psi.Arguments = arguments;
                     Process.Start(psi);
                 }
             }
@@ -1288,14 +1288,14 @@ namespace AndroidTransfer.Utilities
             }
             if (!string.IsNullOrEmpty(path))
             {
-                string str = Path.Combine(path, "Apple Computer");
-                str = Path.Combine(str, "MobileSync");
-                str = Path.Combine(str, "Backup");
-                if (!Directory.Exists(str))
+                string backupPath = Path.Combine(path, "Apple Computer");
+                backupPath = Path.Combine(backupPath, "MobileSync");
+                backupPath = Path.Combine(backupPath, "Backup");
+                if (!Directory.Exists(backupPath))
                 {
-                    Directory.CreateDirectory(str);
+                    Directory.CreateDirectory(backupPath);
                 }
-                return str;
+                return backupPath;
             }
             return null;
         }
@@ -1325,12 +1325,12 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetDownLoadTempPath()
         {
-            string str = ToolsHelper.Tool.CommonTools.GetApplicationDataPath();
-            str = str.Substring(0, str.IndexOf("AppData"));
-            str = Path.Combine(str, "Downloads");
-            if (!string.IsNullOrEmpty(str))
+            string downloadsPath = ToolsHelper.Tool.CommonTools.GetApplicationDataPath();
+            downloadsPath = downloadsPath.Substring(0, downloadsPath.IndexOf("AppData"));
+            downloadsPath = Path.Combine(downloadsPath, "Downloads");
+            if (!string.IsNullOrEmpty(downloadsPath))
             {
-                return str;
+                return downloadsPath;
             }
             return null;
         }
@@ -1475,48 +1475,48 @@ namespace AndroidTransfer.Utilities
         {
             DateTime now = DateTime.Now;
             double totalSeconds = new TimeSpan(now.Ticks - convertTime.Ticks).TotalSeconds;
-            string str = "";
+            string timeText = "";
             if (totalSeconds < 86400.0)
             {
-                str = convertTime.ToLongTimeString();
+                timeText = convertTime.ToLongTimeString();
             }
             else if (totalSeconds < 172800.0)
             {
-                str = LanguageResManager.GetResourceValue("MSG_Date_Yesterday");
+                timeText = LanguageResManager.GetResourceValue("MSG_Date_Yesterday");
             }
             else if (totalSeconds < 604800.0)
             {
                 // DayOfWeek.ToString gives the English weekday name whatever the UI culture.
-                str = convertTime.DayOfWeek.ToString();
+                timeText = convertTime.DayOfWeek.ToString();
             }
             else
             {
-                str = convertTime.ToShortDateString();
+                timeText = convertTime.ToShortDateString();
             }
-            return str;
+            return timeText;
         }
         public static string ConvertDateTimeToDateDetailedText(DateTime convertTime)
         {
             DateTime now = DateTime.Now;
             double totalSeconds = new TimeSpan(now.Ticks - convertTime.Ticks).TotalSeconds;
-            string str = "";
+            string timeText = "";
             if (totalSeconds < 86400.0)
             {
-                str = LanguageResManager.GetResourceValue("MSG_Date_Today") + " " + convertTime.ToLongTimeString();
+                timeText = LanguageResManager.GetResourceValue("MSG_Date_Today") + " " + convertTime.ToLongTimeString();
             }
             else if (totalSeconds < 172800.0)
             {
-                str = LanguageResManager.GetResourceValue("MSG_Date_Yesterday") + " " + ConvertTimeToString(convertTime.Hour) + ":" + ConvertTimeToString(convertTime.Minute);
+                timeText = LanguageResManager.GetResourceValue("MSG_Date_Yesterday") + " " + ConvertTimeToString(convertTime.Hour) + ":" + ConvertTimeToString(convertTime.Minute);
             }
             else if (totalSeconds < 604800.0)
             {
-                str = convertTime.DayOfWeek.ToString() + " " + ConvertTimeToString(convertTime.Hour) + ":" + ConvertTimeToString(convertTime.Minute);
+                timeText = convertTime.DayOfWeek.ToString() + " " + ConvertTimeToString(convertTime.Hour) + ":" + ConvertTimeToString(convertTime.Minute);
             }
             else
             {
-                str = convertTime.ToShortDateString() + ", " + ConvertTimeToString(convertTime.Hour) + ":" + ConvertTimeToString(convertTime.Minute);
+                timeText = convertTime.ToShortDateString() + ", " + ConvertTimeToString(convertTime.Hour) + ":" + ConvertTimeToString(convertTime.Minute);
             }
-            return str;
+            return timeText;
         }
         /// <summary>
         /// Pads single digits, so 7 becomes "07".
@@ -1540,20 +1540,20 @@ namespace AndroidTransfer.Utilities
             {
                 return null;
             }
-            List<string> list = new List<string>();
+            List<string> matchedEntries = new List<string>();
             if (!string.IsNullOrEmpty(fileType))
             {
-                string[] strArray = fileType.Split(new char[] { ';' });
-                foreach (string str in strArray)
+                string[] patterns = fileType.Split(new char[] { ';' });
+                foreach (string pattern in patterns)
                 {
-                    list.AddRange(Directory.GetFileSystemEntries(choosedFolder, str, SearchOption.AllDirectories));
+                    matchedEntries.AddRange(Directory.GetFileSystemEntries(choosedFolder, pattern, SearchOption.AllDirectories));
                 }
             }
             else
             {
                 return null;
             }
-            return list.ToArray();
+            return matchedEntries.ToArray();
         }
         /// <summary>
         /// Always adds a counter, even when the plain name is free: "a" with "txt" gives "a-1.txt",
@@ -1566,25 +1566,25 @@ namespace AndroidTransfer.Utilities
             {
                 fileExtension = "." + fileExtension;
             }
-            string str = "";
+            string numberedName = "";
             string path = "";
-            int num = 1;
+            int suffixNumber = 1;
             while (true)
             {
-                str = fileName + "-" + num;
+                numberedName = fileName + "-" + suffixNumber;
                 if (fileExtension == null)
                 {
-                    path = Path.Combine(FolderPath, str);
+                    path = Path.Combine(FolderPath, numberedName);
                 }
                 else
                 {
-                    path = Path.Combine(FolderPath, str + fileExtension);
+                    path = Path.Combine(FolderPath, numberedName + fileExtension);
                 }
                 if (!File.Exists(path))
                 {
                     break;
                 }
-                num++;
+                suffixNumber++;
             }
             return path;
         }
@@ -1594,26 +1594,26 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetTimeString(long seconds)
         {
-            int num = (int)(seconds / 60L);
-            int num2 = num / 60;
-            num -= num2 * 60;
-            seconds = (seconds - (num * 60)) - (num2 * 3600);
-            string str = "";
-            if (num2 != 0)
+            int minutes = (int)(seconds / 60L);
+            int hours = minutes / 60;
+            minutes -= hours * 60;
+            seconds = (seconds - (minutes * 60)) - (hours * 3600);
+            string timeString = "";
+            if (hours != 0)
             {
-                str = str + num2.ToString("00:");
+                timeString = timeString + hours.ToString("00:");
             }
-            if (num != 0)
+            if (minutes != 0)
             {
-                str = str + num.ToString("00:");
+                timeString = timeString + minutes.ToString("00:");
             }
             // Keeps a minutes field when minutes are zero, so the output never drops to bare
             // seconds.
-            if (num == 0)
+            if (minutes == 0)
             {
-                str = str + "00:";
+                timeString = timeString + "00:";
             }
-            return (str + seconds.ToString("00"));
+            return (timeString + seconds.ToString("00"));
         }
         /// <summary>
         /// The ref flags are left untouched when Manifest.plist is missing or unreadable. A
@@ -1643,24 +1643,24 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static Dictionary<string, object> GetInfoDic(string dirPath)
         {
-            Dictionary<string, object> dictionary = null;
+            Dictionary<string, object> manifestInfo = null;
             if (!string.IsNullOrEmpty(dirPath))
             {
-                string path = Path.Combine(dirPath, "Manifest.plist");
-                if (File.Exists(path))
+                string manifestPath = Path.Combine(dirPath, "Manifest.plist");
+                if (File.Exists(manifestPath))
                 {
                     try
                     {
-                        dictionary = (Dictionary<string, object>)PListReadWrite.readPlist(path);
+                        manifestInfo = (Dictionary<string, object>)PListReadWrite.readPlist(manifestPath);
                     }
                     catch (Exception exception)
                     {
-                        dictionary = null;
+                        manifestInfo = null;
                         LogMessager.WriteInfo("Read Manifest.plist exception:" + exception.Message);
                     }
                 }
             }
-            return dictionary;
+            return manifestInfo;
         }
         /// <summary>
         /// Returns "" when the media folder lookup throws.
@@ -1691,13 +1691,13 @@ namespace AndroidTransfer.Utilities
                 string[] files = Directory.GetFiles(FolderPath);
                 if ((files != null) && (files.Length != 0))
                 {
-                    foreach (string str in files)
+                    foreach (string file in files)
                     {
-                        if (File.Exists(str))
+                        if (File.Exists(file))
                         {
                             try
                             {
-                                File.Delete(str);
+                                File.Delete(file);
                             }
                             catch (Exception)
                             {
@@ -1708,12 +1708,12 @@ namespace AndroidTransfer.Utilities
                 string[] directories = Directory.GetDirectories(FolderPath);
                 if ((directories != null) && (directories.Length != 0))
                 {
-                    foreach (string str2 in directories)
+                    foreach (string directory in directories)
                     {
-                        DeleteFolderFiles(str2);
+                        DeleteFolderFiles(directory);
                         try
                         {
-                            Directory.Delete(str2);
+                            Directory.Delete(directory);
                         }
                         catch (Exception)
                         {
@@ -1742,13 +1742,13 @@ namespace AndroidTransfer.Utilities
                 }
                 if ((fileSystemEntries != null) && (fileSystemEntries.Length != 0))
                 {
-                    foreach (string str in fileSystemEntries)
+                    foreach (string entry in fileSystemEntries)
                     {
-                        if (File.Exists(str))
+                        if (File.Exists(entry))
                         {
                             try
                             {
-                                File.Delete(str);
+                                File.Delete(entry);
                             }
                             catch (Exception exception2)
                             {
@@ -1757,7 +1757,7 @@ namespace AndroidTransfer.Utilities
                         }
                         else
                         {
-                            DeleteFolder(str);
+                            DeleteFolder(entry);
                         }
                     }
                 }
@@ -1863,20 +1863,20 @@ namespace AndroidTransfer.Utilities
                 {
                     if ((window != null) && !window.IsLoaded)
                     {
-                        bool flag = true;
+                        bool canShow = true;
                         if (!string.IsNullOrEmpty(tag))
                         {
                             window.Tag = tag;
                             Window mainWindowObject = ProgramCaches.getInstence().MainWindowObject;
                             if (mainWindowObject != null)
                             {
-                                foreach (object obj2 in mainWindowObject.OwnedWindows)
+                                foreach (object owned in mainWindowObject.OwnedWindows)
                                 {
-                                    Window window2 = obj2 as Window;
-                                    string str = window2?.Tag?.ToString();
-                                    if (!string.IsNullOrEmpty(str) && (tag == str))
+                                    Window ownedWindow = owned as Window;
+                                    string ownedTag = ownedWindow?.Tag?.ToString();
+                                    if (!string.IsNullOrEmpty(ownedTag) && (tag == ownedTag))
                                     {
-                                        flag = false;
+                                        canShow = false;
                                         break;
                                     }
                                 }
@@ -1891,7 +1891,7 @@ namespace AndroidTransfer.Utilities
                         {
                             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         }
-                        if (flag)
+                        if (canShow)
                         {
                             window.ShowDialog();
                         }
@@ -1915,13 +1915,13 @@ namespace AndroidTransfer.Utilities
                         Window mainWindowObject = ProgramCaches.getInstence().MainWindowObject;
                         if (mainWindowObject != null)
                         {
-                            foreach (object obj2 in mainWindowObject.OwnedWindows)
+                            foreach (object owned in mainWindowObject.OwnedWindows)
                             {
-                                Window window2 = obj2 as Window;
-                                string str = window2?.Tag?.ToString();
-                                if (!string.IsNullOrEmpty(str) && str.Contains(tag))
+                                Window ownedWindow = owned as Window;
+                                string ownedTag = ownedWindow?.Tag?.ToString();
+                                if (!string.IsNullOrEmpty(ownedTag) && ownedTag.Contains(tag))
                                 {
-                                    window2?.Close();
+                                    ownedWindow?.Close();
                                     result = true;
                                 }
                             }
