@@ -712,28 +712,28 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         {
             string s = HourTextbox.Text;
             // Takes the last character of the key name, so D7 and NumPad7 both give "7". Keys such
-            // as A or Back give a non-digit, and key2 stays -1.
+            // as A or Back give a non-digit, and typedDigit stays -1.
             string key = e.Key.ToString().Last().ToString();
-            int num = -1;
-            int key2 = -1;
+            int boxValue = -1;
+            int typedDigit = -1;
             if (!String.IsNullOrEmpty(s))
             {
                 try
                 {
-                    num = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(s);
                 }
                 catch (Exception)
                 {
-                    num = -1;
+                    boxValue = -1;
                 }
             }
             try
             {
-                key2 = Convert.ToInt32(key);
+                typedDigit = Convert.ToInt32(key);
             }
             catch (Exception)
             {
-                key2 = -1;
+                typedDigit = -1;
             }
 
             // Every key is marked handled before the switch, so Backspace, Delete, letters and all
@@ -745,7 +745,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
             // a 3 second window in which one more digit completes the hour. 0 and 3 to 9 cannot
             // start 10 to 23, so they are written at once as "00" or "03" to "09". Inside the
             // window, 1 then 9 gives "19", 2 then 3 gives "23", 2 then 0 gives "20" and 2 then 5
-            // gives "00". Once two digits are in, num is 10 or more and further keys change
+            // gives "00". Once two digits are in, boxValue is 10 or more and further keys change
             // nothing until the window closes.
             switch (e.Key)
             {
@@ -753,17 +753,17 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad0:
                     if (_isTimerOfHourStart)
                     {
-                        if (num == 3)
+                        if (boxValue == 3)
                         {
                             HourTextbox.Text = "00";
                         }
-                        if (num < 3 && key2 < 4)
+                        if (boxValue < 3 && typedDigit < 4)
                         {
-                            HourTextbox.Text = num.ToString() + key2.ToString();
+                            HourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
-                        else if (num < 2)
+                        else if (boxValue < 2)
                         {
-                            HourTextbox.Text = num.ToString() + key2.ToString();
+                            HourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     else
@@ -785,7 +785,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                         _timerOfHour.Interval = TimeSpan.FromSeconds(3);
                         _timerOfHour.Tick += _timerOfHour_Tick;
                         _timerOfHour.Start();
-                        HourTextbox.Text = key2.ToString("00");
+                        HourTextbox.Text = typedDigit.ToString("00");
                         BrushConverter brushCon = new BrushConverter();
                         if (Application.Current != null)
                         {
@@ -797,9 +797,9 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     }
                     else
                     {
-                        if (num <= 3)
+                        if (boxValue <= 3)
                         {
-                            HourTextbox.Text = num.ToString() + key2.ToString();
+                            HourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     break;
@@ -819,25 +819,25 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad9:
                     if (_isTimerOfHourStart)
                     {
-                        if (num < 2)
+                        if (boxValue < 2)
                         {
-                            HourTextbox.Text = num.ToString() + key2.ToString();
+                            HourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
-                        else if (num < 3)
+                        else if (boxValue < 3)
                         {
-                            if (key2 >= 4)
+                            if (typedDigit >= 4)
                             {
                                 HourTextbox.Text = "00";
                             }
                             else
                             {
-                                HourTextbox.Text = num.ToString() + key2.ToString();
+                                HourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                             }
                         }
                     }
                     else
                     {
-                        HourTextbox.Text = key2.ToString("00");
+                        HourTextbox.Text = typedDigit.ToString("00");
                     }
                     break;
                 default:
@@ -939,33 +939,33 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 
             string s = MinuteTextbox.Text;
             string key = e.Key.ToString().Last().ToString();
-            int num = -1;
-            int key2 = -1;
+            int boxValue = -1;
+            int typedDigit = -1;
             if (!String.IsNullOrEmpty(s))
             {
                 try
                 {
-                    num = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(s);
                 }
                 catch (Exception)
                 {
-                    num = -1;
+                    boxValue = -1;
                 }
             }
             try
             {
-                key2 = Convert.ToInt32(key);
+                typedDigit = Convert.ToInt32(key);
             }
             catch (Exception)
             {
-                key2 = -1;
+                typedDigit = -1;
             }
 
             e.Handled = true;
             // Minutes are typed as two digits. A first digit of 1 to 5 shows "01" to "05" and
             // opens the window. 0 gives "00", and 6 to 9 give "06" to "09" with no window, since
             // none of them can be a tens digit. Inside the window the second digit is appended, so
-            // 4 then 7 gives "47" and 5 then 0 gives "50". After two digits num is 10 or more and
+            // 4 then 7 gives "47" and 5 then 0 gives "50". After two digits boxValue is 10 or more and
             // every branch leaves the text alone, which keeps minutes within 00 to 59.
             switch (e.Key)
             {
@@ -973,13 +973,13 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad0:
                     if (_isTimerOfMuniteStart)
                     {
-                        if (num == 6)
+                        if (boxValue == 6)
                         {
                             MinuteTextbox.Text = "00";
                         }
-                        if (num < 6)
+                        if (boxValue < 6)
                         {
-                            MinuteTextbox.Text = num.ToString() + key2.ToString();
+                            MinuteTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
 
                     }
@@ -1007,7 +1007,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 
                         _timerOfMunite.Tick += _timerOfMunite_Tick;
                         _timerOfMunite.Start();
-                        MinuteTextbox.Text = key2.ToString("00");
+                        MinuteTextbox.Text = typedDigit.ToString("00");
                         BrushConverter brushCon = new BrushConverter();
                         if (Application.Current != null)
                         {
@@ -1019,9 +1019,9 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     }
                     else
                     {
-                        if (num <= 9)
+                        if (boxValue <= 9)
                         {
-                            MinuteTextbox.Text = num.ToString() + key2.ToString();
+                            MinuteTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     break;
@@ -1035,14 +1035,14 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad9:
                     if (_isTimerOfMuniteStart)
                     {
-                        if (num <= 5)
+                        if (boxValue <= 5)
                         {
-                            MinuteTextbox.Text = num.ToString() + key2.ToString();
+                            MinuteTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     else
                     {
-                        MinuteTextbox.Text = key2.ToString("00");
+                        MinuteTextbox.Text = typedDigit.ToString("00");
                     }
                     break;
                 default:
@@ -1142,26 +1142,26 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         {
             string s = ToHourTextbox.Text;
             string key = e.Key.ToString().Last().ToString();
-            int num = -1;
-            int key2 = -1;
+            int boxValue = -1;
+            int typedDigit = -1;
             if (!String.IsNullOrEmpty(s))
             {
                 try
                 {
-                    num = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(s);
                 }
                 catch (Exception)
                 {
-                    num = -1;
+                    boxValue = -1;
                 }
             }
             try
             {
-                key2 = Convert.ToInt32(key);
+                typedDigit = Convert.ToInt32(key);
             }
             catch (Exception)
             {
-                key2 = -1;
+                typedDigit = -1;
             }
 
             e.Handled = true;
@@ -1171,17 +1171,17 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad0:
                     if (_isTimerOfToHourStart)
                     {
-                        if (num == 3)
+                        if (boxValue == 3)
                         {
                             ToHourTextbox.Text = "00";
                         }
-                        if (num < 3 && key2 < 4)
+                        if (boxValue < 3 && typedDigit < 4)
                         {
-                            ToHourTextbox.Text = num.ToString() + key2.ToString();
+                            ToHourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
-                        else if (num < 2)
+                        else if (boxValue < 2)
                         {
-                            ToHourTextbox.Text = num.ToString() + key2.ToString();
+                            ToHourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     else
@@ -1200,7 +1200,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                         _timerOfToHour.Interval = TimeSpan.FromSeconds(3);
                         _timerOfToHour.Tick += _timerOfToHour_Tick;
                         _timerOfToHour.Start();
-                        ToHourTextbox.Text = key2.ToString("00");
+                        ToHourTextbox.Text = typedDigit.ToString("00");
                         BrushConverter brushCon = new BrushConverter();
                         if (Application.Current != null)
                         {
@@ -1212,9 +1212,9 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     }
                     else
                     {
-                        if (num <= 3)
+                        if (boxValue <= 3)
                         {
-                            ToHourTextbox.Text = num.ToString() + key2.ToString();
+                            ToHourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     break;
@@ -1234,25 +1234,25 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad9:
                     if (_isTimerOfToHourStart)
                     {
-                        if (num < 2)
+                        if (boxValue < 2)
                         {
-                            ToHourTextbox.Text = num.ToString() + key2.ToString();
+                            ToHourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
-                        else if (num < 3)
+                        else if (boxValue < 3)
                         {
-                            if (key2 >= 4)
+                            if (typedDigit >= 4)
                             {
                                 ToHourTextbox.Text = "00";
                             }
                             else
                             {
-                                ToHourTextbox.Text = num.ToString() + key2.ToString();
+                                ToHourTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                             }
                         }
                     }
                     else
                     {
-                        ToHourTextbox.Text = key2.ToString("00");
+                        ToHourTextbox.Text = typedDigit.ToString("00");
                     }
                     break;
                 default:
@@ -1314,26 +1314,26 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 
             string s = ToMinuteTextbox.Text;
             string key = e.Key.ToString().Last().ToString();
-            int num = -1;
-            int key2 = -1;
+            int boxValue = -1;
+            int typedDigit = -1;
             if (!String.IsNullOrEmpty(s))
             {
                 try
                 {
-                    num = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(s);
                 }
                 catch (Exception)
                 {
-                    num = -1;
+                    boxValue = -1;
                 }
             }
             try
             {
-                key2 = Convert.ToInt32(key);
+                typedDigit = Convert.ToInt32(key);
             }
             catch (Exception)
             {
-                key2 = -1;
+                typedDigit = -1;
             }
 
             e.Handled = true;
@@ -1343,13 +1343,13 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad0:
                     if (_isTimerOfToMuniteStart)
                     {
-                        if (num == 6)
+                        if (boxValue == 6)
                         {
                             ToMinuteTextbox.Text = "00";
                         }
-                        if (num < 6)
+                        if (boxValue < 6)
                         {
-                            ToMinuteTextbox.Text = num.ToString() + key2.ToString();
+                            ToMinuteTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
 
                     }
@@ -1377,7 +1377,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 
                         _timerOfToMunite.Tick += _timerOfToMunite_Tick;
                         _timerOfToMunite.Start();
-                        ToMinuteTextbox.Text = key2.ToString("00");
+                        ToMinuteTextbox.Text = typedDigit.ToString("00");
                         BrushConverter brushCon = new BrushConverter();
                         if (Application.Current != null)
                         {
@@ -1389,9 +1389,9 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     }
                     else
                     {
-                        if (num <= 9)
+                        if (boxValue <= 9)
                         {
-                            ToMinuteTextbox.Text = num.ToString() + key2.ToString();
+                            ToMinuteTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     break;
@@ -1405,14 +1405,14 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 case Key.NumPad9:
                     if (_isTimerOfToMuniteStart)
                     {
-                        if (num <= 5)
+                        if (boxValue <= 5)
                         {
-                            ToMinuteTextbox.Text = num.ToString() + key2.ToString();
+                            ToMinuteTextbox.Text = boxValue.ToString() + typedDigit.ToString();
                         }
                     }
                     else
                     {
-                        ToMinuteTextbox.Text = key2.ToString("00");
+                        ToMinuteTextbox.Text = typedDigit.ToString("00");
                     }
                     break;
                 default:
