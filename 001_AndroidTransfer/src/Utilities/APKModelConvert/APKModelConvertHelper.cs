@@ -102,7 +102,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 							// The date here is in seconds since 1970, while the text-only branches
 							// multiply by 1000.
 							item.date = CommonTool.Get1970TimeStampFromDate(CommonTool.GetDateTimeFromTimeStamp2001(msgModel.MsgDate));
-							int num = 1;
+							int partCount = 1;
 							if (msgModel.AttachmentList != null && msgModel.AttachmentList.Count > 0)
 							{
 								// U+FFFC, the object replacement character, marks where an
@@ -113,29 +113,29 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 								{
 									if (msgModel.AttachmentList[0].AttachDetailList != null && msgModel.AttachmentList[0].AttachDetailList.Count > 0)
 									{
-										string text = "";
+										string attachmentName = "";
 										// TransferName wins over the stored FileName for the name
 										// the layout references.
-										text = ((!string.IsNullOrEmpty(msgModel.AttachmentList[0].TransferName)) ? msgModel.AttachmentList[0].TransferName : msgModel.AttachmentList[0].AttachDetailList[0].FileName);
-										bool flag = true;
-										string text2 = "";
+										attachmentName = ((!string.IsNullOrEmpty(msgModel.AttachmentList[0].TransferName)) ? msgModel.AttachmentList[0].TransferName : msgModel.AttachmentList[0].AttachDetailList[0].FileName);
+										bool addSmilPart = true;
+										string mediaPar = "";
 										// Image, video and audio get a SMIL entry. vCard and web
 										// URL switch to multipart.mixed and get no SMIL part, with
 										// vCard adding an empty text part.
 										switch (msgModel.AttachmentList[0].AttachDetailList[0].AttachmentMenu)
 										{
 										case AttachmentType.Image:
-											text2 = string.Format("<par dur=\"5000ms\"><img src=\"{0}\" region=\"Image\" /></par>", text);
+											mediaPar = string.Format("<par dur=\"5000ms\"><img src=\"{0}\" region=\"Image\" /></par>", attachmentName);
 											break;
 										case AttachmentType.Video:
-											text2 = string.Format("<par dur=\"4099ms\"><video src=\"{0}\" region=\"Image\" dur=\"4099ms\"/></par>", text);
+											mediaPar = string.Format("<par dur=\"4099ms\"><video src=\"{0}\" region=\"Image\" dur=\"4099ms\"/></par>", attachmentName);
 											break;
 										case AttachmentType.Audio:
-											text2 = string.Format("<par dur=\"5016ms\"><audio src=\"{0}\" dur=\"5016ms\" /></par>", text);
+											mediaPar = string.Format("<par dur=\"5016ms\"><audio src=\"{0}\" dur=\"5016ms\" /></par>", attachmentName);
 											break;
 										case AttachmentType.VCard:
 											item.ct_t = "application/vnd.wap.multipart.mixed";
-											flag = false;
+											addSmilPart = false;
 											item.partList.Add(new HttpPartModel
 											{
 												seq = 0,
@@ -149,32 +149,32 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 											break;
 										case AttachmentType.WebUrl:
 											item.ct_t = "application/vnd.wap.multipart.mixed";
-											flag = false;
+											addSmilPart = false;
 											break;
 										}
-										if (flag)
+										if (addSmilPart)
 										{
-											item.partList.Add(CreateCommonImgPart(text2));
+											item.partList.Add(CreateCommonImgPart(mediaPar));
 										}
-										num++;
+										partCount++;
 									}
 								}
 								else if (msgModel.MsgText.Contains("\ufffc"))
 								{
-									bool flag2 = true;
+									bool addSmilPart = true;
 									System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-									string[] array = msgModel.MsgText.Split(new char[]{ '\ufffc' }, StringSplitOptions.RemoveEmptyEntries);
-									if (array != null && array.Count() > 0)
+									string[] textSegments = msgModel.MsgText.Split(new char[]{ '\ufffc' }, StringSplitOptions.RemoveEmptyEntries);
+									if (textSegments != null && textSegments.Count() > 0)
 									{
-										string text3 = "text00000";
-										int num2 = 0;
-										for (int i = 0; i < array.Length; i++)
+										string textNamePrefix = "text00000";
+										int textNumber = 0;
+										for (int i = 0; i < textSegments.Length; i++)
 										{
-											num2++;
-											string arg = text3 + num2 + ".txt";
-											string value = "";
-											value = string.Format("<par dur=\"5000ms\"><text src=\"{0}\" region=\"Text\" /></par>", arg);
-											stringBuilder.Append(value);
+											textNumber++;
+											string textFileName = textNamePrefix + textNumber + ".txt";
+											string textPar = "";
+											textPar = string.Format("<par dur=\"5000ms\"><text src=\"{0}\" region=\"Text\" /></par>", textFileName);
+											stringBuilder.Append(textPar);
 										}
 									}
 									if (msgModel.AttachmentList != null && msgModel.AttachmentList.Count > 0)
@@ -185,29 +185,29 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 											{
 												if (attachment.AttachDetailList.Count > 0)
 												{
-													string text4 = "";
-													text4 = ((!string.IsNullOrEmpty(attachment.TransferName)) ? attachment.TransferName : attachment.AttachDetailList[0].FileName);
-													string value2 = "";
+													string attachmentName = "";
+													attachmentName = ((!string.IsNullOrEmpty(attachment.TransferName)) ? attachment.TransferName : attachment.AttachDetailList[0].FileName);
+													string mediaPar = "";
 													if (attachment.AttachDetailList[0].AttachmentMenu == AttachmentType.Image)
 													{
-														value2 = string.Format("<par dur=\"5000ms\"><img src=\"{0}\" region=\"Image\" /></par>", text4);
+														mediaPar = string.Format("<par dur=\"5000ms\"><img src=\"{0}\" region=\"Image\" /></par>", attachmentName);
 													}
 													else if (attachment.AttachDetailList[0].AttachmentMenu == AttachmentType.Video)
 													{
-														value2 = string.Format("<par dur=\"4099ms\"><video src=\"{0}\" region=\"Image\" dur=\"4099ms\"/></par>", text4);
+														mediaPar = string.Format("<par dur=\"4099ms\"><video src=\"{0}\" region=\"Image\" dur=\"4099ms\"/></par>", attachmentName);
 													}
 													else if (attachment.AttachDetailList[0].AttachmentMenu == AttachmentType.Audio)
 													{
-														value2 = string.Format("<par dur=\"5016ms\"><audio src=\"{0}\" dur=\"5016ms\" /></par>", text4);
+														mediaPar = string.Format("<par dur=\"5016ms\"><audio src=\"{0}\" dur=\"5016ms\" /></par>", attachmentName);
 													}
 													else if (attachment.AttachDetailList[0].AttachmentMenu == AttachmentType.VCard)
 													{
 														item.ct_t = "application/vnd.wap.multipart.mixed";
-														// Once a vCard or web URL attachment is seen, flag2
+														// Once a vCard or web URL attachment is seen, addSmilPart
 														// stays false for the rest of the loop. Later media
 														// are then left out of the layout, and no SMIL or
 														// text parts are added below.
-														flag2 = false;
+														addSmilPart = false;
 														item.partList.Add(new HttpPartModel
 														{
 															seq = 0,
@@ -222,28 +222,28 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 													else if (attachment.AttachDetailList[0].AttachmentMenu == AttachmentType.WebUrl)
 													{
 														item.ct_t = "application/vnd.wap.multipart.mixed";
-														flag2 = false;
+														addSmilPart = false;
 													}
-													if (flag2)
+													if (addSmilPart)
 													{
-														stringBuilder.Append(value2);
+														stringBuilder.Append(mediaPar);
 													}
 												}
 											}
 										}
 									}
-									if (flag2)
+									if (addSmilPart)
 									{
 										// The SMIL part lists the text references first and the
 										// media references after them. The text parts then follow
 										// in split order.
 										item.partList.Add(CreateCommonImgPart(stringBuilder.ToString()));
-										num++;
-										if (array != null && array.Count() > 0)
+										partCount++;
+										if (textSegments != null && textSegments.Count() > 0)
 										{
-											for (int j = 0; j < array.Length; j++)
+											for (int j = 0; j < textSegments.Length; j++)
 											{
-												if (!string.IsNullOrEmpty(array[j]))
+												if (!string.IsNullOrEmpty(textSegments[j]))
 												{
 													item.partList.Add(new HttpPartModel
 													{
@@ -252,10 +252,10 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 														chset = 106,
 														cid = "",
 														cl = null,
-														text = array[j],
+														text = textSegments[j],
 														_data = null
 													});
-													num++;
+													partCount++;
 												}
 											}
 										}
@@ -276,7 +276,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 										text = msgModel.MsgText,
 										_data = null
 									});
-									num++;
+									partCount++;
 									item.m_size = 0L;
 								}
 							}
@@ -314,13 +314,13 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 												httpPartModel.chset = 106;
 												using (StreamReader streamReader = new StreamReader(attachDetailModel.AttCachePath))
 												{
-													string text5 = streamReader.ReadLine();
-													while (text5 != null && !(text5 == "END:VCARD"))
+													string line = streamReader.ReadLine();
+													while (line != null && !(line == "END:VCARD"))
 													{
-														text5 = streamReader.ReadLine();
-														if (!string.IsNullOrEmpty(text5) && text5.Contains("http"))
+														line = streamReader.ReadLine();
+														if (!string.IsNullOrEmpty(line) && line.Contains("http"))
 														{
-															item.body = text5.Substring(text5.IndexOf("http"));
+															item.body = line.Substring(line.IndexOf("http"));
 															break;
 														}
 													}
@@ -350,14 +350,14 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 													// "photo.png" gives "image/png". A MIME type without
 													// '/' gives only the extension. A null MIME type
 													// throws, and the whole message is skipped.
-													string str = attachment2.MimeType.Substring(0, attachment2.MimeType.IndexOf("/") + 1);
+													string majorType = attachment2.MimeType.Substring(0, attachment2.MimeType.IndexOf("/") + 1);
 													if (!string.IsNullOrEmpty(attachment2.TransferName))
 													{
-														httpPartModel.ct = str + Path.GetExtension(attachment2.TransferName).Replace(".", "");
+														httpPartModel.ct = majorType + Path.GetExtension(attachment2.TransferName).Replace(".", "");
 													}
 													else
 													{
-														httpPartModel.ct = str + Path.GetExtension(attachDetailModel.FileName).Replace(".", "");
+														httpPartModel.ct = majorType + Path.GetExtension(attachDetailModel.FileName).Replace(".", "");
 													}
 												}
 												httpPartModel.chset = 0;
@@ -380,7 +380,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 												// parts only.
 												item.m_size += attachDetailModel.FileSize;
 												item.partList.Add(httpPartModel);
-												num++;
+												partCount++;
 											}
 										}
 									}
