@@ -61,23 +61,23 @@ namespace AndroidTransfer.Model
         /// </summary>
         private bool VerifyFilesIsNullOrEmpty()
         {
-            bool flag = false;
+            bool bothSet = false;
             if (!string.IsNullOrEmpty(LocalConfigPath))
             {
-                flag = true;
+                bothSet = true;
             }
-            if (flag)
+            if (bothSet)
             {
                 if(!string.IsNullOrEmpty(DownLoadPath))
                 {
-                    flag = true;
+                    bothSet = true;
                 }
                 else
                 {
-                    flag = false;
+                    bothSet = false;
                 }
             }
-            return flag;
+            return bothSet;
         }
 
         /// <summary>
@@ -164,23 +164,23 @@ namespace AndroidTransfer.Model
         /// </summary>
         public bool StartCalrivioUpdateApplication(string startupPath)
         {
-            bool flag = false;
+            bool started = false;
             try
             {
-                ProcessStartInfo info = new ProcessStartInfo(startupPath);
+                ProcessStartInfo startInfo = new ProcessStartInfo(startupPath);
 
 
-                info.WindowStyle = ProcessWindowStyle.Hidden;
-                info.Arguments = PROCESS_ARGUMENTS;
-                Process.Start(info);
-                flag = true;
+                startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                startInfo.Arguments = PROCESS_ARGUMENTS;
+                Process.Start(startInfo);
+                started = true;
             }
             catch (Exception ex)
             {
-                flag = false;
+                started = false;
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}",ex.StackTrace,ex.Message),LogMessager.LogMessageType.Error);
             }
-            return flag;
+            return started;
         }
 
         /// <summary>
@@ -190,12 +190,12 @@ namespace AndroidTransfer.Model
         /// </summary>
         public bool VerifyingStartIsSuccess()
         {
-            int num = 0;
-            bool flag = false;
+            int attempt = 0;
+            bool isRunning = false;
             do
             {
-                num++;
-                if (num >= 3)
+                attempt++;
+                if (attempt >= 3)
                 {
                     break;
                 }
@@ -204,7 +204,7 @@ namespace AndroidTransfer.Model
                     var processlist = Process.GetProcesses().Where(p => p.ProcessName.Contains("CyvevioPhotoUpdate"));
                     if (processlist != null && processlist.Count() > 0)
                     {
-                        flag = true;
+                        isRunning = true;
                         break;
                     }
                 }
@@ -212,7 +212,7 @@ namespace AndroidTransfer.Model
                 {
                     // A ManagementException counts as a successful start, so the pipe exchange is
                     // still attempted.
-                    flag = true;
+                    isRunning = true;
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}",me.StackTrace,me.Message),LogMessager.LogMessageType.Error);
                 }
                 catch (Exception ex)
@@ -222,9 +222,9 @@ namespace AndroidTransfer.Model
                 }
                 Thread.Sleep(1000);
             }
-            while (!flag);
-            LogMessager.WriteInfo("Start calriVioUpdate Result:" + flag.ToString());
-            return flag;
+            while (!isRunning);
+            LogMessager.WriteInfo("Start calriVioUpdate Result:" + isRunning.ToString());
+            return isRunning;
         }
 
         private string CreateRequestXml()
@@ -252,7 +252,7 @@ namespace AndroidTransfer.Model
             ClientPipeConnection client = null;
             string message = "";
             int sendStreamCount = 0;
-            bool flag = false;
+            bool isReady = false;
             if (VerifyingStartIsSuccess())
             {
                 try
@@ -283,7 +283,7 @@ namespace AndroidTransfer.Model
 
                         if (message == "ready")
                         {
-                            flag = true;
+                            isReady = true;
                             break;
                         }
                     }
@@ -295,7 +295,7 @@ namespace AndroidTransfer.Model
                     Thread.Sleep(500);
                 }
                 
-                if (flag)
+                if (isReady)
                 {
                     try
                     {
