@@ -55,11 +55,11 @@ namespace AndroidTransfer.AttachBehavior.ListViewSort
         {
             get
             {
-                ArrayList list2 = new ArrayList
+                ArrayList children = new ArrayList
                 {
                     this.child
                 };
-                return list2.GetEnumerator();
+                return children.GetEnumerator();
             }
         }
 
