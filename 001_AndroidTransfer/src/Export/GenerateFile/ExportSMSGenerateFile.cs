@@ -304,7 +304,7 @@ namespace AndroidTransfer.Export.GenerateFile
                 else if (item.PartList != null)
                 {
                     //多部分短信
-                    bool flag = false;
+                    bool hasText = false;
                     StringBuilder sb = new StringBuilder();
                     for (int i = 0; i < item.PartList.Count; i++)
                     {
@@ -317,7 +317,7 @@ namespace AndroidTransfer.Export.GenerateFile
                                 // Environment.NewLine, so parts are separated by a blank line
                                 // inside the one message field.
                                 sb.AppendLine(string.Format("{0}\n", item.PartList[i].Text));
-                                flag = true;
+                                hasText = true;
                             }
                             continue;
                         }
@@ -330,13 +330,13 @@ namespace AndroidTransfer.Export.GenerateFile
                                 && !string.IsNullOrEmpty(item.PartList[i].Text))
                             {
                                 sb.AppendLine(string.Format("{0}\n", item.PartList[i].Text));
-                                flag = true;
+                                hasText = true;
                             }
                         }
                     }
                     // A multipart message is written and counted only if at least one text part
                     // was non-empty.
-                    if (flag)
+                    if (hasText)
                     {
                         string dateStr = item.CreateDateTime.ToString("MM/dd/yyyy hh:mm:ss");
                         string readStr = item.MsgType == MessageType.OutBox ? "Sent" : "Read";
