@@ -807,11 +807,11 @@ namespace AndroidTransfer.Model
             // iPhone" gives "Work " and then "Work ’s iPhone". "iPhone" alone leaves nothing, so
             // the full name is used: "iPhone’s iPhone".
             string[] namers = new string[] { "iPhone", "iPad", "iPod", "iphone", "ipad", "ipod" };
-            foreach (string str2 in namers)
+            foreach (string namer in namers)
             {
-                if (DeviceName.Contains(str2))
+                if (DeviceName.Contains(namer))
                 {
-                    nameStr = DeviceName.Replace(str2, "");
+                    nameStr = DeviceName.Replace(namer, "");
                     break;
                 }
             }
