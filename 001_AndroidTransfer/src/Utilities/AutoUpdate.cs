@@ -824,40 +824,40 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public void DownFile(string FilePath, string StrUri, out UpdateStatueEnum response)
         {
-            HttpWebRequest webRespones = (HttpWebRequest)HttpWebRequest.Create(StrUri);
-            HttpWebResponse response2 = null;
+            HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(StrUri);
+            HttpWebResponse webResponse = null;
             string statusCode = "";
             try
             {
-                response2 = (HttpWebResponse)webRespones.GetResponse();
+                webResponse = (HttpWebResponse)webRequest.GetResponse();
             }
             catch (WebException webEx)
             {
                 statusCode = webEx.Status.ToString();
-                response2 = null;
+                webResponse = null;
             }
             // NameResolutionFailure means the host name could not be resolved and maps to
             // NoNetwork. ProtocolError means the server answered with an error status and maps to
             // ServerRespondError. ConnectFailure maps to NetworkNotAllowAccess, and any other
             // status to Failed.
-            if (response2 != null)
+            if (webResponse != null)
             {
-                long contentLength = response2.ContentLength;
-                Stream responseStream = response2.GetResponseStream();
-                Stream stream2 = new FileStream(FilePath, FileMode.Append, FileAccess.Write, FileShare.Write);
-                long num2 = 0L;
+                long contentLength = webResponse.ContentLength;
+                Stream responseStream = webResponse.GetResponseStream();
+                Stream fileStream = new FileStream(FilePath, FileMode.Append, FileAccess.Write, FileShare.Write);
+                long bytesWritten = 0L;
                 // Copies in 1024-byte chunks and calls DoEvents after each one, so a calling UI
                 // thread keeps pumping messages during the download.
                 byte[] buffer = new byte[0x400];
                 int count = responseStream.Read(buffer, 0, buffer.Length);
                 while (count > 0)
                 {
-                    num2 = count + num2;
+                    bytesWritten = count + bytesWritten;
                     System.Windows.Forms.Application.DoEvents();
-                    stream2.Write(buffer, 0, count);
+                    fileStream.Write(buffer, 0, count);
                     count = responseStream.Read(buffer, 0, buffer.Length);
                 }
-                stream2.Close();
+                fileStream.Close();
                 responseStream.Close();
                 response = UpdateStatueEnum.Success;
             }

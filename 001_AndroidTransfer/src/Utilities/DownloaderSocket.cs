@@ -195,10 +195,10 @@ namespace AndroidTransfer.Utilities
                     List<string> strIPList = new List<string>();
                     foreach (IPAddress item in ips.AddressList)
                     {
-                        var str = item.ToString();
-                        if (IsRightIP(str) && item.AddressFamily == AddressFamily.InterNetwork && str != "127.0.0.1")
+                        var ipText = item.ToString();
+                        if (IsRightIP(ipText) && item.AddressFamily == AddressFamily.InterNetwork && ipText != "127.0.0.1")
                         {
-                            strIPList.Add(str);
+                            strIPList.Add(ipText);
                         }
                     }
                     ipaddr = strIPList.First();
@@ -313,10 +313,10 @@ namespace AndroidTransfer.Utilities
                             int receiveNumber = suckclient.Receive(result);
                             if (receiveNumber > 0)
                             {
-                                string str = Encoding.UTF8.GetString(result, 0, receiveNumber);
+                                string receivedText = Encoding.UTF8.GetString(result, 0, receiveNumber);
                                 // The whole received text must equal the token. A handshake joined
                                 // with other data does not match.
-                                if (!string.IsNullOrEmpty(str) && str == "connected_success")
+                                if (!string.IsNullOrEmpty(receivedText) && receivedText == "connected_success")
                                 {
                                     ParameterizedThreadStart childref = new ParameterizedThreadStart(receiveMessage);
                                     Thread childThread = new Thread(childref);

@@ -72,15 +72,15 @@ namespace AndroidTransfer.Utilities.DragManager
 	    public void StartDrag()
 	    {
 		    string tempPath = Path.GetTempPath();
-		    string arg = Guid.NewGuid().ToString().Replace("-", "");
-		    string fileName = $"{"__ATADragNDrop__Temp__"}{arg}.tmp";
+		    string guidText = Guid.NewGuid().ToString().Replace("-", "");
+		    string fileName = $"{"__ATADragNDrop__Temp__"}{guidText}.tmp";
 		    _dragItemTempFileName = Path.Combine(tempPath, fileName);
 		    ToolsHelperView.CreateDragItemTempFile(_dragItemTempFileName);
-		    string[] array = new string[1]
+		    string[] dropFiles = new string[1]
 		    {
 			    _dragItemTempFileName
 		    };
-		    DataObject data = new DataObject(DataFormats.FileDrop, array);
+		    DataObject data = new DataObject(DataFormats.FileDrop, dropFiles);
 		    if (_listview != null)
 		    {
 			    QueryContinueDragEventHandler dragSourceQueryContinueDragEventHandler = DragSource_QueryContinueDrag;

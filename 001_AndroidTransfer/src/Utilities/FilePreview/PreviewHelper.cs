@@ -188,14 +188,14 @@ namespace AndroidTransfer.Utilities.FilePreview
 			    {
 				    if (baseHttpCommunicate != null)
 				    {
-					    PreviewFileModel item2 = new PreviewFileModel
+					    PreviewFileModel previewFile = new PreviewFileModel
 					    {
 						    httpCommunicate = baseHttpCommunicate,
 						    fileModel = fileObject,
 						    tipControl = new TipsControl(),
 						    fileName = currentFileName
 					    };
-					    previewStack.Push(item2);
+					    previewStack.Push(previewFile);
 				    }
 				    else
 				    {
