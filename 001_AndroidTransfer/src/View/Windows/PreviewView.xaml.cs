@@ -440,7 +440,7 @@ namespace AndroidTransfer.View.Windows
         //公共代码旋转bitmap
         private bool CommonRevolveMethod(int Angle)
         {
-            bool flag = true;
+            bool isRotated = true;
 
             if (this.originalImage != null)
             {
@@ -465,14 +465,14 @@ namespace AndroidTransfer.View.Windows
                 }
                 catch (Exception ex)
                 {
-                    flag = false;
+                    isRotated = false;
                     ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
 
                 }
 
             }
 
-            return flag;
+            return isRotated;
         }
 
         public void UpdateCurrImgIndex(PhotoItemViewModel photovm)

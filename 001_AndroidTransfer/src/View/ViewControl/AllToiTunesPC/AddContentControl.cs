@@ -694,10 +694,10 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
         #region 下一步事件处理
         private void ImageBtnControl_Click(object sender, RoutedEventArgs e)
         {
-            string str;
+            string buttonTag;
             if (sender is ImageBtnControl)
             {
-                str = (sender as ImageBtnControl).Tag.ToString();
+                buttonTag = (sender as ImageBtnControl).Tag.ToString();
                 if (this.DataContext is AddContentViewModel)
                 {
                     AddContentViewModel viewModel = this.DataContext as AddContentViewModel;
@@ -709,7 +709,7 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
                             // The tag is matched against the item's type name. There is no break,
                             // so with duplicates the last match wins. With no match, the details
                             // page still slides in with the previous item.
-                            if (viewModel.AddContentItems[i].FilesType.ToString() == str)
+                            if (viewModel.AddContentItems[i].FilesType.ToString() == buttonTag)
                             {
                                 viewModel.AddContentItem = viewModel.AddContentItems[i];
                                 viewModel.FileList = viewModel.AddContentItems[i].ItemsFileList;

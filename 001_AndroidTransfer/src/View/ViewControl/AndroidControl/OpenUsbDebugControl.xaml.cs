@@ -152,22 +152,22 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl
             // The resource is a format pattern whose {0} receives the culture name for Japanese
             // cultures and "com" for all others. For example, "jp" replaces {0} with "jp". A
             // pattern without a placeholder comes back unchanged.
-            string str = LanguageResManager.GetResourceValue("anyTrans_open_usb");
+            string pageUrl = LanguageResManager.GetResourceValue("anyTrans_open_usb");
             string cul = LanguageResManager.GetCultureDomainName();
             if (cul.Contains("jp"))
             {
-                str = string.Format(str, cul);
+                pageUrl = string.Format(pageUrl, cul);
             }
             else
             {
-                str = string.Format(str, "com");
+                pageUrl = string.Format(pageUrl, "com");
             }
 
 
             // Opens the page only when the formatted result is non-empty.
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(pageUrl))
             {
-                ToolsHelperView.OpenWebPage(str);
+                ToolsHelperView.OpenWebPage(pageUrl);
             }
 
         }

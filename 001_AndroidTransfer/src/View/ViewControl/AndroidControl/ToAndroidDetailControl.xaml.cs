@@ -562,13 +562,13 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl
             //Canvas content.
             if (canvas != null && canvas.Children.Count > 0)
             {
-                UIElement item0 = canvas.Children[0];
+                UIElement firstChild = canvas.Children[0];
                 DoubleAnimation animY = new DoubleAnimation();
                 animY.AutoReverse = true;
                 animY.From = 8;
                 animY.To = 0;
                 animY.Duration = new Duration(TimeSpan.FromSeconds(1));
-                Storyboard.SetTarget(animY, item0);
+                Storyboard.SetTarget(animY, firstChild);
                 Storyboard.SetTargetProperty(animY, new PropertyPath(Canvas.TopProperty));
 
                 var stb = new Storyboard();
