@@ -27,7 +27,7 @@ namespace AndroidTransfer.Utilities.DownLoadMedia
 
 	    public string Run(string exeFullpath, string parameters)
 	    {
-		    string text = "OK";
+		    string runResult = "OK";
 		    try
 		    {
 			    ProcessStartInfo processStartInfo = new ProcessStartInfo(exeFullpath, parameters);
@@ -48,9 +48,9 @@ namespace AndroidTransfer.Utilities.DownLoadMedia
 		    }
 		    catch (Exception ex)
 		    {
-			    text = "Error:" + ex.Message;
+			    runResult = "Error:" + ex.Message;
 		    }
-		    return text;
+		    return runResult;
 	    }
 
 	    private void ProcessDataError(object sender, DataReceivedEventArgs e)

@@ -16,8 +16,8 @@ namespace AndroidTransfer.Utilities.DownLoadMedia
 
 	    public void AsyncCmdExcute(string filename, string paramsStr, string guid)
 	    {
-		    string text = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filename);
-		    if (File.Exists(text))
+		    string exePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filename);
+		    if (File.Exists(exePath))
 		    {
 			    AsyncExe asyncExe = new AsyncExe(guid);
 			    if (pIDList.ContainsKey(guid))
@@ -30,7 +30,7 @@ namespace AndroidTransfer.Utilities.DownLoadMedia
 			    }
 			    asyncExe.OutputEvent += RunExe_OutputEvent;
 			    asyncExe.ExitedEvent += RunExe_ExitedEvent;
-			    asyncExe.Run(text, paramsStr);
+			    asyncExe.Run(exePath, paramsStr);
 		    }
 	    }
 
