@@ -42,8 +42,7 @@ namespace AndroidTransfer.Utilities.FilePreview
 
 	    public static PreviewHelper GetInstance()
 	    {
-		    object obj = lockObj;
-		    lock (obj)
+		    lock (lockObj)
 		    {
 			    if (helper == null)
 			    {
