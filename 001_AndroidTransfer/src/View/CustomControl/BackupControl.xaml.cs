@@ -40,23 +40,23 @@ namespace AndroidTransfer.View.CustomControl
         private void InitSkinProgress()
         {
             string path = string.Format("/{0};component/View/CustomControl/ProgressControl/CommonProgress.xaml", SkinManager.CurrAssemblyName);
-            object obj = null;
+            object progressContent = null;
             try
             {
-                obj = Application.LoadComponent(new Uri(path, UriKind.Relative));
+                progressContent = Application.LoadComponent(new Uri(path, UriKind.Relative));
             }
             catch (Exception)
             {
-                obj = null;
+                progressContent = null;
             }
 
-            if (obj == null)
+            if (progressContent == null)
             {
                 ProgressControl.Content = new AndroidTransfer.View.CustomControl.ProgressControl.CommonProgress();
             }
             else
             {
-                ProgressControl.Content = obj;
+                ProgressControl.Content = progressContent;
             }
         }
 

@@ -45,11 +45,11 @@ namespace AndroidTransfer.View.WindowView
 		}
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
-			string text = "";
+			string familyName = "";
 			// Matched by substring of the enum name: "iPhone" first, then "iPad". Every other
 			// family, including unknown values, shows as "iPod touch".
-			text = ((!_ipodFamily.ToString().Contains("iPhone")) ? ((!_ipodFamily.ToString().Contains("iPad")) ? "iPod touch" : "iPad") : "iPhone");
-            titleTxt.Text = string.Format(LanguageResManager.GetResourceValue("PortableDevice_Title_1"), text);
+			familyName = ((!_ipodFamily.ToString().Contains("iPhone")) ? ((!_ipodFamily.ToString().Contains("iPad")) ? "iPod touch" : "iPad") : "iPhone");
+            titleTxt.Text = string.Format(LanguageResManager.GetResourceValue("PortableDevice_Title_1"), familyName);
 		}
 		private void OkBtn_Click(object sender, RoutedEventArgs e)
 		{

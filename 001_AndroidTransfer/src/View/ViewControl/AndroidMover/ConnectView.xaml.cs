@@ -159,12 +159,12 @@ namespace AndroidTransfer.View.ViewControl.AndroidMover
         {
             // Tags are compared in lower case, so "WiFi" and "USB" match. Any other tag does
             // nothing.
-            string text = (sender as RadioButton).Tag.ToString().ToLower();
-            if (text != null)
+            string connectType = (sender as RadioButton).Tag.ToString().ToLower();
+            if (connectType != null)
             {
-                if (!(text == "wifi"))
+                if (!(connectType == "wifi"))
                 {
-                    if (!(text == "usb"))
+                    if (!(connectType == "usb"))
                     {
                         return;
                     }

@@ -187,15 +187,15 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
         /// </summary>
         public void StartWaitAnimation()
         {
-            object obj = this.ProgressControl.Content;
-            if (obj != null)
+            object progressContent = this.ProgressControl.Content;
+            if (progressContent != null)
             {
                 // IsAnimation is set here but never cleared by StopWaitAnimation.
                 IsAnimation = true;
                 // If the content type has no public StartWaitAnimation method, GetMethod returns
                 // null and the Invoke call throws.
-                MethodInfo mi = obj.GetType().GetMethod("StartWaitAnimation");
-                mi.Invoke(obj, null);
+                MethodInfo mi = progressContent.GetType().GetMethod("StartWaitAnimation");
+                mi.Invoke(progressContent, null);
             }
         }
 
@@ -204,11 +204,11 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
         /// </summary>
         public void StopWaitAnimation()
         {
-            object obj = this.ProgressControl.Content;
-            if (obj != null)
+            object progressContent = this.ProgressControl.Content;
+            if (progressContent != null)
             {
-                MethodInfo mi = obj.GetType().GetMethod("StopWaitAnimation");
-                mi.Invoke(obj, null);
+                MethodInfo mi = progressContent.GetType().GetMethod("StopWaitAnimation");
+                mi.Invoke(progressContent, null);
             }
         }
         #endregion

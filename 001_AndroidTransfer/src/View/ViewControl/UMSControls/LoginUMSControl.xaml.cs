@@ -51,12 +51,12 @@ namespace AndroidTransfer.View.ViewControl.UMSControls
             if (IsFirstLoad == true)
             {
                 IsFirstLoad = false;
-                string text = LanguageResManager.GetResourceValue("UMS_CreateNew_PolicyDescription");
+                string policyText = LanguageResManager.GetResourceValue("UMS_CreateNew_PolicyDescription");
                 // The text must hold exactly three "XXXX" markers, giving four pieces; any other
                 // count leaves PolicyTB unchanged. RemoveEmptyEntries drops empty pieces, so a
                 // marker at either end or two adjacent markers lower the count. Example: "Accept
                 // XXXXTermsXXXX and XXXXPrivacy" gives four pieces.
-                string[] txtList1 = text.Split(new string[] { "XXXX" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] txtList1 = policyText.Split(new string[] { "XXXX" }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (txtList1 != null && txtList1.Length == 4)
                 {
