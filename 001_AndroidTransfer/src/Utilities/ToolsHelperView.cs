@@ -1363,25 +1363,25 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static DateTime GetDateTimeFromTimeStamp1970(double timestamp, long timeOffset)
         {
-            DateTime time = new DateTime(1970, 1, 1, 0, 0, 0);
-            DateTime time2;
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0);
+            DateTime dateTime;
             try
             {
                 if (timeOffset == 0L)
                 {
-                    time2 = time.AddSeconds(timestamp);
-                    time2 = time2.ToLocalTime();
+                    dateTime = epoch.AddSeconds(timestamp);
+                    dateTime = dateTime.ToLocalTime();
                 }
                 else
                 {
-                    time2 = time.AddSeconds(timestamp + ((double)timeOffset));
+                    dateTime = epoch.AddSeconds(timestamp + ((double)timeOffset));
                 }
             }
             catch (Exception)
             {
-                time2 = time.AddMilliseconds(timestamp).ToLocalTime();
+                dateTime = epoch.AddMilliseconds(timestamp).ToLocalTime();
             }
-            return time2;
+            return dateTime;
         }
         /// <summary>
         /// Integer variant of the 1970 conversion. The exact value 3130000000 and any overflow both
