@@ -296,10 +296,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     isMenuPC = false;
                 }
             }
-            ARDetailBaseControlViewModel vm2 = GetDetailControlVM(vm);
-            if (vm2 != null)
+            ARDetailBaseControlViewModel detailVM = GetDetailControlVM(vm);
+            if (detailVM != null)
             {
-                ListViewContextMenuManager.GetInstance().CreateMenuItem(sender, this, vm2.FileMenuList.ToList(), isMenuPC);
+                ListViewContextMenuManager.GetInstance().CreateMenuItem(sender, this, detailVM.FileMenuList.ToList(), isMenuPC);
             }
 
         }
@@ -317,8 +317,8 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 return;
             }
             ARiBookViewModel vm = this.DataContext as ARiBookViewModel;
-            ARDetailBaseControlViewModel vm2 = GetDetailControlVM(vm);
-            if (vm2 == null)
+            ARDetailBaseControlViewModel detailVM = GetDetailControlVM(vm);
+            if (detailVM == null)
             {
                 return;
             }
@@ -326,17 +326,17 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
             switch ((((MenuItem)sender)).Tag.ToString())
             {
                 case "refresh":
-                    vm2.OnRefreshCommand();
+                    detailVM.OnRefreshCommand();
                     break;
                 case "topc":
-                    vm2.OnToPCCommand();
+                    detailVM.OnToPCCommand();
                     break;
                 case "toDevices":
                     if (DataContainerListView.SelectedItem != null)
                     {
                         if (deviceDataVM != null)
                         {
-                            vm2.OnMenuTabSelectionDeviceChangedEvent(deviceDataVM);
+                            detailVM.OnMenuTabSelectionDeviceChangedEvent(deviceDataVM);
                             deviceDataVM = null;
                         }
                         else
@@ -356,10 +356,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 
                     break;
                 case "add":
-                    vm2.OnAddCommand();
+                    detailVM.OnAddCommand();
                     break;
                 case "delete":
-                    vm2.OnDeleteCommand();
+                    detailVM.OnDeleteCommand();
                     break;
                 default:
                     break;
@@ -463,10 +463,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     {
                         scrollViewer.ScrollToHome();
                     }
-                    ScrollViewer scrollViewer2 = UITools.FindVisualChild<ScrollViewer>(DataGridViewList);
-                    if (scrollViewer2 != null)
+                    ScrollViewer gridScrollViewer = UITools.FindVisualChild<ScrollViewer>(DataGridViewList);
+                    if (gridScrollViewer != null)
                     {
-                        scrollViewer2.ScrollToHome();
+                        gridScrollViewer.ScrollToHome();
                     }
                 }
             }
@@ -539,17 +539,17 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         public void SetContextMenuTool()
         {
             ARiBookViewModel vm = this.DataContext as ARiBookViewModel;
-            ARDetailBaseControlViewModel vm2 = vm == null ? null : GetDetailControlVM(vm);
-            if (vm2 != null)
+            ARDetailBaseControlViewModel detailVM = vm == null ? null : GetDetailControlVM(vm);
+            if (detailVM != null)
             {
                 List<AndroidDocumentDataModel> selDataModels = vm.BookList.ToList().FindAll(p => p.IsSelected);
                 if (selDataModels == null || selDataModels.Count == 0)
                 {
-                    vm2.CreateToolBtnVarDifFile(ToolBtnShowEnum.Default);
+                    detailVM.CreateToolBtnVarDifFile(ToolBtnShowEnum.Default);
                 }
                 else if (selDataModels.Count > 1 || selDataModels.Count == 1)
                 {
-                    vm2.CreateToolBtnVarDifFile(ToolBtnShowEnum.Files);
+                    detailVM.CreateToolBtnVarDifFile(ToolBtnShowEnum.Files);
                 }
 
             }
