@@ -516,8 +516,8 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string GetFileSizeString(long fileSizeBytes, int decimalPoints, bool setSpace)
         {
-            double sizeInMB = ((double)fileSizeBytes) / 1048576.0;
-            double sizeInKB = ((double)fileSizeBytes) / 1024.0;
+            double sizeInMB = fileSizeBytes / 1048576.0;
+            double sizeInKB = fileSizeBytes / 1024.0;
             if (setSpace)
             {
                 if (fileSizeBytes < 0x400L)
@@ -528,7 +528,7 @@ namespace AndroidTransfer.Utilities
                 {
                     // The GB branch ignores decimalPoints. It rounds to one place half-to-even and
                     // then prints two places, so about 1.2 GB shows as "1.20".
-                    return (Math.Round((double)(((double)fileSizeBytes) / 1073741824.0), 1, MidpointRounding.ToEven).ToString("0.00") + " " + LanguageResManager.GetResourceValue("MSG_Size_GB"));
+                    return (Math.Round(fileSizeBytes / 1073741824.0, 1, MidpointRounding.ToEven).ToString("0.00") + " " + LanguageResManager.GetResourceValue("MSG_Size_GB"));
                 }
                 if (sizeInKB > 1024.0)
                 {
@@ -542,7 +542,7 @@ namespace AndroidTransfer.Utilities
             }
             if (sizeInMB > 1024.0)
             {
-                return (Math.Round((double)(((double)fileSizeBytes) / 1073741824.0), 1, MidpointRounding.ToEven).ToString("0.00") + LanguageResManager.GetResourceValue("MSG_Size_GB"));
+                return (Math.Round(fileSizeBytes / 1073741824.0, 1, MidpointRounding.ToEven).ToString("0.00") + LanguageResManager.GetResourceValue("MSG_Size_GB"));
             }
             if (sizeInKB > 1024.0)
             {
@@ -1374,7 +1374,7 @@ namespace AndroidTransfer.Utilities
                 }
                 else
                 {
-                    dateTime = epoch.AddSeconds(timestamp + ((double)timeOffset));
+                    dateTime = epoch.AddSeconds(timestamp + timeOffset);
                 }
             }
             catch (Exception)
@@ -1396,11 +1396,11 @@ namespace AndroidTransfer.Utilities
                     if (timeOffset == 0L)
                     {
                         DateTime time = new DateTime(1970, 1, 1, 0, 0, 0);
-                        DateTime time2 = time.AddSeconds((double)times);
+                        DateTime time2 = time.AddSeconds(times);
                         return time2.ToLocalTime();
                     }
                     DateTime time3 = new DateTime(1970, 1, 1, 0, 0, 0);
-                    return time3.AddSeconds((double)(times + timeOffset));
+                    return time3.AddSeconds(times + timeOffset);
                 }
                 catch (Exception)
                 {

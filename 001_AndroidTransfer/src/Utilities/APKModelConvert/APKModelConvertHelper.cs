@@ -292,7 +292,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 								item.m_size = 0L;
 								item.sub_cs = 0;
 								item.v = 0;
-								item.date = (double)(CommonTool.Get1970TimeStampFromDate(CommonTool.GetDateTimeFromTimeStamp2001(msgModel.MsgDate)) * 1000);
+								item.date = CommonTool.Get1970TimeStampFromDate(CommonTool.GetDateTimeFromTimeStamp2001(msgModel.MsgDate)) * 1000;
 							}
 							// Every attachment detail is visited here whichever branch built the
 							// layout above. Web URLs set the body, and all other kinds add one
@@ -335,7 +335,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 												item.m_size = 0L;
 												item.sub_cs = 0;
 												item.v = 0;
-												item.date = (double)(CommonTool.Get1970TimeStampFromDate(CommonTool.GetDateTimeFromTimeStamp2001(msgModel.MsgDate)) * 1000);
+												item.date = CommonTool.Get1970TimeStampFromDate(CommonTool.GetDateTimeFromTimeStamp2001(msgModel.MsgDate)) * 1000;
 											}
 											else
 											{
@@ -400,7 +400,7 @@ namespace AndroidTransfer.Utilities.APKModelConvert
 							item.m_size = 0L;
 							item.sub_cs = 0;
 							item.v = 0;
-							item.date = (double)(CommonTool.Get1970TimeStampFromDate(CommonTool.GetDateTimeFromTimeStamp2001(msgModel.MsgDate)) * 1000);
+							item.date = CommonTool.Get1970TimeStampFromDate(CommonTool.GetDateTimeFromTimeStamp2001(msgModel.MsgDate)) * 1000;
 							httpThreadsEntity.smsList.Add(item);
 						}
 					}
