@@ -375,8 +375,8 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
             double duration = 300;
             Storyboard storyboard = new Storyboard();
             DoubleAnimation dAnimation = new DoubleAnimation();
-            dAnimation.From = (double)(isOpen ? 0 : -40);
-            dAnimation.To = (double)(isOpen ? -40 : 0);
+            dAnimation.From = isOpen ? 0 : -40;
+            dAnimation.To = isOpen ? -40 : 0;
             dAnimation.Duration = TimeSpan.FromMilliseconds(duration);
             dAnimation.BeginTime = TimeSpan.FromMilliseconds((isOpen ? 0 : 200));
             dAnimation.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
@@ -387,8 +387,8 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
             storyboard.Children.Add(dAnimation);
 
             DoubleAnimation dAnimation1 = new DoubleAnimation();
-            dAnimation1.From = (double)(isOpen ? 1 : 0);
-            dAnimation1.To = (double)(isOpen ? 0 : 1);
+            dAnimation1.From = isOpen ? 1 : 0;
+            dAnimation1.To = isOpen ? 0 : 1;
             dAnimation1.Duration = TimeSpan.FromMilliseconds(duration);
             dAnimation1.BeginTime = TimeSpan.FromMilliseconds((isOpen ? 0 : 200));
             dAnimation1.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
@@ -397,8 +397,8 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
             storyboard.Children.Add(dAnimation1);
 
             DoubleAnimation dAnimation2 = new DoubleAnimation();
-            dAnimation2.From = (double)(isOpen ? 40 : 0);
-            dAnimation2.To = (double)(isOpen ? 0 : 40);
+            dAnimation2.From = isOpen ? 40 : 0;
+            dAnimation2.To = isOpen ? 0 : 40;
             dAnimation2.Duration = TimeSpan.FromMilliseconds(duration);
             dAnimation2.BeginTime = TimeSpan.FromMilliseconds((isOpen ? 200 : 0));
             dAnimation2.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
@@ -407,8 +407,8 @@ namespace AndroidTransfer.View.ViewControl.MergeClone
             storyboard.Children.Add(dAnimation2);
 
             DoubleAnimation dAnimation3 = new DoubleAnimation();
-            dAnimation3.From = (double)(isOpen ? 0 : 1);
-            dAnimation3.To = (double)(isOpen ? 1 : 0);
+            dAnimation3.From = isOpen ? 0 : 1;
+            dAnimation3.To = isOpen ? 1 : 0;
             dAnimation3.Duration = TimeSpan.FromMilliseconds(duration);
             dAnimation3.BeginTime = TimeSpan.FromMilliseconds((isOpen ? 200 : 0));
             dAnimation3.EasingFunction = new CubicEase() { EasingMode = EasingMode.EaseOut };
