@@ -1431,12 +1431,12 @@ namespace AndroidTransfer.Utilities
                 {
                     if (value is uint)
                     {
-                        timeString = Helpers.GetTimeString((long)uint.Parse(value.ToString()));
+                        timeString = Helpers.GetTimeString(uint.Parse(value.ToString()));
                         return timeString;
                     }
                     if (value is uint)
                     {
-                        timeString = Helpers.GetTimeString((long)long.Parse(value.ToString()));
+                        timeString = Helpers.GetTimeString(long.Parse(value.ToString()));
                         return timeString;
                     }
                     if (value is long)
