@@ -686,8 +686,7 @@ namespace AndroidTransfer.Transfer
             }
             string fileName = GetFileName(category);
             string fileSuffix = GetFileSuffix(generateEnum);
-            string savePathString = CreatFilePath(folder, fileName, fileSuffix);
-            return savePathString;
+            return CreatFilePath(folder, fileName, fileSuffix);
         }
 
         public string GetGenarateFilePath(string folder, string name, string suffix)
@@ -700,8 +699,7 @@ namespace AndroidTransfer.Transfer
             {
                 return "";
             }
-            string savePathString = CreatFilePath(folder, name, suffix);
-            return savePathString;
+            return CreatFilePath(folder, name, suffix);
         }
 
         public string GetGenarateDirectoryPath(string folder, string name, string suffix)
@@ -738,8 +736,7 @@ namespace AndroidTransfer.Transfer
             // and suffix ".gz". A name with no dot gets suffix "", which adds nothing to the path.
             string name = Path.GetFileNameWithoutExtension(nameWithExtension);
             string suffix = Path.GetExtension(nameWithExtension);
-            string savePathString = CreatFilePath(folder, name, suffix);
-            return savePathString;
+            return CreatFilePath(folder, name, suffix);
         }
 
 

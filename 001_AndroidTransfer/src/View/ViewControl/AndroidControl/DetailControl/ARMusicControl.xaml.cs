@@ -381,8 +381,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
             ProgramCaches cache = ProgramCaches.getInstence();
             if (null != cache.MainWindowVM)
             {
-                ARDetailBaseControlViewModel vm = cache.MainWindowVM.GetAndroidDetailManageViewModel(snKey);
-                return vm;
+                return cache.MainWindowVM.GetAndroidDetailManageViewModel(snKey);
             }
 
             return null;
