@@ -196,13 +196,13 @@ namespace AndroidTransfer.AnyDroid.Share
                         }
                         foreach (var item in listtext)
                         {
-                            var dic2 = item as Dictionary<string, object>;
-                            if (dic2 != null && dic2.ContainsKey("language"))
+                            var languageEntry = item as Dictionary<string, object>;
+                            if (languageEntry != null && languageEntry.ContainsKey("language"))
                             {
-                                var key = dic2["language"] as string;
-                                if (!string.IsNullOrEmpty(key) && lang.Contains(key.ToLower()) && dic2.ContainsKey("text"))
+                                var key = languageEntry["language"] as string;
+                                if (!string.IsNullOrEmpty(key) && lang.Contains(key.ToLower()) && languageEntry.ContainsKey("text"))
                                 {
-                                    if (dic2["text"] is List<object> textlist)
+                                    if (languageEntry["text"] is List<object> textlist)
                                     {
                                         if (textlist[(int)times] is string text)
                                         {
