@@ -710,17 +710,17 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 
         private void HourTextbox_KeyDown(object sender, KeyEventArgs e)
         {
-            string s = HourTextbox.Text;
+            string boxText = HourTextbox.Text;
             // Takes the last character of the key name, so D7 and NumPad7 both give "7". Keys such
             // as A or Back give a non-digit, and typedDigit stays -1.
             string key = e.Key.ToString().Last().ToString();
             int boxValue = -1;
             int typedDigit = -1;
-            if (!String.IsNullOrEmpty(s))
+            if (!String.IsNullOrEmpty(boxText))
             {
                 try
                 {
-                    boxValue = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(boxText);
                 }
                 catch (Exception)
                 {
@@ -937,15 +937,15 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         private void MinuteTextbox_KeyDown(object sender, KeyEventArgs e)
         {
 
-            string s = MinuteTextbox.Text;
+            string boxText = MinuteTextbox.Text;
             string key = e.Key.ToString().Last().ToString();
             int boxValue = -1;
             int typedDigit = -1;
-            if (!String.IsNullOrEmpty(s))
+            if (!String.IsNullOrEmpty(boxText))
             {
                 try
                 {
-                    boxValue = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(boxText);
                 }
                 catch (Exception)
                 {
@@ -1140,15 +1140,15 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         /// </summary>
         private void ToHourTextbox_KeyDown(object sender, KeyEventArgs e)
         {
-            string s = ToHourTextbox.Text;
+            string boxText = ToHourTextbox.Text;
             string key = e.Key.ToString().Last().ToString();
             int boxValue = -1;
             int typedDigit = -1;
-            if (!String.IsNullOrEmpty(s))
+            if (!String.IsNullOrEmpty(boxText))
             {
                 try
                 {
-                    boxValue = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(boxText);
                 }
                 catch (Exception)
                 {
@@ -1312,15 +1312,15 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         private void ToMinuteTextbox_KeyDown(object sender, KeyEventArgs e)
         {
 
-            string s = ToMinuteTextbox.Text;
+            string boxText = ToMinuteTextbox.Text;
             string key = e.Key.ToString().Last().ToString();
             int boxValue = -1;
             int typedDigit = -1;
-            if (!String.IsNullOrEmpty(s))
+            if (!String.IsNullOrEmpty(boxText))
             {
                 try
                 {
-                    boxValue = Convert.ToInt32(s);
+                    boxValue = Convert.ToInt32(boxText);
                 }
                 catch (Exception)
                 {
