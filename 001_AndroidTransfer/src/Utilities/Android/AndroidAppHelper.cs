@@ -366,10 +366,10 @@ namespace AndroidTransfer.Utilities.Android
                     errorInfo = installResult.Substring(li, installResult.Length - li);
                     if (errorInfo.Contains("ErrorCode"))
                     {
-                        int li2 = errorInfo.IndexOf("ErrorCode");
-                        if (li2 > 0)
+                        int errorCodeIndex = errorInfo.IndexOf("ErrorCode");
+                        if (errorCodeIndex > 0)
                         {
-                            errorInfo = errorInfo.Substring(0, li2);
+                            errorInfo = errorInfo.Substring(0, errorCodeIndex);
                         }
                     }
 
