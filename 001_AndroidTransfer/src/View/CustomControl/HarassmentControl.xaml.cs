@@ -81,14 +81,14 @@ namespace AndroidTransfer.View.CustomControl
 
             // new Uri(string) needs an absolute URI, so the HarassmentBackground resource must
             // hold one, or it throws.
-            var bi3 = new BitmapImage();
-            bi3.BeginInit();
-            bi3.UriSource = new Uri(LanguageResManager.GetResourceValue("HarassmentBackground"));
-            bi3.CacheOption = BitmapCacheOption.Default; 
-            bi3.CreateOptions = BitmapCreateOptions.DelayCreation; 
-            bi3.EndInit();
+            var backgroundImage = new BitmapImage();
+            backgroundImage.BeginInit();
+            backgroundImage.UriSource = new Uri(LanguageResManager.GetResourceValue("HarassmentBackground"));
+            backgroundImage.CacheOption = BitmapCacheOption.Default; 
+            backgroundImage.CreateOptions = BitmapCreateOptions.DelayCreation; 
+            backgroundImage.EndInit();
             Image img = new Image();
-            img.Source = bi3;
+            img.Source = backgroundImage;
             this.animationControl.Content = img;
 
             // The view model is optional. If DataContext is not a HarassmentViewModel, this step

@@ -406,10 +406,10 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
 
             MenuItem menuItem = sender as MenuItem;
             string res = menuItem.Tag.ToString();
-            object res2;
-            if ((res2 = menuItem.Tag) != null && res2 is ToolButtonType)
+            object tag;
+            if ((tag = menuItem.Tag) != null && tag is ToolButtonType)
             {
-                ToolButtonType TBT = (ToolButtonType)res2;
+                ToolButtonType TBT = (ToolButtonType)tag;
                 switch (TBT)
                 {
                     // Refresh and the iTunes action need no selection. Only the send-to-device

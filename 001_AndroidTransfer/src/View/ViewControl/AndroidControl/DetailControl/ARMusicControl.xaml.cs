@@ -524,18 +524,18 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
             // The list scrollbar is reset after the items change.
             UITools.SetTitleListViewScrollBar(this.DataContainerListView, true, 0);
 
-            var v = UITools.FindVisualChild<ScrollViewer>(DataContainerListView);
-            if (v != null)
+            var listScrollViewer = UITools.FindVisualChild<ScrollViewer>(DataContainerListView);
+            if (listScrollViewer != null)
             {
                 // Whenever the item collection changes, both the list and the tile view jump back
                 // to the top.
-                v.ScrollToHome();
+                listScrollViewer.ScrollToHome();
             }
 
-            var v2 = UITools.FindVisualChild<ScrollViewer>(VideoGridView);
-            if (v2 != null)
+            var gridScrollViewer = UITools.FindVisualChild<ScrollViewer>(VideoGridView);
+            if (gridScrollViewer != null)
             {
-                v2.ScrollToHome();
+                gridScrollViewer.ScrollToHome();
             }
         }
 
