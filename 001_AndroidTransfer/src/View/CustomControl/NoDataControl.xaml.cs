@@ -596,7 +596,7 @@ namespace AndroidTransfer.View.CustomControl
             StringBuilder buidler = new StringBuilder();
             buidler.Append(beginString);
             buidler.Append(name);
-            return (string)buidler.ToString();
+            return buidler.ToString();
         }
 
         #region MatchNoDataImage
