@@ -42,8 +42,7 @@ namespace AndroidTransfer.Utilities.FilePreview
 
 	    public static PreviewHelper GetInstance()
 	    {
-		    object obj = lockObj;
-		    lock (obj)
+		    lock (lockObj)
 		    {
 			    if (helper == null)
 			    {
@@ -188,14 +187,14 @@ namespace AndroidTransfer.Utilities.FilePreview
 			    {
 				    if (baseHttpCommunicate != null)
 				    {
-					    PreviewFileModel item2 = new PreviewFileModel
+					    PreviewFileModel previewFile = new PreviewFileModel
 					    {
 						    httpCommunicate = baseHttpCommunicate,
 						    fileModel = fileObject,
 						    tipControl = new TipsControl(),
 						    fileName = currentFileName
 					    };
-					    previewStack.Push(item2);
+					    previewStack.Push(previewFile);
 				    }
 				    else
 				    {
