@@ -287,11 +287,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // sum passes 10. The thread that crosses the limit is still included. For example,
                 // counts 4, 5 and 3 give running totals 4, 9 and 12, so all three threads are
                 // queued.
-                int num = 0;
+                int attachmentTotal = 0;
                 foreach (AndroidMessageDataModel current in this.attachmentMessage)
                 {
-                    num += current.attachmentCount;
-                    if (num > 10)
+                    attachmentTotal += current.attachmentCount;
+                    if (attachmentTotal > 10)
                     {
                         list.Add(current);
                         break;
@@ -443,39 +443,38 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 this.DataItems.Count > 0)
             {
                 int count = this.DataItems.Count;
-                int num = 0;
-                bool flag = false;
+                int checkedCount = 0;
+                bool hasPartlyChecked = false;
                 for (int i = 0; i < count; i++)
                 {
                     bool? isChecked = this.DataItems[i].IsChecked;
-                    bool flag2 = true;
-                    if (isChecked.GetValueOrDefault() == flag2 & isChecked.HasValue)
+                    if (isChecked == true)
                     {
-                        num++;
+                        checkedCount++;
                     }
                     else
                     {
                         isChecked = this.DataItems[i].IsChecked;
                         if (!isChecked.HasValue)
                         {
-                            flag = true;
+                            hasPartlyChecked = true;
                             break;
                         }
                     }
                 }
                 // Any partly checked thread makes the header partly checked. Otherwise, none
                 // checked gives false, all checked gives true, and a mix gives null.
-                if (flag)
+                if (hasPartlyChecked)
                 {
                     this.IsAllChecked = null;
                     return;
                 }
-                if (num == 0)
+                if (checkedCount == 0)
                 {
                     this.IsAllChecked = false;
                     return;
                 }
-                if (num == count)
+                if (checkedCount == count)
                 {
                     this.IsAllChecked = true;
                     return;
@@ -608,16 +607,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                                         // T(0)(1).
                                                         if (File.Exists(savePath))
                                                         {
-                                                            int num = 0;
+                                                            int suffix = 0;
                                                             while (true)
                                                             {
-                                                                name = name + "(" + num + ")";
+                                                                name = name + "(" + suffix + ")";
                                                                 savePath = Path.Combine(this._tempSavePath, name);
                                                                 if (!File.Exists(savePath))
                                                                 {
                                                                     break;
                                                                 }
-                                                                num++;
+                                                                suffix++;
                                                             }
                                                         }
                                                         // 将读取到的附件数据写入临时路径，然后记录到 part
@@ -708,16 +707,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                                         string savePath = Path.Combine(this._tempSavePath, name);
                                                         if (File.Exists(savePath))
                                                         {
-                                                            int num = 0;
+                                                            int suffix = 0;
                                                             while (true)
                                                             {
-                                                                name = name + "(" + num + ")";
+                                                                name = name + "(" + suffix + ")";
                                                                 savePath = Path.Combine(this._tempSavePath, name);
                                                                 if (!File.Exists(savePath))
                                                                 {
                                                                     break;
                                                                 }
-                                                                num++;
+                                                                suffix++;
                                                             }
                                                         }
                                                         File.WriteAllBytes(savePath, msgAttachment);
@@ -804,16 +803,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             // This counts messages, not threads. For example, threads with 5, 2 and 7 messages
             // give 14. Only what is in DataItems is counted.
-            int num = 0;
+            int messageCount = 0;
             foreach (AndroidMessageDataModel current in this.DataItems)
             {
                 if (current.SMSList != null)
                 {
-                    num += current.SMSList.Count;
+                    messageCount += current.SMSList.Count;
                 }
             }
-            this.StatisticalDatas(num, 0L);
-            base.LoadDataCount = num;
+            this.StatisticalDatas(messageCount, 0L);
+            base.LoadDataCount = messageCount;
         }
 
         // MMS 附件分类处理：根据类型将文本或媒体内容追加到该消息线程的显示集合。
@@ -1026,8 +1025,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             this.successCount = (int)count;
             // Progress is in percent. For example, 3 of 12 messages gives 25.
-            double obj = count / (double)this.totalCount * 100.0;
-            base.OnTransferProgressEvent(obj);
+            double percent = count / (double)this.totalCount * 100.0;
+            base.OnTransferProgressEvent(percent);
         }
 
         // 单个文件传输信息回调转发
@@ -1057,8 +1056,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         }
         private void exportDatas_TransferResultEvent(double successCount)
         {
-            double obj = successCount / (double)this.totalCount;
-            base.OnTransferProgressEvent(obj);
+            double progress = successCount / (double)this.totalCount;
+            base.OnTransferProgressEvent(progress);
         }
 
         private void exportDatas_TransferFileInfoEvent(string FileName)
@@ -1142,8 +1141,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // with a value of 1.
                 isDeleteAll = true;
                 bool? isChecked = current.IsChecked;
-                bool flag2 = true;
-                if (isChecked.GetValueOrDefault() == flag2 & isChecked.HasValue)
+                if (isChecked == true)
                 {
                     this.deleteList.Add(current.Id + ":THREAD",
                         current._childCount);
@@ -1355,7 +1353,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 this.cachesSMS = this.DataItems.ToList<AndroidMessageDataModel>();
             }
-            int num = 0;
+            int checkedCount = 0;
             if (this.cachesSMS == null || this.cachesSMS.Count == 0)
             {
                 return 0;
@@ -1366,11 +1364,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 {
                     if (current2.IsChecked)
                     {
-                        num++;
+                        checkedCount++;
                     }
                 }
             }
-            return num;
+            return checkedCount;
         }
 
         // 获取当前可操作的消息数据（考虑注册限制）
@@ -1610,10 +1608,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 foreach (AndroidMessageDataModel item in this.DataItems)
                 {
                     bool? isChecked = item.IsChecked;
-                    bool flag = true;
                     // Only fully checked threads are returned. Each one is its whole server model
                     // with every message, whichever messages are checked.
-                    if (isChecked.GetValueOrDefault() == flag & isChecked.HasValue)
+                    if (isChecked == true)
                     {
                         result.Add(item._messageModel);
                     }
@@ -1673,10 +1670,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                                 current3._data.Length > 4)
                                             {
                                                 // 首次上传附件
-                                                string text;
-                                                if (this._httpSMS.UploadSMSAtta(current3, out text) == "0000")
+                                                string uploadedName;
+                                                if (this._httpSMS.UploadSMSAtta(current3, out uploadedName) == "0000")
                                                 {
-                                                    current3.name = text;
+                                                    current3.name = uploadedName;
                                                 }
                                                 else
                                                 {
@@ -1687,10 +1684,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                                 current3.name))
                                             {
                                                 // 按名称复传
-                                                string text2;
-                                                if (this._httpSMS.UploadSMSAtta(current3, out text2) == "0000")
+                                                string uploadedName;
+                                                if (this._httpSMS.UploadSMSAtta(current3, out uploadedName) == "0000")
                                                 {
-                                                    current3.name = text2;
+                                                    current3.name = uploadedName;
                                                 }
                                                 else
                                                 {
@@ -1844,10 +1841,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // With no recipients, no address, ChatGuid or identifier is set.
             if (item.recipients != null && item.recipients.Count > 1)
             {
-                string text = "chat" + this.GetRandomChat();
-                sMSChatModel.ChatGuid = "SMS;+;" + text;
-                sMSChatModel.CacheRoomNames = text;
-                sMSChatModel.ChatIdentifier = text;
+                string chatName = "chat" + this.GetRandomChat();
+                sMSChatModel.ChatGuid = "SMS;+;" + chatName;
+                sMSChatModel.CacheRoomNames = chatName;
+                sMSChatModel.ChatIdentifier = chatName;
                 foreach (string current in item.recipients)
                 {
                     if (!string.IsNullOrEmpty(current))
@@ -1895,7 +1892,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     messageModel.IsSent = 1;
                     messageModel.IsRead = 0;
                 }
-                double num = 0.0;
+                double seconds = 0.0;
                 DateTime dateFromTimeStamp;
                 // Android dates can be in milliseconds. Any value longer than 10 digits is divided
                 // down to 10 digits of seconds. For example, 1600000000123 has 13 digits, so it is
@@ -1903,41 +1900,41 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // the cast to double.
                 if (current2.date.ToString().Length > 10)
                 {
-                    int num2 = current2.date.ToString().Length - 10;
-                    string text = "1";
-                    for (int i = 0; i < num2; i++)
+                    int extraDigits = current2.date.ToString().Length - 10;
+                    string divisorText = "1";
+                    for (int i = 0; i < extraDigits; i++)
                     {
-                        text += "0";
+                        divisorText += "0";
                     }
-                    num = (double)(current2.date / Convert.ToInt32(text));
+                    seconds = (double)(current2.date / Convert.ToInt32(divisorText));
                 }
                 else
                 {
-                    num = (double)current2.date;
+                    seconds = (double)current2.date;
                 }
                 // The seconds since 1970 become a DateTime, which is then turned into the
                 // 2001-based timestamp kept in MsgDate.
-                dateFromTimeStamp = CommonTool.GetDateTimeFromTimeStamp1970(num);
+                dateFromTimeStamp = CommonTool.GetDateTimeFromTimeStamp1970(seconds);
                 messageModel.MsgDate = CommonTool.Get2001TimeStampFromDate(dateFromTimeStamp);
                 messageModel.Service = "SMS";
                 if (current2.partList != null && current2.partList.Count > 0)
                 {
-                    int num3 = 1;
+                    int partNumber = 1;
                     foreach (HttpPartModel part in current2.partList)
                     {
-                        string text2 = "";
-                        string text3 = part.ct.ToLower();
+                        string partText = "";
+                        string contentType = part.ct.ToLower();
                         // Parts whose lower-cased content type contains application or smil
                         // produce nothing. The other branches match on the lower-cased text, while
                         // UtiName and MimeType use the original ct.
-                        if (!text3.Contains("application") && !text3.Contains("smil"))
+                        if (!contentType.Contains("application") && !contentType.Contains("smil"))
                         {
-                            bool flag = false;
+                            bool isTextPart = false;
                             SqliteDAO.Model.AttachmentModel attachmentModel = null;
                             // "image/gif" contains "image", so GIFs are handled by this branch.
                             // The later ".gif" branch is only reached by content types that
                             // mention .gif without image.
-                            if (text3.Contains("image") || text3.Contains(".jpeg") || text3.Contains(".bmp") || text3.Contains(".jpg") || text3.Contains(".png"))
+                            if (contentType.Contains("image") || contentType.Contains(".jpeg") || contentType.Contains(".bmp") || contentType.Contains(".jpg") || contentType.Contains(".png"))
                             {
                                 // 图片附件
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -1966,17 +1963,17 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 attachmentModel.UtiName = string.Format("{0}.{1}", "public", part.ct.Substring(part.ct.IndexOf('/') + 1));
                                 attachmentModel.MimeType = part.ct;
                                 // Attachment parts use this fixed character as their message text.
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            else if (text3.Contains("text") || text3.Contains("plain"))
+                            else if (contentType.Contains("text") || contentType.Contains("plain"))
                             {
                                 // 文本类型
-                                flag = true;
-                                // Text parts carry no attachment model. flag sends them to the
+                                isTextPart = true;
+                                // Text parts carry no attachment model. isTextPart sends them to the
                                 // text-only branch below.
-                                text2 = part.text;
+                                partText = part.text;
                             }
-                            else if (text3.Contains("audio") || text3.Contains(".mp3") || text3.Contains(".org") || text3.Contains(".aac") || text3.Contains(".amr"))
+                            else if (contentType.Contains("audio") || contentType.Contains(".mp3") || contentType.Contains(".org") || contentType.Contains(".aac") || contentType.Contains(".amr"))
                             {
                                 // 音频附件
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -1985,9 +1982,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 attachmentModel.UtiName = "org.3gpp.adaptive-multi-rate-audio";
                                 attachmentModel.TransferName = "Audio Message.amr";
                                 attachmentModel.MimeType = "audio/amr";
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            else if (text3.Contains("video") || text3.Contains(".mp4") || text3.Contains(".wmv") || text3.Contains(".3gp") || text3.Contains(".mov"))
+                            else if (contentType.Contains("video") || contentType.Contains(".mp4") || contentType.Contains(".wmv") || contentType.Contains(".3gp") || contentType.Contains(".mov"))
                             {
                                 // 视频附件
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -2001,9 +1998,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     attachmentModel.TransferName = part.partname;
                                 }
                                 attachmentModel.MimeType = part.ct;
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            else if (text3.Contains(".gif"))
+                            else if (contentType.Contains(".gif"))
                             {
                                 // GIF动态图
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -2017,27 +2014,27 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     attachmentModel.TransferName = part.partname;
                                 }
                                 attachmentModel.MimeType = "image/gif";
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            // num3 == 1 means no part of this message has been placed yet. The
+                            // partNumber == 1 means no part of this message has been placed yet. The
                             // first part, text or attachment, fills the original messageModel.
                             // Every later part becomes its own message, copied from it by
                             // CreateAttaModel.
-                            if (flag)
+                            if (isTextPart)
                             {
                                 // 文本类型直接作为消息添加
-                                if (num3 == 1)
+                                if (partNumber == 1)
                                 {
-                                    messageModel.MsgText = text2;
-                                    num3++;
+                                    messageModel.MsgText = partText;
+                                    partNumber++;
                                     sMSChatModel.MsgModelList.Add(messageModel);
                                 }
                                 else
                                 {
-                                    MessageModel messageModel2 = this.CreateAttaModel(messageModel, text2, false);
-                                    if (messageModel2 != null)
+                                    MessageModel partMessage = this.CreateAttaModel(messageModel, partText, false);
+                                    if (partMessage != null)
                                     {
-                                        sMSChatModel.MsgModelList.Add(messageModel2);
+                                        sMSChatModel.MsgModelList.Add(partMessage);
                                     }
                                 }
                             }
@@ -2061,8 +2058,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 }
                                 if (attachmentModel.AttaData != null)
                                 {
-                                    string text4 = Guid.NewGuid().ToString().ToUpper();
-                                    attachmentModel.AttGUID = text4;
+                                    string attachmentGuid = Guid.NewGuid().ToString().ToUpper();
+                                    attachmentModel.AttGUID = attachmentGuid;
                                     attachmentModel.CreateDate = messageModel.MsgDate;
                                     attachmentModel.IsOutgoing = messageModel.IsFromMe;
                                     // Only incoming attachments (IsOutgoing 0) get a StartDate;
@@ -2101,11 +2098,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                         "~/Library/SMS/Attachments",
                                         attaDirectory,
                                         attaDirectory2,
-                                        text4,
+                                        attachmentGuid,
                                         attachmentModel.TransferName
                                     });
                                     attachmentModel.TransferState = 5;
-                                    if (num3 == 1)
+                                    if (partNumber == 1)
                                     {
                                         // 将第一个attachment对象添加到messageModel中
                                         messageModel.IsAttachments = true;
@@ -2113,20 +2110,20 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                         {
                                             messageModel.AttachmentList = new List<SqliteDAO.Model.AttachmentModel>();
                                         }
-                                        messageModel.MsgText = text2;
+                                        messageModel.MsgText = partText;
                                         messageModel.AttachmentList.Add(attachmentModel);
-                                        num3++;
+                                        partNumber++;
                                         sMSChatModel.MsgModelList.Add(messageModel);
                                     }
                                     else
                                     {
                                         // The copy comes back with IsAttachments true and an empty
                                         // AttachmentList, so the attachment can be added at once.
-                                        MessageModel messageModel3 = this.CreateAttaModel(messageModel, text2, true);
-                                        messageModel3.AttachmentList.Add(attachmentModel);
-                                        if (messageModel3 != null)
+                                        MessageModel partMessage = this.CreateAttaModel(messageModel, partText, true);
+                                        partMessage.AttachmentList.Add(attachmentModel);
+                                        if (partMessage != null)
                                         {
-                                            sMSChatModel.MsgModelList.Add(messageModel3);
+                                            sMSChatModel.MsgModelList.Add(partMessage);
                                         }
                                     }
                                 }
@@ -2172,13 +2169,13 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             // One Random is shared by all calls, so calls in quick succession give different digits.
             Random random = this.chatRandom;
-            string text = "";
+            string digits = "";
             for (int i = 0; i < 18; i++)
             {
-                int num = random.Next(0, 10);
-                text += num.ToString();
+                int digit = random.Next(0, 10);
+                digits += digit.ToString();
             }
-            return text;
+            return digits;
         }
 
         /// <summary>
@@ -2188,38 +2185,38 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         private string GetAttaDirectory()
         {
             char[] separator = ",".ToCharArray();
-            string text = "0,1,2,3,4,5,6,7,8,9";
-            string text2 = "a,b,c,d,e,f";
-            string[] array = text.Split(separator, text.Length);
-            string[] array2 = text2.Split(separator, text2.Length);
-            string text3 = "";
+            string digitChars = "0,1,2,3,4,5,6,7,8,9";
+            string letterChars = "a,b,c,d,e,f";
+            string[] digits = digitChars.Split(separator, digitChars.Length);
+            string[] letters = letterChars.Split(separator, letterChars.Length);
+            string prefix = "";
             Random random = new Random();
-            int num = random.Next(0, array.Length - 1);
+            int index = random.Next(0, digits.Length - 1);
             // Up to two redraws avoid repeating randomIndex. The same field holds the digit index
             // and then the letter index, so the digit is compared with the previous call's letter
             // index, and the letter with the digit just picked.
-            if (this.randomIndex == num)
+            if (this.randomIndex == index)
             {
-                num = random.Next(0, array.Length - 1);
-                if (this.randomIndex == num)
+                index = random.Next(0, digits.Length - 1);
+                if (this.randomIndex == index)
                 {
-                    num = random.Next(0, array.Length - 1);
+                    index = random.Next(0, digits.Length - 1);
                 }
             }
-            this.randomIndex = num;
-            string text4 = text3 + array[num];
+            this.randomIndex = index;
+            string digitPart = prefix + digits[index];
             Random random2 = new Random();
-            num = random2.Next(0, array2.Length - 1);
-            if (this.randomIndex == num)
+            index = random2.Next(0, letters.Length - 1);
+            if (this.randomIndex == index)
             {
-                num = random2.Next(0, array2.Length - 1);
-                if (this.randomIndex == num)
+                index = random2.Next(0, letters.Length - 1);
+                if (this.randomIndex == index)
                 {
-                    num = random2.Next(0, array2.Length - 1);
+                    index = random2.Next(0, letters.Length - 1);
                 }
             }
-            this.randomIndex = num;
-            return text4 + array2[num];
+            this.randomIndex = index;
+            return digitPart + letters[index];
         }
 
         // Android SMS 顶部搜索
