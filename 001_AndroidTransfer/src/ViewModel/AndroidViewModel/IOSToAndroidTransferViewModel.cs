@@ -298,16 +298,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         private bool ParseAndroidToDeviceData()
         {
             LogMessager.WriteInfo("ParseAndroidToDeviceData method. start parse content to device");
-            bool flag = false;
+            bool result = false;
             if (_toDeviceDictionary == null)
             {
                 LogMessager.WriteInfo("To Device Item Is Null.");
-                return flag;
+                return result;
             }
             if (targetAndroidDevice == null)
             {
                 LogMessager.WriteInfo("Target Pod Object Is Null.");
-                return flag;
+                return result;
             }
             string deviceName = targetAndroidDevice.DeviceName;
             TransferingTitle = string.Format(LanguageResManager.GetResourceValue("ToDevice_Message_Title"), deviceName);
@@ -376,42 +376,42 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     // grows by the view model's trackCount, not by the list length.
                     if (toDeviceInfors.ContainsKey(MenuItemCategory.Music) && (item.Key == MenuItemCategory.Music || item.Key == MenuItemCategory.AudioBooks || item.Key == MenuItemCategory.Podcasts))
                     {
-                        InformationCacheModel informationCacheModel = toDeviceInfors[MenuItemCategory.Music];
-                        if (informationCacheModel.MusicImportData == null)
+                        InformationCacheModel musicInfo = toDeviceInfors[MenuItemCategory.Music];
+                        if (musicInfo.MusicImportData == null)
                         {
-                            informationCacheModel.MusicImportData = new List<string>();
+                            musicInfo.MusicImportData = new List<string>();
                         }
-                        informationCacheModel.MusicImportData.AddRange(toDeviceTracks);
+                        musicInfo.MusicImportData.AddRange(toDeviceTracks);
                         InforTotalCount += trackCount;
                     }
                     else if (toDeviceInfors.ContainsKey(MenuItemCategory.Music) && item.Key == MenuItemCategory.iTunesU)
                     {
-                        foreach (string item2 in toDeviceTracks)
+                        foreach (string trackPath in toDeviceTracks)
                         {
                             // Only mp4, m4v and mov, in any case, count as video.
-                            if (CheckImportFileType(Path.GetExtension(item2)) == ContentEnum.Video)
+                            if (CheckImportFileType(Path.GetExtension(trackPath)) == ContentEnum.Video)
                             {
-                                InformationCacheModel informationCacheModel2 = toDeviceInfors.ContainsKey(MenuItemCategory.Movies) ? toDeviceInfors[MenuItemCategory.Movies] : null;
-                                if (informationCacheModel2 != null)
+                                InformationCacheModel moviesInfo = toDeviceInfors.ContainsKey(MenuItemCategory.Movies) ? toDeviceInfors[MenuItemCategory.Movies] : null;
+                                if (moviesInfo != null)
                                 {
-                                    if (informationCacheModel2.VideoImportData == null)
+                                    if (moviesInfo.VideoImportData == null)
                                     {
-                                        informationCacheModel2.VideoImportData = new List<string>();
+                                        moviesInfo.VideoImportData = new List<string>();
                                     }
-                                    informationCacheModel2.VideoImportData.Add(item2);
+                                    moviesInfo.VideoImportData.Add(trackPath);
                                     InforTotalCount += 1.0;
                                 }
                             }
                             else
                             {
-                                InformationCacheModel informationCacheModel3 = toDeviceInfors[MenuItemCategory.Music];
-                                if (informationCacheModel3 != null)
+                                InformationCacheModel musicInfo = toDeviceInfors[MenuItemCategory.Music];
+                                if (musicInfo != null)
                                 {
-                                    if (informationCacheModel3.MusicImportData == null)
+                                    if (musicInfo.MusicImportData == null)
                                     {
-                                        informationCacheModel3.MusicImportData = new List<string>();
+                                        musicInfo.MusicImportData = new List<string>();
                                     }
-                                    informationCacheModel3.MusicImportData.Add(item2);
+                                    musicInfo.MusicImportData.Add(trackPath);
                                     InforTotalCount += 1.0;
                                 }
                             }
@@ -421,12 +421,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     // list.
                     if (toDeviceInfors.ContainsKey(MenuItemCategory.Movies) && (item.Key == MenuItemCategory.HomeVideo || item.Key == MenuItemCategory.TVShows || item.Key == MenuItemCategory.MusicVideos || item.Key == MenuItemCategory.Movies))
                     {
-                        InformationCacheModel informationCacheModel4 = toDeviceInfors[MenuItemCategory.Movies];
-                        if (informationCacheModel4.VideoImportData == null)
+                        InformationCacheModel moviesInfo = toDeviceInfors[MenuItemCategory.Movies];
+                        if (moviesInfo.VideoImportData == null)
                         {
-                            informationCacheModel4.VideoImportData = new List<string>();
+                            moviesInfo.VideoImportData = new List<string>();
                         }
-                        informationCacheModel4.VideoImportData.AddRange(toDeviceTracks);
+                        moviesInfo.VideoImportData.AddRange(toDeviceTracks);
                         InforTotalCount += trackCount;
                     }
                     if (toDeviceInfors.ContainsKey(MenuItemCategory.iBooks) && item.Key == MenuItemCategory.iBooks)
@@ -442,14 +442,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     // album names are lost.
                     if (item.Key == MenuItemCategory.PhotoVideo && toDeviceInfors.ContainsKey(MenuItemCategory.Movies))
                     {
-                        InformationCacheModel informationCacheModel5 = toDeviceInfors[MenuItemCategory.Movies];
-                        if (informationCacheModel5.VideoImportData == null)
+                        InformationCacheModel moviesInfo = toDeviceInfors[MenuItemCategory.Movies];
+                        if (moviesInfo.VideoImportData == null)
                         {
-                            informationCacheModel5.VideoImportData = new List<string>();
+                            moviesInfo.VideoImportData = new List<string>();
                         }
-                        foreach (KeyValuePair<string, List<string>> item3 in toDeviceTracks2)
+                        foreach (KeyValuePair<string, List<string>> album in toDeviceTracks2)
                         {
-                            informationCacheModel5.VideoImportData.AddRange(item3.Value);
+                            moviesInfo.VideoImportData.AddRange(album.Value);
                         }
                         InforTotalCount += trackCount;
                     }
@@ -457,19 +457,19 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     {
                         // Other photo categories keep their album grouping under the PhotoLibrary
                         // entry.
-                        InformationCacheModel informationCacheModel6 = toDeviceInfors[MenuItemCategory.PhotoLibrary];
-                        if (informationCacheModel6.AlbumPhotoList == null)
+                        InformationCacheModel photoLibraryInfo = toDeviceInfors[MenuItemCategory.PhotoLibrary];
+                        if (photoLibraryInfo.AlbumPhotoList == null)
                         {
-                            informationCacheModel6.AlbumPhotoList = new Dictionary<string, List<string>>();
+                            photoLibraryInfo.AlbumPhotoList = new Dictionary<string, List<string>>();
                         }
-                        foreach (KeyValuePair<string, List<string>> item4 in toDeviceTracks2)
+                        foreach (KeyValuePair<string, List<string>> album in toDeviceTracks2)
                         {
                             // The converter is a shared instance. Its handlers are attached only
                             // around ConvertFile, so repeated albums do not add duplicate
                             // subscriptions and later conversions do not report into this view
                             // model.
                             iTunesConvertToAndroid instance = iTunesConvertToAndroid.GetInstance(true);
-                            instance.needConvertFileList = CheckConvertFile(item4.Value);
+                            instance.needConvertFileList = CheckConvertFile(album.Value);
                             if (instance.needConvertFileList.Count > 0)
                             {
                                 instance.ConvertFileNameEvent += ConvertFileNameEvent;
@@ -479,21 +479,21 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                                 instance.ConvertProgressEvent -= ConvertProgressEvent;
                                 if (collection != null)
                                 {
-                                    // The .mov files were already taken out of item4.Value by
+                                    // The .mov files were already taken out of album.Value by
                                     // CheckConvertFile. If ConvertFile returns null, those files
                                     // are missing from the album.
-                                    item4.Value.AddRange(collection);
+                                    album.Value.AddRange(collection);
                                 }
                             }
                             // When an album name was already added by an earlier photo category,
                             // its files are appended to that album.
-                            if (informationCacheModel6.AlbumPhotoList.ContainsKey(item4.Key))
+                            if (photoLibraryInfo.AlbumPhotoList.ContainsKey(album.Key))
                             {
-                                informationCacheModel6.AlbumPhotoList[item4.Key].AddRange(item4.Value);
+                                photoLibraryInfo.AlbumPhotoList[album.Key].AddRange(album.Value);
                             }
                             else
                             {
-                                informationCacheModel6.AlbumPhotoList.Add(item4.Key, item4.Value);
+                                photoLibraryInfo.AlbumPhotoList.Add(album.Key, album.Value);
                             }
                         }
                         InforTotalCount += trackCount;
@@ -561,7 +561,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 OnProgressWaitAnimation();
             }
             LogMessager.WriteInfo("ParseAndroidToDeviceData method. parse end.");
-            return flag;
+            return result;
         }
 
         /// <summary>
@@ -589,19 +589,19 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         /// </summary>
         private List<string> CheckConvertFile(List<string> files)
         {
-            List<string> list = new List<string>();
+            List<string> convertFiles = new List<string>();
             if (files != null)
             {
                 for (int i = 0; i < files.Count; i++)
                 {
                     if (File.Exists(files[i]))
                     {
-                        string text = Path.GetExtension(files[i]);
+                        string extension = Path.GetExtension(files[i]);
                         // The extension is lower-cased before comparison, so supportFile entries
                         // must be lower case and include the leading dot.
-                        if (supportFile.FirstOrDefault((string p) => p == text?.ToLower()) != null)
+                        if (supportFile.FirstOrDefault((string p) => p == extension?.ToLower()) != null)
                         {
-                            list.Add(files[i]);
+                            convertFiles.Add(files[i]);
                             // After RemoveAt the next entry moves into index i, so i is stepped
                             // back to avoid skipping it.
                             files.RemoveAt(i);
@@ -610,7 +610,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     }
                 }
             }
-            return list;
+            return convertFiles;
         }
 
         private void OnTransferFileInfoEvent(string fileInfo)
@@ -627,33 +627,33 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             // The progress a category reports, from 0 to 100, is divided by the number of
             // categories so each gets an equal share. Example: with 4 categories, a report of 50
             // adds 12.5 to the total accumulated before this category.
-            double num = progress / exportItemCount;
-            num = Math.Round(num, 4);
-            double num2 = 0.0;
+            double share = progress / exportItemCount;
+            share = Math.Round(share, 4);
+            double totalProgress = 0.0;
             if (exportAverageProgress == 0.0)
             {
-                num2 = num;
+                totalProgress = share;
             }
             else if (exportAverageProgress > 0.0)
             {
-                num2 = num + exportAverageProgress;
+                totalProgress = share + exportAverageProgress;
             }
             // exportProgressValue only moves forward and is capped at 100, so late or repeated
             // reports cannot move the bar backwards.
-            if (num2 >= exportProgressValue && num2 <= 100.0)
+            if (totalProgress >= exportProgressValue && totalProgress <= 100.0)
             {
-                exportProgressValue = num2;
+                exportProgressValue = totalProgress;
             }
             // Percent is converted to bar units. Example: 50% of 360 gives 180.
-            double num3 = Math.Round(_probarWidth * exportProgressValue / 100.0, 2);
-            OnCloseProgressWaitAnimation(num3);
-            if (num3 >= _probarWidth)
+            double barValue = Math.Round(_probarWidth * exportProgressValue / 100.0, 2);
+            OnCloseProgressWaitAnimation(barValue);
+            if (barValue >= _probarWidth)
             {
                 TransferProgress = _probarWidth;
             }
             else
             {
-                TransferProgress = num3;
+                TransferProgress = barValue;
             }
             if (CloneSingleSyncProgressEvent != null)
             {
@@ -775,7 +775,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             LogMessager.WriteInfo("ToInformationDevice method.");
             Thread thread = new Thread((ThreadStart)delegate
             {
-                double num2 = 0.0;
+                double barValue = 0.0;
                 foreach (KeyValuePair<MenuItemCategory, InformationCacheModel> item in toDeviceInfors)
                 {
                     item.Key.ToString();
@@ -825,16 +825,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     {
                         LogMessager.WriteInfo("android ARPhotosViewModel to device 1.");
                         ARPhotosViewModel aRPhotosViewModel = value.TargetInformationVM as ARPhotosViewModel;
-                        Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
+                        Dictionary<string, List<string>> convertedAlbums = new Dictionary<string, List<string>>();
                         // HEIC conversion happens here, just before the push, not during parsing.
                         // A new dictionary is built because assigning into AlbumPhotoList while
                         // enumerating it would throw InvalidOperationException.
                         foreach (KeyValuePair<string, List<string>> albumPhoto in value.AlbumPhotoList)
                         {
-                            List<string> value2 = CheckNeedConvertFile(albumPhoto.Value);
-                            dictionary.Add(albumPhoto.Key, value2);
+                            List<string> convertedFiles = CheckNeedConvertFile(albumPhoto.Value);
+                            convertedAlbums.Add(albumPhoto.Key, convertedFiles);
                         }
-                        value.AlbumPhotoList = dictionary;
+                        value.AlbumPhotoList = convertedAlbums;
                         aRPhotosViewModel.AndroidDataToAndroidDevice(value.AlbumPhotoList);
                         LogMessager.WriteInfo("android ARPhotosViewModel to device 2.");
                     }
@@ -873,14 +873,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     Thread.Sleep(500);
                 }
                 ProgressValue = 100.0;
-                num2 = Math.Round(_probarWidth * ProgressValue / 100.0, 2);
-                TransferProgress = num2;
+                barValue = Math.Round(_probarWidth * ProgressValue / 100.0, 2);
+                TransferProgress = barValue;
                 // The parse step leaves TotalCount at 0, so the reported total comes from
                 // InforTotalCount. The cast to int drops any fraction.
-                int num3 = (int)(TotalCount + InforTotalCount);
-                LogMessager.WriteInfo($"Current successCount:{SuccessCount},totalCount:{num3}");
-                TotalCount = num3;
-                TransferCount(SuccessCount, num3);
+                int totalCount = (int)(TotalCount + InforTotalCount);
+                LogMessager.WriteInfo($"Current successCount:{SuccessCount},totalCount:{totalCount}");
+                TotalCount = totalCount;
+                TransferCount(SuccessCount, totalCount);
                 TransferComplete();
             });
             thread.Name = "StartInformationThread";
@@ -895,7 +895,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         /// </summary>
         private List<string> CheckNeedConvertFile(List<string> list)
         {
-            List<string> list2 = new List<string>();
+            List<string> checkedFiles = new List<string>();
             if (list == null)
             {
                 return null;
@@ -904,36 +904,36 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             {
                 if (File.Exists(list[i]))
                 {
-                    string text = Path.GetExtension(list[i]);
-                    string text2 = Path.GetFileNameWithoutExtension(list[i]);
+                    string extension = Path.GetExtension(list[i]);
+                    string baseName = Path.GetFileNameWithoutExtension(list[i]);
                     // A name such as ".heic" has an empty base name, so a 32-digit "N" format GUID
                     // is used as the output file name.
-                    if (string.IsNullOrEmpty(text2))
+                    if (string.IsNullOrEmpty(baseName))
                     {
-                        text2 = Guid.NewGuid().ToString("N");
+                        baseName = Guid.NewGuid().ToString("N");
                     }
                     // Each entry must contain a backslash. Otherwise LastIndexOf returns -1 and
                     // Substring throws ArgumentOutOfRangeException.
-                    string text3 = list[i].Substring(0, list[i].LastIndexOf("\\"));
-                    string text4 = Path.Combine(text3, text2) + ".jpg";
-                    if (!string.IsNullOrEmpty(text) && text.ToLower().EndsWith("heic"))
+                    string folder = list[i].Substring(0, list[i].LastIndexOf("\\"));
+                    string jpgPath = Path.Combine(folder, baseName) + ".jpg";
+                    if (!string.IsNullOrEmpty(extension) && extension.ToLower().EndsWith("heic"))
                     {
                         CurrTranferFile = string.Format(LanguageResManager.GetResourceValue("ImportSync_id_13"), Path.GetFileName(list[i]));
-                        HEIFHelper.Heic2Jpg(text, list[i], text2, text3);
+                        HEIFHelper.Heic2Jpg(extension, list[i], baseName, folder);
                         // The converted file is added only if it exists afterwards. A HEIC file
                         // that produced no .jpg is left out of the album.
-                        if (File.Exists(text4))
+                        if (File.Exists(jpgPath))
                         {
-                            list2.Add(text4);
+                            checkedFiles.Add(jpgPath);
                         }
                     }
                     else
                     {
-                        list2.Add(list[i]);
+                        checkedFiles.Add(list[i]);
                     }
                 }
             }
-            return list2;
+            return checkedFiles;
         }
 
         private void importDataEvent(string importTips)
@@ -972,30 +972,30 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             // ComputeSectionPorgressLength has then added one section.
             double value = Math.Round(InforAddCount / InforTotalCount, 4) * 100.0 / recoveryItemCount;
             value = Math.Round(value, 4);
-            double num = 0.0;
+            double totalProgress = 0.0;
             if (AverageProgress == 0.0)
             {
-                num = value;
+                totalProgress = value;
             }
             else if (AverageProgress > 0.0)
             {
-                num = value + AverageProgress;
+                totalProgress = value + AverageProgress;
             }
             // ProgressValue only moves forward and never passes 100. Result events beyond the
             // counted total leave the bar where it is.
-            if (num >= ProgressValue && num <= 100.0)
+            if (totalProgress >= ProgressValue && totalProgress <= 100.0)
             {
-                ProgressValue = num;
+                ProgressValue = totalProgress;
             }
-            double num2 = Math.Round(_probarWidth * ProgressValue / 100.0, 2);
-            OnCloseProgressWaitAnimation(num2);
-            if (num2 >= _probarWidth)
+            double barValue = Math.Round(_probarWidth * ProgressValue / 100.0, 2);
+            OnCloseProgressWaitAnimation(barValue);
+            if (barValue >= _probarWidth)
             {
                 TransferProgress = _probarWidth;
             }
             else
             {
-                TransferProgress = num2;
+                TransferProgress = barValue;
             }
             if (CloneSingleSyncProgressEvent != null)
             {
@@ -1016,8 +1016,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 Thread.Sleep(1000);
             }
             ProgressValue = 100.0;
-            double num = Math.Round(_probarWidth * ProgressValue / 100.0, 2);
-            TransferProgress = num;
+            double barValue = Math.Round(_probarWidth * ProgressValue / 100.0, 2);
+            TransferProgress = barValue;
             if (CloneSingleSyncProgressEvent != null)
             {
                 CloneSingleSyncProgressEvent(TransferProgress);
@@ -1057,13 +1057,13 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             {
                 return;
             }
-            string text = "";
+            string template = "";
             // The singular template is used for 0 or 1 items and the plural template otherwise.
-            text = ((success <= 1) ? LanguageResManager.GetResourceValue("Transfer_text_complete_tip") : LanguageResManager.GetResourceValue("Transfer_text_complete_tips"));
+            template = ((success <= 1) ? LanguageResManager.GetResourceValue("Transfer_text_complete_tip") : LanguageResManager.GetResourceValue("Transfer_text_complete_tips"));
             // The template is split on "XXXX". Example: "Sent XXXX items" becomes "Sent ", then "3
             // / 5", then " items". Empty pieces are removed, so a template that starts or ends
             // with the marker yields one piece, and the count is then placed first.
-            string[] arrayText = text.Split(new string[1]
+            string[] arrayText = template.Split(new string[1]
             {
                 "XXXX"
             }, StringSplitOptions.RemoveEmptyEntries);
@@ -1152,10 +1152,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 CloneAllProgressFinishedEvent(SuccessCount, TotalCount);
             }
             // Only the Temp subfolder of the export path is emptied.
-            string text = Path.Combine(exportTempPath, "Temp");
-            if (!string.IsNullOrEmpty(text) && Directory.Exists(text))
+            string tempFolder = Path.Combine(exportTempPath, "Temp");
+            if (!string.IsNullOrEmpty(tempFolder) && Directory.Exists(tempFolder))
             {
-                ToolsHelperView.DeleteFolderFiles(text);
+                ToolsHelperView.DeleteFolderFiles(tempFolder);
             }
             GC.Collect();
         }
@@ -1205,14 +1205,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                         {
                             ViewFileTextBlock = new TextBlock();
                             ViewFileTextBlock.FontSize = 13.0;
-                            // StringSplitOptions.None guarantees array[0] exists even if the
+                            // StringSplitOptions.None guarantees pieces[0] exists even if the
                             // marker is absent.
-                            string[] array = resourceValue.Split(new string[1]
+                            string[] pieces = resourceValue.Split(new string[1]
                             {
                                 "XXXX"
                             }, StringSplitOptions.None);
                             Run run = new Run();
-                            run.Text = array[0];
+                            run.Text = pieces[0];
                             run.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
                             ViewFileTextBlock.Inlines.Add(run);
                             FontButtonControl fontButtonControl4 = UITools.CreateReviewBtn("BackViewBtnStyle");
@@ -1345,12 +1345,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
         private ContentEnum CheckImportFileType(string extension)
         {
             ContentEnum result = ContentEnum.Music;
-            string text = "";
+            string ext = "";
             if (!string.IsNullOrEmpty(extension))
             {
-                text = extension.ToLower();
-                text = text.Replace(".", "");
-                switch (text)
+                ext = extension.ToLower();
+                ext = ext.Replace(".", "");
+                switch (ext)
                 {
                     case "mp4":
                     case "m4v":
