@@ -1173,10 +1173,10 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
                 continue;
             }
             CheckSuspendThread();
-            int num = exportToPCManager.ExportDirToPCFromDevice(folderItemViewModel.FilePath);
+            int exportResult = exportToPCManager.ExportDirToPCFromDevice(folderItemViewModel.FilePath);
             // A result of -39 records the current item and all later ones as skipped under the
             // no-disk-space key, and ends the export.
-            if (num == -39)
+            if (exportResult == -39)
             {
                 for (int j = i; j < operationItems.Count(); j++)
                 {
@@ -1238,8 +1238,8 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
                 continue;
             }
             CheckSuspendThread();
-            int num = exportToPCManager.ExportDirToPCFromDevice(folderItemViewModel.FilePath);
-            if (num == -39)
+            int exportResult = exportToPCManager.ExportDirToPCFromDevice(folderItemViewModel.FilePath);
+            if (exportResult == -39)
             {
                 for (int j = i; j < operationItems.Count(); j++)
                 {
@@ -1266,8 +1266,8 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
     private void OnFileCopyProgress(long fileLength, long bytesTransferred, int byteCopy)
     {
         copySize += byteCopy;
-        double num = (double)copySize / (double)totalSize;
-        OnTransferProgressEvent(num);
+        double progress = (double)copySize / (double)totalSize;
+        OnTransferProgressEvent(progress);
     }
 
     private void exportManager_TransferFileInfoEvent(string FileName)
@@ -1358,10 +1358,10 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
         int selectCount = GetSelectCount();
         if (selectCount > 0)
         {
-            string text = "";
+            string confirmText = "";
             // The second message is used when exactly one item is selected.
-            text = ((selectCount != 1) ? LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete") : LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete_2"));
-            if (ToolsHelperView.OpenConfirmWindow(text, ButtonType.YesNO, false, "", ImageType.Alert))
+            confirmText = ((selectCount != 1) ? LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete") : LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete_2"));
+            if (ToolsHelperView.OpenConfirmWindow(confirmText, ButtonType.YesNO, false, "", ImageType.Alert))
             {
                 successCount = 0;
                 DeleteDataManager deleteDataManager = new DeleteDataManager();
@@ -1447,8 +1447,8 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
         {
             if (CheckSpecialChar(addContent, model.IsFolder))
             {
-                string text = (model.IsFolder ? " \\ / : * ? \" < > | ." : " \\ / : * ? \" < > |");
-                ToolsHelperView.OpenConfirmWindow(string.Format(LanguageResManager.GetResourceValue("System_id_3"), text), ButtonType.Ok, false, "", ImageType.Alert);
+                string invalidChars = (model.IsFolder ? " \\ / : * ? \" < > | ." : " \\ / : * ? \" < > |");
+                ToolsHelperView.OpenConfirmWindow(string.Format(LanguageResManager.GetResourceValue("System_id_3"), invalidChars), ButtonType.Ok, false, "", ImageType.Alert);
             }
             else if (model.Title != addContent)
             {
@@ -1497,13 +1497,12 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
     /// </summary>
     public bool CheckSpecialChar(string ValidateString, bool Folder)
     {
-        string[] array = new string[9] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|" };
-        string[] array2 = new string[10] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|", "." };
+        string[] fileNameChars = new string[9] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|" };
+        string[] folderNameChars = new string[10] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|", "." };
         bool result = false;
         if (Folder)
         {
-            string[] array3 = array2;
-            foreach (string value in array3)
+            foreach (string value in folderNameChars)
             {
                 if (ValidateString.Contains(value))
                 {
@@ -1513,10 +1512,9 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             }
             return result;
         }
-        string[] array4 = array;
-        foreach (string value2 in array4)
+        foreach (string value in fileNameChars)
         {
-            if (ValidateString.Contains(value2))
+            if (ValidateString.Contains(value))
             {
                 result = true;
                 break;
@@ -1598,21 +1596,21 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
         {
             if (inputValue.EndsWith(")"))
             {
-                int num = inputValue.LastIndexOf("(");
-                if (num > 0)
+                int bracketIndex = inputValue.LastIndexOf("(");
+                if (bracketIndex > 0)
                 {
-                    string text = inputValue.Substring(num, inputValue.Length - num);
-                    text = text.Replace("(", "").Replace(")", "");
-                    // Only an all-digit bracket suffix is incremented; any other bracket text gets
+                    string suffix = inputValue.Substring(bracketIndex, inputValue.Length - bracketIndex);
+                    suffix = suffix.Replace("(", "").Replace(")", "");
+                    // Only an all-digit bracket suffix is incremented; any other bracket suffix gets
                     // a 1 appended.
-                    if (IsNumber(text))
+                    if (IsNumber(suffix))
                     {
-                        int num2 = Convert.ToInt32(text) + 1;
-                        fileName = inputValue.Replace("(" + text + ")", "(" + num2 + ")");
+                        int nextNumber = Convert.ToInt32(suffix) + 1;
+                        fileName = inputValue.Replace("(" + suffix + ")", "(" + nextNumber + ")");
                     }
                     else
                     {
-                        fileName = inputValue.Replace("(" + text + ")", "(" + text + "1)");
+                        fileName = inputValue.Replace("(" + suffix + ")", "(" + suffix + "1)");
                     }
                 }
                 else
