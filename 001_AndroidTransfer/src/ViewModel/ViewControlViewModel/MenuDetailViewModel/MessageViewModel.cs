@@ -649,7 +649,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             if (SMSDataList != null && SMSDataList.Count > 0)
             {
-                DateTime[] array1 = new DateTime[SMSDataList.Count];
+                DateTime[] dates = new DateTime[SMSDataList.Count];
                 int[] sortarray = new int[SMSDataList.Count];
                 DateTime temp;
                 int tempsort = 0;
@@ -666,7 +666,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     for (int i = 0; i < SMSDataList.Count; i++)
                     {
                         sortarray[i] = i;
-                        array1[i] = GetDatetimeForIOS10(SMSDataList[i].Date);
+                        dates[i] = GetDatetimeForIOS10(SMSDataList[i].Date);
                     }
                 }
                 else if (devVersion >= version9 && devVersion < version10)
@@ -674,7 +674,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     for (int i = 0; i < SMSDataList.Count; i++)
                     {
                         sortarray[i] = i;
-                        array1[i] = GetDatetimeForIOS9(SMSDataList[i].Date);
+                        dates[i] = GetDatetimeForIOS9(SMSDataList[i].Date);
                     }
                 }
                 else
@@ -682,7 +682,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     for (int i = 0; i < SMSDataList.Count; i++)
                     {
                         sortarray[i] = i;
-                        array1[i] = GetDatetimeForIOSOthers(SMSDataList[i].Date);
+                        dates[i] = GetDatetimeForIOSOthers(SMSDataList[i].Date);
                     }
                 }
 
@@ -694,32 +694,32 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 // Exchange sort, O(n²). For each position i it scans from the end and swaps in any
                 // later date that belongs before it. sortarray is swapped in step, so each
                 // original index stays paired with its date. Equal dates are never swapped.
-                for (int i = 0; i < array1.Count() - 1; i++)
+                for (int i = 0; i < dates.Count() - 1; i++)
                 {
-                    for (int j = array1.Count() - 1; j > i; j--)
+                    for (int j = dates.Count() - 1; j > i; j--)
                     {
                         if (this.isSortAscending)//升序
                         {
-                            if (DateTime.Compare(array1[i], array1[j]) > 0)
+                            if (DateTime.Compare(dates[i], dates[j]) > 0)
                             {
                                 tempsort = sortarray[i];
                                 sortarray[i] = sortarray[j];
                                 sortarray[j] = tempsort;
-                                temp = array1[i];
-                                array1[i] = array1[j];
-                                array1[j] = temp;
+                                temp = dates[i];
+                                dates[i] = dates[j];
+                                dates[j] = temp;
                             }
                         }
                         else
                         {
-                            if (DateTime.Compare(array1[i], array1[j]) < 0)
+                            if (DateTime.Compare(dates[i], dates[j]) < 0)
                             {
                                 tempsort = sortarray[i];
                                 sortarray[i] = sortarray[j];
                                 sortarray[j] = tempsort;
-                                temp = array1[i];
-                                array1[i] = array1[j];
-                                array1[j] = temp;
+                                temp = dates[i];
+                                dates[i] = dates[j];
+                                dates[j] = temp;
                             }
                         }
                     }
