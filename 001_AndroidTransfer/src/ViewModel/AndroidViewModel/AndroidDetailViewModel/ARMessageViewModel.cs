@@ -978,7 +978,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Export,
                 EventAction.TransferContentToPC, DetailOp.Android, this.menuItemModel.ItemCategory.ToString(), operationItems.Count<AndroidMessageDataModel>());
-            DateTime now = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             string exportPath = SingleTransfer.GetInstance().GetExportPath(this.menuItemModel.ItemCategory);
             this.exportDatas = new ExportSMSGenerateFile(this);
             this.exportDatas.TransferFileInfoEvent +=
@@ -1007,15 +1007,15 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             this.exportDatas.TransferResultEvent -=
                 this.ExportSMS_TransferResultEvent;
             base.OnTransferProgressEvent(100.0);
-            DateTime now2 = DateTime.Now;
+            DateTime endTime = DateTime.Now;
             LogMessager.WriteInfo(string.Format("Success transfed {0} Android '{1}' to pc!", this.successCount, menuItemModel.MenuItemName));
             TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Export, EventAction.TransferSuccessCountPC, DetailOp.Android, this.menuItemModel.ItemCategory.ToString(), this.successCount);
             base.OnTransferCountEvent(this.successCount, this.totalCount);
             base.RecoveryInitStatus();
             // Duration() makes the elapsed time positive whichever order the subtraction uses.
-            TimeSpan ts = new TimeSpan(now.Ticks);
-            TimeSpan ts2 = new TimeSpan(now2.Ticks);
-            TimeSpan timeSpan = ts.Subtract(ts2).Duration();
+            TimeSpan startSpan = new TimeSpan(startTime.Ticks);
+            TimeSpan endSpan = new TimeSpan(endTime.Ticks);
+            TimeSpan timeSpan = startSpan.Subtract(endSpan).Duration();
             LogMessager.WriteInfo("Export Time:" + timeSpan.TotalSeconds);
             LogMessager.WriteInfo(string.Format("Transfer Android {0} to pc end!", this.menuItemModel.MenuItemName));
         }
@@ -1150,9 +1150,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 if (current.SMSList != null &&
                     current.SMSList.Count > 0)
                 {
-                    foreach (ChildMMSModel current2 in current.SMSList)
+                    foreach (ChildMMSModel childMessage in current.SMSList)
                     {
-                        if (current2.IsChecked)
+                        if (childMessage.IsChecked)
                         {
                             // totalCount counts checked messages in both cases, so the
                             // confirmation text follows what the user ticked.
@@ -1162,11 +1162,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 message = string.Empty;
                                 // Only SMSType 0 and 1 produce a key. Other types are counted but
                                 // not sent for deletion.
-                                if (current2.SMSType == 0)
+                                if (childMessage.SMSType == 0)
                                 {
                                     message = "SMS";
                                 }
-                                else if (current2.SMSType == 1)
+                                else if (childMessage.SMSType == 1)
                                 {
                                     message = "MMS";
                                 }
@@ -1175,7 +1175,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     // Keys must be unique, because Dictionary.Add throws on a
                                     // repeated key.
                                     this.deleteList.Add(
-                                        current2.Id + ":" + message, 1);
+                                        childMessage.Id + ":" + message, 1);
                                 }
                             }
                         }
@@ -1360,9 +1360,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             foreach (AndroidMessageDataModel current in this.cachesSMS)
             {
-                foreach (ChildMMSModel current2 in current.SMSList)
+                foreach (ChildMMSModel childMessage in current.SMSList)
                 {
-                    if (current2.IsChecked)
+                    if (childMessage.IsChecked)
                     {
                         checkedCount++;
                     }
@@ -1652,51 +1652,51 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         if (current.smsList != null)
                         {
                             // 上传每个消息中的所有附件到设备
-                            foreach (HttpSMSModel current2 in current.smsList)
+                            foreach (HttpSMSModel sms in current.smsList)
                             {
-                                if (current2.partList != null && current2.partList.Count > 0)
+                                if (sms.partList != null && sms.partList.Count > 0)
                                 {
                                     // A failure stops uploading only the remaining parts of this
                                     // message; other messages go on.
                                     try
                                     {
-                                        foreach (HttpPartModel current3 in current2.partList)
+                                        foreach (HttpPartModel part in sms.partList)
                                         {
                                             // Parts with more than 4 bytes are uploaded from their
                                             // bytes. Otherwise a part that has only a name is
                                             // uploaded by name. A reply of "0000" counts as
                                             // success; any other reply blanks the name.
-                                            if (current3._data != null &&
-                                                current3._data.Length > 4)
+                                            if (part._data != null &&
+                                                part._data.Length > 4)
                                             {
                                                 // 首次上传附件
                                                 string uploadedName;
-                                                if (this._httpSMS.UploadSMSAtta(current3, out uploadedName) == "0000")
+                                                if (this._httpSMS.UploadSMSAtta(part, out uploadedName) == "0000")
                                                 {
-                                                    current3.name = uploadedName;
+                                                    part.name = uploadedName;
                                                 }
                                                 else
                                                 {
-                                                    current3.name = "";
+                                                    part.name = "";
                                                 }
                                             }
                                             else if (!string.IsNullOrEmpty(
-                                                current3.name))
+                                                part.name))
                                             {
                                                 // 按名称复传
                                                 string uploadedName;
-                                                if (this._httpSMS.UploadSMSAtta(current3, out uploadedName) == "0000")
+                                                if (this._httpSMS.UploadSMSAtta(part, out uploadedName) == "0000")
                                                 {
-                                                    current3.name = uploadedName;
+                                                    part.name = uploadedName;
                                                 }
                                                 else
                                                 {
-                                                    current3.name = "";
+                                                    part.name = "";
                                                 }
                                             }
                                             // The bytes are dropped after each part, whether or
                                             // not the upload worked.
-                                            current3._data = null;
+                                            part._data = null;
                                         }
                                     }
                                     catch (Exception ex)
@@ -1777,21 +1777,21 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 if (current._messageModel != null)
                 {
-                    foreach (HttpSMSModel current2 in current._messageModel.smsList)
+                    foreach (HttpSMSModel sms in current._messageModel.smsList)
                     {
-                        if (current2.partList != null &&
-                            current2.partList.Count > 0)
+                        if (sms.partList != null &&
+                            sms.partList.Count > 0)
                         {
                             // 读取每个附件的二进制数据用于打包
-                            foreach (HttpPartModel current3 in current2.partList)
+                            foreach (HttpPartModel part in sms.partList)
                             {
                                 // Only parts without bytes are fetched, so bytes read earlier are
                                 // not requested again.
-                                if (current3._data == null)
+                                if (part._data == null)
                                 {
-                                    current3._data =
+                                    part._data =
                                         this._httpSMS.GetMsgAttachment(
-                                            current3.attachmentUrl);
+                                            part.attachmentUrl);
                                 }
                             }
                         }
@@ -1865,20 +1865,20 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 sMSChatModel.ChatIdentifier = item.recipients[0];
             }
             sMSChatModel.HandleService = "SMS";
-            foreach (HttpSMSModel current2 in item.smsList)
+            foreach (HttpSMSModel sms in item.smsList)
             {
                 MessageModel messageModel = new MessageModel();
-                messageModel.MsgText = current2.body;
+                messageModel.MsgText = sms.body;
                 // Android type 1 is stored as received and read. Type 2 and every other type are
                 // stored as sent.
-                if (current2.type == 1)
+                if (sms.type == 1)
                 {
                     // 接收消息 1
                     messageModel.IsFromMe = 0;
                     messageModel.IsSent = 0;
                     messageModel.IsRead = 1;
                 }
-                else if (current2.type == 2)
+                else if (sms.type == 2)
                 {
                     // 发送消息 2
                     messageModel.IsFromMe = 1;
@@ -1898,29 +1898,29 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // down to 10 digits of seconds. For example, 1600000000123 has 13 digits, so it is
                 // divided by 1000 to give 1600000000. Integer division drops the remainder before
                 // the cast to double.
-                if (current2.date.ToString().Length > 10)
+                if (sms.date.ToString().Length > 10)
                 {
-                    int extraDigits = current2.date.ToString().Length - 10;
+                    int extraDigits = sms.date.ToString().Length - 10;
                     string divisorText = "1";
                     for (int i = 0; i < extraDigits; i++)
                     {
                         divisorText += "0";
                     }
-                    seconds = (double)(current2.date / Convert.ToInt32(divisorText));
+                    seconds = (double)(sms.date / Convert.ToInt32(divisorText));
                 }
                 else
                 {
-                    seconds = (double)current2.date;
+                    seconds = (double)sms.date;
                 }
                 // The seconds since 1970 become a DateTime, which is then turned into the
                 // 2001-based timestamp kept in MsgDate.
                 dateFromTimeStamp = CommonTool.GetDateTimeFromTimeStamp1970(seconds);
                 messageModel.MsgDate = CommonTool.Get2001TimeStampFromDate(dateFromTimeStamp);
                 messageModel.Service = "SMS";
-                if (current2.partList != null && current2.partList.Count > 0)
+                if (sms.partList != null && sms.partList.Count > 0)
                 {
                     int partNumber = 1;
-                    foreach (HttpPartModel part in current2.partList)
+                    foreach (HttpPartModel part in sms.partList)
                     {
                         string partText = "";
                         string contentType = part.ct.ToLower();
@@ -2077,12 +2077,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     // to come out equal, and if they still match, the second one
                                     // is drawn again once.
                                     Thread.Sleep(1);
-                                    string attaDirectory = this.GetAttaDirectory();
+                                    string outerFolder = this.GetAttaDirectory();
                                     Thread.Sleep(1);
-                                    string attaDirectory2 = this.GetAttaDirectory();
-                                    if (attaDirectory == attaDirectory2)
+                                    string innerFolder = this.GetAttaDirectory();
+                                    if (outerFolder == innerFolder)
                                     {
-                                        attaDirectory2 = this.GetAttaDirectory();
+                                        innerFolder = this.GetAttaDirectory();
                                     }
                                     // An absolute device path in TransferName is cut to its file
                                     // name, so it cannot add folders to the path built below.
@@ -2096,8 +2096,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     attachmentModel.FileName = string.Format("{0}/{1}/{2}/{3}/{4}", new object[]
                                     {
                                         "~/Library/SMS/Attachments",
-                                        attaDirectory,
-                                        attaDirectory2,
+                                        outerFolder,
+                                        innerFolder,
                                         attachmentGuid,
                                         attachmentModel.TransferName
                                     });
@@ -2205,14 +2205,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             this.randomIndex = index;
             string digitPart = prefix + digits[index];
-            Random random2 = new Random();
-            index = random2.Next(0, letters.Length - 1);
+            Random letterRandom = new Random();
+            index = letterRandom.Next(0, letters.Length - 1);
             if (this.randomIndex == index)
             {
-                index = random2.Next(0, letters.Length - 1);
+                index = letterRandom.Next(0, letters.Length - 1);
                 if (this.randomIndex == index)
                 {
-                    index = random2.Next(0, letters.Length - 1);
+                    index = letterRandom.Next(0, letters.Length - 1);
                 }
             }
             this.randomIndex = index;
@@ -2299,14 +2299,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                          current.SMSList.Count > 0)
                 {
                     ChildMMSModel childMMSModel = null;
-                    foreach (ChildMMSModel current2 in
+                    foreach (ChildMMSModel childMessage in
                         current.SMSList)
                     {
                         if (!string.IsNullOrEmpty(
-                            current2.MessageContent) && current2.MessageContent.ToLower().Replace(" ", "")
+                            childMessage.MessageContent) && childMessage.MessageContent.ToLower().Replace(" ", "")
                                 .Contains(searchContent))
                         {
-                            childMMSModel = current2;
+                            childMMSModel = childMessage;
                             break;
                         }
                     }
