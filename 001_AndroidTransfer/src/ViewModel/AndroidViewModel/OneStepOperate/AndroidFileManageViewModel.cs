@@ -708,59 +708,59 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
             selectFileTypeModel = fileTypeModel;
             FileTypeList.Add(fileTypeModel);
 
-            AndroidFileTypeModel fileTypeModel1 = new AndroidFileTypeModel();
-            fileTypeModel1.keyFileTypeName = "downloadVideoPath_Document";
-            fileTypeModel1.keyFileTypeImage = "MyFilesGroupDocument";
-            fileTypeModel1.FileGroupName = LanguageResManager.GetResourceValue(fileTypeModel1.keyFileTypeName);
-            fileTypeModel1.FileGroupImage = LanguageResManager.GetResourceValue(fileTypeModel1.keyFileTypeImage);
-            fileTypeModel1.FileGroupType = MenuItemCategory.Document;
-            fileTypeModel1.MenuItemType = "document";
-            FileTypeList.Add(fileTypeModel1);
+            AndroidFileTypeModel documentType = new AndroidFileTypeModel();
+            documentType.keyFileTypeName = "downloadVideoPath_Document";
+            documentType.keyFileTypeImage = "MyFilesGroupDocument";
+            documentType.FileGroupName = LanguageResManager.GetResourceValue(documentType.keyFileTypeName);
+            documentType.FileGroupImage = LanguageResManager.GetResourceValue(documentType.keyFileTypeImage);
+            documentType.FileGroupType = MenuItemCategory.Document;
+            documentType.MenuItemType = "document";
+            FileTypeList.Add(documentType);
 
-            AndroidFileTypeModel fileTypeModel2 = new AndroidFileTypeModel();
-            fileTypeModel2.keyFileTypeName = "MenuItem_id_12";
-            fileTypeModel2.keyFileTypeImage = "MyFilesGroupPhoto";
-            fileTypeModel2.FileGroupName = LanguageResManager.GetResourceValue(fileTypeModel2.keyFileTypeName);
-            fileTypeModel2.FileGroupImage = LanguageResManager.GetResourceValue(fileTypeModel2.keyFileTypeImage);
-            fileTypeModel2.FileGroupType = MenuItemCategory.PhotoLibrary;
-            fileTypeModel2.MenuItemType = "image";
-            FileTypeList.Add(fileTypeModel2);
+            AndroidFileTypeModel photoType = new AndroidFileTypeModel();
+            photoType.keyFileTypeName = "MenuItem_id_12";
+            photoType.keyFileTypeImage = "MyFilesGroupPhoto";
+            photoType.FileGroupName = LanguageResManager.GetResourceValue(photoType.keyFileTypeName);
+            photoType.FileGroupImage = LanguageResManager.GetResourceValue(photoType.keyFileTypeImage);
+            photoType.FileGroupType = MenuItemCategory.PhotoLibrary;
+            photoType.MenuItemType = "image";
+            FileTypeList.Add(photoType);
 
-            AndroidFileTypeModel fileTypeModel3 = new AndroidFileTypeModel();
-            fileTypeModel3.keyFileTypeName = "MenuItem_id_1";
-            fileTypeModel3.keyFileTypeImage = "MyFilesGroupMusic";
-            fileTypeModel3.FileGroupName = LanguageResManager.GetResourceValue(fileTypeModel3.keyFileTypeName);
-            fileTypeModel3.FileGroupImage = LanguageResManager.GetResourceValue(fileTypeModel3.keyFileTypeImage);
-            fileTypeModel3.FileGroupType = MenuItemCategory.Music;
-            fileTypeModel3.MenuItemType = "audio";
-            FileTypeList.Add(fileTypeModel3);
+            AndroidFileTypeModel musicType = new AndroidFileTypeModel();
+            musicType.keyFileTypeName = "MenuItem_id_1";
+            musicType.keyFileTypeImage = "MyFilesGroupMusic";
+            musicType.FileGroupName = LanguageResManager.GetResourceValue(musicType.keyFileTypeName);
+            musicType.FileGroupImage = LanguageResManager.GetResourceValue(musicType.keyFileTypeImage);
+            musicType.FileGroupType = MenuItemCategory.Music;
+            musicType.MenuItemType = "audio";
+            FileTypeList.Add(musicType);
 
-            AndroidFileTypeModel fileTypeModel4 = new AndroidFileTypeModel();
-            fileTypeModel4.keyFileTypeName = "MenuItem_id_6";
-            fileTypeModel4.keyFileTypeImage = "MyFilesGroupVideo";
-            fileTypeModel4.FileGroupName = LanguageResManager.GetResourceValue(fileTypeModel4.keyFileTypeName);
-            fileTypeModel4.FileGroupImage = LanguageResManager.GetResourceValue(fileTypeModel4.keyFileTypeImage);
-            fileTypeModel4.FileGroupType = MenuItemCategory.Movies;
-            fileTypeModel4.MenuItemType = "video";
-            FileTypeList.Add(fileTypeModel4);
+            AndroidFileTypeModel videoType = new AndroidFileTypeModel();
+            videoType.keyFileTypeName = "MenuItem_id_6";
+            videoType.keyFileTypeImage = "MyFilesGroupVideo";
+            videoType.FileGroupName = LanguageResManager.GetResourceValue(videoType.keyFileTypeName);
+            videoType.FileGroupImage = LanguageResManager.GetResourceValue(videoType.keyFileTypeImage);
+            videoType.FileGroupType = MenuItemCategory.Movies;
+            videoType.MenuItemType = "video";
+            FileTypeList.Add(videoType);
 
-            AndroidFileTypeModel fileTypeModel5 = new AndroidFileTypeModel();
-            fileTypeModel5.keyFileTypeName = "MyFilesGroupNameAPK";
-            fileTypeModel5.keyFileTypeImage = "MyFilesGroupAPP";
-            fileTypeModel5.FileGroupName = LanguageResManager.GetResourceValue(fileTypeModel5.keyFileTypeName);
-            fileTypeModel5.FileGroupImage = LanguageResManager.GetResourceValue(fileTypeModel5.keyFileTypeImage);
-            fileTypeModel5.FileGroupType = MenuItemCategory.Apk;
-            fileTypeModel5.MenuItemType = "apk";
-            FileTypeList.Add(fileTypeModel5);
+            AndroidFileTypeModel apkType = new AndroidFileTypeModel();
+            apkType.keyFileTypeName = "MyFilesGroupNameAPK";
+            apkType.keyFileTypeImage = "MyFilesGroupAPP";
+            apkType.FileGroupName = LanguageResManager.GetResourceValue(apkType.keyFileTypeName);
+            apkType.FileGroupImage = LanguageResManager.GetResourceValue(apkType.keyFileTypeImage);
+            apkType.FileGroupType = MenuItemCategory.Apk;
+            apkType.MenuItemType = "apk";
+            FileTypeList.Add(apkType);
 
-            AndroidFileTypeModel fileTypeModel6 = new AndroidFileTypeModel();
-            fileTypeModel6.keyFileTypeName = "MenuItem_id_87";
-            fileTypeModel6.keyFileTypeImage = "MyFilesGroupCompress";
-            fileTypeModel6.FileGroupName = LanguageResManager.GetResourceValue(fileTypeModel6.keyFileTypeName);
-            fileTypeModel6.FileGroupImage = LanguageResManager.GetResourceValue(fileTypeModel6.keyFileTypeImage);
-            fileTypeModel6.FileGroupType = MenuItemCategory.Compressed;
-            fileTypeModel6.MenuItemType = "zip";
-            FileTypeList.Add(fileTypeModel6);
+            AndroidFileTypeModel compressedType = new AndroidFileTypeModel();
+            compressedType.keyFileTypeName = "MenuItem_id_87";
+            compressedType.keyFileTypeImage = "MyFilesGroupCompress";
+            compressedType.FileGroupName = LanguageResManager.GetResourceValue(compressedType.keyFileTypeName);
+            compressedType.FileGroupImage = LanguageResManager.GetResourceValue(compressedType.keyFileTypeImage);
+            compressedType.FileGroupType = MenuItemCategory.Compressed;
+            compressedType.MenuItemType = "zip";
+            FileTypeList.Add(compressedType);
         }
         #endregion
 
@@ -4109,14 +4109,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
                                 else if (i > 1)
                                 {
                                     int j = i - 2;
-                                    string text = " " + j.ToString();
+                                    string cardSuffix = " " + j.ToString();
 
                                     if (j == 0)
                                     {
-                                        text = "";
+                                        cardSuffix = "";
                                     }
 
-                                    dItem.TitleName = string.Format(LanguageResManager.GetResourceValue("fileManager_sdCard"), text);
+                                    dItem.TitleName = string.Format(LanguageResManager.GetResourceValue("fileManager_sdCard"), cardSuffix);
                                 }
                             }
 
