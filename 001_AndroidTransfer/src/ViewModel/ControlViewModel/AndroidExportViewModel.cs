@@ -1066,15 +1066,15 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 }
                 else
                 {
-                    string text = LanguageResManager.GetResourceValue("Transfer_text_complete_viewfile");
+                    string viewFileText = LanguageResManager.GetResourceValue("Transfer_text_complete_viewfile");
                     // An empty resource leaves ViewFileTextBlock empty while VisibilityViewFile is
                     // already Visible.
-                    if (string.IsNullOrEmpty(text))
+                    if (string.IsNullOrEmpty(viewFileText))
                     {
                         return;
                     }
                     // The resource must contain XXXX, because arryStr[1] is read below.
-                    string[] arryStr = text.Split(new string[] { "XXXX" }, StringSplitOptions.None);
+                    string[] arryStr = viewFileText.Split(new string[] { "XXXX" }, StringSplitOptions.None);
                     Run run1 = new Run();
                     run1.Text = arryStr[0];
                     run1.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
@@ -1156,12 +1156,12 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 }
                 else
                 {
-                    string text = LanguageResManager.GetResourceValue("Transfer_text_complete_viewfile");
-                    if (string.IsNullOrEmpty(text))
+                    string viewFileText = LanguageResManager.GetResourceValue("Transfer_text_complete_viewfile");
+                    if (string.IsNullOrEmpty(viewFileText))
                     {
                         return;
                     }
-                    string[] arryStr = text.Split(new string[] { "XXXX" }, StringSplitOptions.None);
+                    string[] arryStr = viewFileText.Split(new string[] { "XXXX" }, StringSplitOptions.None);
                     Run run1 = new Run();
                     run1.Text = arryStr[0];
                     run1.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
