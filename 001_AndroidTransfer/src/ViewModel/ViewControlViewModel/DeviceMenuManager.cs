@@ -95,7 +95,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                 // test. The same ordering applies to every three-part threshold in this method.
                 if (isOnlyCreate || currentDeviceSysVersion >= new Version("4.0.0"))
                 {
-                        MenuItemModel preModel1 = new MenuItemModel()
+                        MenuItemModel cameraRollModel = new MenuItemModel()
                         {
                             ItemType = MenuItemType.item,
                             IsPhotos = false,
@@ -114,14 +114,14 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                             InitLoadItem = true,
                             IsSwitchBtn = true,
                         };
-                        collection.Add(preModel1);
+                        collection.Add(cameraRollModel);
 
                     // This test is strictly greater, unlike the >= test just above. A device
                     // reporting exactly 4.0.0 gets Camera Roll but not Photo Library, while 4.0.1
                     // gets both.
                     if (isOnlyCreate || currentDeviceSysVersion > new Version("4.0.0"))
                     {
-                            MenuItemModel preModel6 = new MenuItemModel()
+                            MenuItemModel photoLibraryModel = new MenuItemModel()
                             {
                                 ParentItemCategory = MenuItemCategory.Photos,         
                                 ItemType = MenuItemType.item,
@@ -140,7 +140,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                 InitLoadItem = true,
                                 IsSwitchBtn = true,
                             };
-                            collection.Add(preModel6);
+                            collection.Add(photoLibraryModel);
                     }
                 }
             }
@@ -242,7 +242,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
             {
                 if (isOnlyCreate || ipod.DeviceInfo.IsIosDevice)
                 {
-                    MenuItemModel preModel26 = new MenuItemModel()
+                    MenuItemModel photoVideoModel = new MenuItemModel()
                     {
                         ItemType = MenuItemType.item,
                         ItemCategory = MenuItemCategory.PhotoVideo,
@@ -261,7 +261,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                         InitLoadItem = true,
                         IsSwitchBtn = true,
                     };
-                    collection.Add(preModel26);
+                    collection.Add(photoVideoModel);
                 }
             }
             // Music has no condition. It appears for every device, iOS or not, as well as in
@@ -479,7 +479,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                 // ParentItemCategory = Audio, not by position: Music and Audiobooks are already in
                 // the list ahead of it, and ringtones and playlists follow. Grouping therefore has
                 // to go by category.
-                MenuItemModel menuItemModel8 = new MenuItemModel()
+                MenuItemModel audioModel = new MenuItemModel()
                 {
                     ItemType = MenuItemType.folder,
                     ItemCategory = MenuItemCategory.Audio,
@@ -493,7 +493,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                     
                     IsBtnEnabled=true,
                 };
-                collection.Add(menuItemModel8);
+                collection.Add(audioModel);
 
                 // Only the major number is tested. 9.0 and 9.3 both qualify; 8.4 does not.
                 if (isOnlyCreate || currentDeviceSysVersion.Major >= 9)
@@ -614,7 +614,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                     // even though their parent is Videos.
                     if (isOnlyCreate || currentDeviceSysVersion >= new Version("7.0.0"))
                     {
-                            MenuItemModel preModel26 = new MenuItemModel()
+                            MenuItemModel timeLapseModel = new MenuItemModel()
                             {
                                 ItemType = MenuItemType.item,
                                 ItemCategory = MenuItemCategory.PhotoTimeLapse,
@@ -633,7 +633,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                 InitLoadItem = true,
                                 IsSwitchBtn = true,
                             };
-                            collection.Add(preModel26);
+                            collection.Add(timeLapseModel);
 
                             MenuItemModel slowMovie_7 = new MenuItemModel()
                             {
@@ -688,7 +688,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                             // starts at 7.0.0.
                             if (isOnlyCreate || currentDeviceSysVersion > new Version("4.0.0"))
                             {
-                                MenuItemModel preModel11 = new MenuItemModel()
+                                MenuItemModel photoStreamModel = new MenuItemModel()
                                 {
                                     ItemType = MenuItemType.item,
                                     ItemCategory = MenuItemCategory.PhotoStream,
@@ -707,11 +707,11 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                     InitLoadItem = true,
                                     IsSwitchBtn = true,
                                 };
-                                collection.Add(preModel11);
+                                collection.Add(photoStreamModel);
 
                                 if (isOnlyCreate || currentDeviceSysVersion >= new Version("7.0.0"))
                                 {
-                                    MenuItemModel preModel25 = new MenuItemModel()
+                                    MenuItemModel photoShareModel = new MenuItemModel()
                                     {
                                         ItemType = MenuItemType.item,
                                         SerialNo = deviceSerialNumber,
@@ -730,12 +730,12 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                         InitLoadItem = true,
                                         IsSwitchBtn = true,
                                     };
-                                    collection.Add(preModel25);
+                                    collection.Add(photoShareModel);
                                 }
                             }
                             if (isOnlyCreate || currentDeviceSysVersion > new Version("4.0.0"))
                             {
-                                     MenuItemModel preModel26 = new MenuItemModel()
+                                     MenuItemModel myAlbumsModel = new MenuItemModel()
                                      {
                                          ItemType = MenuItemType.item,
                                          ItemCategory = MenuItemCategory.MyAlbums,
@@ -754,14 +754,14 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                          InitLoadItem = true,
                                          IsSwitchBtn = true,
                                      };
-                                     collection.Add(preModel26);
+                                     collection.Add(myAlbumsModel);
                             }
                             // This test is strictly greater, so bursts need a version above 7.0.0,
                             // such as 7.0.1 or 7.1. The neighbouring 7.0 entries already appear at
                             // exactly 7.0.0.
                             if (isOnlyCreate || currentDeviceSysVersion > new Version("7.0.0"))
                             {
-                                MenuItemModel preModel47 = new MenuItemModel()
+                                MenuItemModel burstsModel = new MenuItemModel()
                                 {
                                     ItemType = MenuItemType.item,
                                     ItemCategory = MenuItemCategory.PhotoBursts,
@@ -780,13 +780,13 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                     InitLoadItem = true,
                                     IsSwitchBtn = true,
                                 };
-                                collection.Add(preModel47);
+                                collection.Add(burstsModel);
                             }
 
                             // Panoramas appear from 7.0.0 on, exactly at that version included.
                             if (isOnlyCreate || currentDeviceSysVersion >= new Version("7.0.0"))
                             {
-                                    MenuItemModel preModel50 = new MenuItemModel()
+                                    MenuItemModel panoramasModel = new MenuItemModel()
                                     {
                                         ItemType = MenuItemType.item,
                                         SerialNo = deviceSerialNumber,
@@ -805,7 +805,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                         InitLoadItem = true,
                                         IsSwitchBtn = true,
                                     };
-                                    collection.Add(preModel50);
+                                    collection.Add(panoramasModel);
                             }
 
                             // Live Photo, Screenshots, Selfies, Locations and Favorites each
@@ -859,7 +859,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                             }
                             if (isOnlyCreate || currentDeviceSysVersion >= new Version("7.0.0"))
                             {
-                                MenuItemModel menuItemModel91 = new MenuItemModel
+                                MenuItemModel selfiesModel = new MenuItemModel
                                 {
                                     ItemType = MenuItemType.item,
                                     SerialNo = deviceSerialNumber,
@@ -878,7 +878,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                     InitLoadItem = true,
                                     IsSwitchBtn = true,
                                 };
-                                collection.Add(menuItemModel91);
+                                collection.Add(selfiesModel);
                             }
                             if (isOnlyCreate || currentDeviceSysVersion >= new Version("7.0.0"))
                             {
@@ -905,7 +905,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                             }
                             if (isOnlyCreate || currentDeviceSysVersion >= new Version("7.0.0"))
                             {
-                                MenuItemModel menuItemModel96 = new MenuItemModel
+                                MenuItemModel favoriteModel = new MenuItemModel
                                 {
                                     ItemType = MenuItemType.item,
                                     SerialNo = deviceSerialNumber,
@@ -924,7 +924,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                     InitLoadItem = true,
                                     IsSwitchBtn = true,
                                 };
-                                collection.Add(menuItemModel96);
+                                collection.Add(favoriteModel);
                             }
                     }
                 }
