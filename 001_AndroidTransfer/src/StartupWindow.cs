@@ -422,27 +422,27 @@ namespace AndroidTransfer {
                 return "";
             }
             string cacheSkinPath = "";
-            object obj = null;
+            object plist = null;
             try {
-                obj = PListReadWrite.readPlist((string)skinConfigPath);
+                plist = PListReadWrite.readPlist(skinConfigPath);
             }catch (Exception exception) {
-                obj = null;
+                plist = null;
                 LogMessager.WriteInfo("Read skin plist error:" + exception.Message.ToString());
             }
-            if (obj is Dictionary<string, object>) {
-                Dictionary<string, object> namesDict = obj as Dictionary<string, object>;
+            if (plist is Dictionary<string, object>) {
+                Dictionary<string, object> namesDict = plist as Dictionary<string, object>;
                 if (((namesDict != null) && (namesDict.Count > 0)) && namesDict.ContainsKey("WinSkinTotalModel")) {
-                    List<object> obj4 = namesDict["WinSkinTotalModel"] as List<object>;
-                    if (obj4 != null) {
-                        foreach (object item in obj4) {
-                            Dictionary<string, object> dictionary2 = item as Dictionary<string, object>;
+                    List<object> skinModels = namesDict["WinSkinTotalModel"] as List<object>;
+                    if (skinModels != null) {
+                        foreach (object item in skinModels) {
+                            Dictionary<string, object> skinEntry = item as Dictionary<string, object>;
                             string SkinName = "";
-                            if (dictionary2.ContainsKey("SkinName")) {
-                                SkinName = dictionary2["SkinName"].ToString();
+                            if (skinEntry.ContainsKey("SkinName")) {
+                                SkinName = skinEntry["SkinName"].ToString();
                             }
                             if ((!string.IsNullOrEmpty(SkinName) && (SkinName.ToLower() == currSkinName.ToLower()))
-                                && dictionary2.ContainsKey("CacheSkinPath")) {
-                                cacheSkinPath = dictionary2["CacheSkinPath"].ToString();
+                                && skinEntry.ContainsKey("CacheSkinPath")) {
+                                cacheSkinPath = skinEntry["CacheSkinPath"].ToString();
                                 break;
                             }
                         }
