@@ -1469,11 +1469,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 return;
             }
             // The action runs only when CheckDeviceStatus reports through its callback that the
-            // device at IPAddressPort is reachable; when b is false nothing happens here. The
+            // device at IPAddressPort is reachable; when isReachable is false nothing happens here. The
             // other toolbar commands follow the same pattern.
-            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, b) =>
+            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, isReachable) =>
              {
-                 if (b)
+                 if (isReachable)
                  { OperateCommonICommand(ToolButtonType.Refresh); }
              });
         }
@@ -1486,9 +1486,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 return;
             }
-            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, b) =>
+            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, isReachable) =>
              {
-                 if (b)
+                 if (isReachable)
                  {
                      OperateMethod(ToolButtonType.ToPC);
                  }
@@ -1504,9 +1504,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 return;
             }
-            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, b) =>
+            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, isReachable) =>
              {
-                 if (b)
+                 if (isReachable)
                  { OperateCommonICommand(ToolButtonType.Delete); }
              });
 
@@ -1520,9 +1520,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 return;
             }
-            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, b) =>
+            moveToIosVm.CheckDeviceStatus(CurrMenuItem.IPAddressPort, (o, isReachable) =>
             {
-                if (b)
+                if (isReachable)
                 {
                     OperateMethod(ToolButtonType.Add);
                 }
@@ -1536,9 +1536,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 return;
             }
-            moveiOSVM.CheckDeviceStatus(CurrMenuItem.IPAddressPort, new Action<object, bool>((o, b) =>
+            moveiOSVM.CheckDeviceStatus(CurrMenuItem.IPAddressPort, new Action<object, bool>((o, isReachable) =>
             {
-                if (b == true)
+                if (isReachable == true)
                 {
                     OperateMethod(ToolButtonType.Import);
                 }
