@@ -2306,11 +2306,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 searchContent = searchContent.ToLower().Replace(" ", "");
                 List<AndroidTransfer.Model.AndroidModel.AndroidPhotoDataModel> searchResult = cachePhotoInAlbum.FindAll(
-                    b =>
+                    photo =>
                     {
                         // Each name is lowercased with spaces removed before the match, and so
                         // is searchContent.
-                        return b.NamePM.ToLower().Replace(" ", "").Contains(searchContent);
+                        return photo.NamePM.ToLower().Replace(" ", "").Contains(searchContent);
                     });
                 if (searchResult != null && searchResult.Count > 0)
                 {
@@ -2514,15 +2514,15 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     if (fileList.Count() > 0)
                     {
                         exportTotalCount += fileList.Count();
-                        List<string> list2 = new List<string>();
+                        List<string> albumFiles = new List<string>();
                         foreach (string filePath in fileList)
                         {
-                            list2.Add(filePath);
+                            albumFiles.Add(filePath);
                         }
 
-                        if (list2.Count() > 0)
+                        if (albumFiles.Count() > 0)
                         {
-                            list.Add(folderKey, list2);
+                            list.Add(folderKey, albumFiles);
                         }
                     }
                 }
@@ -3070,14 +3070,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             string[] nameArrayDevice = new string[9] { @"\", @"/", ":", "*", "?", "\"", "<", ">", "|" };
             string[] nameArrayFolder = new string[10] { @"\", @"/", ":", "*", "?", "\"", "<", ">", "|", "." };
-            var flag = false;
+            var hasSpecialChar = false;
             if (Folder) //the (.) can't be create in folder name. 
             {
                 foreach (var item in nameArrayFolder)//文件夹
                 {
                     if (ValidateString.Contains(item))
                     {
-                        flag = true;
+                        hasSpecialChar = true;
                         break;
                     }
                 }
@@ -3088,12 +3088,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 {
                     if (ValidateString.Contains(item))
                     {
-                        flag = true;
+                        hasSpecialChar = true;
                         break;
                     }
                 }
             }
-            return flag;
+            return hasSpecialChar;
         }
 
         /// <summary>
