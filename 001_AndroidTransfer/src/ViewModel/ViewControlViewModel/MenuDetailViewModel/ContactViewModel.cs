@@ -508,10 +508,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         // The extension test is a case-insensitive suffix test without the dot.
                         if (filePath.ToLower().EndsWith("vcf"))
                         {
-                            object obj = null;
+                            object vcfResult = null;
                             try
                             {
-                                obj = ContactReader.ReadContactVcfFile(filePath);
+                                vcfResult = ContactReader.ReadContactVcfFile(filePath);
                             }
                             catch (Exception ex)
                             {
@@ -519,20 +519,20 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                                 Tools.TryCopyFileToErrorLogFolder(filePath);
                             }
 
-                            if (obj != null)
+                            if (vcfResult != null)
                             {
                                 // The vCard reader may return either one entity or a list. List
                                 // entries keep the keys the reader gave them.
-                                if (obj is ContactEntity)
+                                if (vcfResult is ContactEntity)
                                 {
-                                    ContactEntity ce = obj as ContactEntity;
+                                    ContactEntity ce = vcfResult as ContactEntity;
                                     ce.Key = int.MaxValue.ToString();
                                     if (ce != null)
                                         insertContacts.Add(ce);
                                 }
-                                else if (obj is List<ContactEntity>)
+                                else if (vcfResult is List<ContactEntity>)
                                 {
-                                    List<ContactEntity> ces = obj as List<ContactEntity>;
+                                    List<ContactEntity> ces = vcfResult as List<ContactEntity>;
                                     insertContacts.AddRange(ces);
                                 }
                             }
@@ -1196,10 +1196,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// </summary>
         public void toDeviceContacts(List<ContactEntity> contacts)
         {
-            object obj = service.getContactObject();
-            if (obj is Service_Contact)
+            object contactService = service.getContactObject();
+            if (contactService is Service_Contact)
             {
-                serviceContact = obj as Service_Contact;
+                serviceContact = contactService as Service_Contact;
                 serviceContact.AddContactEvent += serviceContact_AddContactEvent;
                 service.InsertContacts(contacts);
                 RecoveryInitStatus();
