@@ -1037,20 +1037,20 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             // True only when the service opens and CheckICloudIsOpen is false. A failed open gives
             // false.
-            bool flag = false;
+            bool isRelevant = false;
             if (this.service.OpenNoteService())
             {
                 if (CheckICloudIsOpen())
                 {
-                    flag = false;
+                    isRelevant = false;
                 }
                 else
                 {
-                    flag = true;
+                    isRelevant = true;
                 }
             }
             service.CloseNoteService();
-            return flag;
+            return isRelevant;
         }
 
         /// <summary>
