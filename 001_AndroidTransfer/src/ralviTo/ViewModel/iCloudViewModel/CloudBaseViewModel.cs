@@ -476,9 +476,9 @@ namespace ralviTo.ViewModel.iCloudViewModel
                     {
                         // The text before XXXX becomes the lead-in. In this drag or non-PC layout,
                         // the remaining parts are not shown and only the back button follows.
-                        string[] array = resourceValue.Split(new string[] { "XXXX" }, StringSplitOptions.None);
+                        string[] pieces = resourceValue.Split(new string[] { "XXXX" }, StringSplitOptions.None);
                         Run run = new Run();
-                        run.Text = array[0];
+                        run.Text = pieces[0];
                         run.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
                         ViewFileTextBlock.Inlines.Add(run);
                         FontButtonControl fontButtonControl3 = UITools.CreateReviewBtn("BackViewBtnStyle");
@@ -553,9 +553,9 @@ namespace ralviTo.ViewModel.iCloudViewModel
                     string resourceValue = LanguageResManager.GetResourceValue("Transfer_text_complete_viewfile");
                     if (!string.IsNullOrEmpty(resourceValue))
                     {
-                        string[] array = resourceValue.Split(new string[] { "XXXX" }, StringSplitOptions.None);
+                        string[] pieces = resourceValue.Split(new string[] { "XXXX" }, StringSplitOptions.None);
                         Run run = new Run();
-                        run.Text = array[0];
+                        run.Text = pieces[0];
                         run.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
                         ViewFileTextBlock.Inlines.Add(run);
                         FontButtonControl _btnExportView = UITools.CreateReviewBtn("ViewFileBtnStyle");
@@ -568,7 +568,7 @@ namespace ralviTo.ViewModel.iCloudViewModel
                         Run run2 = new Run();
                         // The resource text must contain the XXXX marker at least once, because
                         // the part after it is read here.
-                        run2.Text = array[1];
+                        run2.Text = pieces[1];
                         run2.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
                         ViewFileTextBlock.Inlines.Add(run2);
                         FontButtonControl fontButtonControl5 = UITools.CreateReviewBtn("BackViewBtnStyle");
