@@ -104,12 +104,12 @@ namespace AndroidTransfer.ViewModel
 
         public string GetMessageText(string messID, params object[] parms)
         {
-            string text = LanguageResManager.GetResourceValue(messID);
+            string message = LanguageResManager.GetResourceValue(messID);
             if (parms == null || parms.Length == 0)
             {
-                return text;
+                return message;
             }
-            return string.Format(text, parms);
+            return string.Format(message, parms);
         }
 
         #region Progress view

@@ -734,11 +734,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel {
                     // Closes the USB warning window and the "wb:" window for this serial. Other
                     // owned windows stay open.
                     foreach (Window win in window.OwnedWindows) {
-                        string flag = win?.Tag?.ToString();
-                        if (!string.IsNullOrEmpty(flag)) {
-                            if (flag == "USBNotAvaliable") {
+                        string tag = win?.Tag?.ToString();
+                        if (!string.IsNullOrEmpty(tag)) {
+                            if (tag == "USBNotAvaliable") {
                                 win.Close();
-                            } else if (flag == "wb:" + deviceInfo.SerialNumber) {
+                            } else if (tag == "wb:" + deviceInfo.SerialNumber) {
                                 win.Close();
                             }
                         }

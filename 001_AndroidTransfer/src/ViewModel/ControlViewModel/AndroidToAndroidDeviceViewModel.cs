@@ -345,19 +345,19 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
         private bool ParseAndroidToDeviceData()
         {
             LogMessager.WriteInfo("ParseAndroidToDeviceData method. start parse content to device");
-            bool flag = false;
+            bool result = false;
             // Without the category dictionary or the target device there is nothing to parse.
             // InforTotalCount stays 0, so ImportTrackFile goes straight to completion.
             if (_toDeviceDictionary == null)
             {
                 LogMessager.WriteInfo("To Device Item Is Null.");
-                return flag;
+                return result;
             }
 
             if (targetAndroidDevice == null)
             {
                 LogMessager.WriteInfo("Target Pod Object Is Null.");
-                return flag;
+                return result;
             }
             string device = targetAndroidDevice.DeviceName;
             TransferingTitle = string.Format(LanguageResManager.GetResourceValue("ToDevice_Message_Title"), device);
@@ -564,7 +564,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 OnProgressWaitAnimation();
             }
             LogMessager.WriteInfo("ParseAndroidToDeviceData method. parse end.");
-            return flag;
+            return result;
         }
         
         #region progress event

@@ -526,21 +526,21 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 int feeCount = freeItems - transferCallCount;
                 ProgramValidTools.getInstance().RecordTransFreeCount(feeCount);
             }
-            string text = "";           
+            string template = "";           
             // A success count above one picks the plural text resource.
             if (success > 1)
             {
-                text = LanguageResManager.GetResourceValue("Transfer_text_complete_tips");
+                template = LanguageResManager.GetResourceValue("Transfer_text_complete_tips");
             }
             else
             {
-                text = LanguageResManager.GetResourceValue("Transfer_text_complete_tip");
+                template = LanguageResManager.GetResourceValue("Transfer_text_complete_tip");
             }
             // The count goes where the "XXXX" marker sits. Empty pieces are dropped, so a marker
             // at the start or end leaves one piece. For example, "XXXX items copied" becomes "3 /
             // 5" followed by " items copied". A marker in the middle puts the count between the
             // two pieces.
-            string[] arrayText = text.Split(new string[] { "XXXX" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrayText = template.Split(new string[] { "XXXX" }, StringSplitOptions.RemoveEmptyEntries);
             if (arrayText != null && arrayText.Length > 0)
             {
                 if (System.Windows.Application.Current == null)
@@ -646,13 +646,13 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                 }
                 else
                 {
-                    string text = LanguageResManager.GetResourceValue("Transfer_text_complete_viewfile");
+                    string viewFileText = LanguageResManager.GetResourceValue("Transfer_text_complete_viewfile");
                     // With no text resource the block is left empty and no link is added.
-                    if (string.IsNullOrEmpty(text))
+                    if (string.IsNullOrEmpty(viewFileText))
                         return;
                     // Split keeps empty entries here, so arrayText[0] is always the text before
                     // the marker, even when that text is empty.
-                    string[] arrayText = text.Split(new string[] { "XXXX" }, StringSplitOptions.None);
+                    string[] arrayText = viewFileText.Split(new string[] { "XXXX" }, StringSplitOptions.None);
                     Run run = new Run();
                     run.Text = arrayText[0];
                     run.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");

@@ -144,8 +144,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                     downLoadHelp.DownloadProgressEvent += new DownLoadHelp.DownloadProgressHandler(downLoadHelp_DownloadProgressEvent);
                     downLoadHelp.DownloadCompleteEvent += new DownLoadHelp.DownloadCompleteHandler(downLoadHelp_DownloadCompleteEvent);
                     Thread.Sleep(500);
-                    bool flag = downLoadHelp.DoDownloadFile(localPath, downloadURL);
-                    if (!flag)
+                    bool isDownloaded = downLoadHelp.DoDownloadFile(localPath, downloadURL);
+                    if (!isDownloaded)
                     {
                         this._isDownload = false;
                         string msg = LanguageResManager.GetResourceValue("iTunesDownload_id_2");

@@ -209,8 +209,8 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
             {
                 // Rounds first, then scales by 128/176, in floating point. For example, 176 gives
                 // 128, 88 gives 64, 87.6 rounds to 88 and also gives 64, and 10 gives about 7.27.
-                double value2 = Math.Round(value) * 128 / 176;
-                _currUseCapacityScale = value2;
+                double scale = Math.Round(value) * 128 / 176;
+                _currUseCapacityScale = scale;
                 this.OnPropertyChanged("CurrUseCapacityScale");
             }
         }

@@ -506,7 +506,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
             // is 0.
             IsShowContactUS = successCount < totalCount || totalCount == 0;
             isCreateFolderSuccess = true;
-            string text = "";
+            string template = "";
             // A single success is enough to count as not all failed. With zero successes, the
             // heading is replaced and the failed image is used later by SetCurrentImg and
             // SetCurrentBitmapSourceImg.
@@ -517,20 +517,20 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
                 {
                     VisibilityOnlyText = Visibility.Collapsed;
                 }
-                text = LanguageResManager.GetResourceValue("androidmover_complete_subtitle_successed1_1");
+                template = LanguageResManager.GetResourceValue("androidmover_complete_subtitle_successed1_1");
             }
             else
             {
                 IsAllFailed = true;
                 TransferCompleteTitle = LanguageResManager.GetResourceValue("Transfer_text_new_failed_title");
-                text = LanguageResManager.GetResourceValue("androidmover_complete_subtitle_successed1_2");
+                template = LanguageResManager.GetResourceValue("androidmover_complete_subtitle_successed1_2");
             }
 
             // RemoveEmptyEntries decides where the number goes. A template starting with "XXXX"
             // leaves one piece, so the count is placed before it. A placeholder in the middle
             // leaves two pieces, so the count goes between them. An empty template leaves none,
             // and the method returns without a title.
-            string[] arrayText = text.Split(new string[] {"XXXX"}, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrayText = template.Split(new string[] {"XXXX"}, StringSplitOptions.RemoveEmptyEntries);
             if (arrayText == null || arrayText.Length <= 0)
                 return;
 

@@ -736,8 +736,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     str = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete");
                 }
                 
-                bool flag = ToolsHelperView.OpenConfirmWindow(str, ButtonType.YesNO);
-                if (flag)
+                bool isConfirmed = ToolsHelperView.OpenConfirmWindow(str, ButtonType.YesNO);
+                if (isConfirmed)
                 {
                     successCount = 0;
                     ProgramCaches.getInstence();

@@ -386,8 +386,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         /// </summary>
         public bool CheckICloudIsOpen()
         {
-            var flag = serviceCalendar.CheckCalendarValid();
-            if (!flag)
+            var isValid = serviceCalendar.CheckCalendarValid();
+            if (!isValid)
             {
                 return true;
             }

@@ -607,8 +607,8 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
                        item.IsFolder = true;
                        if (!allFileIcons.ContainsKey("folder"))
                        {
-                           ImageSource value2 = IconExtractor.GetIcon(fileItem, small: false, linkOverlay: true);
-                           allFileIcons.Add("folder", value2);
+                           ImageSource folderIcon = IconExtractor.GetIcon(fileItem, small: false, linkOverlay: true);
+                           allFileIcons.Add("folder", folderIcon);
                        }
                        item.FolderItemIcon = allFileIcons["folder"];
                    }
