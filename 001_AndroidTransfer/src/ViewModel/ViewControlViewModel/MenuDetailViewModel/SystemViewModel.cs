@@ -362,7 +362,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
         }
         // The provider is cast through object. All later existence checks and crash-log reads go
         // through this instance.
-        _iphone = (IPhoneConnector.IPhone)(object)fileSystem.GetProvider();
+        _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         InitRootFolder(null);
     }
 
@@ -389,7 +389,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
         fileSystem = _ipod.FileSystem;
         string str = "general_storage";
         _userSotragePath = _ipod.FileSystem.DriveLetter + str;
-        _iphone = (IPhoneConnector.IPhone)(object)fileSystem.GetProvider();
+        _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         if (_iphone != null && !_iphone.ItemExists(_userSotragePath))
         {
             _iphone.CreateDirectory(_userSotragePath);
@@ -435,7 +435,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             isjailbreak = false;
             fileSystem = _ipod.FileSystem;
         }
-        _iphone = (IPhoneConnector.IPhone)(object)fileSystem.GetProvider();
+        _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         initFilePath = ((!isjailbreak) ? _ipod.FileSystem.DriveLetter : _ipod.JailbreakFileSystem.DriveLetter);
         InitRootFolder(null);
     }
@@ -463,7 +463,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             isjailbreak = false;
             fileSystem = _ipod.FileSystem;
         }
-        _iphone = (IPhoneConnector.IPhone)(object)fileSystem.GetProvider();
+        _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         _isAddBtnVisiable = Visibility.Visible;
         _isRenameVisiable = Visibility.Visible;
         _isCreateVisiable = Visibility.Visible;
