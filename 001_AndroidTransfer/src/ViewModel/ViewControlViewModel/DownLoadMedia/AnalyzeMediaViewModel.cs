@@ -2476,12 +2476,12 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                                     LogMessager.WriteInfo("Parse Duration failed.");
                                 }
 
-                                searchModel.MediaID = (string)sr.ReadLine() ;
+                                searchModel.MediaID = sr.ReadLine() ;
 
                                 sr.ReadLine();
-                                searchModel.UpdateTime = (string)sr.ReadLine() ;
-                                searchModel.MediaViews = (string)sr.ReadLine();
-                                searchModel.MediaPublishSource = (string)sr.ReadLine() ;
+                                searchModel.UpdateTime = sr.ReadLine() ;
+                                searchModel.MediaViews = sr.ReadLine();
+                                searchModel.MediaPublishSource = sr.ReadLine() ;
 
                                 string format = null;
                                 // Format line fields split on '#': [1] format, [2] kind, [3]
