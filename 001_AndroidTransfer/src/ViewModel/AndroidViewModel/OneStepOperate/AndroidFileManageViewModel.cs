@@ -4993,7 +4993,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.OneStepOperate
             // down to its leading ten digits before it is read as seconds since 1970. A 13-digit
             // value such as 1700000000123 has 3 extra digits, so it is divided by 1000 to give
             // 1700000000. Values of ten digits or fewer are used unchanged.
-            double interval = (long)0;
+            double interval = 0;
             if (documentModel.time.ToString().Length > 10)
             {
                 // The number of surplus digits sets the divisor: 1 followed by that many zeros. 13
