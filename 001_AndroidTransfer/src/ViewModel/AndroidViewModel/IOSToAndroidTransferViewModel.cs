@@ -501,43 +501,43 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                 }
                 else if (item.Value is ContactViewModel)
                 {
-                    List<HttpContactModel> toDeviceContent2 = (item.Value as ContactViewModel).GetToDeviceContent(_isAllToDevice);
+                    List<HttpContactModel> contacts = (item.Value as ContactViewModel).GetToDeviceContent(_isAllToDevice);
                     if (toDeviceInfors.ContainsKey(MenuItemCategory.Contacts))
                     {
-                        toDeviceInfors[MenuItemCategory.Contacts].ToDeviceContacts = toDeviceContent2;
-                        InforTotalCount += toDeviceContent2.Count;
+                        toDeviceInfors[MenuItemCategory.Contacts].ToDeviceContacts = contacts;
+                        InforTotalCount += contacts.Count;
                     }
                 }
                 else if (item.Value is CalendarViewModel)
                 {
-                    List<HttpCalendarEventModel> toDeviceContent3 = (item.Value as CalendarViewModel).GetToDeviceContent(_isAllToDevice);
+                    List<HttpCalendarEventModel> calendarEvents = (item.Value as CalendarViewModel).GetToDeviceContent(_isAllToDevice);
                     if (toDeviceInfors.ContainsKey(MenuItemCategory.Calendar))
                     {
-                        toDeviceInfors[MenuItemCategory.Calendar].ToDeviceCalendars = toDeviceContent3;
-                        InforTotalCount += toDeviceContent3.Count;
+                        toDeviceInfors[MenuItemCategory.Calendar].ToDeviceCalendars = calendarEvents;
+                        InforTotalCount += calendarEvents.Count;
                     }
                 }
                 else if (item.Value is MessageViewModel)
                 {
-                    List<HttpThreadsEntity> toDeviceContent4 = (item.Value as MessageViewModel).GetToDeviceContent(_isAllToDevice);
+                    List<HttpThreadsEntity> chats = (item.Value as MessageViewModel).GetToDeviceContent(_isAllToDevice);
                     // Message content is null-checked. The total counts individual messages, not
                     // threads. Example: two threads with 3 and 5 messages add 8.
-                    if (toDeviceContent4 != null && toDeviceInfors.ContainsKey(MenuItemCategory.Message))
+                    if (chats != null && toDeviceInfors.ContainsKey(MenuItemCategory.Message))
                     {
-                        toDeviceInfors[MenuItemCategory.Message].ToDeviceChats = toDeviceContent4;
-                        for (int i = 0; i < toDeviceContent4.Count(); i++)
+                        toDeviceInfors[MenuItemCategory.Message].ToDeviceChats = chats;
+                        for (int i = 0; i < chats.Count(); i++)
                         {
-                            InforTotalCount += toDeviceContent4[i].smsList.Count();
+                            InforTotalCount += chats[i].smsList.Count();
                         }
                     }
                 }
                 else if (item.Value is CallHistoryViewModel)
                 {
-                    List<HttpCallLogModel> toDeviceContent5 = (item.Value as CallHistoryViewModel).GetToDeviceContent(_isAllToDevice);
+                    List<HttpCallLogModel> callLogs = (item.Value as CallHistoryViewModel).GetToDeviceContent(_isAllToDevice);
                     if (toDeviceInfors.ContainsKey(MenuItemCategory.CallHistory))
                     {
-                        toDeviceInfors[MenuItemCategory.CallHistory].ToDeviceCallLogs = toDeviceContent5;
-                        InforTotalCount += toDeviceContent5.Count;
+                        toDeviceInfors[MenuItemCategory.CallHistory].ToDeviceCallLogs = callLogs;
+                        InforTotalCount += callLogs.Count;
                     }
                 }
                 // totalCount is not changed in this loop, so TotalCount is set to 0 for every
@@ -1175,28 +1175,28 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     ResultDataManager resultDataManager = ResultDataManager.getInstence();
                     if (resultDataManager.SkipCount > 0 || resultDataManager.FailedCount > 0)
                     {
-                        FontButtonControl fontButtonControl = UITools.CreateReviewBtn("BackViewBtnStyle");
-                        fontButtonControl.ButtonText = LanguageResManager.GetResourceValue("Show_Transfer_text_complete_viewfile_2");
-                        fontButtonControl.Margin = new Thickness(0.0, 0.0, 0.0, -3.0);
-                        fontButtonControl.Command = new RelayCommand(delegate
+                        FontButtonControl backViewButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                        backViewButton.ButtonText = LanguageResManager.GetResourceValue("Show_Transfer_text_complete_viewfile_2");
+                        backViewButton.Margin = new Thickness(0.0, 0.0, 0.0, -3.0);
+                        backViewButton.Command = new RelayCommand(delegate
                         {
                             OnBackViewCommand();
                         });
-                        ViewFileTextBlock.Inlines.Add(fontButtonControl);
-                        FontButtonControl fontButtonControl2 = UITools.CreateReviewBtn("BackViewBtnStyle");
+                        ViewFileTextBlock.Inlines.Add(backViewButton);
+                        FontButtonControl separatorButton = UITools.CreateReviewBtn("BackViewBtnStyle");
                         // The separator is a button only so it shares the link style. It has no
                         // command.
-                        fontButtonControl2.ButtonText = "|";
-                        fontButtonControl2.Margin = new Thickness(10.0, 0.0, 10.0, -3.0);
-                        ViewFileTextBlock.Inlines.Add(fontButtonControl2);
-                        FontButtonControl fontButtonControl3 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                        fontButtonControl3.ButtonText = LanguageResManager.GetResourceValue("Show_ResultWindow_linkTips");
-                        fontButtonControl3.Margin = new Thickness(0.0, 0.0, 0.0, -3.0);
-                        fontButtonControl3.Command = new RelayCommand(delegate
+                        separatorButton.ButtonText = "|";
+                        separatorButton.Margin = new Thickness(10.0, 0.0, 10.0, -3.0);
+                        ViewFileTextBlock.Inlines.Add(separatorButton);
+                        FontButtonControl resultWindowButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                        resultWindowButton.ButtonText = LanguageResManager.GetResourceValue("Show_ResultWindow_linkTips");
+                        resultWindowButton.Margin = new Thickness(0.0, 0.0, 0.0, -3.0);
+                        resultWindowButton.Command = new RelayCommand(delegate
                         {
                             OnResultWindowCommand();
                         });
-                        ViewFileTextBlock.Inlines.Add(fontButtonControl3);
+                        ViewFileTextBlock.Inlines.Add(resultWindowButton);
                     }
                     else
                     {
@@ -1215,13 +1215,13 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                             run.Text = pieces[0];
                             run.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
                             ViewFileTextBlock.Inlines.Add(run);
-                            FontButtonControl fontButtonControl4 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                            fontButtonControl4.Margin = new Thickness(0.0, 0.0, 0.0, -3.0);
-                            fontButtonControl4.Command = new RelayCommand(delegate
+                            FontButtonControl backViewButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                            backViewButton.Margin = new Thickness(0.0, 0.0, 0.0, -3.0);
+                            backViewButton.Command = new RelayCommand(delegate
                             {
                                 OnBackViewCommand();
                             });
-                            ViewFileTextBlock.Inlines.Add(fontButtonControl4);
+                            ViewFileTextBlock.Inlines.Add(backViewButton);
                         }
                     }
                 });
