@@ -446,26 +446,26 @@ namespace ralviTo.ViewModel.iCloudViewModel
                 // links, including one that opens the results window.
                 if (resultDataManager.SkipCount > 0 || resultDataManager.FailedCount > 0)
                 {
-                    FontButtonControl fontButtonControl = UITools.CreateReviewBtn("BackViewBtnStyle");
-                    fontButtonControl.ButtonText = LanguageResManager.GetResourceValue("Show_Transfer_text_complete_viewfile_2");
-                    fontButtonControl.Margin = new Thickness(0, 0, 0, -3);
-                    fontButtonControl.Command = new RelayCommand((object parms) =>
+                    FontButtonControl backViewButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                    backViewButton.ButtonText = LanguageResManager.GetResourceValue("Show_Transfer_text_complete_viewfile_2");
+                    backViewButton.Margin = new Thickness(0, 0, 0, -3);
+                    backViewButton.Command = new RelayCommand((object parms) =>
                     {
                         OnBackViewCommand();
                     });
-                    ViewFileTextBlock.Inlines.Add(fontButtonControl);
-                    FontButtonControl fontButtonControl1 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                    fontButtonControl1.ButtonText = "|";
-                    fontButtonControl1.Margin = new Thickness(10, 0, 10, -3);
-                    ViewFileTextBlock.Inlines.Add(fontButtonControl1);
-                    FontButtonControl fontButtonControl2 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                    fontButtonControl2.ButtonText = LanguageResManager.GetResourceValue("Show_ResultWindow_linkTips");
-                    fontButtonControl2.Margin = new Thickness(0, 0, 0, -3);
-                    fontButtonControl2.Command = new RelayCommand((object parms) =>
+                    ViewFileTextBlock.Inlines.Add(backViewButton);
+                    FontButtonControl separatorButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                    separatorButton.ButtonText = "|";
+                    separatorButton.Margin = new Thickness(10, 0, 10, -3);
+                    ViewFileTextBlock.Inlines.Add(separatorButton);
+                    FontButtonControl resultWindowButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                    resultWindowButton.ButtonText = LanguageResManager.GetResourceValue("Show_ResultWindow_linkTips");
+                    resultWindowButton.Margin = new Thickness(0, 0, 0, -3);
+                    resultWindowButton.Command = new RelayCommand((object parms) =>
                     {
                         OnResultWindowCommand();
                     });
-                    ViewFileTextBlock.Inlines.Add(fontButtonControl2);
+                    ViewFileTextBlock.Inlines.Add(resultWindowButton);
                 }
                 else
                 {
@@ -481,13 +481,13 @@ namespace ralviTo.ViewModel.iCloudViewModel
                         run.Text = pieces[0];
                         run.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
                         ViewFileTextBlock.Inlines.Add(run);
-                        FontButtonControl fontButtonControl3 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                        fontButtonControl3.Margin = new Thickness(0, 0, 0, -3);
-                        fontButtonControl3.Command = new RelayCommand((object parms) =>
+                        FontButtonControl backViewButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                        backViewButton.Margin = new Thickness(0, 0, 0, -3);
+                        backViewButton.Command = new RelayCommand((object parms) =>
                         {
                             OnBackViewCommand();
                         });
-                        ViewFileTextBlock.Inlines.Add(fontButtonControl3);
+                        ViewFileTextBlock.Inlines.Add(backViewButton);
                     }
                 }
             });
@@ -523,30 +523,30 @@ namespace ralviTo.ViewModel.iCloudViewModel
                         OnViewFileCommand();
                     });
                     ViewFileTextBlock.Inlines.Add(_btnExportView);
-                    FontButtonControl fontButtonControl = UITools.CreateReviewBtn("BackViewBtnStyle");
-                    fontButtonControl.ButtonText = "|";
-                    fontButtonControl.Margin = new Thickness(10, 0, 10, -3);
-                    ViewFileTextBlock.Inlines.Add(fontButtonControl);
-                    FontButtonControl fontButtonControl2 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                    fontButtonControl2.ButtonText = LanguageResManager.GetResourceValue("Show_Transfer_text_complete_viewfile_2");
-                    fontButtonControl2.Margin = new Thickness(0, 0, 0, -3);
-                    fontButtonControl2.Command = new RelayCommand((object parms) =>
+                    FontButtonControl firstSeparator = UITools.CreateReviewBtn("BackViewBtnStyle");
+                    firstSeparator.ButtonText = "|";
+                    firstSeparator.Margin = new Thickness(10, 0, 10, -3);
+                    ViewFileTextBlock.Inlines.Add(firstSeparator);
+                    FontButtonControl backViewButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                    backViewButton.ButtonText = LanguageResManager.GetResourceValue("Show_Transfer_text_complete_viewfile_2");
+                    backViewButton.Margin = new Thickness(0, 0, 0, -3);
+                    backViewButton.Command = new RelayCommand((object parms) =>
                     {
                         OnBackViewCommand();
                     });
-                    ViewFileTextBlock.Inlines.Add(fontButtonControl2);
-                    FontButtonControl fontButtonControl3 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                    fontButtonControl3.ButtonText = "|";
-                    fontButtonControl3.Margin = new Thickness(10, 0, 10, -3);
-                    ViewFileTextBlock.Inlines.Add(fontButtonControl3);
-                    FontButtonControl fontButtonControl4 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                    fontButtonControl4.ButtonText = LanguageResManager.GetResourceValue("Show_ResultWindow_linkTips");
-                    fontButtonControl4.Margin = new Thickness(0, 0, 0, -3);
-                    fontButtonControl4.Command = new RelayCommand((object parms) =>
+                    ViewFileTextBlock.Inlines.Add(backViewButton);
+                    FontButtonControl secondSeparator = UITools.CreateReviewBtn("BackViewBtnStyle");
+                    secondSeparator.ButtonText = "|";
+                    secondSeparator.Margin = new Thickness(10, 0, 10, -3);
+                    ViewFileTextBlock.Inlines.Add(secondSeparator);
+                    FontButtonControl resultWindowButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                    resultWindowButton.ButtonText = LanguageResManager.GetResourceValue("Show_ResultWindow_linkTips");
+                    resultWindowButton.Margin = new Thickness(0, 0, 0, -3);
+                    resultWindowButton.Command = new RelayCommand((object parms) =>
                     {
                         OnResultWindowCommand();
                     });
-                    ViewFileTextBlock.Inlines.Add(fontButtonControl4);
+                    ViewFileTextBlock.Inlines.Add(resultWindowButton);
                 }
                 else
                 {
@@ -571,13 +571,13 @@ namespace ralviTo.ViewModel.iCloudViewModel
                         run2.Text = pieces[1];
                         run2.Foreground = LanguageResManager.GetBrushValue("ExplainFontColor");
                         ViewFileTextBlock.Inlines.Add(run2);
-                        FontButtonControl fontButtonControl5 = UITools.CreateReviewBtn("BackViewBtnStyle");
-                        fontButtonControl5.Margin = new Thickness(0, 0, 0, -3);
-                        fontButtonControl5.Command = new RelayCommand((object parms) =>
+                        FontButtonControl backViewButton = UITools.CreateReviewBtn("BackViewBtnStyle");
+                        backViewButton.Margin = new Thickness(0, 0, 0, -3);
+                        backViewButton.Command = new RelayCommand((object parms) =>
                         {
                             OnBackViewCommand();
                         });
-                        ViewFileTextBlock.Inlines.Add(fontButtonControl5);
+                        ViewFileTextBlock.Inlines.Add(backViewButton);
                     }
                 }
             });
