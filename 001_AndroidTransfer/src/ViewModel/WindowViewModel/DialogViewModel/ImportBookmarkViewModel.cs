@@ -523,19 +523,19 @@ namespace AndroidTransfer.ViewModel.WindowViewModel.DialogViewModel
                     rootsData roots = bookmarkRoots[0].roots;
                     if (roots.bookmark_bar != null)
                     {
-                        ChromeBookmark item = roots.bookmark_bar as ChromeBookmark;
-                        GetChromeBookmarks(insertedBookmarks, chromeRoot, item);
+                        ChromeBookmark bookmarkBar = roots.bookmark_bar as ChromeBookmark;
+                        GetChromeBookmarks(insertedBookmarks, chromeRoot, bookmarkBar);
                     }
                     if (roots.other != null)
                     {
-                        ChromeBookmark item2 = roots.other as ChromeBookmark;
-                        GetChromeBookmarks(insertedBookmarks, chromeRoot, item2);
+                        ChromeBookmark otherBookmarks = roots.other as ChromeBookmark;
+                        GetChromeBookmarks(insertedBookmarks, chromeRoot, otherBookmarks);
                     }
 
                     if (roots.synced != null)
                     {
-                        ChromeBookmark item3 = roots.synced as ChromeBookmark;
-                        GetChromeBookmarks(insertedBookmarks, chromeRoot, item3);
+                        ChromeBookmark syncedBookmarks = roots.synced as ChromeBookmark;
+                        GetChromeBookmarks(insertedBookmarks, chromeRoot, syncedBookmarks);
                     }
                 }
             }
