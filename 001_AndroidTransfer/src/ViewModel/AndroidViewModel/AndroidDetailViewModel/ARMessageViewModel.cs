@@ -288,15 +288,15 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // counts 4, 5 and 3 give running totals 4, 9 and 12, so all three threads are
                 // queued.
                 int attachmentTotal = 0;
-                foreach (AndroidMessageDataModel current in this.attachmentMessage)
+                foreach (AndroidMessageDataModel conversation in this.attachmentMessage)
                 {
-                    attachmentTotal += current.attachmentCount;
+                    attachmentTotal += conversation.attachmentCount;
                     if (attachmentTotal > 10)
                     {
-                        list.Add(current);
+                        list.Add(conversation);
                         break;
                     }
-                    list.Add(current);
+                    list.Add(conversation);
                 }
                 // The rest are downloaded later by ShowCurrentPartAtta for the selected thread.
                 this.PrepareLoadAttachment(list);
@@ -326,7 +326,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 LogMessager.WriteInfo("Start add MMS text.");
                 FunctionInvoke.InvokeByMainThread(new Action(() =>
                 {
-                    foreach (HttpThreadsEntity current in this.allAPKDatas)
+                    foreach (HttpThreadsEntity conversation in this.allAPKDatas)
                     {
                         try
                         {
@@ -335,7 +335,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                             androidMessageDataModel.HeadImage = this.defaultHeadImage;
                             androidMessageDataModel.AndroidMessageDataModelIsCheckedChangedEvent +=
                                 this.ChildCheckBoxIsCheckedChangedEvent;
-                            androidMessageDataModel.ToLocalMessageModel(current);
+                            androidMessageDataModel.ToLocalMessageModel(conversation);
                             androidMessageDataModel.GetOrderByTime();
                             // Threads with attachments are collected for the preload even when
                             // isNeedAdd keeps them out of DataItems.
@@ -516,9 +516,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // Clearing first drops whatever the previous request had left pending. Items are
             // pushed in list order, so the last one in the list is loaded first.
             this.attachmentStack.Clear();
-            foreach (AndroidMessageDataModel current in loadAttachmentList)
+            foreach (AndroidMessageDataModel conversation in loadAttachmentList)
             {
-                this.attachmentStack.Push(current);
+                this.attachmentStack.Push(conversation);
             }
         }
 
@@ -804,11 +804,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // This counts messages, not threads. For example, threads with 5, 2 and 7 messages
             // give 14. Only what is in DataItems is counted.
             int messageCount = 0;
-            foreach (AndroidMessageDataModel current in this.DataItems)
+            foreach (AndroidMessageDataModel conversation in this.DataItems)
             {
-                if (current.SMSList != null)
+                if (conversation.SMSList != null)
                 {
-                    messageCount += current.SMSList.Count;
+                    messageCount += conversation.SMSList.Count;
                 }
             }
             this.StatisticalDatas(messageCount, 0L);
@@ -1133,24 +1133,24 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             this.deleteList = new Dictionary<string, int>();
             bool isDeleteAll = true;
-            foreach (AndroidMessageDataModel current in deleteItems)
+            foreach (AndroidMessageDataModel conversation in deleteItems)
             {
                 // isDeleteAll is reset for each thread. A fully checked thread is deleted through
                 // one "Id:THREAD" key holding _childCount, and its messages are not listed one by
                 // one. A partly checked thread lists each checked message as "Id:SMS" or "Id:MMS"
                 // with a value of 1.
                 isDeleteAll = true;
-                bool? isChecked = current.IsChecked;
+                bool? isChecked = conversation.IsChecked;
                 if (isChecked == true)
                 {
-                    this.deleteList.Add(current.Id + ":THREAD",
-                        current._childCount);
+                    this.deleteList.Add(conversation.Id + ":THREAD",
+                        conversation._childCount);
                     isDeleteAll = false;
                 }
-                if (current.SMSList != null &&
-                    current.SMSList.Count > 0)
+                if (conversation.SMSList != null &&
+                    conversation.SMSList.Count > 0)
                 {
-                    foreach (ChildMMSModel childMessage in current.SMSList)
+                    foreach (ChildMMSModel childMessage in conversation.SMSList)
                     {
                         if (childMessage.IsChecked)
                         {
@@ -1358,9 +1358,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 return 0;
             }
-            foreach (AndroidMessageDataModel current in this.cachesSMS)
+            foreach (AndroidMessageDataModel conversation in this.cachesSMS)
             {
-                foreach (ChildMMSModel childMessage in current.SMSList)
+                foreach (ChildMMSModel childMessage in conversation.SMSList)
                 {
                     if (childMessage.IsChecked)
                     {
@@ -1647,12 +1647,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     LogMessager.WriteInfo("Start upload sms atta.");
                     // Attachments are uploaded first, so the name returned by each upload is
                     // already on the part when Import sends the threads.
-                    foreach (HttpThreadsEntity current in importData)
+                    foreach (HttpThreadsEntity conversation in importData)
                     {
-                        if (current.smsList != null)
+                        if (conversation.smsList != null)
                         {
                             // 上传每个消息中的所有附件到设备
-                            foreach (HttpSMSModel sms in current.smsList)
+                            foreach (HttpSMSModel sms in conversation.smsList)
                             {
                                 if (sms.partList != null && sms.partList.Count > 0)
                                 {
@@ -1773,11 +1773,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 return null;
             }
             List<HttpThreadsEntity> list = new List<HttpThreadsEntity>();
-            foreach (AndroidMessageDataModel current in operationItems)
+            foreach (AndroidMessageDataModel conversation in operationItems)
             {
-                if (current._messageModel != null)
+                if (conversation._messageModel != null)
                 {
-                    foreach (HttpSMSModel sms in current._messageModel.smsList)
+                    foreach (HttpSMSModel sms in conversation._messageModel.smsList)
                     {
                         if (sms.partList != null &&
                             sms.partList.Count > 0)
@@ -1797,7 +1797,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         }
                     }
                     // The trimmed server models are returned, not the local view models.
-                    list.Add(current._messageModel);
+                    list.Add(conversation._messageModel);
                 }
             }
             base.RecoveryInitStatus();
@@ -1813,9 +1813,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             if (toDeviceContent != null &&
                 toDeviceContent.Count > 0)
             {
-                foreach (HttpThreadsEntity current in toDeviceContent)
+                foreach (HttpThreadsEntity conversation in toDeviceContent)
                 {
-                    SMSChatModel sMSChatModel = this.CreateDataModel(current);
+                    SMSChatModel sMSChatModel = this.CreateDataModel(conversation);
                     if (sMSChatModel != null)
                     {
                         list.Add(sMSChatModel);
@@ -1845,11 +1845,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 sMSChatModel.ChatGuid = "SMS;+;" + chatName;
                 sMSChatModel.CacheRoomNames = chatName;
                 sMSChatModel.ChatIdentifier = chatName;
-                foreach (string current in item.recipients)
+                foreach (string recipient in item.recipients)
                 {
-                    if (!string.IsNullOrEmpty(current))
+                    if (!string.IsNullOrEmpty(recipient))
                     {
-                        sMSChatModel.AddressList.Add(current);
+                        sMSChatModel.AddressList.Add(recipient);
                     }
                 }
             }
@@ -2246,11 +2246,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         new Action(() =>
                         {
                             this.DataItems.Clear();
-                            foreach (AndroidMessageDataModel current in
+                            foreach (AndroidMessageDataModel conversation in
                                 this.cachesSMS)
                             {
-                                current.IsSelected = false;
-                                this.DataItems.Add(current);
+                                conversation.IsSelected = false;
+                                this.DataItems.Add(conversation);
                             }
                             cachesSMS.Clear();
                             cachesSMS = null;
@@ -2278,29 +2278,29 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 }));
             }
             searchContent = searchContent.ToLower().Replace(" ", "");
-            foreach (AndroidMessageDataModel current in this.cachesSMS)
+            foreach (AndroidMessageDataModel conversation in this.cachesSMS)
             {
                 // Thread names, contents and searchContent are lower-cased with spaces removed. A
                 // thread matches on its name or on the first message whose content contains the
                 // text.
-                if (current.ThreadsName.ToLower().Replace(" ", "").Contains(
+                if (conversation.ThreadsName.ToLower().Replace(" ", "").Contains(
                     searchContent))
                 {
                     if (Application.Current != null)
                     {
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            current.IsSelected = false;
-                            this.DataItems.Add(current);
+                            conversation.IsSelected = false;
+                            this.DataItems.Add(conversation);
                         }));
                     }
                 }
-                else if (current.SMSList != null &&
-                         current.SMSList.Count > 0)
+                else if (conversation.SMSList != null &&
+                         conversation.SMSList.Count > 0)
                 {
                     ChildMMSModel childMMSModel = null;
                     foreach (ChildMMSModel childMessage in
-                        current.SMSList)
+                        conversation.SMSList)
                     {
                         if (!string.IsNullOrEmpty(
                             childMessage.MessageContent) && childMessage.MessageContent.ToLower().Replace(" ", "")
@@ -2316,8 +2316,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         {
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                current.IsSelected = false;
-                                this.DataItems.Add(current);
+                                conversation.IsSelected = false;
+                                this.DataItems.Add(conversation);
                             }));
                         }
                     }
@@ -2392,9 +2392,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // threads are written.
             if (this.DataItems != null && this.DataItems.Count > 0)
             {
-                foreach (AndroidMessageDataModel current in this.DataItems)
+                foreach (AndroidMessageDataModel conversation in this.DataItems)
                 {
-                    ResultDataManager.getInstence().AddSkipToCollection(current.ThreadsName);
+                    ResultDataManager.getInstence().AddSkipToCollection(conversation.ThreadsName);
                 }
             }
         }
