@@ -367,11 +367,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                             {
                                 if (item.CalendarEventVM != null)
                                 {
-                                    foreach (var item1 in item.CalendarEventVM)
+                                    foreach (var calendarEvent in item.CalendarEventVM)
                                     {
-                                        if (!string.IsNullOrEmpty(item1.TitleCalendarEvent))
+                                        if (!string.IsNullOrEmpty(calendarEvent.TitleCalendarEvent))
                                         {
-                                            AllCalendarEvent.Add(item1);
+                                            AllCalendarEvent.Add(calendarEvent);
                                             ++LoadDataCount;
                                         }
                                     }
@@ -1366,11 +1366,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 {
                     if (item.CalendarEventVM != null)
                     {
-                        foreach (var item1 in item.CalendarEventVM)
+                        foreach (var calendarEvent in item.CalendarEventVM)
                         {
-                            if (!string.IsNullOrEmpty(item1.TitleCalendarEvent))
+                            if (!string.IsNullOrEmpty(calendarEvent.TitleCalendarEvent))
                             {
-                                AllCalendarEvent.Add(item1);
+                                AllCalendarEvent.Add(calendarEvent);
                             }
                         }
                     }
