@@ -887,8 +887,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
             // Width is the size's share of the raw reported capacity across 644 px, rounded to
             // whole pixels. For example, 16 GiB on a 64 GiB raw capacity gives 161 px. The
             // denominator is the raw capacity, not the rounded size used in CreatFreeList.
-            double sizeWidth = Math.Round(((double)size) * (1.0 / ((double)podObj.DeviceInfo.TotalDiskCapacity)) * 644, 0, MidpointRounding.AwayFromZero);
-            return sizeWidth;
+            return Math.Round(((double)size) * (1.0 / ((double)podObj.DeviceInfo.TotalDiskCapacity)) * 644, 0, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>

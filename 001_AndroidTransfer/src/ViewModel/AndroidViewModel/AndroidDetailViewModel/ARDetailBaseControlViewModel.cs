@@ -1118,8 +1118,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 return null;
             }
-            DetailManagerBase menuDetailVM = cachePageModel.GetPageViewModel(menuItemModel.ItemCategory.ToString());
-            return menuDetailVM;
+            return cachePageModel.GetPageViewModel(menuItemModel.ItemCategory.ToString());
         }
 
         /// <summary>

@@ -1170,8 +1170,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             // Whether the device plays video decides which file types the import dialog offers.
             bool supportVideo = this._ipod.DeviceInfo.IsSupportVideo;
-            string filters = ToolsHelperView.GetMediaFilter(this._menuItem, supportVideo);
-            return filters;
+            return ToolsHelperView.GetMediaFilter(this._menuItem, supportVideo);
         }
         #endregion
 

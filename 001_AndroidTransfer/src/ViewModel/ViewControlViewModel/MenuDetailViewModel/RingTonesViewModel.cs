@@ -1494,8 +1494,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         public string GetMediaFilter()
         {
             bool isSupportVideo = _ipod.DeviceInfo.IsSupportVideo;
-            string filter = ToolsHelperView.GetMediaFilter(menuItemModel.ItemCategory, isSupportVideo);
-            return filter;
+            return ToolsHelperView.GetMediaFilter(menuItemModel.ItemCategory, isSupportVideo);
         }
 
         /// <summary>

@@ -353,8 +353,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel.DialogViewModel
 
         private string GetIEFavoritePath()
         {
-            string iefavPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Favorites);
-            return iefavPath;
+            return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Favorites);
         }
 
         private string GetFirefoxDbPath()

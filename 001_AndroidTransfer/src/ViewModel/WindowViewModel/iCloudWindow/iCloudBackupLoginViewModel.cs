@@ -56,8 +56,7 @@ namespace AndroidTransfer.ViewModel.WindowViewModel.iCloudWindow
 
         public bool RemoveiCloudAccount(DeviceDataViewModel deviceData)
         {
-            var result=toAndroidVM.RemoveiCloudAccount(deviceData);
-            return result;
+            return toAndroidVM.RemoveiCloudAccount(deviceData);
         }
 
         private void InitICloudIDCollection()
