@@ -824,7 +824,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                     else if (value.TargetInformationVM is ARPhotosViewModel)
                     {
                         LogMessager.WriteInfo("android ARPhotosViewModel to device 1.");
-                        ARPhotosViewModel aRPhotosViewModel = value.TargetInformationVM as ARPhotosViewModel;
+                        ARPhotosViewModel photosViewModel = value.TargetInformationVM as ARPhotosViewModel;
                         Dictionary<string, List<string>> convertedAlbums = new Dictionary<string, List<string>>();
                         // HEIC conversion happens here, just before the push, not during parsing.
                         // A new dictionary is built because assigning into AlbumPhotoList while
@@ -835,7 +835,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                             convertedAlbums.Add(albumPhoto.Key, convertedFiles);
                         }
                         value.AlbumPhotoList = convertedAlbums;
-                        aRPhotosViewModel.AndroidDataToAndroidDevice(value.AlbumPhotoList);
+                        photosViewModel.AndroidDataToAndroidDevice(value.AlbumPhotoList);
                         LogMessager.WriteInfo("android ARPhotosViewModel to device 2.");
                     }
                     else if (value.TargetInformationVM is ARMusicViewModel)

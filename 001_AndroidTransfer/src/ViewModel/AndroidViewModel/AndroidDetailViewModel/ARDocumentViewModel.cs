@@ -89,24 +89,24 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                AndroidDocumentDataModel dMDataModel = new AndroidDocumentDataModel(documentModel);
-                dMDataModel.Title = documentModel.displayName;
-                dMDataModel.Url = documentModel.filePath;
+                AndroidDocumentDataModel documentItem = new AndroidDocumentDataModel(documentModel);
+                documentItem.Title = documentModel.displayName;
+                documentItem.Url = documentModel.filePath;
 
-                dMDataModel.Size = documentModel.fileSize;
+                documentItem.Size = documentModel.fileSize;
                 if (string.IsNullOrEmpty(documentModel.extension))
                 {
-                    dMDataModel.Mimetype = "Unknown";
+                    documentItem.Mimetype = "Unknown";
                 }
                 else
                 {
-                    dMDataModel.Mimetype = documentModel.extension.ToUpper();
+                    documentItem.Mimetype = documentModel.extension.ToUpper();
                 }
 
                 // This text format sorts in time order when compared as plain text.
-                dMDataModel.Time = CommonTool.GetDateTimeFromTimeStamp1970(documentModel.time).ToString("yyyy-MM-dd HH:mm:ss");
+                documentItem.Time = CommonTool.GetDateTimeFromTimeStamp1970(documentModel.time).ToString("yyyy-MM-dd HH:mm:ss");
 
-                this.documentList.Add(dMDataModel);
+                this.documentList.Add(documentItem);
                 this.LoadDataCount = documentList.Count;
             }));
         }

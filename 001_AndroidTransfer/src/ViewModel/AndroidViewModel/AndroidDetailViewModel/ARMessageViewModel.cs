@@ -1815,10 +1815,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 foreach (HttpThreadsEntity conversation in toDeviceContent)
                 {
-                    SMSChatModel sMSChatModel = this.CreateDataModel(conversation);
-                    if (sMSChatModel != null)
+                    SMSChatModel chatModel = this.CreateDataModel(conversation);
+                    if (chatModel != null)
                     {
-                        list.Add(sMSChatModel);
+                        list.Add(chatModel);
                     }
                 }
             }
@@ -1826,30 +1826,30 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // The target backup database is opened only when at least one chat was built.
             if (list.Count > 0)
             {
-                SMSDataDAL sMSGTable = new SMSDataDAL(infoHelpSingle.TargetIOSVersion);
-                sMSGTable.InitNormalDataBase(infoHelpSingle.TargetBackupPath);
-                new MessageRecoverDetail(sMSGTable).StartInsertData(list);
+                SMSDataDAL smsTable = new SMSDataDAL(infoHelpSingle.TargetIOSVersion);
+                smsTable.InitNormalDataBase(infoHelpSingle.TargetBackupPath);
+                new MessageRecoverDetail(smsTable).StartInsertData(list);
             }
         }
 
         // 将单个会话转换为 iOS 本地数据模型
         public SMSChatModel CreateDataModel(HttpThreadsEntity item)
         {
-            SMSChatModel sMSChatModel = new SMSChatModel();
+            SMSChatModel chatModel = new SMSChatModel();
             // More than one recipient makes a group chat named "chat" plus 18 random digits, with
             // ChatGuid "SMS;+;" plus that name. One recipient gives "SMS;-;" plus the address.
             // With no recipients, no address, ChatGuid or identifier is set.
             if (item.recipients != null && item.recipients.Count > 1)
             {
                 string chatName = "chat" + this.GetRandomChat();
-                sMSChatModel.ChatGuid = "SMS;+;" + chatName;
-                sMSChatModel.CacheRoomNames = chatName;
-                sMSChatModel.ChatIdentifier = chatName;
+                chatModel.ChatGuid = "SMS;+;" + chatName;
+                chatModel.CacheRoomNames = chatName;
+                chatModel.ChatIdentifier = chatName;
                 foreach (string recipient in item.recipients)
                 {
                     if (!string.IsNullOrEmpty(recipient))
                     {
-                        sMSChatModel.AddressList.Add(recipient);
+                        chatModel.AddressList.Add(recipient);
                     }
                 }
             }
@@ -1859,12 +1859,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // ChatGuid and ChatIdentifier.
                 if (!string.IsNullOrEmpty(item.recipients[0]))
                 {
-                    sMSChatModel.AddressList.Add(item.recipients[0]);
+                    chatModel.AddressList.Add(item.recipients[0]);
                 }
-                sMSChatModel.ChatGuid = "SMS;-;" + item.recipients[0];
-                sMSChatModel.ChatIdentifier = item.recipients[0];
+                chatModel.ChatGuid = "SMS;-;" + item.recipients[0];
+                chatModel.ChatIdentifier = item.recipients[0];
             }
-            sMSChatModel.HandleService = "SMS";
+            chatModel.HandleService = "SMS";
             foreach (HttpSMSModel sms in item.smsList)
             {
                 MessageModel messageModel = new MessageModel();
@@ -2027,14 +2027,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 {
                                     messageModel.MsgText = partText;
                                     partNumber++;
-                                    sMSChatModel.MsgModelList.Add(messageModel);
+                                    chatModel.MsgModelList.Add(messageModel);
                                 }
                                 else
                                 {
                                     MessageModel partMessage = this.CreateAttaModel(messageModel, partText, false);
                                     if (partMessage != null)
                                     {
-                                        sMSChatModel.MsgModelList.Add(partMessage);
+                                        chatModel.MsgModelList.Add(partMessage);
                                     }
                                 }
                             }
@@ -2113,7 +2113,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                         messageModel.MsgText = partText;
                                         messageModel.AttachmentList.Add(attachmentModel);
                                         partNumber++;
-                                        sMSChatModel.MsgModelList.Add(messageModel);
+                                        chatModel.MsgModelList.Add(messageModel);
                                     }
                                     else
                                     {
@@ -2123,7 +2123,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                         partMessage.AttachmentList.Add(attachmentModel);
                                         if (partMessage != null)
                                         {
-                                            sMSChatModel.MsgModelList.Add(partMessage);
+                                            chatModel.MsgModelList.Add(partMessage);
                                         }
                                     }
                                 }
@@ -2135,14 +2135,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     // Only messages without parts reach the add below.
                     continue;
                 }
-                sMSChatModel.MsgModelList.Add(messageModel);
+                chatModel.MsgModelList.Add(messageModel);
             }
             // OrderBy is stable, so split messages that share one MsgDate keep their part order.
-            sMSChatModel.MsgModelList = (
-                from m in sMSChatModel.MsgModelList
+            chatModel.MsgModelList = (
+                from m in chatModel.MsgModelList
                 orderby m.MsgDate
                 select m).ToList<MessageModel>();
-            return sMSChatModel;
+            return chatModel;
         }
 
         // 创建单个消息模型

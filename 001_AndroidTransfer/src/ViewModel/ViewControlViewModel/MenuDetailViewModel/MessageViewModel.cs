@@ -545,7 +545,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
         {
             // The whole load runs on a named background thread; bound collections inside it are
             // changed through the dispatcher.
-            Thread sMSRefreshThread = new Thread(() =>
+            Thread refreshThread = new Thread(() =>
             {
                 if (this._ipod == null)
                 {
@@ -637,8 +637,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 // that was just read.
                 BackupEncrytedWindow_BackupEncrytedRequestEvent();
             });
-            sMSRefreshThread.Name = "MessageRefreshThread";
-            sMSRefreshThread.Start();
+            refreshThread.Name = "MessageRefreshThread";
+            refreshThread.Start();
 
         }
 
