@@ -692,33 +692,33 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
             videoTempSavePath = ToolsHelperView.GetDownLoadTempPath();
             CurrentDownLoadStr = LanguageResManager.GetResourceValue("downloadVideoPath_Download");
 
-            DownLoadToModel model1 = new DownLoadToModel();
-            model1.ResourceKeyName = "downloadVideoPath_Document";
-            model1.DisplayType = LanguageResManager.GetResourceValue(model1.ResourceKeyName);
-            model1.DownloadType = DownLoadType.Documents;
-            model1.DownLoadPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            DownLoadToType.Add(model1);
+            DownLoadToModel documentsTarget = new DownLoadToModel();
+            documentsTarget.ResourceKeyName = "downloadVideoPath_Document";
+            documentsTarget.DisplayType = LanguageResManager.GetResourceValue(documentsTarget.ResourceKeyName);
+            documentsTarget.DownloadType = DownLoadType.Documents;
+            documentsTarget.DownLoadPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            DownLoadToType.Add(documentsTarget);
 
-            DownLoadToModel model2 = new DownLoadToModel();
-            model2.ResourceKeyName = "downloadVideoPath_Download";
-            model2.DisplayType = LanguageResManager.GetResourceValue(model2.ResourceKeyName);
-            model2.DownloadType = DownLoadType.Downloads;
-            model2.DownLoadPath = videoTempSavePath;
-            CurrentDownLoadType = model2;
-            DownLoadToType.Add(model2);           
+            DownLoadToModel downloadsTarget = new DownLoadToModel();
+            downloadsTarget.ResourceKeyName = "downloadVideoPath_Download";
+            downloadsTarget.DisplayType = LanguageResManager.GetResourceValue(downloadsTarget.ResourceKeyName);
+            downloadsTarget.DownloadType = DownLoadType.Downloads;
+            downloadsTarget.DownLoadPath = videoTempSavePath;
+            CurrentDownLoadType = downloadsTarget;
+            DownLoadToType.Add(downloadsTarget);           
 
-            DownLoadToModel model3 = new DownLoadToModel();
-            model3.ResourceKeyName = "downloadVideoPath_Desk";
-            model3.DisplayType = LanguageResManager.GetResourceValue(model3.ResourceKeyName);
-            model3.DownloadType = DownLoadType.Desktop;
-            model3.DownLoadPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            DownLoadToType.Add(model3);
+            DownLoadToModel desktopTarget = new DownLoadToModel();
+            desktopTarget.ResourceKeyName = "downloadVideoPath_Desk";
+            desktopTarget.DisplayType = LanguageResManager.GetResourceValue(desktopTarget.ResourceKeyName);
+            desktopTarget.DownloadType = DownLoadType.Desktop;
+            desktopTarget.DownLoadPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            DownLoadToType.Add(desktopTarget);
 
-            DownLoadToModel model4 = new DownLoadToModel();
-            model4.ResourceKeyName = "MenuItem_id_30";
-            model4.DisplayType = LanguageResManager.GetResourceValue(model4.ResourceKeyName);
-            model4.DownloadType = DownLoadType.Other;
-            DownLoadToType.Add(model4);
+            DownLoadToModel otherTarget = new DownLoadToModel();
+            otherTarget.ResourceKeyName = "MenuItem_id_30";
+            otherTarget.DisplayType = LanguageResManager.GetResourceValue(otherTarget.ResourceKeyName);
+            otherTarget.DownloadType = DownLoadType.Other;
+            DownLoadToType.Add(otherTarget);
         }
 
         public delegate void AysnDownloadDelegate();
