@@ -2598,9 +2598,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 result = _totalProgress + progress;
             }
-            double result2 = result / albumCount;
+            double albumShare = result / albumCount;
 
-            OnTransferProgressEvent(result2);
+            OnTransferProgressEvent(albumShare);
         }
 
         /// <summary>
