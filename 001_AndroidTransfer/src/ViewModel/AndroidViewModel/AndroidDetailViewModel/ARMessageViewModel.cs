@@ -287,16 +287,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // sum passes 10. The thread that crosses the limit is still included. For example,
                 // counts 4, 5 and 3 give running totals 4, 9 and 12, so all three threads are
                 // queued.
-                int num = 0;
-                foreach (AndroidMessageDataModel current in this.attachmentMessage)
+                int attachmentTotal = 0;
+                foreach (AndroidMessageDataModel conversation in this.attachmentMessage)
                 {
-                    num += current.attachmentCount;
-                    if (num > 10)
+                    attachmentTotal += conversation.attachmentCount;
+                    if (attachmentTotal > 10)
                     {
-                        list.Add(current);
+                        list.Add(conversation);
                         break;
                     }
-                    list.Add(current);
+                    list.Add(conversation);
                 }
                 // The rest are downloaded later by ShowCurrentPartAtta for the selected thread.
                 this.PrepareLoadAttachment(list);
@@ -326,7 +326,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 LogMessager.WriteInfo("Start add MMS text.");
                 FunctionInvoke.InvokeByMainThread(new Action(() =>
                 {
-                    foreach (HttpThreadsEntity current in this.allAPKDatas)
+                    foreach (HttpThreadsEntity conversation in this.allAPKDatas)
                     {
                         try
                         {
@@ -335,7 +335,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                             androidMessageDataModel.HeadImage = this.defaultHeadImage;
                             androidMessageDataModel.AndroidMessageDataModelIsCheckedChangedEvent +=
                                 this.ChildCheckBoxIsCheckedChangedEvent;
-                            androidMessageDataModel.ToLocalMessageModel(current);
+                            androidMessageDataModel.ToLocalMessageModel(conversation);
                             androidMessageDataModel.GetOrderByTime();
                             // Threads with attachments are collected for the preload even when
                             // isNeedAdd keeps them out of DataItems.
@@ -443,39 +443,38 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 this.DataItems.Count > 0)
             {
                 int count = this.DataItems.Count;
-                int num = 0;
-                bool flag = false;
+                int checkedCount = 0;
+                bool hasPartlyChecked = false;
                 for (int i = 0; i < count; i++)
                 {
                     bool? isChecked = this.DataItems[i].IsChecked;
-                    bool flag2 = true;
-                    if (isChecked.GetValueOrDefault() == flag2 & isChecked.HasValue)
+                    if (isChecked == true)
                     {
-                        num++;
+                        checkedCount++;
                     }
                     else
                     {
                         isChecked = this.DataItems[i].IsChecked;
                         if (!isChecked.HasValue)
                         {
-                            flag = true;
+                            hasPartlyChecked = true;
                             break;
                         }
                     }
                 }
                 // Any partly checked thread makes the header partly checked. Otherwise, none
                 // checked gives false, all checked gives true, and a mix gives null.
-                if (flag)
+                if (hasPartlyChecked)
                 {
                     this.IsAllChecked = null;
                     return;
                 }
-                if (num == 0)
+                if (checkedCount == 0)
                 {
                     this.IsAllChecked = false;
                     return;
                 }
-                if (num == count)
+                if (checkedCount == count)
                 {
                     this.IsAllChecked = true;
                     return;
@@ -517,9 +516,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // Clearing first drops whatever the previous request had left pending. Items are
             // pushed in list order, so the last one in the list is loaded first.
             this.attachmentStack.Clear();
-            foreach (AndroidMessageDataModel current in loadAttachmentList)
+            foreach (AndroidMessageDataModel conversation in loadAttachmentList)
             {
-                this.attachmentStack.Push(current);
+                this.attachmentStack.Push(conversation);
             }
         }
 
@@ -608,16 +607,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                                         // T(0)(1).
                                                         if (File.Exists(savePath))
                                                         {
-                                                            int num = 0;
+                                                            int suffix = 0;
                                                             while (true)
                                                             {
-                                                                name = name + "(" + num + ")";
+                                                                name = name + "(" + suffix + ")";
                                                                 savePath = Path.Combine(this._tempSavePath, name);
                                                                 if (!File.Exists(savePath))
                                                                 {
                                                                     break;
                                                                 }
-                                                                num++;
+                                                                suffix++;
                                                             }
                                                         }
                                                         // 将读取到的附件数据写入临时路径，然后记录到 part
@@ -708,16 +707,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                                         string savePath = Path.Combine(this._tempSavePath, name);
                                                         if (File.Exists(savePath))
                                                         {
-                                                            int num = 0;
+                                                            int suffix = 0;
                                                             while (true)
                                                             {
-                                                                name = name + "(" + num + ")";
+                                                                name = name + "(" + suffix + ")";
                                                                 savePath = Path.Combine(this._tempSavePath, name);
                                                                 if (!File.Exists(savePath))
                                                                 {
                                                                     break;
                                                                 }
-                                                                num++;
+                                                                suffix++;
                                                             }
                                                         }
                                                         File.WriteAllBytes(savePath, msgAttachment);
@@ -804,16 +803,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             // This counts messages, not threads. For example, threads with 5, 2 and 7 messages
             // give 14. Only what is in DataItems is counted.
-            int num = 0;
-            foreach (AndroidMessageDataModel current in this.DataItems)
+            int messageCount = 0;
+            foreach (AndroidMessageDataModel conversation in this.DataItems)
             {
-                if (current.SMSList != null)
+                if (conversation.SMSList != null)
                 {
-                    num += current.SMSList.Count;
+                    messageCount += conversation.SMSList.Count;
                 }
             }
-            this.StatisticalDatas(num, 0L);
-            base.LoadDataCount = num;
+            this.StatisticalDatas(messageCount, 0L);
+            base.LoadDataCount = messageCount;
         }
 
         // MMS 附件分类处理：根据类型将文本或媒体内容追加到该消息线程的显示集合。
@@ -979,7 +978,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Export,
                 EventAction.TransferContentToPC, DetailOp.Android, this.menuItemModel.ItemCategory.ToString(), operationItems.Count<AndroidMessageDataModel>());
-            DateTime now = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             string exportPath = SingleTransfer.GetInstance().GetExportPath(this.menuItemModel.ItemCategory);
             this.exportDatas = new ExportSMSGenerateFile(this);
             this.exportDatas.TransferFileInfoEvent +=
@@ -1008,15 +1007,15 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             this.exportDatas.TransferResultEvent -=
                 this.ExportSMS_TransferResultEvent;
             base.OnTransferProgressEvent(100.0);
-            DateTime now2 = DateTime.Now;
+            DateTime endTime = DateTime.Now;
             LogMessager.WriteInfo(string.Format("Success transfed {0} Android '{1}' to pc!", this.successCount, menuItemModel.MenuItemName));
             TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Export, EventAction.TransferSuccessCountPC, DetailOp.Android, this.menuItemModel.ItemCategory.ToString(), this.successCount);
             base.OnTransferCountEvent(this.successCount, this.totalCount);
             base.RecoveryInitStatus();
             // Duration() makes the elapsed time positive whichever order the subtraction uses.
-            TimeSpan ts = new TimeSpan(now.Ticks);
-            TimeSpan ts2 = new TimeSpan(now2.Ticks);
-            TimeSpan timeSpan = ts.Subtract(ts2).Duration();
+            TimeSpan startSpan = new TimeSpan(startTime.Ticks);
+            TimeSpan endSpan = new TimeSpan(endTime.Ticks);
+            TimeSpan timeSpan = startSpan.Subtract(endSpan).Duration();
             LogMessager.WriteInfo("Export Time:" + timeSpan.TotalSeconds);
             LogMessager.WriteInfo(string.Format("Transfer Android {0} to pc end!", this.menuItemModel.MenuItemName));
         }
@@ -1026,8 +1025,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             this.successCount = (int)count;
             // Progress is in percent. For example, 3 of 12 messages gives 25.
-            double obj = count / (double)this.totalCount * 100.0;
-            base.OnTransferProgressEvent(obj);
+            double percent = count / (double)this.totalCount * 100.0;
+            base.OnTransferProgressEvent(percent);
         }
 
         // 单个文件传输信息回调转发
@@ -1057,8 +1056,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         }
         private void exportDatas_TransferResultEvent(double successCount)
         {
-            double obj = successCount / (double)this.totalCount;
-            base.OnTransferProgressEvent(obj);
+            double progress = successCount / (double)this.totalCount;
+            base.OnTransferProgressEvent(progress);
         }
 
         private void exportDatas_TransferFileInfoEvent(string FileName)
@@ -1134,27 +1133,26 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             }
             this.deleteList = new Dictionary<string, int>();
             bool isDeleteAll = true;
-            foreach (AndroidMessageDataModel current in deleteItems)
+            foreach (AndroidMessageDataModel conversation in deleteItems)
             {
                 // isDeleteAll is reset for each thread. A fully checked thread is deleted through
                 // one "Id:THREAD" key holding _childCount, and its messages are not listed one by
                 // one. A partly checked thread lists each checked message as "Id:SMS" or "Id:MMS"
                 // with a value of 1.
                 isDeleteAll = true;
-                bool? isChecked = current.IsChecked;
-                bool flag2 = true;
-                if (isChecked.GetValueOrDefault() == flag2 & isChecked.HasValue)
+                bool? isChecked = conversation.IsChecked;
+                if (isChecked == true)
                 {
-                    this.deleteList.Add(current.Id + ":THREAD",
-                        current._childCount);
+                    this.deleteList.Add(conversation.Id + ":THREAD",
+                        conversation._childCount);
                     isDeleteAll = false;
                 }
-                if (current.SMSList != null &&
-                    current.SMSList.Count > 0)
+                if (conversation.SMSList != null &&
+                    conversation.SMSList.Count > 0)
                 {
-                    foreach (ChildMMSModel current2 in current.SMSList)
+                    foreach (ChildMMSModel childMessage in conversation.SMSList)
                     {
-                        if (current2.IsChecked)
+                        if (childMessage.IsChecked)
                         {
                             // totalCount counts checked messages in both cases, so the
                             // confirmation text follows what the user ticked.
@@ -1164,11 +1162,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 message = string.Empty;
                                 // Only SMSType 0 and 1 produce a key. Other types are counted but
                                 // not sent for deletion.
-                                if (current2.SMSType == 0)
+                                if (childMessage.SMSType == 0)
                                 {
                                     message = "SMS";
                                 }
-                                else if (current2.SMSType == 1)
+                                else if (childMessage.SMSType == 1)
                                 {
                                     message = "MMS";
                                 }
@@ -1177,7 +1175,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     // Keys must be unique, because Dictionary.Add throws on a
                                     // repeated key.
                                     this.deleteList.Add(
-                                        current2.Id + ":" + message, 1);
+                                        childMessage.Id + ":" + message, 1);
                                 }
                             }
                         }
@@ -1355,22 +1353,22 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 this.cachesSMS = this.DataItems.ToList<AndroidMessageDataModel>();
             }
-            int num = 0;
+            int checkedCount = 0;
             if (this.cachesSMS == null || this.cachesSMS.Count == 0)
             {
                 return 0;
             }
-            foreach (AndroidMessageDataModel current in this.cachesSMS)
+            foreach (AndroidMessageDataModel conversation in this.cachesSMS)
             {
-                foreach (ChildMMSModel current2 in current.SMSList)
+                foreach (ChildMMSModel childMessage in conversation.SMSList)
                 {
-                    if (current2.IsChecked)
+                    if (childMessage.IsChecked)
                     {
-                        num++;
+                        checkedCount++;
                     }
                 }
             }
-            return num;
+            return checkedCount;
         }
 
         // 获取当前可操作的消息数据（考虑注册限制）
@@ -1610,10 +1608,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 foreach (AndroidMessageDataModel item in this.DataItems)
                 {
                     bool? isChecked = item.IsChecked;
-                    bool flag = true;
                     // Only fully checked threads are returned. Each one is its whole server model
                     // with every message, whichever messages are checked.
-                    if (isChecked.GetValueOrDefault() == flag & isChecked.HasValue)
+                    if (isChecked == true)
                     {
                         result.Add(item._messageModel);
                     }
@@ -1650,56 +1647,56 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     LogMessager.WriteInfo("Start upload sms atta.");
                     // Attachments are uploaded first, so the name returned by each upload is
                     // already on the part when Import sends the threads.
-                    foreach (HttpThreadsEntity current in importData)
+                    foreach (HttpThreadsEntity conversation in importData)
                     {
-                        if (current.smsList != null)
+                        if (conversation.smsList != null)
                         {
                             // 上传每个消息中的所有附件到设备
-                            foreach (HttpSMSModel current2 in current.smsList)
+                            foreach (HttpSMSModel sms in conversation.smsList)
                             {
-                                if (current2.partList != null && current2.partList.Count > 0)
+                                if (sms.partList != null && sms.partList.Count > 0)
                                 {
                                     // A failure stops uploading only the remaining parts of this
                                     // message; other messages go on.
                                     try
                                     {
-                                        foreach (HttpPartModel current3 in current2.partList)
+                                        foreach (HttpPartModel part in sms.partList)
                                         {
                                             // Parts with more than 4 bytes are uploaded from their
                                             // bytes. Otherwise a part that has only a name is
                                             // uploaded by name. A reply of "0000" counts as
                                             // success; any other reply blanks the name.
-                                            if (current3._data != null &&
-                                                current3._data.Length > 4)
+                                            if (part._data != null &&
+                                                part._data.Length > 4)
                                             {
                                                 // 首次上传附件
-                                                string text;
-                                                if (this._httpSMS.UploadSMSAtta(current3, out text) == "0000")
+                                                string uploadedName;
+                                                if (this._httpSMS.UploadSMSAtta(part, out uploadedName) == "0000")
                                                 {
-                                                    current3.name = text;
+                                                    part.name = uploadedName;
                                                 }
                                                 else
                                                 {
-                                                    current3.name = "";
+                                                    part.name = "";
                                                 }
                                             }
                                             else if (!string.IsNullOrEmpty(
-                                                current3.name))
+                                                part.name))
                                             {
                                                 // 按名称复传
-                                                string text2;
-                                                if (this._httpSMS.UploadSMSAtta(current3, out text2) == "0000")
+                                                string uploadedName;
+                                                if (this._httpSMS.UploadSMSAtta(part, out uploadedName) == "0000")
                                                 {
-                                                    current3.name = text2;
+                                                    part.name = uploadedName;
                                                 }
                                                 else
                                                 {
-                                                    current3.name = "";
+                                                    part.name = "";
                                                 }
                                             }
                                             // The bytes are dropped after each part, whether or
                                             // not the upload worked.
-                                            current3._data = null;
+                                            part._data = null;
                                         }
                                     }
                                     catch (Exception ex)
@@ -1776,31 +1773,31 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 return null;
             }
             List<HttpThreadsEntity> list = new List<HttpThreadsEntity>();
-            foreach (AndroidMessageDataModel current in operationItems)
+            foreach (AndroidMessageDataModel conversation in operationItems)
             {
-                if (current._messageModel != null)
+                if (conversation._messageModel != null)
                 {
-                    foreach (HttpSMSModel current2 in current._messageModel.smsList)
+                    foreach (HttpSMSModel sms in conversation._messageModel.smsList)
                     {
-                        if (current2.partList != null &&
-                            current2.partList.Count > 0)
+                        if (sms.partList != null &&
+                            sms.partList.Count > 0)
                         {
                             // 读取每个附件的二进制数据用于打包
-                            foreach (HttpPartModel current3 in current2.partList)
+                            foreach (HttpPartModel part in sms.partList)
                             {
                                 // Only parts without bytes are fetched, so bytes read earlier are
                                 // not requested again.
-                                if (current3._data == null)
+                                if (part._data == null)
                                 {
-                                    current3._data =
+                                    part._data =
                                         this._httpSMS.GetMsgAttachment(
-                                            current3.attachmentUrl);
+                                            part.attachmentUrl);
                                 }
                             }
                         }
                     }
                     // The trimmed server models are returned, not the local view models.
-                    list.Add(current._messageModel);
+                    list.Add(conversation._messageModel);
                 }
             }
             base.RecoveryInitStatus();
@@ -1816,12 +1813,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             if (toDeviceContent != null &&
                 toDeviceContent.Count > 0)
             {
-                foreach (HttpThreadsEntity current in toDeviceContent)
+                foreach (HttpThreadsEntity conversation in toDeviceContent)
                 {
-                    SMSChatModel sMSChatModel = this.CreateDataModel(current);
-                    if (sMSChatModel != null)
+                    SMSChatModel chatModel = this.CreateDataModel(conversation);
+                    if (chatModel != null)
                     {
-                        list.Add(sMSChatModel);
+                        list.Add(chatModel);
                     }
                 }
             }
@@ -1829,30 +1826,30 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // The target backup database is opened only when at least one chat was built.
             if (list.Count > 0)
             {
-                SMSDataDAL sMSGTable = new SMSDataDAL(infoHelpSingle.TargetIOSVersion);
-                sMSGTable.InitNormalDataBase(infoHelpSingle.TargetBackupPath);
-                new MessageRecoverDetail(sMSGTable).StartInsertData(list);
+                SMSDataDAL smsTable = new SMSDataDAL(infoHelpSingle.TargetIOSVersion);
+                smsTable.InitNormalDataBase(infoHelpSingle.TargetBackupPath);
+                new MessageRecoverDetail(smsTable).StartInsertData(list);
             }
         }
 
         // 将单个会话转换为 iOS 本地数据模型
         public SMSChatModel CreateDataModel(HttpThreadsEntity item)
         {
-            SMSChatModel sMSChatModel = new SMSChatModel();
+            SMSChatModel chatModel = new SMSChatModel();
             // More than one recipient makes a group chat named "chat" plus 18 random digits, with
             // ChatGuid "SMS;+;" plus that name. One recipient gives "SMS;-;" plus the address.
             // With no recipients, no address, ChatGuid or identifier is set.
             if (item.recipients != null && item.recipients.Count > 1)
             {
-                string text = "chat" + this.GetRandomChat();
-                sMSChatModel.ChatGuid = "SMS;+;" + text;
-                sMSChatModel.CacheRoomNames = text;
-                sMSChatModel.ChatIdentifier = text;
-                foreach (string current in item.recipients)
+                string chatName = "chat" + this.GetRandomChat();
+                chatModel.ChatGuid = "SMS;+;" + chatName;
+                chatModel.CacheRoomNames = chatName;
+                chatModel.ChatIdentifier = chatName;
+                foreach (string recipient in item.recipients)
                 {
-                    if (!string.IsNullOrEmpty(current))
+                    if (!string.IsNullOrEmpty(recipient))
                     {
-                        sMSChatModel.AddressList.Add(current);
+                        chatModel.AddressList.Add(recipient);
                     }
                 }
             }
@@ -1862,26 +1859,26 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 // ChatGuid and ChatIdentifier.
                 if (!string.IsNullOrEmpty(item.recipients[0]))
                 {
-                    sMSChatModel.AddressList.Add(item.recipients[0]);
+                    chatModel.AddressList.Add(item.recipients[0]);
                 }
-                sMSChatModel.ChatGuid = "SMS;-;" + item.recipients[0];
-                sMSChatModel.ChatIdentifier = item.recipients[0];
+                chatModel.ChatGuid = "SMS;-;" + item.recipients[0];
+                chatModel.ChatIdentifier = item.recipients[0];
             }
-            sMSChatModel.HandleService = "SMS";
-            foreach (HttpSMSModel current2 in item.smsList)
+            chatModel.HandleService = "SMS";
+            foreach (HttpSMSModel sms in item.smsList)
             {
                 MessageModel messageModel = new MessageModel();
-                messageModel.MsgText = current2.body;
+                messageModel.MsgText = sms.body;
                 // Android type 1 is stored as received and read. Type 2 and every other type are
                 // stored as sent.
-                if (current2.type == 1)
+                if (sms.type == 1)
                 {
                     // 接收消息 1
                     messageModel.IsFromMe = 0;
                     messageModel.IsSent = 0;
                     messageModel.IsRead = 1;
                 }
-                else if (current2.type == 2)
+                else if (sms.type == 2)
                 {
                     // 发送消息 2
                     messageModel.IsFromMe = 1;
@@ -1895,49 +1892,49 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     messageModel.IsSent = 1;
                     messageModel.IsRead = 0;
                 }
-                double num = 0.0;
+                double seconds = 0.0;
                 DateTime dateFromTimeStamp;
                 // Android dates can be in milliseconds. Any value longer than 10 digits is divided
                 // down to 10 digits of seconds. For example, 1600000000123 has 13 digits, so it is
                 // divided by 1000 to give 1600000000. Integer division drops the remainder before
                 // the cast to double.
-                if (current2.date.ToString().Length > 10)
+                if (sms.date.ToString().Length > 10)
                 {
-                    int num2 = current2.date.ToString().Length - 10;
-                    string text = "1";
-                    for (int i = 0; i < num2; i++)
+                    int extraDigits = sms.date.ToString().Length - 10;
+                    string divisorText = "1";
+                    for (int i = 0; i < extraDigits; i++)
                     {
-                        text += "0";
+                        divisorText += "0";
                     }
-                    num = (double)(current2.date / Convert.ToInt32(text));
+                    seconds = (double)(sms.date / Convert.ToInt32(divisorText));
                 }
                 else
                 {
-                    num = (double)current2.date;
+                    seconds = (double)sms.date;
                 }
                 // The seconds since 1970 become a DateTime, which is then turned into the
                 // 2001-based timestamp kept in MsgDate.
-                dateFromTimeStamp = CommonTool.GetDateTimeFromTimeStamp1970(num);
+                dateFromTimeStamp = CommonTool.GetDateTimeFromTimeStamp1970(seconds);
                 messageModel.MsgDate = CommonTool.Get2001TimeStampFromDate(dateFromTimeStamp);
                 messageModel.Service = "SMS";
-                if (current2.partList != null && current2.partList.Count > 0)
+                if (sms.partList != null && sms.partList.Count > 0)
                 {
-                    int num3 = 1;
-                    foreach (HttpPartModel part in current2.partList)
+                    int partNumber = 1;
+                    foreach (HttpPartModel part in sms.partList)
                     {
-                        string text2 = "";
-                        string text3 = part.ct.ToLower();
+                        string partText = "";
+                        string contentType = part.ct.ToLower();
                         // Parts whose lower-cased content type contains application or smil
                         // produce nothing. The other branches match on the lower-cased text, while
                         // UtiName and MimeType use the original ct.
-                        if (!text3.Contains("application") && !text3.Contains("smil"))
+                        if (!contentType.Contains("application") && !contentType.Contains("smil"))
                         {
-                            bool flag = false;
+                            bool isTextPart = false;
                             SqliteDAO.Model.AttachmentModel attachmentModel = null;
                             // "image/gif" contains "image", so GIFs are handled by this branch.
                             // The later ".gif" branch is only reached by content types that
                             // mention .gif without image.
-                            if (text3.Contains("image") || text3.Contains(".jpeg") || text3.Contains(".bmp") || text3.Contains(".jpg") || text3.Contains(".png"))
+                            if (contentType.Contains("image") || contentType.Contains(".jpeg") || contentType.Contains(".bmp") || contentType.Contains(".jpg") || contentType.Contains(".png"))
                             {
                                 // 图片附件
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -1966,17 +1963,17 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 attachmentModel.UtiName = string.Format("{0}.{1}", "public", part.ct.Substring(part.ct.IndexOf('/') + 1));
                                 attachmentModel.MimeType = part.ct;
                                 // Attachment parts use this fixed character as their message text.
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            else if (text3.Contains("text") || text3.Contains("plain"))
+                            else if (contentType.Contains("text") || contentType.Contains("plain"))
                             {
                                 // 文本类型
-                                flag = true;
-                                // Text parts carry no attachment model. flag sends them to the
+                                isTextPart = true;
+                                // Text parts carry no attachment model. isTextPart sends them to the
                                 // text-only branch below.
-                                text2 = part.text;
+                                partText = part.text;
                             }
-                            else if (text3.Contains("audio") || text3.Contains(".mp3") || text3.Contains(".org") || text3.Contains(".aac") || text3.Contains(".amr"))
+                            else if (contentType.Contains("audio") || contentType.Contains(".mp3") || contentType.Contains(".org") || contentType.Contains(".aac") || contentType.Contains(".amr"))
                             {
                                 // 音频附件
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -1985,9 +1982,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 attachmentModel.UtiName = "org.3gpp.adaptive-multi-rate-audio";
                                 attachmentModel.TransferName = "Audio Message.amr";
                                 attachmentModel.MimeType = "audio/amr";
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            else if (text3.Contains("video") || text3.Contains(".mp4") || text3.Contains(".wmv") || text3.Contains(".3gp") || text3.Contains(".mov"))
+                            else if (contentType.Contains("video") || contentType.Contains(".mp4") || contentType.Contains(".wmv") || contentType.Contains(".3gp") || contentType.Contains(".mov"))
                             {
                                 // 视频附件
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -2001,9 +1998,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     attachmentModel.TransferName = part.partname;
                                 }
                                 attachmentModel.MimeType = part.ct;
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            else if (text3.Contains(".gif"))
+                            else if (contentType.Contains(".gif"))
                             {
                                 // GIF动态图
                                 attachmentModel = new SqliteDAO.Model.AttachmentModel();
@@ -2017,27 +2014,27 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     attachmentModel.TransferName = part.partname;
                                 }
                                 attachmentModel.MimeType = "image/gif";
-                                text2 = "￼";
+                                partText = "￼";
                             }
-                            // num3 == 1 means no part of this message has been placed yet. The
+                            // partNumber == 1 means no part of this message has been placed yet. The
                             // first part, text or attachment, fills the original messageModel.
                             // Every later part becomes its own message, copied from it by
                             // CreateAttaModel.
-                            if (flag)
+                            if (isTextPart)
                             {
                                 // 文本类型直接作为消息添加
-                                if (num3 == 1)
+                                if (partNumber == 1)
                                 {
-                                    messageModel.MsgText = text2;
-                                    num3++;
-                                    sMSChatModel.MsgModelList.Add(messageModel);
+                                    messageModel.MsgText = partText;
+                                    partNumber++;
+                                    chatModel.MsgModelList.Add(messageModel);
                                 }
                                 else
                                 {
-                                    MessageModel messageModel2 = this.CreateAttaModel(messageModel, text2, false);
-                                    if (messageModel2 != null)
+                                    MessageModel partMessage = this.CreateAttaModel(messageModel, partText, false);
+                                    if (partMessage != null)
                                     {
-                                        sMSChatModel.MsgModelList.Add(messageModel2);
+                                        chatModel.MsgModelList.Add(partMessage);
                                     }
                                 }
                             }
@@ -2061,8 +2058,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 }
                                 if (attachmentModel.AttaData != null)
                                 {
-                                    string text4 = Guid.NewGuid().ToString().ToUpper();
-                                    attachmentModel.AttGUID = text4;
+                                    string attachmentGuid = Guid.NewGuid().ToString().ToUpper();
+                                    attachmentModel.AttGUID = attachmentGuid;
                                     attachmentModel.CreateDate = messageModel.MsgDate;
                                     attachmentModel.IsOutgoing = messageModel.IsFromMe;
                                     // Only incoming attachments (IsOutgoing 0) get a StartDate;
@@ -2080,12 +2077,12 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     // to come out equal, and if they still match, the second one
                                     // is drawn again once.
                                     Thread.Sleep(1);
-                                    string attaDirectory = this.GetAttaDirectory();
+                                    string outerFolder = this.GetAttaDirectory();
                                     Thread.Sleep(1);
-                                    string attaDirectory2 = this.GetAttaDirectory();
-                                    if (attaDirectory == attaDirectory2)
+                                    string innerFolder = this.GetAttaDirectory();
+                                    if (outerFolder == innerFolder)
                                     {
-                                        attaDirectory2 = this.GetAttaDirectory();
+                                        innerFolder = this.GetAttaDirectory();
                                     }
                                     // An absolute device path in TransferName is cut to its file
                                     // name, so it cannot add folders to the path built below.
@@ -2099,13 +2096,13 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                     attachmentModel.FileName = string.Format("{0}/{1}/{2}/{3}/{4}", new object[]
                                     {
                                         "~/Library/SMS/Attachments",
-                                        attaDirectory,
-                                        attaDirectory2,
-                                        text4,
+                                        outerFolder,
+                                        innerFolder,
+                                        attachmentGuid,
                                         attachmentModel.TransferName
                                     });
                                     attachmentModel.TransferState = 5;
-                                    if (num3 == 1)
+                                    if (partNumber == 1)
                                     {
                                         // 将第一个attachment对象添加到messageModel中
                                         messageModel.IsAttachments = true;
@@ -2113,20 +2110,20 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                         {
                                             messageModel.AttachmentList = new List<SqliteDAO.Model.AttachmentModel>();
                                         }
-                                        messageModel.MsgText = text2;
+                                        messageModel.MsgText = partText;
                                         messageModel.AttachmentList.Add(attachmentModel);
-                                        num3++;
-                                        sMSChatModel.MsgModelList.Add(messageModel);
+                                        partNumber++;
+                                        chatModel.MsgModelList.Add(messageModel);
                                     }
                                     else
                                     {
                                         // The copy comes back with IsAttachments true and an empty
                                         // AttachmentList, so the attachment can be added at once.
-                                        MessageModel messageModel3 = this.CreateAttaModel(messageModel, text2, true);
-                                        messageModel3.AttachmentList.Add(attachmentModel);
-                                        if (messageModel3 != null)
+                                        MessageModel partMessage = this.CreateAttaModel(messageModel, partText, true);
+                                        partMessage.AttachmentList.Add(attachmentModel);
+                                        if (partMessage != null)
                                         {
-                                            sMSChatModel.MsgModelList.Add(messageModel3);
+                                            chatModel.MsgModelList.Add(partMessage);
                                         }
                                     }
                                 }
@@ -2138,14 +2135,14 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     // Only messages without parts reach the add below.
                     continue;
                 }
-                sMSChatModel.MsgModelList.Add(messageModel);
+                chatModel.MsgModelList.Add(messageModel);
             }
             // OrderBy is stable, so split messages that share one MsgDate keep their part order.
-            sMSChatModel.MsgModelList = (
-                from m in sMSChatModel.MsgModelList
+            chatModel.MsgModelList = (
+                from m in chatModel.MsgModelList
                 orderby m.MsgDate
                 select m).ToList<MessageModel>();
-            return sMSChatModel;
+            return chatModel;
         }
 
         // 创建单个消息模型
@@ -2172,13 +2169,13 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         {
             // One Random is shared by all calls, so calls in quick succession give different digits.
             Random random = this.chatRandom;
-            string text = "";
+            string digits = "";
             for (int i = 0; i < 18; i++)
             {
-                int num = random.Next(0, 10);
-                text += num.ToString();
+                int digit = random.Next(0, 10);
+                digits += digit.ToString();
             }
-            return text;
+            return digits;
         }
 
         /// <summary>
@@ -2188,38 +2185,38 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
         private string GetAttaDirectory()
         {
             char[] separator = ",".ToCharArray();
-            string text = "0,1,2,3,4,5,6,7,8,9";
-            string text2 = "a,b,c,d,e,f";
-            string[] array = text.Split(separator, text.Length);
-            string[] array2 = text2.Split(separator, text2.Length);
-            string text3 = "";
+            string digitChars = "0,1,2,3,4,5,6,7,8,9";
+            string letterChars = "a,b,c,d,e,f";
+            string[] digits = digitChars.Split(separator, digitChars.Length);
+            string[] letters = letterChars.Split(separator, letterChars.Length);
+            string prefix = "";
             Random random = new Random();
-            int num = random.Next(0, array.Length - 1);
+            int index = random.Next(0, digits.Length - 1);
             // Up to two redraws avoid repeating randomIndex. The same field holds the digit index
             // and then the letter index, so the digit is compared with the previous call's letter
             // index, and the letter with the digit just picked.
-            if (this.randomIndex == num)
+            if (this.randomIndex == index)
             {
-                num = random.Next(0, array.Length - 1);
-                if (this.randomIndex == num)
+                index = random.Next(0, digits.Length - 1);
+                if (this.randomIndex == index)
                 {
-                    num = random.Next(0, array.Length - 1);
+                    index = random.Next(0, digits.Length - 1);
                 }
             }
-            this.randomIndex = num;
-            string text4 = text3 + array[num];
-            Random random2 = new Random();
-            num = random2.Next(0, array2.Length - 1);
-            if (this.randomIndex == num)
+            this.randomIndex = index;
+            string digitPart = prefix + digits[index];
+            Random letterRandom = new Random();
+            index = letterRandom.Next(0, letters.Length - 1);
+            if (this.randomIndex == index)
             {
-                num = random2.Next(0, array2.Length - 1);
-                if (this.randomIndex == num)
+                index = letterRandom.Next(0, letters.Length - 1);
+                if (this.randomIndex == index)
                 {
-                    num = random2.Next(0, array2.Length - 1);
+                    index = letterRandom.Next(0, letters.Length - 1);
                 }
             }
-            this.randomIndex = num;
-            return text4 + array2[num];
+            this.randomIndex = index;
+            return digitPart + letters[index];
         }
 
         // Android SMS 顶部搜索
@@ -2249,11 +2246,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         new Action(() =>
                         {
                             this.DataItems.Clear();
-                            foreach (AndroidMessageDataModel current in
+                            foreach (AndroidMessageDataModel conversation in
                                 this.cachesSMS)
                             {
-                                current.IsSelected = false;
-                                this.DataItems.Add(current);
+                                conversation.IsSelected = false;
+                                this.DataItems.Add(conversation);
                             }
                             cachesSMS.Clear();
                             cachesSMS = null;
@@ -2281,35 +2278,35 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 }));
             }
             searchContent = searchContent.ToLower().Replace(" ", "");
-            foreach (AndroidMessageDataModel current in this.cachesSMS)
+            foreach (AndroidMessageDataModel conversation in this.cachesSMS)
             {
                 // Thread names, contents and searchContent are lower-cased with spaces removed. A
                 // thread matches on its name or on the first message whose content contains the
                 // text.
-                if (current.ThreadsName.ToLower().Replace(" ", "").Contains(
+                if (conversation.ThreadsName.ToLower().Replace(" ", "").Contains(
                     searchContent))
                 {
                     if (Application.Current != null)
                     {
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            current.IsSelected = false;
-                            this.DataItems.Add(current);
+                            conversation.IsSelected = false;
+                            this.DataItems.Add(conversation);
                         }));
                     }
                 }
-                else if (current.SMSList != null &&
-                         current.SMSList.Count > 0)
+                else if (conversation.SMSList != null &&
+                         conversation.SMSList.Count > 0)
                 {
                     ChildMMSModel childMMSModel = null;
-                    foreach (ChildMMSModel current2 in
-                        current.SMSList)
+                    foreach (ChildMMSModel childMessage in
+                        conversation.SMSList)
                     {
                         if (!string.IsNullOrEmpty(
-                            current2.MessageContent) && current2.MessageContent.ToLower().Replace(" ", "")
+                            childMessage.MessageContent) && childMessage.MessageContent.ToLower().Replace(" ", "")
                                 .Contains(searchContent))
                         {
-                            childMMSModel = current2;
+                            childMMSModel = childMessage;
                             break;
                         }
                     }
@@ -2319,8 +2316,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         {
                             Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                current.IsSelected = false;
-                                this.DataItems.Add(current);
+                                conversation.IsSelected = false;
+                                this.DataItems.Add(conversation);
                             }));
                         }
                     }
@@ -2395,9 +2392,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             // threads are written.
             if (this.DataItems != null && this.DataItems.Count > 0)
             {
-                foreach (AndroidMessageDataModel current in this.DataItems)
+                foreach (AndroidMessageDataModel conversation in this.DataItems)
                 {
-                    ResultDataManager.getInstence().AddSkipToCollection(current.ThreadsName);
+                    ResultDataManager.getInstence().AddSkipToCollection(conversation.ThreadsName);
                 }
             }
         }
