@@ -758,7 +758,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                                             HomeMainViewModel mainVM = ProgramCaches.getInstence().MainWindowVM;
                                             if (mainVM != null)
                                             {
-                                                //解决bug:#44653
                                                 mainVM.TopBorderThickness = new Thickness(0, 0, 0, 1);
                                             }
                                         }
@@ -786,7 +785,6 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                         HomeMainViewModel mainVM = ProgramCaches.getInstence().MainWindowVM;
                         if (mainVM != null)
                         {
-                            //解决bug:#44653
                             mainVM.TopBorderThickness = new Thickness(0, 0, 0, 1);
                         }
 
