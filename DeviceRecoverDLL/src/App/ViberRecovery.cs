@@ -140,7 +140,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                     // -39 is the disk-full code. The run is stopped through IsSkip, SuccessCount
                     // is reset to 0 and the disk-space event is raised, so a partly filled disk
                     // reports nothing saved.
-                    if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (result == -39)
                     {
                         SuccessCount = 0;
                         this.IsSkip = true;
@@ -203,7 +203,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                 }
                 else
                 {
-                    if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (result == -39)
                     {
                         SuccessCount = 0;
                         this.IsSkip = true;

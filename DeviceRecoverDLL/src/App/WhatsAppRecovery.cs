@@ -233,7 +233,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.App
                 {
                     // On a full disk, the whole text export is reported as having no successes,
                     // not just the current file.
-                    if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (ret == -39)
                     {
                         this.SuccessCount = 0;
                         this.IsSkip = true;

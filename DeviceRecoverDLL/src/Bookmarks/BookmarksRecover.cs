@@ -88,7 +88,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Bookmarks
             int result = RecoveryHelp.CommonSaveDataToFile(savePath, fileData);
             if (result != 0)
             {
-                if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                if (result == -39)
                 {
                     OnDiskSpaceException();
                 }

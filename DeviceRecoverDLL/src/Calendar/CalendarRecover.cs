@@ -180,7 +180,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                     this.SuccessCount = 0;
                     // -39 is the save helper's result that raises the disk-space event; any
                     // non-zero result marks every item as failed.
-                    if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (result == -39)
                     {
                         this.OnDiskSpaceException();
                     }
@@ -250,7 +250,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                 if (result != 0)
                 {
                     this.SuccessCount = 0;
-                    if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (result == -39)
                     {
                         this.OnDiskSpaceException();
                     }
@@ -342,7 +342,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
                 {
                     // On a failed save every item in the group is marked failed, even those that
                     // were never written, and its counter is not added.
-                    if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (result == -39)
                     {
                         foreach (var item in groupItem)
                         {

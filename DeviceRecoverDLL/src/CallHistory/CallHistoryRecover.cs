@@ -230,7 +230,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                         // -39 from CommonSaveDataToFile is treated as a full disk. This contact
                         // and every later one are marked failed with the no-disk-space reason, and
                         // the loop ends.
-                        if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                        if (ret == -39)
                         {
                             this.OnDiskSpaceException();
                             for (int j = i; j < callhistoryNewList.Count; j++)
@@ -322,7 +322,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                     int ret = RecoveryHelp.CommonSaveDataToFile(filePath, dataContext);
                     if (ret != 0)
                     {
-                        if (ret == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                        if (ret == -39)
                         {
                             this.OnDiskSpaceException();
                             for (int j = i; j < callhistoryNewList.Count; j++)

@@ -356,7 +356,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Contact
                 if (saveResultIndex != 0)
                 {
                     // -39 is the write result that triggers the disk space notice.
-                    if (saveResultIndex == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (saveResultIndex == -39)
                     { this.OnDiskSpaceException(); }
                     foreach (ContactDALModel item in contactList)
                     {

@@ -367,7 +367,7 @@ using ToolsHelper.Tool;
                 int status = RecoveryHelp.CommonSaveDataToFile(savePath, contents);
                 if (status != 0)
                 {
-                    if (status == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (status == -39)
                     {
                         // On a full disk the success count is reset, and this conversation and
                         // every one after it are recorded as failed with the no-space reason.

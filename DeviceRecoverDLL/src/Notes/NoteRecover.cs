@@ -176,7 +176,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                     int operationCode = RecoveryHelp.CommonSaveDataToFile(savePath, dataList);
                     if (operationCode != 0)
                     {
-                        if (operationCode == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                        if (operationCode == -39)
                         {
                             IsSkip = true;
                             OnDiskSpaceException();

@@ -255,7 +255,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
                 {
                     // The code treats -39 as the disk-full case and raises a separate event for
                     // it. Any non-zero result fails every entry.
-                    if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                    if (result == -39)
                     {
                         OnDiskSpaceException();
                     }
@@ -332,7 +332,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.SafariHistory
             int result = RecoveryHelp.CommonSaveDataToFile(saveSafariHistoryPath, saveTextData);
             if (result != 0)
             {
-                if (result == (int)ToolsHelper.Model.RetCode.Ex_Op_NoSpace_PC)
+                if (result == -39)
                 {
                     OnDiskSpaceException();
                 }
