@@ -210,7 +210,7 @@ namespace SqliteDAO.DeviceData
         {
             // Returns true only when the count query finds at least one row. A missing file, a
             // failed open or a failed query all give false.
-            bool hasAccountRow = false;
+            bool isUpgraded = false;
             if (!File.Exists(tempPath))
             {
                 return false;
@@ -256,12 +256,12 @@ namespace SqliteDAO.DeviceData
                             int folderCount = Convert.ToInt32(sqlite_cmd.ExecuteScalar());
                             if (folderCount > 0)
                             {
-                                hasAccountRow = true;
+                                isUpgraded = true;
                             }
                         }
                         catch (Exception ex)
                         {
-                            hasAccountRow = false;
+                            isUpgraded = false;
                             LogMessager.WriteInfo("VerifyIsUpgrade failed.");                           
                         }                
                     }
@@ -269,11 +269,11 @@ namespace SqliteDAO.DeviceData
                 }
                 catch (Exception ex)
                 {
-                    hasAccountRow = false;
+                    isUpgraded = false;
                     LogMessager.WriteInfo("VerifyIsUpgrade failed: Open Sqlite Error");
                 }            
             }         
-            return hasAccountRow;
+            return isUpgraded;
         }
         /// <summary>
         /// Check iOS version is lower 11
