@@ -174,22 +174,22 @@ namespace DeviceRecoverDLL.RecoveryDevice.Calendar
 
                         if (infoHelp.SourceiOSVersion.Major >= 10)
                         {
-                            long blockOffset;
-                            byte[] compressedBlockResult;
-                            // Works out the block offset and compressed data that UpdateManifestDB
+                            long fileLength;
+                            byte[] fileHash;
+                            // Reads the database file's length and SHA-1 hash, which UpdateManifestDB
                             // then writes into the backup's manifest.
-                            UpdateManifestDBFile(Sourcepath, this._recoverDataDal.dbKeyName, out blockOffset, out compressedBlockResult);
-                            this._recoverDataDal.UpdateManifestDB(infoHelp.SourceBackupPath, this._recoverDataDal.dbKeyName, blockOffset, compressedBlockResult);
+                            UpdateManifestDBFile(Sourcepath, this._recoverDataDal.dbKeyName, out fileLength, out fileHash);
+                            this._recoverDataDal.UpdateManifestDB(infoHelp.SourceBackupPath, this._recoverDataDal.dbKeyName, fileLength, fileHash);
                         }
                         else
                             UpdateTargetBackupItemMBDBFile(Sourcepath, this._recoverDataDal.dbKeyName);
                     }
                     if (this._recoverDataDal.isOverTenVersion)
                     {
-                        long blockOffset;
-                        byte[] compressedBlockResult;
-                        UpdateManifestDBFile(Path_Last, this._recoverDataDal.dbKeyName, out blockOffset, out compressedBlockResult);
-                        this._recoverDataDal.UpdateManifestDB(infoHelp.TargetBackupPath, this._recoverDataDal.dbKeyName, blockOffset, compressedBlockResult);
+                        long fileLength;
+                        byte[] fileHash;
+                        UpdateManifestDBFile(Path_Last, this._recoverDataDal.dbKeyName, out fileLength, out fileHash);
+                        this._recoverDataDal.UpdateManifestDB(infoHelp.TargetBackupPath, this._recoverDataDal.dbKeyName, fileLength, fileHash);
                     }
                     else
                         UpdateTargetBackupItemMBDBFile(Path_Last, this._recoverDataDal.dbKeyName);
