@@ -344,9 +344,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             List<string> filePathList = new List<string>();
             try
             {
-                foreach (string str in attachmentFiles)
+                foreach (string attachmentPath in attachmentFiles)
                 {
-                    GetUniquePath(filePathList, str, true);
+                    GetUniquePath(filePathList, attachmentPath, true);
                 }
             }
             catch (Exception ex)
@@ -631,9 +631,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             List<string> filePathList = new List<string>();
             try
             {
-                foreach (string str in attachmentFiles)
+                foreach (string attachmentPath in attachmentFiles)
                 {
-                    GetUniquePath(filePathList, str, true);
+                    GetUniquePath(filePathList, attachmentPath, true);
                 }
             }
             catch (Exception ex)
@@ -772,9 +772,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             List<string> filePathList = new List<string>();
             try
             {
-                foreach (string str in attachmentFiles)
+                foreach (string attachmentPath in attachmentFiles)
                 {
-                    GetUniquePath(filePathList, str, true);
+                    GetUniquePath(filePathList, attachmentPath, true);
                 }
             }
             catch (Exception ex)
@@ -999,9 +999,9 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             List<string> filePathList = new List<string>();
             try
             {
-                foreach (string str in attachmentFiles)
+                foreach (string attachmentPath in attachmentFiles)
                 {
-                    GetUniquePath(filePathList, str, true);
+                    GetUniquePath(filePathList, attachmentPath, true);
                 }
             }
             catch (Exception ex)
