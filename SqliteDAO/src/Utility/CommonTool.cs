@@ -540,12 +540,12 @@ namespace SqliteDAO.Utility
             if ((hexString.Length % 2) != 0)
                 hexString = hexString.Substring(0, hexString.Length - 1);
             byte[] buffer = new byte[hexString.Length / 2];
-            string str;
+            string hexPair;
             int startIndex = 0;
             for (int i = 0; i < buffer.Length; i++)
             {
-                str = new string(new char[] { hexString[startIndex], hexString[startIndex + 1] });
-                buffer[i] = HexToByte(str);
+                hexPair = new string(new char[] { hexString[startIndex], hexString[startIndex + 1] });
+                buffer[i] = HexToByte(hexPair);
                 startIndex = startIndex + 2;
             }
             return buffer;
