@@ -30,8 +30,8 @@ namespace SyncLibrary.Transfer.Util
             {
                 return null;
             }
-            var param = Media.Option("Info_Parameters");
-            var param1 = Media.Option("Info_Codecs");
+            var infoParameters = Media.Option("Info_Parameters");
+            var infoCodecs = Media.Option("Info_Codecs");
 
             Media.Open(entity.FilePath);
             track.FilePath = Media.Get(StreamKind.General, 0, "CompleteName");
@@ -100,8 +100,8 @@ namespace SyncLibrary.Transfer.Util
             {
                 return null;
             }
-            var param = Media.Option("Info_Parameters");
-            var param1 = Media.Option("Info_Codecs");
+            var infoParameters = Media.Option("Info_Parameters");
+            var infoCodecs = Media.Option("Info_Codecs");
 
             Media.Open(filePath);
             track.FilePath = Media.Get(StreamKind.General, 0, "CompleteName");
