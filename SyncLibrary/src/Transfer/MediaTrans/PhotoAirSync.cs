@@ -661,9 +661,9 @@ namespace SyncLibrary.Transfer.MediaTrans
                 }
                 else if (modelFamily.Contains("iPad"))
                 {
-                    Version v2 = new Version("6.1.0");
+                    Version lastIpad1Version = new Version("6.1.0");
                     // This is a strict comparison: iPads on 6.1.0 exactly use the ipad1 generator.
-                    if (currVersion > v2)
+                    if (currVersion > lastIpad1Version)
                     {
                         photoAirlock = new PhotoSpecialAirlock_ipad2(currPod, this);
                     }
