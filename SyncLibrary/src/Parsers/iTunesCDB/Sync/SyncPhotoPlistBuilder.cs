@@ -850,9 +850,9 @@ namespace SyncLibrary.Parsers.iTunesCDB.Sync
                 library_uuid = GetSQliteLibraryUUID();
                 if (string.IsNullOrEmpty(library_uuid))
                 {
-                    Guid guid1 = Guid.NewGuid();
+                    Guid newGuid = Guid.NewGuid();
 
-                    library_uuid = guid1.ToString();
+                    library_uuid = newGuid.ToString();
                 }
             }
             return library_uuid;
