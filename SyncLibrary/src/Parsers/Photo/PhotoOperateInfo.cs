@@ -179,9 +179,9 @@ namespace SyncLibrary.Parsers.Photo
                 this.removePhotos[AlbumKey].AddRange(Photos);
                 return;
             }
-            List<int> list = new List<int>();
-            list.AddRange(Photos);
-            this.removePhotos.Add(AlbumKey, list);
+            List<int> albumPhotos = new List<int>();
+            albumPhotos.AddRange(Photos);
+            this.removePhotos.Add(AlbumKey, albumPhotos);
         }
 
         /// <summary>
@@ -203,12 +203,12 @@ namespace SyncLibrary.Parsers.Photo
         /// </summary>
         public List<int> GetRemovePhotoList()
         {
-            List<int> list = new List<int>();
+            List<int> photoIds = new List<int>();
             foreach (KeyValuePair<int, List<int>> pair in this.removePhotos)
             {
-                list.AddRange(pair.Value);
+                photoIds.AddRange(pair.Value);
             }
-            return list;
+            return photoIds;
         }
 
         /// <summary>
