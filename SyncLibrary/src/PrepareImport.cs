@@ -725,11 +725,11 @@ namespace SyncLibrary
                 // is reset for each run.
                 if (newTrack != null && newTrack.DBMediaType == MediaType.Audiobook)
                 {
-                    NewTrack t = this.PrepareTracks.Find(p =>
+                    NewTrack sameAlbumTrack = this.PrepareTracks.Find(p =>
                     {
                         return p.DBMediaType == MediaType.Audiobook && p.Album == newTrack.Album;
                     });
-                    if (t != null)
+                    if (sameAlbumTrack != null)
                     {
                         _audioBookNum++;
                         newTrack.Album = newTrack.Album + " (" + _audioBookNum + ")";
@@ -806,8 +806,8 @@ namespace SyncLibrary
                                 sb.Append(shootTime[0].Replace(":", "/"));
                                 sb.Append(" ");
                                 sb.Append(shootTime[1]);
-                                DateTime t = Convert.ToDateTime(sb.ToString());
-                                newTrack.CreateTime = t;
+                                DateTime shootDateTime = Convert.ToDateTime(sb.ToString());
+                                newTrack.CreateTime = shootDateTime;
                             }
                             catch (Exception ex)
                             {
