@@ -102,20 +102,20 @@ namespace SyncLibrary.Parsers.Artwork.MediaLibrary5
         public List<ArtWork_5> GetArtWorkInfo()
         {
             // Stays null, not empty, when the query returns no rows.
-            List<ArtWork_5> list = null;
+            List<ArtWork_5> artworks = null;
             try
             {
                 LogMessager.WriteInfo(string.Format("ArtWork_5 Read Date  end----------------{0}:{1}----------------", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"), DateTime.Now.Millisecond));
                 // Only one artwork format is selected. The join keeps artwork rows that an item
                 // references through artwork_cache_id.
-                string queryResult = @"select cache_id, format_id,length,offset,extra_length,sub_rect_width,sub_rect_height,sub_rect_origin_x,sub_rect_origin_y,item_pid  from artwork_info a, item_extra b  where a.cache_id = b.artwork_cache_id  and format_id = '24510838' ";
-                using (SQLiteCommand command = new SQLiteCommand(queryResult, _libraryConnection))
+                string query = @"select cache_id, format_id,length,offset,extra_length,sub_rect_width,sub_rect_height,sub_rect_origin_x,sub_rect_origin_y,item_pid  from artwork_info a, item_extra b  where a.cache_id = b.artwork_cache_id  and format_id = '24510838' ";
+                using (SQLiteCommand command = new SQLiteCommand(query, _libraryConnection))
                 {
                     using (SQLiteDataReader reader = command.ExecuteReader())
                     {
                         if (reader.HasRows)
                         {
-                            list = new List<ArtWork_5>();
+                            artworks = new List<ArtWork_5>();
                             while (reader.Read())
                             {
                                 ArtWork_5 info = new ArtWork_5();
@@ -134,7 +134,7 @@ namespace SyncLibrary.Parsers.Artwork.MediaLibrary5
                                 // InvalidCastException.
                                 info.Pid = (long)reader["item_pid"];
 
-                                list.Add(info);
+                                artworks.Add(info);
                             }
                         }
                     }
@@ -151,7 +151,7 @@ namespace SyncLibrary.Parsers.Artwork.MediaLibrary5
                 }
             }
 
-            return list;
+            return artworks;
         }
         
     }
