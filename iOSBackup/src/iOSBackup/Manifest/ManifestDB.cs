@@ -921,26 +921,26 @@ namespace iOSBackup.Manifest
                 Dictionary<string, object> archive = plist as Dictionary<string, object>;
                 if (archive != null)
                 {
-                    object obj = archive["$objects"];
-                    if (obj != null && obj is List<object>)
+                    object objectsValue = archive["$objects"];
+                    if (objectsValue != null && objectsValue is List<object>)
                     {
                         bool isFind = false;
-                        List<object> objs = archive["$objects"] as List<object>;
-                        for (int i = 0; i < objs.Count; i++)
+                        List<object> objects = archive["$objects"] as List<object>;
+                        for (int i = 0; i < objects.Count; i++)
                         {
                             // A bare byte array of exactly 20 bytes, the length of a SHA-1 digest
                             // as FileSHA1 produces, is taken to be the stored hash and replaced;
                             // arrays of any other length are skipped.
-                            if (objs[i] is byte[])
+                            if (objects[i] is byte[])
                             {
-                                if ((objs[i] as byte[]).Length != 20) continue;
-                                objs[i] = fileHash;
+                                if ((objects[i] as byte[]).Length != 20) continue;
+                                objects[i] = fileHash;
                                 isFind = true;
                                 break;
                             }
-                            else if (objs[i] is Dictionary<string, object>)
+                            else if (objects[i] is Dictionary<string, object>)
                             {
-                                var archivedObject = objs[i] as Dictionary<string, object>;
+                                var archivedObject = objects[i] as Dictionary<string, object>;
                                 if (archivedObject.ContainsKey("Size"))
                                 {
                                     archivedObject["Size"] = fileSize;
@@ -963,7 +963,7 @@ namespace iOSBackup.Manifest
                         // somewhere.
                         if (!isFind)
                         {
-                            if (fileHash != null && fileHash.Length > 0) objs.Add(fileHash);
+                            if (fileHash != null && fileHash.Length > 0) objects.Add(fileHash);
                         }
                     }
                 }
