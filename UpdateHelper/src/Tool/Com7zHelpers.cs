@@ -161,12 +161,12 @@ namespace UpdateHelper.Tool
         {
             try
             {
-                Process[] p = Process.GetProcessesByName("7z.exe");
-                if (p != null && p.Count() > 0)
+                Process[] processes = Process.GetProcessesByName("7z.exe");
+                if (processes != null && processes.Count() > 0)
                 {
-                    for (int i = 0; i < p.Length; i++)
+                    for (int i = 0; i < processes.Length; i++)
                     {
-                        p[i].Kill();
+                        processes[i].Kill();
                     }
                 }
             }

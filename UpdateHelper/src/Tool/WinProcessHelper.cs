@@ -60,10 +60,10 @@ namespace UpdateHelper.Tool
         public static List<ProcessEntry> GetUsedProcess()
         {
             List<ProcessEntry> processList = new List<ProcessEntry>();
-            Process[] p = Process.GetProcessesByName("ATH");
-            if (p != null && p.Count() > 0)
+            Process[] processes = Process.GetProcessesByName("ATH");
+            if (processes != null && processes.Count() > 0)
             {
-                foreach (Process proc in p)
+                foreach (Process proc in processes)
                 {
                     bool? used = GetUsedProcess(proc.Id, ref processList);
                     if (used == false)
