@@ -46,17 +46,17 @@ namespace UpdateHelper.Tool
         }
 
 
-        private void DownloadHelper_DownloadProgress(double obj)
+        private void DownloadHelper_DownloadProgress(double percent)
         {
-            Program.OutputMessgae(OperationEnum.DwonloadProgress, obj.ToString());
+            Program.OutputMessgae(OperationEnum.DwonloadProgress, percent.ToString());
         }
 
-        private void DownloadHelper_DownloadComplete(bool obj)
+        private void DownloadHelper_DownloadComplete(bool isDownloaded)
         {
-            builder.Append("Dwonload Complete: " + obj.ToString());
+            builder.Append("Dwonload Complete: " + isDownloaded.ToString());
             builder.AppendLine();
-            Program.OutputMessgae(OperationEnum.DwonloadComplete, obj.ToString());
-            if (obj)
+            Program.OutputMessgae(OperationEnum.DwonloadComplete, isDownloaded.ToString());
+            if (isDownloaded)
             {
                 //confirm install
                 string confirmResult = Console.ReadLine();
