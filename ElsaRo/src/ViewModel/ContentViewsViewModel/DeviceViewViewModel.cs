@@ -703,8 +703,8 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
         /// <summary>
         /// 设备添加事件
         /// </summary>
-        /// <param name="obj"></param>
-        private void MainWindowVM_DeviceConnectedEvent(object obj, DeviceConnectEnum ConnectType)
+        /// <param name="device"></param>
+        private void MainWindowVM_DeviceConnectedEvent(object device, DeviceConnectEnum ConnectType)
         {
             MainWindowViewModel main = MainWindowManager.getInstence().MainWindowVM;
             if (main == null) return;
@@ -716,9 +716,9 @@ namespace ElsaRo.ViewModel.ContentViewsViewModel
                     if (iphone == null)
                     {
                         //如果设备连接之前就已经存在则不执行此方法
-                        if (obj != null)
+                        if (device != null)
                         {
-                            iphone = obj as IPhone;
+                            iphone = device as IPhone;
                         }
 
                         SwitchDeviceImage();
