@@ -304,14 +304,14 @@ namespace ElsaRo.DataCenter.Contacts
             Dictionary<string, object> ret = null;
             if (replyMessage != null && replyMessage.Count > 0)
             {
-                foreach (object obj in replyMessage)
+                foreach (object replyItem in replyMessage)
                 {
 
                     // Every dictionary in the reply overwrites the previous one, so the last
                     // dictionary wins; null entries in the list would throw on GetType.
-                    if (typeof(Dictionary<string, object>).IsAssignableFrom(obj.GetType()))
+                    if (typeof(Dictionary<string, object>).IsAssignableFrom(replyItem.GetType()))
                     {
-                        ret = (Dictionary<string, object>)obj;
+                        ret = (Dictionary<string, object>)replyItem;
                     }
                 }
             }
