@@ -854,14 +854,14 @@ namespace AndroidTransfer.Utilities
         /// </summary>
         public static string DeleteRegisterLocalMachineValue(string RegisterPath, string KeyName)
         {
-            string valueText = "";
+            string resultText = "";
             try
             {
                 ToolsHelper.RegisterInfo.Register register = new ToolsHelper.RegisterInfo.Register(RegisterPath, RegDomain.LocalMachine);
                 if (register.IsSubKeyExist() && register.IsRegeditKeyExist(KeyName))
                 {
-                    object registryValue = register.DeleteRegeditKey(KeyName);
-                    valueText = (registryValue != null) ? registryValue.ToString() : "";
+                    object deleteResult = register.DeleteRegeditKey(KeyName);
+                    resultText = (deleteResult != null) ? deleteResult.ToString() : "";
                 }
             }
             catch (Exception exception)
@@ -870,7 +870,7 @@ namespace AndroidTransfer.Utilities
                 LogMessager.WriteInfo("Delete Path:" + RegisterPath);
                 LogMessager.WriteInfo("Delete Key Name:" + KeyName);
             }
-            return valueText;
+            return resultText;
         }
         /// <summary>
         /// A null device or a non-iOS device counts as "below 5". An iOS device with an empty
