@@ -2598,9 +2598,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 result = _totalProgress + progress;
             }
-            double albumShare = result / albumCount;
+            double overallProgress = result / albumCount;
 
-            OnTransferProgressEvent(albumShare);
+            OnTransferProgressEvent(overallProgress);
         }
 
         /// <summary>
