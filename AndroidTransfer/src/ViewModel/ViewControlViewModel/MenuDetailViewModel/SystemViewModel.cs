@@ -1497,12 +1497,12 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
     /// </summary>
     public bool CheckSpecialChar(string ValidateString, bool Folder)
     {
-        string[] fileNameChars = new string[9] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|" };
-        string[] folderNameChars = new string[10] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|", "." };
+        string[] forbiddenFileChars = new string[9] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|" };
+        string[] forbiddenFolderChars = new string[10] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|", "." };
         bool result = false;
         if (Folder)
         {
-            foreach (string value in folderNameChars)
+            foreach (string value in forbiddenFolderChars)
             {
                 if (ValidateString.Contains(value))
                 {
@@ -1512,7 +1512,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             }
             return result;
         }
-        foreach (string value in fileNameChars)
+        foreach (string value in forbiddenFileChars)
         {
             if (ValidateString.Contains(value))
             {
