@@ -360,7 +360,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             isjailbreak = false;
             fileSystem = _ipod.FileSystem;
         }
-        // The provider is cast through object. All later existence checks and crash-log reads go
+        // GetProvider returns object. All later existence checks and crash-log reads go
         // through this instance.
         _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         InitRootFolder(null);
