@@ -283,12 +283,12 @@ namespace AndroidTransfer
         /// <param name="e"></param>
         private void UnhandledExceptionEventHandler(object sender, UnhandledExceptionEventArgs e)
         {
-            StringBuilder str = new StringBuilder();
+            StringBuilder errorReport = new StringBuilder();
             var setting = (sender as AppDomain).SetupInformation;
-            str.Append("Version:" + versionText + "    ReleaseDate:" + releaseDate + "\r\n");
-            str.Append("====================================================\r\n");
-            str.Append(setting.AppDomainManagerAssembly + "\r\n");
-            str.Append(setting.ApplicationBase + "\r\n");
+            errorReport.Append("Version:" + versionText + "    ReleaseDate:" + releaseDate + "\r\n");
+            errorReport.Append("====================================================\r\n");
+            errorReport.Append(setting.AppDomainManagerAssembly + "\r\n");
+            errorReport.Append(setting.ApplicationBase + "\r\n");
 
             // IO and out-of-memory failures get a restart prompt before the bug reporter starts.
             // Other exceptions are only logged and reported. Non-Exception objects are neither
@@ -296,12 +296,12 @@ namespace AndroidTransfer
             if (e.ExceptionObject is IOException || e.ExceptionObject is OutOfMemoryException)
             {
                 Exception ex = e.ExceptionObject as Exception;
-                str.Append("Exception:" + ex.Message + "\r\n");
-                str.Append("StackTrace:" + ex.StackTrace + "\r\n");
+                errorReport.Append("Exception:" + ex.Message + "\r\n");
+                errorReport.Append("StackTrace:" + ex.StackTrace + "\r\n");
 
-                TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Exception, EventAction.SYS_UnHandledExceptionOccur, "Exception message:" + str.ToString(),true);
+                TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Exception, EventAction.SYS_UnHandledExceptionOccur, "Exception message:" + errorReport.ToString(),true);
 
-                ToolsHelper.SysLog.LogMessager.WriteInfo(str.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo(errorReport.ToString());
                 if (e.IsTerminating)
                 {
                     ToolsHelperView.OpenConfirmWindow(LanguageResManager.GetResourceValue("ErrorOccurred_Restart"), ButtonType.Ok, false);
@@ -317,11 +317,11 @@ namespace AndroidTransfer
             else if (e.ExceptionObject is Exception)
             {
                 Exception ex = e.ExceptionObject as Exception;
-                str.Append("Exception:" + ex.Message + "\r\n");
-                str.Append("StackTrace:" + ex.StackTrace + "\r\n");
-                TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Exception, EventAction.SYS_UnHandledExceptionOccur, "Exception message:" + str.ToString(),true);
+                errorReport.Append("Exception:" + ex.Message + "\r\n");
+                errorReport.Append("StackTrace:" + ex.StackTrace + "\r\n");
+                TracingUserAction.getInstence().CreateActionToAnayticsLibrary(CategoryEnum.Exception, EventAction.SYS_UnHandledExceptionOccur, "Exception message:" + errorReport.ToString(),true);
 
-                ToolsHelper.SysLog.LogMessager.WriteInfo(str.ToString());
+                ToolsHelper.SysLog.LogMessager.WriteInfo(errorReport.ToString());
                 if (e.IsTerminating)
                 {
                     OnStartBugReport();
