@@ -324,7 +324,7 @@ namespace AndroidTransfer.Model.AndroidModel
         /// </summary>
         public AdHttpCommLibrary.Model.HttpLableValues GetLableValues()
         {
-            AdHttpCommLibrary.Model.HttpLableValues obj = new AdHttpCommLibrary.Model.HttpLableValues()
+            AdHttpCommLibrary.Model.HttpLableValues lableValues = new AdHttpCommLibrary.Model.HttpLableValues()
             {
                 value = this.Value,
                 lable = this.Lable,
@@ -332,7 +332,7 @@ namespace AndroidTransfer.Model.AndroidModel
                 dataid = 0,
                 isdelete = this.IsDelete,
             };
-            return obj;
+            return lableValues;
 
         }
         /// <summary>
@@ -340,13 +340,13 @@ namespace AndroidTransfer.Model.AndroidModel
         /// </summary>
         public AdHttpCommLibrary.Model.HttpStringValues GetStringValues()
         {
-            AdHttpCommLibrary.Model.HttpStringValues obj = new AdHttpCommLibrary.Model.HttpStringValues()
+            AdHttpCommLibrary.Model.HttpStringValues stringValues = new AdHttpCommLibrary.Model.HttpStringValues()
             {
                 value = this.Value,
                 dataid = 0,
                 isdelete = this.IsDelete,
             };
-            return obj;
+            return stringValues;
         }
 
 
