@@ -837,11 +837,11 @@ namespace AndroidTransfer.Transfer
                     // the encoding of the text.
                     writer = new System.IO.StreamWriter(stream);
                 }
-                foreach (string str in DataList)
+                foreach (string line in DataList)
                 {
                     // WriteLine appends Environment.NewLine after every entry, including the last.
                     // A list of 3 strings therefore gives 3 line breaks.
-                    writer.WriteLine(str);
+                    writer.WriteLine(line);
                 }
                 if (writer != null)
                 {
