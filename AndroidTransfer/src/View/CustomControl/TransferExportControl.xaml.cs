@@ -409,23 +409,23 @@ namespace AndroidTransfer.View.CustomControl {
         /// </summary>
         public void StartTransferContent() {
             if (this.DataContext is ExportViewModel) {
-                ExportViewModel obj = this.DataContext as ExportViewModel;
+                ExportViewModel viewModel = this.DataContext as ExportViewModel;
                 // Each view model gets this control before its transfer starts. AddToPC runs the
                 // export, and any other command uses the iTunes path.
-                obj.ExprotControl = this;
-                if (obj.commandOperation == CommandType.AddToPC) {
-                    obj.StartExportFiles();
+                viewModel.ExprotControl = this;
+                if (viewModel.commandOperation == CommandType.AddToPC) {
+                    viewModel.StartExportFiles();
                 } else {
-                    obj.StartToiTunesFiles();
+                    viewModel.StartToiTunesFiles();
                 }
             } else if (this.DataContext is ImportViewModel) {
-                ImportViewModel obj = this.DataContext as ImportViewModel;
-                obj.ExprotControl = this;
-                obj.StartProgress();
+                ImportViewModel viewModel = this.DataContext as ImportViewModel;
+                viewModel.ExprotControl = this;
+                viewModel.StartProgress();
             } else if (this.DataContext is ImportSystemFileViewModel) {
-                ImportSystemFileViewModel obj = this.DataContext as ImportSystemFileViewModel;
-                obj.ExprotControl = this;
-                obj.StartProgress();
+                ImportSystemFileViewModel viewModel = this.DataContext as ImportSystemFileViewModel;
+                viewModel.ExprotControl = this;
+                viewModel.StartProgress();
             }
         }
 
