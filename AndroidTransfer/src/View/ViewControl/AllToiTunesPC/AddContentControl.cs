@@ -762,10 +762,10 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
             //在动画期间禁用右侧下一步按钮
             BtnRightNext.IsEnabled = false;
 
-            object obj = this.FindName(transferPanel.Name);
-            if (obj is Border)
+            object namedElement = this.FindName(transferPanel.Name);
+            if (namedElement is Border)
             {
-                Border border = obj as Border;
+                Border border = namedElement as Border;
                 border.Visibility = Visibility.Visible;
                 Storyboard sb = new Storyboard();
 
@@ -819,10 +819,10 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
         /// </summary>
         private void ShowGridControlAnimation(Thickness from, Thickness to, TimeSpan time)
         {
-            object obj = this.FindName("MainGrid");
-            if (obj is Grid)
+            object namedElement = this.FindName("MainGrid");
+            if (namedElement is Grid)
             {
-                Grid grid = obj as Grid;
+                Grid grid = namedElement as Grid;
                 grid.Visibility = Visibility.Visible;
                 Storyboard sb = new Storyboard();
 
@@ -854,10 +854,10 @@ namespace AndroidTransfer.View.ViewControl.AllToiTunesPC
         /// </summary>
         private void ShowFileListControlAnimation(Thickness from, Thickness to, TimeSpan time, bool _isEnter = false)
         {
-            object obj = this.FindName("FileListControl");
-            if (obj is Border)
+            object namedElement = this.FindName("FileListControl");
+            if (namedElement is Border)
             {
-                Border grid = obj as Border;
+                Border grid = namedElement as Border;
                 grid.Visibility = Visibility.Visible;
                 Storyboard sb = new Storyboard();
 
