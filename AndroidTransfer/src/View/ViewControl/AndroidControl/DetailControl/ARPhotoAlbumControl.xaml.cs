@@ -552,38 +552,38 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                 // Every add or remove is mirrored into both lists. The Contains checks stop each
                 // list's SelectionChanged handler from adding the same item back and forth with
                 // the other list.
-                foreach (object obj in e.AddedItems)
+                foreach (object addedItem in e.AddedItems)
                 {
-                    AndroidPhotoDataModel p = obj as AndroidPhotoDataModel;
+                    AndroidPhotoDataModel p = addedItem as AndroidPhotoDataModel;
                     // The detailed list drives IsSelected, while the tile list's handler drives
                     // IsChecked. Both flags are updated when a selection is mirrored.
                     p.IsSelected = true;
                     //同步选中数据
-                    if (!PhotoViewList.SelectedItems.Contains(obj))
+                    if (!PhotoViewList.SelectedItems.Contains(addedItem))
                     {
-                        PhotoViewList.SelectedItems.Add(obj);
+                        PhotoViewList.SelectedItems.Add(addedItem);
                     }
-                    if (!PhotoList.SelectedItems.Contains(obj))
+                    if (!PhotoList.SelectedItems.Contains(addedItem))
                     {
-                        PhotoList.SelectedItems.Add(obj);
+                        PhotoList.SelectedItems.Add(addedItem);
                     }
                 }
             }
 
             if (e.RemovedItems != null && e.RemovedItems.Count > 0)
             {
-                foreach (object obj in e.RemovedItems)
+                foreach (object removedItem in e.RemovedItems)
                 {
-                    AndroidPhotoDataModel p = obj as AndroidPhotoDataModel;
+                    AndroidPhotoDataModel p = removedItem as AndroidPhotoDataModel;
                     p.IsSelected = false;
                     //同步选中数据
-                    if (PhotoViewList.SelectedItems.Contains(obj))
+                    if (PhotoViewList.SelectedItems.Contains(removedItem))
                     {
-                        PhotoViewList.SelectedItems.Remove(obj);
+                        PhotoViewList.SelectedItems.Remove(removedItem);
                     }
-                    if (PhotoList.SelectedItems.Contains(obj))
+                    if (PhotoList.SelectedItems.Contains(removedItem))
                     {
-                        PhotoList.SelectedItems.Remove(obj);
+                        PhotoList.SelectedItems.Remove(removedItem);
                     }
                 }
             }
@@ -699,40 +699,40 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
         {
             if (e.AddedItems != null)
             {
-                foreach (object obj in e.AddedItems)
+                foreach (object addedItem in e.AddedItems)
                 {
                     // The tile view marks selected photos as checked. The detailed list's handler
                     // sets IsSelected for the same items once they are mirrored there.
-                    if (obj is AndroidPhotoDataModel)
+                    if (addedItem is AndroidPhotoDataModel)
                     {
-                        (obj as AndroidPhotoDataModel).IsChecked = true;
+                        (addedItem as AndroidPhotoDataModel).IsChecked = true;
                     }
-                    if (!PhotoViewList.SelectedItems.Contains(obj))
+                    if (!PhotoViewList.SelectedItems.Contains(addedItem))
                     {
-                        PhotoViewList.SelectedItems.Add(obj);
+                        PhotoViewList.SelectedItems.Add(addedItem);
                     }
-                    if (!PhotoList.SelectedItems.Contains(obj))
+                    if (!PhotoList.SelectedItems.Contains(addedItem))
                     {
-                        PhotoList.SelectedItems.Add(obj);
+                        PhotoList.SelectedItems.Add(addedItem);
                     }
                 }
             }
 
             if (e.RemovedItems != null)
             {
-                foreach (object obj in e.RemovedItems)
+                foreach (object removedItem in e.RemovedItems)
                 {
-                    if (obj is AndroidPhotoDataModel)
+                    if (removedItem is AndroidPhotoDataModel)
                     {
-                        (obj as AndroidPhotoDataModel).IsChecked = false;
+                        (removedItem as AndroidPhotoDataModel).IsChecked = false;
                     }
-                    if (PhotoViewList.SelectedItems.Contains(obj))
+                    if (PhotoViewList.SelectedItems.Contains(removedItem))
                     {
-                        PhotoViewList.SelectedItems.Remove(obj);
+                        PhotoViewList.SelectedItems.Remove(removedItem);
                     }
-                    if (PhotoList.SelectedItems.Contains(obj))
+                    if (PhotoList.SelectedItems.Contains(removedItem))
                     {
-                        PhotoList.SelectedItems.Remove(obj);
+                        PhotoList.SelectedItems.Remove(removedItem);
                     }
                 }
             }
