@@ -725,25 +725,25 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             arRingToneDeleteList = GetADData(false);
             if (arRingToneDeleteList != null && arRingToneDeleteList.Count > 0)
             {
-                string str = "";
+                string message = "";
                 // Singular and plural confirmation texts differ.
                 if (arRingToneDeleteList.Count == 1)
                 {
-                    str = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete_2");
+                    message = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete_2");
                 }
                 else
                 {
-                    str = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete");
+                    message = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete");
                 }
                 
-                bool isConfirmed = ToolsHelperView.OpenConfirmWindow(str, ButtonType.YesNO);
+                bool isConfirmed = ToolsHelperView.OpenConfirmWindow(message, ButtonType.YesNO);
                 if (isConfirmed)
                 {
                     successCount = 0;
                     ProgramCaches.getInstence();
                     deleteWindow = new DeleteProgressWindow();
-                    str = LanguageResManager.GetResourceValue("MSG_COM_Deleting");
-                    SetDeleteTip(str, false);
+                    message = LanguageResManager.GetResourceValue("MSG_COM_Deleting");
+                    SetDeleteTip(message, false);
                     deleteWindow.LoadSucessEvent += new DeleteProgressWindow.LoadSuccessHandler(deleteWindow_LoadSucessEvent);
                     ToolsHelperView.OpenTipsWindow(deleteWindow);
                 }
