@@ -402,7 +402,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                                 {
                                     sourceDataType = MenuItemCategory.Movies;
                                 }
-                                foreach (var obj in tempData.TransferData)
+                                foreach (var transferItem in tempData.TransferData)
                                 {
                                     this.CheckThreadState();
                                     // On stop, paths already in ImportDatas and every entry from
@@ -419,7 +419,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                                                 TransferRestartManager.GetInstance().AddFailedData(sourceDataType, info);
                                             }
                                         }
-                                        for (int index = tempData.TransferData.IndexOf(obj); index < tempData.TransferData.Count; index++)
+                                        for (int index = tempData.TransferData.IndexOf(transferItem); index < tempData.TransferData.Count; index++)
                                         {
                                             TransferRestartManager.GetInstance().AddFailedData(sourceDataType, tempData.TransferData[index]);
                                         }
@@ -429,7 +429,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
                                     {
                                         tempData.ImportDatas = new List<string>();
                                     }
-                                    string filePath = obj as string;
+                                    string filePath = transferItem as string;
                                     string extension = System.IO.Path.GetExtension(filePath);
                                     if (item.ItemCategory == MenuItemCategory.PhotoLibrary)
                                     {
