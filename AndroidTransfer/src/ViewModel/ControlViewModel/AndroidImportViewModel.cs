@@ -793,9 +793,9 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                                             // Attached once for all threads and removed after the
                                             // last one.
                                             this.arCommunicate.TransferProgressEvent += ImportMessageAttachment_Progress;
-                                            foreach (var obj in itemData.TransferData)
+                                            foreach (var transferItem in itemData.TransferData)
                                             {
-                                                HttpThreadsEntity threads = obj as HttpThreadsEntity;
+                                                HttpThreadsEntity threads = transferItem as HttpThreadsEntity;
                                                 if (threads.smsList != null && threads.smsList.Count > 0)
                                                 {
                                                     foreach (var sms in threads.smsList)
@@ -808,7 +808,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                                                 }
                                             }
 
-                                            foreach (var obj in itemData.TransferData)
+                                            foreach (var transferItem in itemData.TransferData)
                                             {
                                                 // When IsDistinctSelect is set, Distinct is applied
                                                 // again before every single thread import.
@@ -818,7 +818,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                                                 }
 
                                                 tempList.Clear();
-                                                HttpThreadsEntity threads = obj as HttpThreadsEntity;
+                                                HttpThreadsEntity threads = transferItem as HttpThreadsEntity;
                                                 if (this.ImportDownLoadMessageEvent != null)
                                                 {
                                                     this.ImportDownLoadMessageEvent(string.Format(LanguageResManager.GetResourceValue("Transfer_ToAndroid_ImportItem"), threads.threadsname));
@@ -886,7 +886,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                                                 // list, right after its own attachments are
                                                 // uploaded, so the progress message names the
                                                 // current thread.
-                                                tempList.Add(obj as HttpThreadsEntity);
+                                                tempList.Add(transferItem as HttpThreadsEntity);
                                                 this.arCommunicate.Import(tempList);
                                             }
                                             this.arCommunicate.TransferProgressEvent -= ImportMessageAttachment_Progress;
