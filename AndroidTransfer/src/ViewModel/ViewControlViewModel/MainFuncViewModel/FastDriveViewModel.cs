@@ -1091,9 +1091,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
             bool IsValidate = false;
             if (Folder)
             {
-                foreach (string str in spFolserStr)
+                foreach (string specialChar in spFolserStr)
                 {
-                    if (ValidateString.Contains(str))
+                    if (ValidateString.Contains(specialChar))
                     {
                         IsValidate = true;
                         break;
@@ -1103,9 +1103,9 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MainFuncViewModel
             }
             else
             {
-                foreach (string str in spStr)
+                foreach (string specialChar in spStr)
                 {
-                    if (ValidateString.Contains(str))
+                    if (ValidateString.Contains(specialChar))
                     {
                         IsValidate = true;
                         break;
