@@ -2019,8 +2019,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 }
                 catch (Exception ex)
                 {
-                    string str = string.Format("Message:{0},Stack:{1}", ex.Message, ex.StackTrace);
-                    ToolsHelper.SysLog.LogMessager.WriteInfo(str);
+                    string errorText = string.Format("Message:{0},Stack:{1}", ex.Message, ex.StackTrace);
+                    ToolsHelper.SysLog.LogMessager.WriteInfo(errorText);
 
                 }
             }
