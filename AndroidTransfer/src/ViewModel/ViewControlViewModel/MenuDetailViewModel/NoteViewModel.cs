@@ -671,17 +671,17 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 return true;
             }
 
-            string str = "";
+            string message = "";
             if (notes.Count == 1)
             {
-                str = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete_2");
+                message = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete_2");
             }
             else
             {
-                str = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete");
+                message = LanguageResManager.GetResourceValue("MSG_COM_Confirm_Before_Delete");
             }
 
-            if (ToolsHelperView.OpenConfirmWindow(str, ButtonType.OkCancel, false, "", ImageType.Alert))
+            if (ToolsHelperView.OpenConfirmWindow(message, ButtonType.OkCancel, false, "", ImageType.Alert))
             {
                 if (this.service.OpenNoteService())
                 {
@@ -690,8 +690,8 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         successCount = 0;
                         ProgramCaches instance = ProgramCaches.getInstence();
                         deleteWindow = new DeleteProgressWindow();
-                        str = LanguageResManager.GetResourceValue("MSG_COM_Deleting");
-                        SetDeleteTip(str, false);
+                        message = LanguageResManager.GetResourceValue("MSG_COM_Deleting");
+                        SetDeleteTip(message, false);
                         // The progress bar is hidden, so the window shows only the text tip.
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
@@ -752,10 +752,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                     // successCount when the queued dispatcher action runs. It counts the notes
                     // passed to DeleteNotes.
                     successCount = notes.Count;
-                    string str;
+                    string message;
 
-                    str = LanguageResManager.GetResourceValue("MSG_COM_Delete_Complete");
-                    SetDeleteTip(str, true);
+                    message = LanguageResManager.GetResourceValue("MSG_COM_Delete_Complete");
+                    SetDeleteTip(message, true);
                     StatisticalData();
 
                     if (NoteItems != null)
