@@ -387,8 +387,8 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             base.ItemName = menuItem.MenuItemName;
         }
         fileSystem = _ipod.FileSystem;
-        string str = "general_storage";
-        _userSotragePath = _ipod.FileSystem.DriveLetter + str;
+        string storageFolderName = "general_storage";
+        _userSotragePath = _ipod.FileSystem.DriveLetter + storageFolderName;
         _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         if (_iphone != null && !_iphone.ItemExists(_userSotragePath))
         {
