@@ -1981,10 +1981,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel
                     if (string.IsNullOrEmpty(extension) && File.Exists(path))
                     {
                         mediaInfo.Open(path);
-                        string str = mediaInfo.Get(ToolsHelper.MediaInfo.StreamKind.General, 0, "Format");
-                        if (!string.IsNullOrEmpty(str))
+                        string mediaFormat = mediaInfo.Get(ToolsHelper.MediaInfo.StreamKind.General, 0, "Format");
+                        if (!string.IsNullOrEmpty(mediaFormat))
                         {
-                            extension = str.ToLower().Trim();
+                            extension = mediaFormat.ToLower().Trim();
                         }
                     }
 
