@@ -115,13 +115,13 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
         {
             if (ReleaseLoglist != null && ReleaseLoglist.Count() > 0)
             {
-                var str = LanguageResManager.Culture;
+                var culture = LanguageResManager.Culture;
                 ReleaseLog relog = null;
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(culture))
                 {
                     foreach (var item in ReleaseLoglist)
                     {
-                        if (item.Language == str)
+                        if (item.Language == culture)
                         {
                             relog = item;
                             break;
