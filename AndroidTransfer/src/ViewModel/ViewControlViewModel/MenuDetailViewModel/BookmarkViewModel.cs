@@ -579,10 +579,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
 
                 if (bookWindow.Result)
                 {
-                    var b = true;
+                    var isInputValid = true;
                     if (folder && string.IsNullOrEmpty(bookWindow.Bookmark_Title))
                     {
-                        b = false;
+                        isInputValid = false;
                     }
                     else if (!folder)
                     {
@@ -591,10 +591,10 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         if (string.IsNullOrEmpty(bookWindow.Bookmark_Title) 
                             || string.IsNullOrEmpty(bookWindow.url_infor.Text))
                         {
-                            b = false;
+                            isInputValid = false;
                         }
                     }
-                    if (b)
+                    if (isInputValid)
                     {
                         // Passed through Tools.CorrectFileName before it is stored as the name.
                         string fileName = Tools.CorrectFileName(bookWindow.Bookmark_Title);
@@ -640,20 +640,20 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 folder = bookWindow.IsFolder;
                 if (bookWindow.Result)
                 {
-                    var b = true;
+                    var isInputValid = true;
                     if (folder && string.IsNullOrEmpty(bookWindow.Bookmark_Title))
                     {
-                        b = false;
+                        isInputValid = false;
                     }
                     if (!folder)
                     {
                         if (string.IsNullOrEmpty(bookWindow.Bookmark_Title) 
                             || string.IsNullOrEmpty(bookWindow.url_infor.Text))
                         {
-                            b = false;
+                            isInputValid = false;
                         }
                     }
-                    if (b)
+                    if (isInputValid)
                     {
                         string fileName = Tools.CorrectFileName(bookWindow.Bookmark_Title);
 
@@ -773,16 +773,16 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                 addbm.ShowDialog();
                 if (addbm.Result)
                 {
-                    var b = true;
+                    var isValidChange = true;
                     if (operateItemModel.IsFolder)
                     {
                         if (string.IsNullOrEmpty(addbm.Bookmark_Title))
                         {
-                            b = false;
+                            isValidChange = false;
                         }
                         else if (addbm.Bookmark_Title == operateItemModel.Name)
                         {
-                            b = false;
+                            isValidChange = false;
                         }
                     }
                     else
@@ -790,15 +790,15 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
                         if (string.IsNullOrEmpty(addbm.Bookmark_Title)
                             || string.IsNullOrEmpty(addbm.url_infor.Text))
                         {
-                            b = false;
+                            isValidChange = false;
                         }
                         else if (addbm.Bookmark_Title == operateItemModel.Name 
                             && addbm.Bookmark_Url == operateItemModel.Url)
                         {
-                            b = false;
+                            isValidChange = false;
                         }
                     }
-                    if (b)
+                    if (isValidChange)
                     {
                         string fileName = Tools.CorrectFileName(addbm.Bookmark_Title);
                         // The new values go into the device entry first, and the tree node copies
