@@ -209,9 +209,9 @@ namespace AndroidTransfer.ViewModel.WindowViewModel
             return startDownloadResult;
         }
 
-        private void Dh_DownloadComplete(bool obj)
+        private void Dh_DownloadComplete(bool isSuccess)
         {
-            if (obj)
+            if (isSuccess)
             {
                 //解压并安装
                 string saveDirPath = Directory.GetParent(this.savePath).FullName;
