@@ -1225,14 +1225,14 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
         /// Matches downloading items by taskid. LoadSize is a percentage and is shown with two
         /// decimals: 37.456 becomes "37.46%".
         /// </summary>
-        private void SearchVideo_Progress(ProgressEventhandler obj)
+        private void SearchVideo_Progress(ProgressEventhandler progress)
         {
             for (int i = 0; i < VideoProcessList.Count; i++)
             {
-                if (VideoProcessList[i].DownloadState == DownLoadMeidaState.DownLoading && VideoProcessList[i].DownloadParameter != null && VideoProcessList[i].DownloadParameter.taskid == obj.TaskId)
+                if (VideoProcessList[i].DownloadState == DownLoadMeidaState.DownLoading && VideoProcessList[i].DownloadParameter != null && VideoProcessList[i].DownloadParameter.taskid == progress.TaskId)
                 {
                     VideoProcessList[i].IsWaitting = false;
-                    VideoProcessList[i].OperationProgress = Math.Round(obj.LoadSize, 2);
+                    VideoProcessList[i].OperationProgress = Math.Round(progress.LoadSize, 2);
                     VideoProcessList[i].Progress = string.Format(LanguageResManager.GetResourceValue("DownloadListPageDownLoadProgressTips"), VideoProcessList[i].OperationProgress.ToString("0.00")) + "%";
                 }
             }
