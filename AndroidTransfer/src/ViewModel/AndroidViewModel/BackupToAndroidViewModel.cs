@@ -531,9 +531,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel
             TransferComplete();
         }
 
-        private void AndroidImportViewModel_TransferTitleEvent(string obj)
+        private void AndroidImportViewModel_TransferTitleEvent(string title)
         {
-            TransferMsg = obj;
+            TransferMsg = title;
         }
 
         private void AndroidImportViewModel_ImportDownLoadMessageEvent(string message)
