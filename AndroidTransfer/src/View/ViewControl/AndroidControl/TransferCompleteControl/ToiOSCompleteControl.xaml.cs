@@ -114,15 +114,15 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.TransferCompleteContro
             // Only an existing config file is updated; none is created here.
             if (File.Exists(ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigPath))
             {
-                object obj = null;
+                object plist = null;
                 Dictionary<string, object> dict = null;
 
                 try
                 {
-                    obj = PListReadWrite.readPlist(ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigPath);
-                    if ((obj != null) && obj is Dictionary<string, object>)
+                    plist = PListReadWrite.readPlist(ToolsHelper.RegisterInfo.SoftwareInfo.CalrivioConfigPath);
+                    if ((plist != null) && plist is Dictionary<string, object>)
                     {
-                        dict = obj as Dictionary<string, object>;
+                        dict = plist as Dictionary<string, object>;
                         // An ActivityURL entry already in the file is kept and not overwritten.
                         if (!dict.ContainsKey("ActivityURL"))
                         {
