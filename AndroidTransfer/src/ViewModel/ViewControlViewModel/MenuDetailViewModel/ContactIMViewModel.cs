@@ -241,15 +241,15 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.MenuDetailViewModel
             // The shown service is mapped to a stored service name. When the mapping gives null or
             // empty, Label is cleared too, so a label is saved only together with a mapped service
             // name.
-            var s = LanguageResManager.GetContactServiceName(Service);
-            if (string.IsNullOrEmpty(s))
+            var serviceName = LanguageResManager.GetContactServiceName(Service);
+            if (string.IsNullOrEmpty(serviceName))
             {
                 entity.Label = "";
-                entity.Service = s;
+                entity.Service = serviceName;
             }
             else
             {
-                entity.Service = s;
+                entity.Service = serviceName;
                 entity.Label = Label;
             }
             entity.User = User;
