@@ -88,12 +88,12 @@ namespace ralviTo.ViewModel.iCloudViewModel
                             {
                                 currentResult = totalCount;
                             }
-                            var response2 = CloudClient.GetContactsPost(prefToken, syncToken, currentResult, count, false);
-                            if (response2 != null && response2.Contacts != null)
+                            var pageResponse = CloudClient.GetContactsPost(prefToken, syncToken, currentResult, count, false);
+                            if (pageResponse != null && pageResponse.Contacts != null)
                             {
                                 // Later pages are appended to the first response, so
                                 // contactResponse ends up holding every loaded contact.
-                                contactResponse.Contacts.AddRange(response2.Contacts);
+                                contactResponse.Contacts.AddRange(pageResponse.Contacts);
                             }
                         }
                         while (contactResponse.Contacts == null || contactResponse.Contacts.Count < totalCount);
