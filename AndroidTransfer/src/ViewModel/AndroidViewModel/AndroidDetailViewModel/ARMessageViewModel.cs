@@ -279,7 +279,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             this.LoadDetailData();
 
             // 处理包含附件的消息，限制加载数量
-            List<AndroidMessageDataModel> list = new List<AndroidMessageDataModel>();
+            List<AndroidMessageDataModel> preloadThreads = new List<AndroidMessageDataModel>();
             if (this.attachmentMessage != null &&
                 this.attachmentMessage.Count > 0)
             {
@@ -293,13 +293,13 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     attachmentTotal += conversation.attachmentCount;
                     if (attachmentTotal > 10)
                     {
-                        list.Add(conversation);
+                        preloadThreads.Add(conversation);
                         break;
                     }
-                    list.Add(conversation);
+                    preloadThreads.Add(conversation);
                 }
                 // The rest are downloaded later by ShowCurrentPartAtta for the selected thread.
-                this.PrepareLoadAttachment(list);
+                this.PrepareLoadAttachment(preloadThreads);
             }
             // IsRefreshData is cleared only after the preload is queued. The checkbox
             // recalculation ignores calls while it is true, so it is called again here.
@@ -1772,7 +1772,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
             {
                 return null;
             }
-            List<HttpThreadsEntity> list = new List<HttpThreadsEntity>();
+            List<HttpThreadsEntity> threads = new List<HttpThreadsEntity>();
             foreach (AndroidMessageDataModel conversation in operationItems)
             {
                 if (conversation._messageModel != null)
@@ -1797,18 +1797,18 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                         }
                     }
                     // The trimmed server models are returned, not the local view models.
-                    list.Add(conversation._messageModel);
+                    threads.Add(conversation._messageModel);
                 }
             }
             base.RecoveryInitStatus();
             this._httpSMS.DisposeAndroidCommunicate();
-            return list;
+            return threads;
         }
 
         // 将选中的短信写入目标 iOS 备份
         public override void MoveToIOSDevice(bool isAll)
         {
-            List<SMSChatModel> list = new List<SMSChatModel>();
+            List<SMSChatModel> chats = new List<SMSChatModel>();
             List<HttpThreadsEntity> toDeviceContent = GetToDeviceContent(isAll);
             if (toDeviceContent != null &&
                 toDeviceContent.Count > 0)
@@ -1818,17 +1818,17 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     SMSChatModel chatModel = this.CreateDataModel(conversation);
                     if (chatModel != null)
                     {
-                        list.Add(chatModel);
+                        chats.Add(chatModel);
                     }
                 }
             }
             InfoHelpSingle infoHelpSingle = InfoHelpSingle.CreateInstence();
             // The target backup database is opened only when at least one chat was built.
-            if (list.Count > 0)
+            if (chats.Count > 0)
             {
                 SMSDataDAL smsTable = new SMSDataDAL(infoHelpSingle.TargetIOSVersion);
                 smsTable.InitNormalDataBase(infoHelpSingle.TargetBackupPath);
-                new MessageRecoverDetail(smsTable).StartInsertData(list);
+                new MessageRecoverDetail(smsTable).StartInsertData(chats);
             }
         }
 
