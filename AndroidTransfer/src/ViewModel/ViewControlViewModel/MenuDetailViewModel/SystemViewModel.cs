@@ -360,7 +360,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             isjailbreak = false;
             fileSystem = _ipod.FileSystem;
         }
-        // The provider is cast through object. All later existence checks and crash-log reads go
+        // GetProvider returns object. All later existence checks and crash-log reads go
         // through this instance.
         _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         InitRootFolder(null);
@@ -387,8 +387,8 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             base.ItemName = menuItem.MenuItemName;
         }
         fileSystem = _ipod.FileSystem;
-        string str = "general_storage";
-        _userSotragePath = _ipod.FileSystem.DriveLetter + str;
+        string storageFolderName = "general_storage";
+        _userSotragePath = _ipod.FileSystem.DriveLetter + storageFolderName;
         _iphone = (IPhoneConnector.IPhone)fileSystem.GetProvider();
         if (_iphone != null && !_iphone.ItemExists(_userSotragePath))
         {
@@ -1497,12 +1497,12 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
     /// </summary>
     public bool CheckSpecialChar(string ValidateString, bool Folder)
     {
-        string[] fileNameChars = new string[9] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|" };
-        string[] folderNameChars = new string[10] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|", "." };
+        string[] forbiddenFileChars = new string[9] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|" };
+        string[] forbiddenFolderChars = new string[10] { "\\", "/", ":", "*", "?", "\"", "<", ">", "|", "." };
         bool result = false;
         if (Folder)
         {
-            foreach (string value in folderNameChars)
+            foreach (string value in forbiddenFolderChars)
             {
                 if (ValidateString.Contains(value))
                 {
@@ -1512,7 +1512,7 @@ public class SystemViewModel : DetailManagerBase, IRefreshAndDel, IRenameAndCrea
             }
             return result;
         }
-        foreach (string value in fileNameChars)
+        foreach (string value in forbiddenFileChars)
         {
             if (ValidateString.Contains(value))
             {
