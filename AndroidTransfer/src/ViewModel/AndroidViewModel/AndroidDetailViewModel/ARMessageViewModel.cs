@@ -1896,8 +1896,8 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 DateTime dateFromTimeStamp;
                 // Android dates can be in milliseconds. Any value longer than 10 digits is divided
                 // down to 10 digits of seconds. For example, 1600000000123 has 13 digits, so it is
-                // divided by 1000 to give 1600000000. Integer division drops the remainder before
-                // the cast to double.
+                // divided by 1000 to give 1600000000.123. The date is a double, so the milliseconds
+                // stay as a fraction of a second.
                 if (sms.date.ToString().Length > 10)
                 {
                     int extraDigits = sms.date.ToString().Length - 10;
@@ -1906,11 +1906,11 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                     {
                         divisorText += "0";
                     }
-                    seconds = (double)(sms.date / Convert.ToInt32(divisorText));
+                    seconds = sms.date / Convert.ToInt32(divisorText);
                 }
                 else
                 {
-                    seconds = (double)sms.date;
+                    seconds = sms.date;
                 }
                 // The seconds since 1970 become a DateTime, which is then turned into the
                 // 2001-based timestamp kept in MsgDate.
