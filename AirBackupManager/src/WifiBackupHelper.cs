@@ -391,8 +391,6 @@ namespace AirBackupManager.Utility
                     BackUpCompleteEvent?.Invoke(true);
                     DeleteTempBackup();
                 }
-                // Also reached after the early return for the same device, which clears the slot
-                // that run was using.
                 WiFiDaemoDeviceManager._currentBackupDevice = "";
                 }
                 catch (System.Exception ex)
