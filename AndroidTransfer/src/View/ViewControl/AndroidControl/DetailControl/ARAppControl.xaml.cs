@@ -215,7 +215,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                     object temp = menuItem.Tag;
                     switch (temp)
                     {
-                        case ToolButtonType.Backup:
+                        case ToolButtonType.Refresh:
                             {
                                 vm.OnRefreshCommand();
                             }
