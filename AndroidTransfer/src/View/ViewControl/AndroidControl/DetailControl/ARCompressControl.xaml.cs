@@ -222,8 +222,8 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.DetailControl
                         // staying checked.
                         thisCheck.IsChecked = false;
                     }
-                    isAllChecking = false;
                 }
+                isAllChecking = false;
 
             }
         }
