@@ -394,6 +394,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate
                     context.DrawRectangle(objBrush, null, new Rect(0, 0, contentGrid.ActualWidth, contentGrid.ActualHeight));
                     context.Close();
                 }
+                contentGrid.Content = userControl;
                 P_Animation.Background = objBrush;
                 P_Animation.Visibility = Visibility.Visible;
                 Animation(P_Animation, TransferPanel);
@@ -1093,7 +1094,7 @@ namespace AndroidTransfer.View.ViewControl.AndroidControl.OneStepOperate
                 _movetoHideStoryboard = null;
             }
             // Clearing the content makes the next CreateNextContentControlToView take the branch
-            // that installs a new control.
+            // that slides the file panel out instead of a snapshot of the old content.
             contentGrid.Content = null;
         }
         /// <summary>
