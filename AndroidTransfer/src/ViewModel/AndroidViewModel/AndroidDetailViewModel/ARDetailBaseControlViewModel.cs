@@ -455,8 +455,9 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
 
         /// <summary>
         /// Switch buttons belong to a category. The first visit builds a "View"/"List" pair, with
-        /// "List" checked, and caches it. Later visits wrap the cached models in a new collection,
-        /// so their checked state carries over. Categories without IsSwitchBtn hide the switch.
+        /// "View" checked as each page opens in its image view, and caches it. Later visits wrap
+        /// the cached models in a new collection, so their checked state carries over. Categories
+        /// without IsSwitchBtn hide the switch.
         /// </summary>
         public void CreateSwitchButon(MenuItemModel menuItem)
         {
@@ -476,16 +477,16 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                 SwitchButtonModel switchBtnModel = new SwitchButtonModel();
                 switchBtnModel.TitleName = "View";
                 switchBtnModel.TemplateName = "LeftImageCheckBoxTemplate";
+                switchBtnModel.IsSwitchBtnChecked = true;
                 switchBtnModel.IsBtnEnabled = true;
-                switchBtnModel.SwitchBtnCommand = new RelayCommand(a => OnSwitchToListView());
+                switchBtnModel.SwitchBtnCommand = new RelayCommand(a => OnSwitchToImageView());
                 lstSwitchBtnItem.Add(switchBtnModel);
 
                 SwitchButtonModel switchListBtnItem = new SwitchButtonModel();
                 switchListBtnItem.TitleName = "List";
                 switchListBtnItem.TemplateName = "RightListCheckBoxTemplate";
-                switchListBtnItem.IsSwitchBtnChecked = true;
                 switchListBtnItem.IsBtnEnabled = true;
-                switchListBtnItem.SwitchBtnCommand = new RelayCommand(a => OnSwitchToImageView());
+                switchListBtnItem.SwitchBtnCommand = new RelayCommand(a => OnSwitchToListView());
                 lstSwitchBtnItem.Add(switchListBtnItem);
 
                 SwitchBtnCollection = new ObservableCollection<SwitchButtonModel>(lstSwitchBtnItem);
