@@ -894,7 +894,7 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                                         else
                                         {
                                             //Convert video/audio
-                                            if (itemData.ItemCategory == MenuItemCategory.Movies || menuItem == MenuItemCategory.Music)
+                                            if (itemData.ItemCategory == MenuItemCategory.Movies || itemData.ItemCategory == MenuItemCategory.Music)
                                             {
                                                 // CheckConvertFile removes every missing or
                                                 // unsupported entry from ImportDatas and returns the
