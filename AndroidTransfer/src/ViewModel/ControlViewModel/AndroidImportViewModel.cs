@@ -464,11 +464,11 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                             // instead of imported, and the loop still runs to the end.
                             if (IsSkip)
                             {
-                                // When skipped, photo library and movie items are recorded by
-                                // their file paths from ImportDatas. Other categories are recorded
-                                // by the objects in TransferData, the same form each would have
-                                // been imported in.
-                                if(itemData.ItemCategory == MenuItemCategory.PhotoLibrary||itemData.ItemCategory == MenuItemCategory.Movies)
+                                // When skipped, photo library, movie, music and book items are
+                                // recorded by their file paths from ImportDatas. Other categories
+                                // are recorded by the objects in TransferData, the same form each
+                                // would have been imported in.
+                                if(itemData.ItemCategory == MenuItemCategory.PhotoLibrary||itemData.ItemCategory == MenuItemCategory.Movies||itemData.ItemCategory == MenuItemCategory.Music||itemData.ItemCategory == MenuItemCategory.iBooks)
                                 {
                                     if (itemData.ImportDatas != null)
                                     {
