@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using SyncLibrary.Transfer.Util.Photo;
 using SyncLibrary.Parsers.iTunesCDB.Sync;
 using SyncLibrary.Parsers.Photo;
 using ToolsHelper.Plist;
@@ -99,6 +101,22 @@ namespace SyncLibrary.Tests
 
             Assert.Equal(new[] { "PHOTO-UUID-2" }, builder.LibraryDictionary.Keys);
             queue.ReleaseData();
+        }
+
+        [Fact]
+        public void AnOldDeviceReadsTheSourcePhotoToBuildItsThumbnails()
+        {
+            string photo = Path.Combine(MediaDatabaseFiles.NewFolder(), "beach.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            PhotoUsuallyAirlock airlock = new PhotoUsuallyAirlock(DeviceStandIn.Disconnected("6.1"), (SyncLibrary.Transfer.MediaTrans.AirSync)null);
+            airlock.UpdateSyncPhotoItem(new PhotoModel { PhotoPath = photo }, "1a2b");
+            Assert.True(airlock.isFullCreate);
+
+            // CreateSyncImage decodes these bytes before it opens the device file; the decoding
+            // itself needs WPF imaging, which Mono lacks, so only the read is checked.
+            BindingFlags inside = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(PhotoUsuallyAirlock).GetMethod("ReadOriginalImageData", inside).Invoke(airlock, null);
+            Assert.Equal(File.ReadAllBytes(photo), (byte[])typeof(PhotoUsuallyAirlock).GetField("imgByte", inside).GetValue(airlock));
         }
     }
 }

@@ -416,8 +416,28 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// <returns></returns>
         private Image ReadOriginalImageData()
         {
-            // Returns null when no source bytes have been loaded, and CreateSyncImage then returns
-            // false.
+            // Loads the source photo, from the source device when copying between devices, else
+            // from the local file. Returns null when it cannot be read, and CreateSyncImage then
+            // returns false.
+            try
+            {
+                if (this._isToDevice)
+                {
+                    IPhoneFile sourceFile = new IPhoneFile(this._ipod, FilterImagePath(this._sourceImgPath), OpenMode.Read);
+                    this.imgByte = new byte[sourceFile.Length];
+                    sourceFile.Read(this.imgByte, 0, this.imgByte.Length);
+                    sourceFile.Close();
+                }
+                else
+                {
+                    this.imgByte = File.ReadAllBytes(this._sourceImgPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                this.imgByte = null;
+                LogMessager.Write("StackTrace:" + ex.StackTrace + "---Message:" + ex.Message, LogMessager.LogMessageType.Error);
+            }
             if (this.imgByte == null)
             {
                 return null;
