@@ -1074,11 +1074,9 @@ namespace SyncLibrary
             string title = "";
             if (string.IsNullOrEmpty(model.FileTitle))
             {
+                // When the model has no title, the tag title is used; with an empty tag the
+                // filename fallback below fires.
                 title = this.MediaGetProperty(StreamKind.General, "Title");
-                // When the model has no title, the extension is appended to the tag title. With an
-                // empty tag this yields just the extension, so the filename fallback below does
-                // not fire.
-                title = title + extension;
             }
             else
             {
