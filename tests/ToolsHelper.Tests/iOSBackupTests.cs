@@ -35,6 +35,25 @@ namespace ToolsHelper.Tests
             Assert.Equal("Documents/ChatStorage.sqlite", new ManifestDB(backup).QueryRecordByFileID(app.ToUpper()).Path);
         }
 
+        [Fact]
+        public void UnlockKeyKeepsANewPasswordForTheSameKeyAfterRestart()
+        {
+            string saved = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TestData.NewFolder());
+            try
+            {
+                Func<BackupUnlockKey> start = () => (BackupUnlockKey)Activator.CreateInstance(typeof(BackupUnlockKey), true);
+                byte[] key = TestData.Random(32);
+                start().Add("ABC", "old", key);
+                start().Add("abc", "new", key);
+                Assert.Equal(key, start().Get("abc", "new"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", saved);
+            }
+        }
+
         /// <summary>
         /// An iOS 10+ encrypted backup: class keys wrapped under the password key, Manifest.db and
         /// one file encrypted under keys wrapped by those class keys.

@@ -82,11 +82,12 @@ namespace iOSBackup.Manifest
                 // A null key never overwrites an entry that already exists.
                 if (key == null)
                     return;
+                bool samePassword = password.Equals(AESManage.AESDecrypt(v.password, false));
                 v.password = AESManage.AESEncrypt(password, false);
                 var unlockKeys = Convert.ToBase64String(key);
-                // An unchanged key returns before Save, so the file is written only when the key
-                // differs.
-                if (v.unlockKeys.Equals(unlockKeys))
+                // An unchanged key and password return before Save, so the file is written only
+                // when one of them differs.
+                if (samePassword && v.unlockKeys.Equals(unlockKeys))
                     return;
                 v.unlockKeys = unlockKeys;
 
