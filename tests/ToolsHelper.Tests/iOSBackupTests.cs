@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using calriVio.Core.BackupDecryption;
 using iOSBackup.Manifest;
+using iOSBackup.Manifest.Model;
 using ToolsHelper.Plist;
 using Xunit;
 
@@ -52,6 +53,20 @@ namespace ToolsHelper.Tests
             {
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", saved);
             }
+        }
+
+        [Fact]
+        public void WhatsAppRecordPointsItsHashAndClassAtTheRightObjects()
+        {
+            var builder = Activator.CreateInstance(typeof(ManifestDB).Assembly.GetType("iOSBackup.Manifest.FileByteBuilder.FBBWhatsApp"), true);
+            byte[] sha1 = TestData.Random(20);
+            var archive = (Dictionary<string, object>)builder.GetType().GetMethod("OnBuild", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(builder, new object[] { new MBFileRecord { Path = "Documents/ChatStorage.sqlite" }, new FileByteParameter { SHA1 = sha1 } });
+            var objects = (List<object>)archive["$objects"];
+            var file = (Dictionary<string, object>)objects[1];
+            Func<string, Dictionary<string, object>> target = name => (Dictionary<string, object>)objects[(int)((Dictionary<string, object>)file[name])["CF$UID"]];
+            Assert.Equal(sha1, target("ExtendedAttributes")["NS.data"]);
+            Assert.Equal("MBFile", target("$class")["$classname"]);
         }
 
         /// <summary>

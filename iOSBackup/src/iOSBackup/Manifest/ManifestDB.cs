@@ -440,6 +440,7 @@ namespace iOSBackup.Manifest
                                         else if (record.Domain.ToLower().Contains("whatsapp")
                                             || record.Domain.ToLower().Contains("viber"))
                                         {
+                                            builderParameter.SHA1 = FileSHA1(directoryPath, record.key);
                                             fileByte = BuildFileByte(record, FileByteType.WhatsApp, builderParameter);
                                         }
                                         else

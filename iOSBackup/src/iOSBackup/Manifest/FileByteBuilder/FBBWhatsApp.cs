@@ -5,8 +5,9 @@ using iOSBackup.Manifest.Model;
 namespace iOSBackup.Manifest.FileByteBuilder
 {
     /// <summary>
-    /// Timestamps come from the current clock, not the source record, and the MBFile class is fixed
-    /// at index 3.
+    /// Timestamps come from the current clock, not the source record. As in messages, the hash
+    /// data and its class sit at 3 and 4 when the hash is created, which moves the MBFile class
+    /// from 3 to 5.
     /// </summary>
     internal class FBBWhatsApp : FileByteBuilderBase
     {
@@ -26,7 +27,7 @@ namespace iOSBackup.Manifest.FileByteBuilder
 
             Dictionary<string, object> mbFile = new Dictionary<string, object>();
             Dictionary<string, object> classUid = new Dictionary<string, object>();
-            classUid.Add("CF$UID", 3);
+            classUid.Add("CF$UID", isCreateHash ? 5 : 3);
             mbFile.Add("$class", classUid);
             //使用信对应的时间戳
             mbFile.Add("Birth", ConvertCurrentToLowTime());
@@ -36,8 +37,7 @@ namespace iOSBackup.Manifest.FileByteBuilder
             {
                 Dictionary<string, object> extendedAttributesUid = new Dictionary<string, object>();
                 extendedAttributesUid.Add("CF$UID", 3);
-                // UID 3 here is the MBFile class entry, since no data object is added in this
-                // builder.
+                // Points at index 3, the data object holding parameter.SHA1.
                 mbFile.Add("ExtendedAttributes", extendedAttributesUid);
             }
             mbFile.Add("InodeNumber", source.inode);
@@ -61,7 +61,23 @@ namespace iOSBackup.Manifest.FileByteBuilder
             mbFile.Add("UserID", source.UserId);
             objects.Add(mbFile);
             objects.Add(source.Path);
-
+            if (isCreateHash)
+            {
+                Dictionary<string, object> hashData = new Dictionary<string, object>();
+                Dictionary<string, object> hashDataClassUid = new Dictionary<string, object>();
+                hashDataClassUid.Add("CF$UID", 4);
+                hashData.Add("$class", hashDataClassUid);
+                hashData.Add("NS.data", parameter.SHA1);
+                Dictionary<string, object> dataClass = new Dictionary<string, object>();
+                List<object> dataClassNames = new List<object>();
+                dataClassNames.Add("NSMutableData");
+                dataClassNames.Add("NSData");
+                dataClassNames.Add("NSObject");
+                dataClass.Add("$classes", dataClassNames);
+                dataClass.Add("$classname", "NSMutableData");
+                objects.Add(hashData);
+                objects.Add(dataClass);
+            }
 
             Dictionary<string, object> mbFileClass = new Dictionary<string, object>();
             List<object> mbFileClassNames = new List<object>();
