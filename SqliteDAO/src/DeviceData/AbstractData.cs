@@ -1530,7 +1530,8 @@ namespace SqliteDAO.DeviceData
                                             }
                                             else if (item.Domain.ToLower().Contains("whatsapp") || item.Domain.ToLower().Contains("viber"))
                                             {
-                                                writebyte = CreateWhatsAppManifestFileBytes(item);
+                                                UpdateManifestDBFile(folderpath, item.key, out resultSizeLength, out resultHashStr);
+                                                writebyte = CreateWhatsAppManifestFileBytes(item, resultHashStr);
                                             }
                                             else
                                             {
@@ -1548,7 +1549,7 @@ namespace SqliteDAO.DeviceData
                                             }
                                             else if (item.Domain.ToLower().Contains("whatsapp") || item.Domain.ToLower().Contains("viber"))
                                             {
-                                                writebyte = CreateWhatsAppManifestFileBytes(item, false);
+                                                writebyte = CreateWhatsAppManifestFileBytes(item, resultHashStr, false);
                                             }
                                             else
                                             {
@@ -2265,9 +2266,10 @@ namespace SqliteDAO.DeviceData
         /// 创建whatsapp
         /// </summary>
         /// <param name="source"></param>
+        /// <param name="targethashStr"></param>
         /// <param name="isCreateHash"></param>
         /// <returns></returns>
-        private byte[] CreateWhatsAppManifestFileBytes(MBFileRecord source, bool isCreateHash = true)
+        private byte[] CreateWhatsAppManifestFileBytes(MBFileRecord source, byte[] targethashStr, bool isCreateHash = true)
         {
             Dictionary<string, object> aaOriginalDic = new Dictionary<string, object>();
             aaOriginalDic.Add("$archiver", "NSKeyedArchiver");
@@ -2276,7 +2278,9 @@ namespace SqliteDAO.DeviceData
 
             Dictionary<string, object> firstVodDic = new Dictionary<string, object>();
             Dictionary<string, object> fourvodDic = new Dictionary<string, object>();
-            fourvodDic.Add("CF$UID", 3);
+            // As in messages, the hash data and its class take UIDs 3 and 4 when the hash is
+            // created, which moves the MBFile class from 3 to 5.
+            fourvodDic.Add("CF$UID", isCreateHash ? 5 : 3);
             firstVodDic.Add("$class", fourvodDic);
             // Birth, LastModified and LastStatusChange are set to the current time rather than
             // taken from source. ProtectionClass comes from source.flag.
@@ -2305,6 +2309,24 @@ namespace SqliteDAO.DeviceData
             firstArrary.Add(firstVodDic);
             firstArrary.Add(source.Path);
 
+            if (isCreateHash)
+            {
+                Dictionary<string, object> fiveDic = new Dictionary<string, object>();
+                Dictionary<string, object> hahedClassDic = new Dictionary<string, object>();
+                hahedClassDic.Add("CF$UID", 4);
+                fiveDic.Add("$class", hahedClassDic);
+                fiveDic.Add("NS.data", targethashStr);
+
+                Dictionary<string, object> muatableData = new Dictionary<string, object>();
+                List<object> classObjects = new List<object>();
+                classObjects.Add("NSMutableData");
+                classObjects.Add("NSData");
+                classObjects.Add("NSObject");
+                muatableData.Add("$classes", classObjects);
+                muatableData.Add("$classname", "NSMutableData");
+                firstArrary.Add(fiveDic);
+                firstArrary.Add(muatableData);
+            }
 
             Dictionary<string, object> fistChildDic = new Dictionary<string, object>();
             List<object> fistChildArrary = new List<object>();
