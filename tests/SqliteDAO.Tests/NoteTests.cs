@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Data.SQLite;
+using System.Reflection;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Utility;
 using SqliteDAO.Model;
@@ -34,6 +36,29 @@ namespace SqliteDAO.Tests
                 Assert.Equal("Shopping", note.Title);
                 Assert.Contains("milk, eggs", note.Content);
                 Assert.Equal(600000000, note.CreatDate);
+            }
+        }
+
+        [Fact]
+        public void DefaultFolder_IsTheOneOfTheChosenAccount()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            {
+                // An iCloud account and the local account, each with its default folder; the local
+                // account is the one chosen.
+                string db = backup.AddDatabase("4f98687d8ab0d6d1a371110e6b7300f6e465bef2",
+                    "CREATE TABLE Z_PRIMARYKEY(Z_ENT INTEGER PRIMARY KEY, Z_NAME TEXT);INSERT INTO Z_PRIMARYKEY VALUES(1,'ICAccount');INSERT INTO Z_PRIMARYKEY VALUES(2,'ICFolder');" +
+                    "CREATE TABLE ZICCLOUDSYNCINGOBJECT(Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, ZIDENTIFIER TEXT, ZOWNER INTEGER);" +
+                    "INSERT INTO ZICCLOUDSYNCINGOBJECT VALUES(1,1,'C0FFEE',NULL);INSERT INTO ZICCLOUDSYNCINGOBJECT VALUES(2,1,'LocalAccount',NULL);" +
+                    "INSERT INTO ZICCLOUDSYNCINGOBJECT VALUES(3,2,'DefaultFolder-C0FFEE',1);INSERT INTO ZICCLOUDSYNCINGOBJECT VALUES(4,2,'DefaultFolder-LocalAccount',2);");
+                SQLiteConnection conn = new SQLiteConnection("Data Source=" + db + ";Version=3;");
+                conn.Open();
+                NoteDataDAL dal = new NoteDataDAL(backup.Path, new Version(14, 0));
+                BindingFlags own = BindingFlags.Instance | BindingFlags.NonPublic;
+                typeof(NoteDataDAL).GetMethod("LoadTargetDefualtAccountInfo", own).Invoke(dal, new object[] { new SQLiteCommand(conn) });
+
+                Assert.Equal(4, typeof(NoteDataDAL).GetField("_defualAccountFolderZPK", own).GetValue(dal));
+                conn.Close();
             }
         }
 

@@ -77,8 +77,8 @@ namespace SqliteDAO.DeviceData
             try
             {
                 string strZIdentifier = _iosVersion == new Version("9.0.0") ? "ZIDENTIFIER4" : "ZIDENTIFIER";
-                targetCmd.CommandText = string.Format("select Z_PK from ZICCLOUDSYNCINGOBJECT where {0} like 'DefaultFolder-%'", strZIdentifier);
-                targetCmd.Parameters.AddWithValue("@ZACCOUNT4", zpk);
+                targetCmd.CommandText = string.Format("select Z_PK from ZICCLOUDSYNCINGOBJECT where {0} like 'DefaultFolder-%' and ZOWNER=@ZOWNER", strZIdentifier);
+                targetCmd.Parameters.AddWithValue("@ZOWNER", zpk);
                 using (SQLiteDataReader reader = targetCmd.ExecuteReader())
                 {
                     while (reader.Read())
