@@ -153,6 +153,27 @@ namespace SqliteDAO.Tests
         }
 
         [Fact]
+        public void ContactMediator_FailsAndAddsNothing_WhenThePhoneContactsCannotBeRead()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            using (BackupBuilder device = new BackupBuilder())
+            {
+                backup.AddDatabase(ContactKey, ContactSchema);
+                device.AddDatabase(ContactKey, "CREATE TABLE other(x INTEGER);");
+                ContactDataDAL backupDal = new ContactDataDAL(IOS14);
+                ContactDataDAL deviceDal = new ContactDataDAL(IOS14);
+                backupDal.InitNormalDataBase(backup.Path);
+                deviceDal.InitNormalDataBase(device.Path);
+                ContactMediator mediator = new ContactMediator(backupDal, deviceDal);
+                List<ContactDALModel> added = new List<ContactDALModel>();
+                mediator.CompareProgressEvent += added.Add;
+
+                Assert.False(mediator.AnalysisRepeatData());
+                Assert.Empty(added);
+            }
+        }
+
+        [Fact]
         public void Contacts_AreReadWithTheirDetails_AndDeletedDetailsAsDeletedContacts()
         {
             using (BackupBuilder backup = new BackupBuilder())

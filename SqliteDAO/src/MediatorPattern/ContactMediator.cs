@@ -40,9 +40,10 @@ namespace SqliteDAO.MediatorPattern
         {
             if (!_deviceContactDAL.QueryDataBaseData())
             {
-                // The failure is only logged; with no phone contacts loaded, every backup contact
-                // is added whole.
+                // Without the phone contacts every backup contact would be added whole as a
+                // duplicate, so the compare stops and reports the failure.
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Query contact data, query backup data error.");
+                return false;
             }
 
             //add the device contact model to the list
@@ -83,7 +84,7 @@ namespace SqliteDAO.MediatorPattern
                 }
             }
 
-            // Always true; query failures are only logged.
+            // True once the phone contacts are read; backup query failures are only logged.
             return true;
         }
 
