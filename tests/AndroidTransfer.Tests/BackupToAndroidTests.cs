@@ -5,6 +5,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Model;
 using AdHttpCommLibrary.Tests;
@@ -165,6 +166,20 @@ namespace AndroidTransfer.Tests
                 VideoDownloadManager.instance.errorEvent -= handler;
             }
             Assert.Contains(VideoDownloadManager.HelperProgram, error);
+        }
+
+        [Fact]
+        public void TheDownloaderProgramIsReportedEndedOnceWhenItEnds()
+        {
+            // A line on its error stream is no exit: the analysis reads the result file only at exit.
+            string written = Path.Combine(backup, "result.txt");
+            List<bool> exits = new List<bool>();
+            AsyncExe exe = new AsyncExe("guid");
+            exe.ExitedEvent += id => { lock (exits) exits.Add(File.Exists(written)); };
+            Assert.Equal("OK", exe.Run("/bin/sh", "-c \"echo warning >&2; sleep 1; echo x > '" + written + "'\""));
+            for (int i = 0; i < 100 && !File.Exists(written); i++) Thread.Sleep(50);
+            Thread.Sleep(500);
+            Assert.Equal(new[] { true }, exits);
         }
     }
 }

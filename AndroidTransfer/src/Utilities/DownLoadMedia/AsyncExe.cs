@@ -55,9 +55,9 @@ namespace AndroidTransfer.Utilities.DownLoadMedia
 
 	    private void ProcessDataError(object sender, DataReceivedEventArgs e)
 	    {
-		    if (ExitedEvent != null && isAlive)
+		    if (!string.IsNullOrEmpty(e.Data) && OutputEvent != null && isAlive)
 		    {
-			    ExitedEvent(_id);
+			    OutputEvent(_id, e.Data);
 		    }
 	    }
 
