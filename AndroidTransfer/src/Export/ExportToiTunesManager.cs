@@ -710,7 +710,7 @@ namespace AndroidTransfer.Export
                 while (true)
                 {
                     targetFileName = name + "(" + i + ")" + extension;
-                    fullFilePath = Path.Combine(ExportFolder, targetFileName);
+                    fullFilePath = Path.Combine(targetDir, targetFileName);
                     if (!File.Exists(fullFilePath))
                     {
                         break;
