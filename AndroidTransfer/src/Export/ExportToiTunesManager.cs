@@ -854,7 +854,6 @@ namespace AndroidTransfer.Export
                     {
                         ResultDataManager.getInstence().AddFailedToCollection(sourcePath);
                     }
-                    SuccessCount++;
                     if (TransferResultEvent != null)
                     {
                         TransferResultEvent(SuccessCount);
