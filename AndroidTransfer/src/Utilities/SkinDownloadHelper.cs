@@ -32,7 +32,7 @@ namespace AndroidTransfer.Utilities
                 InternetValid = InternetCheckConnection("http://www.apple.com", 1, 0);
             });
             wcThread.Start();
-            System.Threading.Thread.Sleep(1000);
+            wcThread.Join();
             if (!InternetValid)
             {
                 LogMessager.WriteInfo("--------------------Internet disconnection---------------------");
