@@ -65,11 +65,11 @@ namespace AndroidTransfer.Utilities
                 if (downloadHelp == null)
                 {
                     downloadHelp = new AndroidTransfer.DownLoadFiles.DownLoadHelp();
+                    downloadHelp.DownloadProgressEvent += new DownLoadHelp.DownloadProgressHandler(downLoadHelp_DownloadProgressEvent);
+                    downloadHelp.DownloadCompleteEvent += new DownLoadHelp.DownloadCompleteHandler(downLoadHelp_DownloadCompleteEvent);
+                    downloadHelp.DownloadErrorEvent += new DownLoadHelp.DownloadErrorHandel(DownloadError);
                 }
                 downloadHelp.SetWaitTime(500);
-                downloadHelp.DownloadProgressEvent += new DownLoadHelp.DownloadProgressHandler(downLoadHelp_DownloadProgressEvent);
-                downloadHelp.DownloadCompleteEvent += new DownLoadHelp.DownloadCompleteHandler(downLoadHelp_DownloadCompleteEvent);
-                downloadHelp.DownloadErrorEvent += new DownLoadHelp.DownloadErrorHandel(DownloadError);
                 if (!downloadHelp.DoDownloadFile(_SavePath, _downloadUrl))
                 {
                     ProgramCaches caches = ProgramCaches.getInstence();
