@@ -36,10 +36,10 @@ namespace ralviTo.ViewModel.iCloudViewModel
         public AlbumPhotoViewModel(AlbumRecordModel albumRecordModel)
         {
             this.AlbumRecordItem = albumRecordModel;
-            // Handlers are attached for the whole life of this instance. The same event source
-            // also holds a reference to it.
-            RadioNotification.getInstence().SwitchThemeEvent += AlbumPhotoViewModel_SwitchThemeEvent;
-            RadioNotification.getInstence().UpdateLanguageEvent += AlbumPhotoViewModel_UpdateLanguageEvent;
+            // Weak subscriptions: the event source does not keep a replaced album alive, and
+            // drops the handlers once it has been collected.
+            RadioNotification.getInstence().AddWeakSwitchTheme(this, m => m.AlbumPhotoViewModel_SwitchThemeEvent());
+            RadioNotification.getInstence().AddWeakUpdateLanguage(this, m => m.AlbumPhotoViewModel_UpdateLanguageEvent());
         }
 
         private void AlbumPhotoViewModel_UpdateLanguageEvent()
