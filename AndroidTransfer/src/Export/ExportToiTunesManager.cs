@@ -482,7 +482,7 @@ namespace AndroidTransfer.Export
                 while (true)
                 {
                     targetFileName = name + "(" + i + ")" + extension;
-                    fullFilePath = Path.Combine(ExportFolder, targetFileName);
+                    fullFilePath = Path.Combine(targetDir, targetFileName);
                     if (!File.Exists(fullFilePath))
                     {
                         break;
@@ -710,7 +710,7 @@ namespace AndroidTransfer.Export
                 while (true)
                 {
                     targetFileName = name + "(" + i + ")" + extension;
-                    fullFilePath = Path.Combine(ExportFolder, targetFileName);
+                    fullFilePath = Path.Combine(targetDir, targetFileName);
                     if (!File.Exists(fullFilePath))
                     {
                         break;
@@ -854,7 +854,6 @@ namespace AndroidTransfer.Export
                     {
                         ResultDataManager.getInstence().AddFailedToCollection(sourcePath);
                     }
-                    SuccessCount++;
                     if (TransferResultEvent != null)
                     {
                         TransferResultEvent(SuccessCount);
