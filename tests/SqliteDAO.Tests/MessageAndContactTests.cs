@@ -111,6 +111,31 @@ namespace SqliteDAO.Tests
         }
 
         [Fact]
+        public void SmsMediator_FailsAndAddsNothing_WhenThePhoneMessagesCannotBeRead()
+        {
+            using (BackupBuilder backup = new BackupBuilder())
+            using (BackupBuilder device = new BackupBuilder())
+            {
+                AddSms(backup, "INSERT INTO handle VALUES(1,'+15550102030','SMS','us');INSERT INTO chat VALUES(1,'SMS;-;+15550102030',45,'+15550102030','SMS',NULL);" +
+                    "INSERT INTO message VALUES(1,'m1','hello',1,'SMS',1,0,0,1,0,1,0,NULL);INSERT INTO chat_message_join VALUES(1,1);");
+                device.AddDatabase(SmsKey, "CREATE TABLE other(x INTEGER);");
+                SMSDataDAL backupDal = new SMSDataDAL(IOS14, backup.Path);
+                SMSDataDAL deviceDal = new SMSDataDAL(IOS14, device.Path);
+                backupDal.InitNormalDataBase(backup.Path);
+                deviceDal.InitNormalDataBase(device.Path);
+                SMSMediator mediator = new SMSMediator(backupDal, deviceDal);
+                List<SMSChatModel> added = new List<SMSChatModel>();
+                mediator.CompareProgressEvent += added.Add;
+
+                Assert.False(mediator.AnalysisRepeatData());
+                Assert.Empty(added);
+                Assert.True(backupDal.QueryDataBaseData());
+                Assert.False(mediator.BackupAnalysisCompareRepeatData());
+                Assert.Equal(0, mediator.CompareDataCount);
+            }
+        }
+
+        [Fact]
         public void SmsMediator_ReportsOnlyTheBackupMessagesTheDeviceLacks()
         {
             using (BackupBuilder backup = new BackupBuilder())
@@ -170,6 +195,8 @@ namespace SqliteDAO.Tests
 
                 Assert.False(mediator.AnalysisRepeatData());
                 Assert.Empty(added);
+                Assert.False(mediator.BackupAnalysisCompareRepeatData());
+                Assert.Equal(0, mediator.CompareDataCount);
             }
         }
 

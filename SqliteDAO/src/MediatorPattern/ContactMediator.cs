@@ -195,6 +195,7 @@ namespace SqliteDAO.MediatorPattern
             if (!_deviceContactDAL.QueryDataBaseData())
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("BackupAnalysisCompare contact data, query backup data error.");
+                return false;
             }
 
             if (_deviceContactDAL.ContactItemList!=null && _deviceContactDAL.ContactItemList.Count>0)

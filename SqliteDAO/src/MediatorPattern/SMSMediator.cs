@@ -41,9 +41,10 @@ namespace SqliteDAO.MediatorPattern
             //query device's sms data
             if (!_deviceSMSDal.QueryDataBaseData())
             {
-                // A failed query is only logged; the compare goes on, and with no phone messages
-                // loaded every backup conversation is treated as new.
+                // Without the phone messages every backup conversation would be added whole as a
+                // duplicate, so the compare stops and reports the failure.
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Query sms data, query backup data error.");
+                return false;
             }
 
             //add current device's sms list
@@ -101,7 +102,7 @@ namespace SqliteDAO.MediatorPattern
                 }
             }
 
-            // The result is always true, even when a query failed and was only logged.
+            // True once the phone messages are read; backup query failures are only logged.
             return true;
         }
 
@@ -200,6 +201,7 @@ namespace SqliteDAO.MediatorPattern
             if (!_deviceSMSDal.QueryDataBaseData())
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("BackupAnalysisCompare sms data, query backup data error.");
+                return false;
             }
 
             //add current device's sms list
