@@ -12,9 +12,11 @@ namespace AdHttpCommLibrary.Model
             string extension = "";
             try
             {
-                // With no dot, LastIndexOf returns -1, so the whole url is returned; a null url
-                // throws and the empty default is kept.
-                extension = url.Substring(url.LastIndexOf(".") + 1, url.Length - url.LastIndexOf(".") - 1);
+                // With no dot the empty default is kept; a null url throws and keeps it too.
+                if (url.LastIndexOf(".") >= 0)
+                {
+                    extension = url.Substring(url.LastIndexOf(".") + 1, url.Length - url.LastIndexOf(".") - 1);
+                }
             }
             catch (Exception)
             {

@@ -10,6 +10,7 @@ namespace AdHttpCommLibrary.Tests
         {
             Assert.Equal("mp3", HttpTools.GetExtension("http://127.0.0.1:8080/music/a.b/song.mp3"));
             Assert.Equal("", HttpTools.GetExtension(null));
+            Assert.Equal("", HttpTools.GetExtension("README"));
         }
 
         [Fact]
