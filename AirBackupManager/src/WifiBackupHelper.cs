@@ -89,25 +89,19 @@ namespace AirBackupManager.Utility
                 }
 
                 // The shared lock and _currentBackupDevice let only one device back up at a time;
-                // a repeat request from the same device reports not-complete and returns.
+                // a request while any device, this one or another, holds the slot reports
+                // not-complete and returns without taking it.
                 lock (WiFiDaemoDeviceManager._lockBackuping)
                 {
-                    //获取最后一次备份路径
-                    _lastBackupPath = BakcupTools.GetLastBackupPath(backupPod, tempDir);
                     if (!string.IsNullOrEmpty(WiFiDaemoDeviceManager._currentBackupDevice))
                     {
                         SysLog.LogMessager.WriteInfo("airbackup is backuping data, in-" + WiFiDaemoDeviceManager._currentBackupDevice + ", wait-" + backupPod.SerialNumber);
-                        if (WiFiDaemoDeviceManager._currentBackupDevice == backupPod.SerialNumber)
-                        {
-                            // The same device is already running, so this request ends without
-                            // taking the slot.
-                            BackUpCompleteEvent?.Invoke(false);
-                            return;
-                        }
+                        BackUpCompleteEvent?.Invoke(false);
+                        return;
                     }
-                    // Another device's run is overwritten here, not waited for; the lock only
-                    // orders the check and the assignment.
                     WiFiDaemoDeviceManager._currentBackupDevice = backupPod.SerialNumber;
+                    //获取最后一次备份路径
+                    _lastBackupPath = BakcupTools.GetLastBackupPath(backupPod, tempDir);
                     try
                     {
                         SysLog.LogMessager.WriteInfo("Wifi backup Start SerialNumber:" + backupPod.SerialNumber);
@@ -148,8 +142,7 @@ namespace AirBackupManager.Utility
         [HandleProcessCorruptedStateExceptions]
         void BackupDeviceComplete()
         {
-            // The slot is freed before the media stage, which claims it again under the lock.
-            WiFiDaemoDeviceManager._currentBackupDevice = "";
+            // The slot stays taken through the media stage; BackupMedia or BackupDeviceError frees it.
             SysLog.LogMessager.WriteInfo("Wifi Backup complete.");
 
             // Handlers are removed so a retry's new tool does not also call back into this
@@ -344,7 +337,7 @@ namespace AirBackupManager.Utility
                     if (!string.IsNullOrEmpty(WiFiDaemoDeviceManager._currentBackupDevice))
                     {
                         SysLog.LogMessager.WriteInfo("airbackup is backuping media, in-" + WiFiDaemoDeviceManager._currentBackupDevice + ", wait-" + backupPod.SerialNumber);
-                        if (WiFiDaemoDeviceManager._currentBackupDevice == backupPod.SerialNumber)
+                        if (WiFiDaemoDeviceManager._currentBackupDevice != backupPod.SerialNumber)
                         {
                             BackUpCompleteEvent?.Invoke(false);
                             return;

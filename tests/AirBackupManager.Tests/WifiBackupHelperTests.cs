@@ -45,21 +45,23 @@ namespace AirBackupManager.Tests
             Assert.False(Directory.Exists(Path.Combine(root, "backupTemp")));
         }
 
-        [Fact]
-        public void SecondRequestOfTheDeviceBackingUpEndsNotComplete()
+        [Theory]
+        [InlineData("SER123")]
+        [InlineData("OTHER")]
+        public void RequestWhileAnyDeviceBacksUpEndsNotComplete(string backingUp)
         {
             var helper = new WifiBackupHelper(new WifiDeviceModel { SerialNumber = "SER123", SerialNumberForHashing = "00008030-ABC" });
             var completes = new List<bool>();
             var errors = new List<string>();
             helper.BackUpCompleteEvent += complete => completes.Add(complete);
             helper.ProgressErrorMessageEvent += (code, desc) => errors.Add(code);
-            WiFiDaemoDeviceManager._currentBackupDevice = "SER123";
+            WiFiDaemoDeviceManager._currentBackupDevice = backingUp;
 
             helper.BackupDevice();
 
             Assert.Equal(new[] { false }, completes);
             Assert.Empty(errors);
-            Assert.Equal("SER123", WiFiDaemoDeviceManager._currentBackupDevice);
+            Assert.Equal(backingUp, WiFiDaemoDeviceManager._currentBackupDevice);
         }
     }
 }
