@@ -244,7 +244,7 @@ namespace AirBackupManager.Utility
         /// <summary>
         /// Copies the first earlier backup written by this program into the temp folder under the
         /// device's hashing serial, and returns the source path so it can be deleted later; "" if
-        /// none is found.
+        /// none is found. A failed copy throws, so no source path is returned.
         /// </summary>
         public static string GetLastBackupPath(WifiDeviceModel backupPod, string tempBackupPath)
         {
@@ -288,8 +288,8 @@ namespace AirBackupManager.Utility
         }
 
         /// <summary>
-        /// Recursive copy that overwrites existing files; errors are logged and skipped, so a
-        /// partial copy is never reported to the caller.
+        /// Recursive copy that overwrites existing files; an error is logged and thrown on, so the
+        /// caller learns that the copy is incomplete.
         /// </summary>
         private static void CopyFolder(string sourcePath, string targetPath)
         {
@@ -330,6 +330,7 @@ namespace AirBackupManager.Utility
                             catch (Exception ex)
                             {
                                 SysLog.LogMessager.WriteInfo("CopyFolder CopyTo failed Exception:" + ex.Message);
+                                throw;
                             }
                         }
                     }
@@ -337,6 +338,7 @@ namespace AirBackupManager.Utility
                 catch (Exception ex)
                 {
                     SysLog.LogMessager.WriteInfo("CopyFolder failed Exception:" + ex.Message);
+                    throw;
                 }
 
             }

@@ -375,6 +375,11 @@ namespace AirBackupManager.Utility
                     // The timestamped copy is made from the temp folder before DeleteTempBackup
                     // removes it.
                     string targetBackupPath = BakcupTools.GetRenameBackupFolder(bakTempDirPath, bakDirPath);
+                    // The temp path comes back when the copy failed; that ends the run as an error.
+                    if (targetBackupPath == bakTempDirPath)
+                    {
+                        throw new IOException("Copy of the backup to " + bakDirPath + " failed");
+                    }
                     _backupDataTool.UpdateLocalPath(targetBackupPath);
 
                     //标记备份成功 

@@ -125,6 +125,16 @@ namespace AirBackupManager.Tests
             BakcupTools.GetFolderSize(renamed, ref size);
             Assert.Equal(new DirectoryInfo(temp).GetFiles().Length, new DirectoryInfo(renamed).GetFiles().Length);
             Assert.True(size > 4);
+
+            // A file named Media, under both names the copy may take, fails the copy of the Media
+            // folder: the source path comes back, not the incomplete copy.
+            Directory.CreateDirectory(Path.Combine(temp, "Media"));
+            string other = Path.Combine(root, "OTHER");
+            foreach (string date in new[] { "_20240102030405", new DirectoryInfo(temp).CreationTime.ToString("_yyyyMMddHHmmss") })
+            {
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(other + date + "_AirBackup").FullName, "Media"), "");
+            }
+            Assert.Equal(temp, BakcupTools.GetRenameBackupFolder(temp, other));
         }
     }
 }
