@@ -551,7 +551,7 @@ namespace SyncLibrary.Transfer.Util.Photo
             }
             else
             {
-                scalingImage = originalImage;
+                scalingImage = cutImage;
             }
             return scalingImage;
         }
