@@ -138,8 +138,11 @@ namespace SyncLibrary.Transfer.Util.Photo
                 }
             }
             // This copies the source photo to targetPath, and the thumbnails are appended to that
-            // copy. It returns silently when the source is missing or the copy throws.
-            ReadSourceImageByte(targetPath);
+            // copy. It returns false when the source is missing or the copy fails.
+            if (!ReadSourceImageByte(targetPath))
+            {
+                return false;
+            }
 
             #region 创建片数据
             // Empty arrays rather than null mean every section is always written and indexed,
@@ -478,18 +481,18 @@ namespace SyncLibrary.Transfer.Util.Photo
         /// <summary>
         /// 读取原来图片
         /// </summary>
-        private void ReadSourceImageByte(String targetPath)
+        private bool ReadSourceImageByte(String targetPath)
         {
             try
             {
                 if (this._isToDevice)
                 {
                     if (this._ipod == null) {
-                        return;
+                        return false;
                     }
                     if(this._ipod.ItemExists(_sourceImgPath) == false){
                         SysLog.LogMessager.WriteInfo("Error:CreatePhotoAirlock[WriterImage] - SourceImgPath No Exists. failed 2!");
-                        return;
+                        return false;
                     }
                     // The handler is detached right after the call, so progress is forwarded only
                     // for this one copy.
@@ -502,18 +505,21 @@ namespace SyncLibrary.Transfer.Util.Photo
                     if (File.Exists(_sourceImgPath) == false)
                     {
                         SysLog.LogMessager.WriteInfo("Error:CreatePhotoAirlock[WriterImage] - SourceImgPath No Exists.failed 1!");
-                        return;
+                        return false;
                     }
                     this._ipod.FileCopyProgress += new IPhone.FileCopyProgressHandler(FileCopyProgress);
-                    this._ipod.AsyncCopyFileToDevice(this._sourceImgPath, targetPath);
+                    bool copied = this._ipod.AsyncCopyFileToDevice(this._sourceImgPath, targetPath);
                     this._ipod.FileCopyProgress -= new IPhone.FileCopyProgressHandler(FileCopyProgress);
+                    return copied;
                 }
                 
             }
             catch (Exception ex)
             {
                 LogMessager.Write("StackTrace:" + ex.StackTrace + "---Message:" + ex.Message, LogMessager.LogMessageType.Error);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
