@@ -499,14 +499,15 @@ namespace SyncLibrary.Transfer.MediaTrans
                             for (int i = 0; i < AssetIdList.Count; i++)
                             {
                                 // Only assets whose AssetID is a key of the rewritten library
-                                // dictionary get a thumbnail. Any other requested asset gets a
-                                // file error so the device does not keep waiting for it.
+                                // dictionary get a thumbnail. Any other requested asset, and one
+                                // whose thumbnail could not be sent, gets a file error so the
+                                // device does not keep waiting for it.
                                 if (sourcePhotoList.ContainsKey(AssetIdList[i].AssetID))
                                 {
                                     string photoPath = sourcePhotoList[AssetIdList[i].AssetID];
                                     string fileName = Path.GetFileName(photoPath);
 
-                                    SendAssetPhotoMethod(photoPath, AssetIdList[i]);
+                                    bool sent = SendAssetPhotoMethod(photoPath, AssetIdList[i]);
 
                                     CurrentItem++;
                                     // Progress is the running count of answered assets over the
@@ -517,7 +518,8 @@ namespace SyncLibrary.Transfer.MediaTrans
                                     double percentage = System.Math.Round(CurrentItem / TotalItem, 3);
                                     if (PhotoProgressValueEvent != null)
                                         PhotoProgressValueEvent(percentage);
-                                    continue;
+                                    if (sent)
+                                        continue;
                                 }
                                 unsafe
                                 {
