@@ -431,7 +431,8 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
 
         /// <summary>
         /// Imports every prepared category in turn through the device's cached page view models.
-        /// Nothing is imported when the detail view model or cached page is missing.
+        /// Nothing is imported when there are no prepared categories or the detail view model or
+        /// cached page is missing; the run then completes at once with the current counts.
         /// </summary>
         private void TransferAllData()
         {
@@ -998,7 +999,22 @@ namespace AndroidTransfer.ViewModel.ControlViewModel
                         // Clear temp file
                         SyncLibrary.Converter.ConvertTools.iTunesConvertToAndroid.GetInstance(false).DeleteTempFile();
                     }
+                    else
+                    {
+                        OnTransferCountEvent(SuccessCount, TotalCount);
+                        TransferComplete();
+                    }
                 }
+                else
+                {
+                    OnTransferCountEvent(SuccessCount, TotalCount);
+                    TransferComplete();
+                }
+            }
+            else
+            {
+                OnTransferCountEvent(SuccessCount, TotalCount);
+                TransferComplete();
             }
         }
 
