@@ -247,8 +247,10 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                 // fewer join the same group only if they are equal. Two longer
                                 // numbers join if their last four characters match, so
                                 // "13800001234" and "+8613900001234" share a group through "1234".
-                                // A short number and a long one never group together.
-                                if (info.Number.Length <= 5 && item.number.Length <= 5)
+                                // A short number and a long one never group together. A call
+                                // with no number (a private caller) counts as a short number, so
+                                // such calls group together.
+                                if ((info.Number ?? "").Length <= 5 && (item.number ?? "").Length <= 5)
                                 {
                                     if (item.number == info.Number)
                                     {
@@ -256,7 +258,7 @@ namespace AndroidTransfer.ViewModel.AndroidViewModel.AndroidDetailViewModel
                                         break;
                                     }
                                 }
-                                else if (info.Number.Length > 5 && item.number.Length > 5)
+                                else if (info.Number?.Length > 5 && item.number?.Length > 5)
                                 {
                                     string info_number = info.Number.Substring(info.Number.Length - 4);
                                     string item_number = item.number.Substring(item.number.Length - 4);
