@@ -3372,6 +3372,7 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                         {
                             isImportingVideo = false;
                             LogMessager.WriteInfo("Device lost, video import stop!");
+                            currentImportVideo.IsOcurredError = true;
                             transferVM_ImportDownLoadCompletedEvent();
                             return;
                         }
@@ -3538,6 +3539,14 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
         private void transferVM_ImportDownLoadErrorEvent()
         {
             LogMessager.WriteInfo(string.Format("Import {0} to device failed.", currentImportVideo.Name));
+            // The import view model still raises its completed event when its run ends, after the
+            // next queued item may have started; it is detached so that event cannot end that item.
+            if (transferVM != null)
+            {
+                transferVM.ImportDownLoadCompletedEvent -= transferVM_ImportDownLoadCompletedEvent;
+                transferVM.ImportDownLoadProgressValueEvent -= transferVM_ImportDownLoadProgressValueEvent;
+                transferVM.ImportDownLoadErrorEvent -= transferVM_ImportDownLoadErrorEvent;
+            }
             transferVM = null;
             currentImportVideo.IsOcurredError = true;
             currentImportVideo.IsImportToDevice = false;
@@ -3610,14 +3619,22 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
         }
 
         /// <summary>
-        /// Ends the current push: clears its import flags, sets the transfer tip and icon,
-        /// refreshes the main window state and starts the next queued item.
+        /// Ends the current push: clears its import flags, refreshes the main window state and
+        /// starts the next queued item. A pushed item goes back to its normal panel; an item that
+        /// ImportToDevice has already flagged IsOcurredError shows the failure tip and icon.
         /// </summary>
         private void transferVM_ImportDownLoadCompletedEvent()
         {
-            LogMessager.WriteInfo(string.Format("Import {0} to device failed.", currentImportVideo.Name));
+            LogMessager.WriteInfo(string.Format(currentImportVideo.IsOcurredError ? "Import {0} to device failed." : "Import {0} to device completed.", currentImportVideo.Name));
+            // The import view model raises this event once for the pushed file and again when its
+            // run ends, after the next queued item may have started; only the first ends the push.
+            if (transferVM != null)
+            {
+                transferVM.ImportDownLoadCompletedEvent -= transferVM_ImportDownLoadCompletedEvent;
+                transferVM.ImportDownLoadProgressValueEvent -= transferVM_ImportDownLoadProgressValueEvent;
+                transferVM.ImportDownLoadErrorEvent -= transferVM_ImportDownLoadErrorEvent;
+            }
             transferVM = null;
-            currentImportVideo.IsOcurredError = true;
             currentImportVideo.IsImportToDevice = false;
             currentImportVideo.IsImporting = false;
             currentImportVideo.ImportToDeviceBgVisibility = Visibility.Collapsed;
@@ -3627,14 +3644,17 @@ namespace AndroidTransfer.ViewModel.ViewControlViewModel.DownLoadMedia
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     currentImportVideo.ProgressPanelVisibility = Visibility.Collapsed;
-                    currentImportVideo.PermisionPanelVisibility = Visibility.Collapsed;
+                    currentImportVideo.PermisionPanelVisibility = currentImportVideo.IsOcurredError ? Visibility.Collapsed : Visibility.Visible;
                     currentImportVideo.ContinuePanelVisibility = Visibility.Collapsed;
-                    currentImportVideo.TransferPanelVisibility = Visibility.Visible;
+                    currentImportVideo.TransferPanelVisibility = currentImportVideo.IsOcurredError ? Visibility.Visible : Visibility.Collapsed;
                     currentImportVideo.VideoInfoVisibility = Visibility.Visible;
                     currentImportVideo.VideoStateTextVisibility = Visibility.Collapsed;
-                    currentImportVideo.TransferTips = LanguageResManager.GetResourceValue("downloadpageTransferFailedTips");
-                    ImageSource TransferTipsIcon = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("DownLoadPageImportFailImg")));
-                    currentImportVideo.TransferTipsIcon = TransferTipsIcon;
+                    if (currentImportVideo.IsOcurredError)
+                    {
+                        currentImportVideo.TransferTips = LanguageResManager.GetResourceValue("downloadpageTransferFailedTips");
+                        ImageSource TransferTipsIcon = new BitmapImage(new Uri(LanguageResManager.GetResourceValue("DownLoadPageImportFailImg")));
+                        currentImportVideo.TransferTipsIcon = TransferTipsIcon;
+                    }
                     ControlMainWindowDisplay();
                 });
             }
