@@ -662,14 +662,20 @@ namespace ralviTo.ViewModel.iCloudViewModel
                 return;
             }
             SelectPhotos = new List<iCloudPhotoItemModel>();
+            // Without isAllExport, GetSelectCount puts the items selected in the album shown into
+            // SelectPhotos, and only those are counted and exported.
+            this.totalCount = isAllExport ? 0 : GetSelectCount();
             List<AlbumPhotoViewModel> albumList = this.VideoAlbumCollection.ToList();
             if (albumList != null && albumList.Count > 0)
             {
                 foreach (AlbumPhotoViewModel photoAlbum in albumList)
                 {
-                    // totalCount is summed over all albums before any download, because the
-                    // progress formula divides by it.
-                    this.totalCount += photoAlbum.AlbumCount;
+                    // With isAllExport, totalCount is summed over all albums before any download,
+                    // because the progress formula divides by it.
+                    if (isAllExport)
+                    {
+                        this.totalCount += photoAlbum.AlbumCount;
+                    }
                 }
                 foreach (AlbumPhotoViewModel photoAlbum in albumList)
                 {
@@ -681,6 +687,11 @@ namespace ralviTo.ViewModel.iCloudViewModel
                     OnTransferMessageEvent(string.Format(AndroidTransfer.Utilities.LanguageResManager.GetResourceValue("iCloud_PhotoVideoAlbum_DownLoadPhotoes"), photoAlbum.AlbumName));
 
                     List<iCloudPhotoItemModel> albumListPhotos = GetAlbumPhotos(photoAlbum);
+                    // Without isAllExport, each album keeps only its items that are in SelectPhotos.
+                    if (!isAllExport && albumListPhotos != null)
+                    {
+                        albumListPhotos = albumListPhotos.FindAll(p => SelectPhotos.Contains(p));
+                    }
                     if (albumListPhotos != null && albumListPhotos.Count > 0)
                     {
                         string albumName = photoAlbum.AlbumName;
