@@ -751,7 +751,6 @@ namespace AndroidTransfer.Export
                     {
                         ResultDataManager.getInstence().AddFailedToCollection(sourcePath);
                     }
-                    SuccessCount++;
                     if (TransferResultEvent != null)
                     {
                         TransferResultEvent(SuccessCount);
