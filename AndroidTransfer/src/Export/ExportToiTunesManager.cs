@@ -1081,15 +1081,24 @@ namespace AndroidTransfer.Export
                 {
                     zipclass.CompressDeviceFolderFiles(sourcePath, fullFilePath);
 
+                    bool itunesState = false;
                     if (File.Exists(fullFilePath))
                     {
-                        trackCOM.AddFileToiTunesLib(fullFilePath, album, author, IsPodcast: 0);
+                        itunesState = trackCOM.AddFileToiTunesLib(fullFilePath, album, author, IsPodcast: 0);
                     }
                     else
                     {
                         LogMessager.WriteInfo("-----error-----:export selected book to itunes error");
                     }
-                    SuccessCount++;
+
+                    if (itunesState)
+                    {
+                        SuccessCount++;
+                    }
+                    else
+                    {
+                        ResultDataManager.getInstence().AddFailedToCollection(sourcePath);
+                    }
                 }
                 catch (IOException ex)
                 {
