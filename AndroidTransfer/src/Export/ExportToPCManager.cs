@@ -1466,9 +1466,10 @@ namespace AndroidTransfer.Export
                     long bytesTransferred = 0;
                     byte[] buffer = null;
                     // Despite its name, targetStream is the source file being read and
-                    // sourceStream is the destination; the source is opened ReadWrite, so a source
-                    // without write access fails here and is recorded as a failure.
-                    using (FileStream targetStream = new FileStream(sourcePath, FileMode.Open, FileAccess.ReadWrite))
+                    // sourceStream is the destination; the source is opened for reading only, so a
+                    // read-only source, or one another program has open for reading, is still
+                    // exported.
+                    using (FileStream targetStream = new FileStream(sourcePath, FileMode.Open, FileAccess.Read))
                     {
                         // FileMode.Create truncates a file already at targetPath, but the rename
                         // loop above has already picked a name that did not exist.
