@@ -360,8 +360,8 @@ namespace AndroidTransfer.Utilities
         }
 
         /// <summary>
-        /// Each Receive is handled as one complete message. A read of 0 bytes means the helper
-        /// closed the connection, and the loop ends.
+        /// Each Receive is split at the DownloadMsgEnum names, and each piece is handled as one
+        /// message. A read of 0 bytes means the helper closed the connection, and the loop ends.
         /// </summary>
         private void receiveMessage(object socketclientpara)
         {
@@ -381,77 +381,82 @@ namespace AndroidTransfer.Utilities
                         socketclient.Close();
                         break;
                     }
-                    string strData = Encoding.UTF8.GetString(result, 0, receiveNumber);
-                    if (!string.IsNullOrEmpty(strData))
+                    string receivedText = Encoding.UTF8.GetString(result, 0, receiveNumber);
+                    // Messages carry no separator, so two sent close together can arrive in one
+                    // Receive; the text is split at each message name and each piece is handled.
+                    foreach (string strData in Regex.Split(receivedText, "(" + string.Join("|", Enum.GetNames(typeof(DownloadMsgEnum))) + ")"))
                     {
-                        // Messages are compared to DownloadMsgEnum member names through ToString,
-                        // so renaming a member changes the text the helper must send.
-                        if (strData == DownloadMsgEnum.Success.ToString())
+                        if (!string.IsNullOrEmpty(strData))
                         {
-                            OnDownloadSuccessMsg(socketclient);
-                        }
-                        else if (strData == DownloadMsgEnum.DecompressSuccess.ToString() ||
-                                 strData == DownloadMsgEnum.DecompressError.ToString())
-                        {
-                            OnDecompressMsg(strData);
-                        }
-                        else if (strData == DownloadMsgEnum.RequestError.ToString() ||
-                                 strData == DownloadMsgEnum.DonwloadError.ToString())
-                        {
-                            ToolsHelper.SysLog.LogMessager.WriteInfo("Download file error:" + strData);
-                            // Request and download errors raise no event. The command is built and
-                            // sent again, and nothing in this loop limits the number of retries.
-                            SendDownloadCommand(socketclient);
-                        }
-                        else
-                        {
-                            bool isDownloadError = true;
-                            // Only the text after the last "-" is read as progress, with tokens
-                            // split on spaces. For example "a-progress:42.5 speed:1200" gives
-                            // progress 42.5 and speed 1200.
-                            if (strData.Contains("-") && strData.Contains("progress:"))
+                            // Messages are compared to DownloadMsgEnum member names through ToString,
+                            // so renaming a member changes the text the helper must send.
+                            if (strData == DownloadMsgEnum.Success.ToString())
                             {
-                                isDownloadError = false;
-                                string[] progressArray = strData.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
-                                if (progressArray != null && progressArray.Count() > 0)
-                                {
-                                    string[] progressAndSpeed = progressArray.Last().Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                                    if (progressAndSpeed != null && progressAndSpeed.Count() > 0)
-                                    {
-                                        try
-                                        {
-                                            double dProgress = 0;
-                                            int iSpeed = 0;
-                                            foreach (var item in progressAndSpeed)
-                                            {
-                                                if (item.Contains("progress:"))
-                                                {
-                                                    dProgress = Convert.ToDouble(item.Replace("progress:", ""));
-                                                }
-                                                else if (item.Contains("speed:"))
-                                                {
-                                                    iSpeed = Convert.ToInt32(item.Replace("speed:", ""));
-                                                }
-                                            }
-                                            OnDownloadProgress(dProgress, iSpeed);
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            // A number that fails to convert is only logged. No
-                                            // progress event and no error event is raised for that
-                                            // message.
-                                            ToolsHelper.SysLog.LogMessager.WriteInfo("convert progress exception:" + ex.Message);
-                                        }
-                                    }
-
-                                }
+                                OnDownloadSuccessMsg(socketclient);
                             }
-                            // Any text that is not a known name and not shaped like progress is
-                            // raised as a download error.
-                            if (isDownloadError)
+                            else if (strData == DownloadMsgEnum.DecompressSuccess.ToString() ||
+                                     strData == DownloadMsgEnum.DecompressError.ToString())
+                            {
+                                OnDecompressMsg(strData);
+                            }
+                            else if (strData == DownloadMsgEnum.RequestError.ToString() ||
+                                     strData == DownloadMsgEnum.DonwloadError.ToString())
                             {
                                 ToolsHelper.SysLog.LogMessager.WriteInfo("Download file error:" + strData);
-                                OnDownloadErrorMsg(strData);
+                                // Request and download errors raise no event. The command is built and
+                                // sent again, and nothing in this loop limits the number of retries.
+                                SendDownloadCommand(socketclient);
+                            }
+                            else
+                            {
+                                bool isDownloadError = true;
+                                // Only the text after the last "-" is read as progress, with tokens
+                                // split on spaces. For example "a-progress:42.5 speed:1200" gives
+                                // progress 42.5 and speed 1200.
+                                if (strData.Contains("-") && strData.Contains("progress:"))
+                                {
+                                    isDownloadError = false;
+                                    string[] progressArray = strData.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+                                    if (progressArray != null && progressArray.Count() > 0)
+                                    {
+                                        string[] progressAndSpeed = progressArray.Last().Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                                        if (progressAndSpeed != null && progressAndSpeed.Count() > 0)
+                                        {
+                                            try
+                                            {
+                                                double dProgress = 0;
+                                                int iSpeed = 0;
+                                                foreach (var item in progressAndSpeed)
+                                                {
+                                                    if (item.Contains("progress:"))
+                                                    {
+                                                        dProgress = Convert.ToDouble(item.Replace("progress:", ""));
+                                                    }
+                                                    else if (item.Contains("speed:"))
+                                                    {
+                                                        iSpeed = Convert.ToInt32(item.Replace("speed:", ""));
+                                                    }
+                                                }
+                                                OnDownloadProgress(dProgress, iSpeed);
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                // A number that fails to convert is only logged. No
+                                                // progress event and no error event is raised for that
+                                                // message.
+                                                ToolsHelper.SysLog.LogMessager.WriteInfo("convert progress exception:" + ex.Message);
+                                            }
+                                        }
+
+                                    }
+                                }
+                                // Any text that is not a known name and not shaped like progress is
+                                // raised as a download error.
+                                if (isDownloadError)
+                                {
+                                    ToolsHelper.SysLog.LogMessager.WriteInfo("Download file error:" + strData);
+                                    OnDownloadErrorMsg(strData);
+                                }
                             }
                         }
                     }
