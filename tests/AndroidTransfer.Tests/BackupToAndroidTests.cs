@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Linq;
@@ -10,6 +11,7 @@ using AdHttpCommLibrary.Communicate.Contact;
 using AdHttpCommLibrary.Model;
 using AdHttpCommLibrary.Tests;
 using AndroidTransfer.Utilities;
+using AndroidTransfer.Utilities.Android;
 using AndroidTransfer.Utilities.APKModelConvert;
 using AndroidTransfer.Utilities.DownLoadMedia;
 using AndroidTransfer.Utilities.NewiCloud;
@@ -136,6 +138,27 @@ namespace AndroidTransfer.Tests
             // is sent as it is instead of ending the upload thread.
             byte[] photo = Encoding.ASCII.GetBytes(new string('x', 300001));
             Assert.Same(photo, ImageHelper.GetScalingImageData(photo, 60, 60));
+        }
+
+        [Theory]
+        [InlineData("package:com.example.app.pro", "0000")]
+        [InlineData("package:com.example.app", "0002")]
+        public void AnAppIsSkippedOnlyWhenThePhoneHasThatVeryPackage(string listed, string expected)
+        {
+            // A stand-in adb.exe beside the program: the phone lists one package, is attached and
+            // takes the install.
+            string adb = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "adb.exe");
+            File.WriteAllText(adb, "#!/bin/sh\ncase \"$*\" in\n*\"pm list packages\"*) printf '" + listed + "\\r\\n';;\n"
+                + "*devices*) printf 'S1\\tdevice\\r\\n';;\n*install*) echo Success;;\nesac\n");
+            Process.Start("chmod", "+x " + adb).WaitForExit();
+            try
+            {
+                Assert.Equal(expected, AndroidAppHelper.InstallOrUpdateApp("S1", "com.example.app", "app.apk", ""));
+            }
+            finally
+            {
+                File.Delete(adb);
+            }
         }
 
         [Fact]

@@ -171,12 +171,12 @@ namespace AndroidTransfer.Utilities.Android
             String result = startcmd(adbPath, String.Format(shell_packages, serialNumber));
             if (!String.IsNullOrEmpty(result))
             {
-                string[] AppList = result.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] AppList = result.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 if (AppList != null && AppList.Length > 0)
                 {
-                    // This is a substring match, so any listed package whose name contains
-                    // PackageName counts as installed.
-                    if (String.IsNullOrEmpty(AppList.ToList().Find(s => s.Contains(PackageName))))
+                    // Each line reads "package:<name>"; only a line naming PackageName itself
+                    // counts as installed, not one whose name merely contains it.
+                    if (String.IsNullOrEmpty(AppList.ToList().Find(s => s == "package:" + PackageName)))
                     {
                         LogMessager.WriteInfo("PackageName:" + PackageName + ", pm list packages - Not installed.");
                         return "0000";
