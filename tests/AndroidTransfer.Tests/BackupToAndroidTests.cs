@@ -140,6 +140,25 @@ namespace AndroidTransfer.Tests
             Assert.Same(photo, ImageHelper.GetScalingImageData(photo, 60, 60));
         }
 
+        [Fact]
+        public void ALocalFileIsReadWholeOrNotAtAll()
+        {
+            string part = Path.Combine(backup, "part.jpg");
+            File.WriteAllBytes(part, new byte[] { 1, 2, 3 });
+            byte[] data;
+            ImageHelper.ReadLocalDataMap(part, 3, out data);
+            Assert.Equal(new byte[] { 1, 2, 3 }, data);
+
+            // A file that cannot be read (here: too big for one array) gives no data, not zeros.
+            string big = Path.Combine(backup, "big.jpg");
+            using (FileStream stream = new FileStream(big, FileMode.Create))
+            {
+                stream.SetLength(3L << 30);
+            }
+            ImageHelper.ReadLocalData(big, 3, out data);
+            Assert.Null(data);
+        }
+
         [Theory]
         [InlineData("package:com.example.app.pro", "0000")]
         [InlineData("package:com.example.app", "0002")]

@@ -765,7 +765,8 @@ namespace AndroidTransfer.Utilities
 
         /// <summary>
         /// When the file exists, the whole file replaces the array, so the result's length follows
-        /// the file rather than length. Otherwise a zero-filled array of length is returned.
+        /// the file rather than length. When it is missing a zero-filled array of length is
+        /// returned, and when it cannot be read, null.
         /// </summary>
         public static void ReadLocalData(string nameAtt, long length, out byte[] attaData)
         {
@@ -779,13 +780,15 @@ namespace AndroidTransfer.Utilities
             }
             catch (Exception e)
             {
+                attaData = null;
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Transfer file to device exception:" + e.Message);
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Transfer file error name:" + nameAtt);
             }
         }
 
         /// <summary>
-        /// Maps the file and walks it in views no larger than one buffer. The buffer size follows
+        /// Maps the file and walks it in views no larger than one buffer, copying each into
+        /// attaData; attaData is null when reading fails. The buffer size follows
         /// the total: above 20 MiB it is 20 MiB, above 10 MiB it is 10 MiB, otherwise 20 KiB.
         /// </summary>
         public static void ReadLocalDataMap(string nameAtt, long length, out byte[] attaData)
@@ -824,6 +827,7 @@ namespace AndroidTransfer.Utilities
                                 using (MemoryMappedViewStream stream = mmf.CreateViewStream(startIndex, readSize > copyBytes.Length ? copyBytes.Length : readSize))
                                 {
                                     int size = stream.Read(copyBytes, 0, copyBytes.Length);
+                                    Array.Copy(copyBytes, 0, attaData, startIndex, size);
                                     startIndex += size;
                                     readSize -= size;
                                     stream.Dispose();
@@ -832,6 +836,7 @@ namespace AndroidTransfer.Utilities
                         }
                         catch (Exception ex)
                         {
+                            attaData = null;
                             ToolsHelper.SysLog.LogMessager.WriteInfo(String.Format("Message:{0},Stack:{1}", ex.Message, ex.StackTrace));
                         }
 
@@ -841,6 +846,7 @@ namespace AndroidTransfer.Utilities
             }
             catch (Exception e)
             {
+                attaData = null;
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Transfer file to device exception:" + e.Message);
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Transfer file error name:" + nameAtt);
             }
