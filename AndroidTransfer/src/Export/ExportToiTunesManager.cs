@@ -52,8 +52,8 @@ namespace AndroidTransfer.Export
         }
         public AppManager appManager;
         /// <summary>
-        /// The public setter lets callers reset the count. The export methods only raise or lower
-        /// it by one.
+        /// The public setter lets callers reset the count. The export methods only raise it by
+        /// one, for an item the library took.
         /// </summary>
         public int SuccessCount
         {
@@ -365,8 +365,7 @@ namespace AndroidTransfer.Export
             }
             catch (IOException ex)
             {
-                // Any exception lowers SuccessCount by one and records sourcePath as failed.
-                SuccessCount--;
+                // Any exception records sourcePath as failed.
                 if (ex.HResultPublic() == 112)
                 {
                     //创建文件的时候IOException虽然会执行下去，往下执行new FileInfo()时会抛错
@@ -382,7 +381,6 @@ namespace AndroidTransfer.Export
             }
             catch (Exception e)
             {
-                SuccessCount--;
                 icode = -10;
                 LogMessager.WriteInfo(string.Format("Export source [{0}] to [{1}] failed.", sourcePath, fullFilePath));
                 LogMessager.WriteInfo("StackTrace:" + e.StackTrace);
@@ -524,7 +522,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (IOException ex)
                 {
-                    SuccessCount--;
                     if (ex.HResultPublic() == 112)
                     {
                         //创建文件的时候IOException虽然会执行下去，往下执行new FileInfo()时会抛错
@@ -540,7 +537,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (Exception e)
                 {
-                    SuccessCount--;
                     icode = -10;
                     LogMessager.WriteInfo(string.Format("Export source [{0}] to [{1}] failed.", sourcePath, fullFilePath));
                     LogMessager.WriteInfo("StackTrace:" + e.StackTrace);
@@ -622,7 +618,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (IOException ex)
                 {
-                    SuccessCount--;
                     if (ex.HResultPublic() == 112)
                     {
                         //创建文件的时候IOException虽然会执行下去，往下执行new FileInfo()时会抛错
@@ -638,7 +633,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (Exception e)
                 {
-                    SuccessCount--;
                     icode = -10;
                     LogMessager.WriteInfo(string.Format("Export source [{0}] to [{1}] failed.", sourcePath, fullFilePath));
                     LogMessager.WriteInfo("StackTrace:" + e.StackTrace);
@@ -759,7 +753,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (IOException ex)
                 {
-                    SuccessCount--;
                     if (ex.HResultPublic() == 112)
                     {
                         //创建文件的时候IOException虽然会执行下去，往下执行new FileInfo()时会抛错
@@ -775,7 +768,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (Exception e)
                 {
-                    SuccessCount--;
                     icode = -10;
                     LogMessager.WriteInfo(string.Format("Export source [{0}] to [{1}] failed.", sourcePath, fullFilePath));
                     LogMessager.WriteInfo("StackTrace:" + e.StackTrace);
@@ -861,7 +853,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (IOException ex)
                 {
-                    SuccessCount--;
                     if (ex.HResultPublic() == 112)
                     {
                         //创建文件的时候IOException虽然会执行下去，往下执行new FileInfo()时会抛错
@@ -877,7 +868,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (Exception e)
                 {
-                    SuccessCount--;
                     icode = -10;
                     LogMessager.WriteInfo(string.Format("Export source [{0}] to [{1}] failed.", sourcePath, fullFilePath));
                     LogMessager.WriteInfo("StackTrace:" + e.StackTrace);
@@ -968,7 +958,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (IOException ex)
                 {
-                    SuccessCount--;
                     if (ex.HResultPublic() == 112)
                     {
                         //创建文件的时候IOException虽然会执行下去，往下执行new FileInfo()时会抛错
@@ -984,7 +973,6 @@ namespace AndroidTransfer.Export
                 }
                 catch (Exception e)
                 {
-                    SuccessCount--;
                     icode = -10;
                     LogMessager.WriteInfo(string.Format("Export source [{0}] to [{1}] failed.", sourcePath, fullFilePath));
                     LogMessager.WriteInfo("StackTrace:" + e.StackTrace);
