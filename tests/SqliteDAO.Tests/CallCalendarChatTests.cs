@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SqliteDAO.DeviceData;
+using SqliteDAO.MediatorPattern;
 using SqliteDAO.Model;
 using SqliteDAO.Model.AppDataModel;
 using Xunit;
@@ -61,6 +62,31 @@ namespace SqliteDAO.Tests
 
                 Assert.True(dal.QueryDataBaseData());
                 Assert.Equal(new[] { "+15550001", "+15550002" }, dal.CallHistoryList.Select(c => c.Address).OrderBy(a => a));
+            }
+        }
+
+        [Fact]
+        public void VoiceMailMediator_DualCompareKeepsOnlyTheBackupVoicemailsTheDeviceLacks()
+        {
+            const string key = "992df473bbb9e132f4b3b6e4d33f72171e97bc7a";
+            const string schema = "CREATE TABLE voicemail(ROWID INTEGER PRIMARY KEY, remote_uid INTEGER, date INTEGER, token TEXT, sender TEXT, callback_num TEXT, duration INTEGER, expiration INTEGER, trashed_date INTEGER, flags INTEGER);" +
+                "INSERT INTO voicemail VALUES(1,101,1600000000,'Complete','+15550001',NULL,12,0,0,3);";
+            using (BackupBuilder backup = new BackupBuilder())
+            using (BackupBuilder device = new BackupBuilder())
+            {
+                backup.AddDatabase(key, schema + "INSERT INTO voicemail VALUES(2,102,1600000500,'Complete','+15550002',NULL,7,0,0,3);");
+                device.AddDatabase(key, schema);
+                VoiceMailDataDAL backupDal = new VoiceMailDataDAL(backup.Path, new Version(14, 0));
+                VoiceMailDataDAL deviceDal = new VoiceMailDataDAL(device.Path, new Version(14, 0));
+                Assert.True(backupDal.InitNormalDataBase(backup.Path));
+                Assert.True(deviceDal.InitNormalDataBase(device.Path));
+                Assert.True(backupDal.QueryDataBaseData());
+                VoiceMailMediator mediator = new VoiceMailMediator(backupDal, deviceDal);
+
+                Assert.True(mediator.BackupAnalysisCompareRepeatData());
+
+                Assert.Equal("+15550002", deviceDal.AddVoiceMailItems.Single().Sender);
+                Assert.Equal(1, mediator.CompareDataCount);
             }
         }
 

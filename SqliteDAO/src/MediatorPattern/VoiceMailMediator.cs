@@ -129,6 +129,9 @@ namespace SqliteDAO.MediatorPattern
             //init backup voicemail data
             if (_backupVoiceMailDal.VoiceMailList != null && _backupVoiceMailDal.VoiceMailList.Count > 0)
                 backupVoiceMailList.AddRange(_backupVoiceMailDal.VoiceMailList);
+            //init device voicemail data; a phone whose voicemail cannot be read counts as empty
+            if (_deviceVoiceMailDal.QueryDataBaseData() && _deviceVoiceMailDal.VoiceMailList != null)
+                deviceVoiceMailList.AddRange(_deviceVoiceMailDal.VoiceMailList);
             //init compare data list
             if (_deviceVoiceMailDal.AddVoiceMailItems == null)
                 _deviceVoiceMailDal.AddVoiceMailItems = new List<VoiceMailModel>();
@@ -154,7 +157,9 @@ namespace SqliteDAO.MediatorPattern
             {
                 foreach (VoiceMailModel item in backupVoiceMailList)
                 {
-                    backupVoiceMailDal_AnalysisProgressEvent(item);
+                    // remote_uid tells one voicemail from another, as in the table merge.
+                    if (!deviceVoiceMailList.Exists(d => d.RemoteUid == item.RemoteUid))
+                        backupVoiceMailDal_AnalysisProgressEvent(item);
                 }
             }
         }
