@@ -63,6 +63,28 @@ namespace SqliteDAO.Tests
         }
 
         [Fact]
+        public void CloudSyncingObjectCopy_ThrowsWhenTheSourceRowsCannotBeRead()
+        {
+            using (BackupBuilder source = new BackupBuilder())
+            using (BackupBuilder target = new BackupBuilder())
+            {
+                const string store = "CREATE TABLE Z_PRIMARYKEY(Z_ENT INTEGER PRIMARY KEY, Z_NAME TEXT);INSERT INTO Z_PRIMARYKEY VALUES(1,'ICNote');" +
+                    "CREATE TABLE ZICCLOUDSYNCINGOBJECT(Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, ZMARKEDFORDELETION INTEGER, ZATTACHMENT INTEGER);INSERT INTO ZICCLOUDSYNCINGOBJECT VALUES(1,1,0,NULL);";
+                SQLiteConnection from = new SQLiteConnection("Data Source=" + source.AddDatabase("4f98687d8ab0d6d1a371110e6b7300f6e465bef2", store) + ";Version=3;");
+                SQLiteConnection to = new SQLiteConnection("Data Source=" + target.AddDatabase("4f98687d8ab0d6d1a371110e6b7300f6e465bef2", store) + ";Version=3;");
+                from.Open();
+                to.Open();
+                NoteDataDAL dal = new NoteDataDAL(target.Path, new Version(14, 0)) { _sourceVersion = new Version(14, 0) };
+                MethodInfo copy = typeof(NoteDataDAL).GetMethod("TransferZICCLOUDSYNCINGOBJECTTable", BindingFlags.Instance | BindingFlags.NonPublic);
+
+                // The source lacks the columns the copy reads, so no note reaches the emptied target.
+                Assert.IsType<SQLiteException>(Assert.Throws<TargetInvocationException>(() => copy.Invoke(dal, new object[] { new SQLiteCommand(from), new SQLiteCommand(to) })).InnerException);
+                from.Close();
+                to.Close();
+            }
+        }
+
+        [Fact]
         public void OldNotes_AreReadFromNotesSqlite()
         {
             using (BackupBuilder backup = new BackupBuilder())

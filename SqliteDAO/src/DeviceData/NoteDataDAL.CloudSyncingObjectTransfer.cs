@@ -279,8 +279,8 @@ ZMERGEABLEDATA,ZMETADATA");
             {
                 // All inserts run in one transaction, which avoids a commit per row. An exception
                 // anywhere in the loop skips Commit, and disposing the uncommitted transaction
-                // rolls back every row inserted so far. The outer catch only logs it, so the
-                // caller sees no error.
+                // rolls back every row inserted so far. The outer catch logs it and throws it on,
+                // so the caller does not go on as if the notes were copied.
                 using (SQLiteTransaction tran = targetCmd.Connection.BeginTransaction()) //开启事务以提升速度
                 {
                     using (SQLiteDataReader reader = sourceCmd.ExecuteReader())
@@ -739,6 +739,7 @@ ZMERGEABLEDATA,ZMETADATA");
             catch (System.Exception ex)
             {
                 LogMessager.WriteInfo(ex.ToString());
+                throw;
             }
         }
     }
