@@ -9,6 +9,7 @@ using DeviceRecoverDLL.RecoveryDevice.Calendar;
 using DeviceRecoverDLL.RecoveryDevice.CallHistory;
 using DeviceRecoverDLL.RecoveryDevice.Contact;
 using DeviceRecoverDLL.RecoveryDevice.Message;
+using DeviceRecoverDLL.RecoveryDevice.Notes;
 using DeviceRecoverDLL.Utility;
 using FormatHelpers.Calendar;
 using iTextSharp.text.pdf;
@@ -312,6 +313,29 @@ namespace DeviceRecoverDLL.Tests
 
             Assert.True(new ContactRecover(dal, RecoveryFormat.Clone).StartRecoveryData());
             Assert.Equal(new[] { "Ann +1555123 Mobile,1 Ann St Annville Home", "Bea 2 Bea Rd Home", "Tom 7 New Rd Home" }, read());
+        }
+
+        [Fact]
+        public void NoteMergeAndClone_ReportFailureWhenTheNotesCannotBeCopied()
+        {
+            const string key = "4f98687d8ab0d6d1a371110e6b7300f6e465bef2";
+            string source = Path.Combine(_root, "source");
+            string target = Path.Combine(_root, "target");
+            // A note store whose objects lack the attachment columns the note copy reads.
+            const string store = "CREATE TABLE Z_PRIMARYKEY(Z_ENT INTEGER PRIMARY KEY, Z_NAME TEXT);INSERT INTO Z_PRIMARYKEY VALUES(1,'ICAccount');" +
+                "CREATE TABLE ZICCLOUDSYNCINGOBJECT(Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, ZIDENTIFIER TEXT);INSERT INTO ZICCLOUDSYNCINGOBJECT VALUES(1,1,'LocalAccount');";
+            CreateDatabase(Path.Combine(source, key.Substring(0, 2), key), store);
+            CreateDatabase(Path.Combine(target, key.Substring(0, 2), key), store);
+            InfoHelpSingle info = InfoHelpSingle.CreateInstence();
+            info.SourceBackupPath = source;
+            info.TargetBackupPath = target;
+            info.SourceiOSVersion = new Version(14, 0);
+            info.TargetIOSVersion = new Version(14, 0);
+            NoteDataDAL dal = new NoteDataDAL(target, info.TargetIOSVersion);
+            Assert.True(dal.InitNormalDataBase(target));
+
+            Assert.False(new NoteRecoverDetail(dal).StartMergeData());
+            Assert.False(new NoteRecoverDetail(dal).StartCloneData());
         }
 
         [Fact]

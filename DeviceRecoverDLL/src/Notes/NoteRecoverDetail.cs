@@ -81,6 +81,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert note data Failed. Message:" + ex.ToString());
+                return false;
             }
             #endregion
 
@@ -92,8 +93,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
                 TransferAttachmentHightToHight_Dic();
             }
             #endregion
-                        // The manifest is updated even when the merge threw, so the target entry
-                        // matches whatever database file exists.
+                        // Reached only when the merge went through, so the target gets the merged
+                        // database.
                         UpdateManifest(_recoverDataDal.dbKeyName);
             return true;
         }
@@ -138,6 +139,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Notes
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert note data Failed. Message:" + ex.ToString());
+                return false;
             }
             #endregion
 
