@@ -273,7 +273,8 @@ namespace DeviceRecoverDLL.RecoveryDevice
 
         /// <summary>
         /// Merges (or, with isClone, clones) the source backup's database into the DAL's working
-        /// copy, then puts that copy into the target backup. Errors are only logged.
+        /// copy, then puts that copy into the target backup. A failed merge or clone is logged and
+        /// returns false before the copy reaches the target.
         /// </summary>
         protected bool TransferDataBase(BackupDataDAL recoverDataDal, bool isClone)
         {
@@ -302,6 +303,7 @@ namespace DeviceRecoverDLL.RecoveryDevice
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Transfer data base failed. Message:" + ex.ToString());
+                return false;
             }
             UpdateDataBaseManifest(recoverDataDal);
             return true;

@@ -10,6 +10,9 @@ using DeviceRecoverDLL.RecoveryDevice.CallHistory;
 using DeviceRecoverDLL.RecoveryDevice.Contact;
 using DeviceRecoverDLL.RecoveryDevice.Message;
 using DeviceRecoverDLL.RecoveryDevice.Notes;
+using DeviceRecoverDLL.RecoveryDevice.Viber;
+using DeviceRecoverDLL.RecoveryDevice.Voicemail;
+using DeviceRecoverDLL.RecoveryDevice.WhatsApp;
 using DeviceRecoverDLL.Utility;
 using FormatHelpers.Calendar;
 using iTextSharp.text.pdf;
@@ -336,6 +339,61 @@ namespace DeviceRecoverDLL.Tests
 
             Assert.False(new NoteRecoverDetail(dal).StartMergeData());
             Assert.False(new NoteRecoverDetail(dal).StartCloneData());
+        }
+
+        [Theory]
+        [InlineData("7c7fba66680ef796b916b067077cc246adacf01d")]
+        [InlineData("992df473bbb9e132f4b3b6e4d33f72171e97bc7a")]
+        [InlineData("5a4935c78a5255723f707230a451d79c540d2741")]
+        [InlineData("b39bac0d347adfaf172527f97c3a5fa3df726a3a")]
+        [InlineData(ContactDbKey)]
+        public void MergeAndClone_ReportFailureWhenTheSourceDatabaseCannotBeCopied(string key)
+        {
+            string source = Path.Combine(_root, "source");
+            string target = Path.Combine(_root, "target");
+            CreateDatabase(Path.Combine(target, key.Substring(0, 2), key), "CREATE TABLE t(x INTEGER);");
+            // The source's file is no database, so it cannot be copied.
+            Directory.CreateDirectory(Path.Combine(source, key.Substring(0, 2)));
+            File.WriteAllText(Path.Combine(source, key.Substring(0, 2), key), "not a database");
+            InfoHelpSingle info = InfoHelpSingle.CreateInstence();
+            info.SourceBackupPath = source;
+            info.TargetBackupPath = target;
+            info.SourceiOSVersion = new Version(12, 0);
+            info.TargetIOSVersion = new Version(12, 0);
+            Func<bool>[] steps;
+            if (key == ContactDbKey)
+            {
+                ContactDataDAL dal = new ContactDataDAL(info.TargetIOSVersion);
+                Assert.True(dal.InitNormalDataBase(target));
+                steps = new Func<bool>[] { new ContactRecoverDetail(dal).StartMergeData, new ContactRecoverDetail(dal).StartCloneData };
+            }
+            else if (key.StartsWith("5a"))
+            {
+                CallHistoryDataDAL dal = new CallHistoryDataDAL(info.TargetIOSVersion);
+                Assert.True(dal.InitNormalDataBase(target));
+                steps = new Func<bool>[] { new CallRecoverDetail(dal).StartMergeData, new CallRecoverDetail(dal).StartCloneData };
+            }
+            else if (key.StartsWith("99"))
+            {
+                VoiceMailDataDAL dal = new VoiceMailDataDAL(info.TargetIOSVersion);
+                Assert.True(dal.InitNormalDataBase(target));
+                steps = new Func<bool>[] { new VoicemailRecoverDetail(dal).StartMergeData, new VoicemailRecoverDetail(dal).StartCloneData };
+            }
+            else if (key.StartsWith("b3"))
+            {
+                // A Viber merge copies the database only for chosen chats, so the clone is run.
+                ViberDataDAL dal = new ViberDataDAL(info.TargetIOSVersion);
+                Assert.True(dal.InitNormalDataBase(target));
+                steps = new Func<bool>[] { new ViberDeviceRecovery(dal, source, target).CloneAppDataToDataBase };
+            }
+            else
+            {
+                WhatsAppDataDAL dal = new WhatsAppDataDAL(info.TargetIOSVersion, target, false);
+                Assert.True(dal.InitNormalDataBase(target));
+                steps = new Func<bool>[] { new WhatsAppDeviceRecovery(dal, source, target).MergeInsertDataToDataBase, new WhatsAppDeviceRecovery(dal, source, target).CloneAppDataToDataBase };
+            }
+
+            Assert.All(steps, step => Assert.False(step()));
         }
 
         [Fact]

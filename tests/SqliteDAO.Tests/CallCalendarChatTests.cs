@@ -62,6 +62,10 @@ namespace SqliteDAO.Tests
 
                 Assert.True(dal.QueryDataBaseData());
                 Assert.Equal(new[] { "+15550001", "+15550002" }, dal.CallHistoryList.Select(c => c.Address).OrderBy(a => a));
+
+                // A source that is no database cannot be copied, and the caller learns so.
+                System.IO.File.WriteAllText(source.AddDatabase(CallKey, ""), "not a database");
+                Assert.Throws<System.Data.SQLite.SQLiteException>(() => dal.MergeDadaBaseTables());
             }
         }
 

@@ -101,9 +101,10 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
                 catch (Exception ex)
                 {
                     LogMessager.WriteInfo("Insert call data Failed. Message:" + ex.ToString());
+                    return false;
                 }
-                // This runs even if the merge threw, so the manifest is refreshed whatever
-                // database file is there at that point.
+                // Reached only when the merge went through, so the manifest gets the merged
+                // database file.
                 UpdateCallManifest();
             }
             return true;
@@ -146,6 +147,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.CallHistory
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert call data Failed. Message:" + ex.ToString());
+                return false;
             }
             UpdateCallManifest();
 

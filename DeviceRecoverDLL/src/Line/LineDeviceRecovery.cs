@@ -160,6 +160,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert line data Failed. Message:" + ex.ToString());
+                return false;
             }
             //Transfer line attachment
             if (_dataDal.lineAttaList != null && _dataDal.lineAttaList.Count > 0)
@@ -226,6 +227,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Line
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert line data Failed. Message:" + ex.ToString());
+                return false;
             }
             if (tmpInfoHelp.SourceiOSVersion.Major < 10 && tmpInfoHelp.TargetIOSVersion.Major < 10)
             {

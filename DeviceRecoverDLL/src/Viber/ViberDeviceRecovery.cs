@@ -104,9 +104,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
         }
     
         /// <summary>
-        /// Order matters: database copy, then attachment transfer, then UpdateManifest. Database
-        /// copy failures are logged and swallowed, so attachments and the index update still run
-        /// and the method still returns true.
+        /// Order matters: database copy, then attachment transfer, then UpdateManifest. A database
+        /// copy failure is logged and returns false before attachments and the index update run.
         /// </summary>
         public override bool MergeInsertDataToDataBase()
         {
@@ -152,6 +151,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert line data Failed. Message:" + ex.ToString());
+                return false;
             }
 
 
@@ -185,7 +185,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
 
         /// <summary>
         /// Clones all app files rather than the chosen chats. Like Merge, a database copy failure
-        /// is only logged and the method still returns true.
+        /// is logged and returns false.
         /// </summary>
         public override bool CloneAppDataToDataBase()
         {
@@ -219,6 +219,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Viber
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert line data Failed. Message:" + ex.ToString());
+                return false;
             }
         
             // No attachment map is needed here; each Copy method selects files by domain and path

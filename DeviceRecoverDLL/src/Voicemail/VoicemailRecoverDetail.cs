@@ -68,8 +68,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
                 this._recoverDataDal._sourceVersion = infoHelpSigle.SourceiOSVersion;
             }
 
-            // If the merge fails, the error is only logged. Attachments are still transferred and
-            // the index updated with whatever data is present.
+            // If the merge fails, the error is logged and false returned before attachments are
+            // transferred or the index updated.
             try
             {
                 LogMessager.WriteInfo("----Step----:Merge VoiceMailData start");
@@ -79,6 +79,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert voicemail data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // Major version 10 is the boundary between formats. Below 10, the index is the mbdb
@@ -154,6 +155,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert voicemail data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             if (infoHelpSigle.SourceiOSVersion.Major < 10 && infoHelpSigle.TargetIOSVersion.Major < 10)

@@ -38,8 +38,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
 
         /// <summary>
         /// Merges the source recordings into the target database. File copying runs only when both
-        /// backups are at major version 10 or later, and database errors are logged without
-        /// stopping the manifest update.
+        /// backups are at major version 10 or later, and a database error is logged and returns
+        /// false before the manifest update.
         /// </summary>
         public bool StartMergeData()
         {
@@ -75,6 +75,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.Voicemail
             catch (Exception e)
             {
                 SysLog.LogMessager.WriteInfo("Insert voicemail data Failed. Message:" + e.ToString());
+                return false;
             }
 
             if (_recoverDataDal.voiceMemosAttaList.Count > 0 && info.SourceiOSVersion.Major >= 10 && info.TargetIOSVersion.Major >= 10)

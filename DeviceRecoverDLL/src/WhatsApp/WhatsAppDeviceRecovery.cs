@@ -123,13 +123,13 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
             else
                 _dataDal.GetSourceBackupInfo(infoHelp.SourceiOSVersion, _sourceBackupPath);
 
-            // An exception from either step is logged and the merge still goes on.
+            // An exception from either step is logged and the merge stops there.
             try
             {
                 _dataDal.CopyDataBase();
                 // The high-to-high copy runs only when both backups use the newer layout. A
-                // failure in it or in the database copy is only logged, and the merge goes on to
-                // the transfer and manifest update.
+                // failure in it or in the database copy ends the merge before the transfer and
+                // manifest update.
                 if (infoHelp.SourceiOSVersion.Major >= 10 && infoHelp.TargetIOSVersion.Major >= 10)
                 {
                     CopyAttachmentHightToHight();
@@ -138,6 +138,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert whatsapp data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // Attachments are only moved when the data layer collected attachment mappings, and
@@ -166,8 +167,8 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
             }
 
 
-            // This runs even after a copy failure, so the manifests always describe whatever
-            // database file is present.
+            // Reached only after the copy went through, so the manifests describe the merged
+            // database file.
             return UpdateManifest();
         }
 
@@ -202,6 +203,7 @@ namespace DeviceRecoverDLL.RecoveryDevice.WhatsApp
             catch (Exception ex)
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("Insert whatsapp data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // Cloning copies every matching source media or Library/Message record, not only the

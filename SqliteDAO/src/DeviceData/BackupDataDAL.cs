@@ -224,6 +224,7 @@ namespace SqliteDAO.DeviceData
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Transfer tables failed.Message:" + ex.ToString());
+                throw;
             }
             finally
             {
